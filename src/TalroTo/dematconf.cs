@@ -1,0 +1,9 @@
+namespace dematconfirmation
+{
+    public partial class dematconf : System.Object
+    {
+        public dematconf()
+        {
+        }
+    }
+}
