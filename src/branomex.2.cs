@@ -4,7 +4,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace Ldmasters
 {
-    public class branomex
+    public partial class branomex
     {
         public DataTable getSubfamily(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcMainstring, string tcSubstring, int tnOrder, Velmera.branomex loVelmera)
         {

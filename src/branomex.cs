@@ -5,7 +5,7 @@ using System.Net.Mail;
 
 namespace Velmera
 {
-    public class branomex
+    public partial class branomex
     {
         public string
             gcErrormessage;

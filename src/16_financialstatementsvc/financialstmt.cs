@@ -9,7 +9,7 @@ using Oracle.ManagedDataAccess.Client;
  
 namespace financialstatement
 {
-    public class financestmt
+    public partial class financestmt
     {
         public System.Data.DataTable Financedigitalclifilter(Velmera.branomex loVelmera, string tcClientFilter, int tnSortorder, DateTime tdStartdate, DateTime tdEnddate, int tnOnlyclients, int tnAngleselection, string tcClientnamefilter, string tcDigitalprovider, string tcFilepath, AldeRia.branomex loAldeRia, int tnParticularexchange, string tcExchangecode, int tnMergeclientmargin, int tnPrintacctwithouttran, int tnIgnoreinactiveclient)
         {

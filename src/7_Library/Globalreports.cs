@@ -20,7 +20,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace globalreports
 {
-    public class globaldetails
+    public partial class globaldetails
     {
         #region globaldetails
 

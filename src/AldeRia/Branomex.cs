@@ -12,9 +12,8 @@ using System.Text.RegularExpressions;
 using Oracle.ManagedDataAccess.Client;
 using System.Web;
 using Velmera;
-using elcommon;
 namespace AldeRia {
-	public class branomex
+	public partial class branomex
 
 	{
 		public DataTable getcompanylisttable(int tnAngleselection, int tnDatasessionid, string

@@ -11,7 +11,7 @@ using System.Xml.Serialization;
 
 namespace Ldmasters
 {
-    public class branomex
+    public partial class branomex
     {
         public DataTable getTeamleadermaster(int tnAngleselection, int tnDatasessionid, String tcDbfalias, String tcMainstring, string tcSubstring, Velmera.branomex Velmera)
         {

@@ -7,7 +7,7 @@ using Compatibility.VisualBasic.Interaction;
 
 namespace dematconfirmation
 {
-    public class dematconf
+    public partial class dematconf
     {
 
         public DataTable getClientlisttable(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcMainstring, string tcSubstring, string tcBackend, Velmera.branomex loVelmera)

@@ -8,7 +8,7 @@ using System.Diagnostics;
 
 namespace tranpluspos
 {
-   public class tranposplus
+   public partial class tranposplus
     {
         public DataTable Contractdetails(int tnAngleselection, string tcClientfilter, string tcContractsettlementfilter, Velmera.branomex loVelmera, string tcStartclientcode, string tcEndclientcode, string tcStartclientname, string tcEndclientname, string tcCashsettlementfilter, string tcFosettlementfilter)
         {

@@ -6,7 +6,7 @@ using Microsoft.VisualBasic;
 
 namespace Ldmasters
 {
-    public class branomex
+    public partial class branomex
     {
         public DataTable getFamilymaster(int tnDatasessionid, int tnAngleselection, string tcBackend, Velmera.branomex loVelmera)
         {

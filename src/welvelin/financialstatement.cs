@@ -5,7 +5,7 @@ using System.Data;
 
 namespace financialstatement
 {
-    public class financestmt
+    public partial class financestmt
     {
         public System.Data.DataTable getClientsubInformation(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcMainstring, string tcSubstring, Velmera.branomex loVelmera)
         {

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace tranpluspos
 {
-public class tranposplus
+public partial class tranposplus
 {
 
 public DataTable updatelottransaction

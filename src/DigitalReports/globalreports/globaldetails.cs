@@ -10,7 +10,7 @@ using System.Collections.Generic;
 
 namespace globalreports
 {
-    public class globaldetails
+    public partial class globaldetails
     {
         public System.Data.DataTable Globaldigitalclientfilter(DateTime tdTransactiondate, Velmera.branomex loVelmera, int tnAngleselection, int tnDatasessionid, string tcClientfilter, string tcClientnamefilter, string tcDigitalprovider, string tcFilepath, int tnPrintonlybounced, int tnPrintonlyFailures, AldeRia.branomex loAldeRia, int tnIgnoreeconfirm, int tnIgnoreFamily, int tnIgnoresubbroker)
         {

@@ -6,7 +6,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace globalreports
 {
-    public class globaldetails
+    public partial class globaldetails
     {
         public DataTable  Portfolioposition(System.DateTime tdStartdate,System.DateTime tdEnddate,int tnIgnorefirmnumber,int tnAngleselection,string tcBackend,string tcMainstring,
             string tcSubstring,string tcClientfilter,int tnMarkethistory,System.DateTime tdMarketdate,string tcFirmfilter,Velmera.branomex loVelmera,AldeRia.branomex loAldeRia,

@@ -10,7 +10,7 @@ using System.Runtime.InteropServices;
 
 namespace tranpluspos
 {
-    public class tranposplus
+    public partial class tranposplus
     {
         public DataSet Ps03Filegeneration(int tnAngleselection, DateTime tdCloseoutdate, String tcFohavingfilter, String tcExchangecode,
                                                  String tcBooktypecode, int tnSettlement,string tcFilepath, Velmera.branomex loVelmera)

@@ -5,7 +5,6 @@ using Velmera;
 using System.Drawing.Imaging;
 using System.Data;
 using System.Diagnostics;
-using System.Windows.Forms;
 using System.Media;
 using System.Security.Principal;
 using Microsoft.VisualBasic;
@@ -15,7 +14,7 @@ using System.Text.RegularExpressions;
 
 namespace AldeRia
 {
-    public class branomex
+    public partial class branomex
     {
         #region clientSYDALIA
         public DataTable getClientlisttable(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcMainstring, string tcSubstring,string tcBackend, Velmera.branomex loVelmera)

@@ -11,7 +11,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace tranpluspos
 {
-    public class tranposplus 
+    public partial class tranposplus 
     {
         public DataSet focashsettle(int tnAngleselection, string tcClientfilter, string tcScripfilter, System.DateTime tdCloseoutdate, string tcFohavingfilter, string tcExchangecode, string tcBooktypecode, int tnSettlement, string tcFilepath, Velmera.branomex loVelmera, int tnSeperatefile, string tcCashexchangecode)
         {

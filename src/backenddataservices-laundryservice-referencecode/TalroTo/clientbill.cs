@@ -6,7 +6,7 @@ using System.Text.RegularExpressions;
 using Microsoft.VisualBasic;
 namespace Billdetails
 {
-    public class clientbill
+    public partial class clientbill
     {
         public DataTable getClientlisttable(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcBillfilter, string tcBackend, Velmera.branomex loVelmera, string tcStartclientcode, string tcEndclientcode, string tcStartclientname, string tcEndclientname, string tcClientfilter, int tnPrintbouncedcontract, int tnOnlyfailures, string tcDigitalfilter, bool tlPrintatho)
         {

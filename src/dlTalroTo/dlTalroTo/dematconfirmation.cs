@@ -11,7 +11,7 @@ using System.Text.RegularExpressions;
 
 namespace dematconfirmation
 {
-    public class dematconf
+    public partial class dematconf
     {
         public DataTable demattransaction(Velmera.branomex loVelmera, string tcDatacriteria, DateTime tdStartdate, DateTime tdEnddate, int tnIncludebeneficiary, string tcClientfilter, int tnAngleselection, int tnEntireexchange, string tcExchangecode, string tcStartclientnamefilter, string tcEndclientnamefilter, string tcMainstring, string tcSubstring, int tnEconfirmFlag)
         {

@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace dematconfirmation
 {
-    public class dematconf
+    public partial class dematconf
     {
 
         public DataTable Dematconfdigitalfilter(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcMainstring, string tcSubstring,

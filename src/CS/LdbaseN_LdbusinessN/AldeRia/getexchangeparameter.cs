@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Diagnostics;
-using System.Windows.Forms;
 using Oracle.ManagedDataAccess.Client;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;

@@ -10,7 +10,7 @@ namespace AldeRia
     using System.Reflection;
     using System.Text.RegularExpressions;
     
-    public class branomex
+    public partial class branomex
     {
         public  DataTable Clientscripbrokerage(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcMainstring, string tcSubstring, string tcMainstring1, string tcBackend, DateTime tdStartdate, DateTime tdEnddate, Velmera.branomex loVelmera)
         {

@@ -7,7 +7,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace tranpluspos
 {
-    public class tranposplus
+    public partial class tranposplus
     {
         public DataTable Confdigitalclientfilter(DateTime tdTransactiondate, Velmera.branomex loVelmera, int tnAngleselection, int tnDatasessionid, string tcClientfilter, string tcClientnamefilter, string tcDigitalprovider, string tcFilepath, int tnPrintonlybounced, int tnPrintonlyFailures, AldeRia.branomex loAldeRia, string tcCashsettlementfilter, string tcFosettlementfilter, int tnIgnoreeconfirm, int tnIgnoreFamily, int tnMergecontract, int tnEntirecontract, double tnStartcontractno, double tnEndcontractno, string tcContractselfilter, int tnIgnoresubbroker)
         {

@@ -8,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace tranpluspos
 {
-    public class tranposplus
+    public partial class tranposplus
     {
 
         public DataTable savelottransaction(int tnAngleselection, Velmera.branomex loVelmera, string tcXmlfile)

@@ -9,7 +9,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace tranpluspos
 {
-    public class tranposplus
+    public partial class tranposplus
     {
         public string Strikemodification(Velmera.branomex loVelmera, DateTime tdTransactiondate, string tcPositionXmlFilename, string tcStrikexmlfile, AldeRia.branomex loAldeRia, double tnBonusmultiplier, double tnReductionvalue, double tnHavalarate)
         {

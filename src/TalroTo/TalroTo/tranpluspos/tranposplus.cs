@@ -7,7 +7,7 @@ using Velmera;
 
 namespace tranpluspos
 {
-	public class tranposplus
+	public partial class tranposplus
 	{
 		public DataTable getClientlisttable(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcCashstring, string tcFostring, string tcBackend, branomex loVelmera, string tcStartclientcode, string tcEndclientcode, string tcStartclientname, string tcEndclientname, string tcClientfilter, int tnPrintbouncedcontract, int tnOnlyfailures, string tcDigitalfilter, int tnMergeContract, DateTime tdTransactiondate)
 		{

@@ -12,7 +12,7 @@ using Microsoft.VisualBasic;
 using System.Reflection;
 namespace tranpluspos
 {
-    public class tranposplus
+    public partial class tranposplus
     {
         public bool Updatecommoditydeliverymarking(Velmera.branomex loVelmera, string tcXmlFilename, double tnRateofDelivery, string tcFiltercriteria)
         {

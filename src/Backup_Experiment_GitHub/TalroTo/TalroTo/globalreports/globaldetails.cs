@@ -3,7 +3,7 @@ using System.Data;
 
 namespace globalreports
 {
-	public class globaldetails
+	public partial class globaldetails
 	{
 		public DataTable Futuresnotionalplincl(int tnEntireexchange, string tcExchangecode, int tnEntirebooktype, string tcBooktypecode, int tnStartsettlement, int tnEndSettlement, DateTime tdStartdate, DateTime tdEnddate, int tnIgnorefirmnumber, int tnAngleselection, int tnDatasessionid, string tcBackend, string tcMainstring, string tcSubstring, int tnIgnoreexchange, string tchavingfilter, string tcTransactiontype, bool tlIgnorebroughtforward, string tcClientfilter, int tnIgnoreExtra, int tnMarkethistory, DateTime tdMarketdate, string tcFirmfilter, Velmera.branomex loVelmera, string tcProductfilter, string tcScripfilter, AldeRia.branomex loAldeRia, int tnExcludeOptionsbf)
 		{

@@ -8,7 +8,7 @@ using Velmera;
 
 namespace globalreports
 {
-    public class globaldetails
+    public partial class globaldetails
     {
         public DataTable getRealfamilydetails(int tnAngleselection, Int32 tnDatasessionid, branomex loVelmera, string tcClientcode )
         {

@@ -130,7 +130,7 @@ namespace Velmera
                 lcsqlcmd += "FILEDATE,FILETIME,FINANCIALYEAR,LENGTHOFFILE,HHMMSS )                      ";
                 lcsqlcmd += "values( " + "TO_DATE('" + tdTransactiondate.ToString("dd-MM-yyyy") + "'" + ",'DD-MM-YYYY'" + "),:FILETYPE,:MAINFILENAME," + "\r\n";
                 lcsqlcmd += ":EXCHANGE,:BOOKTYPECODE," + tnSettlement + "," + tnTotapprovedrecords + "," + tnTotapprovedsucess + "," + lntAPPREC + ", ";
-                lcsqlcmd += "TO_DATE('" + tdFiledate.ToString("dd-MM-yyyy hh:mm:ss") + "'" + ",'DD-MM-YYYY HH:MI:SS'" + "),:FILETIME,:FINANCIALYEAR," + tnlengthoffile + "," + ":HHMMSS" + ")";
+                lcsqlcmd += "TO_DATE('" + tdFiledate.ToString("dd-MM-yyyy HH:mm:ss") + "'" + ",'DD-MM-YYYY HH24:MI:SS'" + "),:FILETIME,:FINANCIALYEAR," + tnlengthoffile + "," + ":HHMMSS" + ")";
 
                 lcCmd.CommandText = lcsqlcmd;
                 lcCmd.CommandType = CommandType.Text;
@@ -141,9 +141,9 @@ namespace Velmera
                 lcCmd.Parameters.Add(new OracleParameter("MAINFILENAME", (object)tcMainFilename ?? DBNull.Value));
                 lcCmd.Parameters.Add(new OracleParameter("EXCHANGE", (object)tcExchange ?? DBNull.Value));
                 lcCmd.Parameters.Add(new OracleParameter("BOOKTYPECODE", (object)tcBooktypecode ?? DBNull.Value));
-                lcCmd.Parameters.Add(new OracleParameter("FILETIME", lcbooktype2));
+                lcCmd.Parameters.Add(new OracleParameter("FILETIME", tdFiledate.ToString("HH:mm:ss")));
                 lcCmd.Parameters.Add(new OracleParameter("FINANCIALYEAR", lcfinyear));
-                lcCmd.Parameters.Add(new OracleParameter("HHMMSS", lcbooktype));
+                lcCmd.Parameters.Add(new OracleParameter("HHMMSS", tdFiledate.ToString("HHmmss")));
 
                 int lnResults = lcCmd.ExecuteNonQuery();
 

@@ -8,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace financialstatement
 {
-	public class financestmt
+	public partial class financestmt
 	{
 		public System.Data.DataTable getClientprintinformation(branomex loVelmera, string tcClientFilter, int tnSortorder, System.DateTime tdStartdate, System.DateTime tdEnddate, int tnOnlyclients, int tnAngleselection, string tcMainstring, int tnParticularexchange, string tcExchangecode, int tnEconfirmFlag, int tnPrintacctwithouttran, int tnOnlyactiveclients)
 		{

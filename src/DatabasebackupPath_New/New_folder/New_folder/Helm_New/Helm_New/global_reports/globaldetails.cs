@@ -2,14 +2,13 @@ using System;
 using System.Data;
 using Oracle.ManagedDataAccess.Client;
 using Velmera;
-using System.Windows.Forms;
 using Microsoft.VisualBasic;
 
 
 //'It is used for key decrypt
 namespace globalreports
 {
-    public class globaldetails
+    public partial class globaldetails
     {
         private string fnfkeydecrypt(string pioMessagein, int piitypeout, branomex poClasslib)
         {

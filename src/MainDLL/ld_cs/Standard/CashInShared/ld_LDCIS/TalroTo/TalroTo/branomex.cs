@@ -7,7 +7,7 @@ namespace AldeRia
     using System.Reflection;
     using System.Text.RegularExpressions;
 
-    public class branomex
+    public partial class branomex
     {
         public DataTable getBillsummaryInformation(int tnEntireexchange, string tcExchangecode, int tnEntirebooktype, string tcBooktypecode, int tnStartvallan, int tnEndvallan, int tnAngleselection, int tnDatasessionid, string tcBackend, string tcDbfalias, string tcMainstring, Velmera.branomex loVelmera, DateTime tdStartdate, DateTime tdEnddate)
         {

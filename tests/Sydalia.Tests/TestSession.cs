@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Sydalia.Run;
+
+namespace Sydalia.Tests
+{
+    /// <summary>A session made by the start, on a new database file with the schema and the given rows.</summary>
+    internal static class TestSession
+    {
+        public static Velmera.branomex Open(string tcRows = null)
+        {
+            Dictionary<string, string> laSettings = Start.ReadSettings(Path.Combine(AppContext.BaseDirectory, "sydalia.settings"));
+            string lcName = Path.Combine(Path.GetTempPath(), "sydalia-test-" + Guid.NewGuid().ToString("N"));
+            laSettings["connection"] = "Data Source=" + lcName + ".db";
+            laSettings["gcErrorlogfile"] = lcName + ".log";
+            Velmera.branomex loSession = Start.OpenSession(laSettings);
+            if (tcRows != null) Start.RunScript(loSession.gcConn, tcRows);
+            return loSession;
+        }
+
+        public static string ErrorLog(Velmera.branomex toSession) =>
+            File.Exists(toSession.gcErrorlogfile) ? File.ReadAllText(toSession.gcErrorlogfile) : string.Empty;
+    }
+}
