@@ -49,7 +49,7 @@ namespace Oracle.ManagedDataAccess.Client
         {
             tdDate = default(DateTime);
             if (tcText == null || !moSessiondate.IsMatch(tcText.Trim())) return false;
-            return TryToDate(tcText.Trim(), "DD-MON-RR HH24:MI:SS", out tdDate);
+            return TryToDate(tcText.Trim(), Regex.IsMatch(tcText, @"^\s*\d{1,2}-[A-Za-z]{3}-\d{4}") ? "DD-MON-YYYY HH24:MI:SS" : "DD-MON-RR HH24:MI:SS", out tdDate);
         }
 
         private static readonly string[] maDateparts = { "YYYY", "RRRR", "YEAR", "YY", "RR", "MONTH", "MON", "MM", "DDD", "DD", "DY", "DAY", "HH24", "HH12", "HH", "MI", "SS", "AM", "PM", "FM", "Q", "D" };
