@@ -250,7 +250,7 @@ namespace Oracle.ManagedDataAccess.Client
             {
                 if (laDecltypes[lnX] == string.Empty)
                     try { laDecltypes[lnX] = (toReader.GetDataTypeName(lnX) ?? string.Empty).ToUpperInvariant(); } catch (Exception) { }
-                loResult.Types[lnX] = ColumnType(loResult.Rows, lnX, laDecltypes[lnX]);
+                loResult.Types[lnX] = loResult.Columns[lnX] == "ROWID" ? typeof(string) : ColumnType(loResult.Rows, lnX, laDecltypes[lnX]);
                 foreach (object[] laRow in loResult.Rows)
                     laRow[lnX] = OracleFunctions.FromDatabase(laRow[lnX], loResult.Types[lnX]);
             }

@@ -18,6 +18,14 @@ INSERT INTO setteleshortfall VALUES ('002', 'R5', 'B1', 2024, 'S104', 40, 'MB1',
 INSERT INTO setteleshortfall_deleted VALUES ('001', 'R3', 'B1', 2024, 'S102', 20, 'MB1', 'CP1', 0, 1, 'ADMIN', '06-Jan-2024');
 ";
 
+        private const string mcFamilies = @"
+INSERT INTO PS_RCIFILE5 VALUES ('001', 'B1', 1, 'FAM1', 'Shah family', 1, 'W1', 5000, 'IND', to_date('01/01/1901','dd/mm/yyyy'));
+INSERT INTO PS_RCIFILE5 VALUES ('001', 'B2', 2, 'FAM2', 'Mehta family', 1, 'W2', 6000, 'IND', to_date('01/01/1901','dd/mm/yyyy'));
+INSERT INTO PS_RCIFILE5 VALUES ('001', 'B3', 4, 'FAM4', 'Rao family', 1, 'W4', 100, 'IND', to_date('01/01/1901','dd/mm/yyyy'));
+INSERT INTO PS_RCIFILE5 VALUES ('001', 'B1', 3, 'FAM3', 'Closed family', 0, 'W3', 0, 'IND', '31-Mar-2023');
+INSERT INTO PS_RCIFILE5 VALUES ('002', 'B1', 5, 'FAM5', 'Other firm', 1, 'W5', 0, 'IND', to_date('01/01/1901','dd/mm/yyyy'));
+";
+
         private static string[] Column(DataTable toTable, string tcColumn) => toTable.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[tcColumn])).ToArray();
 
         [Fact]
@@ -101,6 +109,113 @@ INSERT INTO dpreasoncode VALUES ('R3', 'Old', 0);
             DataTable loTable = new Ldmasters.branomex().getdpreason(1, 0, "", "", "", "", loSession);
             Assert.Equal(new[] { "R1-Transfer", "R2-Pledge" }, Column(loTable, "REASON"));
             Assert.Equal("Data Count: 2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getBankmaster_numbers_the_firms_banks_and_their_storage_files()
+        {
+            Velmera.branomex loSession = TestSession.Open(@"
+INSERT INTO PS_cmmbank VALUES ('001', 20, 'HDFC', 'HDFC Bank');
+INSERT INTO PS_cmmbank VALUES ('001', 10, 'SBI', 'State Bank');
+INSERT INTO PS_cmmbank VALUES ('002', 5, 'AXIS', 'Axis Bank');
+");
+            DataTable loTable = new Ldmasters.branomex().getBankmaster(1, 0, "", "", "", 0, loSession);
+            Assert.Equal(new[] { "SBI", "HDFC" }, Column(loTable, "BANKCODE"));
+            Assert.Equal(new[] { "F52", "F02", "F02", "F02", "2" }, new[] { "STORAGEFILE", "STORAGECHQI", "STORAGECHQR", "STORAGESIGN", "SERIALNO" }.Select(c => Convert.ToString(loTable.Rows[1][c])));
+            Assert.Equal("No.of records found=2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getBankmaster_modes_filters_and_the_first_hundred_rows()
+        {
+            Velmera.branomex loSession = TestSession.Open(string.Concat(Enumerable.Range(1, 101).Select(n => "INSERT INTO PS_cmmbank VALUES ('001', " + n + ", 'B" + n + "', 'Bank " + n + "');\n")));
+            Assert.Equal(100, new Ldmasters.branomex().getBankmaster(1, 0, "", "", "", 0, loSession).Rows.Count);
+            DataTable loOther = new Ldmasters.branomex().getBankmaster(-2, 0, "", " and bankid > 98", "", 0, loSession);
+            Assert.Equal(new[] { "F51", "F52", "F53" }, Column(loOther, "STORAGEFILE"));
+            Assert.False(loOther.Columns.Contains("STORAGESIGN"));
+            Assert.Null(new Ldmasters.branomex().getBankmaster(1, 0, "", " and bankid > 500", "", 0, loSession));
+            Assert.Equal("No.of records found=0", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getChqbook_lists_the_accounts_with_their_type_and_bank()
+        {
+            Velmera.branomex loSession = TestSession.Open(@"
+INSERT INTO PS_cmmbank VALUES ('001', 10, 'SBI', 'State Bank');
+INSERT INTO PS_cmmbank VALUES ('002', 10, 'SBI', 'Other firm bank');
+INSERT INTO PS_CMMBANKACCTY VALUES ('001', 1, 'Current');
+INSERT INTO PS_CMMBANKACCTY VALUES ('002', 1, 'Savings');
+INSERT INTO PS_CMMBANKACC VALUES ('001', 10, 'SBI01', 'SBI Fort', '1234567', 1, 'V', 1);
+INSERT INTO PS_CMMBANKACC VALUES ('002', 10, 'SBI02', 'SBI Other', '7654321', 1, 'V', 1);
+");
+            DataTable loTable = new Ldmasters.branomex().getChqbook(1, 0, "", "", "", loSession);
+            Assert.Equal(new[] { "SBI01" }, Column(loTable, "BANKCODE"));
+            Assert.Equal("Current", loTable.Rows[0]["ACCTYPE"]);
+            Assert.Equal("State Bank", loTable.Rows[0]["BANKNAME1"]);
+            Assert.Equal("No.of records found=1", loSession.gcErrormessage);
+            Assert.Null(new Ldmasters.branomex().getChqbook(1, 0, "", " and a.activesw = 0", "", loSession));
+            Assert.Equal("No.of records =0", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getExchangebooktype_lists_the_firms_book_types_with_their_row_ids()
+        {
+            Velmera.branomex loSession = TestSession.Open(@"
+INSERT INTO PS_cmmexappty VALUES ('001', 1, 11, 'B', 'NSE Cash', 'NSEC', 'IR1', 'DR1', 5, 1, 3, 0, 9);
+INSERT INTO PS_cmmexappty VALUES ('002', 2, 12, 'B', 'BSE Cash', 'BSEC', 'IR2', 'DR2', 6, 1, 3, 0, 9);
+");
+            DataTable loTable = new Ldmasters.branomex().getExchangebooktype(0, "", loSession);
+            Assert.Equal(new[] { "NSEC" }, Column(loTable, "SHORTNAME"));
+            Assert.IsType<string>(loTable.Rows[0]["ROWID"]);
+            Assert.Equal("No.of records found=1", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getFamilymaster_lists_the_open_families()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFamilies);
+            DataTable loTable = new Ldmasters.branomex().getFamilymaster(0, 2, "", loSession);
+            Assert.Equal(new[] { "FAM1", "FAM2", "FAM4" }, Column(loTable, "FMLYCODE"));
+            Assert.Equal("No.of records found=3", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+
+        [Fact]
+        public void getFamilymaster_scopes_a_branch_login_to_its_branches()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFamilies);
+            loSession.gcBranchid = "81";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B1", "B2", "" };
+            Assert.Equal(new[] { "FAM1", "FAM2", "FAM5" }, Column(new Ldmasters.branomex().getFamilymaster(0, -1, "", loSession), "FMLYCODE"));
+            loSession.gcConn.Open();
+            loSession.gnSubho = 0;
+            loSession.gcBranchcode = "B2";
+            Assert.Equal(new[] { "FAM2" }, Column(new Ldmasters.branomex().getFamilymaster(0, 3, "", loSession), "FMLYCODE"));
+            loSession.gcConn.Open();
+            loSession.gcBranchid = "8888";
+            Assert.Equal(3, new Ldmasters.branomex().getFamilymaster(0, 5, "", loSession).Rows.Count);
+        }
+
+        [Fact]
+        public void a_closed_connection_or_a_failing_statement_gives_null_and_the_message()
+        {
+            Velmera.branomex loSession = TestSession.Open();
+            FoundationTests.Query(loSession, "DROP TABLE dpreasoncode");
+            Assert.Null(new Ldmasters.branomex().getdpreason(1, 0, "", "", "", "", loSession));
+            Assert.Contains("ORA-00942", loSession.gcErrormessage);
+            Assert.Contains("Function Name::getdpreason", loSession.gcErrormessage);
+            Assert.Contains("[getdpreason]", TestSession.ErrorLog(loSession));
+            Assert.Null(new Ldmasters.branomex().getBillprefix(1, 0, "", "", "", loSession));
+            Assert.Equal("Connection Dead.", loSession.gcErrormessage);
+
+            loSession.gcConn.Open();
+            FoundationTests.Query(loSession, "DROP TABLE PS_cmmexappty");
+            Assert.Null(new Ldmasters.branomex().getExchangebooktype(0, "", loSession));
+            Assert.Contains("Method:getExchangebooktype", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Null(new Ldmasters.branomex().getBankmaster(1, 0, "", "", "", 0, loSession));
+            Assert.Equal("Connection to database failed", loSession.gcErrormessage);
         }
     }
 }
