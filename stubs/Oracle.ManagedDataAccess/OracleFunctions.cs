@@ -281,6 +281,7 @@ namespace Oracle.ManagedDataAccess.Client
             });
             toConnection.CreateFunction("TO_NUMBER", (object a) => Out(Number(a)));
             toConnection.CreateFunction("TO_NUMBER", (object a, object f) => Out(Number(IsNull(a) ? null : Convert.ToString(a, moCulture).Replace(",", string.Empty))));
+            toConnection.CreateFunction("ORA_NUM", (object a) => a is string s && TryNumber(s) is decimal n ? Out(n) : a);
             toConnection.CreateFunction("TO_CHAR", (object a) => IsNull(a) ? (object)DBNull.Value : Text(a));
             toConnection.CreateFunction("TO_CHAR", (object a, string f) =>
                 IsNull(a) ? (object)DBNull.Value : IsDateValue(a) ? DateToChar(Decode((double)a), f) : NumberToChar(Number(a).Value, f));

@@ -159,6 +159,7 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
 
+            RewriteNumberCompare(t);
             RewriteConcat(t);
             RewriteFetch(t);
             for (int i = t.Count - 1; i >= 0; i--)
@@ -277,6 +278,29 @@ namespace Oracle.ManagedDataAccess.Client
 
         private static bool IsKeyword(Token k) => k.Is("AND") || k.Is("OR") || k.Is("NOT") || k.Is("IN") || k.Is("SELECT") || k.Is("WHERE") || k.Is("ON") || k.Is("THEN") || k.Is("ELSE") || k.Is("WHEN") || k.Is("EXISTS");
         #endregion
+
+        /// <summary>`column op number`: Oracle compares a character column with a number as a number
+        /// (firmnumber = 001 matches '001'); the column goes through ORA_NUM, which turns numeric text into a number.</summary>
+        private static void RewriteNumberCompare(List<Token> t)
+        {
+            string[] laOperators = { "=", "<>", "!=", "<", ">", "<=", ">=" };
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (t[i].Kind != Kind.Symbol || !laOperators.Contains(t[i].Text)) continue;
+                int n = Next(t, i);
+                if (IsAt(t, n, "-")) n = Next(t, n);
+                int lnEnd = Prev(t, i);
+                if (n >= t.Count || t[n].Kind != Kind.Number || lnEnd < 0 || t[lnEnd].Kind != Kind.Word || IsKeyword(t[lnEnd]) || t[lnEnd].Is("ROWNUM") || t[lnEnd].Is("LEVEL")) continue;
+                int lnStart = lnEnd;
+                while (lnStart >= 2 && t[lnStart - 1].Text == "." && t[lnStart - 2].Kind == Kind.Word) lnStart -= 2;
+                int p = Prev(t, lnStart);
+                if (!(p < 0 || t[p].Text == "(" || t[p].Is("WHERE") || t[p].Is("AND") || t[p].Is("OR") || t[p].Is("ON") || t[p].Is("WHEN") || t[p].Is("NOT") || t[p].Is("HAVING"))) continue;
+                t.Insert(lnEnd + 1, new Token(Kind.Symbol, ")"));
+                t.Insert(lnStart, new Token(Kind.Symbol, "("));
+                t.Insert(lnStart, new Token(Kind.Word, "ORA_NUM"));
+                i += 3;
+            }
+        }
 
         /// <summary>FETCH FIRST/NEXT n ROWS ONLY → LIMIT n.</summary>
         private static void RewriteFetch(List<Token> t)
