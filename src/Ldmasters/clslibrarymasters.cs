@@ -64,7 +64,7 @@ namespace Ldmasters
                 vcCommand += " and a.city = i.cityid and a.area = j.areaid ";
                 vcCommand += " and a.firmnumber = e.firmnumber and a.brokercd = e.empcode ";
                 vcCommand = vcCommand + " and a.firmnumber = :firmnumber ";
-                vcCommand = vcCommand + " and a.accountstatusid = '00' " + tcAccountFilter + " ";
+                vcCommand = vcCommand + " and a.accstatusid = '00' " + tcAccountFilter + " ";
                 vcCommand += " order by " + tnOrder;
 
                 

@@ -170,7 +170,7 @@ namespace Ldmasters
 					{
 						if ( loVelmera.gnSubho == 1 )
 						{
-							lcIncludebranch = " and (case when 1=1 then '' else '' end + branch_cd in (";
+							lcIncludebranch = " and (branch_cd in (";
 							for ( i = 0; i <= loVelmera.gaSubbranchho.Length - 1; i++ )
 							{
 								lcIncludebranch = lcIncludebranch + "'" + loVelmera.gaSubbranchho[i] + "',";
@@ -179,11 +179,11 @@ namespace Ldmasters
 								{
 									if ( loVelmera.gaSubbranchho[i + 1].Trim() != string.Empty )
 									{
-										lcIncludebranch = lcIncludebranch + "or 1=1)";
+										lcIncludebranch = lcIncludebranch + "";
 									}
 									else
 									{
-										lcIncludebranch = lcIncludebranch + "or 1=2))";
+										lcIncludebranch = lcIncludebranch + "NULL))";
 										break;
 									}
 
@@ -192,7 +192,7 @@ namespace Ldmasters
 						}
 						else
 						{
-							lcIncludebranch = " and case when 1=1 then '' else '' end+branch_cd in('" + loVelmera.gcBranchcode + "',)";
+							lcIncludebranch = " and branch_cd in('" + loVelmera.gcBranchcode + "')";
 						}
 					}
 				}

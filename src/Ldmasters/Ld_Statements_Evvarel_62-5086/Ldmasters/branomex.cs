@@ -72,14 +72,14 @@ namespace Ldmasters
                         break;
                     case 2:
                         #region Angle2
-                        lcSelectstring = "SELECT A.Zonalcode,DECODE(A.Branchcode,'ZONAL','',A.BranchCode) AS BranchCode,";
+                        lcSelectstring = "SELECT B.Zonalcode,DECODE(A.Branchcode,'ZONAL','',A.BranchCode) AS BranchCode,";
                         lcSelectstring += " B.Ho_branch ,A.Firmid, A.Branchcd,B.Address1, B.Address2, B.Address3, B.Address4, B.Address5,";
                         lcSelectstring += " DECODE(A.BRANCHCODE,'ZONAL',Initcap(A.Companyname)||'-'||DECODE(A.Branchcode,'ZONAL','',A.BranchCode),B.DESCRIPTION) AS DESCRIPTION,";
                         lcSelectstring += " B.MOBILE,B.EMAIL,B.Tin_Tax,B.EARTH1,B.EARTH2,B.Exstring,B.Gstno,B.Exintstring  from ";
                         lcSelectstring += " (SELECT Firmid,Branchcode,MAX(BRANCHCD) Branchcd,Companyname  from INV_SUB_FIRM GROUP BY BranchCode,Firmid,Companyname) A";
                         lcSelectstring += " LEFT OUTER JOIN INV_SUB_FIRM B ON trim(a.Branchcode)=trim(B.Branchcode) AND a.firmid=b.firmid";
                         lcSelectstring += " WHERE A.Firmid='" + (loVelmera.gcFirmnumber ?? "").Replace("'", "''") + "'" + tcMainstring + " " + lcZonalprecondition;
-                        lcSelectstring += " ORDER BY A.Zonalcode";
+                        lcSelectstring += " ORDER BY B.Zonalcode";
                         #endregion
                         break;
                     case 3:
@@ -87,7 +87,7 @@ namespace Ldmasters
                         lcSelectstring = "SELECT a.zonalcode,' ' AS  BranchCode,' ' AS Ho_branch ,firmname as Firmid,'' as  firmcd,'' as  Address1,'' as  Address2,'' as  Address3,'' as  Address4,'' as  Address5,";
                         lcSelectstring += "initcap(Companyname) AS DESCRIPTION , '' AS MOBILE,'' AS    EMAIL, '' AS   TIN_TAX ,'' AS  EARTH1,'' AS EARTH2,'' AS  Exstring,'' AS Gstno,'' AS Exintstring ";
                         lcSelectstring += "From INV_FIRM a";
-                        lcSelectstring = lcSelectstring + " WHERE 1=1" + tcMainstring + " " + lcZonalprecondition;
+                        lcSelectstring = lcSelectstring + " WHERE 1=1" + tcMainstring + " " + lcZonalprecondition.Replace("B.", "A.");
                         lcSelectstring += " ORDER BY A.Zonalcode";
                         #endregion
                         break;
@@ -147,7 +147,7 @@ namespace Ldmasters
                         if (loVelmera.gnSubho == 1)
                         {
                             int lnZc = 0;
-                            lcZonalprecondition = " AND B.Zonalcode IN( ";
+                            lcZonalprecondition = " AND B.Regioncode IN( ";
                             for (lnZc = 0; lnZc <= loVelmera.gaRegionfilter.Length - 1; lnZc++)
                             {
                                 lcZonalprecondition = lcZonalprecondition + "'" + (loVelmera.gaRegionfilter[lnZc] ?? "").Replace("'", "''") + "'" + ",";
@@ -191,7 +191,7 @@ namespace Ldmasters
                         break;
                     case 2:
                         #region Angle2
-                        lcSelectstring = "SELECT A.Zonalcode,DECODE(A.Branchcode,'ZONAL','',A.BranchCode) AS BranchCode,";
+                        lcSelectstring = "SELECT B.Zonalcode,DECODE(A.Branchcode,'ZONAL','',A.BranchCode) AS BranchCode,";
                         lcSelectstring += " B.Ho_branch ,A.Firmid, A.Branchcd,B.Address1, B.Address2, B.Address3, B.Address4, B.Address5,";
                         lcSelectstring += " DECODE(A.BRANCHCODE,'ZONAL',Initcap(A.Companyname)||'-'||DECODE(A.Branchcode,'ZONAL','',A.BranchCode),B.DESCRIPTION) AS DESCRIPTION,";
                         lcSelectstring += " B.MOBILE,B.EMAIL,B.Tin_Tax,B.EARTH1,B.EARTH2,B.Exstring,A.regioncode,B.Exintstring  from ";
@@ -199,7 +199,7 @@ namespace Ldmasters
                         lcSelectstring += " LEFT OUTER JOIN INV_SUB_FIRM B ON trim(a.Branchcode)=trim(B.Branchcode) AND a.firmid=b.firmid WHERE 1=1";
                         lcSelectstring = lcSelectstring + " AND A.Firmid='" + (loVelmera.gcFirmnumber ?? "").Replace("'", "''") + "'" + tcMainstring;
                         lcSelectstring = lcSelectstring + " " + lcZonalprecondition + " ";
-                        lcSelectstring += " ORDER BY A.Zonalcode";
+                        lcSelectstring += " ORDER BY B.Zonalcode";
                         #endregion
                         break;
                     case 3:
@@ -207,7 +207,7 @@ namespace Ldmasters
                         lcSelectstring = "SELECT a.zonalcode,' ' AS  BranchCode,' ' AS Ho_branch ,firmname as Firmid,'' as  firmcd,'' as  Address1,'' as  Address2,'' as  Address3,'' as  Address4,'' as  Address5,";
                         lcSelectstring += "initcap(Companyname) AS DESCRIPTION , '' AS MOBILE,'' AS    EMAIL, '' AS   TIN_TAX ,'' AS  EARTH1,'' AS EARTH2,'' AS  Exstring,'' AS Gstno,regioncode, '' AS Exintstring ";
                         lcSelectstring += "From INV_FIRM a , INV_REGION B";
-                        lcSelectstring = lcSelectstring + " WHERE 1=1" + tcMainstring + lcZonalprecondition;
+                        lcSelectstring = lcSelectstring + " WHERE A.Zonalcode=B.Zonalcode" + tcMainstring + lcZonalprecondition;
                         lcSelectstring += " ORDER BY A.Zonalcode";
                         #endregion
                         break;
