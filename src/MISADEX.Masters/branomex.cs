@@ -58,7 +58,7 @@ namespace Ldmasters
 				if( Regex.IsMatch( excep.StackTrace, "line" ) )
 				{
 					if( Regex.Match( excep.StackTrace, "line" ).Index > 0 )
-						lcStackTrace = Convert.ToString( excep.StackTrace.Substring( excep.StackTrace.IndexOf("line",0)+6) );
+						lcStackTrace = Convert.ToString( excep.StackTrace.Substring( excep.StackTrace.IndexOf("line",0)+5) );
 				}
 				loVelmera.gcErrormessage = "Error - " + excep.Message + Environment.NewLine + "At " + MethodBase.GetCurrentMethod().Name + "() hit line " + lcStackTrace ;
 
@@ -121,7 +121,7 @@ namespace Ldmasters
 				if( Regex.IsMatch( excep.StackTrace, "line" ) )
 				{
 					if( Regex.Match( excep.StackTrace, "line" ).Index > 0 )
-						lcStackTrace = Convert.ToString( excep.StackTrace.Substring( excep.StackTrace.IndexOf( "line", 0 ) + 6 ) );
+						lcStackTrace = Convert.ToString( excep.StackTrace.Substring( excep.StackTrace.IndexOf( "line", 0 ) + 5 ) );
 				}
 				loVelmera.gcErrormessage = "Error - " + excep.Message + Environment.NewLine + "At " + MethodBase.GetCurrentMethod().Name + "() hit line " + lcStackTrace;
 
@@ -264,7 +264,7 @@ namespace Ldmasters
 				if ( Regex.IsMatch( excep.StackTrace, "line" ) )
 				{
 					if ( Regex.Match( excep.StackTrace, "line" ).Index > 0 )
-						int.TryParse( Regex.Match( excep.StackTrace.Substring( excep.StackTrace.IndexOf( "line", 0 ) + 6 ), "\\d+" ).Value, out lnStack );
+						int.TryParse( Regex.Match( excep.StackTrace.Substring( excep.StackTrace.IndexOf( "line", 0 ) + 5 ), "\\d+" ).Value, out lnStack );
 				}
 				loVelmera.gcErrormessage = "Error - " + excep.Message + Environment.NewLine + "At " + MethodBase.GetCurrentMethod().Name + "() hit line " + lnStack;
 				if ( loVelmera.gcConn.State == ConnectionState.Open )
@@ -337,7 +337,7 @@ namespace Ldmasters
 				if ( Regex.IsMatch( excep.StackTrace, "line" ) )
 				{
 					if ( Regex.Match( excep.StackTrace, "line" ).Index > 0 )
-						int.TryParse( Regex.Match( excep.StackTrace.Substring( excep.StackTrace.IndexOf( "line", 0 ) + 6 ), "\\d+" ).Value, out lnStack );
+						int.TryParse( Regex.Match( excep.StackTrace.Substring( excep.StackTrace.IndexOf( "line", 0 ) + 5 ), "\\d+" ).Value, out lnStack );
 				}
 				loVelmera.gcErrormessage = "Error - " + excep.Message + Environment.NewLine + "At " + MethodBase.GetCurrentMethod().Name + "() hit line " + lnStack;
 				if ( loVelmera.gcConn.State == ConnectionState.Open )

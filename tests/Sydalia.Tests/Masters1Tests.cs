@@ -239,6 +239,10 @@ INSERT INTO prodmaster VALUES ('001', 2, 'Old', 'd');
             Assert.StartsWith("Error : ", loSession.gcErrormessage);
             Assert.Contains("getSeriesmaster()  Line: ", loSession.gcErrormessage);
             Assert.Contains("INV_1999_FRMMONTH", TestSession.ErrorLog(loSession));
+
+            loSession = TestSession.Open();
+            Assert.Null(new Ldmasters.branomex().getDealermaster(4, 0, "", " and nosuch = 1", "", 0, loSession));
+            Assert.Matches(@"^Error - .*no such column: nosuch.*\n.*At getDealermaster\(\) hit line 2\d\d$", loSession.gcErrormessage);
         }
     }
 }
