@@ -58,7 +58,7 @@ namespace Ldmasters
 				if( Regex.IsMatch( excep.StackTrace, "line" ) )
 				{
 					if( Regex.Match( excep.StackTrace, "line" ).Index > 0 )
-						lcStackTrace = Convert.ToString( excep.StackTrace.Substring( excep.StackTrace.IndexOf("line",0)+6) );
+						lcStackTrace = Convert.ToString( excep.StackTrace.Substring( excep.StackTrace.IndexOf("line",0)+5) );
 				}
 				loVelmera.gcErrormessage = "Error - " + excep.Message + Environment.NewLine + "At " + MethodBase.GetCurrentMethod().Name + "() hit line " + lcStackTrace ;
 
@@ -121,7 +121,7 @@ namespace Ldmasters
 				if( Regex.IsMatch( excep.StackTrace, "line" ) )
 				{
 					if( Regex.Match( excep.StackTrace, "line" ).Index > 0 )
-						lcStackTrace = Convert.ToString( excep.StackTrace.Substring( excep.StackTrace.IndexOf( "line", 0 ) + 6 ) );
+						lcStackTrace = Convert.ToString( excep.StackTrace.Substring( excep.StackTrace.IndexOf( "line", 0 ) + 5 ) );
 				}
 				loVelmera.gcErrormessage = "Error - " + excep.Message + Environment.NewLine + "At " + MethodBase.GetCurrentMethod().Name + "() hit line " + lcStackTrace;
 
@@ -170,7 +170,7 @@ namespace Ldmasters
 					{
 						if ( loVelmera.gnSubho == 1 )
 						{
-							lcIncludebranch = " and (case when 1=1 then '' else '' end + branch_cd in (";
+							lcIncludebranch = " and (branch_cd in (";
 							for ( i = 0; i <= loVelmera.gaSubbranchho.Length - 1; i++ )
 							{
 								lcIncludebranch = lcIncludebranch + "'" + loVelmera.gaSubbranchho[i] + "',";
@@ -179,11 +179,11 @@ namespace Ldmasters
 								{
 									if ( loVelmera.gaSubbranchho[i + 1].Trim() != string.Empty )
 									{
-										lcIncludebranch = lcIncludebranch + "or 1=1)";
+										lcIncludebranch = lcIncludebranch + "";
 									}
 									else
 									{
-										lcIncludebranch = lcIncludebranch + "or 1=2))";
+										lcIncludebranch = lcIncludebranch + "NULL))";
 										break;
 									}
 
@@ -192,7 +192,7 @@ namespace Ldmasters
 						}
 						else
 						{
-							lcIncludebranch = " and case when 1=1 then '' else '' end+branch_cd in('" + loVelmera.gcBranchcode + "',)";
+							lcIncludebranch = " and branch_cd in('" + loVelmera.gcBranchcode + "')";
 						}
 					}
 				}
@@ -264,7 +264,7 @@ namespace Ldmasters
 				if ( Regex.IsMatch( excep.StackTrace, "line" ) )
 				{
 					if ( Regex.Match( excep.StackTrace, "line" ).Index > 0 )
-						int.TryParse( Regex.Match( excep.StackTrace.Substring( excep.StackTrace.IndexOf( "line", 0 ) + 6 ), "\\d+" ).Value, out lnStack );
+						int.TryParse( Regex.Match( excep.StackTrace.Substring( excep.StackTrace.IndexOf( "line", 0 ) + 5 ), "\\d+" ).Value, out lnStack );
 				}
 				loVelmera.gcErrormessage = "Error - " + excep.Message + Environment.NewLine + "At " + MethodBase.GetCurrentMethod().Name + "() hit line " + lnStack;
 				if ( loVelmera.gcConn.State == ConnectionState.Open )
@@ -337,7 +337,7 @@ namespace Ldmasters
 				if ( Regex.IsMatch( excep.StackTrace, "line" ) )
 				{
 					if ( Regex.Match( excep.StackTrace, "line" ).Index > 0 )
-						int.TryParse( Regex.Match( excep.StackTrace.Substring( excep.StackTrace.IndexOf( "line", 0 ) + 6 ), "\\d+" ).Value, out lnStack );
+						int.TryParse( Regex.Match( excep.StackTrace.Substring( excep.StackTrace.IndexOf( "line", 0 ) + 5 ), "\\d+" ).Value, out lnStack );
 				}
 				loVelmera.gcErrormessage = "Error - " + excep.Message + Environment.NewLine + "At " + MethodBase.GetCurrentMethod().Name + "() hit line " + lnStack;
 				if ( loVelmera.gcConn.State == ConnectionState.Open )
