@@ -336,6 +336,7 @@ CREATE TABLE PS_RCIFILE5 (
     WLIMIT NUMBER(15,2),
     APPLICATIONTYPE VARCHAR2(20),
     CLOSEDATE DATE
+);
 
 -- MAST1: zonal, region, series, account address, custodian, introducer, dealer, pledgee, product and relationship masters (Ldmasters.branomex)
 CREATE TABLE INV_SUB_FIRM (
