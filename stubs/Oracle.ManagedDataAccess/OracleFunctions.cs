@@ -48,8 +48,9 @@ namespace Oracle.ManagedDataAccess.Client
         internal static bool TryParseSessionDate(string tcText, out DateTime tdDate)
         {
             tdDate = default(DateTime);
-            if (tcText == null || !moSessiondate.IsMatch(tcText.Trim())) return false;
-            return TryToDate(tcText.Trim(), "DD-MON-RR HH24:MI:SS", out tdDate);
+            Match loMatch = tcText == null ? Match.Empty : moSessiondate.Match(tcText.Trim());
+            if (!loMatch.Success) return false;
+            return TryToDate(tcText.Trim(), loMatch.Groups[1].Length == 4 ? "DD-MON-YYYY HH24:MI:SS" : "DD-MON-RR HH24:MI:SS", out tdDate);
         }
 
         private static readonly string[] maDateparts = { "YYYY", "RRRR", "YEAR", "YY", "RR", "MONTH", "MON", "MM", "DDD", "DD", "DY", "DAY", "HH24", "HH12", "HH", "MI", "SS", "AM", "PM", "FM", "Q", "D" };
