@@ -58,7 +58,7 @@ namespace AldeRia
                         lcSelectstr = lcSelectstr + " " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER,";
                         lcSelectstr += " '' as DBCODE,";
                         lcSelectstr += " '' as DBDESC,";
-                        lcSelectstr += " '' as REGNDBCODE," + lcSubstr + " ";
+                        lcSelectstr += " '' as REGNDBCODE ";
                         lcSelectstr += " from LD_DEPT ";
                         break;
                     case 2:         // Use Departcode Department Branch Branchcode
@@ -74,7 +74,7 @@ namespace AldeRia
                         lcSelectstr = lcSelectstr + " " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER,";
                         lcSelectstr += " '' as DBCODE,";
                         lcSelectstr += " '' as DBDESC,";
-                        lcSelectstr += " '' as REGNDBCODE," + lcSubstr + " ";
+                        lcSelectstr += " '' as REGNDBCODE ";
                         lcSelectstr += " FROM ";
                         lcSelectstr += " LD_DEPTBRANCH a,";
                         lcSelectstr += " LD_DEPT b,";
@@ -84,31 +84,31 @@ namespace AldeRia
                         lcSelectstr += " a.FIRMNUMBER=d.FIRMNUMBER AND a.DEPTCODE=b.DEPTCODE AND";
                         lcSelectstr += " a.BRANCHCODE=d.BRANCHCODE AND d.BRANCHCODE=c.BRANCHCODE";
                         lcSelectstr += " and case when (a.BRANCHCODE < 1)";
-                        lcSelectstr += " then a.BRANCHCODE=0 else 1 = 1 end";
+                        lcSelectstr += " then a.BRANCHCODE else 0 end = 0";
                         break;
                     case 3:
                         lcSelectstr = "Select ";
                         lcSelectstr += " ACCTNO as BANKCODE ,";
                         lcSelectstr += " UPPER(CUSTNAME) as BANKDESC,";
                         lcSelectstr += " FIRMNUMBER,";
-                        lcSelectstr = lcSelectstr + " " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER," + lcSubstr + " ";
+                        lcSelectstr = lcSelectstr + " " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER ";
                         lcSelectstr += " FROM LD_GSTCUST ";
                         lcSelectstr += " order by ACCTNO";
                         break;
                     case 4:
                         lcSelectstr = "Select ";
                         lcSelectstr += " PAGETITLE as REPORTLABEL ";
-                        lcSelectstr = lcSelectstr + ", " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER," + lcSubstr + " ";
+                        lcSelectstr = lcSelectstr + ", " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER ";
                         lcSelectstr += " from";
                         lcSelectstr += " VIEW_LD_TAXCODE_MAST";
                         lcSelectstr += " WHERE PAGETITLE IS NOT NULL";
                         break;
                     case 5:
                         lcSelectstr = "Select ";
-                        lcSelectstr += " bx.FIRMNUMBER, ax.SGCODE,ax.SGNAME, " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER," + lcSubstr + " ";
+                        lcSelectstr += " bx.FIRMNUMBER, ax.SGCODE,ax.SGNAME, " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER ";
                         lcSelectstr += " from LD_STATEGSTINCODE ax,LD_STATEGSTDETAIL bx";
                         lcSelectstr += " where ax.SGNAME  IN (SELECT TO_CHAR(CT.COLUMN_VALUE) Z";
-                        lcSelectstr += " FROM TABLE (CAST (STRING_TO_TABLE('Maharashtra, Madhya Pradesh, Chhattisgarh, Tamilnadu','',',') AS SYS.ODCINUMBERLIST )) CT) and bx.sgcode=ax.sgcode";
+                        lcSelectstr += " FROM TABLE (CAST (STRING_TO_TABLE('Maharashtra, Madhya Pradesh, Chhattisgarh, Tamilnadu','',',') AS SYS.ODCIVARCHAR2LIST )) CT) and bx.sgcode=ax.sgcode";
                         break;
                     case 6:
                         lcSelectstr = "Select ";
@@ -117,7 +117,7 @@ namespace AldeRia
                         lcSelectstr += " PODESC,";
                         lcSelectstr += " PODIVISION,";
                         lcSelectstr += " POREGION,";
-                        lcSelectstr = lcSelectstr + " " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER," + lcSubstr + " ";
+                        lcSelectstr = lcSelectstr + " " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER ";
                         lcSelectstr += " from LD_POSDETAIL";
                         break;
                     case 7:
@@ -127,7 +127,7 @@ namespace AldeRia
                         lcSelectstr += " PODESC,";
                         lcSelectstr += " PODIVISION,";
                         lcSelectstr += " POREGION,";
-                        lcSelectstr = lcSelectstr + " " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER," + lcSubstr + " ";
+                        lcSelectstr = lcSelectstr + " " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER ";
                         lcSelectstr += " from LD_POSDETAIL";
                         break;
                     case 8:
@@ -137,7 +137,7 @@ namespace AldeRia
                         lcSelectstr += " PODESC,";
                         lcSelectstr += " PODIVISION,";
                         lcSelectstr += " POREGION,";
-                        lcSelectstr = lcSelectstr + " " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER," + lcSubstr + " ";
+                        lcSelectstr = lcSelectstr + " " + loVelmera.gcFirmnumber + " as USEFIRMNUMBER ";
                         lcSelectstr += " from LD_POSDETAIL";
                         break;
                 }

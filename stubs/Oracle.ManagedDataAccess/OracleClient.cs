@@ -38,6 +38,7 @@ namespace Oracle.ManagedDataAccess.Client
             Inner = new SqliteConnection("Data Source=" + DataSource);
             Inner.Open();
             OracleFunctions.Register(Inner);
+            OracleCollections.Register(Inner);
             StoredFunctions.Register(Inner);
         }
 

@@ -159,6 +159,8 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
 
+            OracleCollections.Rewrite(t);
+            CheckCaseValues(t);
             RewriteConcat(t);
             RewriteFetch(t);
             for (int i = t.Count - 1; i >= 0; i--)
@@ -277,6 +279,29 @@ namespace Oracle.ManagedDataAccess.Client
 
         private static bool IsKeyword(Token k) => k.Is("AND") || k.Is("OR") || k.Is("NOT") || k.Is("IN") || k.Is("SELECT") || k.Is("WHERE") || k.Is("ON") || k.Is("THEN") || k.Is("ELSE") || k.Is("WHEN") || k.Is("EXISTS");
         #endregion
+
+        /// <summary>A condition as the value of a CASE branch (THEN a = 0) is not SQL in Oracle: ORA-00905.</summary>
+        private static void CheckCaseValues(List<Token> t)
+        {
+            string[] laComparisons = { "=", "<", ">", "<=", ">=", "<>", "!=" };
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!t[i].Is("CASE")) continue;
+                bool llValue = false;
+                for (int j = i + 1, lnDepth = 0; j < t.Count; j++)
+                {
+                    if (t[j].Text == "(") { j = Match(t, j); continue; }
+                    if (t[j].Text == ")") break;
+                    if (t[j].Is("CASE")) lnDepth++;
+                    else if (t[j].Is("END") && lnDepth-- == 0) break;
+                    else if (lnDepth > 0) continue;
+                    else if (t[j].Is("THEN") || t[j].Is("ELSE")) llValue = true;
+                    else if (t[j].Is("WHEN")) llValue = false;
+                    else if (llValue && t[j].Kind == Kind.Symbol && laComparisons.Contains(t[j].Text))
+                        throw new OracleException("ORA-00905: missing keyword");
+                }
+            }
+        }
 
         /// <summary>FETCH FIRST/NEXT n ROWS ONLY → LIMIT n.</summary>
         private static void RewriteFetch(List<Token> t)
