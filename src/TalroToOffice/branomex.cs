@@ -152,25 +152,24 @@ namespace AldeRia
 		            }
 		            tcSQLString ="";
 		            tcSQLString +=" select a.id,a.pan,substr(a.name1,1,40) as name,decode(b.payoutmode,NULL,'',b.payoutmode) as payoutmode,a.isrenewalpresent as isrenapl,a.isnomineepresent,a.fundrecvmode as payoutmodecode,";
-		            tcSQLString +=" decode(b.holdingpan,NULL,'S','J') as mode,substr(btrim(decode(b.bankname,NULL,'',substr(b.bankname,1,40))),1,40) as bankname,decode(b.accountno,NULL,'',b.accountno) as accountno,";
+		            tcSQLString +=" decode(b.holdingpan,NULL,'S','J') as mode,substr(trim(decode(b.bankname,NULL,'',substr(b.bankname,1,40))),1,40) as bankname,decode(b.accountno,NULL,'',b.accountno) as accountno,";
 		            tcSQLString +=" decode(b.customer,NULL,'',b.customer) as customerno,decode(b.micrcode,NULL,'',b.micrcode) as micrcode,decode(b.branchname,NULL,'',substr(b.branchname,1,100)) as branchname,";
 		            tcSQLString +=" d.ifsc,d.branchcode,decode(b.accounttype,'1',decode(b.source,'TF','SAVING','WN','SAVING',''),decode(b.accounttype,'10','SAVING',decode(b.accounttype,'2','CURRENT',";
 		            tcSQLString +=" decode(b.accounttype,'11','CURRENT',decode(b.accounttype,'3','CASH CREDIT',decode(b.accounttype,'4','CHEQUE CREDIT',decode(b.accounttype,'5','LOANS THEREON',";
-		            tcSQLString +=" decode(b.accounttype,'6','OVERDRAFT',decode(b.accounttype,'7','EXTERNAL',decode(b.accounttype,'8','ECS',decode(b.accounttype,'9', decode(b.source,'TF','SAVING','WN','SAVING','NRE'),'')))))))))))) as accounttype,";
-		            tcSQLString +=" btrim(decode(a.dypname2,NULL,'',substr(a.dypname2,1,30)))||' '||btrim(decode(a.dypname3,NULL,'',substr(a.dypname3,1,30))) as holder2nm,";
-		            tcSQLString +=" btrim(decode(a.dypname4,NULL,'',substr(a.dypname4,1,30)))||' '||btrim(decode(a.dypname5,NULL,'',substr(a.dypname5,1,30))) as holder3nm,";
+		            tcSQLString +=" decode(b.accounttype,'6','OVERDRAFT',decode(b.accounttype,'7','EXTERNAL',decode(b.accounttype,'8','ECS',decode(b.accounttype,'9', decode(b.source,'TF','SAVING','WN','SAVING','NRE'),''))))))))))) as accounttype,";
+		            tcSQLString +=" trim(decode(a.dypname2,NULL,'',substr(a.dypname2,1,30)))||' '||trim(decode(a.dypname3,NULL,'',substr(a.dypname3,1,30))) as holder2nm,";
+		            tcSQLString +=" trim(decode(a.dypname4,NULL,'',substr(a.dypname4,1,30)))||' '||trim(decode(a.dypname5,NULL,'',substr(a.dypname5,1,30))) as holder3nm,";
 		            tcSQLString +=" decode(a.panepan2,NULL,'',a.panepan2) as holder2pan,decode(a.panepan3,NULL,'',a.panepan3) as holder3pan,decode(a.dypkycstatus,NULL,'0',a.dypkycstatus) as holder2kyc,";
 		            tcSQLString +=" decode(a.dypkycstatus,NULL,'0',a.dypkycstatus) as holder3kyc,decode(a.dateofincorp,NULL,'',to_char(a.dateofincorp,'DD/MM/YYYY'))as Dob_Inc_date,decode(a.mobile,NULL,'',substr(a.mobile,1,15)) as Mobile,";
-		            tcSQLString +=" decode(a.email,NULL,'',substr(a.email,1,60)) as email,btrim(decode(a.add1,NULL,'',substr(a.add1,1,35)||' '))|| ";
-		            tcSQLString +=" btrim(decode(a.add2,NULL,'',substr(a.add2,1,35)||' '))|| ";
-		            tcSQLString +=" btrim(decode(a.add3,NULL,'',substr(a.add3,1,35)||' '))|| ";
-		            tcSQLString +=" btrim(decode(a.add4,NULL,'',substr(a.add4,1,35)||' ')) as address,decode(b.branchaddress,NULL,'',substr(b.branchaddress,1,200)) as bankaddress,a.dealercode||' - '||c.dealname as dealername,";
+		            tcSQLString +=" decode(a.email,NULL,'',substr(a.email,1,60)) as email,trim(decode(a.add1,NULL,'',substr(a.add1,1,35)||' '))|| ";
+		            tcSQLString +=" trim(decode(a.add2,NULL,'',substr(a.add2,1,35)||' '))|| ";
+		            tcSQLString +=" trim(decode(a.add3,NULL,'',substr(a.add3,1,35)||' '))|| ";
+		            tcSQLString +=" trim(decode(a.add4,NULL,'',substr(a.add4,1,35)||' ')) as address,decode(b.branchaddress,NULL,'',substr(b.branchaddress,1,200)) as bankaddress,a.dealercode||' - '||c.dealname as dealername,";
 		            tcSQLString +=" a.curatordeal||' - '||e.dealname as curatordealname,a.subfamcode,a.creationdate,b.holderfifthname,b.holderfourthname,b.holdersecondname,b.holderthirdname,a.FAMILYCODE,a.RELATIONSHIP,a.NOMINEENAME1,a.NOMINEENAME2,a.NOMINEENAME3,a.NOMINEEPER1,a.NOMINEEPER2,a.NOMINEEPER3,a.GUARDNAME,a.FMTITLE,b.neftibftype,b.mailingbank,a.emailzesoft, ";
 		            tcSQLString +=" sip.nominee_percentage,sip.nominee_recpt_name,sip.nominee_sharecode,decode(a.EMAILzesoft,null,'',a.EMAILzesoft||' @mail.example') as EMAILzesoft";
-		            tcSQLString +=" from Lddynamicdata a, mfsccrules d, mfsccrules e, (select * from lddynamicbank where lddynamicbank.srno = 1 and decode(LddynamicBANK.readstatus,NULL,'',LddynamicBANK.readstatus) = '' and decode(LddynamicBANK.bankcode,NULL,'',LddynamicBANK.bankcode) = '') b, Mfsccrules c,";
+		            tcSQLString +=" from Lddynamicdata a, mfsccrules d, mfsccrules e, (select * from lddynamicbank where lddynamicbank.srno = 1 and LddynamicBANK.readstatus IS NULL and LddynamicBANK.bankcode IS NULL) b, Mfsccrules c,";
 		            tcSQLString +=" (SELECT cno,nominee_sharecode,nominee_percentage,nominee_name,nominee_recpt_name FROM ldtable where id IN(73236)) sip"; 
 		            tcSQLString +=" where decode(a.relationship,NULL,'',a.relationship) = d.dealcode(+)";
-		            tcSQLString +=" and decode(a.relationship,NULL,'',a.relationship) != c.dealcode";
 		            tcSQLString +=" and decode(a.los,NULL,'',a.los) = e.dealcode(+)"; 
 		            tcSQLString +=" and decode(a.relationship,NULL,'',a.relationship) = c.dealcode"; 
 		            tcSQLString +=" and a.cnoz = b.cno(+)";
@@ -214,7 +213,7 @@ namespace AldeRia
 		        {
 		            if(Microsoft.VisualBasic.Conversion.Val(System.Text.RegularExpressions.Regex.Match(loe.StackTrace,"line").Index)>0)
 		            {
-		                lnError = Convert.ToInt32(loe.StackTrace.Substring(loe.StackTrace.IndexOf("line", 0)+6));
+		                lnError = Convert.ToInt32(loe.StackTrace.Substring(loe.StackTrace.IndexOf("line", 0)+5));
 		            }
 
 		        }

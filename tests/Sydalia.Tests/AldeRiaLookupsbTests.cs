@@ -71,5 +71,68 @@ INSERT INTO LD_STATEGSTDETAIL VALUES (1, '29');
             loSession.gaSubbranchho = new[] { "B1", "B2", "" };
             Assert.Equal(2, new AldeRia.branomex().getBranchmaster(1, 0, "", "", "", "", loSession).Rows.Count);
         }
+
+        private const string mcClients = @"
+INSERT INTO Lddynamicdata (FIRMNUMBER, ID, CNOZ, PAN, NAME1, DYPNAME2, DYPNAME3, DATEOFINCORP, HOOLDCODE, DEALERCODE, LOS, RELATIONSHIP, EMAILZESOFT) VALUES ('001', 1, 'C1', 'PAN1', 'Asha Rao', ' Ravi ', 'Rao', '05-Jan-1980', 'B1', 'D1', 'D2', 'R1', 'asha');
+INSERT INTO Lddynamicdata (FIRMNUMBER, ID, CNOZ, NAME1, HOOLDCODE, DEALERCODE, RELATIONSHIP) VALUES ('001', 2, 'C2', 'Bala', 'B2', 'D9', 'R1');
+INSERT INTO Lddynamicdata (FIRMNUMBER, ID, CNOZ, NAME1, HOOLDCODE, DEALERCODE, RELATIONSHIP) VALUES ('001', 3, 'C3', 'Chitra', 'B3', 'D1', 'R1');
+INSERT INTO Lddynamicdata (FIRMNUMBER, ID, CNOZ, NAME1, HOOLDCODE, DEALERCODE, RELATIONSHIP) VALUES ('001', 5, 'C5', 'No manager', 'B1', 'D1', 'R7');
+INSERT INTO Lddynamicdata (FIRMNUMBER, ID, CNOZ, NAME1, HOOLDCODE, DEALERCODE, RELATIONSHIP) VALUES ('002', 4, 'C4', 'Other firm', 'B1', 'D1', 'R1');
+INSERT INTO lddynamicbank (CNO, SRNO, READSTATUS, BANKCODE, HOLDINGPAN, BANKNAME, ACCOUNTNO, ACCOUNTTYPE, SOURCE) VALUES ('C1', 1, NULL, NULL, 'PANJ', ' State Bank ', '1234', '1', 'TF');
+INSERT INTO lddynamicbank (CNO, SRNO, READSTATUS, BANKCODE, BANKNAME, ACCOUNTNO, ACCOUNTTYPE) VALUES ('C1', 2, NULL, NULL, 'Second bank', '999', '2');
+INSERT INTO lddynamicbank (CNO, SRNO, READSTATUS, BANKCODE, BANKNAME, ACCOUNTNO, ACCOUNTTYPE) VALUES ('C2', 1, 'R', NULL, 'Read bank', '555', '2');
+INSERT INTO lddynamicbank (CNO, SRNO, READSTATUS, BANKCODE, BANKNAME, ACCOUNTNO, ACCOUNTTYPE) VALUES ('C3', 1, NULL, NULL, 'Third bank', '333', '2');
+INSERT INTO mfsccrules VALUES ('R1', 'Relation One', 'IFSC0001', 'BR1');
+INSERT INTO mfsccrules VALUES ('D2', 'Curator Two', 'IFSC0002', 'BR2');
+INSERT INTO ldtable VALUES (73236, 'C1', 'S1', 50, 'Nominee', 'Receiver');
+INSERT INTO ldtable VALUES (1, 'C1', 'S9', 10, 'Other', 'Other');
+";
+
+        [Fact]
+        public void getClientbankdetails_gives_each_clients_first_unread_bank()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients);
+            DataTable loTable = new AldeRia.branomex().getClientbankdetails(1, 0, "", " and a.cnoz <> 'C3'", "", loSession);
+            Assert.Equal(new object[] { "Asha Rao", "Bala" }, loTable.Rows.Cast<DataRow>().Select(r => r["NAME"]));
+            DataRow loRow = loTable.Rows[0];
+            Assert.Equal(new object[] { "State Bank", "1234", "SAVING", "J", "Ravi Rao", "05/01/1980", "IFSC0001", "D1 - Relation One", " - Curator Two", 50m, "asha @mail.example" },
+                new[] { "BANKNAME", "ACCOUNTNO", "ACCOUNTTYPE", "MODE", "HOLDER2NM", "DOB_INC_DATE", "IFSC", "DEALERNAME", "CURATORDEALNAME", "NOMINEE_PERCENTAGE", "EMAILZESOFT1" }.Select(c => loRow[c]));
+            Assert.Equal(DBNull.Value, loTable.Rows[1]["BANKNAME"]);
+            Assert.Equal("S", loTable.Rows[1]["MODE"]);
+            Assert.Equal("Number of rows found 2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getClientbankdetails_scopes_branch_logins_and_reports_missing_input_and_errors()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients);
+            loSession.gcBranchid = "1B";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B2", "B3", "" };
+            DataTable loTable = new AldeRia.branomex().getClientbankdetails(1, 0, "", " and a.id > 0", "", loSession);
+            Assert.Equal(new object[] { "Bala", "Chitra" }, loTable.Rows.Cast<DataRow>().Select(r => r["NAME"]));
+            Assert.Equal("Third bank", loTable.Rows[1]["BANKNAME"]);
+            loSession.gcConn.Open();
+            loSession.gnSubho = 0;
+            loSession.gcBranchcode = "D9";
+            Assert.Equal("Bala", Assert.Single(new AldeRia.branomex().getClientbankdetails(1, 0, "", " and a.id > 0", "", loSession).Rows.Cast<DataRow>())["NAME"]);
+            loSession.gcConn.Open();
+            loSession.gcBranchid = "10";
+            Assert.Equal(3, new AldeRia.branomex().getClientbankdetails(1, 0, "", " and a.id > 0", "", loSession).Rows.Count);
+
+            loSession.gcConn.Open();
+            Assert.Null(new AldeRia.branomex().getClientbankdetails(1, 0, "", "", "", loSession));
+            Assert.Equal("Client details not configured", loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            Assert.Null(new AldeRia.branomex().getClientbankdetails(-1, 0, "", " and a.id < 0", "", loSession));
+            Assert.Equal("Invalid range ", loSession.gcErrormessage);
+
+            FoundationTests.Query(loSession, "DROP TABLE ldtable");
+            Assert.Null(new AldeRia.branomex().getClientbankdetails(1, 0, "", " and a.id > 0", "", loSession));
+            string lcLine = Regex.Match(TestSession.ErrorLog(loSession), @"branomex\.cs:line (\d+)").Groups[1].Value;
+            Assert.StartsWith("BranoMex:ORA-00942", loSession.gcErrormessage);
+            Assert.EndsWith("Method name:getClientbankdetails at line no:" + lcLine, loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
     }
 }
