@@ -134,5 +134,70 @@ INSERT INTO ldtable VALUES (1, 'C1', 'S9', 10, 'Other', 'Other');
             Assert.EndsWith("Method name:getClientbankdetails at line no:" + lcLine, loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
         }
+
+        private const string mcExchange = @"
+INSERT INTO hr_segment VALUES ('EQ', '001', 'Equity', 'EQ', '10');
+INSERT INTO hr_segment VALUES ('FO', '001', 'Futures', 'FO', '01');
+INSERT INTO hr_segment VALUES ('CM', '002', 'Commodity', 'CM', '01');
+INSERT INTO hr_seccategory VALUES ('001', 'S1', 'Banks', '1');
+INSERT INTO hr_seccategory VALUES ('002', 'S2', 'Metals', '11');
+INSERT INTO hr_sectype VALUES ('SH', '001', 'Shares', 'SH', '1');
+INSERT INTO hr_sectype VALUES ('BD', '001', 'Bonds', 'BD', '0');
+";
+
+        [Fact]
+        public void getExchangemaster_lists_the_segments_and_sectors_active_for_their_firms()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcExchange);
+            DataSet loSet = new AldeRia.branomex().getExchangemaster(0, 1, loSession);
+            Assert.Equal(2, loSet.Tables.Count);
+            Assert.Equal(new object[] { "CM", "EQ" }, loSet.Tables[0].Rows.Cast<DataRow>().Select(r => r["CODE"]));
+            Assert.Equal(new object[] { "001/S1 : Banks", "002/S2 : Metals" }, loSet.Tables[1].Rows.Cast<DataRow>().Select(r => r["FFIRMSECTOR"]));
+            Assert.Equal("Record(s)returned :", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getExchangemaster_keeps_to_the_firm_in_modes_2_and_3_and_reports_the_failing_line()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcExchange);
+            DataSet loSet = new AldeRia.branomex().getExchangemaster(0, 2, loSession);
+            Assert.Equal(new object[] { "EQ" }, loSet.Tables[0].Rows.Cast<DataRow>().Select(r => r["CODE"]));
+            Assert.Equal(new object[] { "S1" }, loSet.Tables[1].Rows.Cast<DataRow>().Select(r => r["FSECOTYPE"]));
+            loSession.gcConn.Open();
+            loSet = new AldeRia.branomex().getExchangemaster(0, 3, loSession);
+            Assert.Equal(6, loSet.Tables.Count);
+            Assert.Equal(new object[] { "SH" }, loSet.Tables[4].Rows.Cast<DataRow>().Select(r => r["CODE"]));
+            Assert.Equal("Shares", loSet.Tables[4].Rows[0]["FFIRMTYPE"]);
+
+            loSession.gcConn.Open();
+            FoundationTests.Query(loSession, "DROP TABLE hr_sectype");
+            Assert.Null(new AldeRia.branomex().getExchangemaster(0, 3, loSession));
+            string lcLine = Regex.Match(TestSession.ErrorLog(loSession), @"Ldlibrary\.cs:line (\d+)").Groups[1].Value;
+            Assert.NotEmpty(lcLine);
+            Assert.Contains("ORA-00942", loSession.gcErrormessage);
+            Assert.EndsWith(" at getExchangemaster Line no. " + lcLine, loSession.gcErrormessage.TrimEnd());
+        }
+
+        [Fact]
+        public void getExchangesecuritycode_names_each_securitys_company_of_the_firm()
+        {
+            Velmera.branomex loSession = TestSession.Open(@"
+INSERT INTO secumaster VALUES ('001', 'CO1', 'INE001', 'Alpha Ltd', '01-Apr-2024', '15-Apr-2024', 'Y');
+INSERT INTO secumaster VALUES ('001', 'CO2', 'INE002', 'Beta Ltd', NULL, NULL, 'N');
+INSERT INTO secumaster VALUES ('002', 'CO1', 'INE003', 'Gamma Ltd', NULL, NULL, 'N');
+INSERT INTO company VALUES ('001', 'CO1', 'Alpha Holdings');
+INSERT INTO company VALUES ('002', 'CO2', 'Beta of firm 2');
+");
+            DataTable loTable = new AldeRia.branomex().getExchangesecuritycode(1, 0, "", " where a.fcode = '001' order by a.fsecucode", "", "", loSession);
+            Assert.Equal(new object[] { "Alpha Holdings", " " }, loTable.Rows.Cast<DataRow>().Select(r => r["FCOMPANYNM"]));
+            Assert.Equal(new DateTime(2024, 4, 15), loTable.Rows[0]["FDATE"]);
+            Assert.Equal("Record(s)returned :2", loSession.gcErrormessage);
+
+            FoundationTests.Query(loSession, "DROP TABLE company");
+            Assert.Null(new AldeRia.branomex().getExchangesecuritycode(1, 0, "", "", "", "", loSession));
+            string lcLine = Regex.Match(TestSession.ErrorLog(loSession), @"Ldlibrary\.cs:line (\d+)").Groups[1].Value;
+            Assert.StartsWith("Error: ORA-00942", loSession.gcErrormessage);
+            Assert.EndsWith(Environment.NewLine + " at getExchangesecuritycode Line no. " + lcLine, loSession.gcErrormessage);
+        }
     }
 }

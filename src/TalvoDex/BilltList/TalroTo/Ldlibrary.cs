@@ -47,7 +47,7 @@ namespace AldeRia
                 sqlStr += "nvl(b.fname,' ') as fcompanynm,";
                 sqlStr += "a.rdate,";
                 sqlStr += "a.fdate,";
-                sqlStr += "a.lapplicab,";
+                sqlStr += "a.lapplicab";
                 string sqlStr1 = sqlStr;
                 sqlStr = sqlStr1 + " from secumaster a left outer join company b on b.fcompanycd = a.fcompanycd and b.fcode=:pfirm" + tcMainstring;
                 
@@ -60,11 +60,11 @@ namespace AldeRia
             catch (Exception oErr) 
             {
                 int lnLine = 0;
-                if (Regex.IsMatch(oErr.StackTrace, @"ldlibrary.cs:line \d+"))
+                if (Regex.IsMatch(oErr.StackTrace, @"Ldlibrary.cs:line \d+"))
                 {
-                    if (Regex.Match(oErr.StackTrace, @"ldlibrary.cs:line \d+").Index > 0)
+                    if (Regex.Match(oErr.StackTrace, @"Ldlibrary.cs:line \d+").Index > 0)
                     {
-                        lnLine = Convert.ToInt32(oErr.StackTrace.Substring(oErr.StackTrace.IndexOf("ldlibrary.cs:line", 0) + 6));
+                        lnLine = Convert.ToInt32(oErr.StackTrace.Substring(oErr.StackTrace.IndexOf("Ldlibrary.cs:line", 0) + 18));
                     }
                 }
                 loVelmera.gcErrormessage = "Error: " + oErr.Message.ToString() + Environment.NewLine + " at " + MethodBase.GetCurrentMethod().Name + " Line no. " + lnLine;
@@ -225,11 +225,11 @@ namespace AldeRia
             catch (Exception oErr) 
             {
                 string lnLine = string.Empty;
-                if (Regex.IsMatch(oErr.StackTrace, @"ldlibrary.cs:line \d+"))
+                if (Regex.IsMatch(oErr.StackTrace, @"Ldlibrary.cs:line \d+"))
                 {
-                    if (Regex.Match(oErr.StackTrace, @"ldlibrary.cs:line \d+").Index > 0)
+                    if (Regex.Match(oErr.StackTrace, @"Ldlibrary.cs:line \d+").Index > 0)
                     {
-                        lnLine = Convert.ToString(oErr.StackTrace.Substring(oErr.StackTrace.IndexOf("ldlibrary.cs:line", 0) + 6));
+                        lnLine = Convert.ToString(oErr.StackTrace.Substring(oErr.StackTrace.IndexOf("Ldlibrary.cs:line", 0) + 18));
                     }
                 }
                 loVelmera.gcErrormessage = "Error: " + oErr.Message.ToString() + Environment.NewLine + " at " + MethodBase.GetCurrentMethod().Name + " Line no. " + lnLine;
