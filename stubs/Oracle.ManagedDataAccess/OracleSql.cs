@@ -160,6 +160,8 @@ namespace Oracle.ManagedDataAccess.Client
             }
 
             RewriteNumberCompare(t);
+            OracleCollections.Rewrite(t);
+            CheckCaseValues(t);
             RewriteConcat(t);
             RewriteFetch(t);
             for (int i = t.Count - 1; i >= 0; i--)
@@ -302,6 +304,29 @@ namespace Oracle.ManagedDataAccess.Client
             }
         }
 
+        /// <summary>A condition as the value of a CASE branch (THEN a = 0) is not SQL in Oracle: ORA-00905.</summary>
+        private static void CheckCaseValues(List<Token> t)
+        {
+            string[] laComparisons = { "=", "<", ">", "<=", ">=", "<>", "!=" };
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!t[i].Is("CASE")) continue;
+                bool llValue = false;
+                for (int j = i + 1, lnDepth = 0; j < t.Count; j++)
+                {
+                    if (t[j].Text == "(") { j = Match(t, j); continue; }
+                    if (t[j].Text == ")") break;
+                    if (t[j].Is("CASE")) lnDepth++;
+                    else if (t[j].Is("END") && lnDepth-- == 0) break;
+                    else if (lnDepth > 0) continue;
+                    else if (t[j].Is("THEN") || t[j].Is("ELSE")) llValue = true;
+                    else if (t[j].Is("WHEN")) llValue = false;
+                    else if (llValue && t[j].Kind == Kind.Symbol && laComparisons.Contains(t[j].Text))
+                        throw new OracleException("ORA-00905: missing keyword");
+                }
+            }
+        }
+
         /// <summary>FETCH FIRST/NEXT n ROWS ONLY → LIMIT n.</summary>
         private static void RewriteFetch(List<Token> t)
         {
@@ -407,12 +432,13 @@ namespace Oracle.ManagedDataAccess.Client
         {
             List<List<Token>> laConditions = new List<List<Token>>();
             List<Token> laCurrent = new List<Token>();
-            bool llBetween = false;
+            bool llBetween = false, llOr = false;
             for (int j = 0; j < taTokens.Count; j++)
             {
                 Token k = taTokens[j];
                 if (k.Text == "(") { int m = Match(taTokens, j); laCurrent.AddRange(taTokens.GetRange(j, m - j + 1)); j = m; continue; }
                 if (k.Is("BETWEEN")) llBetween = true;
+                if (k.Is("OR")) llOr = true;
                 if (k.Is("AND"))
                 {
                     if (llBetween) llBetween = false;
@@ -421,7 +447,7 @@ namespace Oracle.ManagedDataAccess.Client
                 laCurrent.Add(k);
             }
             laConditions.Add(laCurrent);
-            if (laConditions.Any(c => c.Any(k => k.Is("OR")))) return new List<List<Token>> { taTokens };
+            if (llOr) return new List<List<Token>> { taTokens };
             return laConditions;
         }
 
