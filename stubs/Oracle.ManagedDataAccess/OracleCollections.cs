@@ -11,6 +11,7 @@ using System.Text.Json.Nodes;
 using Microsoft.Data.Sqlite;
 using Token = Oracle.ManagedDataAccess.Client.OracleSql.Token;
 using Kind = Oracle.ManagedDataAccess.Client.OracleSql.Kind;
+using static Oracle.ManagedDataAccess.Client.OracleSql;
 
 namespace Oracle.ManagedDataAccess.Client
 {
@@ -70,18 +71,5 @@ namespace Oracle.ManagedDataAccess.Client
         /// <summary>A collection of texts as the stand-in holds it (empty texts are NULL).</summary>
         internal static string FromTexts(IEnumerable<string> taItems) =>
             new JsonArray(taItems.Select(s => string.IsNullOrEmpty(s) ? null : (JsonNode)JsonValue.Create(s)).ToArray()).ToJsonString();
-
-        private static int Next(List<Token> t, int i) { i++; while (i < t.Count && (t[i].Kind == Kind.Space || t[i].Kind == Kind.Comment)) i++; return i; }
-        private static int Prev(List<Token> t, int i) { i--; while (i >= 0 && (t[i].Kind == Kind.Space || t[i].Kind == Kind.Comment)) i--; return i; }
-
-        private static int Match(List<Token> t, int i)
-        {
-            for (int j = i, lnDepth = 0; j < t.Count; j++)
-            {
-                if (t[j].Text == "(") lnDepth++;
-                else if (t[j].Text == ")" && --lnDepth == 0) return j;
-            }
-            return t.Count - 1;
-        }
     }
 }

@@ -78,12 +78,12 @@ namespace Oracle.ManagedDataAccess.Client
         private static string Join(IEnumerable<Token> taTokens) => string.Concat(taTokens.Select(t => t.Text));
 
         /// <summary>Index of the next (or previous) token that is not space or comment.</summary>
-        private static int Next(List<Token> t, int i) { i++; while (i < t.Count && (t[i].Kind == Kind.Space || t[i].Kind == Kind.Comment)) i++; return i; }
-        private static int Prev(List<Token> t, int i) { i--; while (i >= 0 && (t[i].Kind == Kind.Space || t[i].Kind == Kind.Comment)) i--; return i; }
+        internal static int Next(List<Token> t, int i) { i++; while (i < t.Count && (t[i].Kind == Kind.Space || t[i].Kind == Kind.Comment)) i++; return i; }
+        internal static int Prev(List<Token> t, int i) { i--; while (i >= 0 && (t[i].Kind == Kind.Space || t[i].Kind == Kind.Comment)) i--; return i; }
         private static bool IsAt(List<Token> t, int i, string tcWord) => i >= 0 && i < t.Count && t[i].Is(tcWord);
 
         /// <summary>Index of the parenthesis matching the one at i (either direction).</summary>
-        private static int Match(List<Token> t, int i)
+        internal static int Match(List<Token> t, int i)
         {
             int lnStep = t[i].Text == "(" ? 1 : -1, lnDepth = 0;
             for (int j = i; j >= 0 && j < t.Count; j += lnStep)
