@@ -52,7 +52,7 @@ namespace Ldmasters
                         strsql = strsql + " WHERE    level6 IN (1,11,2,12,3,13,4,5,22,10,33,44,65,88,89,98,67,77,35,36,97,14,19,18,20,55,56,92,66,87) and a.firm_numb=" + Velmera.gcFirmnumber + "  ";
                         break;
                     case 2:
-                        strsql = strsql + " select a.doc_code,seg_code,user_id from tbma_doctor a ";
+                        strsql = strsql + " select a.doc_code,a.seg_code,user_id from tbma_doctor a ";
                         strsql = strsql + " join tbma_segment b on a.seg_code=b.seg_code  ";
                         strsql = strsql + " left join tbma_exc_centers_mas c on a.exccl_code=c.exccl_code ";
                         strsql = strsql + " left join tbma_exc_headcount_mas on excheadmas_exccl_code=c.exccl_code ";
@@ -62,7 +62,7 @@ namespace Ldmasters
                         strsql = "SELECT a.doc_code,seg_code FROM tbma_doctor a where firm_numb=" + Velmera.gcFirmnumber + " ";
                         break;
                     case 4:
-                        strsql = strsql + "SELECT a.doc_code,seg_code,user_id from TBMA_DOCTOR a  ";
+                        strsql = strsql + "SELECT a.doc_code,a.seg_code,user_id from TBMA_DOCTOR a  ";
                         strsql = strsql + "inner join tbma_segment b on a.seg_code=b.seg_code  ";
                         strsql = strsql + "WHERE segm_type !='TS' ";
                         break;
@@ -216,7 +216,7 @@ namespace Ldmasters
                 lcSqlStatement = lcSqlStatement + "tbma_data_files.data_files_email_copy, "; //14
                 lcSqlStatement = lcSqlStatement + "tbma_data_files.data_files_path2 || '\\' Zip, "; //15
                 lcSqlStatement = lcSqlStatement + "tbma_filetype.filetype_attrbs, "; //16
-                lcSqlStatement = lcSqlStatement + "tbma_data_files.data_files_filenameformat, "; //17
+                lcSqlStatement = lcSqlStatement + "tbma_data_files.data_files_filenameformat link, "; //17
                 lcSqlStatement = lcSqlStatement + "tbma_data_files.data_files_directory "; //18
                 lcSqlStatement = lcSqlStatement + "FROM TBMA_DATA_FILES "; //19
                 lcSqlStatement = lcSqlStatement + "tbma_data_files left join tbma_bank_mas on tbma_data_files.bank_code=tbma_bank_mas.bank_code left join tbma_filetype ON tbma_data_files.data_files_type = tbma_filetype.filetype_code "; //20    
@@ -328,7 +328,7 @@ namespace Ldmasters
                         }
                         if (lcFile.IndexOf("[lyear]") > 0)
                         {
-                            lcFile = lcFile.Replace("[lyear]", lyear.Substring(2,3));
+                            lcFile = lcFile.Replace("[lyear]", lyear.Substring(2,2));
                         }
                         if (lcFile.IndexOf("[dd]") > 0)
                         {
