@@ -78,11 +78,11 @@ namespace Ldmasters
             catch (Exception ex)
             {
                 Int32 lnString = 0;
-                if (Regex.IsMatch(ex.StackTrace, "SQLCedar.cs"))
+                if (Regex.IsMatch(ex.StackTrace, "branomex.cs"))
                 {
-                    if (Regex.Match(ex.StackTrace, "SQLCedar.cs").Index > 0)
+                    if (Regex.Match(ex.StackTrace, "branomex.cs").Index > 0)
                     {
-                        lnString = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(".cs", 0) + 6)));
+                        lnString = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(":line ", 0) + 6)));
                     }
                 }
                 Velmera.gcErrormessage = "Exception : " + ex.Message + Environment.NewLine + "Class & Method :" + (MethodBase.GetCurrentMethod().Name) + "Line no: " + lnString.ToString();
@@ -161,11 +161,11 @@ namespace Ldmasters
             catch (Exception ex)
             {
                 Int32 lnString = 0;
-                if (Regex.IsMatch(ex.StackTrace, "SQLCedar.cs"))
+                if (Regex.IsMatch(ex.StackTrace, "branomex.cs"))
                 {
-                    if (Conversion.Val(Regex.Match(ex.StackTrace, "SQLCedar.cs").Index) > 0)
+                    if (Conversion.Val(Regex.Match(ex.StackTrace, "branomex.cs").Index) > 0)
                     {
-                        lnString = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(".cs", 0) + 6)));
+                        lnString = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(":line ", 0) + 6)));
                     }
                 }
                 loVelmera.gcErrormessage = "Exception : " + ex.Message + Environment.NewLine + "Class & Method :" + (MethodBase.GetCurrentMethod().Name) + "Line no: " + lnString.ToString();
@@ -367,11 +367,11 @@ namespace Ldmasters
             catch (Exception ex)
             {
                 Int32 lninstring = 0;
-                if (Regex.IsMatch(ex.StackTrace, "SQLCedar.cs"))
+                if (Regex.IsMatch(ex.StackTrace, "branomex.cs"))
                 {
-                    if (Regex.Match(ex.StackTrace, "SQLCedar.cs").Index > 0)
+                    if (Regex.Match(ex.StackTrace, "branomex.cs").Index > 0)
                     {
-                        lninstring = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(".cs", 0) + 6)));
+                        lninstring = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(":line ", 0) + 6)));
                     }
                 }
                 loVelmera.gcErrormessage = "Exception : " + ex.Message + Environment.NewLine + "Class & Method :" + (MethodBase.GetCurrentMethod().Name) + "Line no: " + lninstring.ToString();

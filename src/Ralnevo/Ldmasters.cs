@@ -131,11 +131,10 @@ namespace Ldmasters
                 {
                     case 1:
                         lcSql = " Select distinct ctc.ctclipgroup,ctm.branchid ";
-                        lcSql += " From ldmasters.tblctclipmaster ctm (nolock) ";
-                        lcSql += " join kesdata.t_cntrl_hdr_full ctc (nolock) on ctm.firmnumber=ctc.firm_no and ctm.branchid =ctc.com_code and ctm.acctclipgroup =ctc.sl_act_no ";
+                        lcSql += " From ldmasters.tblctclipmaster ctm ";
+                        lcSql += " join kesdata.t_cntrl_hdr_full ctc on ctm.firmnumber=ctc.firm_no and ctm.branchid =ctc.com_code and ctm.acctclipgroup =ctc.sl_act_no ";
                         lcSql = lcSql + " WHERE ctm.firmnumber = :firmnumber ";
                         lcSql = lcSql + tcMainstring + tcSubstring + tcFilter + tcFilter_dpm;
-                        lcSql += " ) AS XX  ";
                         lcSql += " order by 1,2 ";
                         break;
                 }
@@ -258,11 +257,11 @@ namespace Ldmasters
                         return null;
                     }
                 }
-                lcsql = " select co.slipno,ps.appno,iss_no as issuerno,to_char(ps.issuedate,'dd/mm/yyyy') as issuedate,iss.custname as issuername,ps.beneficiaryname,ps.beneficiarycustcode,to_char(ps.firstexpdate,'dd/mm/yyyy')as firstexpdate,tell_aprofessionalfirm(lg.firm_no,left(lg.custcode,3),0,9) as issparenthouse";
-                lcsql += " ,ps.ppurpose,ps.dulycertifiedddoc,dp.custname,tell_aprofessionalfirm(lg.firm_no,left(lg.custcode,3),0,7) as issbranch,tell_aprofessionalfirm(lg.firm_no,left(lg.custcode,3),0,6) as issregion";
-                lcsql += " ,tell_aprofessionalfirm(lg.firm_no,left(lg.custcode,3),0,8) as issdivision from";
+                lcsql = " select co.slipno,ps.appno,iss.iss_no as issuerno,to_char(ps.issuedate,'dd/mm/yyyy') as issuedate,iss.custname as issuername,ps.beneficiaryname,ps.beneficiarycustcode,to_char(ps.firstexpdate,'dd/mm/yyyy')as firstexpdate,tell_aprofessionalfirm(iss.firm_no,substr(iss.custcode,1,3),0,9) as issparenthouse";
+                lcsql += " ,ps.ppurpose,ps.dulycertifiedddoc,dp.custname,tell_aprofessionalfirm(iss.firm_no,substr(iss.custcode,1,3),0,7) as issbranch,tell_aprofessionalfirm(iss.firm_no,substr(iss.custcode,1,3),0,6) as issregion";
+                lcsql += " ,tell_aprofessionalfirm(iss.firm_no,substr(iss.custcode,1,3),0,8) as issdivision from";
                 lcsql += " kesdata.t_poa_file_full ps,kesdata.t_gl_file_full ben,kesdata.lmv_customer_join iss,kesdata.lmv_dp_only dp,kesdata.t_loan_header_full co";
-                lcsql += " where ps.firmnumber=co.firm_no and ps.branchid=co.com_code and ps.slipno=right(co.ref_no,length(ps.slipno)) and ps.firmnumber=ben.firm_no and ben.com_code=ps.branchid";
+                lcsql += " where ps.firmnumber=co.firm_no and ps.branchid=co.com_code and ps.slipno=substr(co.ref_no,-length(ps.slipno)) and ps.firmnumber=ben.firm_no and ben.com_code=ps.branchid";
                 lcsql += " and ps.beneficiarycustcode=ben.sl_act_no and ps.firmnumber=iss.firm_no and ps.branchid=iss.com_code and iss.iss_no=co.iss_no and ps.firmnumber=dp.firm_no and dp.com_code=iss.com_code";
                 lcsql += " and dp.custcategory=iss.custcategory and dp.applicationnumber=iss.applicationnumber";
                 lcsql += " and ps.firmnumber=:firmnumber";
@@ -325,20 +324,20 @@ namespace Ldmasters
                 lcSql = "  select distinct dpm.branchid,dpm.applicationnumber,dpm.custcategory,dpm.custname,dpm.level1purpose,dpm.dpamt,dpm.cust2,dpm.age1a,dpm.age1m,dpm.age1d,dpm.age2a,dpm.age2m,dpm.age2d,dpm.profession1,dpm.income2,dpm.category1,dpm.dialcode11,dpm.dialcode12,dpm.dialcode13,dpm.communcationadd1,dpm.level1purpose ";
                 lcSql = lcSql + " ,dpm.custsubcategory,dpm.cust1,dpm.applicantname2,dpm.tenure,dpm.income1,dpm.authid,dpm.authname,dpm.rnetworth,dpm.fnetworth,dpm.placeofworkpb1,dpm.assetclasification,dpm.remarks,dpm.transportationnamedp,dpm.assetstatustype,dpm.totalestimatecost ";
                 lcSql = lcSql + " ,dpm.desiantionplace,dpm.distancedp,dpm.amountpurchasepolicy,dpm.amount_2wheelerdp,dpm.totalpowerdp,dpm.cust3,dpm.paymentwisedp,to_char(dpm.dateofbirth3,'dd/mm/yyyy') as dobdp ";
-                lcSql = lcSql + " ,dpm.age3a, dpm.terms as dpterms,trunc(dpm.noofinstall,0) as monthlyemidp,tell_aprofessionalfirm(dpm.firm_no,left(dpm.custcategory,3),0,2) as depositornamedp ";
+                lcSql = lcSql + " ,dpm.age3a, dpm.terms as dpterms,trunc(dpm.noofinstall,0) as monthlyemidp,tell_aprofessionalfirm(dpm.firm_no,substr(dpm.custcategory,1,3),0,2) as depositornamedp ";
                 lcSql = lcSql + " ,dpm.pitbranch,dpm.pitbranchcode,dpm.pitperadd1branch,dpm.pitperadd2branch ";
                 lcSql = lcSql + " ,dpm.pitperadd3branch,dpm.pitperadd4branch,dpm.pitpercitybranch,dpm.pitperpinbranch, ";
                 lcSql = lcSql + " dpm.pitperadd1branchc,dpm.pitperadd2branchc ";
                 lcSql = lcSql + " ,dpm.pitperadd3branchc,dpm.pitperadd4branchc,dpm.pitpercitybranchc,dpm.pitperpinbranchc,dpm.pitpinpb,dpm.pit_pcitypb,dpm.pitperadd,dpm.pitperadd2,dpm.pitperadd3,dpm.pitperadd4 ";
                 lcSql = lcSql + " ,dpm.pitpercity,dpm.pitperpin,dpm.pstate as pitstate,(select branchname from kesdata.lcv_branch where branchid=dpm.branchid and bank_code='CTC') as dpbranchnamepb,ctm.firmname,ctm.firmadd1 ";
                 lcSql = lcSql + " , ctm.firmadd2, ctm.firmadd3, ctm.firmadd4, ctm.firmcity, ctm.firmpin, ctm.contactperson, ctm.bankname, ctm.banksubbranch, ctm.bankifsec, ctm.acctclipgroup, tblctassetmaster.ctassetgroupname, tblctassetmaster.ctassetgroup,dpm.language1 ";
-                lcSql = lcSql + "from kesdata.t_cntrl_hdr_full ctc join ldmasters.tblctclipmaster ctm (nolock) On ctc.branch_code = ctm.branchid join (SELECT cm.AGREEMENTNO, cnhdr.sl_act_no,cnhdr.ref_no,cnhdr.iss_no,mt.maketype,mt.modeltype,mt.contactpersonname,mt.mobileno typetype ";
+                lcSql = lcSql + "from kesdata.t_cntrl_hdr_full ctc join ldmasters.tblctclipmaster ctm On ctc.branch_code = ctm.branchid join (SELECT cm.AGREEMENTNO, cnhdr.sl_act_no,cnhdr.ref_no,cnhdr.iss_no,mt.maketype,mt.modeltype,mt.contactpersonname,mt.mobileno typetype ";
                 lcSql = lcSql + " FROM kesdata.t_cntrl_hdr_full cnhdr INNER JOIN kesdata.lmv_CTCLIP_ASSET su ON (cnhdr.REF_NO = su.REF_NO) AND (cnhdr.COM_CODE = su.COM_CODE) AND (cnhdr.FIRM_NO = su.FIRM_NO) INNER JOIN ";
-                lcSql = lcSql + " kesdata.t_assetmaster am  ON (su.COM_CODE = am.COM_CODE) AND (su.FIRM_NO = am.FIRM_NO) AND (su.ITEMNO = am.ITEMNO) INNER JOIN ";
-                lcSql = lcSql + " where cnhdr.firm_no=mt.firm_no and mt.makeiscd=cm.o_makeiscd and mt.modelfamilycode=cm.o_modelfamilycode and mt.modelseriescode=cm.o_modelseriescode and mt.enginecapcode=cm.o_enginecapcode and mt.varientcode=cm.o_varientcode and";
+                lcSql = lcSql + " kesdata.t_assetmaster cm  ON (su.COM_CODE = cm.COM_CODE) AND (su.FIRM_NO = cm.FIRM_NO) AND (su.ITEMNO = cm.ITEMNO) INNER JOIN kesdata.t_makemodel_master mt ";
+                lcSql = lcSql + " on cnhdr.firm_no=mt.firm_no and mt.makeiscd=cm.o_makeiscd and mt.modelfamilycode=cm.o_modelfamilycode and mt.modelseriescode=cm.o_modelseriescode and mt.enginecapcode=cm.o_enginecapcode and mt.varientcode=cm.o_varientcode and";
                 lcSql = lcSql + " mt.modelyearcode=cm.o_modelyearcode and mt.fueltypecode=cm.o_fueltypecode and mt.seatingcapcode=cm.o_seatingcapcode and mt.vehiclebodycode=cm.o_vehiclebodycode and mt.transmissiomcode=cm.o_trannsmissioncode and  mt.costcentrecode=cm.o_costcentrecode ";
                 lcSql = lcSql + " and mt.colourcode=cm.o_colourcode and cm.chasisno<>'EMPTYCHASISNO'  ";
-                lcSql = lcSql + " ) mt on cmpassetdes=mt.agreementno join kesdata.lmv_dp_only dpm (nolock) on ctc.firm_no=dpm.firm_no and ctc.com_code=dpm.com_code and ctc.sl_act_no =dpm.custcategory and ctc.iss_no=dpm.applicationnumber join kesdata.lmv_pc_only pbpit (nolock) on ctc.firm_no=pbpit.firm_no and ctc.com_code=pbpit.com_code and ctc.ref_no = pbpit.ref_no ";
+                lcSql = lcSql + " ) mt on cmpassetdes=mt.agreementno join kesdata.lmv_dp_only dpm on ctc.firm_no=dpm.firm_no and ctc.com_code=dpm.com_code and ctc.sl_act_no =dpm.custcategory and ctc.iss_no=dpm.applicationnumber join kesdata.lmv_pc_only pbpit on ctc.firm_no=pbpit.firm_no and ctc.com_code=pbpit.com_code and ctc.ref_no = pbpit.ref_no ";
                 lcSql = lcSql + " join ldmasters.tblctassetmaster tblctassetmaster on ctm.acctclipgroup=tblctassetmaster.acctclipgroup and ctm.BRANCHID=tblctassetmaster.BRANCHID and ctm.FIRMNUMBER=tblctassetmaster.FIRMNUMBER where ctc.FIRM_NO = :firmnumber  ";
                 loVelmera.moDataadapter = new OracleDataAdapter(lcSql, loVelmera.gcConn);
                 loVelmera.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("firmnumber", loVelmera.gcFirmnumber));
