@@ -48,9 +48,8 @@ namespace Oracle.ManagedDataAccess.Client
         internal static bool TryParseSessionDate(string tcText, out DateTime tdDate)
         {
             tdDate = default(DateTime);
-            Match loMatch = tcText == null ? Match.Empty : moSessiondate.Match(tcText.Trim());
-            if (!loMatch.Success) return false;
-            return TryToDate(tcText.Trim(), loMatch.Groups[1].Length == 4 ? "DD-MON-YYYY HH24:MI:SS" : "DD-MON-RR HH24:MI:SS", out tdDate);
+            if (tcText == null || !moSessiondate.IsMatch(tcText.Trim())) return false;
+            return TryToDate(tcText.Trim(), "DD-MON-RR HH24:MI:SS", out tdDate);
         }
 
         private static readonly string[] maDateparts = { "YYYY", "RRRR", "YEAR", "YY", "RR", "MONTH", "MON", "MM", "DDD", "DD", "DY", "DAY", "HH24", "HH12", "HH", "MI", "SS", "AM", "PM", "FM", "Q", "D" };
@@ -135,6 +134,7 @@ namespace Oracle.ManagedDataAccess.Client
                     continue;
                 }
                 int lnWidth = lcUpper == "YYYY" || lcUpper == "RRRR" ? 4 : lcUpper == "DDD" ? 3 : lcUpper.Length >= 2 && maDateparts.Contains(lcUpper) ? 2 : 0;
+                if (lcUpper == "RR" && Regex.IsMatch(lcText.Substring(i), @"^\d{4}(\D|$)")) lnWidth = 4; // RR takes a four-digit year as it is
                 if (lnWidth == 0) { if (!char.IsLetterOrDigit(lcText[i]) || lcPart.StartsWith("\"")) i++; continue; }
                 string lcDigits = Regex.Match(lcText.Substring(i), @"^\d{1," + lnWidth + "}").Value;
                 if (lcDigits.Length == 0) return false;
