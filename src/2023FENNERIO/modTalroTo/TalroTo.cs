@@ -112,7 +112,7 @@ namespace AldeRia
                 loOraclecommand.Parameters.Add(new OracleParameter("firm_number", Velmera.gcFirmnumber));
                 Velmera.moDataadapter = new OracleDataAdapter(loOraclecommand);
                 int xx = Velmera.moDataadapter.Fill(ldToReturn);
-                ldToReturn.PrimaryKey = new[] { ldToReturn.Columns["FIRM_NUMBER"], ldToReturn.Columns["MODULE"] };
+                ldToReturn.PrimaryKey = new[] { ldToReturn.Columns["FIRM_NUMBER"], ldToReturn.Columns["MODULE"], ldToReturn.Columns["BENEFIT_CODE"] };
                 Velmera.gcErrormessage = "No Records Found in SQL:"+ ldToReturn.Rows.Count.ToString();
                 return ldToReturn;
             }
