@@ -133,7 +133,7 @@ namespace Oracle.ManagedDataAccess.Client
                     i = Math.Min(i + 2, lcText.Length);
                     continue;
                 }
-                int lnWidth = lcUpper == "YYYY" || lcUpper == "RRRR" ? 4 : lcUpper == "DDD" ? 3 : lcUpper.Length >= 2 && maDateparts.Contains(lcUpper) ? 2 : 0;
+                int lnWidth = lcUpper == "YYYY" || lcUpper == "RRRR" || (lcUpper == "RR" && Regex.IsMatch(lcText.Substring(i), @"^\d{4}(\D|$)")) ? 4 : lcUpper == "DDD" ? 3 : lcUpper.Length >= 2 && maDateparts.Contains(lcUpper) ? 2 : 0;
                 if (lnWidth == 0) { if (!char.IsLetterOrDigit(lcText[i]) || lcPart.StartsWith("\"")) i++; continue; }
                 string lcDigits = Regex.Match(lcText.Substring(i), @"^\d{1," + lnWidth + "}").Value;
                 if (lcDigits.Length == 0) return false;

@@ -43,6 +43,52 @@ INSERT INTO BENMASTER (FIRM_NUMBER, MODULE, BENEFIT_CODE, REFERENCE, BENEFIT_DES
             Assert.Equal("No Records Found in SQL:2", loSession.gcErrormessage);
         }
 
+        private const string mcExchanges = @"
+INSERT INTO EXCG_EXCGMST (EXCG_EXCG_SLNO, EXCG_FIRM_ID, EXCG_YEAR, EXCG_CODE, EXCG_NAME, EXCG_DATE, EXCG_EXLI_SLNO, EXCG_PRUN_SLNO, EXCG_PDGRP_SLNO, EXCG_INST_SLNO, EXCG_VEND_SLNO, EXCG_INT2_SLNO, EXCG_TECH_SLNO, EXCG_BRAND_SLNO, EXCG_BASP_SLNO, EXCG_NUM1) VALUES (7, '001', '2024', 'NSE', 'National', '05-Jan-2024', 1, 1, 1, 3, 1, 2, 1, 1, 1, 12.5);
+INSERT INTO EXCG_EXCGMST (EXCG_EXCG_SLNO, EXCG_FIRM_ID, EXCG_YEAR, EXCG_CODE, EXCG_NAME, EXCG_PRUN_SLNO, EXCG_PDGRP_SLNO, EXCG_VEND_SLNO) VALUES (8, '001', '2024', 'BSE', 'Bombay', 1, 1, 1);
+INSERT INTO EXCG_EXCGMST (EXCG_EXCG_SLNO, EXCG_FIRM_ID, EXCG_YEAR, EXCG_CODE, EXCG_NAME, EXCG_PRUN_SLNO, EXCG_PDGRP_SLNO, EXCG_VEND_SLNO) VALUES (9, '001', '2023', 'MCX', 'Old year', 1, 1, 1);
+INSERT INTO EXLI_EXLIMST VALUES (1, 'LIST A');
+INSERT INTO PRUN_PRODUCTUNIT VALUES (1, 'NOS');
+INSERT INTO PDGRP_PRODUCTGROUP VALUES (1, 'EQ', 'D');
+INSERT INTO MACHINF_MACHINEINFO VALUES (3, 'Machine 3');
+INSERT INTO VEND_VENDOR VALUES (1, 'Vendor', 1, 1, 1);
+INSERT INTO INT2_INTEG3MST VALUES (2, 'Integ two');
+INSERT INTO REG_REGIONMST VALUES (1, 'SOUTH');
+INSERT INTO STATE_STATEMST VALUES (1, 'KARNATAKA');
+INSERT INTO TECH_TECH2MST VALUES (1, 'Tech');
+INSERT INTO BRAND_BRAND VALUES (1, 'Brand');
+INSERT INTO BASP_BASICSPEC VALUES (1, 'Spec');
+";
+
+        [Fact]
+        public void getExchangeparameter_lists_the_years_exchanges_with_their_lookups()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcExchanges);
+            DataTable loTable = new AldeRia.branomex().getExchangeparameter(1, 0, "", "", "", "", "", "", loSession);
+            Assert.Equal(2, loTable.Rows.Count);
+            DataRow loNse = loTable.Select("EXCG_EXCG_SLNO = '7'")[0];
+            Assert.Equal(new object[] { "LIST A", "Vendor", "SOUTH", " ", "Integ two", "3", "1", "2", new DateTime(2024, 1, 5), 12.5m },
+                new[] { loNse["EXLI_LIST"], loNse["VEND_NAME"], loNse["REG_REGION"], loNse["LOC_NAME"], loNse["INT2_NAME"], loNse["EXCG_INST_SLNO"], loNse["EXCG_VEND_SLNO"], loNse["EXCG_INT2_SLNO"], loNse["EXCG_DATE"], loNse["EXCG_NUM1"] });
+            Assert.Equal(" ", loTable.Select("EXCG_EXCG_SLNO = '8'")[0]["EXCG_INST_SLNO"]);
+            Assert.Equal("ROW COUNT : 2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getExchangeparameter_gives_a_default_row_for_a_new_exchange_and_mode_2_needs_its_inner_lookups()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcExchanges);
+            DataTable loTable = new AldeRia.branomex().getExchangeparameter(1, 0, "", "", "", "", "XYZ", "ADD", loSession);
+            DataRow loRow = loTable.Rows[0];
+            Assert.Equal(new object[] { "XYZ", "ADD", "2024", "KARNATAKA", "0", "0", DBNull.Value },
+                new[] { loRow["EXCG_CODE"], loRow["EXCG_NAME"], loRow["EXLI_LIST"], loRow["STATE_NAME"], loRow["EXCG_INST_SLNO"], loRow["EXCG_VEND_SLNO"], loRow["EXCG_DATE"] });
+            Assert.Equal("ROW COUNT : 1", loSession.gcErrormessage);
+
+            loTable = new AldeRia.branomex().getExchangeparameter(2, 0, "", "", "", "", "", "", loSession);
+            Assert.Single(loTable.Rows);
+            Assert.Equal(new object[] { "NSE", "Tech", "Machine 3", "Spec" }, new[] { loTable.Rows[0]["EXCG_CODE"], loTable.Rows[0]["TECH_TECH"], loTable.Rows[0]["MACHINF_NAME"], loTable.Rows[0]["BASP_NAME"] });
+            Assert.Empty(new AldeRia.branomex().getExchangeparameter(2, 0, "", "", "", "", "XYZ", "", loSession).Rows);
+        }
+
         private static string[] Codes(DataTable toTable)
         {
             string[] laCodes = new string[toTable.Rows.Count];

@@ -54,7 +54,7 @@ namespace AldeRia
                         lcQuery += " ,NVL(EXLI_LIST,' ') AS EXLI_LIST,NVL(PRUN_PREPKG,' ') AS PRUN_PREPKG ";
                         lcQuery += " ,NVL(PDGRP_GROUP,' ') AS PDGRP_GROUP,NVL(PDGRP_ACCATEGORY,' ') AS PDGRP_ACCATEGORY ";
                         lcQuery += " ,NVL(REG_REGION,' ') AS REG_REGION,NVL(STATE_NAME,' ') AS STATE_NAME ";
-                        lcQuery += " ,NVL(LOC_NAME,' ') AS LOC_NAME,NVL(EXCG_INST_SLNO,' ') AS EXCG_INST_SLNO ";
+                        lcQuery += " ,NVL(LOC_NAME,' ') AS LOC_NAME,NVL(TO_CHAR(EXCG_INST_SLNO),' ') AS EXCG_INST_SLNO ";
                         lcQuery += " ,NVL(VEND_NAME,' ') AS VEND_NAME,NVL(EXCG_DATE,sysdate) AS EXCG_DATE ";
                         lcQuery += " ,NVL(CATG_NAME,' ') AS CATG_NAME,NVL(PRT_PRODUCT,' ') AS PRT_PRODUCT ";
                         lcQuery += " ,NVL(SUBCATG_NAME,' ') AS SUBCATG_NAME,NVL(BRAND_NAME,' ') AS BRAND_NAME ";
@@ -86,6 +86,11 @@ namespace AldeRia
                         lcQuery += " ,NVL(EXCG_MEMO,' ') AS EXCG_MEMO,NVL(EXCG_DATE1,sysdate) AS EXCG_DATE1 ";
                         lcQuery += " ,NVL(EXCG_DATE2,sysdate) AS EXCG_DATE2,NVL(EXCG_DATE3,sysdate) AS EXCG_DATE3 ";
                         lcQuery += " ,NVL(EXCG_DATE4,sysdate) AS EXCG_DATE4,NVL(EXCG_DATE5,sysdate) AS EXCG_DATE5 ";
+                        lcQuery += " ,TO_CHAR(EXCG_VEND_SLNO) AS EXCG_VEND_SLNO,TO_CHAR(EXCG_CATG_SLNO) AS EXCG_CATG_SLNO,TO_CHAR(EXCG_PART_SLNO) AS EXCG_PART_SLNO ";
+                        lcQuery += " ,TO_CHAR(EXCG_SUBC_SLNO) AS EXCG_SUBC_SLNO,TO_CHAR(EXCG_BRAND_SLNO) AS EXCG_BRAND_SLNO,TO_CHAR(EXCG_TYPE_SLNO) AS EXCG_TYPE_SLNO ";
+                        lcQuery += " ,TO_CHAR(EXCG_MANF_SLNO) AS EXCG_MANF_SLNO,TO_CHAR(EXCG_INT1_SLNO) AS EXCG_INT1_SLNO,TO_CHAR(EXCG_INT2_SLNO) AS EXCG_INT2_SLNO ";
+                        lcQuery += " ,TO_CHAR(EXCG_INT3_SLNO) AS EXCG_INT3_SLNO,TO_CHAR(EXCG_INT4_SLNO) AS EXCG_INT4_SLNO,TO_CHAR(EXCG_INT5_SLNO) AS EXCG_INT5_SLNO ";
+                        lcQuery += " ,TO_CHAR(EXCG_INT6_SLNO) AS EXCG_INT6_SLNO,TO_CHAR(EXCG_INT7_SLNO) AS EXCG_INT7_SLNO ";
 
                         lcQuery += " FROM EXCG_EXCGMST ";
                         lcQuery += " LEFT OUTER JOIN EXLI_EXLIMST ON EXLI_EXLI_SLNO=EXCG_EXLI_SLNO ";
@@ -207,7 +212,7 @@ namespace AldeRia
                     loRow["LOC_NAME"] = "BENGALURU";
                     loRow["EXCG_INST_SLNO"] = "0";
                     loRow["EXCG_VEND_SLNO"] = "0";
-                    loRow["EXCG_DATE"] = "0";
+                    loRow["EXCG_DATE"] = DBNull.Value;
                     loRow["EXCG_CATG_SLNO"] = "0";
                     loRow["EXCG_PART_SLNO"] = string.Empty;
                     loRow["EXCG_SUBC_SLNO"] = string.Empty;
@@ -262,10 +267,10 @@ namespace AldeRia
                     loRow["EXCG_TEXT27"] = " ";
                     loRow["EXCG_TEXT28"] = 0.00M;
                     loRow["EXCG_MEMO"] = " ";
-                    loRow["EXCG_DATE1"] = " ";
-                    loRow["EXCG_DATE2"] = " ";
-                    loRow["EXCG_DATE3"] = " ";
-                    loRow["EXCG_DATE4"] = " ";
+                    loRow["EXCG_DATE1"] = DBNull.Value;
+                    loRow["EXCG_DATE2"] = DBNull.Value;
+                    loRow["EXCG_DATE3"] = DBNull.Value;
+                    loRow["EXCG_DATE4"] = DBNull.Value;
                     loDatatable.Rows.Add(loRow);
                 }
 
