@@ -89,6 +89,25 @@ INSERT INTO BASP_BASICSPEC VALUES (1, 'Spec');
             Assert.Empty(new AldeRia.branomex().getExchangeparameter(2, 0, "", "", "", "", "XYZ", "", loSession).Rows);
         }
 
+        [Fact]
+        public void getfamilysegactivate_lists_the_firms_rates_with_their_type_and_client_and_closes_the_connection()
+        {
+            Velmera.branomex loSession = TestSession.Open(@"
+INSERT INTO BROKERAGE_RATE_CHARGE_MASTER VALUES ('001', 'R1', 'C1', 'F1', 'EQ', 'PCT', 0.25, 'Y');
+INSERT INTO BROKERAGE_RATE_CHARGE_MASTER VALUES ('001', 'R2', 'C2', 'F2', 'FO', 'FLAT', 10, 'N');
+INSERT INTO BROKERAGE_RATE_CHARGE_MASTER VALUES ('002', 'R1', 'C1', 'F1', 'EQ', 'OTHER', 1, 'Y');
+INSERT INTO IA_CUSTOMERS VALUES ('C1', 'F1', 'Client one');
+INSERT INTO IA_CUSTOMERS VALUES ('C1', 'F1', 'Client one again');
+");
+            DataTable loTable = new AldeRia.branomex().getfamilysegactivate(0, 1, "", "", " AND SEGMENT = 'EQ'", "", loSession);
+            Assert.Single(loTable.Rows);
+            Assert.Equal(new object[] { "PCT", "Client one", "R1", 0.25m }, new[] { loTable.Rows[0]["COMMTYPE"], loTable.Rows[0]["CLIENTNAME"], loTable.Rows[0]["COMMRATEID"], loTable.Rows[0]["COMMRATEVALUE"] });
+            Assert.Equal("Brokera Generated - Settled1", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Null(new AldeRia.branomex().getfamilysegactivate(0, 1, "", "", "", "", loSession));
+            Assert.Equal("Unable to Connect to pNetLiq Database", loSession.gcErrormessage);
+        }
+
         private static string[] Codes(DataTable toTable)
         {
             string[] laCodes = new string[toTable.Rows.Count];
