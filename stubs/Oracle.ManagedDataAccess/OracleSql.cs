@@ -328,6 +328,7 @@ namespace Oracle.ManagedDataAccess.Client
                     string lcOptional = OuterTable(laCondition);
                     if (lcOptional != null)
                     {
+                        if (laCondition.Any(k => k.Is("SELECT"))) throw new OracleException("ORA-01799: a column may not be outer-joined to a subquery");
                         if (!laOuter.ContainsKey(lcOptional)) laOuter[lcOptional] = new List<List<Token>>();
                         laOuter[lcOptional].Add(laCondition);
                         continue;
@@ -383,12 +384,13 @@ namespace Oracle.ManagedDataAccess.Client
         {
             List<List<Token>> laConditions = new List<List<Token>>();
             List<Token> laCurrent = new List<Token>();
-            bool llBetween = false;
+            bool llBetween = false, llOr = false;
             for (int j = 0; j < taTokens.Count; j++)
             {
                 Token k = taTokens[j];
                 if (k.Text == "(") { int m = Match(taTokens, j); laCurrent.AddRange(taTokens.GetRange(j, m - j + 1)); j = m; continue; }
                 if (k.Is("BETWEEN")) llBetween = true;
+                if (k.Is("OR")) llOr = true;
                 if (k.Is("AND"))
                 {
                     if (llBetween) llBetween = false;
@@ -397,7 +399,7 @@ namespace Oracle.ManagedDataAccess.Client
                 laCurrent.Add(k);
             }
             laConditions.Add(laCurrent);
-            if (laConditions.Any(c => c.Any(k => k.Is("OR")))) return new List<List<Token>> { taTokens };
+            if (llOr) return new List<List<Token>> { taTokens };
             return laConditions;
         }
 

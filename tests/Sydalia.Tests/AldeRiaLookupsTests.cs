@@ -108,6 +108,50 @@ INSERT INTO IA_CUSTOMERS VALUES ('C1', 'F1', 'Client one again');
             Assert.Equal("Unable to Connect to pNetLiq Database", loSession.gcErrormessage);
         }
 
+        private const string mcTrades = @"
+INSERT INTO INWARD_TRANSACTION_DETAILS (TRANID, FIRM_NUMBER, ORDNO, CLI_CODE, FUND_CODE, CLIENT_NAME, ISSUE_CODE, FC_REMARKS, INITAUTHID, OP_CODE, CLIORDREF, TRADER, OPEN_REP, TRANSACTION_CATEGORY, EXCHANGE, BUY_SEC, ORIG_PRICE, SHARED_PCT, SATDATE, PRINCIPAL, APPLIEDCOMMRATEVALUE, CURRENCY, BUY_SELL, INITIAL_SHARES, RETURN_SHARES, PENDING_SHARES, FINAL_POSTRADE_SHARES, TOTAL_POSTTRADE_SHARES, UPDATED_POSTTRADE_SHARES, POSTTRADE_STATUS_FLAG, TRADER_STATUS_FLAG, AUTH_STATUS_FLAG, TRADE_BALANCE_STATUS, QUANTITY_ORDER_FLAG, FIRM_PNL_FLAG, CASH_TRADE, POSITION_TYPE, PRODCAT, MIC, ASSET_CLASS, ENTITY_MEMBER_NO, CONTRA_BROKER_CODE, ENTITYORPARENTID, LOCATION_CODE, CREATIONTMESTAMP, CREATEDBY, MODIFIEDBY)
+VALUES (1, '001', 'O1', 'C1', 'F1', 'Client one', 'INFY', 'first', 'A1', 'OP', 'REF1', 'T1', 'AG1', 'NEW', 'NSE', 'INFY', 100, 50, '05-Jan-2024', 10000, 0.25, 'INR', 'B', 100, 10, 5, 90, 90, 0, '1', '1', '1', '0', 'N', 'N', 'Y', 'C', 'EQ', 'XNSE', 'EQ', 'E1M1', 'CB1', 'M1E1', 'L1', '05-Jan-2024 10:30', 'U1', 'U2');
+INSERT INTO INWARD_TRANSACTION_DETAILS (TRANID, FIRM_NUMBER, ORDNO, CLI_CODE, FUND_CODE, CLIENT_NAME, ISSUE_CODE, FC_REMARKS, INITAUTHID, OP_CODE, CLIORDREF, TRADER, OPEN_REP, TRANSACTION_CATEGORY, EXCHANGE, BUY_SEC, ORIG_PRICE, SHARED_PCT, SATDATE, PRINCIPAL, APPLIEDCOMMRATEVALUE, CURRENCY, BUY_SELL, INITIAL_SHARES, RETURN_SHARES, PENDING_SHARES, FINAL_POSTRADE_SHARES, TOTAL_POSTTRADE_SHARES, UPDATED_POSTTRADE_SHARES, POSTTRADE_STATUS_FLAG, TRADER_STATUS_FLAG, AUTH_STATUS_FLAG, TRADE_BALANCE_STATUS, QUANTITY_ORDER_FLAG, FIRM_PNL_FLAG, CASH_TRADE, POSITION_TYPE, PRODCAT, MIC, ASSET_CLASS, ENTITY_MEMBER_NO, CONTRA_BROKER_CODE, ENTITYORPARENTID, LOCATION_CODE, CREATIONTMESTAMP, CREATEDBY, MODIFIEDBY)
+VALUES (2, '001', 'O1', 'C1', 'F1', 'Client one', 'INFY', 'second', 'A1', 'OP', 'REF1', 'T1', 'AG1', 'NEW', 'NSE', 'INFY', 100, 50, '05-Jan-2024', 5000, 0.25, 'INR', 'S', 40, 0, 0, 40, 40, 0, '2', '1', '1', '4', 'N', 'N', NULL, 'EC', 'EQ', 'XNSE', 'EQ', 'E1M1', 'CB1', 'M1E1', 'L1', '06-Jan-2024 11:00', 'U1', 'U2');
+INSERT INTO INWARD_TRANSACTION_DETAILS (TRANID, FIRM_NUMBER, ORDNO, CLI_CODE, FUND_CODE, CLIENT_NAME, ISSUE_CODE, FC_REMARKS, INITAUTHID, OP_CODE, CLIORDREF, TRADER, OPEN_REP, TRANSACTION_CATEGORY, EXCHANGE, BUY_SEC, ORIG_PRICE, SHARED_PCT, SATDATE, PRINCIPAL, APPLIEDCOMMRATEVALUE, CURRENCY, BUY_SELL, INITIAL_SHARES, RETURN_SHARES, PENDING_SHARES, FINAL_POSTRADE_SHARES, TOTAL_POSTTRADE_SHARES, UPDATED_POSTTRADE_SHARES, POSTTRADE_STATUS_FLAG, TRADER_STATUS_FLAG, AUTH_STATUS_FLAG, TRADE_BALANCE_STATUS, QUANTITY_ORDER_FLAG, FIRM_PNL_FLAG, CASH_TRADE, POSITION_TYPE, PRODCAT, MIC, ASSET_CLASS, ENTITY_MEMBER_NO, CONTRA_BROKER_CODE, ENTITYORPARENTID, LOCATION_CODE, CREATIONTMESTAMP, CREATEDBY, MODIFIEDBY)
+VALUES (3, '001', 'O1', 'C1', 'F1', 'Client one', 'INFY', 'late', 'A1', 'OP', 'REF1', 'T1', 'AG1', 'NEW', 'NSE', 'INFY', 100, 50, '05-Jan-2024', 10000, 0.25, 'INR', 'B', 100, 10, 5, 90, 90, 0, '1', '1', '1', '0', 'N', 'N', 'Y', 'C', 'EQ', 'XNSE', 'EQ', 'E1M1', 'CB1', 'M1E1', 'L1', '15-Feb-2024 10:30', 'U1', 'U2');
+INSERT INTO ORDER_MASTER VALUES ('O1', 'IA', NULL);
+INSERT INTO BROKERAGE_TYPES VALUES ('C1', 'F1', 'EQ', 'XNSE', 'Y', 'INR', 'EQ', 'RETAIL', 'PCT', 0.123456, 2);
+INSERT INTO CLIENT_FUND_MASTER VALUES ('001', 'C1', 'F1', 'E1', 'M1', 'Entity one', 'ALT1', 'Y', 'L1', 'L9');
+INSERT INTO CONTRA_BROKER_INFO VALUES ('RETAIL', 'CB1', 'A');
+INSERT INTO EMPLOYEE_MASTER VALUES ('AG1', 'Agent one', NULL, 'AGNT');
+INSERT INTO EMPLOYEE_MASTER VALUES ('T1', 'Trader one', 'TRDR', NULL);
+INSERT INTO IA_CUSTOMERS VALUES ('C1', 'F1', 'IA client one');
+";
+
+        [Fact]
+        public void Clientscripbrokerage_mode_4_sums_the_windows_trades_with_their_brokerage_type()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcTrades);
+            DataTable loTable = new AldeRia.branomex().Clientscripbrokerage(4, 0, "", "", "", "", "", "", new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), loSession);
+            Assert.Equal(2, loTable.Rows.Count);
+            DataRow loBuy = loTable.Select("ORDER_REMARKS = 'first'")[0], loSell = loTable.Select("ORDER_REMARKS = 'second'")[0];
+            Assert.Equal(new object[] { "Agent one", "C1", "T1", "Trader one", 100m, 95m, 100m, "   0.250000", "RETAIL", 0.1235m, 2m, "N" },
+                new[] { loBuy["AGENTNAME"], loBuy["TRADER"], loBuy["TRADER1"], loBuy["TRADERNAME"], loBuy["ACCEPT_SHARES"], loBuy["POSTTOTACCEPTEDSHARES"], loBuy["RECEIVED"], loBuy["BROKERAGE"], loBuy["ACCTTYPE"], loBuy["COMMRATE"], loBuy["COMMTYPECHARGE"], loBuy["CANCEL_ORDER_FLAG"] });
+            Assert.Equal(new object[] { 0m, 40m, 40m, new DateTime(2024, 1, 6, 11, 0, 0) }, new[] { loSell["ACCEPT_SHARES"], loSell["SENT"], loSell["DELIVERED"], loSell["UPDATETIME"] });
+            Assert.Equal("Brokera Generated - Settled2", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Null(new AldeRia.branomex().Clientscripbrokerage(4, 0, "", "", "", "", "", "", new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), loSession));
+            Assert.Equal("Unable to Connect to pNetLiq Database", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void Clientscripbrokerage_mode_5_names_the_alternate_trader_and_takes_the_brokerage_type_of_the_entity()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcTrades + "INSERT INTO BROKERAGE_TYPES VALUES ('M1E1', 'F1', 'EQ', 'XNSE', 'Y', 'INR', 'EQ', 'INST', 'PCT', 0.5, 3);");
+            DataTable loTable = new AldeRia.branomex().Clientscripbrokerage(5, 0, "", "", "", " AND b.buy_sell = 'B' ", "", "", new DateTime(2024, 1, 1), new DateTime(2024, 2, 29), loSession);
+            Assert.Equal(2, loTable.Rows.Count);
+            DataRow loRow = loTable.Rows[0];
+            Assert.Equal(new object[] { "Agent one-ALT1", "IA client one", "ALT1", "Trader one", "INST", 0.5m, 3m },
+                new[] { loRow["AGENTNAME"], loRow["CLIENTNAME"], loRow["EMPLOYEEID"], loRow["TRADERNAME"], loRow["ACCTTYPE"], loRow["COMMRATE"], loRow["COMMTYPECHARGE"] });
+            Assert.Equal("Brokera Generated - Settled2", loSession.gcErrormessage);
+        }
+
         private static string[] Codes(DataTable toTable)
         {
             string[] laCodes = new string[toTable.Rows.Count];
