@@ -152,6 +152,29 @@ INSERT INTO IA_CUSTOMERS VALUES ('C1', 'F1', 'IA client one');
             Assert.Equal("Brokera Generated - Settled2", loSession.gcErrormessage);
         }
 
+        [Fact]
+        public void a_failing_statement_reports_its_line_closes_the_connection_and_is_logged()
+        {
+            Velmera.branomex loSession = TestSession.Open();
+            AldeRia.branomex loAlderia = new AldeRia.branomex();
+            Assert.Null(loAlderia.getBenmaster(1, 0, "", "AND NOSUCH = 1", "", "", loSession));
+            Assert.Matches(@"^Error message:\nORA-00904: .*\nAddOn :getBenmaster\nLine Number : [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Null(loAlderia.getScripchgexception(1, 0, "", "", "", loSession));
+            Assert.Equal("Connection Not Open", loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            Assert.Null(loAlderia.getExchangeparameter(1, 0, " AND NOSUCH = 1", "", "", "", "", "", loSession));
+            Assert.Matches(@"^ERROR : ORA-00904: .*\r?\nIN METHOD : getExchangeparameter - Line No : [1-9]\d*$", loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            Assert.Null(loAlderia.getfamilysegactivate(0, 1, "", "", " AND NOSUCH = 1", "", loSession));
+            Assert.Matches(@"^Error Found While Generating Report\. ORA-00904: .*\r?\nClass Namegetfamilysegactivate : [1-9]\d*$", loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            Assert.Null(loAlderia.Clientscripbrokerage(4, 0, "", "", " AND NOSUCH = 1", "", "", "", DateTime.Today, DateTime.Today, loSession));
+            Assert.Matches(@"^Error Found While Generating Report\. ORA-00904: .*\r?\nClass NameClientscripbrokerage : [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("NOSUCH", TestSession.ErrorLog(loSession));
+        }
+
         private static string[] Codes(DataTable toTable)
         {
             string[] laCodes = new string[toTable.Rows.Count];

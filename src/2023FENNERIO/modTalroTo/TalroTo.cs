@@ -119,11 +119,11 @@ namespace AldeRia
             catch (Exception e)
             {
                 lnLoopCount = 0;
-                if (Regex.IsMatch(e.StackTrace, @"SYDALIA.cs"))
+                if (Regex.IsMatch(e.StackTrace, @":line "))
                 {
-                    if (Regex.Match(e.StackTrace, "SYDALIA.cs").Index > 0)
+                    if (Regex.Match(e.StackTrace, ":line ").Index > 0)
                     {
-                        lnLoopCount = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(@"SYDALIA.cs", 0) + 6));
+                        lnLoopCount = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(@":line ", 0) + 6));
                     }
                 }
                 Velmera.gcErrormessage = "Error message:\n" +
@@ -187,11 +187,11 @@ namespace AldeRia
             catch (Exception e)
             {
                 lnLoopCount = 0;
-                if (Regex.IsMatch(e.StackTrace, @"SYDALIA.cs"))
+                if (Regex.IsMatch(e.StackTrace, @":line "))
                 {
-                    if (Regex.Match(e.StackTrace, "SYDALIA.cs").Index > 0)
+                    if (Regex.Match(e.StackTrace, ":line ").Index > 0)
                     {
-                        lnLoopCount = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(@"SYDALIA.cs", 0) + 6));
+                        lnLoopCount = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(@":line ", 0) + 6));
                     }
                 }
                 Velmera.gcErrormessage = "Error message:\n" +

@@ -282,9 +282,9 @@ namespace AldeRia
             catch (Exception ex)
             {
                 lnErrorline = 0;
-                if (Regex.IsMatch(ex.StackTrace, @":\d+\s*$"))
+                if (Regex.IsMatch(ex.StackTrace, @":line \d+\s*$"))
                 {
-                    var match = Regex.Match(ex.StackTrace, @":\d+\s*$");
+                    var match = Regex.Match(ex.StackTrace, @":line \d+\s*$");
                     if (match.Index > 0)
                     {
                         lnErrorline = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@":line ", 0) + 6));

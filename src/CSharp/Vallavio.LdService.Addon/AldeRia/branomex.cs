@@ -610,7 +610,7 @@ namespace AldeRia
                 {
                     if (Regex.Match(loSqlEx.StackTrace.ToString(), @"line ((\d)|(\d\d)|(\d\d\d)|(\d\d\d\d))").Index > 0)
                     {
-                        lcProcessname = Convert.ToString(loSqlEx.StackTrace.Substring(loSqlEx.StackTrace.IndexOf("Class", 0) + 6));
+                        lcProcessname = Convert.ToString(loSqlEx.StackTrace.Substring(loSqlEx.StackTrace.IndexOf(":line ", 0) + 6));
                     }
                 }
                 loVelmera.gcErrormessage = "Error Found While Generating Report. " + loSqlEx.Message + Environment.NewLine + "Class Name" + MethodBase.GetCurrentMethod().Name + " : " + lcProcessname;
@@ -673,7 +673,7 @@ namespace AldeRia
                 {
                     if (Conversion.Val(Regex.Match(ex.StackTrace.ToString(), @"line ((\d)|(\d\d)|(\d\d\d)|(\d\d\d\d))").Index) > 0)
                     {
-                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.IndexOf("Class", 0) + 6), out lcProcessname);
+                        int.TryParse(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6), out lcProcessname);
                     }
                 }
                 loVelmera.gcErrormessage = "Error Found While Generating Report. " + ex.Message + Environment.NewLine + "Class Name" + MethodBase.GetCurrentMethod().Name + " : " + lcProcessname;
