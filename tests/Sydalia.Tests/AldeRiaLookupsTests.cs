@@ -93,9 +93,9 @@ INSERT INTO BASP_BASICSPEC VALUES (1, 'Spec');
         public void getfamilysegactivate_lists_the_firms_rates_with_their_type_and_client_and_closes_the_connection()
         {
             Velmera.branomex loSession = TestSession.Open(@"
-INSERT INTO BROKERAGE_RATE_CHARGE_MASTER VALUES ('001', 'R1', 'C1', 'F1', 'EQ', 'PCT', 0.25, 'Y');
-INSERT INTO BROKERAGE_RATE_CHARGE_MASTER VALUES ('001', 'R2', 'C2', 'F2', 'FO', 'FLAT', 10, 'N');
-INSERT INTO BROKERAGE_RATE_CHARGE_MASTER VALUES ('002', 'R1', 'C1', 'F1', 'EQ', 'OTHER', 1, 'Y');
+INSERT INTO BROKERAGE_RATE_CHARGE_MASTER VALUES ('001', 'R1', 'C1', 'F1', 'EQ', 'PCT', 0.25);
+INSERT INTO BROKERAGE_RATE_CHARGE_MASTER VALUES ('001', 'R2', 'C2', 'F2', 'FO', 'FLAT', 10);
+INSERT INTO BROKERAGE_RATE_CHARGE_MASTER VALUES ('002', 'R1', 'C1', 'F1', 'EQ', 'OTHER', 1);
 INSERT INTO IA_CUSTOMERS VALUES ('C1', 'F1', 'Client one');
 INSERT INTO IA_CUSTOMERS VALUES ('C1', 'F1', 'Client one again');
 ");
