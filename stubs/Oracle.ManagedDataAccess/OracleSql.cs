@@ -377,6 +377,7 @@ namespace Oracle.ManagedDataAccess.Client
                     string lcOptional = OuterTable(laCondition);
                     if (lcOptional != null)
                     {
+                        if (laCondition.Any(k => k.Is("SELECT"))) throw new OracleException("ORA-01799: a column may not be outer-joined to a subquery");
                         if (!laOuter.ContainsKey(lcOptional)) laOuter[lcOptional] = new List<List<Token>>();
                         laOuter[lcOptional].Add(laCondition);
                         continue;

@@ -112,18 +112,18 @@ namespace AldeRia
                 loOraclecommand.Parameters.Add(new OracleParameter("firm_number", Velmera.gcFirmnumber));
                 Velmera.moDataadapter = new OracleDataAdapter(loOraclecommand);
                 int xx = Velmera.moDataadapter.Fill(ldToReturn);
-                ldToReturn.PrimaryKey = new[] { ldToReturn.Columns["FIRM_NUMBER"], ldToReturn.Columns["MODULE"] };
+                ldToReturn.PrimaryKey = new[] { ldToReturn.Columns["FIRM_NUMBER"], ldToReturn.Columns["MODULE"], ldToReturn.Columns["BENEFIT_CODE"] };
                 Velmera.gcErrormessage = "No Records Found in SQL:"+ ldToReturn.Rows.Count.ToString();
                 return ldToReturn;
             }
             catch (Exception e)
             {
                 lnLoopCount = 0;
-                if (Regex.IsMatch(e.StackTrace, @"SYDALIA.cs"))
+                if (Regex.IsMatch(e.StackTrace, @":line "))
                 {
-                    if (Regex.Match(e.StackTrace, "SYDALIA.cs").Index > 0)
+                    if (Regex.Match(e.StackTrace, ":line ").Index > 0)
                     {
-                        lnLoopCount = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(@"SYDALIA.cs", 0) + 6));
+                        lnLoopCount = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(@":line ", 0) + 6));
                     }
                 }
                 Velmera.gcErrormessage = "Error message:\n" +
@@ -187,11 +187,11 @@ namespace AldeRia
             catch (Exception e)
             {
                 lnLoopCount = 0;
-                if (Regex.IsMatch(e.StackTrace, @"SYDALIA.cs"))
+                if (Regex.IsMatch(e.StackTrace, @":line "))
                 {
-                    if (Regex.Match(e.StackTrace, "SYDALIA.cs").Index > 0)
+                    if (Regex.Match(e.StackTrace, ":line ").Index > 0)
                     {
-                        lnLoopCount = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(@"SYDALIA.cs", 0) + 6));
+                        lnLoopCount = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(@":line ", 0) + 6));
                     }
                 }
                 Velmera.gcErrormessage = "Error message:\n" +
