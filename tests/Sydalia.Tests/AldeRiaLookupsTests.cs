@@ -28,9 +28,9 @@ INSERT INTO BENMASTER (FIRM_NUMBER, MODULE, BENEFIT_CODE, REFERENCE, BENEFIT_DES
         {
             Velmera.branomex loSession = TestSession.Open(mcBenefits);
             DataTable loTable = new AldeRia.branomex().getBenmaster(3, 0, "", "", "", "", loSession);
-            Assert.Equal(new[] { "2000", "9300", "1000" }, Codes(loTable));
+            Assert.Equal(new[] { "2000", "9300", "1000" }, TestSession.Column(loTable, "BENEFIT_CODE"));
             loTable = new AldeRia.branomex().getBenmaster(2, 0, "", "AND BENMASTER.module = 'LVE'", "", "", loSession);
-            Assert.Equal(new[] { "9300" }, Codes(loTable));
+            Assert.Equal(new[] { "9300" }, TestSession.Column(loTable, "BENEFIT_CODE"));
         }
 
         [Fact]
@@ -38,7 +38,7 @@ INSERT INTO BENMASTER (FIRM_NUMBER, MODULE, BENEFIT_CODE, REFERENCE, BENEFIT_DES
         {
             Velmera.branomex loSession = TestSession.Open(mcBenefits);
             DataTable loTable = new AldeRia.branomex().getScripchgexception(1, 0, "", "", "", loSession);
-            Assert.Equal(new[] { "1000", "2000" }, Codes(loTable));
+            Assert.Equal(new[] { "1000", "2000" }, TestSession.Column(loTable, "BENEFIT_CODE"));
             Assert.Equal("EC1", loTable.Rows[0]["ECARE_REFERENCE_CODE"]);
             Assert.Equal("No Records Found in SQL:2", loSession.gcErrormessage);
         }
@@ -173,13 +173,6 @@ INSERT INTO IA_CUSTOMERS VALUES ('C1', 'F1', 'IA client one');
             Assert.Matches(@"^Error Found While Generating Report\. ORA-00904: .*\r?\nClass NameClientscripbrokerage : [1-9]\d*$", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
             Assert.Contains("NOSUCH", TestSession.ErrorLog(loSession));
-        }
-
-        private static string[] Codes(DataTable toTable)
-        {
-            string[] laCodes = new string[toTable.Rows.Count];
-            for (int lnX = 0; lnX < laCodes.Length; lnX++) laCodes[lnX] = (string)toTable.Rows[lnX]["BENEFIT_CODE"];
-            return laCodes;
         }
     }
 }

@@ -27,17 +27,14 @@ INSERT INTO branch_customer_master (FIRMNUMBER, COMPANY_INDEX_ID, BRANCH_CD, ENT
 INSERT INTO branch_customer_master (FIRMNUMBER, COMPANY_INDEX_ID, BRANCH_CD, ENTRYST, CURRENT_ROW_NO) VALUES ('002', 'P2', 'B2', 'a', 4);
 ";
 
-        private static string[] Column(DataTable toTable, string tcColumn) =>
-            toTable.Rows.Cast<DataRow>().Select(r => r[tcColumn] == DBNull.Value ? null : Convert.ToString(r[tcColumn])).ToArray();
-
         [Fact]
         public void getZonalmaster_lists_the_firms_branches_by_zone()
         {
             Velmera.branomex loSession = TestSession.Open(mcFirms);
             DataTable loTable = new Ldmasters.branomex().getZonalmaster(1, 0, "", "", "", loSession);
-            Assert.Equal(new[] { "ZN", "ZS" }, Column(loTable, "ZONALCODE"));
-            Assert.Equal(new[] { null, "B2" }, Column(loTable, "BRANCHCODE"));
-            Assert.Equal(new[] { "North Zone-", "Chennai branch" }, Column(loTable, "DESCRIPTION"));
+            Assert.Equal(new[] { "ZN", "ZS" }, TestSession.Column(loTable, "ZONALCODE"));
+            Assert.Equal(new[] { null, "B2" }, TestSession.Column(loTable, "BRANCHCODE"));
+            Assert.Equal(new[] { "North Zone-", "Chennai branch" }, TestSession.Column(loTable, "DESCRIPTION"));
             Assert.Equal("Number of Records Found : 2", loSession.gcErrormessage);
         }
 
@@ -46,7 +43,7 @@ INSERT INTO branch_customer_master (FIRMNUMBER, COMPANY_INDEX_ID, BRANCH_CD, ENT
         {
             Velmera.branomex loSession = TestSession.Open(mcFirms);
             DataTable loTable = new Ldmasters.branomex().getRegionmaster(1, 0, "", "", "", loSession);
-            Assert.Equal(new[] { "R1", "R2" }, Column(loTable, "REGIONCODE"));
+            Assert.Equal(new[] { "R1", "R2" }, TestSession.Column(loTable, "REGIONCODE"));
             Assert.Equal("Number of Records Found : 2", loSession.gcErrormessage);
         }
 
@@ -86,12 +83,12 @@ INSERT INTO citymaster VALUES ('001', 'BLR', 'Bangalore');
 INSERT INTO areamaster VALUES ('001', 'JN', 'Jayanagar');
 ");
             DataTable loTable = new Ldmasters.branomex().getAccountaddress(1, "", "", 2, loSession, "");
-            Assert.Equal(new[] { "11", "12" }, Column(loTable, "ACCOUNTNOID"));
+            Assert.Equal(new[] { "11", "12" }, TestSession.Column(loTable, "ACCOUNTNOID"));
             Assert.Equal(new[]
             {
                 "A100,Ravi Kumar,Individual,Savings,Active (( Suresh )),42,12 Park Rd,India ,Karnataka ,Bangalore ,Jayanagar ",
                 "A200,Mala Rao,Individual,Savings,Active,42,Flat 3,India ,Karnataka ,Bangalore ,Jayanagar ",
-            }, Column(loTable, "UPSEARCHSTRING"));
+            }, TestSession.Column(loTable, "UPSEARCHSTRING"));
             Assert.Equal("Menu Items Loaded As ::2", loSession.gcErrormessage);
 
             Assert.Null(new Ldmasters.branomex().getAccountaddress(1, "", "", 2, loSession, " and a.accountname = 'Nobody'"));
@@ -106,7 +103,7 @@ INSERT INTO custodianmaster VALUES ('001', 'HDFC Custody', 'MH', 0.5);
 INSERT INTO custodianmaster VALUES ('002', 'Other', 'KA', 1);
 ");
             DataTable loTable = new Ldmasters.branomex().getCustodianmaster(1, 0, "", "", "", loSession);
-            Assert.Equal(new[] { "HDFC Custody,MH,.5" }, Column(loTable, "UPSEARCHSTRING"));
+            Assert.Equal(new[] { "HDFC Custody,MH,.5" }, TestSession.Column(loTable, "UPSEARCHSTRING"));
             Assert.Equal("Menu Items Loaded As ::1", loSession.gcErrormessage);
         }
 
@@ -118,7 +115,7 @@ INSERT INTO introducermaster VALUES ('001', 'I1', '  Anil ', 'Anil Org', 'R1', '
 INSERT INTO introducermaster VALUES ('002', 'I2', 'Bina', 'Bina Org', 'R2', 'B2', 'T2', 'X', '99', 'TN', 'Agent');
 ");
             DataTable loTable = new Ldmasters.branomex().getIntroducermaster(1, 0, "", "", "", loSession);
-            Assert.Equal(new[] { "Anil,Anil Org,R1,B1,T1,Suresh,1234,KA,I1,Agent" }, Column(loTable, "UPSEARCHSTRING"));
+            Assert.Equal(new[] { "Anil,Anil Org,R1,B1,T1,Suresh,1234,KA,I1,Agent" }, TestSession.Column(loTable, "UPSEARCHSTRING"));
             Assert.Equal("Menu Items Loaded As ::1", loSession.gcErrormessage);
         }
 
@@ -127,7 +124,7 @@ INSERT INTO introducermaster VALUES ('002', 'I2', 'Bina', 'Bina Org', 'R2', 'B2'
         {
             Velmera.branomex loSession = TestSession.Open(mcParties);
             DataTable loTable = new Ldmasters.branomex().getDealermaster(1, 0, "", "", "", 0, loSession);
-            Assert.Equal(new[] { "Alpha Stores", "Zeta Traders" }, Column(loTable, "NAME"));
+            Assert.Equal(new[] { "Alpha Stores", "Zeta Traders" }, TestSession.Column(loTable, "NAME"));
             Assert.Equal(new DateTime(2024, 1, 6), loTable.Rows[0]["ADD_DATE"]);
             Assert.Equal("Total number of rows fetched 2", loSession.gcErrormessage);
         }
@@ -142,7 +139,7 @@ INSERT INTO fnpledgemaster VALUES ('001', 3, '01-Feb-2024', 'C3', 'OPEN', 'ADMIN
 INSERT INTO fnpledgemaster VALUES ('002', 4, '01-Feb-2024', 'C4', 'OPEN', 'ADMIN', 'a', 504);
 ");
             DataTable loTable = new Ldmasters.branomex().getPledgeemaster(1, 0, "", "", "", "", loSession);
-            Assert.Equal(new[] { "501", "502" }, Column(loTable, "PLEDGENO"));
+            Assert.Equal(new[] { "501", "502" }, TestSession.Column(loTable, "PLEDGENO"));
             Assert.Equal("Total number of rows fetched 2", loSession.gcErrormessage);
         }
 
@@ -167,7 +164,7 @@ INSERT INTO prodmaster VALUES ('001', 2, 'Old', 'd');
         {
             Velmera.branomex loSession = TestSession.Open(mcParties);
             DataTable loTable = new Ldmasters.branomex().getRelationshipmaster(1, 0, "", "", "", loSession);
-            Assert.Equal(new[] { "P1", "P2" }, Column(loTable, "PARTYCODE").OrderBy(p => p));
+            Assert.Equal(new[] { "P1", "P2" }, TestSession.Column(loTable, "PARTYCODE").OrderBy(p => p));
             Assert.Equal("PAN1", loTable.Select("PARTYCODE = 'P1'")[0]["PANNUMBER"]);
             Assert.Equal("Total number of rows fetched 2", loSession.gcErrormessage);
         }
@@ -177,9 +174,9 @@ INSERT INTO prodmaster VALUES ('001', 2, 'Old', 'd');
         {
             Velmera.branomex loSession = TestSession.Open(mcFirms);
             Ldmasters.branomex loMasters = new Ldmasters.branomex();
-            Assert.Equal(new[] { "ZN", "ZS" }, Column(loMasters.getZonalmaster(2, 0, "", "", "", loSession), "ZONALCODE"));
-            Assert.Equal(new[] { "North", "South" }, Column(loMasters.getZonalmaster(3, 0, "", "", "", loSession), "FIRMID"));
-            Assert.Equal(new[] { "R1", "R2" }, Column(loMasters.getRegionmaster(2, 0, "", "", "", loSession), "REGIONCODE"));
+            Assert.Equal(new[] { "ZN", "ZS" }, TestSession.Column(loMasters.getZonalmaster(2, 0, "", "", "", loSession), "ZONALCODE"));
+            Assert.Equal(new[] { "North", "South" }, TestSession.Column(loMasters.getZonalmaster(3, 0, "", "", "", loSession), "FIRMID"));
+            Assert.Equal(new[] { "R1", "R2" }, TestSession.Column(loMasters.getRegionmaster(2, 0, "", "", "", loSession), "REGIONCODE"));
             DataTable loRegions = loMasters.getRegionmaster(3, 0, "", "", "", loSession);
             Assert.Equal(new[] { "ZN:R1", "ZN:R3", "ZS:R2" }, loRegions.Rows.Cast<DataRow>().Select(r => r["ZONALCODE"] + ":" + r["REGIONCODE"]).OrderBy(s => s));
         }
@@ -193,16 +190,16 @@ INSERT INTO prodmaster VALUES ('001', 2, 'Old', 'd');
             loSession.gnSubho = 1;
             loSession.gaZonalfilter = new[] { "ZS", "" };
             loSession.gaRegionfilter = new[] { "R1", "R3", "" };
-            Assert.Equal(new[] { "ZS" }, Column(loMasters.getZonalmaster(1, 0, "", "", "", loSession), "ZONALCODE"));
-            Assert.Equal(new[] { "South" }, Column(loMasters.getZonalmaster(3, 0, "", "", "", loSession), "FIRMID"));
-            Assert.Equal(new[] { "R1" }, Column(loMasters.getRegionmaster(1, 0, "", "", "", loSession), "REGIONCODE"));
-            Assert.Equal(new[] { "R1", "R3" }, Column(loMasters.getRegionmaster(3, 0, "", "", "", loSession), "REGIONCODE").OrderBy(s => s));
+            Assert.Equal(new[] { "ZS" }, TestSession.Column(loMasters.getZonalmaster(1, 0, "", "", "", loSession), "ZONALCODE"));
+            Assert.Equal(new[] { "South" }, TestSession.Column(loMasters.getZonalmaster(3, 0, "", "", "", loSession), "FIRMID"));
+            Assert.Equal(new[] { "R1" }, TestSession.Column(loMasters.getRegionmaster(1, 0, "", "", "", loSession), "REGIONCODE"));
+            Assert.Equal(new[] { "R1", "R3" }, TestSession.Column(loMasters.getRegionmaster(3, 0, "", "", "", loSession), "REGIONCODE").OrderBy(s => s));
 
             loSession.gnSubho = 0;
             loSession.gcZonalcode = "ZN";
             loSession.gcRegioncode = "R2";
-            Assert.Equal(new[] { "ZN" }, Column(loMasters.getZonalmaster(1, 0, "", "", "", loSession), "ZONALCODE"));
-            Assert.Equal(new[] { "R2" }, Column(loMasters.getRegionmaster(1, 0, "", "", "", loSession), "REGIONCODE"));
+            Assert.Equal(new[] { "ZN" }, TestSession.Column(loMasters.getZonalmaster(1, 0, "", "", "", loSession), "ZONALCODE"));
+            Assert.Equal(new[] { "R2" }, TestSession.Column(loMasters.getRegionmaster(1, 0, "", "", "", loSession), "REGIONCODE"));
 
             loSession.gcBranchid = "ZONAL";
             Assert.Equal(2, loMasters.getZonalmaster(1, 0, "", "", "", loSession).Rows.Count);
@@ -218,9 +215,9 @@ INSERT INTO prodmaster VALUES ('001', 2, 'Old', 'd');
             loSession.gcBranchcode = "B2";
             loSession.gnSubho = 1;
             loSession.gaSubbranchho = new[] { "B1", "B3", "" };
-            Assert.Equal(new[] { "Zeta Traders" }, Column(loMasters.getDealermaster(1, 0, "", "", "", 0, loSession), "NAME"));
+            Assert.Equal(new[] { "Zeta Traders" }, TestSession.Column(loMasters.getDealermaster(1, 0, "", "", "", 0, loSession), "NAME"));
             loSession.gnSubho = 0;
-            Assert.Equal(new[] { "Alpha Stores" }, Column(loMasters.getDealermaster(2, 0, "", "", "", 0, loSession), "NAME"));
+            Assert.Equal(new[] { "Alpha Stores" }, TestSession.Column(loMasters.getDealermaster(2, 0, "", "", "", 0, loSession), "NAME"));
             loSession.gcBranchid = "&s";
             Assert.Equal(2, loMasters.getDealermaster(3, 0, "", "", "", 0, loSession).Rows.Count);
         }

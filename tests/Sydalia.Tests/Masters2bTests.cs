@@ -26,14 +26,13 @@ INSERT INTO PS_RCIFILE5 VALUES ('001', 'B1', 3, 'FAM3', 'Closed family', 0, 'W3'
 INSERT INTO PS_RCIFILE5 VALUES ('002', 'B1', 5, 'FAM5', 'Other firm', 1, 'W5', 0, 'IND', to_date('01/01/1901','dd/mm/yyyy'));
 ";
 
-        private static string[] Column(DataTable toTable, string tcColumn) => toTable.Rows.Cast<DataRow>().Select(r => Convert.ToString(r[tcColumn])).ToArray();
 
         [Fact]
         public void getBillprefix_lists_the_years_shortfalls_with_their_counterparty()
         {
             Velmera.branomex loSession = TestSession.Open(mcShortfalls);
             DataTable loTable = new Ldmasters.branomex().getBillprefix(1, 0, "", " order by a.firmrefno", "", loSession);
-            Assert.Equal(new[] { "R1", "R4" }, Column(loTable, "FIRMREFNO"));
+            Assert.Equal(new[] { "R1", "R4" }, TestSession.Column(loTable, "FIRMREFNO"));
             Assert.Equal("Alpha Securities", loTable.Rows[0]["COUNTERPARTYNAME"]);
             Assert.Equal(DBNull.Value, loTable.Rows[1]["COUNTERPARTYNAME"]);
             Assert.Equal(1500.5m, loTable.Rows[0]["SETTELESHORTFALL"]);
@@ -46,10 +45,10 @@ INSERT INTO PS_RCIFILE5 VALUES ('002', 'B1', 5, 'FAM5', 'Other firm', 1, 'W5', 0
         {
             Velmera.branomex loSession = TestSession.Open(mcShortfalls);
             DataTable loDeleted = new Ldmasters.branomex().getBillprefix(2, 0, "", "", "", loSession);
-            Assert.Equal(new[] { "R3" }, Column(loDeleted, "FIRMREFNO"));
+            Assert.Equal(new[] { "R3" }, TestSession.Column(loDeleted, "FIRMREFNO"));
             Assert.Equal("ADMIN", loDeleted.Rows[0]["LOCKBY"]);
             DataTable loPlain = new Ldmasters.branomex().getBillprefix(3, 0, "", " and branchcd='B2'", "", loSession);
-            Assert.Equal(new[] { "R4" }, Column(loPlain, "FIRMREFNO"));
+            Assert.Equal(new[] { "R4" }, TestSession.Column(loPlain, "FIRMREFNO"));
             Assert.False(loPlain.Columns.Contains("COUNTERPARTYNAME"));
         }
 
@@ -66,7 +65,7 @@ INSERT INTO matchedtranmaster VALUES ('001', 'M2', 'CP1', 'DM1', 'EQ', 'INE001',
 INSERT INTO matchedtranmaster VALUES ('002', 'M3', 'CP1', 'DM1', 'EQ', 'INE001', 'ABC', 100, 1, 2, 3, 0, 'NSE', 'X3', 'B1', 'C1', 'CL1', '10-Jan-2024', '10-Jan-2024', 'MR3', 'ADMIN');
 ");
             DataTable loTable = new Ldmasters.branomex().getInstrument(1, 0, "", "", " order by firmrefno", "", loSession);
-            Assert.Equal(new[] { "M1" }, Column(loTable, "FIRMREFNO"));
+            Assert.Equal(new[] { "M1" }, TestSession.Column(loTable, "FIRMREFNO"));
             DataRow loRow = loTable.Rows[0];
             Assert.Equal("ABC-EQ", loRow["SYMBOL"]);
             Assert.Equal("Alpha Securities", loRow["COUNTERPARTYNAME"]);
@@ -93,7 +92,7 @@ INSERT INTO scripmaster VALUES ('001', 'INE006', 'N', 'GSEC', 'GSEC2', 'NC', '30
 INSERT INTO series VALUES ('001', 'GSEC1', '30-Dec-2030', 'N');
 ");
             DataTable loTable = new Ldmasters.branomex().getIsinmaster(1, 0, "", "", " order by symbol", "", 0, loSession);
-            Assert.Equal(new[] { "ABC", "GSEC1", "NIFTYFUT" }, Column(loTable, "SYMBOL"));
+            Assert.Equal(new[] { "ABC", "GSEC1", "NIFTYFUT" }, TestSession.Column(loTable, "SYMBOL"));
             Assert.Equal(DBNull.Value, loTable.Rows[0]["EXPIRY_DATE"]);
             Assert.Equal(new DateTime(2099, 12, 30), loTable.Rows[2]["EXPIRY_DATE"]);
         }
@@ -107,7 +106,7 @@ INSERT INTO dpreasoncode VALUES ('R1', 'Transfer', 1);
 INSERT INTO dpreasoncode VALUES ('R3', 'Old', 0);
 ");
             DataTable loTable = new Ldmasters.branomex().getdpreason(1, 0, "", "", "", "", loSession);
-            Assert.Equal(new[] { "R1-Transfer", "R2-Pledge" }, Column(loTable, "REASON"));
+            Assert.Equal(new[] { "R1-Transfer", "R2-Pledge" }, TestSession.Column(loTable, "REASON"));
             Assert.Equal("Data Count: 2", loSession.gcErrormessage);
         }
 
@@ -120,7 +119,7 @@ INSERT INTO PS_cmmbank VALUES ('001', 10, 'SBI', 'State Bank');
 INSERT INTO PS_cmmbank VALUES ('002', 5, 'AXIS', 'Axis Bank');
 ");
             DataTable loTable = new Ldmasters.branomex().getBankmaster(1, 0, "", "", "", 0, loSession);
-            Assert.Equal(new[] { "SBI", "HDFC" }, Column(loTable, "BANKCODE"));
+            Assert.Equal(new[] { "SBI", "HDFC" }, TestSession.Column(loTable, "BANKCODE"));
             Assert.Equal(new[] { "F52", "F02", "F02", "F02", "2" }, new[] { "STORAGEFILE", "STORAGECHQI", "STORAGECHQR", "STORAGESIGN", "SERIALNO" }.Select(c => Convert.ToString(loTable.Rows[1][c])));
             Assert.Equal("No.of records found=2", loSession.gcErrormessage);
         }
@@ -131,7 +130,7 @@ INSERT INTO PS_cmmbank VALUES ('002', 5, 'AXIS', 'Axis Bank');
             Velmera.branomex loSession = TestSession.Open(string.Concat(Enumerable.Range(1, 101).Select(n => "INSERT INTO PS_cmmbank VALUES ('001', " + n + ", 'B" + n + "', 'Bank " + n + "');\n")));
             Assert.Equal(100, new Ldmasters.branomex().getBankmaster(1, 0, "", "", "", 0, loSession).Rows.Count);
             DataTable loOther = new Ldmasters.branomex().getBankmaster(-2, 0, "", " and bankid > 98", "", 0, loSession);
-            Assert.Equal(new[] { "F51", "F52", "F53" }, Column(loOther, "STORAGEFILE"));
+            Assert.Equal(new[] { "F51", "F52", "F53" }, TestSession.Column(loOther, "STORAGEFILE"));
             Assert.False(loOther.Columns.Contains("STORAGESIGN"));
             Assert.Null(new Ldmasters.branomex().getBankmaster(1, 0, "", " and bankid > 500", "", 0, loSession));
             Assert.Equal("No.of records found=0", loSession.gcErrormessage);
@@ -149,7 +148,7 @@ INSERT INTO PS_CMMBANKACC VALUES ('001', 10, 'SBI01', 'SBI Fort', '1234567', 1, 
 INSERT INTO PS_CMMBANKACC VALUES ('002', 10, 'SBI02', 'SBI Other', '7654321', 1, 'V', 1);
 ");
             DataTable loTable = new Ldmasters.branomex().getChqbook(1, 0, "", "", "", loSession);
-            Assert.Equal(new[] { "SBI01" }, Column(loTable, "BANKCODE"));
+            Assert.Equal(new[] { "SBI01" }, TestSession.Column(loTable, "BANKCODE"));
             Assert.Equal("Current", loTable.Rows[0]["ACCTYPE"]);
             Assert.Equal("State Bank", loTable.Rows[0]["BANKNAME1"]);
             Assert.Equal("No.of records found=1", loSession.gcErrormessage);
@@ -165,7 +164,7 @@ INSERT INTO PS_cmmexappty VALUES ('001', 1, 11, 'B', 'NSE Cash', 'NSEC', 'IR1', 
 INSERT INTO PS_cmmexappty VALUES ('002', 2, 12, 'B', 'BSE Cash', 'BSEC', 'IR2', 'DR2', 6, 1, 3, 0, 9);
 ");
             DataTable loTable = new Ldmasters.branomex().getExchangebooktype(0, "", loSession);
-            Assert.Equal(new[] { "NSEC" }, Column(loTable, "SHORTNAME"));
+            Assert.Equal(new[] { "NSEC" }, TestSession.Column(loTable, "SHORTNAME"));
             Assert.IsType<string>(loTable.Rows[0]["ROWID"]);
             Assert.Equal("No.of records found=1", loSession.gcErrormessage);
         }
@@ -175,7 +174,7 @@ INSERT INTO PS_cmmexappty VALUES ('002', 2, 12, 'B', 'BSE Cash', 'BSEC', 'IR2', 
         {
             Velmera.branomex loSession = TestSession.Open(mcFamilies);
             DataTable loTable = new Ldmasters.branomex().getFamilymaster(0, 2, "", loSession);
-            Assert.Equal(new[] { "FAM1", "FAM2", "FAM4" }, Column(loTable, "FMLYCODE"));
+            Assert.Equal(new[] { "FAM1", "FAM2", "FAM4" }, TestSession.Column(loTable, "FMLYCODE"));
             Assert.Equal("No.of records found=3", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
         }
@@ -187,11 +186,11 @@ INSERT INTO PS_cmmexappty VALUES ('002', 2, 12, 'B', 'BSE Cash', 'BSEC', 'IR2', 
             loSession.gcBranchid = "81";
             loSession.gnSubho = 1;
             loSession.gaSubbranchho = new[] { "B1", "B2", "" };
-            Assert.Equal(new[] { "FAM1", "FAM2", "FAM5" }, Column(new Ldmasters.branomex().getFamilymaster(0, -1, "", loSession), "FMLYCODE"));
+            Assert.Equal(new[] { "FAM1", "FAM2", "FAM5" }, TestSession.Column(new Ldmasters.branomex().getFamilymaster(0, -1, "", loSession), "FMLYCODE"));
             loSession.gcConn.Open();
             loSession.gnSubho = 0;
             loSession.gcBranchcode = "B2";
-            Assert.Equal(new[] { "FAM2" }, Column(new Ldmasters.branomex().getFamilymaster(0, 3, "", loSession), "FMLYCODE"));
+            Assert.Equal(new[] { "FAM2" }, TestSession.Column(new Ldmasters.branomex().getFamilymaster(0, 3, "", loSession), "FMLYCODE"));
             loSession.gcConn.Open();
             loSession.gcBranchid = "8888";
             Assert.Equal(3, new Ldmasters.branomex().getFamilymaster(0, 5, "", loSession).Rows.Count);

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
+using System.Linq;
 using Sydalia.Run;
 
 namespace Sydalia.Tests
@@ -18,6 +20,10 @@ namespace Sydalia.Tests
             if (tcRows != null) Start.RunScript(loSession.gcConn, tcRows);
             return loSession;
         }
+
+        /// <summary>One column of a table as text (DBNull as null).</summary>
+        public static string[] Column(DataTable toTable, string tcColumn) =>
+            toTable.Rows.Cast<DataRow>().Select(r => r[tcColumn] == DBNull.Value ? null : Convert.ToString(r[tcColumn])).ToArray();
 
         public static string ErrorLog(Velmera.branomex toSession) =>
             File.Exists(toSession.gcErrorlogfile) ? File.ReadAllText(toSession.gcErrorlogfile) : string.Empty;
