@@ -10,12 +10,23 @@ namespace Sydalia.Tests
     /// <summary>A session made by the start, on a new database file with the schema and the given rows.</summary>
     internal static class TestSession
     {
+        private static readonly List<string> maFiles = new List<string>();
+
+        static TestSession()
+        {
+            AppDomain.CurrentDomain.ProcessExit += (toSender, toArgs) =>
+            {
+                foreach (string lcFile in maFiles) File.Delete(lcFile);
+            };
+        }
+
         public static Velmera.branomex Open(string tcRows = null)
         {
             Dictionary<string, string> laSettings = Start.ReadSettings(Path.Combine(AppContext.BaseDirectory, "sydalia.settings"));
             string lcName = Path.Combine(Path.GetTempPath(), "sydalia-test-" + Guid.NewGuid().ToString("N"));
             laSettings["connection"] = "Data Source=" + lcName + ".db";
             laSettings["gcErrorlogfile"] = lcName + ".log";
+            lock (maFiles) maFiles.AddRange(new[] { lcName + ".db", lcName + ".log" });
             Velmera.branomex loSession = Start.OpenSession(laSettings);
             if (tcRows != null) Start.RunScript(loSession.gcConn, tcRows);
             return loSession;
