@@ -52,7 +52,7 @@ namespace tranpluspos
                 {
                     if (!string.IsNullOrEmpty(tcEndclientcode))
                     {
-                        lcMergeclient = lcMergeclient + " and segment4 between '" + tcStartclientcode.Replace("'", "''") + "' and '" + tcEndclientcode.Replace("'", "''") + "'";
+                        lcMergeclient = lcMergeclient + " and client_code between '" + tcStartclientcode.Replace("'", "''") + "' and '" + tcEndclientcode.Replace("'", "''") + "'";
                     }
                 }
                 if (!string.IsNullOrEmpty(tcStartclientname))
@@ -115,7 +115,7 @@ namespace tranpluspos
                                         }
                                         else if (loVelmera.gnCrossdealerfilter == 1)
                                         {
-                                            lcTranbranchcode = lcTranbranchcode + "'" + loVelmera.gaSubbranchcode[loWin32x] + "'" + " or a.crossdealer = '" + loVelmera.gaSubbranchcode[loWin32x] + "'";
+                                            lcTranbranchcode = lcTranbranchcode + "'" + loVelmera.gaSubbranchcode[loWin32x] + "'";
                                         }
                                         else if (loVelmera.gnTeamleaderfilter == 1)
                                         {
@@ -139,6 +139,7 @@ namespace tranpluspos
                                             else
                                             {
                                                 lcTranbranchcode = lcTranbranchcode + " )";
+                                                if (loVelmera.gnCrossdealerfilter == 1) lcTranbranchcode = " and (" + lcTranbranchcode.Substring(5) + " or " + lcTranbranchcode.Substring(5).Replace("a.dealer", "a.crossdealer") + ")";
                                                 break;
                                             }
                                         }
@@ -173,10 +174,10 @@ namespace tranpluspos
                 lcCommand = lcCommand + " union ";
                 lcCommand = lcCommand + " SELECT  firstcontract segment1, expirydate segment2, strikeprice segment3,";
                 lcCommand = lcCommand + " client_code segment4, buysell segment5 ,dealer segment6, crossdealer segment7  ";
-                lcCommand = lcCommand + " from orders";
+                lcCommand = lcCommand + " from orders a";
                 lcCommand = lcCommand + " WHERE  firmnumber = '" + loVelmera.gcFirmnumber + "'";
                 lcCommand = lcCommand + " and product = " + tcFosettlementfilter;
-                lcCommand = lcCommand + " and segment5 in ('C','P') ";
+                lcCommand = lcCommand + " and buysell in ('C','P') ";
                 if (tnAngleselection == 5 || tnAngleselection == 6 || tnAngleselection == 7)
                 {
                     lcCommand = lcCommand + " and qty <> 0 ";

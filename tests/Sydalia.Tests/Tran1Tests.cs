@@ -1,0 +1,51 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Sydalia.Tests
+{
+    public class Tran1Tests
+    {
+        private const string mcContracts = @"
+INSERT INTO MONTHLYBALANCE (FIRMNUMBER, PRODUCT, RECORDTYPE, SEGMENT1, SEGMENT2, SEGMENT3, SEGMENT4, SEGMENT5, SEGMENT6, SEGMENT7) VALUES ('001', 'OPT', 'PP', 'NIFTY', '25-Jan-2024', '21000', 'C1', 'C', 'D1', 'X1');
+INSERT INTO positionbal (SEGMENT1, SEGMENT2, SEGMENT3, SEGMENT4, SEGMENT5, SEGMENT6, SEGMENT7, QTY_BL) VALUES ('NIFTY', '25-Jan-2024', '21000', 'C1', 'C', 'D1', 'X1', 50);
+INSERT INTO positionbal (SEGMENT1, SEGMENT2, SEGMENT3, SEGMENT4, SEGMENT5, SEGMENT6, SEGMENT7, QTY_BL) VALUES ('NIFTY', '25-Jan-2024', '21000', 'C1', 'C', 'D1', 'X1', 25);
+INSERT INTO orders (FIRMNUMBER, PRODUCT, FIRSTCONTRACT, EXPIRYDATE, STRIKEPRICE, CLIENT_CODE, CLIENT_NAME, BUYSELL, DEALER, CROSSDEALER, QTY, VENUE, CANCELYN, ENTIT_ID) VALUES ('001', 'OPT', 'BANKNIFTY', '25-Jan-2024', '45000', 'C2', 'Two', 'P', 'D2', 'X2', 10, '001', 0, 5);
+INSERT INTO orders (FIRMNUMBER, PRODUCT, FIRSTCONTRACT, EXPIRYDATE, STRIKEPRICE, CLIENT_CODE, CLIENT_NAME, BUYSELL, DEALER, CROSSDEALER, QTY, VENUE, CANCELYN, ENTIT_ID) VALUES ('001', 'OPT', 'BANKNIFTY', '01-Feb-2024', '45000', 'C3', 'Three', 'P', 'D2', 'X2', 10, '001', 0, 5);
+INSERT INTO orders (FIRMNUMBER, PRODUCT, FIRSTCONTRACT, EXPIRYDATE, STRIKEPRICE, CLIENT_CODE, CLIENT_NAME, BUYSELL, DEALER, CROSSDEALER, QTY, VENUE, CANCELYN, ENTIT_ID) VALUES ('001', 'OPT', 'FINNIFTY', '25-Jan-2024', '20000', 'C4', 'Four', 'C', 'D3', 'X3', 10, '001', 0, 5);
+";
+
+        private static DataTable Contracts(Velmera.branomex toSession, int tnAngle, string tcClientfilter = "") =>
+            new tranpluspos.tranposplus().Contractdetails(tnAngle, tcClientfilter, "expirydate = '25-Jan-2024'", toSession, "", "", "", "", "'OPT'", "'OPT'");
+
+        [Fact]
+        public void Contractdetails_sums_the_positions_of_each_open_contract()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcContracts);
+            DataTable loTable = Contracts(loSession, 1);
+            Assert.Equal(new[] { "BANKNIFTY", "FINNIFTY", "NIFTY" }, TestSession.Column(loTable, "INSTRUMENT_CODE"));
+            Assert.Equal(new[] { "0", "0", "75" }, TestSession.Column(loTable, "QTY"));
+            Assert.Equal(new DateTime(2024, 1, 25), loTable.Rows[2]["EXPIRY_DATE"]);
+            loSession.gcConn.Open();
+            Assert.Equal(new[] { "NIFTY" }, TestSession.Column(Contracts(loSession, 6, "and a.client_code = 'C2'"), "INSTRUMENT_CODE"));
+        }
+
+        [Fact]
+        public void Contractdetails_branch_scope_takes_the_dealer_or_the_cross_dealer()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcContracts);
+            loSession.gcBranchid = "B1";
+            loSession.gnSubho = 1;
+            loSession.gnCrossdealerfilter = 1;
+            loSession.gaSubbranchho = new[] { "D2", "D3", "" };
+            loSession.gaSubbranchcode = new[] { "X2", "" };
+            Assert.Equal(new[] { "BANKNIFTY", "NIFTY" }, TestSession.Column(Contracts(loSession, 1), "INSTRUMENT_CODE"));
+            loSession.gcConn.Open();
+            Assert.Null(new tranpluspos.tranposplus().Contractdetails(1, "", "", loSession, "", "", "", "", "'OPT'", "'OPT'"));
+            Assert.Equal("Please Input Date Expiry", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+    }
+}
