@@ -1480,3 +1480,61 @@ CREATE TABLE orders (
     CANCELYN NUMBER(1),
     ENTIT_ID NUMBER(10)
 );
+
+CREATE TABLE Gametran (
+    firmnumber VARCHAR2(10),
+    branchcode VARCHAR2(10),
+    marketcode VARCHAR2(10),
+    drgamecode VARCHAR2(10),
+    gameno VARCHAR2(20),
+    gamenumber VARCHAR2(20),
+    drgameno VARCHAR2(20),
+    origamenumber VARCHAR2(20),
+    gameqty NUMBER(15,3),
+    barcode VARCHAR2(30),
+    itemcode VARCHAR2(20),
+    itemname VARCHAR2(100),
+    size VARCHAR2(20),
+    type VARCHAR2(20),
+    bettype VARCHAR2(20),
+    betamt NUMBER(15,3),
+    insertdate DATE,
+    trandatemultifun DATE,
+    COLUMNNO NUMBER(5),
+    Batno VARCHAR2(20)
+);
+
+CREATE TABLE Baselevelhodetailgocode (
+    itemcode VARCHAR2(20),
+    drgamecode VARCHAR2(10),
+    allowupsetatho VARCHAR2(1),
+    allowsetatho NUMBER(15,3)
+);
+
+CREATE TABLE Hodetailgocode (
+    itemcode VARCHAR2(20),
+    allowupsetatho NUMBER(15,3)
+);
+
+CREATE TABLE Masterhead (
+    marketcode VARCHAR2(10),
+    unit NUMBER(15,3),
+    unitval1 NUMBER(15,3),
+    unitval2 NUMBER(15,3),
+    comission NUMBER(15,3)
+);
+
+CREATE TABLE Baselevelhodetail (
+    ItemCode VARCHAR2(20),
+    drgamecode VARCHAR2(10),
+    allowupsetatho VARCHAR2(1),
+    allowsetatho NUMBER(15,3)
+);
+
+CREATE TABLE Hodetail (
+    firmnumber VARCHAR2(10),
+    userid VARCHAR2(20),
+    ItemCode VARCHAR2(20),
+    allowupsetatho NUMBER(15,3),
+    upallowatho NUMBER(15,3)
+);

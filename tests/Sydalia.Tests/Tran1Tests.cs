@@ -47,5 +47,36 @@ INSERT INTO orders (FIRMNUMBER, PRODUCT, FIRSTCONTRACT, EXPIRYDATE, STRIKEPRICE,
             Assert.Equal("Please Input Date Expiry", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
         }
+
+        private const string mcLots = @"
+INSERT INTO Masterhead (marketcode, unit, unitval1, unitval2, comission) VALUES ('M1', 2, 5, 4, 8);
+INSERT INTO Baselevelhodetailgocode (itemcode, drgamecode) VALUES ('I1', 'G1');
+INSERT INTO Baselevelhodetailgocode (itemcode, drgamecode) VALUES ('I2', 'G1');
+INSERT INTO Baselevelhodetail (ItemCode, drgamecode) VALUES ('I1', 'G1');
+INSERT INTO Baselevelhodetail (ItemCode, drgamecode) VALUES ('I2', 'G1');
+INSERT INTO Hodetail (ItemCode, upallowatho) VALUES ('I1', 30);
+INSERT INTO Hodetail (ItemCode, upallowatho) VALUES ('I2', 30);
+INSERT INTO Gametran (firmnumber, branchcode, marketcode, drgamecode, gameno, gamenumber, gameqty, itemcode, itemname, size, type, bettype, betamt, insertdate, Batno) VALUES ('001', 'B1', 'M1', 'G1', '1', 'N1', 10, 'I1', 'Lot one', 'S', 'T', 'BOX', 30, '05-Jan-2024', 'BT1');
+INSERT INTO Gametran (firmnumber, branchcode, marketcode, drgamecode, gameno, gamenumber, gameqty, itemcode, itemname, size, type, bettype, betamt, insertdate, Batno) VALUES ('001', 'B1', 'M1', 'G1', '2', 'N2', 10, 'I2', 'Lot two', 'S', 'T', 'BOXCC', 30, '05-Jan-2024', 'BT1');
+INSERT INTO Gametran (firmnumber, branchcode, marketcode, drgamecode, gameno, gamenumber, gameqty, itemcode, itemname, size, type, bettype, betamt, insertdate, Batno) VALUES ('002', 'B1', 'M1', 'G1', '3', 'N3', 10, 'I2', 'Other firm', 'S', 'T', 'BOX', 30, '05-Jan-2024', 'BT1');
+";
+
+        [Fact]
+        public void updatelottransaction_keeps_the_firms_lots_whose_value_differs_from_the_allowance()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLots);
+            DataTable loTable = new tranpluspos.tranposplus().updatelottransaction(1, loSession);
+            Assert.Equal(new[] { "N2" }, TestSession.Column(loTable, "GAMENUMBER"));
+            Assert.Equal(new[] { "8" }, TestSession.Column(loTable, "COMISSION"));
+        }
+
+        [Fact]
+        public void updatelottransaction_error_names_the_method_and_its_line()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLots + "UPDATE Masterhead SET unit = NULL;");
+            Assert.Null(new tranpluspos.tranposplus().updatelottransaction(1, loSession));
+            Assert.Matches(@"^ERROR :.*\r?\nMETHOD: updatelottransactionLine: [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
     }
 }

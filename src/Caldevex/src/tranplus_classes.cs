@@ -143,23 +143,20 @@ public DataTable updatelottransaction
     lcSqlCommand=lcSqlCommand+" gametran.gamenumber, gametran.gameqty, gametran.origamenumber,";
     lcSqlCommand=lcSqlCommand+" gametran.barcode,gametran.itemcode,gametran.itemname, ";
     lcSqlCommand=lcSqlCommand+" gametran.size,gametran.type ,gametran.bettype,gametran.betamt, gametran.drgameno, ";
-    lcSqlCommand=lcSqlCommand+" gametran.firmnumber ,gametran.insertdate ,gametran.marketcode,gametran.Batno ";
+    lcSqlCommand=lcSqlCommand+" gametran.firmnumber ,gametran.insertdate ,gametran.marketcode,gametran.Batno, "+lcUplevelselect+lcUplevelselect2+lcUplevelselect1+"'X' upallowsetfm, ";
+    lcSqlCommand=lcSqlCommand+" Max(Masterhead.unit) unit, Max(Masterhead.unitval1) unitval1, Max(Masterhead.unitval2) unitval2, Max(Masterhead.comission) comission, Max(Hodetail.upallowatho) upallowatho ";
     lcSqlCommand=lcSqlCommand+ " From Gametran Inner Join Baselevelhodetailgocode ";
     lcSqlCommand=lcSqlCommand+ " On Gametran.itemcode=Baselevelhodetailgocode.itemcode and Gametran.drgamecode=Baselevelhodetailgocode.drgamecode ";
     lcSqlCommand=lcSqlCommand+ " Left Join Hodetailgocode on Hodetailgocode.itemcode=Gametran.itemcode";
-    lcSqlCommand=lcSqlCommand+ " Where   Gametran.firmnumber='"+lcFirmnumber+"' "+lcUplevelselect+lcUplevelselect2+"'X') upallowsetfm  "; 
-    lcSqlCommand=lcSqlCommand+"  From Gametran "; 
     lcSqlCommand=lcSqlCommand+" Inner Join Masterhead on Gametran.marketcode=Masterhead.marketcode ";
     lcSqlCommand=lcSqlCommand+" Inner Join Baselevelhodetail on Baselevelhodetail.ItemCode=gametran.ItemCode and Gametran.drgamecode=Baselevelhodetail.drgamecode ";
     lcSqlCommand=lcSqlCommand+" Left Join Hodetail on Hodetail.ItemCode=gametran.ItemCode ";
     lcSqlCommand=lcSqlCommand+ "  Where Gametran.firmnumber='"+lcFirmnumber+"' " ;
-    lcSqlCommand=lcSqlCommand+ lcUplevelselect1 +"'X') upallowsetfm  ";
-    lcSqlCommand=lcSqlCommand+"  From Gametran "; 
     lcSqlCommand=lcSqlCommand+"  Group By Gametran.marketcode,Gametran.barcode,Gametran.itemcode,Gametran.drgamecode,Gametran.gameno,Gametran.gamenumber,";
     lcSqlCommand=lcSqlCommand+ "Gametran.itemname,Gametran.size, Gametran.type, Gametran.betamt ,";
     lcSqlCommand=lcSqlCommand+" Gametran.bettype ,Gametran.gameqty, Gametran.origamenumber ,Gametran.drgameno ,Gametran.firmnumber ,";
     lcSqlCommand=lcSqlCommand+" Gametran.insertdate,Gametran.trandatemultifun ,Gametran.COLUMNNO,Gametran.BRANCHCODE ,gametran.Batno ";
-    lcSqlCommand=lcSqlCommand+" Order BY Gametran.Itemcode,Gametran.Gameno ";
+    lcSqlCommand=lcSqlCommand+" ) gametran Order BY Gametran.Itemcode,Gametran.Gameno ";
     loVelmera.moDataadapter=new OracleDataAdapter(lcSqlCommand, loVelmera.gcConn);
     int lnRowCnt= loVelmera.moDataadapter.Fill(tbltempuplevel);
     for(lnCnt=tbltempuplevel.Rows.Count-1;lnCnt>=0;lnCnt--)
@@ -211,11 +208,11 @@ public DataTable updatelottransaction
   catch(Exception loEx)
   {
     int lnLinenumber=0;
-    if(Regex.IsMatch(loEx.StackTrace, @"line"))
+    if(Regex.IsMatch(loEx.StackTrace, @":line "))
     {
-      if(Regex.Match(loEx.StackTrace, @"line").Index>0)
+      if(Regex.Match(loEx.StackTrace, @":line ").Index>0)
       {
-        lnLinenumber=Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf("Line:",0)+6));
+        lnLinenumber=Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf(":line ",0)+6));
       }
     }
     loVelmera.gcErrormessage="ERROR :"+loEx.Message+Environment.NewLine+"METHOD: "+System.Reflection.MethodBase.GetCurrentMethod().Name +"Line: "+ lnLinenumber;
