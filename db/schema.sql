@@ -1538,3 +1538,15 @@ CREATE TABLE Hodetail (
     allowupsetatho NUMBER(15,3),
     upallowatho NUMBER(15,3)
 );
+
+CREATE TABLE timvoucherdet001 (
+    voucherno NUMBER(12),
+    voucherdetno NUMBER(12),
+    quantity NUMBER(15,3)
+);
+
+CREATE TABLE timloyvoucherdet001 (
+    voucherno NUMBER(12),
+    voucherdetno NUMBER(12),
+    redeemqty NUMBER(15,3)
+);

@@ -119,7 +119,7 @@ namespace Oracle.ManagedDataAccess.Client
         internal static Translation Translate(string tcSql, bool tlBindbyname, SqliteConnection toConnection)
         {
             Translation loResult = new Translation();
-            List<Token> t = Tokenize(tcSql.Trim().TrimEnd(';'));
+            List<Token> t = Tokenize(OracleMerge.Rewrite(tcSql).Trim().TrimEnd(';'));
             foreach (Token loToken in t.Where(x => x.Kind == Kind.Quoted)) loResult.QuotedNames.Add(loToken.Text.Trim('"'));
 
             for (int i = 0; i < t.Count; i++)

@@ -78,5 +78,47 @@ INSERT INTO Gametran (firmnumber, branchcode, marketcode, drgamecode, gameno, ga
             Assert.Matches(@"^ERROR :.*\r?\nMETHOD: updatelottransactionLine: [1-9]\d*$", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
         }
+
+        private static string LotXml(params object[][] taRows)
+        {
+            DataTable loTable = new DataTable("lot");
+            foreach (string lcColumn in new[] { "voucherno", "voucherdetno", "saletype", "inputsaleqty", "saleunitvalue", "vouchorret", "unitvalue", "noofpack", "packval", "saleqty", "gift" })
+                loTable.Columns.Add(lcColumn, lcColumn == "saletype" ? typeof(string) : typeof(double));
+            foreach (object[] laRow in taRows) loTable.Rows.Add(laRow);
+            string lcFile = Path.Combine(Path.GetTempPath(), "sydalia-lot-" + Guid.NewGuid().ToString("N") + ".xml");
+            loTable.WriteXml(lcFile, XmlWriteMode.WriteSchema);
+            return lcFile;
+        }
+
+        [Fact]
+        public void savelottransaction_writes_the_changed_quantities_to_the_voucher_and_loyalty_details()
+        {
+            Velmera.branomex loSession = TestSession.Open(@"
+INSERT INTO timvoucherdet001 (voucherno, voucherdetno, quantity) VALUES (1, 1, 3);
+INSERT INTO timvoucherdet001 (voucherno, voucherdetno, quantity) VALUES (1, 2, 4);
+INSERT INTO timloyvoucherdet001 (voucherno, voucherdetno, redeemqty) VALUES (2, 1, 1);");
+            string lcXml = LotXml(new object[] { 1, 1, "M", 10, 2, 4, 1, 0, 0, 3, 0 },
+                new object[] { 1, 2, "S", 8, 1, 2, 1, 0, 0, 4, 0 },
+                new object[] { 2, 1, "P", 6, 1, 1, 1, 2, 3, 1, 1 });
+            Assert.Equal(3, new tranpluspos.tranposplus().savelottransaction(1, loSession, lcXml).Rows.Count);
+            Assert.Equal(new[] { "5", "4" }, TestSession.Column(Query(loSession, "SELECT quantity FROM timvoucherdet001 ORDER BY voucherdetno"), "QUANTITY"));
+            Assert.Equal(new[] { "4" }, TestSession.Column(Query(loSession, "SELECT redeemqty FROM timloyvoucherdet001"), "REDEEMQTY"));
+            File.Delete(lcXml);
+
+            Assert.Null(new tranpluspos.tranposplus().savelottransaction(1, loSession, lcXml));
+            Assert.Equal("Xml " + lcXml + " File Not Exists! Pls check proper xml file is passed.", loSession.gcErrormessage);
+            loSession.gcErrormessage = string.Empty;
+            loSession.gcConn.Close();
+            Assert.Null(new tranpluspos.tranposplus().savelottransaction(1, loSession, lcXml));
+            Assert.Equal("Oracle connection failed, Please check connection parameters!", loSession.gcErrormessage);
+        }
+
+        private static DataTable Query(Velmera.branomex toSession, string tcSql)
+        {
+            if (toSession.gcConn.State != ConnectionState.Open) toSession.gcConn.Open();
+            DataTable loTable = new DataTable();
+            new Oracle.ManagedDataAccess.Client.OracleDataAdapter(tcSql, toSession.gcConn).Fill(loTable);
+            return loTable;
+        }
     }
 }

@@ -16,8 +16,7 @@ namespace tranpluspos
             string sqlStmt = string.Empty;
 
             OracleTransaction trn = null;
-            OracleCommand cmd = loVelmera.gcConn.CreateCommand();
-            trn = loVelmera.gcConn.BeginTransaction();
+            OracleCommand cmd = null;
 
             try
             {
@@ -50,6 +49,8 @@ namespace tranpluspos
                     return null;
                 }
 
+                cmd = loVelmera.gcConn.CreateCommand();
+                trn = loVelmera.gcConn.BeginTransaction();
                 DataTable ltrantable = new DataTable();
                 ltrantable.ReadXml(tcXmlfile);//read XML file here
 
@@ -230,10 +231,10 @@ namespace tranpluspos
             {
                 int lnErrorLine = 0;
 
-                if (Regex.IsMatch(ex.StackTrace, @"Line"))
+                if (Regex.IsMatch(ex.StackTrace, @":line "))
                 {
                     //variable to hold error line no
-                    if (Regex.Match(ex.StackTrace, @"Line").Index > 0)
+                    if (Regex.Match(ex.StackTrace, @":line ").Index > 0)
                     {
                         //Write the error lineno to log for RD team to know and working on other activities
                         string lcLinePart = ex.StackTrace.Substring(ex.StackTrace.IndexOf(@":line ", 0) + 6);
