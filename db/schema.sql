@@ -1550,3 +1550,63 @@ CREATE TABLE timloyvoucherdet001 (
     voucherdetno NUMBER(12),
     redeemqty NUMBER(15,3)
 );
+
+CREATE TABLE wrktcomm (
+    firmcode VARCHAR2(10),
+    worktype VARCHAR2(10),
+    wrktlno VARCHAR2(10),
+    instno VARCHAR2(10),
+    sheetno VARCHAR2(4),
+    teethcode VARCHAR2(15),
+    teethcount NUMBER(7),
+    teethdeliveryrate NUMBER(16,2),
+    wrktdelmarking NUMBER(1)
+);
+
+CREATE TABLE wrktsheet (
+    firmcode VARCHAR2(10),
+    wrktlno VARCHAR2(10),
+    instno VARCHAR2(10),
+    sheetno VARCHAR2(4)
+);
+
+CREATE TABLE wrktitem (
+    firmcode VARCHAR2(10),
+    wrktlno VARCHAR2(10),
+    instno VARCHAR2(10),
+    itemcode VARCHAR2(15),
+    wrktstatus VARCHAR2(10)
+);
+
+CREATE TABLE wrkthead (
+    firmcode VARCHAR2(10),
+    wrktlno VARCHAR2(10),
+    wrktdate DATE,
+    wrktcancel NUMBER(1),
+    doctorcode VARCHAR2(15),
+    patientcode VARCHAR2(15)
+);
+
+CREATE TABLE doctor (
+    firmcode VARCHAR2(10),
+    doctorcode VARCHAR2(15),
+    startdate DATE,
+    enddate DATE
+);
+
+CREATE TABLE patient (
+    firmcode VARCHAR2(10),
+    patientcode VARCHAR2(15)
+);
+
+CREATE TABLE item (
+    firmcode VARCHAR2(10),
+    itemcode VARCHAR2(15),
+    itemcodetype VARCHAR2(10)
+);
+
+CREATE TABLE itemextn (
+    firmcode VARCHAR2(10),
+    itemcode VARCHAR2(15),
+    extncode VARCHAR2(15)
+);

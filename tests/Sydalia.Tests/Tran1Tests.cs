@@ -79,13 +79,13 @@ INSERT INTO Gametran (firmnumber, branchcode, marketcode, drgamecode, gameno, ga
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
         }
 
-        private static string LotXml(params object[][] taRows)
+        /// <summary>An XML file with its inline schema: one table of text columns.</summary>
+        private static string Xml(string tcColumns, params object[][] taRows)
         {
-            DataTable loTable = new DataTable("lot");
-            foreach (string lcColumn in new[] { "voucherno", "voucherdetno", "saletype", "inputsaleqty", "saleunitvalue", "vouchorret", "unitvalue", "noofpack", "packval", "saleqty", "gift" })
-                loTable.Columns.Add(lcColumn, lcColumn == "saletype" ? typeof(string) : typeof(double));
+            DataTable loTable = new DataTable("row");
+            foreach (string lcColumn in tcColumns.Split(' ')) loTable.Columns.Add(lcColumn);
             foreach (object[] laRow in taRows) loTable.Rows.Add(laRow);
-            string lcFile = Path.Combine(Path.GetTempPath(), "sydalia-lot-" + Guid.NewGuid().ToString("N") + ".xml");
+            string lcFile = Path.Combine(Path.GetTempPath(), "sydalia-tran1-" + Guid.NewGuid().ToString("N") + ".xml");
             loTable.WriteXml(lcFile, XmlWriteMode.WriteSchema);
             return lcFile;
         }
@@ -97,7 +97,7 @@ INSERT INTO Gametran (firmnumber, branchcode, marketcode, drgamecode, gameno, ga
 INSERT INTO timvoucherdet001 (voucherno, voucherdetno, quantity) VALUES (1, 1, 3);
 INSERT INTO timvoucherdet001 (voucherno, voucherdetno, quantity) VALUES (1, 2, 4);
 INSERT INTO timloyvoucherdet001 (voucherno, voucherdetno, redeemqty) VALUES (2, 1, 1);");
-            string lcXml = LotXml(new object[] { 1, 1, "M", 10, 2, 4, 1, 0, 0, 3, 0 },
+            string lcXml = Xml("voucherno voucherdetno saletype inputsaleqty saleunitvalue vouchorret unitvalue noofpack packval saleqty gift", new object[] { 1, 1, "M", 10, 2, 4, 1, 0, 0, 3, 0 },
                 new object[] { 1, 2, "S", 8, 1, 2, 1, 0, 0, 4, 0 },
                 new object[] { 2, 1, "P", 6, 1, 1, 1, 2, 3, 1, 1 });
             Assert.Equal(3, new tranpluspos.tranposplus().savelottransaction(1, loSession, lcXml).Rows.Count);
@@ -119,6 +119,29 @@ INSERT INTO timloyvoucherdet001 (voucherno, voucherdetno, redeemqty) VALUES (2, 
             DataTable loTable = new DataTable();
             new Oracle.ManagedDataAccess.Client.OracleDataAdapter(tcSql, toSession.gcConn).Fill(loTable);
             return loTable;
+        }
+
+        [Fact]
+        public void Updatecommoditydeliverymarking_marks_the_active_work_of_live_heads_with_the_rate()
+        {
+            const string lcHead = "INSERT INTO wrktsheet (firmcode, wrktlno, instno, sheetno) VALUES ('001', 'W{0}', 'I1', 'S1');"
+                + "INSERT INTO wrktitem (firmcode, wrktlno, instno, itemcode, wrktstatus) VALUES ('001', 'W{0}', 'I1', 'CR', 'OPEN');"
+                + "INSERT INTO wrkthead (firmcode, wrktlno, wrktdate, wrktcancel, doctorcode, patientcode) VALUES ('001', 'W{0}', SYSDATE - 2, {1}, 'DR1', 'P1');"
+                + "INSERT INTO wrktcomm (firmcode, worktype, wrktlno, instno, sheetno, teethcode, teethcount, teethdeliveryrate, wrktdelmarking) VALUES ('001', 'ACTV', 'W{0}', 'I1', 'S1', 'T11', 2, 100, 0);";
+            Velmera.branomex loSession = TestSession.Open(string.Format(lcHead, 1, 0) + string.Format(lcHead, 2, 1) + @"
+INSERT INTO doctor (firmcode, doctorcode, startdate, enddate) VALUES ('001', 'DR1', SYSDATE - 30, SYSDATE + 30);
+INSERT INTO patient (firmcode, patientcode) VALUES ('001', 'P1');
+INSERT INTO item (firmcode, itemcode, itemcodetype) VALUES ('001', 'CR', 'CHRG');
+INSERT INTO itemextn (firmcode, itemcode, extncode) VALUES ('001', 'CR', 'T11');");
+            string lcXml = Xml("jobnumber Instno sheetnumber teethcode teethcount teethdeliveryrate", new object[] { "W1", "I1", "S1", "T11", "2", "100" }, new object[] { "W2", "I1", "S1", "T11", "2", "100" });
+            Assert.True(new tranpluspos.tranposplus().Updatecommoditydeliverymarking(loSession, lcXml, 150, "max"));
+            Assert.Equal("Records updated : 2", loSession.gcErrormessage);
+            DataTable loWork = Query(loSession, "SELECT wrktdelmarking, teethdeliveryrate FROM wrktcomm ORDER BY wrktlno");
+            Assert.Equal(new[] { "1", "0" }, TestSession.Column(loWork, "WRKTDELMARKING"));
+            Assert.Equal(new[] { "150", "100" }, TestSession.Column(loWork, "TEETHDELIVERYRATE"));
+            File.Delete(lcXml);
+            Assert.False(new tranpluspos.tranposplus().Updatecommoditydeliverymarking(loSession, lcXml, 150, "max"));
+            Assert.Equal("Xml file " + lcXml + " does not exist", loSession.gcErrormessage);
         }
     }
 }

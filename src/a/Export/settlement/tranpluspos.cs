@@ -99,6 +99,7 @@ namespace tranpluspos
                     sqlcommand = sqlcommand + "  And wrktcomm.teethcount =:R1Qty";
                     sqlcommand = sqlcommand + "  And wrktcomm.TEETHDELIVERYRATE =:R1RateofDelivery";
                     sqlcommand = sqlcommand + "  and  wrktdelmarking = 0";
+                    sqlcommand = sqlcommand + "  And exists (select 1 from wrktsheet, wrktitem, wrkthead, doctor, patient, item, itemextn where 1 = 1";
                     sqlcommand = sqlcommand + "  And wrktsheet.firmcode = :R1Firmcode";                   
                     sqlcommand = sqlcommand + "  And wrktsheet.wrktlno = wrktcomm.wrktlno";
                     sqlcommand = sqlcommand + "  And wrktsheet.instno = wrktcomm.instno";
@@ -122,7 +123,7 @@ namespace tranpluspos
                     sqlcommand = sqlcommand + "  And item.ITEMCODETYPE='CHRG'";
                     sqlcommand = sqlcommand + "  And wrkthead.doctorcode Not like 'TECH%'";
                     sqlcommand = sqlcommand + "  And wrktitem.wrktstatus not in ('CANF')";
-                    sqlcommand = sqlcommand + "  And wrkthead.wrktdate >= sysdate-15 ";
+                    sqlcommand = sqlcommand + "  And wrkthead.wrktdate >= sysdate-15) ";
                     oraCmd.CommandText = sqlcommand;
                     oraCmd.CommandType = CommandType.Text;
                     oraCmd.BindByName = true;
