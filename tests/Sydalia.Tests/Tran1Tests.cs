@@ -143,5 +143,40 @@ INSERT INTO itemextn (firmcode, itemcode, extncode) VALUES ('001', 'CR', 'T11');
             Assert.False(new tranpluspos.tranposplus().Updatecommoditydeliverymarking(loSession, lcXml, 150, "max"));
             Assert.Equal("Xml file " + lcXml + " does not exist", loSession.gcErrormessage);
         }
+
+        private const string mcPs03 = @"
+INSERT INTO ldm_fo_git_transactions (firmnumber, trx_type, exchange_cm_id, market_type, settlement_no, txn_date, confirmed_by, authorised_by, qty, avg_rate, quantity_in_custody_before, quantity_in_custody_after, settlement_rate, status_code, order_value, traded_qty, fill_date, account_type, trx_branch_dp, depository_participant_id, client_account_number, ucc, security_desc, citadel_trade_no, co_id, ccostid) VALUES ('001', 'C', 'NSE', 'CM', 1, '05-Jan-2024', 'ABMM', 'ABMM', 100, 1, 50, 150, 2, 'BG', '90', 40, '2024-01-05', '1', 'BR1', 'IN300', 'CA1', 'U1', 'Sec one', 'T1', 'C01', 'B2~');
+INSERT INTO ldm_fo_git_transactions (firmnumber, trx_type, exchange_cm_id, market_type, settlement_no, txn_date, confirmed_by, authorised_by, qty, avg_rate, quantity_in_custody_before, quantity_in_custody_after, settlement_rate, status_code, order_value, traded_qty, fill_date, account_type, ccostid) VALUES ('001', 'Z', 'NSE', 'CM', 1, '05-Jan-2024', 'ABMM', 'ABMM', 100, 1, 50, 150, 2, 'BG', '90', 40, '2024-01-05', '1', 'B2~');
+INSERT INTO ldm_fo_git_transactions (firmnumber, trx_type, exchange_cm_id, market_type, settlement_no, txn_date, confirmed_by, authorised_by, qty, avg_rate, quantity_in_custody_before, quantity_in_custody_after, settlement_rate, status_code, order_value, traded_qty, fill_date, account_type, ccostid) VALUES ('001', NULL, 'NSE', 'CM', 1, '05-Jan-2024', 'ABMM', 'ABMM', 100, 1, 50, 150, 2, 'BG', '90', 40, '2024-01-05', '1', 'B2~');
+INSERT INTO ldm_fo_git_transactions (firmnumber, trx_type, exchange_cm_id, market_type, settlement_no, txn_date, confirmed_by, authorised_by, qty, avg_rate, quantity_in_custody_before, quantity_in_custody_after, settlement_rate, status_code, order_value, traded_qty, fill_date, account_type, ccostid) VALUES ('001', 'D', 'NSE', 'CM', 1, '05-Jan-2024', 'ABMM', 'ABMM', 100, 1, 50, 150, 2, 'BF', '90', 40, '2024-01-05', '2', 'B9~X');
+INSERT INTO ldm_dpca_depo_pca_master (bank_name, dp_id) VALUES ('Bank one', 'IN300');
+";
+
+        [Fact]
+        public void Ps03Filegeneration_writes_the_confirmed_transactions_out_of_their_limits()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcPs03);
+            string lcFolder = Path.Combine(Path.GetTempPath(), "sydalia-ps03-" + Guid.NewGuid().ToString("N"));
+            DataSet loResult = new tranpluspos.tranposplus().Ps03Filegeneration(1, new DateTime(2024, 1, 5), "", "NSE", "CM", 1, lcFolder, loSession);
+            Assert.Equal(new[] { "C", "D" }, TestSession.Column(loResult.Tables[0], "TRX_TYPE"));
+            Assert.Equal(new[] { "50", "50" }, TestSession.Column(loResult.Tables[0], "QTY"));
+            Assert.Equal(Path.Combine(lcFolder, "NSE_CM_CI_1.txt"), loResult.Tables[1].Rows[1]["FILEPATH"]);
+            Assert.Equal(new[] { "050124CI0BR1,IN300,CA1,1,U1,050124,40,BG,25,NSE,75,Sec one,50,0,90,T1,C01" }, File.ReadAllLines(Path.Combine(lcFolder, "NSE_CM_CI_1.txt")));
+            Directory.Delete(lcFolder, true);
+        }
+
+        [Fact]
+        public void Ps03Filegeneration_branch_scope_takes_the_cost_centres_of_its_branches()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcPs03);
+            loSession.gcBranchid = "O1";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B1", "B2", "" };
+            DataSet loResult = new tranpluspos.tranposplus().Ps03Filegeneration(1, new DateTime(2024, 1, 5), "", "NSE", "CM", 1, Path.GetTempPath(), loSession);
+            Assert.Equal(new[] { "C" }, TestSession.Column(loResult.Tables[0], "TRX_TYPE"));
+            loSession.gcConn.Open();
+            Assert.Null(new tranpluspos.tranposplus().Ps03Filegeneration(1, new DateTime(2024, 1, 6), "", "NSE", "CM", 1, Path.GetTempPath(), loSession));
+            Assert.Equal("No Transactions found!", loSession.gcErrormessage);
+        }
     }
 }

@@ -63,15 +63,15 @@ namespace tranpluspos
                         {
 
 
-                            lcCostcenter = "and (a.ccostid like '%~'";
+                            lcCostcenter = "and (z.ccostid like '%~'";
                             for (lnJ = 0; lnJ <= loVelmera.gaSubbranchho.Length - 1; lnJ++)
                             {
-                                lcCostcenter = lcCostcenter + " or a.ccostid like '%" + loVelmera.gaSubbranchho[lnJ] + "~%'";
+                                lcCostcenter = lcCostcenter + " or z.ccostid like '%" + loVelmera.gaSubbranchho[lnJ] + "~%'";
                                 if (lnJ + 1 <= loVelmera.gaSubbranchho.Length - 1)
                                 {
                                     if (loVelmera.gaSubbranchho[lnJ + 1].Trim() != string.Empty)
                                     {
-                                        lcCostcenter = lcCostcenter + " union ";
+                                        lcCostcenter = lcCostcenter + " ";
                                     }
                                     else
                                     {
@@ -146,7 +146,7 @@ namespace tranpluspos
                         }
                         else
                         {
-                            lcCostcenter = "and trim(b.cbranchcd) ='" + loVelmera.gcBranchcode + "~'";
+                            lcCostcenter = "and trim(z.cbranchcd) ='" + loVelmera.gcBranchcode + "~'";
                         }
                     }
 
@@ -197,10 +197,11 @@ namespace tranpluspos
                 lcLogpath = lcLogpath + "  trim(z.market_transaction_id) market_transaction_id, ";
                 lcLogpath = lcLogpath + "  trim(z.efttn_Accperiod_fromtime) efttn_Accperiod_fromtime,trim(z.efttn_Accperiod_toTime) efttn_Accperiod_toTime,";
                 lcLogpath = lcLogpath + "  trim(z.nscclpro_Cr_index) nscclpro_Cr_index,trim(z.multi_isin_flag) multi_isin_flag,trim(z.strategy_deal_flag) strategy_deal_flag,";
-                lcLogpath = lcLogpath + "  trim(z.last_modified_on) last_modified_on,z.settlement_rate,trim(z.citadel_status) citadel_status";
+                lcLogpath = lcLogpath + "  trim(z.last_modified_on) last_modified_on,z.settlement_rate,trim(z.citadel_status) citadel_status,";
+                lcLogpath = lcLogpath + "  trim(z.status_code) status_code,z.traded_qty,z.market_lot,z.face_value,trim(z.trx_branch_dp) trx_branch_dp,trim(z.depository_participant_id) depository_participant_id,trim(z.ucc) ucc";
                 lcLogpath = lcLogpath + "  from ldm_fo_git_transactions z ";
                 lcLogpath = lcLogpath + "  where z.firmnumber = :firmnumber";
-                lcLogpath = lcLogpath + " and z.trx_type not in ('Z','')";
+                lcLogpath = lcLogpath + " and nvl(z.trx_type,'Z') not in ('Z')";
                 lcLogpath = lcLogpath + " and upper(trim(z.exchange_cm_id)) = :exchangecode";
                 lcLogpath = lcLogpath + " and upper(trim(z.market_type)) = :booktypecode";
                 lcLogpath = lcLogpath + " and nvl(z.settlement_no,0) =" + tnSettlement + "  " + lcCostcenter;
@@ -231,7 +232,7 @@ namespace tranpluspos
                 loVelmera.moDataadapter.Fill(loAccountIgategendt);
 
                 lcStateledgerfilename = String.Empty;
-                lcStateledgerfilename = lcMainfilename + "\\" + tcExchangecode.Trim() + "_" + tcBooktypecode.Trim() + "_CI_" + tnSettlement + ".txt";
+                lcStateledgerfilename = Path.Combine(lcMainfilename, tcExchangecode.Trim() + "_" + tcBooktypecode.Trim() + "_CI_" + tnSettlement + ".txt");
 
 
                 if (File.Exists(lcStateledgerfilename))
@@ -425,12 +426,12 @@ namespace tranpluspos
             {
                 lnErrorline = 0;
 
-                if (Regex.IsMatch(excep.StackTrace, "line"))
+                if (Regex.IsMatch(excep.StackTrace, ":line "))
                 {
-                    Match linenumber = Regex.Match(excep.StackTrace, "line");
+                    Match linenumber = Regex.Match(excep.StackTrace, ":line ");
                     if (linenumber.Index > 0)
                     {
-                        Match lineDigits = Regex.Match(excep.StackTrace.Substring(excep.StackTrace.IndexOf("line", 0) + 6), "^\\d+");
+                        Match lineDigits = Regex.Match(excep.StackTrace.Substring(excep.StackTrace.IndexOf(":line ", 0) + 6), "^\\d+");
                         int.TryParse(lineDigits.Value, out lnErrorline);
                     }
                 }
