@@ -178,5 +178,44 @@ INSERT INTO ldm_dpca_depo_pca_master (bank_name, dp_id) VALUES ('Bank one', 'IN3
             Assert.Null(new tranpluspos.tranposplus().Ps03Filegeneration(1, new DateTime(2024, 1, 6), "", "NSE", "CM", 1, Path.GetTempPath(), loSession));
             Assert.Equal("No Transactions found!", loSession.gcErrormessage);
         }
+
+        private const string mcFocash = @"
+INSERT INTO SCRIPMASTER (CFIRMCODE, CEXCHCODE, CBOOKTYPE, CSETTTYPE, NSETTPERIOD, CTRNNO, CCONTRACTNO, CCLIENTCODE, CODE, CCODE, CFIRM_ID, CGROUPSETT, CCURTRADERCD, DTRANSACTIONDATE, CCONTRACTSYMBOL, NCONTAMNT, NQTY, MPRICE, NLOTQTY, MFOBROKCHARGEAMT, DBRCR, NCURBROKERCODE) VALUES ('001', 'NSE', 'FO', 'N', 7, 'T1', 'K1', 'C1', 'C1', 'NIFTY', 'F1', 'G1', 'TR1', '05-Jan-2024', 'NIFTY', 1000, 50, 20, 2, 0, 'DR', '10');
+INSERT INTO SCRIPMASTER (CFIRMCODE, CEXCHCODE, CBOOKTYPE, CSETTTYPE, NSETTPERIOD, CTRNNO, CCONTRACTNO, CCLIENTCODE, CODE, CCODE, CFIRM_ID, CGROUPSETT, CCURTRADERCD, DTRANSACTIONDATE, CCONTRACTSYMBOL, NCONTAMNT, NQTY, MPRICE, NLOTQTY, MFOBROKCHARGEAMT, DBRCR, NCURBROKERCODE) VALUES ('001', 'NSE', 'FO', 'N', 7, 'T2', 'K1', 'C1', 'C1', 'BANK', 'F1', 'G1', 'TR1', '05-Jan-2024', 'NIFTY', 500, 25, 20, -1, -5, 'CR', '20');
+INSERT INTO family (CFIRMCODE, CCODE, CCONFIRM_ID, NCONFIRM, CCLICODE, CFIRSTHOLDERNAME) VALUES ('001', 'C1', 'F1', 1041, 'C1', 'Client one');
+INSERT INTO CLIENTS (CCLICODE, CCITY, CCLIENTTYPE1) VALUES ('C1', 'KOC', 'IND');
+INSERT INTO SCRIPTBL (CSETTTYPE, CEXCHCODE, CDESCRIPT, CCONTNO, CSERIESTYPE, CTOKENNO, CINSTRUM) VALUES ('N', 'NSE', 'NIFTY-25JAN-FUT', 'NIFTY', 'FUTIDX', '35001', 'FUTIDX');
+INSERT INTO TRADERS (CTRADERCODE, CDESCRIPT) VALUES ('TR1', 'Trader one');
+";
+
+        [Fact]
+        public void focashsettle_writes_one_line_a_lot_traded_and_heads_each_settlement_group_once()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFocash);
+            string lcFolder = Path.Combine(Path.GetTempPath(), "sydalia-focash-" + Guid.NewGuid().ToString("N"));
+            DataSet loResult = new tranpluspos.tranposplus().focashsettle(1, "", "", new DateTime(2024, 1, 5), "", "NSE", "FO", 7, lcFolder, loSession, 0, "BSE");
+            Assert.Equal(new[] { "G1", null }, TestSession.Column(loResult.Tables[0], "CGROUPSETT"));
+            Assert.Equal(new[] { "Trader one", "Trader one" }, TestSession.Column(loResult.Tables[0], "CTRADERNAME"));
+            string[] laLines = File.ReadAllLines(Path.Combine(lcFolder, "SYDALIA_NSE_FO_7.txt"));
+            Assert.Equal(new[] { "2024-01-050000001", "F", "35001", "FUTIDX", "NIFTY", "05/01/2024", "SAL", "1", "-5", "20", "500" }, laLines[0].Split('|').Take(11));
+            Assert.Equal(new[] { "SAL", "2", "2", "C1" }, laLines[1].Split('|').Where((c, i) => i == 6 || i == 7 || i == 8 || i == 15));
+            Directory.Delete(lcFolder, true);
+        }
+
+        [Fact]
+        public void focashsettle_separate_files_by_branch_and_filters_by_client_and_contract()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFocash);
+            string lcFolder = Path.Combine(Path.GetTempPath(), "sydalia-focash-" + Guid.NewGuid().ToString("N"));
+            DataSet loResult = new tranpluspos.tranposplus().focashsettle(1, "", "", new DateTime(2024, 1, 5), "", "NSE", "FO", 7, lcFolder, loSession, 1, "BSE");
+            Assert.Equal(new[] { "20", "10" }, loResult.Tables[1].Rows.Cast<DataRow>().Select(r => Path.GetFileNameWithoutExtension((string)r["CFILE"]).Split('_').Last()));
+            loSession.gcConn.Open();
+            loResult = new tranpluspos.tranposplus().focashsettle(1, "'C1'", "'BANK'", new DateTime(2024, 1, 9), "", "NSE", "FO", 7, lcFolder, loSession, 0, "BSE");
+            Assert.Equal(new[] { "500" }, TestSession.Column(loResult.Tables[0], "NCONTAMNT"));
+            loSession.gcConn.Open();
+            Assert.Null(new tranpluspos.tranposplus().focashsettle(1, "'C2'", "", new DateTime(2024, 1, 5), "", "NSE", "FO", 7, lcFolder, loSession, 0, "BSE"));
+            Assert.Equal("Transaction is not available!", loSession.gcErrormessage);
+            Directory.Delete(lcFolder, true);
+        }
     }
 }

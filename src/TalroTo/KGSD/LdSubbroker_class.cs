@@ -63,7 +63,7 @@ namespace tranpluspos
 
                             for (lnLnCtr = 0; lnLnCtr <= loVelmera.gaSubbranchho.Length - 1; lnLnCtr++)
                             {
-                                lcSubhojoin += " s.cfirm_id = '" + loVelmera.gaSubbranchho[lnLnCtr] + "' ";
+                                lcSubhojoin += " SCM.cfirm_id = '" + loVelmera.gaSubbranchho[lnLnCtr] + "' ";
                                 if ((lnLnCtr + 1) <= loVelmera.gaSubbranchho.Length - 1)
                                 {
                                     if ((loVelmera.gaSubbranchho[lnLnCtr + 1].Trim() != string.Empty))
@@ -123,7 +123,8 @@ namespace tranpluspos
 
                 lcSql += " select (case when txn.RANK = 1 then txn.CGROUPSETT else '' end) CGROUPSETT,txn.* from(";
 
-                lcSql += " SELECT SCM.CGROUPSETT, ";
+                lcSql += " SELECT SCM.CGROUPSETT, ROW_NUMBER() OVER (PARTITION BY SCM.CGROUPSETT ORDER BY SCM.CTRNNO) RANK, ";
+                lcSql += " SCM.NCURBROKERCODE BRANCH, SCM.CCLIENTCODE, SCM.NLOTQTY, SCM.MFOBROKCHARGEAMT, SCM.DBRCR, a.CTOKENNO, a.CINSTRUM, SCM.MOPENRATE, SCM.MBURSAOPENRATE, a.CDESC, SCM.NROWNO, ";
 
                 lcSql += " a.cdescript,";
                 lcSql += " a.ccontno,";
@@ -133,7 +134,7 @@ namespace tranpluspos
                 lcSql += " SCM.DTRANSACTIONDATE, ";
                 lcSql += " nvl(f.cscripgroup,'(Blank)') as cscripgroup,";
                 lcSql += " (CASE WHEN SCM.CEXCHCODE = 'NSX' THEN SCM.cscripname ELSE SCM.CCONTRACTSYMBOL END) CCONTRACTSYMBOL,SCM.CEXCHCODE,SCM.CBOOKTYPE,SCM.CSETTTYPE,SCM.NSETTPERIOD,ROUND(SCM.NCONTAMNT, 2) NCONTAMNT, ROUND(SCM.NQTY,3) NQTY,  ";
-                lcSql += " SCM.CXPRY,SCM.CXPRY, ";
+                lcSql += " SCM.CXPRY, ";
 
                 lcSql += " (ROUND(SCM.MBROKCHARGEAMT, 2) * -1) MBROKCHARGEAMT,";
                 lcSql += " round(SCM.MAVGBRCHARGE,8) MAVGBRCHARGE, round(SCM.NAVGBRCOST,2) NAVGBRCOST,";
@@ -182,7 +183,7 @@ namespace tranpluspos
                 lcSql += " LEFT OUTER JOIN BRKMAST BRCM ON SCM.NCURBROKERCODE = BRCM.NFIRMNO ";
 
                 lcSql += " INNER JOIN (SELECT A.*, B.NCHARGERATE LOTPERIOD FROM SCRIPTBL A LEFT JOIN (SELECT CEXCHCODE,CSETTTYPE,NVALUE,NCHARGERATE FROM VW_CHARGESLAB WHERE CFIRMCODE = :pFirmnumber AND CCHARGECODE = 'OBRA') B ON A.CSETTTYPE = B.CSETTTYPE AND A.CEXCHCODE = B.CEXCHCODE ) A ON SCM.CSETTTYPE = A.CSETTTYPE AND SCM.CEXCHCODE = A.CEXCHCODE  ";
-                lcSql += " LEFT OUTER JOIN CITYMAST CL ON CL.CCITYCODE = F.CCITY ";
+                lcSql += " LEFT OUTER JOIN CITYMAST FC ON FC.CCITYCODE = F.CCITY ";
 
                 lcSql += " WHERE SCM.CEXCHCODE = :pExchangecode ";
                 lcSql += " AND SCM.CBOOKTYPE = :pBooktypecode ";
@@ -214,14 +215,14 @@ namespace tranpluspos
                 lcSql += " ccity, ";
                 lcSql += " ccityname, ";
 
-                lcSql += " RISKPROFILE, ";
+                lcSql += " CRISKCATEG, ";
                 lcSql += " CSCRIPGROUP, ";
                 lcSql += " CBRANCHADDRESS, ";
                 lcSql += " CTELEPHONENO, ";
 
                 lcSql += " CCLIENTCODE, ";
                 lcSql += " clientclassification, ";
-                lcSql += " CCLIENTNAME, ";
+                lcSql += " CLIENTNAME, ";
                 lcSql += " dtransactiondate, ";
 
                 lcSql += " cbooktype, ";
@@ -267,11 +268,11 @@ namespace tranpluspos
                 string lcFilename = string.Empty;
                 if (tnSeperatefile == 0)
                 {
-                    lcFilename = lcFilePath + "\\SYDALIA_" + tcExchangecode.Trim() + "_" + tcBooktypecode.Trim() + "_" + tnSettlement + ".txt";
+                    lcFilename = Path.Combine(lcFilePath, "SYDALIA_" + tcExchangecode.Trim() + "_" + tcBooktypecode.Trim() + "_" + tnSettlement + ".txt");
                 }
                 else
                 {
-                    lcFilename = lcFilePath + "\\SYDALIA_" + tcExchangecode.Trim() + "_" + tcBooktypecode.Trim() + "_" + tnSettlement + "_" + Convert.ToString(dtbSClientTradeOut.Rows[dtbSClientTradeOut.Rows.Count - 1]["BRANCH"]).Trim() + ".txt";
+                    lcFilename = Path.Combine(lcFilePath, "SYDALIA_" + tcExchangecode.Trim() + "_" + tcBooktypecode.Trim() + "_" + tnSettlement + "_" + Convert.ToString(dtbSClientTradeOut.Rows[dtbSClientTradeOut.Rows.Count - 1]["BRANCH"]).Trim() + ".txt");
                 }
 
                 if (File.Exists(lcFilename))
@@ -283,7 +284,7 @@ namespace tranpluspos
                 roRow["CFILE"] = lcFilename;
                 lodtbCITAdnl.Rows.Add(roRow);
 
-                string lcProcessingdate = "02/02/2022";
+                string lcProcessingdate = tdCloseoutdate.ToString("dd/MM/yyyy");
 
                 Int32 lnRownumber = 1;
                 bool lnval = false;
@@ -302,7 +303,7 @@ namespace tranpluspos
 
                             lcSummary = Convert.ToString(dtbSClientTradeOut.Rows[lnCtr]["BRANCH"]);
 
-                            lcFilename = lcFilePath + "\\SYDALIA_" + tcExchangecode.Trim() + "_" + tcBooktypecode.Trim() + "_" + tnSettlement + "_" + lcSummary.Trim() + ".txt";
+                            lcFilename = Path.Combine(lcFilePath, "SYDALIA_" + tcExchangecode.Trim() + "_" + tcBooktypecode.Trim() + "_" + tnSettlement + "_" + lcSummary.Trim() + ".txt");
 
                             roRow = lodtbCITAdnl.NewRow();
                             roRow["CFILE"] = lcFilename;
