@@ -242,7 +242,8 @@ namespace Oracle.ManagedDataAccess.Client
             if (IsNull(toValue)) return null;
             if (toValue is double lnValue) return Decode(lnValue);
             if (toValue is long lnLong) return DateTime.FromOADate(lnLong);
-            if (toValue is string lcText && TryParseSessionDate(lcText, out DateTime ldDate)) return ldDate;
+            // The session format matches any punctuation between its fields, as Oracle's does ('05/Jan/2024').
+            if (toValue is string lcText && TryParseSessionDate(Regex.Replace(lcText, @"^(\d{1,2})[/.](\w{3})[/.]", "$1-$2-"), out DateTime ldDate)) return ldDate;
             throw new SqliteException("ORA-01858: a non-numeric character was found where a numeric was expected", 1);
         }
         #endregion

@@ -217,5 +217,58 @@ INSERT INTO TRADERS (CTRADERCODE, CDESCRIPT) VALUES ('TR1', 'Trader one');
             Assert.Equal("Transaction is not available!", loSession.gcErrormessage);
             Directory.Delete(lcFolder, true);
         }
+
+        private const string mcClients = @"
+INSERT INTO vconfirmindi (cFirmnumber, cclientname, dTransactiondate, cAddress1, cCity, cPincode, cState, CCountry, cMobileno, cOffphoneno, cbroker, nweight, nrate, cemail, istciangle, nstatus, cvalidbackdate, dinterdate, ctfamily, ccustcode, cStarclientcode, csecpincode) VALUES ('AB.C1', 'Anil', '05-Jan-2024', '1 Road', 'Kochi', '682001', 'KL', 'IN', '9000000000', '0484', 'BK1', 1, 1, 'a@x.in', 1, 1, 'N', '05-Jan-2024', 'FA', '001', 'C1', '682001');
+INSERT INTO vconfirmindi (cFirmnumber, cclientname, dTransactiondate, cAddress1, cCity, cPincode, cState, CCountry, cMobileno, cOffphoneno, cbroker, nweight, nrate, cemail, istciangle, nstatus, cvalidbackdate, dinterdate, ctfamily, ccustcode, cStarclientcode, csecpincode) VALUES ('CD.C2', 'Bina', '05-Jan-2024', '1 Road', 'Kochi', '682001', 'KL', 'IN', '9000000000', '0484', 'BK1', 1, 1, 'a@x.in', 2, 1, 'N', '05-Jan-2024', 'FB', '001', 'C2', '682001');
+INSERT INTO vconfirmindi (cFirmnumber, cclientname, dTransactiondate, cAddress1, cCity, cPincode, cState, CCountry, cMobileno, cOffphoneno, cbroker, nweight, nrate, cemail, istciangle, nstatus, cvalidbackdate, dinterdate, ctfamily, ccustcode, cStarclientcode, csecpincode) VALUES ('AB.C3', 'Chitra', '05-Jan-2024', '1 Road', 'Kochi', '682001', 'KL', 'IN', '9000000000', '0484', 'BK1', 1, 1, 'a@x.in', 3, 1, 'N', '05-Jan-2024', 'FA', '001', 'C3', '682001');
+INSERT INTO vconfirmjoint (cFirmnumber, cclientname, dTransactiondate, cAddress1, cCity, cPincode, cState, CCountry, cMobileno, cOffphoneno, cbroker, nweight, nrate, cemail, istciangle, nstatus, cvalidbackdate, dinterdate, ctfamily, ccustcode, cStarclientcode, csecpincode) VALUES ('AB.C4', 'Deepa', '05-Jan-2024', '1 Road', 'Kochi', '682001', 'KL', 'IN', '9000000000', '0484', 'BK1', 1, 1, 'a@x.in', 11, 1, 'N', '05-Jan-2024', 'FA', '001', 'C4', '682001');
+INSERT INTO vconfirmjoint (cFirmnumber, cclientname, dTransactiondate, cAddress1, cCity, cPincode, cState, CCountry, cMobileno, cOffphoneno, cbroker, nweight, nrate, cemail, istciangle, nstatus, cvalidbackdate, dinterdate, ctfamily, ccustcode, cStarclientcode, csecpincode) VALUES ('CD.C5', 'Esha', '05-Jan-2024', '1 Road', 'Kochi', '682001', 'KL', 'IN', '9000000000', '0484', 'BK1', 1, 1, NULL, 12, 1, 'N', '05-Jan-2024', 'FB', '001', 'C5', '682001');
+INSERT INTO vbiconfirmedclient (cFirmnumber, cclientname, dTransactiondate, cAddress1, cCity, cPincode, cState, CCountry, cMobileno, cOffphoneno, cbroker, nweight, nrate, cemail, istciangle, nstatus, cvalidbackdate, dinterdate, ctfamily, ccustcode, cStarclientcode, csecpincode) VALUES ('AB.C6', 'Farid', '05-Jan-2024', '1 Road', 'Kochi', '682001', 'KL', 'IN', '9000000000', '0484', 'BK1', 1, 1, 'a@x.in', 1, 1, 'N', '05-Jan-2024', 'FA', '001', 'C6', '682001');
+INSERT INTO vbiconfirmedclient (cFirmnumber, cclientname, dTransactiondate, cAddress1, cCity, cPincode, cState, CCountry, cMobileno, cOffphoneno, cbroker, nweight, nrate, cemail, istciangle, nstatus, cvalidbackdate, dinterdate, ctfamily, ccustcode, cStarclientcode, csecpincode) VALUES ('CD.C7', 'Gita', '05-Jan-2024', '1 Road', 'Kochi', '682001', 'KL', 'IN', '9000000000', '0484', 'BK1', 1, 1, 'a@x.in', 11, 1, 'N', '05-Jan-2024', 'FB', '001', 'C7', NULL);
+INSERT INTO vbiconfirmedclient (cFirmnumber, cclientname, dTransactiondate, cAddress1, cCity, cPincode, cState, CCountry, cOffphoneno, istciangle, nstatus, cvalidbackdate, ccustcode) VALUES ('AB.C8', 'Hari', '05-Jan-2024', '1 Road', 'Kochi', '682001', 'KL', 'IN', '0484', 3, 1, 'N', '001');
+INSERT INTO vcontractindi (cFirmnumber, ccustcode, STATUS, ACCOUNTHOLDERNAME, ADDRESS, CONTACT_PERSON_CENTER, CONTACT_PERSON_AREA, PINCODE, DISTRICT, COUNTRY, BRANCHCODE, cemail, nstatus, dtransactiondate, cAddress1, cCity, cPincode, cState, CCountry, cMobileno, cemail1) VALUES ('AB.C1', '001', 1, 'Anil', 'Road', 'C', 'A', '682001', 'EKM', 'IN', 'AB', 'a@x.in', 1, '05-Jan-2024', 'Road', 'Kochi', '682001', 'KL', 'IN', '9000000000', 'a@y.in');
+INSERT INTO vcontractindi (cFirmnumber, ccustcode, STATUS, cemail) VALUES ('CD.C2', '001', 2, 'b@x.in');
+INSERT INTO vcontractjoint (cFirmnumber, ccustcode, STATUS, cemail, nstatus, dentrydate) VALUES ('AB.C4', '001', 1, 'd@x.in', 1, '05-Jan-2024');
+INSERT INTO vcontractclient (cFirmnumber, ccustcode, cLedgeracc) VALUES ('AB.C1', '001', 'N');
+INSERT INTO vcontractclient (cFirmnumber, ccustcode, cLedgeracc) VALUES ('AB.C4', '001', 'N');
+";
+
+        private static DataTable Clients(Velmera.branomex toSession, int tnAngle, int tnBounced = 0, int tnFailures = 0, int tnMerge = 0) =>
+            new tranpluspos.tranposplus().getClientlisttable(tnAngle, 0, "", "", "", " and istciangle > 10 ", "", toSession, "", "", "", "", "", tnBounced, tnFailures, "cemail", tnMerge, new DateTime(2024, 1, 5));
+
+        [Theory]
+        [InlineData(1, 0, 0, 0, "AB.C1 AB.C4 CD.C2 CD.C5")]
+        [InlineData(2, 0, 0, 0, "AB.C8")]
+        [InlineData(3, 0, 0, 0, "AB.C6")]
+        [InlineData(5, 0, 0, 0, "CD.C7")]
+        [InlineData(6, 0, 0, 0, "")]
+        [InlineData(8, 0, 0, 0, "AB.C1 AB.C4")]
+        [InlineData(1, 1, 0, 0, "AB.C1 AB.C4")]
+        [InlineData(1, 1, 0, 1, "AB.C1 AB.C4")]
+        [InlineData(1, 0, 1, 0, "CD.C2")]
+        public void getClientlisttable_lists_the_confirmed_clients_of_each_mode(int tnAngle, int tnBounced, int tnFailures, int tnMerge, string tcClients)
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients);
+            loSession.gcBranchid = "HHO";
+            Assert.Equal(tcClients, string.Join(" ", TestSession.Column(Clients(loSession, tnAngle, tnBounced, tnFailures, tnMerge), "CFIRMNUMBER")));
+        }
+
+        [Fact]
+        public void getClientlisttable_branch_scope_takes_the_sub_branches_and_their_families()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients);
+            loSession.gcBranchid = "H1";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "AB", "CD", "" };
+            Assert.Equal(new[] { "AB.C1", "AB.C4", "CD.C2", "CD.C5" }, TestSession.Column(Clients(loSession, 1), "CFIRMNUMBER"));
+            loSession.gcConn.Open();
+            loSession.gnFamilyfilter = 1;
+            loSession.gaSubbranchcode = new[] { "FA", "FC", "" };
+            Assert.Equal(new[] { "AB.C1", "AB.C4" }, TestSession.Column(Clients(loSession, 1), "CFIRMNUMBER"));
+            loSession.gcConn.Open();
+            Assert.Null(new tranpluspos.tranposplus().getClientlisttable(1, 0, "", "", "", "", "", loSession, "", "", "", "", "", 0, 0, "cemail", 0, DateTime.Today));
+            Assert.Equal("Please try after selecting a branch.", loSession.gcErrormessage);
+        }
     }
 }

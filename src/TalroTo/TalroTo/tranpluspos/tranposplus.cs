@@ -103,8 +103,8 @@ namespace tranpluspos
 							i = 0;
 							if (loVelmera.gaSubbranchho.Length <= 75 || loVelmera.gnIndividuallogin == 1)
 							{
-								tcBranchcode = "( substr(cFirmnumber,1,2) in (''";
-								tcSubbranchcode = "( substr(cFirmnumber,1,2) in (''";
+								tcBranchcode = " and ( substr(cFirmnumber,1,2) in (''";
+								tcSubbranchcode = " and ( substr(cFirmnumber,1,2) in (''";
 								i = 0;
 								for (i = 0; i <= loVelmera.gaSubbranchho.Length - 1; i++)
 								{
@@ -124,8 +124,8 @@ namespace tranpluspos
 									{
 										if (loVelmera.gaSubbranchho[i + 1].Trim() != string.Empty)
 										{
-											tcBranchcode += ",";
-											tcSubbranchcode += ",";
+											tcBranchcode += "";
+											tcSubbranchcode += "";
 										}
 										else
 										{
@@ -142,19 +142,19 @@ namespace tranpluspos
 								{
 									case 1:
 									case 3:
-										tcBranchcode = " exists (select * from muserdealers where muserdealers.cFirmnumber =ambrokerage.cFirmnumber and muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "'.'" + loVelmera.gcUserid + "')";
-										tcSubbranchcode = " exists (select * from muserdealers where muserdealers.cFirmnumber =ambrokerage.cFirmnumber and muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "'.'" + loVelmera.gcUserid + "')";
+										tcBranchcode = " and exists (select * from muserdealers where muserdealers.cFirmnumber =ambrokerage.cFirmnumber and muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
+										tcSubbranchcode = " and exists (select * from muserdealers where muserdealers.cFirmnumber =ambrokerage.cFirmnumber and muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
 										break;
 									case 2:
-										tcBranchcode = " exists (select * from muserdealers where muserdealers.cFirmnumber =ambrokerage.cFirmnumber and muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "'.'" + loVelmera.gcUserid + "')";
-										tcSubbranchcode = " exists (select * from muserdealers where muserdealers.cFirmnumber =ambrokerage.cFirmnumber and muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "'.'" + loVelmera.gcUserid + "')";
+										tcBranchcode = " and exists (select * from muserdealers where muserdealers.cFirmnumber =ambrokerage.cFirmnumber and muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
+										tcSubbranchcode = " and exists (select * from muserdealers where muserdealers.cFirmnumber =ambrokerage.cFirmnumber and muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
 										break;
 								}
 							}
 							if ((loVelmera.gnFamilyfilter == 1) || (loVelmera.gnSubFamilyfilter == 1) || (loVelmera.gnDealerfilter == 1) || (loVelmera.gnTeamleaderfilter == 1) || (loVelmera.gnIntroducerfilter == 1) || (loVelmera.gnRelationshipfilter == 1) || (loVelmera.gnCurDealerfilter == 1) || (loVelmera.gnCrossdealerfilter == 1))
 							{
 								i = 0;
-								tcSubbranchcodes += " and (''";
+								tcSubbranchcodes += " and (1=2";
 								for (i = 0; i <= loVelmera.gaSubbranchcode.Length - 1; i++)
 								{
 									if (loVelmera.gnFamilyfilter == 1)
@@ -193,7 +193,7 @@ namespace tranpluspos
 									{
 										if (loVelmera.gaSubbranchcode[i + 1].Trim() != string.Empty)
 										{
-											tcSubbranchcodes += ",";
+											tcSubbranchcodes += "";
 										}
 										else
 										{
@@ -210,12 +210,12 @@ namespace tranpluspos
 							{
 								case 1:
 								case 3:
-									tcBranchcode += " AND cFirmnumber in (''," + loVelmera.gcBranchcode + ")";
-									tcSubbranchcode += " AND t.cFirmnumber in (''," + loVelmera.gcBranchcode + ")";
+									tcBranchcode += " AND cFirmnumber in ('','" + loVelmera.gcBranchcode + "')";
+									tcSubbranchcode += " AND cFirmnumber in ('','" + loVelmera.gcBranchcode + "')";
 									break;
 								case 2:
-									tcBranchcode += " AND substr(cFirmnumber,1,2) in (''" + loVelmera.gcBranchcode + ")";
-									tcSubbranchcode += " AND substr(cFirmnumber,1,2) in (''" + loVelmera.gcBranchcode + ")";
+									tcBranchcode += " AND substr(cFirmnumber,1,2) in ('','" + loVelmera.gcBranchcode + "')";
+									tcSubbranchcode += " AND substr(cFirmnumber,1,2) in ('','" + loVelmera.gcBranchcode + "')";
 									break;
 							}
 						}
@@ -750,11 +750,11 @@ namespace tranpluspos
 			catch (Exception ex)
 			{
 				i = 0;
-				if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line"))
+				if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
 				{
-					if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index > 0)
+					if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0)
 					{
-						i = Convert.ToInt32((ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6)));
+						i = Convert.ToInt32((ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6)));
 					}
 				}
 				loVelmera.gcErrormessage = "Error : " + ex.Message + "" + Environment.NewLine + "Form Name : " + MethodBase.GetCurrentMethod().Name + "  " + "LINE NO" + i + "";
