@@ -2006,3 +2006,163 @@ CREATE TABLE muserdealers (
     cFirmnumber VARCHAR2(100),
     cUserid VARCHAR2(50)
 );
+
+CREATE TABLE str_client_rela (
+    cfirmid VARCHAR2(10),
+    casset_class VARCHAR2(5),
+    cclientcode VARCHAR2(20),
+    creltype VARCHAR2(5),
+    cempcode VARCHAR2(20),
+    crefcode VARCHAR2(20),
+    cbranchcode VARCHAR2(20),
+    cdealerid VARCHAR2(20),
+    cmgrcode VARCHAR2(20),
+    ccatcode VARCHAR2(20),
+    cconnectingdealercode VARCHAR2(20),
+    cservedempcode VARCHAR2(20),
+    cprev_dealer VARCHAR2(20),
+    cbounce_remarks VARCHAR2(100),
+    ndefault NUMBER(5),
+    ndefaultrelationship NUMBER(5),
+    ifrom DATE,
+    ito DATE,
+    dfromdate DATE,
+    dtodate DATE,
+    ncsetno NUMBER(10),
+    nsrno NUMBER(10),
+    ntotalcontracts NUMBER(10),
+    NSTARTCONTRACT_NOS VARCHAR2(100),
+    NENDCONTRACT_NOS VARCHAR2(100)
+);
+
+CREATE TABLE str_client (
+    cclientcode VARCHAR2(20),
+    cdealerid VARCHAR2(20),
+    cfirmid VARCHAR2(10),
+    casset_class VARCHAR2(5),
+    crefcode VARCHAR2(20),
+    cbranchcode VARCHAR2(20)
+);
+
+CREATE TABLE client_master (
+    cclientcode VARCHAR2(20),
+    cclientname VARCHAR2(100),
+    ifileflg NUMBER(1),
+    NDOCNO NUMBER(12)
+);
+
+CREATE TABLE LD_FIN_CONTRACTPRINT_DET_FIRM (
+    cfirmid VARCHAR2(10),
+    cclientcode VARCHAR2(20),
+    nref_sessionid NUMBER(12),
+    DEXCHANGE_DATE DATE,
+    cbroktype VARCHAR2(5),
+    ccontract_prefix_suffix VARCHAR2(5),
+    CBOUNCE_REMARKS VARCHAR2(100),
+    NSTARTCONTRACT_NOS NUMBER(12),
+    NENDCONTRACT_NOS NUMBER(12),
+    cno_prefix VARCHAR2(10),
+    cdate_prefix VARCHAR2(10),
+    cds_prefix VARCHAR2(10),
+    cdate_suffix VARCHAR2(10),
+    nstart NUMBER(7),
+    nend NUMBER(7),
+    nautono NUMBER(12),
+    nref_serial NUMBER(12)
+);
+
+CREATE TABLE client_brok_det (
+    cclientcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    cbrok_type VARCHAR2(5),
+    CBROKERCODE VARCHAR2(20),
+    cbillroundingmethod VARCHAR2(5)
+);
+
+CREATE TABLE str_client_brok_det (
+    cclientcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    cbrok_type VARCHAR2(5)
+);
+
+CREATE TABLE str_client_brok (
+    cclientcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    cbrok_type VARCHAR2(5),
+    cbillroundingmethod VARCHAR2(5)
+);
+
+CREATE TABLE client_brok_details (
+    cclientcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    nstatus NUMBER(2),
+    cconfemailaddr1 VARCHAR2(100),
+    cconfemailaddr2 VARCHAR2(100),
+    cconfemailaddr3 VARCHAR2(1),
+    cinstitutional NUMBER(1),
+    cnonstandard NUMBER(1)
+);
+
+CREATE TABLE str_client_confemail (
+    cclientcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    nstatus NUMBER(2),
+    cemailaddr1 VARCHAR2(100),
+    cemailaddr2 VARCHAR2(100),
+    cemailaddr3 VARCHAR2(1)
+);
+
+CREATE TABLE sett_mst (
+    cdefstlid VARCHAR2(10),
+    cinterface VARCHAR2(1),
+    cdefault VARCHAR2(1),
+    cowncategory VARCHAR2(10)
+);
+
+CREATE TABLE ldfoclicon (
+    cclientcode VARCHAR2(20),
+    dposition_date DATE,
+    nresidual_pnl_actual NUMBER(18,2)
+);
+
+CREATE TABLE str_pendingsettlement_clildsettement (
+    cfirmid VARCHAR2(10),
+    cparentclientcode VARCHAR2(20)
+);
+
+CREATE TABLE LD_FINAPP_CLIENT_CONTRACT_CONFIRM (
+    cfirmid VARCHAR2(10),
+    cclientcode VARCHAR2(20),
+    cbranchcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    ccontract_prefix_suffix VARCHAR2(5),
+    transtart_date DATE,
+    nautono NUMBER(12),
+    nmaxid NUMBER(12)
+);
+
+CREATE TABLE LD_FINAPP_CLIENT_CONTRACT_CONFIRM_AUTO (
+    cfirmid VARCHAR2(10),
+    cclientcode VARCHAR2(20),
+    cbranchcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    ccontract_prefix_suffix VARCHAR2(5),
+    ccontractpath VARCHAR2(260),
+    transtart_date DATE,
+    nautono NUMBER(12),
+    nmaxid NUMBER(12)
+);
+
+CREATE TABLE ld_fin_contractprint_det_firm_pri (
+    nautono NUMBER(12),
+    nref_serial NUMBER(12)
+);
+
+CREATE TABLE ld_finapp_client_confemail_log (
+    cfirmid VARCHAR2(10),
+    cclientcode VARCHAR2(20),
+    cbranchcode VARCHAR2(20),
+    ccontract_type VARCHAR2(5),
+    ifolderupd NUMBER(1),
+    nmaxid NUMBER(12)
+);

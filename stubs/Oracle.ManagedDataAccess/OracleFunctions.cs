@@ -118,7 +118,8 @@ namespace Oracle.ManagedDataAccess.Client
                 string lcUpper = lcPart.ToUpperInvariant();
                 if (lcUpper == "FM") continue;
                 if (i >= lcText.Length) break;
-                if (lcUpper == "MONTH" || lcUpper == "MON")
+                // MM also takes a month's name (Oracle's conversion rules: MM accepts MON and MONTH).
+                if (lcUpper == "MONTH" || lcUpper == "MON" || (lcUpper == "MM" && char.IsLetter(lcText[i])))
                 {
                     string lcName = Regex.Match(lcText.Substring(i), "^[A-Za-z]+").Value;
                     int lnFound = Array.FindIndex(moCulture.DateTimeFormat.AbbreviatedMonthNames, m => m.Length > 0 && lcName.StartsWith(m, StringComparison.OrdinalIgnoreCase));

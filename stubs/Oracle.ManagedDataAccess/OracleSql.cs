@@ -164,6 +164,7 @@ namespace Oracle.ManagedDataAccess.Client
             CheckCaseValues(t);
             RewriteConcat(t);
             RewriteFetch(t);
+            RewriteSetOperands(t);
             for (int i = t.Count - 1; i >= 0; i--)
                 if (t[i].Is("SELECT")) RewriteSelect(t, i, toConnection);
 
@@ -324,6 +325,21 @@ namespace Oracle.ManagedDataAccess.Client
                     else if (llValue && t[j].Kind == Kind.Symbol && laComparisons.Contains(t[j].Text))
                         throw new OracleException("ORA-00905: missing keyword");
                 }
+            }
+        }
+
+        /// <summary>UNION [ALL] (SELECT ...): SQLite takes no parentheses around a compound's operand.</summary>
+        private static void RewriteSetOperands(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!(t[i].Is("UNION") || t[i].Is("EXCEPT") || t[i].Is("INTERSECT"))) continue;
+                int n = Next(t, i);
+                if (IsAt(t, n, "ALL")) n = Next(t, n);
+                if (!IsAt(t, n, "(") || !IsAt(t, Next(t, n), "SELECT")) continue;
+                int m = Match(t, n);
+                t.RemoveAt(m);
+                t.RemoveAt(n);
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using Sydalia.Run;
 using Xunit;
 
 namespace Sydalia.Tests
@@ -269,6 +270,68 @@ INSERT INTO vcontractclient (cFirmnumber, ccustcode, cLedgeracc) VALUES ('AB.C4'
             loSession.gcConn.Open();
             Assert.Null(new tranpluspos.tranposplus().getClientlisttable(1, 0, "", "", "", "", "", loSession, "", "", "", "", "", 0, 0, "cemail", 0, DateTime.Today));
             Assert.Equal("Please try after selecting a branch.", loSession.gcErrormessage);
+        }
+
+        private const string mcConfirmations = @"
+INSERT INTO str_client_rela (cfirmid, casset_class, cclientcode, creltype, cbranchcode, cdealerid, crefcode, cbounce_remarks, ndefault, ndefaultrelationship, ifrom, ito, ncsetno) VALUES ('001', '1', 'C1', '00', 'B1', 'D1', 'R1', 'OK', 1, 1, '01-Apr-2023', '31-Mar-2025', 101);
+INSERT INTO str_client_rela (cfirmid, casset_class, cclientcode, creltype, cbranchcode, cdealerid, crefcode, cbounce_remarks, ndefault, ndefaultrelationship, ifrom, ito, ncsetno) VALUES ('001', '1', 'C3', '00', 'B1', 'D1', 'R1', 'OK', 1, 1, '01-Apr-2023', '31-Mar-2025', 102);
+INSERT INTO str_client_rela (cfirmid, casset_class, cclientcode, creltype, cbranchcode, cdealerid, crefcode, ifrom, ito, dfromdate, dtodate, NSTARTCONTRACT_NOS, NENDCONTRACT_NOS, nsrno, ncsetno) VALUES ('001', '2', 'C2', '01', 'B2', 'D2', 'R2', '01-Apr-2023', '31-Mar-2025', '01-Jan-2024', '31-Dec-2024', 'F100', 'F200', 1, 201);
+INSERT INTO LD_FIN_CONTRACTPRINT_DET_FIRM (cfirmid, cclientcode, DEXCHANGE_DATE, nref_sessionid, cbroktype, cno_prefix, cdate_prefix, nstart, cds_prefix, cdate_suffix, nend) VALUES ('001', 'C1', '05-Jan-2024', 7, 'E', 'CN', '24', 5, '-', 'X', 9);
+INSERT INTO LD_FIN_CONTRACTPRINT_DET_FIRM (cfirmid, cclientcode, DEXCHANGE_DATE, nref_sessionid, cbroktype, cno_prefix, cdate_prefix, nstart, cds_prefix, cdate_suffix, nend) VALUES ('001', 'C3', '05-Jan-2024', 7, 'E', 'CN', '24', 6, '-', 'X', 8);
+INSERT INTO client_brok_details (cclientcode, casset_class, nstatus, cconfemailaddr1) VALUES ('C1', '2', 1, 'c1@x.in');
+INSERT INTO client_brok_details (cclientcode, casset_class, nstatus, cconfemailaddr1) VALUES ('C3', '2', 1, 'c3@x.in');
+INSERT INTO client_brok_details (cclientcode, casset_class, nstatus, cconfemailaddr2) VALUES ('C2', '2', 1, 'c2@x.in');
+INSERT INTO client_brok_det (cclientcode, casset_class, cbrok_type, CBROKERCODE) VALUES ('C1', '1', 'E', 'BR9');
+INSERT INTO client_master (cclientcode, cclientname, ifileflg) VALUES ('C1', 'Client one', 1);
+INSERT INTO client_master (cclientcode, cclientname, ifileflg) VALUES ('C2', 'Client two', 0);
+INSERT INTO LD_FINAPP_CLIENT_CONTRACT_CONFIRM (cfirmid, cclientcode, cbranchcode, casset_class, ccontract_prefix_suffix, transtart_date, nautono, nmaxid) VALUES ('001', 'C1', 'B1', '2', 'CT', '05-Jan-2024', 1, 10);
+INSERT INTO ld_finapp_client_confemail_log (cfirmid, cclientcode, cbranchcode, ccontract_type, ifolderupd, nmaxid) VALUES ('001', 'C1', 'B1', 'CT', 0, 10);
+";
+
+        private static Velmera.branomex ConfirmationSession()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcConfirmations);
+            loSession.gnSegment = 1;
+            loSession.gcBranchsegment = "2";
+            loSession.gnBranchsegment = 2;
+            loSession.gcBranchbrok_type = "E";
+            loSession.gcSessionno = "7";
+            loSession.gcDefaultSettlementno = "101";
+            loSession.gcDefaultFOSettlementno = "201";
+            return loSession;
+        }
+
+        [Fact]
+        public void Confdigitalclientfilter_lists_the_confirmations_and_the_clients_of_the_settlements()
+        {
+            Velmera.branomex loSession = ConfirmationSession();
+            DataTable loTable = new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, 1, 0, "", "", "", "", 0, 0, null, "", "", 0, 0, 0, 1, 0, 0, "", 0);
+            Assert.Equal(new[] { "C1", "C1", "C2" }, TestSession.Column(loTable, "CCLIENTCODE"));
+            Assert.Equal(new[] { "10", "0", "0" }, TestSession.Column(loTable, "NMAXID"));
+            Assert.Equal(new[] { null, "PRIMARY", "PRIMARY" }, TestSession.Column(loTable, "CTRANSTYPE"));
+            Assert.Equal(new[] { null, "Client one", "Client two" }, TestSession.Column(loTable, "CCLIENTNAME"));
+            Assert.Equal("N", loTable.Rows[1]["CFILEEXISTS"]);
+        }
+
+        [Theory]
+        [InlineData(2, 0, 0, 0, 0, "", "DOCUSIGN", "C1 C1 C2")]
+        [InlineData(1, 1, 0, 0, 0, "", "", "C1 C2")]
+        [InlineData(1, 0, 0, 0, 0, " and 1 = 1", "", "C1 C2")]
+        [InlineData(1, 1, 0, 0, 0, " and 1 = 1", "", "C1 C2")]
+        [InlineData(1, 0, 1, 0, 0, "", "", "C1 C2")]
+        [InlineData(1, 0, 0, 1, 0, "", "", "C1 C2")]
+        [InlineData(1, 0, 0, 0, 2, "", "", "C1 C1")]
+        [InlineData(1, 0, 0, 0, 1, "", "", "C1 C2")]
+        public void Confdigitalclientfilter_modes_merge_name_bounced_failures_and_confirmation_sources(int tnAngle, int tnMerge, int tnBounced, int tnFailures, int tnIgnore, string tcName, string tcProvider, string tcClients)
+        {
+            Velmera.branomex loSession = ConfirmationSession();
+            Start.RunScript(loSession.gcConn, @"
+INSERT INTO str_client (cclientcode, cfirmid, casset_class, crefcode) VALUES ('C1', '001', '1', 'R1');
+INSERT INTO str_client_confemail (cclientcode, casset_class, nstatus, cemailaddr1) VALUES ('C1', '2', 1, 'c1@x.in');
+INSERT INTO client_brok_details (cclientcode, casset_class, nstatus, cinstitutional, cnonstandard) VALUES ('C2', '2', 1, 2, 1);
+INSERT INTO str_client_brok (cclientcode, casset_class, cbrok_type, cbillroundingmethod) VALUES ('C2', '2', 'E', 'N');");
+            DataTable loTable = new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, tnAngle, 0, "", tcName, tcProvider, "", tnBounced, tnFailures, null, "", "", tnIgnore, 0, tnMerge, 1, 0, 0, "", 0);
+            Assert.Equal(tcClients, string.Join(" ", TestSession.Column(loTable, "CCLIENTCODE")));
         }
     }
 }

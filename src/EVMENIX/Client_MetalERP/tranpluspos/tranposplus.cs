@@ -30,10 +30,10 @@ namespace tranpluspos
                 }
 
                 if (string.IsNullOrEmpty(tcCashsettlementfilter))
-                    tcCashsettlementfilter = "/ " + loVelmera.gcDefaultSettlementno + " ";
+                    tcCashsettlementfilter = " and ncsetno = " + loVelmera.gcDefaultSettlementno + " ";
 
                 if (string.IsNullOrEmpty(tcFosettlementfilter))
-                    tcFosettlementfilter = "/ " + loVelmera.gcDefaultFOSettlementno + " ";
+                    tcFosettlementfilter = " and ncsetno = " + loVelmera.gcDefaultFOSettlementno + " ";
 
                 DataTable loClientconf = new DataTable();
                 string lcClientfilter = string.Empty;
@@ -130,7 +130,7 @@ namespace tranpluspos
 
                     lcSql1 += " select a.cclientcode,f.creltype,a.crefcode cbranchcode,f.cempcode cdealerid,h.CBROKERCODE,";
                     lcSql1 += "cast(be.NSTARTCONTRACT_NOS as nvarchar2(100)) NSTARTCONTRACT_NOS,";
-                    lcSql1 += "cast(be.NENDCONTRACT_NOS as nvarchar2(100)) NENDCONTRACT_NOS ";
+                    lcSql1 += "cast(be.NENDCONTRACT_NOS as nvarchar2(100)) NENDCONTRACT_NOS,a.crefcode,0 nmaxid,b.cclientname,b.ifileflg ";
                     lcSql1 = lcSql1 + " from str_client a left outer join client_master b on a.cclientcode = b.cclientcode ";
                     lcSql1 = lcSql1 + " left outer join LD_FIN_CONTRACTPRINT_DET_FIRM be on a.cclientcode = be.cclientcode  and be.cfirmid='" + loVelmera.gcFirmnumber + "' " + lcClientfilter;
                     lcSql1 = lcSql1 + " and be.nref_sessionid ='" + loVelmera.gcSessionno + "'";
@@ -141,7 +141,7 @@ namespace tranpluspos
                     lcSql1 = lcSql1 + " join (";
                     lcSql1 = lcSql1 + " select a.cempcode,a.crefcode,a.cclientcode,cbranchcode,cdealerid,";
                     lcSql1 += "(select x.cowncategory from sett_mst x where x.cdefstlid ='CASH' and x.cinterface ='Y' and x.cdefault ='1') casegment,";
-                    lcSql1 += "cmgrcode,ccatcode,cconnectingdealercode,cservedempcode,trim(cprev_dealer) cprev_dealer ";
+                    lcSql1 += "cmgrcode,ccatcode,cconnectingdealercode,cservedempcode,trim(cprev_dealer) cprev_dealer,creltype,ncsetno ";
                     lcSql1 = lcSql1 + " from str_client_rela a ";
                     lcSql1 = lcSql1 + " where  a.cfirmid='" + loVelmera.gcFirmnumber + "' and casset_class = '" + loVelmera.gnSegment + "' and creltype in ('00','01','02','03','04')";
                     lcSql1 = lcSql1 + " and substr(nvl(cbounce_remarks,'@'),1,1) = '@'";
@@ -169,7 +169,7 @@ namespace tranpluspos
                     lcSql1 = lcSql1 + " union (";
                     lcSql1 = lcSql1 + " select a.cempcode,a.crefcode,a.cclientcode,cbranchcode,cdealerid,";
                     lcSql1 += "(select x.cowncategory from sett_mst x where x.cdefstlid ='CASH' and x.cinterface ='Y' and x.cdefault ='1') casegment,";
-                    lcSql1 += "cmgrcode,ccatcode,cconnectingdealercode,cservedempcode,trim(cprev_dealer) cprev_dealer ";
+                    lcSql1 += "cmgrcode,ccatcode,cconnectingdealercode,cservedempcode,trim(cprev_dealer) cprev_dealer,creltype,ncsetno ";
                     lcSql1 = lcSql1 + " from str_client_rela a ";
                     lcSql1 = lcSql1 + " where  a.cfirmid='" + loVelmera.gcFirmnumber + "' and casset_class = '" + loVelmera.gnSegment + "' and creltype in ('00','01','02','03','04')";
                     lcSql1 = lcSql1 + " and substr(nvl(cbounce_remarks,'@'),1,1) <> '@'";
@@ -201,17 +201,17 @@ namespace tranpluspos
                     lcSql1 = lcSql1 + " or (cinstitutional=1 and cnonstandard=1)";
                     lcSql1 = lcSql1 + " and (cconfemailaddr2 is not null or cconfemailaddr1 is not null)))tt on a.cclientcode = tt.cclientcode ";
                     lcSql1 = lcSql1 + " where a.casset_class = '" + loVelmera.gnSegment + "' " + lcBranchfilter;
-                    lcSql1 += ")";
+                    lcSql1 += "";
                     lcSql1 += " " + tcClientnamefilter;
                     lcSql1 += " " + tcCashsettlementfilter;
 
-                    lcSql3 += "select cclientcode,creltype,cbranchcode,cdealerid,CBROKERCODE,NSTARTCONTRACT_NOS,NENDCONTRACT_NOS from (";
-                    lcSql3 += "select p.nsrno, p.cclientcode,p.creltype,p.cbranchcode,p.cdealerid,h.CBROKERCODE,";
+                    lcSql3 += "select aa.cclientcode,creltype,cbranchcode,cdealerid,CBROKERCODE,NSTARTCONTRACT_NOS,NENDCONTRACT_NOS,crefcode,0 nmaxid,b.cclientname,b.ifileflg from (";
+                    lcSql3 += "select p.nsrno, p.cclientcode,p.creltype,p.cbranchcode,p.cdealerid,h.CBROKERCODE,p.crefcode,";
                     lcSql3 += "cast(p.NSTARTCONTRACT_NOS as nvarchar2(100)) NSTARTCONTRACT_NOS,";
                     lcSql3 += "cast(p.NENDCONTRACT_NOS as nvarchar2(100)) NENDCONTRACT_NOS from (";
-                    lcSql3 += "select q.nsrno, q.cclientcode,q.creltype,q.cbranchcode,q.cdealerid,q.NSTARTCONTRACT_NOS,q.NENDCONTRACT_NOS,";
+                    lcSql3 += "select q.nsrno, q.casset_class, q.crefcode, q.cclientcode,q.creltype,q.cbranchcode,q.cdealerid,q.NSTARTCONTRACT_NOS,q.NENDCONTRACT_NOS,";
                     lcSql3 += "ROW_NUMBER() over ( partition By cclientcode order by isettled,ntotalcontracts asc,nstartcontract_nos asc ) ntemp from ( ";
-                    lcSql3 += "select casset_class,cfirmid,cclientcode,cbranchcode,cdealerid,creltype,trim(cprev_dealer) cprev_dealer,NSTARTCONTRACT_NOS,NENDCONTRACT_NOS,ncsetno,nsrno,ifnull(ntotalcontracts,0) ntotalcontracts,";
+                    lcSql3 += "select casset_class,cfirmid,cclientcode,cbranchcode,cdealerid,creltype,trim(cprev_dealer) cprev_dealer,crefcode,NSTARTCONTRACT_NOS,NENDCONTRACT_NOS,ncsetno,nsrno,nvl(ntotalcontracts,0) ntotalcontracts,";
                     lcSql3 += "(select (case when nresidual_pnl_actual = 0 then 1 else 0 end) from ldfoclicon where cclientcode = f.cclientcode ";
                     lcSql3 += " and dposition_date = to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','DD/MM/YYYY')";
                     tcFosettlementfilter = tcFosettlementfilter.Replace("to_date(' / ')", String.Empty);
@@ -221,7 +221,7 @@ namespace tranpluspos
 
                     if (tnMergecontract == 0)
                     {
-                        lcSql3 += " and ((('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between ifrom and ito) or ('1900-01-01' between ifrom and ito)) and '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between dfromdate and dtodate)";
+                        lcSql3 += " and ((('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between ifrom and ito) or (to_date('1900-01-01','YYYY-MM-DD') between ifrom and ito)) and '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between dfromdate and dtodate)";
                     }
                     else
                         lcSql3 += " and 1 = 1 ";
@@ -260,17 +260,17 @@ namespace tranpluspos
                         if (loVelmera.gbUnspecifiedconfirmflagused == true)
                             lcSql3 += " and cconfemailaddr3 = 'Y'";
                         lcSql3 += " and ( 1 = 2";
-                        lcSql3 += " union";
+                        lcSql3 += " or cclientcode in";
                         lcSql3 += " (select cclientcode from str_client_brok a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
-                        lcSql3 += " union";
+                        lcSql3 += " or cclientcode in";
                         lcSql3 += " (select cclientcode from client_brok_det a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
                         lcSql3 += ") ";
                         // joined with client_brok_details
                     }
 
                     lcSql3 += " )u on p.cclientcode = u.cclientcode ";
-                    lcSql3 += " where a.casset_class = '" + loVelmera.gnBranchsegment + "'";
-                    lcSql3 += " and p.casset_class = '" + loVelmera.gnBranchsegment + "' " + lcBranchfilter + " " + lcClientfilter;
+                    lcSql3 += " where p.casset_class = '" + loVelmera.gnBranchsegment + "'";
+                    lcSql3 += " and p.casset_class = '" + loVelmera.gnBranchsegment + "' " + lcBranchfilter.Replace("a.c", "p.c") + " " + lcClientfilter.Replace("a.c", "p.c");
                     if (tnIgnoreFamily == 1)
                         lcSql3 += " and p.creltype not in ('04','05','06','07')";
                     lcSql3 += " ) aa left outer join client_master b on aa.cclientcode = b.cclientcode ";
@@ -281,7 +281,7 @@ namespace tranpluspos
                     }
 
                     if (tnMergecontract == 1)
-                        lcSql3 = lcSql3  + ") ";
+                        lcSql3 = lcSql3  + " ";
 
                     lcSql1 = lcSql1 + " UNION " + lcSql3;
                 }
@@ -292,7 +292,7 @@ namespace tranpluspos
 
                     lcSql1 += " select a.cclientcode,f.creltype,a.crefcode cbranchcode , f.cempcode cdealerid, h.CBROKERCODE,";
                     lcSql1 += "cast(be.NSTARTCONTRACT_NOS as nvarchar2(100)) NSTARTCONTRACT_NOS,";
-                    lcSql1 += "cast(be.NENDCONTRACT_NOS as nvarchar2(100)) NENDCONTRACT_NOS ";
+                    lcSql1 += "cast(be.NENDCONTRACT_NOS as nvarchar2(100)) NENDCONTRACT_NOS,a.crefcode,0 nmaxid,b.cclientname,b.ifileflg ";
     
                     lcSql1 = lcSql1 + " from str_client a left outer join client_master b on a.cclientcode = b.cclientcode";
                     lcSql1 = lcSql1 + " left outer join LD_FIN_CONTRACTPRINT_DET_FIRM be on a.cclientcode = be.cclientcode  and be.cfirmid='" + loVelmera.gcFirmnumber + "' " + lcClientfilter;
@@ -303,7 +303,7 @@ namespace tranpluspos
                     lcSql1 = lcSql1 + " join (";
                     lcSql1 = lcSql1 + " select a.cempcode,a.crefcode,a.cclientcode,cbranchcode,cdealerid,";
                     lcSql1 += "(select x.cowncategory from sett_mst x where x.cdefstlid ='CASH' and x.cinterface ='Y' and x.cdefault ='1') casegment,";
-                    lcSql1 += "cmgrcode,ccatcode,cconnectingdealercode,cservedempcode,trim(cprev_dealer) cprev_dealer";
+                    lcSql1 += "cmgrcode,ccatcode,cconnectingdealercode,cservedempcode,trim(cprev_dealer) cprev_dealer,creltype,ncsetno";
                     lcSql1 = lcSql1 + " from str_client_rela a";
                     lcSql1 = lcSql1 + " where  a.cfirmid='" + loVelmera.gcFirmnumber + "' and casset_class = '" + loVelmera.gnSegment + "'";
                     lcSql1 = lcSql1 + " and creltype in ('00','01','02','03','04')";
@@ -332,7 +332,7 @@ namespace tranpluspos
                     lcSql1 = lcSql1 + " union (";
                     lcSql1 = lcSql1 + " select a.cempcode,a.crefcode,a.cclientcode,cbranchcode,cdealerid,";
                     lcSql1 += "(select x.cowncategory from sett_mst x where x.cdefstlid ='CASH' and x.cinterface ='Y' and x.cdefault ='1') casegment,";
-                    lcSql1 += "cmgrcode,ccatcode,cconnectingdealercode,cservedempcode,trim(cprev_dealer) cprev_dealer";
+                    lcSql1 += "cmgrcode,ccatcode,cconnectingdealercode,cservedempcode,trim(cprev_dealer) cprev_dealer,creltype,ncsetno";
                     lcSql1 = lcSql1 + " from str_client_rela a";
                     lcSql1 = lcSql1 + " where  a.cfirmid='" + loVelmera.gcFirmnumber + "' and casset_class = '" + loVelmera.gnSegment + "'";
                     lcSql1 = lcSql1 + " and creltype in ('00','01','02','03','04')";
@@ -367,17 +367,17 @@ namespace tranpluspos
                     lcSql1 = lcSql1 + " and ((cconfemailaddr2 is not null or cconfemailaddr1 is not null ) or (cinstitutional =1 and cnonstandard = 1 and (cconfemailaddr2 is not null or cconfemailaddr1 is not null ))))tt";
                     lcSql1 = lcSql1 + " on a.cclientcode = tt.cclientcode";
                     lcSql1 = lcSql1 + " where a.casset_class = '" + loVelmera.gnSegment + "' " + lcBranchfilter;
-                    lcSql1 += ")";
+                    lcSql1 += "";
                     lcSql1 += " " + tcClientnamefilter;
                     lcSql1 += " " + tcCashsettlementfilter;
 
-                    lcSql3 += "select cclientcode,creltype,cbranchcode,cdealerid,CBROKERCODE,NSTARTCONTRACT_NOS,NENDCONTRACT_NOS from (";
-                    lcSql3 += "select p.nsrno, p.cclientcode,p.creltype,p.cbranchcode,p.cdealerid,h.CBROKERCODE,";
+                    lcSql3 += "select aa.cclientcode,creltype,cbranchcode,cdealerid,CBROKERCODE,NSTARTCONTRACT_NOS,NENDCONTRACT_NOS,crefcode,0 nmaxid,b.cclientname,b.ifileflg from (";
+                    lcSql3 += "select p.nsrno, p.cclientcode,p.creltype,p.cbranchcode,p.cdealerid,h.CBROKERCODE,p.crefcode,";
                     lcSql3 += "cast(p.NSTARTCONTRACT_NOS as nvarchar2(100)) NSTARTCONTRACT_NOS,";
                     lcSql3 += "cast(p.NENDCONTRACT_NOS as nvarchar2(100)) NENDCONTRACT_NOS from ( ";
-                    lcSql3 += "select q.nsrno, q.cclientcode,q.creltype,q.cbranchcode,q.cdealerid,q.NSTARTCONTRACT_NOS,q.NENDCONTRACT_NOS,";
+                    lcSql3 += "select q.nsrno, q.casset_class, q.crefcode, q.cclientcode,q.creltype,q.cbranchcode,q.cdealerid,q.NSTARTCONTRACT_NOS,q.NENDCONTRACT_NOS,";
                     lcSql3 += "ROW_NUMBER() over ( partition By cclientcode order by isettled,ntotalcontracts asc,nstartcontract_nos asc ) ntemp from ( ";
-                    lcSql3 += "select casset_class,cfirmid,cclientcode,cbranchcode,cdealerid,creltype,trim(cprev_dealer) cprev_dealer,NSTARTCONTRACT_NOS,NENDCONTRACT_NOS,ncsetno,nsrno,ifnull(ntotalcontracts,0) ntotalcontracts,";
+                    lcSql3 += "select casset_class,cfirmid,cclientcode,cbranchcode,cdealerid,creltype,trim(cprev_dealer) cprev_dealer,crefcode,NSTARTCONTRACT_NOS,NENDCONTRACT_NOS,ncsetno,nsrno,nvl(ntotalcontracts,0) ntotalcontracts,";
                     lcSql3 += "(select (case when nresidual_pnl_actual = 0 then 1 else 0 end) from ldfoclicon where cclientcode = f.cclientcode ";
                     lcSql3 += " and dposition_date = to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','DD/MM/YYYY')";
                     tcFosettlementfilter = tcFosettlementfilter.Replace("to_date(' / ')", String.Empty);
@@ -387,7 +387,7 @@ namespace tranpluspos
 
                     if (tnMergecontract == 0)
                     {
-                        lcSql3 += " and ((('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between ifrom and ito) or ('1900-01-01' between ifrom and ito)) and '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between dfromdate and dtodate)";
+                        lcSql3 += " and ((('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between ifrom and ito) or (to_date('1900-01-01','YYYY-MM-DD') between ifrom and ito)) and '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between dfromdate and dtodate)";
                     }
                     else
                         lcSql3 += " and 1 = 1 ";
@@ -426,17 +426,17 @@ namespace tranpluspos
                         if (loVelmera.gbUnspecifiedconfirmflagused == true)
                             lcSql3 += " and cconfemailaddr3 = 'Y'";
                         lcSql3 += " and ( 1 = 2";
-                        lcSql3 += " union";
+                        lcSql3 += " or cclientcode in";
                         lcSql3 += " (select cclientcode from str_client_brok a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
-                        lcSql3 += " union";
+                        lcSql3 += " or cclientcode in";
                         lcSql3 += " (select cclientcode from client_brok_det a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
                         lcSql3 += ") ";
                         // joined with client_brok_details
                     }
 
                     lcSql3 += " )u on p.cclientcode = u.cclientcode ";
-                    lcSql3 += " where a.casset_class = '" + loVelmera.gnBranchsegment + "'";
-                    lcSql3 += " and p.casset_class = '" + loVelmera.gnBranchsegment + "' " + lcBranchfilter + " " + lcClientfilter;
+                    lcSql3 += " where p.casset_class = '" + loVelmera.gnBranchsegment + "'";
+                    lcSql3 += " and p.casset_class = '" + loVelmera.gnBranchsegment + "' " + lcBranchfilter.Replace("a.c", "p.c") + " " + lcClientfilter.Replace("a.c", "p.c");
                     if (tnIgnoreFamily == 1)
                         lcSql3 += " and p.creltype not in ('04','05','06','07')";
                     lcSql3 += " ) aa left outer join client_master b on aa.cclientcode = b.cclientcode ";
@@ -447,7 +447,7 @@ namespace tranpluspos
                     }
 
                     if (tnMergecontract == 1)
-                        lcSql3 = lcSql3  + ") ";
+                        lcSql3 = lcSql3  + " ";
 
                     lcSql1 = lcSql1 + " UNION " + lcSql3;
                 }
@@ -458,15 +458,15 @@ namespace tranpluspos
                         lcClientfilter = " and a.cclientcode in (" + tcClientfilter.Replace("\t", "','") + ")";
                         lcFossubbrhconditions += " and p.cclientcode in (" + tcClientfilter.Replace("\t", "','") + ")";
                     }
-                    string lcJoinpendingsetting = tnAngleselection == 2 ? " left join str_pendingsettlement_clildsettement a on f.cfirmid = a.cfirmid and f.cclientcode = a.cparentclientcode " : "";
+                    string lcJoinpendingsetting = tnAngleselection == 2 ? " left join str_pendingsettlement_clildsettement sp on f.cfirmid = sp.cfirmid and f.cclientcode = sp.cparentclientcode " : "";
                     if (tnMergecontract == 1)
                     {
                         if (string.IsNullOrEmpty(tcClientnamefilter))
                         {
                             loSql = "select a.cclientcode,e.creltype,a.cbranchcode,a.cdealerid,h.CBROKERCODE,";
                             loSql += "cast(NVL(f.NSTARTCONTRACT_NOS,'0') as nvarchar2(100)) NSTARTCONTRACT_NOS,";
-                            loSql += "cast(NVL(f.NENDCONTRACT_NOS,'0') as nvarchar2(100)) NENDCONTRACT_NOS from (";
-                            loSql = loSql + " select cclientcode,cbranchcode,cdealerid,cmgrcode,cempcode from str_client_rela ";
+                            loSql += "cast(NVL(f.NENDCONTRACT_NOS,'0') as nvarchar2(100)) NENDCONTRACT_NOS,a.crefcode,0 nmaxid,(select cclientname from client_master where cclientcode = a.cclientcode) cclientname,(select ifileflg from client_master where cclientcode = a.cclientcode) ifileflg from (";
+                            loSql = loSql + " select cclientcode,cbranchcode,cdealerid,cmgrcode,cempcode,crefcode,cfirmid from str_client_rela ";
                             loSql = loSql + " where cfirmid ='" + loVelmera.gcFirmnumber + "'";
                             loSql = loSql + tcCashsettlementfilter + " " + lcClientfilter + " " + lcBranchfilter;
                             loSql = loSql + " and ifrom = (select min(ifrom) from str_client_rela where cfirmid ='" + loVelmera.gcFirmnumber + "' ";
@@ -498,7 +498,7 @@ namespace tranpluspos
 
                             loSql = loSql + " left outer join str_client_rela e on a.cclientcode = e.cclientcode";
                             loSql = loSql + " and e.cfirmid ='" + loVelmera.gcFirmnumber + "'";
-                            loSql = loSql + " and casset_class = '" + loVelmera.gnSegment + "' ";
+                            loSql = loSql + " and e.casset_class = '" + loVelmera.gnSegment + "' ";
                             loSql = loSql + tcCashsettlementfilter + " ";
 
                             loSql = loSql + " inner join (";
@@ -547,9 +547,9 @@ namespace tranpluspos
                                 if (loVelmera.gbUnspecifiedconfirmflagused == true)
                                     loSql = loSql + " and cconfemailaddr3 = 'Y'";
                                 loSql = loSql + " and ( 1 = 2";
-                                loSql = loSql + " union";
+                                loSql = loSql + " or cclientcode in";
                                 loSql = loSql + " (select cclientcode from str_client_brok a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
-                                loSql = loSql + " union";
+                                loSql = loSql + " or cclientcode in";
                                 loSql = loSql + " (select cclientcode from client_brok_det a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
                                 loSql = loSql + ") ";
                                 // joined with client_brok_details
@@ -559,14 +559,14 @@ namespace tranpluspos
                             loSql = loSql + " where a.cfirmid ='" + loVelmera.gcFirmnumber + "'";
                             loSql = loSql + lcClientfilter + " " + lcBranchfilter;
                             loSql = loSql + tcCashsettlementfilter + " ";
-                            loSql = loSql + " and casset_class = '" + loVelmera.gnSegment + "'";
+                            loSql = loSql + " and e.casset_class = '" + loVelmera.gnSegment + "'";
                         }
                         else
                         {
                             loSql = "select distinct a.cclientcode,e.creltype,a.cbranchcode,a.cdealerid,h.CBROKERCODE,";
                             loSql += "cast(NVL(f.NSTARTCONTRACT_NOS,'0') as nvarchar2(100)) NSTARTCONTRACT_NOS,";
-                            loSql += "cast(NVL(f.NENDCONTRACT_NOS,'0') as nvarchar2(100)) NENDCONTRACT_NOS from (";
-                            loSql = loSql + " select cclientcode,cbranchcode,cdealerid,cmgrcode,cempcode";
+                            loSql += "cast(NVL(f.NENDCONTRACT_NOS,'0') as nvarchar2(100)) NENDCONTRACT_NOS,a.crefcode,0 nmaxid,(select cclientname from client_master where cclientcode = a.cclientcode) cclientname,(select ifileflg from client_master where cclientcode = a.cclientcode) ifileflg from (";
+                            loSql = loSql + " select cclientcode,cbranchcode,cdealerid,cmgrcode,cempcode,crefcode,cfirmid";
                             loSql = loSql + " from str_client_rela ";
                             loSql = loSql + " where cfirmid ='" + loVelmera.gcFirmnumber + "'";
                             loSql = loSql + " and ifrom = (select min(ifrom) from str_client_rela where cfirmid ='" + loVelmera.gcFirmnumber + "')";
@@ -595,7 +595,7 @@ namespace tranpluspos
 
                             loSql = loSql + " left outer join str_client_rela e on a.cclientcode = e.cclientcode";
                             loSql = loSql + " and e.cfirmid ='" + loVelmera.gcFirmnumber + "'";
-                            loSql = loSql + " and casset_class = '" + loVelmera.gnSegment + "' ";
+                            loSql = loSql + " and e.casset_class = '" + loVelmera.gnSegment + "' ";
                             loSql = loSql + tcCashsettlementfilter + " ";
 
                             loSql = loSql + " inner join (";
@@ -641,9 +641,9 @@ namespace tranpluspos
                                 if (loVelmera.gbUnspecifiedconfirmflagused == true)
                                     loSql = loSql + " and cconfemailaddr3 = 'Y'";
                                 loSql = loSql + " and ( 1 = 2";
-                                loSql = loSql + " union";
+                                loSql = loSql + " or cclientcode in";
                                 loSql = loSql + " (select cclientcode from str_client_brok a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
-                                loSql = loSql + " union";
+                                loSql = loSql + " or cclientcode in";
                                 loSql = loSql + " (select cclientcode from client_brok_det a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
                                 loSql = loSql + ") ";
                                 // joined with client_brok_details
@@ -652,15 +652,15 @@ namespace tranpluspos
                             loSql = loSql + ")tt on a.cclientcode = tt.cclientcode";
                             loSql = loSql + " where a.cfirmid ='" + loVelmera.gcFirmnumber + "'";
                             loSql = loSql + lcClientfilter + " " + lcBranchfilter + " ";
-                            loSql = loSql + " and casset_class = '" + loVelmera.gnSegment + "' and substr(cbounce_remarks,1,1) = '@'" + tcClientnamefilter;
+                            loSql = loSql + " and e.casset_class = '" + loVelmera.gnSegment + "' and substr(cbounce_remarks,1,1) = '@'" + tcClientnamefilter;
                         }
                     }
                     else if (string.IsNullOrEmpty(tcClientnamefilter))
                     {
                         loSql = "select a.cclientcode,e.creltype,a.cbranchcode,a.cdealerid,h.CBROKERCODE,";
                         loSql += "cast(NVL(f.NSTARTCONTRACT_NOS,'0') as nvarchar2(100)) NSTARTCONTRACT_NOS,";
-                        loSql += "cast(NVL(f.NENDCONTRACT_NOS,'0') as nvarchar2(100)) NENDCONTRACT_NOS from (";
-                        loSql = loSql + " select cclientcode,cbranchcode,cdealerid,cmgrcode,cempcode ";
+                        loSql += "cast(NVL(f.NENDCONTRACT_NOS,'0') as nvarchar2(100)) NENDCONTRACT_NOS,a.crefcode,0 nmaxid,(select cclientname from client_master where cclientcode = a.cclientcode) cclientname,(select ifileflg from client_master where cclientcode = a.cclientcode) ifileflg from (";
+                        loSql = loSql + " select cclientcode,cbranchcode,cdealerid,cmgrcode,cempcode,crefcode,cfirmid ";
                         loSql = loSql + " from str_client_rela ";
                         loSql = loSql + " where cfirmid ='" + loVelmera.gcFirmnumber + "'";
                         loSql = loSql + " and ifrom = (select min(ifrom) from str_client_rela where cfirmid ='" + loVelmera.gcFirmnumber + "')";
@@ -689,7 +689,7 @@ namespace tranpluspos
 
                         loSql = loSql + " left outer join str_client_rela e on a.cclientcode = e.cclientcode";
                         loSql = loSql + " and e.cfirmid ='" + loVelmera.gcFirmnumber + "'";
-                        loSql = loSql + " and casset_class = '" + loVelmera.gnSegment + "'";
+                        loSql = loSql + " and e.casset_class = '" + loVelmera.gnSegment + "'";
 
                         loSql = loSql + tcCashsettlementfilter + " ";
 
@@ -740,9 +740,9 @@ namespace tranpluspos
                             if (loVelmera.gbUnspecifiedconfirmflagused == true)
                                 loSql = loSql + " and cconfemailaddr3 = 'Y'";
                             loSql = loSql + " and ( 1 = 2";
-                            loSql = loSql + " union";
+                            loSql = loSql + " or cclientcode in";
                             loSql = loSql + " (select cclientcode from str_client_brok a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
-                            loSql = loSql + " union";
+                            loSql = loSql + " or cclientcode in";
                             loSql = loSql + " (select cclientcode from client_brok_det a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
                             loSql = loSql + ") ";
                             // joined with client_brok_details
@@ -753,18 +753,18 @@ namespace tranpluspos
                         loSql = loSql + lcClientfilter + " " + lcBranchfilter;
 
                         loSql = loSql + tcCashsettlementfilter + " ";
-                        loSql = loSql + " and casset_class = '" + loVelmera.gnSegment + "'";
+                        loSql = loSql + " and e.casset_class = '" + loVelmera.gnSegment + "'";
                     }
                     else
                     {
                         loSql = "select distinct a.cclientcode,e.creltype,a.cbranchcode,a.cdealerid,h.CBROKERCODE,";
                         loSql += "cast(NVL(d.NSTARTCONTRACT_NOS,'0') as nvarchar2(100)) NSTARTCONTRACT_NOS,";
-                        loSql += "cast(NVL(d.NENDCONTRACT_NOS,'0') as nvarchar2(100)) NENDCONTRACT_NOS ";
+                        loSql += "cast(NVL(d.NENDCONTRACT_NOS,'0') as nvarchar2(100)) NENDCONTRACT_NOS,a.crefcode,0 nmaxid,b.cclientname,b.ifileflg ";
                         loSql = loSql + " from str_client a";
                         loSql = loSql + " left outer join client_master b on a.cclientcode = b.cclientcode";
                         loSql = loSql + " left outer join str_client_rela e on a.cclientcode = e.cclientcode";
                         loSql = loSql + " and e.cfirmid ='" + loVelmera.gcFirmnumber + "'";
-                        loSql = loSql + " and casset_class = '" + loVelmera.gnSegment + "'";
+                        loSql = loSql + " and e.casset_class = '" + loVelmera.gnSegment + "'";
 
                         loSql = loSql + tcCashsettlementfilter + " ";
 
@@ -811,9 +811,9 @@ namespace tranpluspos
                             if (loVelmera.gbUnspecifiedconfirmflagused == true)
                                 loSql = loSql + " and cconfemailaddr3 = 'Y'";
                             loSql = loSql + " and ( 1 = 2";
-                            loSql = loSql + " union";
+                            loSql = loSql + " or cclientcode in";
                             loSql = loSql + " (select cclientcode from str_client_brok a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
-                            loSql = loSql + " union";
+                            loSql = loSql + " or cclientcode in";
                             loSql = loSql + " (select cclientcode from client_brok_det a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
                             loSql = loSql + ") ";
                             // joined with client_brok_details
@@ -824,16 +824,16 @@ namespace tranpluspos
                         loSql = loSql + lcClientfilter + " " + lcBranchfilter + "";
 
                         loSql = loSql + tcCashsettlementfilter + " ";
-                        loSql = loSql + " and casset_class = '" + loVelmera.gnSegment + "' and substr(cbounce_remarks,1,1) = '@'" + tcClientnamefilter;
+                        loSql = loSql + " and e.casset_class = '" + loVelmera.gnSegment + "' and substr(cbounce_remarks,1,1) = '@'" + tcClientnamefilter;
                     }
                     lcSql3 = string.Empty;
-                    lcSql3 += "select cclientcode,creltype,cbranchcode,cdealerid,CBROKERCODE,NSTARTCONTRACT_NOS,NENDCONTRACT_NOS from (";
-                    lcSql3 += "select p.nsrno, p.cclientcode,p.creltype,p.cbranchcode,p.cdealerid,h.CBROKERCODE,";
+                    lcSql3 += "select aa.cclientcode,creltype,cbranchcode,cdealerid,CBROKERCODE,NSTARTCONTRACT_NOS,NENDCONTRACT_NOS,crefcode,0 nmaxid,b.cclientname,b.ifileflg from (";
+                    lcSql3 += "select p.nsrno, p.cclientcode,p.creltype,p.cbranchcode,p.cdealerid,h.CBROKERCODE,p.crefcode,";
                     lcSql3 += "cast(p.NSTARTCONTRACT_NOS as nvarchar2(100)) NSTARTCONTRACT_NOS,";
                     lcSql3 += "cast(p.NENDCONTRACT_NOS as nvarchar2(100)) NENDCONTRACT_NOS from ( ";
-                    lcSql3 += "select q.nsrno, q.cclientcode,q.creltype,q.cbranchcode,q.cdealerid,q.NSTARTCONTRACT_NOS,q.NENDCONTRACT_NOS,";
+                    lcSql3 += "select q.nsrno, q.casset_class, q.crefcode, q.cclientcode,q.creltype,q.cbranchcode,q.cdealerid,q.NSTARTCONTRACT_NOS,q.NENDCONTRACT_NOS,";
                     lcSql3 += "ROW_NUMBER() over ( partition By cclientcode order by isettled,ntotalcontracts asc,nstartcontract_nos asc ) ntemp from ( ";
-                    lcSql3 += "select casset_class,cfirmid,cclientcode,cbranchcode,cdealerid,creltype,trim(cprev_dealer) cprev_dealer,NSTARTCONTRACT_NOS,NENDCONTRACT_NOS,ncsetno,nsrno,ifnull(ntotalcontracts,0) ntotalcontracts,";
+                    lcSql3 += "select casset_class,cfirmid,cclientcode,cbranchcode,cdealerid,creltype,trim(cprev_dealer) cprev_dealer,crefcode,NSTARTCONTRACT_NOS,NENDCONTRACT_NOS,ncsetno,nsrno,nvl(ntotalcontracts,0) ntotalcontracts,";
                     lcSql3 += "(select (case when nresidual_pnl_actual = 0 then 1 else 0 end) from ldfoclicon where cclientcode = f.cclientcode ";
                     lcSql3 += " and dposition_date = to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "','DD-MON-yy')";
                     tcFosettlementfilter = tcFosettlementfilter.Replace("to_date(' / ')", "");
@@ -843,7 +843,7 @@ namespace tranpluspos
 
                     if (tnMergecontract == 0)
                     {
-                        lcSql3 += " and ((('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between ifrom and ito) or ('1900-01-01' between ifrom and ito)) and '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between dfromdate and dtodate)";
+                        lcSql3 += " and ((('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between ifrom and ito) or (to_date('1900-01-01','YYYY-MM-DD') between ifrom and ito)) and '" + tdTransactiondate.ToString("dd-MMM-yyyy") + "' between dfromdate and dtodate)";
                     }
                     else
                         lcSql3 += " and 1 = 1 ";
@@ -882,17 +882,17 @@ namespace tranpluspos
                         if (loVelmera.gbUnspecifiedconfirmflagused == true)
                             lcSql3 += " and cconfemailaddr3 = 'Y'";
                         lcSql3 += " and ( 1 = 2";
-                        lcSql3 += " union";
+                        lcSql3 += " or cclientcode in";
                         lcSql3 += " (select cclientcode from str_client_brok a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
-                        lcSql3 += " union";
+                        lcSql3 += " or cclientcode in";
                         lcSql3 += " (select cclientcode from client_brok_det a where casset_class = '" + loVelmera.gcBranchsegment + "' and a.cbrok_type = '" + loVelmera.gcBranchbrok_type + "' and (a.cbillroundingmethod not in ('B','R','C','A')))";
                         lcSql3 += ") ";
                         // joined with client_brok_details
                     }
 
                     lcSql3 += " )u on p.cclientcode = u.cclientcode ";
-                    lcSql3 += " where a.casset_class = '" + loVelmera.gnBranchsegment + "'";
-                    lcSql3 += " and p.casset_class = '" + loVelmera.gnBranchsegment + "' " + lcBranchfilter + " " + lcClientfilter;
+                    lcSql3 += " where p.casset_class = '" + loVelmera.gnBranchsegment + "'";
+                    lcSql3 += " and p.casset_class = '" + loVelmera.gnBranchsegment + "' " + lcBranchfilter.Replace("a.c", "p.c") + " " + lcClientfilter.Replace("a.c", "p.c");
                     if (tnIgnoreFamily == 1)
                         lcSql3 += " and p.creltype not in ('04','05','06','07')";
                     lcSql3 += " ) aa left outer join client_master b on aa.cclientcode = b.cclientcode ";
@@ -901,7 +901,7 @@ namespace tranpluspos
                         lcSql3 += " and NDOCNO BETWEEN " + tnStartcontractno.ToString() + " AND " + tnEndcontractno.ToString();
                     }
                     if (tnMergecontract == 1)
-                        lcSql3 = lcSql3 + ") ";
+                        lcSql3 = lcSql3 + " ";
                     lcSql1 = loSql + " UNION " + lcSql3;
                 }
 
@@ -918,13 +918,13 @@ namespace tranpluspos
 
                 DataTable loconfemailmaxid = new DataTable();
 
-                lcSql1 = "select cclientcode,cfirmid,cbranchcode,ccontractpath,nmaxid from (";
+                lcSql1 = "select cclientcode,cfirmid,cbranchcode,ccontractpath,nmaxid,'' cfinyear,'' ctranstype,sysdate dtransdate,'' crefcode,'' cuploadstatus,'' cdocsgserrordesc,'' corigfilename,'' cclientname,'' creltype,0 ifileflg,0 nstatus,'' cfileexists from (";
                 lcSql1 = lcSql1 + "select cclientcode,cfirmid,cbranchcode,ccontractpath,";
-                lcSql1 = lcSql1 + "row_number() over (partition by cclientcode order by nmaxid desc ) as nmin  from (";
-                lcSql1 = lcSql1 + "select cclientcode,cfirmid,cbranchcode,ccontractpath,nmaxid from(";
+                lcSql1 = lcSql1 + "nmaxid,row_number() over (partition by cclientcode order by nmaxid desc ) as nmin  from (";
+                lcSql1 = lcSql1 + "select log.cclientcode,log.cfirmid,log.cbranchcode,log.ccontractpath,log.nmaxid from(";
                 lcSql1 = lcSql1 + " select ccon.cclientcode,ccon.cfirmid,ccon.cbranchcode, '' ccontractpath,max(ccon.nmaxid) nmaxid from (select cconf.cclientcode,cconf.cfirmid,cconf.cbranchcode,max(cconf.nmaxid) nmaxid";
                 lcSql1 = lcSql1 + " from LD_FINAPP_CLIENT_CONTRACT_CONFIRM cconf ";
-                lcSql1 = lcSql1 + " LEFT OUTER JOIN ";
+                lcSql1 = lcSql1 + " , ";
                 lcSql1 = lcSql1 + " ld_fin_contractprint_det_firm_pri cpri ";
                 lcSql1 = lcSql1 + " where cconf.nautono = cpri.nautono(+)"; 
                 lcSql1 = lcSql1 + " and ldfinconf_fn_checkclientconfirm_pri(cconf.cclientcode,cconf.cbranchcode) = 1 ";
@@ -935,11 +935,11 @@ namespace tranpluspos
                 lcSql1 = lcSql1 + " and cconf.cfirmid ='" + loVelmera.gcFirmnumber + "' group by cconf.cclientcode,cconf.cfirmid,cconf.cbranchcode)ccon ";
                 tcDigitalprovider = tcDigitalprovider.Trim();
                 if (tcDigitalprovider != "DOCUSIGN" && tcDigitalprovider != "TRUEIL" && tcDigitalprovider != "SIGNZY" && tcDigitalprovider != "CHILKATESIGN" && tcDigitalprovider != "INVESTRAZESIGN")
-                    lcSql1 = lcSql1 + "where ccon.cclientcode in (select cclientcode from ld_finapp_client_confemail_log where ccontract_type in ('CT','R','D','OP','DT') and ifolderupd = 0";
-                lcSql1 = lcSql1 + " union";
-                lcSql1 = lcSql1 + " select ccon.cclientcode,ccon.cfirmid,ccon.cbranchcode, ccon.ccontractpath,max(ccon.nmaxid) nmaxid from (select cconf.cclientcode,cconf.cfirmid,cconf.cbranchcode,max(nmaxid) nmaxid";
+                    lcSql1 = lcSql1 + "where ccon.cclientcode in (select cclientcode from ld_finapp_client_confemail_log where ccontract_type in ('CT','R','D','OP','DT') and ifolderupd = 0)";
+                lcSql1 = lcSql1 + " group by ccon.cclientcode,ccon.cfirmid,ccon.cbranchcode union";
+                lcSql1 = lcSql1 + " select ccon.cclientcode,ccon.cfirmid,ccon.cbranchcode, ccon.ccontractpath,max(ccon.nmaxid) nmaxid from (select cconf.cclientcode,cconf.cfirmid,cconf.cbranchcode,cconf.ccontractpath,max(nmaxid) nmaxid";
                 lcSql1 = lcSql1 + " from LD_FINAPP_CLIENT_CONTRACT_CONFIRM_AUTO cconf ";
-                lcSql1 = lcSql1 + " LEFT OUTER JOIN ";
+                lcSql1 = lcSql1 + " , ";
                 lcSql1 = lcSql1 + " ld_fin_contractprint_det_firm cpri ";
                 lcSql1 = lcSql1 + " where cconf.nautono = cpri.nautono(+) ";
                 lcSql1 = lcSql1 + " and ldfinconf_fn_checkclientconfirm(cconf.cclientcode,cconf.cbranchcode) = 1 ";
@@ -947,10 +947,10 @@ namespace tranpluspos
                 lcSql1 = lcSql1 + " and cpri.nref_serial IS NULL ";
                 lcSql1 = lcSql1 + " and cconf.casset_class = '" + loVelmera.gcBranchsegment + "'";
                 lcSql1 = lcSql1 + " and cconf.ccontract_prefix_suffix in ('CT','R','D','OP','DT')";
-                lcSql1 = lcSql1 + " and cconf.cfirmid ='" + loVelmera.gcFirmnumber + "' group by cconf.cclientcode,cconf.cfirmid,cconf.cbranchcode) ccon ";
+                lcSql1 = lcSql1 + " and cconf.cfirmid ='" + loVelmera.gcFirmnumber + "' group by cconf.cclientcode,cconf.cfirmid,cconf.cbranchcode,cconf.ccontractpath) ccon ";
                 if (tcDigitalprovider != "DOCUSIGN" && tcDigitalprovider != "TRUEIL" && tcDigitalprovider != "SIGNZY" && tcDigitalprovider != "CHILKATESIGN" && tcDigitalprovider != "INVESTRAZESIGN")
-                    lcSql1 = lcSql1 + "where ccon.cclientcode in (select cclientcode from ld_finapp_client_confemail_log where ccontract_type in ('CT','R','D','OP','DT') and ifolderupd = 0";
-                lcSql1 = lcSql1 + " )) log";
+                    lcSql1 = lcSql1 + "where ccon.cclientcode in (select cclientcode from ld_finapp_client_confemail_log where ccontract_type in ('CT','R','D','OP','DT') and ifolderupd = 0)";
+                lcSql1 = lcSql1 + " group by ccon.cclientcode,ccon.cfirmid,ccon.cbranchcode,ccon.ccontractpath ) log";
                 lcSql1 = lcSql1 + " left outer join ld_finapp_client_confemail_log xmllog ";
                 lcSql1 = lcSql1 + " on log.nmaxid=xmllog.nmaxid ";
                 lcSql1 = lcSql1 + " and log.cclientcode = xmllog.cclientcode ";
@@ -1070,10 +1070,10 @@ namespace tranpluspos
             catch (Exception ex)
             {
                 string strParam = "";
-                if (Regex.IsMatch(ex.StackTrace, @"form_[_A-Za-z0-9-]+"))
+                if (Regex.IsMatch(ex.StackTrace, @":line "))
                 {
-                    if ((Regex.Match(ex.StackTrace, @"form_[_A-Za-z0-9-]+").Index > 0))
-                        strParam = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@"tclass", 0) + 6));
+                    if ((Regex.Match(ex.StackTrace, @":line ").Index > 0))
+                        strParam = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@":line ", 0) + 6));
                 }
                 loVelmera.gcErrormessage = "Method/Module Name  : " + ex.Message + Environment.NewLine + "Error in " + System.Reflection.MethodBase.GetCurrentMethod().Name + " module " + "Near " + strParam;
                 loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "", loSql);
