@@ -333,5 +333,33 @@ INSERT INTO str_client_brok (cclientcode, casset_class, cbrok_type, cbillroundin
             DataTable loTable = new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, tnAngle, 0, "", tcName, tcProvider, "", tnBounced, tnFailures, null, "", "", tnIgnore, 0, tnMerge, 1, 0, 0, "", 0);
             Assert.Equal(tcClients, string.Join(" ", TestSession.Column(loTable, "CCLIENTCODE")));
         }
+
+        private const string mcStrikes = @"
+INSERT INTO SETT_TERMINAL_MST (FIRM_NUMBER, TERMINAL_ID, EXCHANGE_CODE) VALUES ('001', 'T1', 'NSE');
+INSERT INTO SETT_TRADE_LOG (TRADE_ZONE, ADJ_MASTER_SLNO, WORK_SERIAL) VALUES ('I', 500, 9);
+INSERT INTO SETT_PTY_ADJ_CONTROL (TRADE_ZONE, PREV_WORK_SERIAL) VALUES ('I', 9);
+INSERT INTO SETT_PTY_ADJ_WORK (WORK_SERIAL, ADJ_MASTER_SLNO) VALUES (10, 600);
+";
+        private const string mcPositioncolumns = "TERMINAL_ID EXCHANGE_CODE PARTY_CODE PARTY_BRANCH DEALTYPE_CODE ORIGINAL_TERMINAL_ID ORIGINAL_PARTY_CODE ORIGINAL_SLNO SCRIP_CODE NET_AMT ROE FE_CURR PURCH_RATE TRADE_CODE REMARK SERIES_TRANS_SLNO ADJ_SERIES_SLNO EXPIRY_DAY";
+
+        [Fact]
+        public void Strikemodification_needs_both_files_and_a_havala_rate_for_a_bonus()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcStrikes);
+            string lcPositions = Xml(mcPositioncolumns, new object[] { "T1", "BSE", "P1", "B1", "1", "T0", "P0", "3", "S1", "250", "1", "", "100", "TR", "r1", "1", "A1", "25" });
+            string lcStrikes = Xml("STOCK STRIKE", new object[] { "100", "95" });
+            string lcMissing = lcStrikes + ".none";
+            Assert.Null(new tranpluspos.tranposplus().Strikemodification(loSession, new DateTime(2024, 1, 5), lcMissing, lcStrikes, new AldeRia.branomex(), 0, 5, 0));
+            Assert.Equal("Position file name  " + lcMissing + " does not exist. There is nothing to load", loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            Assert.Null(new tranpluspos.tranposplus().Strikemodification(loSession, new DateTime(2024, 1, 5), lcPositions, "", new AldeRia.branomex(), 0, 5, 0));
+            Assert.Equal("Strike file name   There is nothing to load", loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            Assert.Null(new tranpluspos.tranposplus().Strikemodification(loSession, new DateTime(2024, 1, 5), lcPositions, lcStrikes, new AldeRia.branomex(), 2, 5, 0));
+            Assert.Equal("Havala rate not supplied for bonus multiplier", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            File.Delete(lcPositions);
+            File.Delete(lcStrikes);
+        }
     }
 }

@@ -875,11 +875,11 @@ namespace tranpluspos
                     loOracletransaction.Rollback();
                 }
                 string lcMainMethodName = string.Empty;
-                if (Regex.IsMatch(loErr.StackTrace, "[A-Z].*?\\..*?\\("))
+                if (Regex.IsMatch(loErr.StackTrace, ":line "))
                 {
-                    if (Regex.Match(loErr.StackTrace, "[A-Z].*?\\..*?\\(").Index > 0)
+                    if (Regex.Match(loErr.StackTrace, ":line ").Index > 0)
                     {
-                        lcMainMethodName = Convert.ToString(loErr.StackTrace.Substring(loErr.StackTrace.IndexOf("fmodifyCorporateActionForStocksFixedRate", 0) + 6));
+                        lcMainMethodName = Convert.ToString(loErr.StackTrace.Substring(loErr.StackTrace.IndexOf(":line ", 0) + 6));
                     }
                 }
                 loVelmera.gcErrormessage = "Error in Module - " + loErr.Message + Environment.NewLine + " Navigation Flow - " + MethodBase.GetCurrentMethod().Name + "  >> " + lcMainMethodName;
