@@ -58,7 +58,7 @@ INSERT INTO PS_RCIFILE5 VALUES ('002', 'B1', 5, 'FAM5', 'Other firm', 1, 'W5', 0
             Velmera.branomex loSession = TestSession.Open(@"
 INSERT INTO counterparty VALUES ('001', 'CP1', 'Alpha Securities');
 INSERT INTO dealingmember VALUES ('001', 'DM1', 'Dealer One');
-INSERT INTO scripmaster VALUES ('001', 'INE001', 'E', 'ABC', 'ABC', 'EQ', NULL, 'A');
+INSERT INTO scripmaster (FIRMCD, ISINNO, MARKET_TYPE, UNDERLYING, SYMBOL, SERIESNAME, EXPIRY_DATE, ACTIVE_STATUS) VALUES ('001', 'INE001', 'E', 'ABC', 'ABC', 'EQ', NULL, 'A');
 INSERT INTO custclientmaster VALUES (77, '001', 'CL1');
 INSERT INTO matchedtranmaster VALUES ('001', 'M1', 'CP1', 'DM1', 'EQ', 'INE001', 'ABC', 100, 1, 2, 3, 0, 'NSE', 'X1', 'B1', 'C1', 'CL1', '10-Jan-2024', '11-Jan-2024', 'MR1', 'ADMIN');
 INSERT INTO matchedtranmaster VALUES ('001', 'M2', 'CP1', 'DM1', 'EQ', 'INE001', 'ABC', 100, 1, 2, 3, 0, 'NSE', 'X2', 'B1', 'C1', NULL, '10-Jan-2024', '10-Jan-2024', 'MR2', 'ADMIN');
@@ -83,12 +83,12 @@ INSERT INTO matchedtranmaster VALUES ('002', 'M3', 'CP1', 'DM1', 'EQ', 'INE001',
         public void getIsinmaster_lists_live_contracts_series_and_equities()
         {
             Velmera.branomex loSession = TestSession.Open(@"
-INSERT INTO scripmaster VALUES ('001', 'INE001', 'E', 'ABC', 'ABC', 'EQ', NULL, 'A');
-INSERT INTO scripmaster VALUES ('001', 'INE002', 'F', 'NIFTY', 'NIFTYFUT', 'FUT', '30-Dec-2099', 'A');
-INSERT INTO scripmaster VALUES ('001', 'INE003', 'F', 'NIFTY', 'NIFTYOLD', 'FUT', '30-Dec-2000', 'A');
-INSERT INTO scripmaster VALUES ('001', 'INE005', 'O', 'NIFTY', 'NIFTYOPT', 'OPT', '30-Dec-2099', 'I');
-INSERT INTO scripmaster VALUES ('001', 'INE004', 'N', 'GSEC', 'GSEC1', 'NC', '30-Dec-2030', 'A');
-INSERT INTO scripmaster VALUES ('001', 'INE006', 'N', 'GSEC', 'GSEC2', 'NC', '30-Dec-2030', 'A');
+INSERT INTO scripmaster (FIRMCD, ISINNO, MARKET_TYPE, UNDERLYING, SYMBOL, SERIESNAME, EXPIRY_DATE, ACTIVE_STATUS) VALUES ('001', 'INE001', 'E', 'ABC', 'ABC', 'EQ', NULL, 'A');
+INSERT INTO scripmaster (FIRMCD, ISINNO, MARKET_TYPE, UNDERLYING, SYMBOL, SERIESNAME, EXPIRY_DATE, ACTIVE_STATUS) VALUES ('001', 'INE002', 'F', 'NIFTY', 'NIFTYFUT', 'FUT', '30-Dec-2099', 'A');
+INSERT INTO scripmaster (FIRMCD, ISINNO, MARKET_TYPE, UNDERLYING, SYMBOL, SERIESNAME, EXPIRY_DATE, ACTIVE_STATUS) VALUES ('001', 'INE003', 'F', 'NIFTY', 'NIFTYOLD', 'FUT', '30-Dec-2000', 'A');
+INSERT INTO scripmaster (FIRMCD, ISINNO, MARKET_TYPE, UNDERLYING, SYMBOL, SERIESNAME, EXPIRY_DATE, ACTIVE_STATUS) VALUES ('001', 'INE005', 'O', 'NIFTY', 'NIFTYOPT', 'OPT', '30-Dec-2099', 'I');
+INSERT INTO scripmaster (FIRMCD, ISINNO, MARKET_TYPE, UNDERLYING, SYMBOL, SERIESNAME, EXPIRY_DATE, ACTIVE_STATUS) VALUES ('001', 'INE004', 'N', 'GSEC', 'GSEC1', 'NC', '30-Dec-2030', 'A');
+INSERT INTO scripmaster (FIRMCD, ISINNO, MARKET_TYPE, UNDERLYING, SYMBOL, SERIESNAME, EXPIRY_DATE, ACTIVE_STATUS) VALUES ('001', 'INE006', 'N', 'GSEC', 'GSEC2', 'NC', '30-Dec-2030', 'A');
 INSERT INTO series VALUES ('001', 'GSEC1', '30-Dec-2030', 'N');
 ");
             DataTable loTable = new Ldmasters.branomex().getIsinmaster(1, 0, "", "", " order by symbol", "", 0, loSession);
