@@ -904,14 +904,11 @@ CREATE TABLE kesdata.t_loan_header_full (
     SLIPNO VARCHAR2(20)
 );
 
--- The firm's units (code, name, ..., region, branch, division, parent house), read by tell_aprofessionalfirm.
+-- The firm's units (code, name, region, branch, division, parent house), read by tell_aprofessionalfirm.
 CREATE TABLE kesdata.t_professional_firm (
     FIRM_NO VARCHAR2(10),
     PF_CODE VARCHAR2(10),
     PF_NAME VARCHAR2(100),
-    PF_ADDRESS VARCHAR2(200),
-    PF_CITY VARCHAR2(50),
-    PF_ZONE VARCHAR2(50),
     PF_REGION VARCHAR2(50),
     PF_BRANCH VARCHAR2(50),
     PF_DIVISION VARCHAR2(50),

@@ -32,8 +32,8 @@ INSERT INTO tbma_doctor VALUES (2, 5, 'EQ', 'C1', 1, 'U5');
 ";
 
         private const string mcUnits = @"
-INSERT INTO kesdata.t_professional_firm VALUES ('001', 'KOC', 'Kochi', NULL, 'Kochi', 'South', 'Central', 'Kochi branch', 'Retail', 'KER');
-INSERT INTO kesdata.t_professional_firm VALUES ('001', 'KER', 'Kerala house', NULL, NULL, 'South', 'Kerala', 'Trivandrum', 'Retail', NULL);
+INSERT INTO kesdata.t_professional_firm (FIRM_NO, PF_CODE, PF_NAME, PF_REGION, PF_BRANCH, PF_DIVISION, PF_PARENTHOUSE) VALUES ('001', 'KOC', 'Kochi', 'Central', 'Kochi branch', 'Retail', 'KER');
+INSERT INTO kesdata.t_professional_firm (FIRM_NO, PF_CODE, PF_NAME, PF_REGION, PF_BRANCH, PF_DIVISION, PF_PARENTHOUSE) VALUES ('001', 'KER', 'Kerala house', 'Kerala', 'Trivandrum', 'Retail', NULL);
 ";
 
         private static string Exchfilenames(Velmera.branomex toSession, string tcFiletype, string tcBankcode, out string tcFormat, out DataTable toExport) =>
