@@ -15,7 +15,7 @@ using Microsoft.Data.Sqlite;
 
 namespace Oracle.ManagedDataAccess.Client
 {
-    public enum OracleDbType { Char, Date, Decimal, Double, Int16, Int32, Int64, NChar, NVarchar2, Varchar, Varchar2 }
+    public enum OracleDbType { Char, Double, NChar, Varchar2 }
 
     public sealed class OracleConnection : DbConnection
     {
@@ -23,13 +23,12 @@ namespace Oracle.ManagedDataAccess.Client
         internal SqliteConnection Inner;
         internal OracleTransaction Transaction;
 
-        public OracleConnection() { }
         public OracleConnection(string tcConnectionstring) { ConnectionString = tcConnectionstring; }
 
         public override string ConnectionString { get => _connectionString; set => _connectionString = value ?? string.Empty; }
         public override string Database => string.Empty;
         public override string DataSource => new DbConnectionStringBuilder { ConnectionString = _connectionString }.TryGetValue("Data Source", out object v) ? Convert.ToString(v) : string.Empty;
-        public override string ServerVersion => "19.0.0.0.0";
+        public override string ServerVersion => string.Empty;
         public override ConnectionState State => Inner != null && Inner.State == ConnectionState.Open ? ConnectionState.Open : ConnectionState.Closed;
 
         public override void Open()
@@ -101,9 +100,6 @@ namespace Oracle.ManagedDataAccess.Client
         private readonly List<OracleParameter> _items = new List<OracleParameter>();
         public OracleParameter Add(OracleParameter toParameter) { _items.Add(toParameter); return toParameter; }
         public OracleParameter Add(string tcName, object toValue) => Add(new OracleParameter(tcName, toValue));
-        public OracleParameter Add(string tcName, OracleDbType tnType) => Add(new OracleParameter(tcName, tnType));
-        public new OracleParameter this[int tnIndex] { get => _items[tnIndex]; set => _items[tnIndex] = value; }
-        public new OracleParameter this[string tcName] { get => _items[IndexOf(tcName)]; set => _items[IndexOf(tcName)] = value; }
 
         public override int Count => _items.Count;
         public override object SyncRoot => _items;
@@ -132,7 +128,6 @@ namespace Oracle.ManagedDataAccess.Client
         private OracleConnection _connection;
 
         public OracleCommand() { }
-        public OracleCommand(string tcSql) { CommandText = tcSql; }
         public OracleCommand(string tcSql, OracleConnection toConnection) { CommandText = tcSql; _connection = toConnection; }
 
         public bool BindByName { get; set; }
@@ -165,7 +160,7 @@ namespace Oracle.ManagedDataAccess.Client
             return loResult == null || loResult.Rows.Count == 0 ? null : loResult.Rows[0][0];
         }
 
-        public new OracleDataReader ExecuteReader() => new OracleDataReader(Run());
+        internal new OracleDataReader ExecuteReader() => new OracleDataReader(Run());
         protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => ExecuteReader();
 
         /// <summary>Runs the statement (once per array element under ArrayBindCount) and buffers its rows.</summary>
@@ -173,10 +168,11 @@ namespace Oracle.ManagedDataAccess.Client
         {
             if (_connection == null || _connection.State != ConnectionState.Open)
                 throw new InvalidOperationException("Connection must be open for this operation");
+            if (string.IsNullOrWhiteSpace(CommandText)) throw new InvalidOperationException("OracleCommand.CommandText is invalid");
             List<OracleResult> laResults = new List<OracleResult>();
             foreach (string lcStatement in OracleSql.SplitBlock(CommandText))
             {
-                OracleSql.Translation loSql = OracleSql.Translate(lcStatement, BindByName, _connection.Inner);
+                OracleSql.Translation loSql = OracleSql.Translate(lcStatement, BindByName);
                 int lnTimes = ArrayBindCount > 0 ? ArrayBindCount : 1;
                 for (int lnRow = 0; lnRow < lnTimes; lnRow++)
                     laResults.Add(Execute(loSql, lnRow));
@@ -194,7 +190,7 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     OracleParameter loParameter = BindByName
                         ? _parameters.Cast<OracleParameter>().FirstOrDefault(p => string.Equals(p.ParameterName, toSql.Binds[lnX], StringComparison.OrdinalIgnoreCase))
-                        : (lnX < _parameters.Count ? _parameters[lnX] : null);
+                        : (lnX < _parameters.Count ? (OracleParameter)_parameters[lnX] : null);
                     if (loParameter == null)
                         throw new OracleException("ORA-01008: not all variables bound");
                     object loValue = loParameter.Value;
@@ -271,7 +267,7 @@ namespace Oracle.ManagedDataAccess.Client
         }
     }
 
-    public sealed class OracleDataReader : DbDataReader
+    internal sealed class OracleDataReader : DbDataReader
     {
         private readonly List<OracleResult> _results;
         private int _result;
@@ -324,7 +320,6 @@ namespace Oracle.ManagedDataAccess.Client
 
     public sealed class OracleDataAdapter : DbDataAdapter
     {
-        public OracleDataAdapter() { }
         public OracleDataAdapter(OracleCommand toCommand) { SelectCommand = toCommand; }
         public OracleDataAdapter(string tcSql, OracleConnection toConnection) { SelectCommand = new OracleCommand(tcSql, toConnection); }
         public new OracleCommand SelectCommand { get => (OracleCommand)base.SelectCommand; set => base.SelectCommand = value; }
@@ -342,7 +337,7 @@ namespace Oracle.ManagedDataAccess.Client
             ("NOT NULL constraint", "ORA-01400: cannot insert NULL"),
             ("syntax error", "ORA-00933: SQL command not properly ended"),
             ("incomplete input", "ORA-00907: missing right parenthesis"),
-            ("must have the same number of result columns", "ORA-01789: query block has incorrect number of result columns"),
+            ("the same number of result columns", "ORA-01789: query block has incorrect number of result columns"),
             ("values for", "ORA-00947: not enough values"),
             ("Must add values", "ORA-01008: not all variables bound"),
         };

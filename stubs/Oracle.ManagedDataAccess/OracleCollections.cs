@@ -1,10 +1,9 @@
 // Part of the Oracle stand-in: collections. A collection value (a nested table or VARRAY such
-// as SYS.ODCIVARCHAR2LIST) is held as a JSON array text. CAST(x AS [SYS.]ODCI...LIST) checks
-// and converts its elements to the list's element type, and a table collection expression
+// as SYS.ODCIVARCHAR2LIST) is held as a JSON array text. CAST(x AS [SYS.]ODCI...LIST) gives
+// its elements as texts, and a table collection expression
 // TABLE(x) in a FROM list becomes a row source with the one column COLUMN_VALUE.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -60,9 +59,7 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     string lcValue = loItem == null ? null : loItem.GetValueKind() == JsonValueKind.String ? loItem.GetValue<string>() : loItem.ToJsonString();
                     if (lcValue == null) laItems.Add(null);
-                    else if (tcType != "ODCINUMBERLIST") laItems.Add(lcValue);
-                    else if (decimal.TryParse(lcValue.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out decimal lnValue)) laItems.Add(lnValue);
-                    else throw new SqliteException("ORA-01722: invalid number", 1);
+                    else laItems.Add(lcValue);
                 }
                 return laItems.ToJsonString();
             });

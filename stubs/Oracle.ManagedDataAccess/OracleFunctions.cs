@@ -272,7 +272,6 @@ namespace Oracle.ManagedDataAccess.Client
             toConnection.CreateFunction("ORA_SYSDATE", () => Encode(DateTime.Now));
             toConnection.CreateFunction("ORA_STR", (object a) => Text(a));
             toConnection.CreateFunction("NVL", (object a, object b) => IsNull(a) ? b : a);
-            toConnection.CreateFunction("NVL2", (object a, object b, object c) => IsNull(a) ? c : b);
             toConnection.CreateFunction("DECODE", (object[] a) =>
             {
                 for (int i = 1; i + 1 < a.Length; i += 2)
@@ -280,7 +279,6 @@ namespace Oracle.ManagedDataAccess.Client
                 return a.Length % 2 == 0 ? a[a.Length - 1] : DBNull.Value;
             });
             toConnection.CreateFunction("TO_NUMBER", (object a) => Out(Number(a)));
-            toConnection.CreateFunction("TO_NUMBER", (object a, object f) => Out(Number(IsNull(a) ? null : Convert.ToString(a, moCulture).Replace(",", string.Empty))));
             toConnection.CreateFunction("ORA_NUM", (object a) => a is string s && TryNumber(s) is decimal n ? Out(n) : a);
             toConnection.CreateFunction("TO_CHAR", (object a) => IsNull(a) ? (object)DBNull.Value : Text(a));
             toConnection.CreateFunction("TO_CHAR", (object a, string f) =>
@@ -299,17 +297,13 @@ namespace Oracle.ManagedDataAccess.Client
             toConnection.CreateFunction("ROUND", (object a, object n) => IsNull(a) || IsNull(n) ? DBNull.Value : Out(Math.Round(Number(a).Value, Math.Max(0, (int)Number(n).Value), MidpointRounding.AwayFromZero)));
             toConnection.CreateFunction("SIGN", (object a) => IsNull(a) ? DBNull.Value : (object)(long)Math.Sign(Number(a).Value));
             toConnection.CreateFunction("MOD", (object a, object b) => IsNull(a) || IsNull(b) ? DBNull.Value : Out(Number(b).Value == 0 ? Number(a).Value : Number(a).Value % Number(b).Value));
-            toConnection.CreateFunction("FLOOR", (object a) => IsNull(a) ? DBNull.Value : Out(Math.Floor(Number(a).Value)));
-            toConnection.CreateFunction("CEIL", (object a) => IsNull(a) ? DBNull.Value : Out(Math.Ceiling(Number(a).Value)));
             toConnection.CreateFunction("INSTR", (object s, object x) => Instr(s, x, 1, 1));
             toConnection.CreateFunction("INSTR", (object s, object x, object p) => Instr(s, x, p, 1));
             toConnection.CreateFunction("INSTR", (object s, object x, object p, object o) => Instr(s, x, p, o));
             toConnection.CreateFunction("SUBSTR", (object s, object p) => Substr(s, p, null));
             toConnection.CreateFunction("SUBSTR", (object s, object p, object n) => IsNull(n) ? DBNull.Value : Substr(s, p, n));
-            toConnection.CreateFunction("LPAD", (object s, object n) => Pad(s, n, " ", true));
-            toConnection.CreateFunction("LPAD", (object s, object n, object c) => Pad(s, n, c, true));
-            toConnection.CreateFunction("RPAD", (object s, object n) => Pad(s, n, " ", false));
-            toConnection.CreateFunction("RPAD", (object s, object n, object c) => Pad(s, n, c, false));
+            toConnection.CreateFunction("LPAD", (object s, object n) => Lpad(s, n, " "));
+            toConnection.CreateFunction("LPAD", (object s, object n, object c) => Lpad(s, n, c));
             toConnection.CreateFunction("INITCAP", (object s) => IsNull(s) ? (object)DBNull.Value : Regex.Replace(Text(s).ToLowerInvariant(), @"(^|[^A-Za-z0-9])([a-z])", m => m.Groups[1].Value + m.Groups[2].Value.ToUpperInvariant()));
             toConnection.CreateFunction("ADD_MONTHS", (object d, object n) =>
             {
@@ -325,9 +319,6 @@ namespace Oracle.ManagedDataAccess.Client
                 DateTime ldDate = (DateTime)DateArg(d);
                 return Encode(ldDate.AddDays(DateTime.DaysInMonth(ldDate.Year, ldDate.Month) - ldDate.Day));
             });
-            toConnection.CreateFunction("GREATEST", (object[] a) => a.Any(IsNull) ? DBNull.Value : a.Aggregate((x, y) => Compare(y, x) > 0 ? y : x));
-            toConnection.CreateFunction("LEAST", (object[] a) => a.Any(IsNull) ? DBNull.Value : a.Aggregate((x, y) => Compare(y, x) < 0 ? y : x));
-            toConnection.CreateFunction("REPLACE", (object s, object x) => IsNull(s) ? (object)DBNull.Value : IsNull(x) ? Text(s) : Text(s).Replace(Text(x), string.Empty));
             toConnection.CreateFunction("REPLACE", (object s, object x, object y) => IsNull(s) ? (object)DBNull.Value : IsNull(x) ? Text(s) : Text(s).Replace(Text(x), Text(y)));
         }
 
@@ -400,7 +391,7 @@ namespace Oracle.ManagedDataAccess.Client
             return lnLength < 1 ? (object)DBNull.Value : lcText.Substring(lnStart - 1, lnLength);
         }
 
-        private static object Pad(object s, object n, object c, bool tlLeft)
+        private static object Lpad(object s, object n, object c)
         {
             if (IsNull(s) || IsNull(n) || IsNull(c)) return DBNull.Value;
             string lcText = Text(s), lcFill = Text(c);
@@ -410,7 +401,7 @@ namespace Oracle.ManagedDataAccess.Client
             StringBuilder loFill = new StringBuilder();
             while (loFill.Length < lnLength - lcText.Length) loFill.Append(lcFill);
             string lcPad = loFill.ToString().Substring(0, lnLength - lcText.Length);
-            return tlLeft ? lcPad + lcText : lcText + lcPad;
+            return lcPad + lcText;
         }
     }
 }

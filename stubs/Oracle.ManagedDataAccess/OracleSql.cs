@@ -1,5 +1,5 @@
 // Part of the Oracle stand-in: translates Oracle SQL into SQLite SQL, token by token
-// ('' as NULL, session-format date literals, SYSDATE, DUAL, MINUS, schema prefixes, || with
+// ('' as NULL, session-format date literals, SYSDATE, DUAL, schema prefixes, || with
 // NULL as '', ROWNUM, (+) outer joins, LISTAGG, FETCH NEXT, :name binds).
 using System;
 using System.Collections.Generic;
@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Microsoft.Data.Sqlite;
 
 namespace Oracle.ManagedDataAccess.Client
 {
@@ -32,7 +31,7 @@ namespace Oracle.ManagedDataAccess.Client
             public ISet<string> QuotedNames = new HashSet<string>();
         }
 
-        private static readonly string[] maClauses = { "SELECT", "FROM", "WHERE", "GROUP", "HAVING", "ORDER", "CONNECT", "START", "UNION", "MINUS", "EXCEPT", "INTERSECT", "FETCH" };
+        private static readonly string[] maClauses = { "SELECT", "FROM", "WHERE", "GROUP", "HAVING", "ORDER", "CONNECT", "START", "UNION", "EXCEPT", "INTERSECT", "FETCH" };
 
         #region Tokens
         internal static List<Token> Tokenize(string tcSql)
@@ -116,7 +115,7 @@ namespace Oracle.ManagedDataAccess.Client
             return laStatements.Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
         }
 
-        internal static Translation Translate(string tcSql, bool tlBindbyname, SqliteConnection toConnection)
+        internal static Translation Translate(string tcSql, bool tlBindbyname)
         {
             Translation loResult = new Translation();
             List<Token> t = Tokenize(tcSql.Trim().TrimEnd(';'));
@@ -128,8 +127,7 @@ namespace Oracle.ManagedDataAccess.Client
                 if (k.Kind == Kind.Text && k.Text == "''") k.Text = "NULL";
                 else if (k.Kind == Kind.Text && OracleFunctions.TryParseSessionDate(k.Text.Substring(1, k.Text.Length - 2).Replace("''", "'"), out DateTime ldDate))
                     k.Text = OracleFunctions.Encode(ldDate).ToString("R", CultureInfo.InvariantCulture);
-                else if (k.Is("SYSDATE") || k.Is("SYSTIMESTAMP")) k.Text = "ORA_SYSDATE()";
-                else if (k.Is("MINUS")) k.Text = "EXCEPT";
+                else if (k.Is("SYSDATE")) k.Text = "ORA_SYSDATE()";
                 else if (k.Is("LISTAGG")) k.Text = "group_concat";
                 else if (k.Is("WITHIN") && IsAt(t, Next(t, i), "GROUP") && IsAt(t, Next(t, Next(t, i)), "("))
                 {
@@ -159,13 +157,14 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
 
+            RewriteOrder(t);
             RewriteNumberCompare(t);
             OracleCollections.Rewrite(t);
             CheckCaseValues(t);
             RewriteConcat(t);
             RewriteFetch(t);
             for (int i = t.Count - 1; i >= 0; i--)
-                if (t[i].Is("SELECT")) RewriteSelect(t, i, toConnection);
+                if (t[i].Is("SELECT")) RewriteSelect(t, i);
 
             StringBuilder loSql = new StringBuilder();
             Dictionary<string, string> laNamed = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -327,6 +326,24 @@ namespace Oracle.ManagedDataAccess.Client
             }
         }
 
+        /// <summary>ORDER BY: Oracle puts NULLs last ascending and first descending (SQLite the opposite).</summary>
+        private static void RewriteOrder(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!t[i].Is("ORDER") || !IsAt(t, Next(t, i), "BY")) continue;
+                for (int j = Next(t, Next(t, i)); ; j++)
+                {
+                    if (j < t.Count && t[j].Text == "(") { j = Match(t, j); continue; }
+                    bool llEnd = j >= t.Count || t[j].Text == ")" || t[j].Text == ";" || (t[j].Kind == Kind.Word && maClauses.Contains(t[j].Text.ToUpperInvariant()));
+                    if (!llEnd && t[j].Text != ",") continue;
+                    int lnLast = Prev(t, j);
+                    if (!IsAt(t, Prev(t, lnLast), "NULLS")) { t.Insert(lnLast + 1, new Token(Kind.Word, IsAt(t, lnLast, "DESC") ? " NULLS FIRST" : " NULLS LAST")); j++; }
+                    if (llEnd) break;
+                }
+            }
+        }
+
         /// <summary>FETCH FIRST/NEXT n ROWS ONLY → LIMIT n.</summary>
         private static void RewriteFetch(List<Token> t)
         {
@@ -344,7 +361,7 @@ namespace Oracle.ManagedDataAccess.Client
         }
 
         #region SELECT scopes: ROWNUM and (+) outer joins
-        private static void RewriteSelect(List<Token> t, int tnSelect, SqliteConnection toConnection)
+        private static void RewriteSelect(List<Token> t, int tnSelect)
         {
             int lnEnd = tnSelect;
             int lnFrom = -1, lnWhere = -1, lnWhereend = -1;
@@ -354,7 +371,7 @@ namespace Oracle.ManagedDataAccess.Client
                 if (t[j].Text == ")" || t[j].Text == ";") break;
                 if (t[j].Kind == Kind.Word && maClauses.Contains(t[j].Text.ToUpperInvariant()))
                 {
-                    if (t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT") || t[j].Is("MINUS")) break;
+                    if (t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT")) break;
                     if (t[j].Is("FROM") && lnFrom < 0) lnFrom = j;
                     else if (t[j].Is("WHERE")) lnWhere = j;
                     else if (lnWhere >= 0 && lnWhereend < 0) lnWhereend = j;
