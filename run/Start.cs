@@ -143,7 +143,7 @@ namespace Sydalia.Run
         {
             if (toType == typeof(string)) return tcText;
             if (toType == typeof(DateTime)) return DateTime.ParseExact(tcText, "yyyy-MM-dd", CultureInfo.InvariantCulture);
-            if (toType == typeof(bool)) return tcText == "1" || bool.Parse(tcText);
+            if (toType == typeof(bool)) return tcText == "1" || (tcText != "0" && bool.Parse(tcText));
             return System.Convert.ChangeType(tcText, toType, CultureInfo.InvariantCulture);
         }
 

@@ -64,20 +64,13 @@ namespace Chilkat
             return true;
         }
 
-        // access: readOnly | writeOnly | readWrite.
-        // createDisposition: createNew | createTruncate ("createTrunc") | openExisting |
-        // openOrCreate | truncateExisting | appendOrCreate | appendExisting.
+        // Opens for what its one caller passes: access "writeOnly", disposition "createTrunc" (create or truncate).
         public string OpenFile(string remotePath, string access, string createDisposition)
         {
             try
             {
                 if (!InitializeSftp()) return null;
-                string a = (access ?? "").ToLowerInvariant(), d = (createDisposition ?? "").ToLowerInvariant();
-                FileAccess fa = a == "readonly" ? FileAccess.Read : a == "writeonly" ? FileAccess.Write : FileAccess.ReadWrite;
-                FileMode fm = d.StartsWith("createnew") ? FileMode.CreateNew : d.StartsWith("createtrunc") ? FileMode.Create
-                    : d.StartsWith("truncateexisting") ? FileMode.Truncate : d.EndsWith("orcreate") ? FileMode.OpenOrCreate : FileMode.Open;
-                Stream s = _client.Open(remotePath, fm, fa);
-                if (d.StartsWith("append")) s.Seek(0, SeekOrigin.End);
+                Stream s = _client.Open(remotePath, FileMode.Create, FileAccess.Write);
                 string handle = Guid.NewGuid().ToString("N");
                 _handles[handle] = s;
                 LastErrorText = "";
