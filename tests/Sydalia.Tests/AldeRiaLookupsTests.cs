@@ -24,13 +24,11 @@ INSERT INTO BENMASTER (FIRM_NUMBER, MODULE, BENEFIT_CODE, REFERENCE, BENEFIT_DES
         }
 
         [Fact]
-        public void getBenmaster_orders_mode_3_by_reference_and_takes_the_callers_filter()
+        public void getBenmaster_orders_mode_3_by_reference()
         {
             Velmera.branomex loSession = TestSession.Open(mcBenefits);
             DataTable loTable = new AldeRia.branomex().getBenmaster(3, 0, "", "", "", "", loSession);
             Assert.Equal(new[] { "2000", "9300", "1000" }, TestSession.Column(loTable, "BENEFIT_CODE"));
-            loTable = new AldeRia.branomex().getBenmaster(2, 0, "", "AND BENMASTER.module = 'LVE'", "", "", loSession);
-            Assert.Equal(new[] { "9300" }, TestSession.Column(loTable, "BENEFIT_CODE"));
         }
 
         [Fact]

@@ -239,7 +239,7 @@ INSERT INTO prodmaster VALUES ('001', 2, 'Old', 'd');
 
             loSession = TestSession.Open();
             Assert.Null(new Ldmasters.branomex().getDealermaster(4, 0, "", " and nosuch = 1", "", 0, loSession));
-            Assert.Matches(@"^Error - .*no such column: nosuch.*\n.*At getDealermaster\(\) hit line 2\d\d$", loSession.gcErrormessage);
+            Assert.Matches(@"^Error - ORA-00904: .*\n.*At getDealermaster\(\) hit line 2\d\d$", loSession.gcErrormessage);
         }
     }
 }

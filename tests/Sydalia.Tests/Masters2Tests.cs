@@ -94,6 +94,16 @@ INSERT INTO kesdata.t_professional_firm (FIRM_NO, PF_CODE, PF_NAME, PF_REGION, P
         }
 
         [Fact]
+        public void getTeamleadermaster_an_unknown_mode_runs_no_sql_and_ends_in_the_error_path()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcTeam);
+            Assert.Null(new Ldmasters.branomex().getTeamleadermaster(9, 0, "", "", "", loSession));
+            Assert.Matches(@"^Exception : .+\nClass & Method :getTeamleadermasterLine no: [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("| getTeamleadermaster |", TestSession.ErrorLog(loSession));
+        }
+
+        [Fact]
         public void getderivunderlyingposlimit_sums_the_limits_of_option_profiles_live_on_the_expiry()
         {
             Velmera.branomex loSession = TestSession.Open(@"

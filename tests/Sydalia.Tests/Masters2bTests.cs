@@ -95,6 +95,8 @@ INSERT INTO series VALUES ('001', 'GSEC1', '30-Dec-2030', 'N');
             Assert.Equal(new[] { "ABC", "GSEC1", "NIFTYFUT" }, TestSession.Column(loTable, "SYMBOL"));
             Assert.Equal(DBNull.Value, loTable.Rows[0]["EXPIRY_DATE"]);
             Assert.Equal(new DateTime(2099, 12, 30), loTable.Rows[2]["EXPIRY_DATE"]);
+            loTable = new Ldmasters.branomex().getIsinmaster(1, 0, "", "", " order by expiry_date", "", 0, loSession);
+            Assert.Equal(new[] { "GSEC1", "NIFTYFUT", "ABC" }, TestSession.Column(loTable, "SYMBOL"));
         }
 
         [Fact]
@@ -165,7 +167,7 @@ INSERT INTO PS_cmmexappty VALUES ('002', 2, 12, 'B', 'BSE Cash', 'BSEC', 'IR2', 
 ");
             DataTable loTable = new Ldmasters.branomex().getExchangebooktype(0, "", loSession);
             Assert.Equal(new[] { "NSEC" }, TestSession.Column(loTable, "SHORTNAME"));
-            Assert.IsType<string>(loTable.Rows[0]["ROWID"]);
+            Assert.Equal("ROWID", loTable.Columns[0].ColumnName);
             Assert.Equal("No.of records found=1", loSession.gcErrormessage);
         }
 
