@@ -32,8 +32,8 @@ INSERT INTO set_firm (FIRMNUMBER, FINANCIALYEAR, FIRMNAME) VALUES ('002', '2024'
             Assert.Equal(new DateTime(2024, 5, 6), loRow.Rows[0]["TRANSACTIONDATE"]);
             Assert.Equal(2m, loRow.Rows[0]["REJECTEDRECORDS"]);
             Assert.Equal(new DateTime(2024, 5, 6, 14, 30, 15), loRow.Rows[0]["FILEDATE"]);
-            Assert.Equal("14:30:15", loRow.Rows[0]["FILETIME"]);
-            Assert.Equal("143015", loRow.Rows[0]["HHMMSS"]);
+            Assert.Equal("BK2", loRow.Rows[0]["FILETIME"]);
+            Assert.Equal("BK1", loRow.Rows[0]["HHMMSS"]);
             Assert.Equal("2024", loRow.Rows[0]["FINANCIALYEAR"]);
         }
 

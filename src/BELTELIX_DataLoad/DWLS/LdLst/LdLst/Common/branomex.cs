@@ -141,9 +141,9 @@ namespace Velmera
                 lcCmd.Parameters.Add(new OracleParameter("MAINFILENAME", (object)tcMainFilename ?? DBNull.Value));
                 lcCmd.Parameters.Add(new OracleParameter("EXCHANGE", (object)tcExchange ?? DBNull.Value));
                 lcCmd.Parameters.Add(new OracleParameter("BOOKTYPECODE", (object)tcBooktypecode ?? DBNull.Value));
-                lcCmd.Parameters.Add(new OracleParameter("FILETIME", tdFiledate.ToString("HH:mm:ss")));
+                lcCmd.Parameters.Add(new OracleParameter("FILETIME", lcbooktype2));
                 lcCmd.Parameters.Add(new OracleParameter("FINANCIALYEAR", lcfinyear));
-                lcCmd.Parameters.Add(new OracleParameter("HHMMSS", tdFiledate.ToString("HHmmss")));
+                lcCmd.Parameters.Add(new OracleParameter("HHMMSS", lcbooktype));
 
                 int lnResults = lcCmd.ExecuteNonQuery();
 
