@@ -61,19 +61,19 @@ namespace OracleErrortrap
 					{
 						lobranomex.gcErrormessage = "Invalid Character (ORA211)";
 					}
-					else if (tcErrormessage.IndexOf("ORA-00070:") != 0 || tcErrormessage.IndexOf("ORA-04997") != 0)
+					else if (tcErrormessage.IndexOf("ORA-00070:") >= 0 || tcErrormessage.IndexOf("ORA-04997") >= 0)
 					{
 						lobranomex.gcErrormessage = "Unable to get DB Trace (ORA221)";
 					}
-					else if (tcErrormessage.IndexOf("ORA-04045") != 0)
+					else if (tcErrormessage.IndexOf("ORA-04045") >= 0)
 					{
 						lobranomex.gcErrormessage = "Invalidate Stored Procedure (ORA231)";
 					}
-					else if (tcErrormessage.IndexOf("ORA-00284") != 0 || tcErrormessage.IndexOf("ORA-00020") != 0 || tcErrormessage.IndexOf("ORA-00038") != 0 || tcErrormessage.IndexOf("ORA-00019") != 0 || tcErrormessage.IndexOf("ORA-00036") != 0 || tcErrormessage.IndexOf("ORA-00257") != 0 || tcErrormessage.IndexOf("ORA-02093") != 0 || tcErrormessage.IndexOf("ORA-30006") != 0 || tcErrormessage.IndexOf("ORA-02020") != 0 || tcErrormessage.IndexOf("ORA-00807") != 0 || tcErrormessage.IndexOf("ORA-00018") != 0 || tcErrormessage.IndexOf("ORA-01000") != 0 || tcErrormessage.IndexOf("ORA-00060") != 0 || tcErrormessage.IndexOf("ORA-19511") != 0 || tcErrormessage.IndexOf("ORA-10111") != 0 || tcErrormessage.IndexOf("ORA-00311") != 0 || tcErrormessage.IndexOf("ORA-16014:") != 0 || tcErrormessage.IndexOf("ORA-19504") != 0 || tcErrormessage.IndexOf("ORA-02019") != 0 || tcErrormessage.IndexOf("ORA-02068") != 0 || tcErrormessage.IndexOf("ORA-03113") != 0 || tcErrormessage.IndexOf("ORA-01113") != 0 || tcErrormessage.IndexOf("ORA-02311") != 0 || tcErrormessage.IndexOf("ORA-00952") != 0 || tcErrormessage.IndexOf("ORA-00955") != 0 || tcErrormessage.IndexOf("ORA-01507") != 0 || tcErrormessage.IndexOf("ORA-00031") != 0)
+					else if (tcErrormessage.IndexOf("ORA-00284") >= 0 || tcErrormessage.IndexOf("ORA-00020") >= 0 || tcErrormessage.IndexOf("ORA-00038") >= 0 || tcErrormessage.IndexOf("ORA-00019") >= 0 || tcErrormessage.IndexOf("ORA-00036") >= 0 || tcErrormessage.IndexOf("ORA-00257") >= 0 || tcErrormessage.IndexOf("ORA-02093") >= 0 || tcErrormessage.IndexOf("ORA-30006") >= 0 || tcErrormessage.IndexOf("ORA-02020") >= 0 || tcErrormessage.IndexOf("ORA-00807") >= 0 || tcErrormessage.IndexOf("ORA-00018") >= 0 || tcErrormessage.IndexOf("ORA-01000") >= 0 || tcErrormessage.IndexOf("ORA-00060") >= 0 || tcErrormessage.IndexOf("ORA-19511") >= 0 || tcErrormessage.IndexOf("ORA-10111") >= 0 || tcErrormessage.IndexOf("ORA-00311") >= 0 || tcErrormessage.IndexOf("ORA-16014:") >= 0 || tcErrormessage.IndexOf("ORA-19504") >= 0 || tcErrormessage.IndexOf("ORA-02019") >= 0 || tcErrormessage.IndexOf("ORA-02068") >= 0 || tcErrormessage.IndexOf("ORA-03113") >= 0 || tcErrormessage.IndexOf("ORA-01113") >= 0 || tcErrormessage.IndexOf("ORA-02311") >= 0 || tcErrormessage.IndexOf("ORA-00952") >= 0 || tcErrormessage.IndexOf("ORA-00955") >= 0 || tcErrormessage.IndexOf("ORA-01507") >= 0 || tcErrormessage.IndexOf("ORA-00031") >= 0)
 					{
 						lobranomex.gcErrormessage = "Database Server Error";
 					}
-					else if (tcErrormessage.IndexOf("ORA-02063") != 0 || tcErrormessage.IndexOf("ORA-01861") != 0 || tcErrormessage.IndexOf("ORA-06525") != 0 || tcErrormessage.IndexOf("DPA-30034") != 0 || tcErrormessage.IndexOf("DPA-30044") != 0 || tcErrormessage.IndexOf("ORA-01013") != 0 || tcErrormessage.IndexOf("ORA-01005") != 0)
+					else if (tcErrormessage.IndexOf("ORA-02063") >= 0 || tcErrormessage.IndexOf("ORA-01861") >= 0 || tcErrormessage.IndexOf("ORA-06525") >= 0 || tcErrormessage.IndexOf("DPA-30034") >= 0 || tcErrormessage.IndexOf("DPA-30044") >= 0 || tcErrormessage.IndexOf("ORA-01013") >= 0 || tcErrormessage.IndexOf("ORA-01005") >= 0)
 					{
 						lobranomex.gcErrormessage = "System Error";
 					}
@@ -87,7 +87,7 @@ namespace OracleErrortrap
 					else if (tcErrormessage.IndexOf("ODBC DELL Uru2592 Driver]") > 0)
 					{
 						int num = tcErrormessage.IndexOf("Write File Error (#0x");
-						string str = tcErrormessage.Substring(10, num - 11);
+						string str = num > 10 ? tcErrormessage.Substring(10, num - 11) : tcErrormessage;
 						lobranomex.gcErrormessage = "System Error : " + tcErrormessage;
 					}
 					else

@@ -119,6 +119,16 @@ INSERT INTO LOCKSTATUS VALUES ('001', 'NSE', 1, 'BK1', NULL, '15-Jan-2024', NULL
             Assert.Equal("Account is Locked (ORA81)", loSession.gcErrormessage);
             OracleErrortrap.oraerror.Oraclegenericerror("disk full", loSession);
             Assert.Equal("System Error : disk full", loSession.gcErrormessage);
+            OracleErrortrap.oraerror.Oraclegenericerror("[ODBC DELL Uru2592 Driver] disk full", loSession);
+            Assert.Equal("System Error : [ODBC DELL Uru2592 Driver] disk full", loSession.gcErrormessage);
+            OracleErrortrap.oraerror.Oraclegenericerror("ORA-00070: command is not valid", loSession);
+            Assert.Equal("Unable to get DB Trace (ORA221)", loSession.gcErrormessage);
+            OracleErrortrap.oraerror.Oraclegenericerror("ORA-04045: errors during recompilation", loSession);
+            Assert.Equal("Invalidate Stored Procedure (ORA231)", loSession.gcErrormessage);
+            OracleErrortrap.oraerror.Oraclegenericerror("ORA-03113: end-of-file on communication channel", loSession);
+            Assert.Equal("Database Server Error", loSession.gcErrormessage);
+            OracleErrortrap.oraerror.Oraclegenericerror("ORA-02063: preceding line from LINK", loSession);
+            Assert.Equal("System Error", loSession.gcErrormessage);
         }
 
         [Fact]
