@@ -134,7 +134,7 @@ namespace Velmera
         {
             string loSql = string.Empty;
             DataTable loDatatable;
-            string lcSetupparams;
+            string lcSetupparams = string.Empty;
  
             try
             {
@@ -262,7 +262,7 @@ namespace Velmera
                     }
                 }
                 gcErrormessage = "Error at line no :" + e.Message + System.Environment.NewLine + "Method name :" + MethodBase.GetCurrentMethod().Name + ".Line No:" + lnLine;
-                WriteToErrorLog("getsetupparameters", e.StackTrace, gcErrormessage, gcFirmnumber, "", loSql);
+                WriteToErrorLog("getsetupparameters", e.StackTrace, gcErrormessage, gcFirmnumber, "", lcSetupparams);
 
                 if (gcConn.State == ConnectionState.Open) gcConn.Close();
                 return null;

@@ -105,6 +105,7 @@ INSERT INTO LOCKSTATUS VALUES ('001', 'NSE', 1, 'BK1', NULL, '15-Jan-2024', NULL
             string lcLog = TestSession.ErrorLog(loSession);
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(lcLog, "getsetupparameters \\|"));
             Assert.Contains("ORA-00942", lcLog);
+            Assert.Contains("SQL: select cotrans_inhouse,", lcLog);
         }
 
         [Fact]
