@@ -154,6 +154,10 @@ INSERT INTO LOCKSTATUS VALUES ('001', 'NSE', 1, 'BK1', NULL, '15-Jan-2024', NULL
             Assert.Equal(5.0, loSession.Qtytounitconversion(1000, "NS", "Kgs", 5, ""));
             Assert.Equal(1000.0, loSession.UnittoQtyconversion(5, "NS", "Kgs", 5, ""), 6);
             Assert.Equal(30.0, loSession.Qtytounitconversion(10, "OTHER", "", 3, ""));
+            Assert.Equal(0.0, loSession.Qtytounitconversion(10, null, "Kgs", 3, ""));
+            Assert.Matches(@" Function: Qtytounitconversion Line: [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(0.0, loSession.UnittoQtyconversion(10, null, "Kgs", 3, ""));
+            Assert.Matches(@" Function: UnittoQtyconversion Line: [1-9]\d*$", loSession.gcErrormessage);
         }
 
         [Fact]

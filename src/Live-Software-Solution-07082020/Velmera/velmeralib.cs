@@ -285,7 +285,7 @@ namespace Velmera
                 {
                     if (Microsoft.VisualBasic.Conversion.Val((System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @"\d")).Index) > 0)
                     {
-                        I = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(".cs", 0) + 6));
+                        I = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
                     }
                 }
 
@@ -397,7 +397,7 @@ namespace Velmera
                 {
                     if (Microsoft.VisualBasic.Conversion.Val((System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @"\d")).Index) > 0)
                     {
-                        I = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(".cs", 0) + 6));
+                        I = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
                     }
                 }
 
