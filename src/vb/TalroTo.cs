@@ -126,7 +126,7 @@ namespace Ldmasters
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index > 0)
-                        nLinenum = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        nLinenum = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
                 }
                 loVelmera.gcErrormessage = "Error :-" + ex.Message + Environment.NewLine + "Method:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "Line No" + nLinenum;
                 loVelmera.WriteToErrorLog("TalroTo.getFamilymaster", ex.StackTrace, loVelmera.gcErrormessage, loVelmera.gcFirmnumber, "", lcSqlstring);
@@ -191,7 +191,7 @@ namespace Ldmasters
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index > 0)
-                        nLinenum = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        nLinenum = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
                 }
                 loVelmera.gcErrormessage = "Error :-" + ex.Message + Environment.NewLine + "Method:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "Line No" + nLinenum;
 
@@ -277,7 +277,7 @@ namespace Ldmasters
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line"))
                 {
                     if (Conversion.Val(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index) > 0)
-                        nLinenum = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        nLinenum = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
                 }
                 Velmera.gcErrormessage = "Error :-" + ex.Message + Environment.NewLine + "Method:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "Line No" + nLinenum;
                 if (Velmera.gcConn.State == ConnectionState.Open)
@@ -346,7 +346,7 @@ namespace Ldmasters
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line"))
                 {
                     if (Conversion.Val(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index) > 0)
-                        nLinenum = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        nLinenum = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
                 }
                 loVelmera.gcErrormessage = "Error :-" + ex.Message + Environment.NewLine + "Method:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "Line No" + nLinenum;
                 if (loVelmera.gcConn.State == ConnectionState.Open)

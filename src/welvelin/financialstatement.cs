@@ -147,7 +147,7 @@ namespace financialstatement
                 {
                     if (Regex.Match(ex.StackTrace, @"\d+").Index > 0)
                     {
-                        lnLinenumber = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        lnLinenumber = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
                     }
                 }
                 loVelmera.gcErrormessage = "User Error # " + ex.Message + Environment.NewLine + "Method name is " + System.Reflection.MethodBase.GetCurrentMethod().Name + "  at line number " + lnLinenumber;

@@ -207,6 +207,7 @@ INSERT INTO PS_cmmexappty VALUES ('002', 2, 12, 'B', 'BSE Cash', 'BSEC', 'IR2', 
             Assert.Contains("ORA-00942", loSession.gcErrormessage);
             Assert.Contains("Function Name::getdpreason", loSession.gcErrormessage);
             Assert.Contains("[getdpreason]", TestSession.ErrorLog(loSession));
+            Assert.EndsWith("Line No.::" + TestSession.LoggedLine(loSession), loSession.gcErrormessage);
             Assert.Null(new Ldmasters.branomex().getBillprefix(1, 0, "", "", "", loSession));
             Assert.Equal("Connection Dead.", loSession.gcErrormessage);
 
@@ -214,6 +215,7 @@ INSERT INTO PS_cmmexappty VALUES ('002', 2, 12, 'B', 'BSE Cash', 'BSEC', 'IR2', 
             FoundationTests.Query(loSession, "DROP TABLE PS_cmmexappty");
             Assert.Null(new Ldmasters.branomex().getExchangebooktype(0, "", loSession));
             Assert.Contains("Method:getExchangebooktype", loSession.gcErrormessage);
+            Assert.EndsWith("Line No" + TestSession.LoggedLine(loSession), loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
             Assert.Null(new Ldmasters.branomex().getBankmaster(1, 0, "", "", "", 0, loSession));
             Assert.Equal("Connection to database failed", loSession.gcErrormessage);

@@ -38,5 +38,9 @@ namespace Sydalia.Tests
 
         public static string ErrorLog(Velmera.branomex toSession) =>
             File.Exists(toSession.gcErrorlogfile) ? File.ReadAllText(toSession.gcErrorlogfile) : string.Empty;
+
+        /// <summary>The line of the last stack trace in the error log (":line N").</summary>
+        public static string LoggedLine(Velmera.branomex toSession) =>
+            System.Text.RegularExpressions.Regex.Matches(ErrorLog(toSession), @":line (\d+)").Last().Groups[1].Value;
     }
 }

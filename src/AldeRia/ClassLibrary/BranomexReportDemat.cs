@@ -410,7 +410,7 @@ order by partycode, branchcode,valtablename,isin";
                 {
                     if (Regex.Match(erre.StackTrace, "line ").Index > 0)
                     {
-                        lnError = Convert.ToInt32(erre.StackTrace.Substring(erre.StackTrace.IndexOf("line ", 0) + 6));
+                        lnError = Convert.ToInt32(erre.StackTrace.Substring(erre.StackTrace.IndexOf("line ", 0) + 5));
                     }
                 }
 

@@ -430,7 +430,7 @@ namespace tranpluspos
                     Match linenumber = Regex.Match(excep.StackTrace, "line");
                     if (linenumber.Index > 0)
                     {
-                        Match lineDigits = Regex.Match(excep.StackTrace.Substring(excep.StackTrace.IndexOf("line", 0) + 6), "^\\d+");
+                        Match lineDigits = Regex.Match(excep.StackTrace.Substring(excep.StackTrace.IndexOf("line", 0) + 5), "^\\d+");
                         int.TryParse(lineDigits.Value, out lnErrorline);
                     }
                 }

@@ -754,7 +754,7 @@ namespace tranpluspos
 				{
 					if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index > 0)
 					{
-						i = Convert.ToInt32((ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6)));
+						i = Convert.ToInt32((ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5)));
 					}
 				}
 				loVelmera.gcErrormessage = "Error : " + ex.Message + "" + Environment.NewLine + "Form Name : " + MethodBase.GetCurrentMethod().Name + "  " + "LINE NO" + i + "";

@@ -813,7 +813,7 @@ namespace financialstatement
 				{
 					if (Conversion.Val(Regex.Match(ex.StackTrace, "line").Index) > 0)
 					{
-						lnErrno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+						lnErrno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
 					}
 				}
 

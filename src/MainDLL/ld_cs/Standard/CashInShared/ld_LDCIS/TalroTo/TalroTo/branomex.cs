@@ -355,7 +355,7 @@ namespace AldeRia
                 {
                     if (Regex.Match(ex.StackTrace, "line").Index > 0)
                     {
-                        num2 = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf("line", 0) + 6)));
+                        num2 = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf("line", 0) + 5)));
                     }
                 }
                 loVelmera.gcErrormessage = "Err.Description:" + ex.Message + Environment.NewLine + "Sub/Function:" + MethodBase.GetCurrentMethod().Name + ";\r\nLine Number:" + num2;
