@@ -235,7 +235,7 @@ namespace Ldmasters
                 {
                     lcSqlStatement = lcSqlStatement + "and TBMA_DATA_FILES.books_type= :bookstype ";
                 }
-                if ((!String.IsNullOrEmpty(tcBankcode)) && (String.IsNullOrEmpty(tcBankfileformat)))
+                if (!String.IsNullOrEmpty(tcBankcode))
                 {
                     lcSqlStatement = lcSqlStatement + "and tbma_data_files.bank_code=:bankcode and tbma_data_files.bank_file_format = nvl(:bankfileformat,tbma_data_files.bank_file_format) ";
                 }
@@ -254,7 +254,7 @@ namespace Ldmasters
                 {
                     loVelmera.moDataadapter.SelectCommand.Parameters.Add("bookstype", tcBooktypecode);
                 }
-                if ((!String.IsNullOrEmpty(tcBankcode)) && (String.IsNullOrEmpty(tcBankfileformat)))
+                if (!String.IsNullOrEmpty(tcBankcode))
                 {
                     loVelmera.moDataadapter.SelectCommand.Parameters.Add("bankcode", tcBankcode);
                     loVelmera.moDataadapter.SelectCommand.Parameters.Add("bankfileformat", String.IsNullOrEmpty(tcBankfileformat) ? (object)DBNull.Value : tcBankfileformat);
@@ -274,79 +274,79 @@ namespace Ldmasters
                     lcFile = Convert.ToString(tblfileformat.Rows[r]["data_files_filenameformat"]);
                     if (!string.IsNullOrEmpty(lcFile))
                     {
-                        if(lcFile.IndexOf("[YYYYMMDD]") > 0)
+                        if(lcFile.IndexOf("[YYYYMMDD]") >= 0)
                         {
                            lcFile = lcFile.Replace("[YYYYMMDD]", tdTransactiondate.ToString("yyyyMMdd"));
                         }
-                        if(lcFile.IndexOf("[YYYYMMMYY]") > 0)
+                        if(lcFile.IndexOf("[YYYYMMMYY]") >= 0)
                         {
                             lcFile = lcFile.Replace("[YYYYMMMYY]", loVelmera.gcFinancialyear.Substring(0, 4) + "-" + loVelmera.gcFinancialyear.Substring(5, 4));
                         }
-                        if (lcFile.IndexOf("[YYYYMMMYY6]") > 0)
+                        if (lcFile.IndexOf("[YYYYMMMYY6]") >= 0)
                         {
                             lcFile = lcFile.Replace("[YYYYMMMYY6]", loVelmera.gcFinancialyear.Substring(0, 4) + "-" + loVelmera.gcFinancialyear.Substring(7, 2));
                         }
-                        if (lcFile.IndexOf("[ddMMMyy]") > 0)
+                        if (lcFile.IndexOf("[ddMMMyy]") >= 0)
                         {
-                            lcFile = lcFile.Replace("[ddMMMyy]", tdTransactiondate.ToString("[ddMMMyy]"));
+                            lcFile = lcFile.Replace("[ddMMMyy]", tdTransactiondate.ToString("ddMMMyy"));
                         }
-                        if (lcFile.IndexOf("[dd-MMM-yy]") > 0)
+                        if (lcFile.IndexOf("[dd-MMM-yy]") >= 0)
                         {
-                            lcFile = lcFile.Replace("[dd-MMM-yy]", tdTransactiondate.ToString("[dd-MMM-yy]") );
+                            lcFile = lcFile.Replace("[dd-MMM-yy]", tdTransactiondate.ToString("dd-MMM-yy") );
                         }
-                        if (lcFile.IndexOf("[dd-MMM-yyyy]") > 0)
+                        if (lcFile.IndexOf("[dd-MMM-yyyy]") >= 0)
                         {
-                            lcFile = lcFile.Replace("[dd-MMM-yyyy]", tdTransactiondate.ToString("[dd-MMM-yy]"));
+                            lcFile = lcFile.Replace("[dd-MMM-yyyy]", tdTransactiondate.ToString("dd-MMM-yyyy"));
                         }
-                        if (lcFile.IndexOf("[ddmmmyy]") > 0)
+                        if (lcFile.IndexOf("[ddmmmyy]") >= 0)
                         {
-                            lcFile = lcFile.Replace("[ddmmmyy]", tdTransactiondate.ToString("[ddmmmyy]"));
+                            lcFile = lcFile.Replace("[ddmmmyy]", tdTransactiondate.ToString("ddMMMyy"));
                         }
-                        if (lcFile.IndexOf("[ddMMM(lastyear)yy") > 0)
+                        if (lcFile.IndexOf("[ddMMM(lastyear)yy]") >= 0)
                         {
-                            lcFile = lcFile.Replace("[ddMMM(lastyear)yy", tdTransactiondate.ToString("[ddMMM(lastyear)yy"));
+                            lcFile = lcFile.Replace("[ddMMM(lastyear)yy]", tdTransactiondate.ToString("ddMMM") + tdTransactiondate.AddYears(-1).ToString("yy"));
                         }
-                        if (lcFile.IndexOf("[ddMMM(nextyear)yy]") > 0)
+                        if (lcFile.IndexOf("[ddMMM(nextyear)yy]") >= 0)
                         {
-                            lcFile = lcFile.Replace("[ddMMM(nextyear)yy]", tdTransactiondate.ToString("[ddMMM(nextyear)yy]"));
+                            lcFile = lcFile.Replace("[ddMMM(nextyear)yy]", tdTransactiondate.ToString("ddMMM") + tdTransactiondate.AddYears(1).ToString("yy"));
                         }
-                        if (lcFile.IndexOf("[ddMMM(lastyear)yyyy]") > 0)
+                        if (lcFile.IndexOf("[ddMMM(lastyear)yyyy]") >= 0)
                         {
-                            lcFile = lcFile.Replace("[ddMMM(lastyear)yyyy]", tdTransactiondate.ToString("[ddMMM(lastyear)yy"));
+                            lcFile = lcFile.Replace("[ddMMM(lastyear)yyyy]", tdTransactiondate.ToString("ddMMM") + tdTransactiondate.AddYears(-1).ToString("yyyy"));
                         }
-                        if (lcFile.IndexOf("[ddMMM(nextyear)yyyy]") > 0)
+                        if (lcFile.IndexOf("[ddMMM(nextyear)yyyy]") >= 0)
                         {
-                            lcFile = lcFile.Replace("[ddMMM(nextyear)yyyy]", tdTransactiondate.ToString("[ddMMM(nextyear)yy]"));
+                            lcFile = lcFile.Replace("[ddMMM(nextyear)yyyy]", tdTransactiondate.ToString("ddMMM") + tdTransactiondate.AddYears(1).ToString("yyyy"));
                         }
-                        if (lcFile.IndexOf("[ddmm]") > 0)
+                        if (lcFile.IndexOf("[ddmm]") >= 0)
                         {
                             lcFile = lcFile.Replace("[ddmm]", lcday+lcmonth);
                         }
-                        if (lcFile.IndexOf("[yyyy]") > 0)
+                        if (lcFile.IndexOf("[yyyy]") >= 0)
                         {
                             lcFile = lcFile.Replace("[yyyy]", lcyear);
                         }
-                        if (lcFile.IndexOf("[lyear]") > 0)
+                        if (lcFile.IndexOf("[lyear]") >= 0)
                         {
                             lcFile = lcFile.Replace("[lyear]", lyear.Substring(2,2));
                         }
-                        if (lcFile.IndexOf("[dd]") > 0)
+                        if (lcFile.IndexOf("[dd]") >= 0)
                         {
                             lcFile = lcFile.Replace("[dd]", lcday);
                         }
-                        if (lcFile.IndexOf("[mm]") > 0)
+                        if (lcFile.IndexOf("[mm]") >= 0)
                         {
                             lcFile = lcFile.Replace("[mm]", lcmonth);
                         }
-                        if (lcFile.IndexOf("[yy]") > 0)
+                        if (lcFile.IndexOf("[yy]") >= 0)
                         {
                             lcFile = lcFile.Replace("[yy]", lcyear.Substring(2,2));
                         }
-                        if (lcFile.IndexOf("[7digitSettno]") > 0)
+                        if (lcFile.IndexOf("[7digitSettno]") >= 0)
                         {
                             lcFile = lcFile.Replace("[7digitSettno]", tnSettlement.ToString().PadLeft(7,'0'));
                         }
-                        if (lcFile.IndexOf("[3digitSettno]") > 0)
+                        if (lcFile.IndexOf("[3digitSettno]") >= 0)
                         {
                             lcFile = lcFile.Replace("[3digitSettno]", tnSettlement.ToString().PadLeft(7, '0').Substring(4,3));
                         }

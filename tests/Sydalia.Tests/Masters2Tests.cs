@@ -74,6 +74,18 @@ INSERT INTO kesdata.t_professional_firm (FIRM_NO, PF_CODE, PF_NAME, PF_REGION, P
         }
 
         [Fact]
+        public void getExchfilenames_fills_date_tokens_anywhere_and_keeps_the_bank_filter_with_a_format()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFiles + @"
+INSERT INTO TBMA_DATA_FILES (FIRM_NUMB, DATA_FILES_CODE, DATA_FILES_TYPE, DATA_FILES_STATUS, EXCH_CODE, DATA_FILES_FILENAMEFORMAT) VALUES ('001', 'F8', 'TOK', 'A', 'NSE', '[ddMMMyy]_[dd-MMM-yyyy]_[ddmmmyy]_[ddMMM(lastyear)yy]_[ddMMM(nextyear)yyyy].txt');
+");
+            Assert.Equal("05Jan24_05-Jan-2024_05Jan24_05Jan23_05Jan2025.txt", Exchfilenames(loSession, "TOK", "", out string lcFormat, out DataTable loExport));
+            loSession.gcConn.Open();
+            Assert.Equal("pay_0501.txt", new Ldmasters.branomex().getExchfilenames("NSE", new DateTime(2024, 1, 5), "", "", "HDFC", "H2H", loSession, out lcFormat, 2024123, out loExport));
+            Assert.Single(loExport.Rows);
+        }
+
+        [Fact]
         public void getTeamleadermaster_lists_the_firms_team_leaders_with_their_level()
         {
             Velmera.branomex loSession = TestSession.Open(mcTeam);
