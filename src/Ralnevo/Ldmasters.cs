@@ -73,43 +73,43 @@ namespace Ldmasters
                             if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1 || loVelmera.gnTeamleaderfilter == 1 || loVelmera.gnIntroducerfilter == 1 || loVelmera.gnRelationshipfilter == 1 || loVelmera.gnCurDealerfilter == 1)
                             {
                                 i = 0;
-                                tcFilter_dpm = " AND ctm.branchid IN ('";
+                                tcFilter_dpm = " AND (";
                                 i = 0;
                                 for (i = 0; i <= loVelmera.gaSubbranchcode.Length - 1; i++)
                                 {
                                     if (loVelmera.gnFamilyfilter == 1)
                                     {
-                                        tcFilter_dpm = tcFilter_dpm + "' and dpm.custcategory='F" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
+                                        tcFilter_dpm = tcFilter_dpm + "dpm.custcategory='F" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
                                     }
                                     else if (loVelmera.gnSubFamilyfilter == 1)
                                     {
-                                        tcFilter_dpm = tcFilter_dpm + "' and dpm.custcategory='S" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
+                                        tcFilter_dpm = tcFilter_dpm + "dpm.custcategory='S" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
                                     }
                                     else if (loVelmera.gnDealerfilter == 1)
                                     {
-                                        tcFilter_dpm = tcFilter_dpm + "' and dpm.custcategory='D" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
+                                        tcFilter_dpm = tcFilter_dpm + "dpm.custcategory='D" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
                                     }
                                     else if (loVelmera.gnCurDealerfilter == 1)
                                     {
-                                        tcFilter_dpm = tcFilter_dpm + "' and dpm.loancategory='D" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
+                                        tcFilter_dpm = tcFilter_dpm + "dpm.loancategory='D" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
                                     }
                                     else if (loVelmera.gnTeamleaderfilter == 1)
                                     {
-                                        tcFilter_dpm = tcFilter_dpm + "' and dpm.custcategory='TL" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
+                                        tcFilter_dpm = tcFilter_dpm + "dpm.custcategory='TL" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
                                     }
                                     else if (loVelmera.gnIntroducerfilter == 1)
                                     {
-                                        tcFilter_dpm = tcFilter_dpm + "' and dpm.custcategory='I" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
+                                        tcFilter_dpm = tcFilter_dpm + "dpm.custcategory='I" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
                                     }
                                     else
                                     {
-                                        tcFilter_dpm = tcFilter_dpm + "' and dpm.custcategory='R" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
+                                        tcFilter_dpm = tcFilter_dpm + "dpm.custcategory='R" + (loVelmera.gaSubbranchcode[i] ?? string.Empty).Replace("'", "''") + "'";
                                     }
                                     if (i + 1 <= loVelmera.gaSubbranchcode.Length - 1)
                                     {
                                         if (loVelmera.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                         {
-                                            tcFilter_dpm += ",";
+                                            tcFilter_dpm += " OR ";
                                         }
                                         else
                                         {
@@ -133,6 +133,7 @@ namespace Ldmasters
                         lcSql = " Select distinct ctc.ctclipgroup,ctm.branchid ";
                         lcSql += " From ldmasters.tblctclipmaster ctm ";
                         lcSql += " join kesdata.t_cntrl_hdr_full ctc on ctm.firmnumber=ctc.firm_no and ctm.branchid =ctc.com_code and ctm.acctclipgroup =ctc.sl_act_no ";
+                        lcSql += " left join kesdata.lmv_dp_only dpm on ctc.firm_no=dpm.firm_no and ctc.com_code=dpm.com_code and ctc.sl_act_no =dpm.custcategory and ctc.iss_no=dpm.applicationnumber ";
                         lcSql = lcSql + " WHERE ctm.firmnumber = :firmnumber ";
                         lcSql = lcSql + tcMainstring + tcSubstring + tcFilter + tcFilter_dpm;
                         lcSql += " order by 1,2 ";

@@ -188,6 +188,29 @@ INSERT INTO kesdata.t_cntrl_hdr_full (FIRM_NO, COM_CODE, SL_ACT_NO, CTCLIPGROUP)
         }
 
         [Fact]
+        public void getCtclipgroup_family_and_current_dealer_filters_read_the_depositor()
+        {
+            Velmera.branomex loSession = TestSession.Open(@"
+INSERT INTO ldmasters.tblctclipmaster (FIRMNUMBER, BRANCHID, ACCTCLIPGROUP) VALUES ('001', 'B1', 'FA1');
+INSERT INTO ldmasters.tblctclipmaster (FIRMNUMBER, BRANCHID, ACCTCLIPGROUP) VALUES ('001', 'B1', 'FA2');
+INSERT INTO kesdata.t_cntrl_hdr_full (FIRM_NO, COM_CODE, SL_ACT_NO, ISS_NO, CTCLIPGROUP) VALUES ('001', 'B1', 'FA1', 'AP1', 'CG5');
+INSERT INTO kesdata.t_cntrl_hdr_full (FIRM_NO, COM_CODE, SL_ACT_NO, ISS_NO, CTCLIPGROUP) VALUES ('001', 'B1', 'FA2', 'AP2', 'CG6');
+INSERT INTO kesdata.lmv_dp_only (FIRM_NO, COM_CODE, APPLICATIONNUMBER, CUSTCATEGORY, LOANCATEGORY) VALUES ('001', 'B1', 'AP1', 'FA1', 'DX');
+INSERT INTO kesdata.lmv_dp_only (FIRM_NO, COM_CODE, APPLICATIONNUMBER, CUSTCATEGORY, LOANCATEGORY) VALUES ('001', 'B1', 'AP2', 'FA2', 'DA2');
+");
+            loSession.gcBranchid = "7001";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B1", "" };
+            loSession.gaSubbranchcode = new[] { "A1", "A9", "" };
+            loSession.gnFamilyfilter = 1;
+            Assert.Equal(new[] { "CG5" }, TestSession.Column(new Ldmasters.branomex().getCtclipgroup(1, 0, "", "", "", loSession), "CTCLIPGROUP"));
+            loSession.gnFamilyfilter = 0;
+            loSession.gnCurDealerfilter = 1;
+            loSession.gaSubbranchcode = new[] { "A2", "" };
+            Assert.Equal(new[] { "CG6" }, TestSession.Column(new Ldmasters.branomex().getCtclipgroup(1, 0, "", "", "", loSession), "CTCLIPGROUP"));
+        }
+
+        [Fact]
         public void getNbfcpoaslipbook_joins_each_slip_to_its_loan_issuer_and_depositor()
         {
             Velmera.branomex loSession = TestSession.Open(mcUnits + @"
