@@ -115,7 +115,7 @@ INSERT INTO INWARD_TRANSACTION_DETAILS (TRANID, FIRM_NUMBER, ORDNO, CLI_CODE, FU
 VALUES (3, '001', 'O1', 'C1', 'F1', 'Client one', 'INFY', 'late', 'A1', 'OP', 'REF1', 'T1', 'AG1', 'NEW', 'NSE', 'INFY', 100, 50, '05-Jan-2024', 10000, 0.25, 'INR', 'B', 100, 10, 5, 90, 90, 0, '1', '1', '1', '0', 'N', 'N', 'Y', 'C', 'EQ', 'XNSE', 'EQ', 'E1M1', 'CB1', 'M1E1', 'L1', '15-Feb-2024 10:30', 'U1', 'U2');
 INSERT INTO ORDER_MASTER VALUES ('O1', 'IA', NULL);
 INSERT INTO BROKERAGE_TYPES VALUES ('C1', 'F1', 'EQ', 'XNSE', 'Y', 'INR', 'EQ', 'RETAIL', 'PCT', 0.123456, 2);
-INSERT INTO CLIENT_FUND_MASTER VALUES ('001', 'C1', 'F1', 'E1', 'M1', 'Entity one', 'ALT1', 'Y', 'L1', 'L9');
+INSERT INTO CLIENT_FUND_MASTER (FIRM_NUMBER, CLIENT_CODE, FUND_CODE, ENTITY_NO, MEMBER_NO, ENTITY_NAME, ALT_TRDR_ID, ENABLE_ORDER_TRANSFER, ECN_LOCATIONCODE, ML_LOCATIONCODE, CLI_CODE) VALUES ('001', 'C1', 'F1', 'E1', 'M1', 'Entity one', 'ALT1', 'Y', 'L1', 'L9', 'C1');
 INSERT INTO CONTRA_BROKER_INFO VALUES ('RETAIL', 'CB1', 'A');
 INSERT INTO EMPLOYEE_MASTER VALUES ('AG1', 'Agent one', NULL, 'AGNT');
 INSERT INTO EMPLOYEE_MASTER VALUES ('T1', 'Trader one', 'TRDR', NULL);
@@ -148,6 +148,16 @@ INSERT INTO IA_CUSTOMERS VALUES ('C1', 'F1', 'IA client one');
             Assert.Equal(new object[] { "Agent one-ALT1", "IA client one", "ALT1", "Trader one", "INST", 0.5m, 3m },
                 new[] { loRow["AGENTNAME"], loRow["CLIENTNAME"], loRow["EMPLOYEEID"], loRow["TRADERNAME"], loRow["ACCTTYPE"], loRow["COMMRATE"], loRow["COMMTYPECHARGE"] });
             Assert.Equal("Brokera Generated - Settled2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void Clientscripbrokerage_mode_6_unites_the_mode_4_and_mode_5_rows()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcTrades);
+            DataTable loTable = new AldeRia.branomex().Clientscripbrokerage(6, 0, "", "", "", "", "", "", new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), loSession);
+            Assert.Equal(new[] { null, null, "ALT1", "ALT1" }, TestSession.Column(loTable, "EMPLOYEEID"));
+            Assert.Equal(new[] { "Client one", "Client one", "IA client one", "IA client one" }, TestSession.Column(loTable, "CLIENTNAME"));
+            Assert.Equal("Brokera Generated - Settled4", loSession.gcErrormessage);
         }
 
         [Fact]

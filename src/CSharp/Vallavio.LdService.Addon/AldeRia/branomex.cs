@@ -327,7 +327,7 @@ namespace AldeRia
                                         "ORIG_PRICE ORIGPRICE," +
                                         "SHARED_PCT SHAREDPCT, " +
                                         "SATDATE," +
-                                        "INITIAL ACCEPT_SHARES,";
+                                        "INITIALSHARES ACCEPT_SHARES,";
                                 lcSqlstmt = lcSqlstmt + "POSTTOTAVSHARES POSTTOTACCEPTEDSHARES," +
                                         "EMP_ID TRADER," +
                                         "NVL(TRADERNAME,'') TRADERNAME," +
@@ -349,7 +349,7 @@ namespace AldeRia
                                         "customer_acct_type AS ACCTTYPE," +
                                         "MIC AS MIC," +
                                         "NVL(COMMTYPECHARGE,0) AS COMMTYPECHARGE," +
-                                        "NVL(COMMRATE,0) AS COMMRATE," +
+                                        "NVL(COMMRATE,0) AS COMMRATE,NULL AS EMPLOYEEID," +
                                         "CANCEL_ORDER_FLAG AS CANCEL_ORDER_FLAG " +
                                         ",ISSUE_CODE   from (";
                                 lcSqlstmt = lcSqlstmt + "select ((SELECT employee_name FROM PNETLIQADDON.EMPLOYEE_MASTER S where  S.employee_number=B.OPEN_REP AND S.tran_type_REP= 'AGNT' ) ) AGENTNAME ,";
@@ -360,7 +360,7 @@ namespace AldeRia
                                 lcSqlstmt = lcSqlstmt + " ORDNO,";
                                 lcSqlstmt = lcSqlstmt + "INITAUTHID,";
                                 lcSqlstmt = lcSqlstmt + "b.op_code, ";
-                                lcSqlstmt = lcSqlstmt + "cliordref ,";
+                                lcSqlstmt = lcSqlstmt + "cliordref ,b.cli_code,";
                                 lcSqlstmt = lcSqlstmt + "trader TRADER ," +
                                         "TRANSACTION_CATEGORY TRANSACTION_CATEGORY," +
                                         "EXCHANGE EXCHANGE," +
@@ -373,9 +373,9 @@ namespace AldeRia
                                 lcSqlstmt = lcSqlstmt + "PRINCIPAL, ";
                                 lcSqlstmt = lcSqlstmt + "NVL(fc_expiry_date,' ') fc_expiry_date,  NVL(fc_incr_decr,' ') fc_incr_decr , ";
                                 lcSqlstmt = lcSqlstmt + "TO_CHAR(APPLIEDCOMMRATEVALUE, '990.999999') BROKERAGE,";
-                                lcSqlstmt = lcSqlstmt + "CURRENCY CURRENCY,";
-                                lcSqlstmt = lcSqlstmt + "fund_code  ml_fund_code,";
-                                lcSqlstmt = lcSqlstmt + "(CASE WHEN B.buy_sell='B' THEN SUM(INITIAL_SHARES) ELSE 0  END) INITIAL,";
+                                lcSqlstmt = lcSqlstmt + "b.CURRENCY CURRENCY,";
+                                lcSqlstmt = lcSqlstmt + "b.fund_code  ml_fund_code,";
+                                lcSqlstmt = lcSqlstmt + "(CASE WHEN B.buy_sell='B' THEN SUM(INITIAL_SHARES) ELSE 0  END) INITIALSHARES,";
                                 lcSqlstmt = lcSqlstmt + "(CASE WHEN B.buy_sell='B' THEN (SUM(INITIAL_SHARES) - (SUM(RETURN_SHARES) - SUM(PENDING_SHARES))) ELSE 0  END) POSTTOTAVSHARES,";
                                 lcSqlstmt = lcSqlstmt + "BUY_SELL BUY_SELL,";
                                 lcSqlstmt = lcSqlstmt + "(CASE WHEN B.buy_sell='S' THEN SUM(INITIAL_SHARES) ELSE 0  END) SENT,";
@@ -394,7 +394,7 @@ namespace AldeRia
                                 lcSqlstmt = lcSqlstmt + " AND B.CREATIONTMESTAMP <= :4 ";
                                 lcSqlstmt = lcSqlstmt + " AND b.firm_number='" + loVelmera.gcFirmnumber + "' " + tcMainstring + tcSubstring;
                                 lcSqlstmt = lcSqlstmt + "AND ( b.trade_balance_status='0' OR b.trade_balance_status ='4') AND ((nvl(QUANTITY_ORDER_FLAG,'N') <> 'Y' and trader_status_flag<>'5') " +
-																						"OR (QUANTITY_ORDER_FLAG = 'Y' and trader_status_flag = '5' and initial_shares = final_posttrade_shares)) AND ";
+																						"OR (QUANTITY_ORDER_FLAG = 'Y' and trader_status_flag = '5' and initial_shares = final_postrade_shares)) AND ";
                                 lcSqlstmt = lcSqlstmt + "firm_pnl_flag='N' AND ";
                                 lcSqlstmt = lcSqlstmt + "(cash_trade IN('Y','N') OR cash_trade is null) ";
                                 lcSqlstmt = lcSqlstmt + "AND (FINAL_POSTRADE_SHARES >  0  or  TRANSACTION_CATEGORY ='CLOSING ORDER') " ;
@@ -420,7 +420,7 @@ namespace AldeRia
                                 lcSqlstmt = lcSqlstmt + "firm_number,";
                                 lcSqlstmt = lcSqlstmt + "ISSUE_CODE,";
                                 lcSqlstmt = lcSqlstmt + "fc_remarks,";
-                                lcSqlstmt = lcSqlstmt + "cliordref,";
+                                lcSqlstmt = lcSqlstmt + "cliordref,b.cli_code,";
                                 lcSqlstmt = lcSqlstmt + "EXCHANGE,";
                                 lcSqlstmt = lcSqlstmt + "BUY_SEC,";
                                 lcSqlstmt = lcSqlstmt + "orig_price,";
@@ -429,8 +429,8 @@ namespace AldeRia
                                 lcSqlstmt = lcSqlstmt + "open_rep,";
                                 lcSqlstmt = lcSqlstmt + "PRINCIPAL,";
                                 lcSqlstmt = lcSqlstmt + "APPLIEDCOMMRATEVALUE,";
-                                lcSqlstmt = lcSqlstmt + "CURRENCY,";
-                                lcSqlstmt = lcSqlstmt + "fund_code,";
+                                lcSqlstmt = lcSqlstmt + "b.CURRENCY,";
+                                lcSqlstmt = lcSqlstmt + "b.fund_code,";
                                 lcSqlstmt = lcSqlstmt + "BUY_SELL,";
                                 lcSqlstmt = lcSqlstmt + "buy_sell,";
                                 lcSqlstmt = lcSqlstmt + "TRANID,";
@@ -451,7 +451,7 @@ namespace AldeRia
                                 lcSqlstmt = lcSqlstmt + " ) A";
                                 lcSqlstmt = lcSqlstmt + " UNION ALL ";
                                 lcSqlstmt = lcSqlstmt + "SELECT " +
-                            "CASE WHEN ENTITYORPARENTID=AGENTid THEN NVL(AGENTNAME,'') ELSE  NVL(AGENTNAME,'')||'-'|| NVL(ALTTRADEDID,'') END AGENTNAME," +
+                            "CASE WHEN ENTITYORPARENTID=AGENTid THEN NVL(AGENTNAME,'') ELSE  NVL(AGENTNAME,'')||'-'|| NVL(ALTTRADERID,'') END AGENTNAME," +
                             "FIRM_NO FIRMNUMBER," +
                             "CLI_CODE TRADER," +
                             "ORDNO," +
@@ -461,7 +461,7 @@ namespace AldeRia
                             "ORIG_PRICE ORIGPRICE," +
                             "SHARED_PCT SHAREDPCT, " +
                             "SATDATE," +
-                            "INITIAL ACCEPT_SHARES,";
+                            "INITIALSHARES ACCEPT_SHARES,";
                                 lcSqlstmt = lcSqlstmt + "POSTTOTAVSHARES POSTTOTACCEPTEDSHARES,";
                                 lcSqlstmt = lcSqlstmt + "EMP_ID TRADER," +
                                         "EMPLOYEENAME TRADERNAME," +
@@ -489,13 +489,13 @@ namespace AldeRia
                                         ",ISSUE_CODE   from (";
                                 lcSqlstmt = lcSqlstmt + "select ((SELECT employee_name FROM PNETLIQADDON.EMPLOYEE_MASTER S where  S.employee_number=B.OPEN_REP AND  S.tran_type_REP= 'AGNT' ) ) AGENTNAME ,";
                                 lcSqlstmt = lcSqlstmt + "TRANID,";
-                                lcSqlstmt = lcSqlstmt + "firm_number FIRM_NO,";
+                                lcSqlstmt = lcSqlstmt + "b.firm_number FIRM_NO,";
                                 lcSqlstmt = lcSqlstmt + "ISSUE_CODE,";
                                 lcSqlstmt = lcSqlstmt + "fc_remarks REMARKS, ";
                                 lcSqlstmt = lcSqlstmt + " ORDNO,";
                                 lcSqlstmt = lcSqlstmt + "INITAUTHID,";
                                 lcSqlstmt = lcSqlstmt + "b.op_code, ";
-                                lcSqlstmt = lcSqlstmt + "cliordref ," +
+                                lcSqlstmt = lcSqlstmt + "cliordref ,b.cli_code," +
                                         "NVL((SELECT max(name) from pnetliqaddon.ia_customers where cli_code = (select cli_code from pnetliqaddon.client_fund_master where fund_code = b.fund_code and firm_number = b.firm_number and rownum = 1)),client_name) clientname ,";
                                 lcSqlstmt = lcSqlstmt + "trader TRADER ," +
                                         "TRANSACTION_CATEGORY TRANSACTION_CATEGORY," +
@@ -509,9 +509,9 @@ namespace AldeRia
                                 lcSqlstmt = lcSqlstmt + "PRINCIPAL, ";
                                 lcSqlstmt = lcSqlstmt + "NVL(fc_expiry_date,' ') fc_expiry_date,  NVL(fc_incr_decr,' ') fc_incr_decr , ";
                                 lcSqlstmt = lcSqlstmt + "TO_CHAR(APPLIEDCOMMRATEVALUE, '990.999999') BROKERAGE,";
-                                lcSqlstmt = lcSqlstmt + "CURRENCY CURRENCY,";
-                                lcSqlstmt = lcSqlstmt + "fund_code  ml_fund_code,";
-                                lcSqlstmt = lcSqlstmt + "(CASE WHEN B.buy_sell='B' THEN SUM(INITIAL_SHARES) ELSE 0  END) INITIAL,";
+                                lcSqlstmt = lcSqlstmt + "b.CURRENCY CURRENCY,";
+                                lcSqlstmt = lcSqlstmt + "b.fund_code  ml_fund_code,";
+                                lcSqlstmt = lcSqlstmt + "(CASE WHEN B.buy_sell='B' THEN SUM(INITIAL_SHARES) ELSE 0  END) INITIALSHARES,";
                                 lcSqlstmt = lcSqlstmt + "(CASE WHEN B.buy_sell='B' THEN (SUM(INITIAL_SHARES) - (SUM(RETURN_SHARES) - SUM(PENDING_SHARES))) ELSE 0  END) POSTTOTAVSHARES,";
                                 lcSqlstmt = lcSqlstmt + "BUY_SELL BUY_SELL,";
                                 lcSqlstmt = lcSqlstmt + "(CASE WHEN B.buy_sell='S' THEN SUM(INITIAL_SHARES) ELSE 0  END) SENT,";
@@ -527,21 +527,21 @@ namespace AldeRia
                                 lcSqlstmt = lcSqlstmt + ",E.ALT_TRDR_ID as alttraderid " +
                                         ",e.entity_name,e.alt_trdr_id,f.entity_name agenname,f.alt_trdr_id agentid ,case when e.enable_order_transfer = 'Y' and (b.location_code = e.ECN_LOCATIONCODE or b.location_code = e.ML_LOCATIONCODE) then 'Y' else 'N' end as enable_order_transfer ";
                                 lcSqlstmt = lcSqlstmt + " FROM PNETLIQADDON.INWARD_TRANSACTION_DETAILS b ,PNETLIQADDON.order_master ia_orders,PNETLIQADDON.brokerage_types ia_brokerage_types," +
-                                        "(select client_code,fund_code,firm_number,entity_no,member_no,entity_name,nvl(alt_trdr_id,'')alt_trdr_id from pnetliqaddon.client_fund_master)e," +
+                                        "(select client_code,fund_code,firm_number,entity_no,member_no,entity_name,nvl(alt_trdr_id,'')alt_trdr_id,enable_order_transfer,ECN_LOCATIONCODE,ML_LOCATIONCODE from pnetliqaddon.client_fund_master)e," +
                                         "(select member_no||entity_no agentid, alt_trdr_id, entity_name from pnetliqaddon.client_fund_master)f ";
                                 lcSqlstmt = lcSqlstmt + " WHERE e.client_code(+)=b.cli_code and e.fund_code(+)=b.fund_code and nvl(b.CONTRA_BROKER_CODE,'')=nvl(F.AGENTID(+),'') ";
                                 lcSqlstmt = lcSqlstmt + " AND B.CREATIONTMESTAMP >= :3";
                                 lcSqlstmt = lcSqlstmt + " AND B.CREATIONTMESTAMP <= :4 ";
                                 lcSqlstmt = lcSqlstmt + " AND b.firm_number='" + loVelmera.gcFirmnumber + "' " + tcMainstring + tcSubstring;
                                 lcSqlstmt = lcSqlstmt + "AND ( b.trade_balance_status='0' OR b.trade_balance_status ='4') AND ((nvl(QUANTITY_ORDER_FLAG,'N') <> 'Y' and trader_status_flag<>'5') " +
-																						"OR (QUANTITY_ORDER_FLAG = 'Y' and trader_status_flag = '5' and initial_shares = final_posttrade_shares)) AND ";
+																						"OR (QUANTITY_ORDER_FLAG = 'Y' and trader_status_flag = '5' and initial_shares = final_postrade_shares)) AND ";
                                 lcSqlstmt = lcSqlstmt + "firm_pnl_flag='N' AND ";
                                 lcSqlstmt = lcSqlstmt + "(cash_trade IN('Y','N') OR cash_trade is null) ";
                                 lcSqlstmt = lcSqlstmt + "AND POSTTRADE_STATUS_FLAG in ( '1','2','3','4') AND ((trader_status_flag='5' and initial_shares = (FINAL_POSTRADE_SHARES + RETURN_SHARES)) or ";
                                 lcSqlstmt = lcSqlstmt + " (NVL(auth_status_flag,'x') IN('1','4') OR (NVL(auth_status_flag,'x')='2' AND transaction_category='CLOSING ORDER') )";
                                 lcSqlstmt = lcSqlstmt + ")";
                                 lcSqlstmt = lcSqlstmt + " AND ia_orders.order_no  = b.ordno  AND nvl(ia_orders.order_channel,'N')  IN('IA','C')";
-                                lcSqlstmt = lcSqlstmt + " AND ia_brokerage_types.client_code(+)  = nvl(nvl(b.ia_client_code,(SELECT member_no||ENTITY_NO entityorparentid1  FROM pnetliqaddon.CLIENT_FUND_MASTER where client_code = b.CLI_CODE and fund_code = b.fund_code and firm_number = b.firm_number and rownum = 1)),b.cli_code)";
+                                lcSqlstmt = lcSqlstmt + " AND ia_brokerage_types.client_code(+)  = nvl(nvl(b.ia_client_code,e.member_no||e.entity_no),b.cli_code)";
                                 lcSqlstmt = lcSqlstmt + " AND ia_brokerage_types.fund_code(+)  = nvl(b.ia_fund_code,b.fund_code) ";
                                 lcSqlstmt = lcSqlstmt + " AND ia_brokerage_types.prodcat(+)  = b.prodcat ";
                                 lcSqlstmt = lcSqlstmt + " AND ia_brokerage_types.mic(+)  = nvl(ia_additional_info,b.MIC) ";
@@ -555,10 +555,10 @@ namespace AldeRia
                                 lcSqlstmt = lcSqlstmt + " TRANSACTION_CATEGORY,";
                                 lcSqlstmt = lcSqlstmt + "NVL(fc_expiry_date,' '), NVL(fc_incr_decr,' '),";
                                 lcSqlstmt = lcSqlstmt + "INITAUTHID,";
-                                lcSqlstmt = lcSqlstmt + "firm_number,";
+                                lcSqlstmt = lcSqlstmt + "b.firm_number,";
                                 lcSqlstmt = lcSqlstmt + "ISSUE_CODE,";
                                 lcSqlstmt = lcSqlstmt + "fc_remarks,";
-                                lcSqlstmt = lcSqlstmt + "cliordref,";
+                                lcSqlstmt = lcSqlstmt + "cliordref,b.cli_code,CLIENT_NAME,";
                                 lcSqlstmt = lcSqlstmt + "EXCHANGE,";
                                 lcSqlstmt = lcSqlstmt + "BUY_SEC,";
                                 lcSqlstmt = lcSqlstmt + "orig_price,";
@@ -567,8 +567,8 @@ namespace AldeRia
                                 lcSqlstmt = lcSqlstmt + "open_rep,";
                                 lcSqlstmt = lcSqlstmt + "PRINCIPAL,";
                                 lcSqlstmt = lcSqlstmt + "APPLIEDCOMMRATEVALUE,";
-                                lcSqlstmt = lcSqlstmt + "CURRENCY,";
-                                lcSqlstmt = lcSqlstmt + "fund_code,";
+                                lcSqlstmt = lcSqlstmt + "b.CURRENCY,";
+                                lcSqlstmt = lcSqlstmt + "b.fund_code,";
                                 lcSqlstmt = lcSqlstmt + "BUY_SELL,";
                                 lcSqlstmt = lcSqlstmt + "buy_sell,";
                                 lcSqlstmt = lcSqlstmt + "TRANID,";
@@ -592,6 +592,7 @@ namespace AldeRia
                                 break;
                         }
                         loVelmera.moDataadapter = new OracleDataAdapter(lcSqlstmt, loVelmera.gcConn);
+                        loVelmera.moDataadapter.SelectCommand.BindByName = true;
                         loVelmera.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("3", tdStartdate));
                         loVelmera.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("4", tdEnddate));
                         int nRowCount = loVelmera.moDataadapter.Fill(loBrokeragereportdt);
