@@ -42,7 +42,7 @@ namespace AldeRia
                 lcSubstr = string.Empty;
                 // Obtain Loginoperator filter string based on given Level - 0,1,2..
                 // if datarepstation is used pass .T.
-                lcSubstr = loVelmera.Loginoperatorfilter("a", "b", 0, true);
+                lcSubstr = loVelmera.Loginoperatorfilter("a", "BRANCHCODE", 0, true);
                 switch (tnAngleselection)
                 {
                     case 1:         // Use firmnumber
@@ -84,7 +84,7 @@ namespace AldeRia
                         lcSelectstr += " a.FIRMNUMBER=d.FIRMNUMBER AND a.DEPTCODE=b.DEPTCODE AND";
                         lcSelectstr += " a.BRANCHCODE=d.BRANCHCODE AND d.BRANCHCODE=c.BRANCHCODE";
                         lcSelectstr += " and case when (a.BRANCHCODE < 1)";
-                        lcSelectstr += " then a.BRANCHCODE else 0 end = 0";
+                        lcSelectstr += " then a.BRANCHCODE else 0 end = 0" + lcSubstr;
                         break;
                     case 3:
                         lcSelectstr = "Select ";

@@ -68,8 +68,8 @@ INSERT INTO LD_STATEGSTDETAIL VALUES (1, '29');
             loSession.gcConn.Open();
             loSession.gcBranchid = "1B";
             loSession.gnSubho = 1;
-            loSession.gaSubbranchho = new[] { "B1", "B2", "" };
-            Assert.Equal(2, new AldeRia.branomex().getBranchmaster(1, 0, "", "", "", "", loSession).Rows.Count);
+            loSession.gaSubbranchho = new[] { "5", "" };
+            Assert.Equal(new object[] { "Pune" }, new AldeRia.branomex().getBranchmaster(2, 0, "", "", "", "", loSession).Rows.Cast<DataRow>().Select(r => r["BRANCHDESC"]));
         }
 
         private const string mcClients = @"
