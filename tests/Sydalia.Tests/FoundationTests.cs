@@ -112,24 +112,27 @@ INSERT INTO LOCKSTATUS VALUES ('001', 'NSE', 1, 'BK1', NULL, '15-Jan-2024', NULL
         public void Oraclegenericerror_sorts_oracle_errors()
         {
             Velmera.branomex loSession = TestSession.Open();
-            OracleErrortrap.oraerror.Oraclegenericerror("ORA-00942: table or view does not exist", loSession);
-            Assert.Equal("Invalid SQL Statement (ORA21)", loSession.gcErrormessage);
-            OracleErrortrap.oraerror.Oraclegenericerror("Error: ORA-12560: TNS:protocol adapter error", loSession);
-            Assert.Equal("Failure To Connect to Data Source (ORA11)", loSession.gcErrormessage);
-            OracleErrortrap.oraerror.Oraclegenericerror("ORA-28000: the account is locked", loSession);
-            Assert.Equal("Account is Locked (ORA81)", loSession.gcErrormessage);
-            OracleErrortrap.oraerror.Oraclegenericerror("disk full", loSession);
-            Assert.Equal("System Error : disk full", loSession.gcErrormessage);
-            OracleErrortrap.oraerror.Oraclegenericerror("[ODBC DELL Uru2592 Driver] disk full", loSession);
-            Assert.Equal("System Error : [ODBC DELL Uru2592 Driver] disk full", loSession.gcErrormessage);
-            OracleErrortrap.oraerror.Oraclegenericerror("ORA-00070: command is not valid", loSession);
-            Assert.Equal("Unable to get DB Trace (ORA221)", loSession.gcErrormessage);
-            OracleErrortrap.oraerror.Oraclegenericerror("ORA-04045: errors during recompilation", loSession);
-            Assert.Equal("Invalidate Stored Procedure (ORA231)", loSession.gcErrormessage);
-            OracleErrortrap.oraerror.Oraclegenericerror("ORA-03113: end-of-file on communication channel", loSession);
-            Assert.Equal("Database Server Error", loSession.gcErrormessage);
-            OracleErrortrap.oraerror.Oraclegenericerror("ORA-02063: preceding line from LINK", loSession);
-            Assert.Equal("System Error", loSession.gcErrormessage);
+            foreach ((string lcError, string lcCategory) in new[] {
+                ("Error: ORA-12560: TNS:protocol adapter error", "Failure To Connect to Data Source (ORA11)"),
+                ("ORA-00942: table or view does not exist", "Invalid SQL Statement (ORA21)"),
+                ("ORA-00054: resource busy", "Oracle Tablespace Issue (ORA31)"),
+                ("ORA-00059: maximum number of DB_FILES exceeded", "Oracle Datafile Issue (ORA41)"),
+                ("ORA-06512: at line 1", "Interal Code Issue (ORA51)"),
+                ("ORA-07211: report failed", "IC7211 (Crystal Reports) (ORA52)"),
+                ("ORA-12536: TNS:operation would block", "Connection is Rejected (ORA61)"),
+                ("ORA-01555: snapshot too old", "Tablespace Full (ORA71)"),
+                ("ORA-28000: the account is locked", "Account is Locked (ORA81)"),
+                ("ORA-01033: initialization in progress", "Oracle DB Issue (ORA91)"),
+                ("ORA-00070: command is not valid", "Unable to get DB Trace (ORA221)"),
+                ("ORA-04045: errors during recompilation", "Invalidate Stored Procedure (ORA231)"),
+                ("ORA-03113: end-of-file on communication channel", "Database Server Error"),
+                ("ORA-02063: preceding line from LINK", "System Error"),
+                ("disk full", "System Error : disk full"),
+                ("[ODBC DELL Uru2592 Driver] disk full", "System Error : [ODBC DELL Uru2592 Driver] disk full") })
+            {
+                OracleErrortrap.oraerror.Oraclegenericerror(lcError, loSession);
+                Assert.Equal(lcCategory, loSession.gcErrormessage);
+            }
         }
 
         [Fact]
