@@ -128,6 +128,7 @@ namespace Oracle.ManagedDataAccess.Client
                 else if (k.Kind == Kind.Text && OracleFunctions.TryParseSessionDate(k.Text.Substring(1, k.Text.Length - 2).Replace("''", "'"), out DateTime ldDate))
                     k.Text = OracleFunctions.Encode(ldDate).ToString("R", CultureInfo.InvariantCulture);
                 else if (k.Is("SYSDATE")) k.Text = "ORA_SYSDATE()";
+                else if (k.Kind == Kind.Symbol && k.Text == "/") k.Text = "* 1.0 /"; // Oracle divides as numbers, never as integers
                 else if (k.Is("LISTAGG")) k.Text = "group_concat";
                 else if (k.Is("WITHIN") && IsAt(t, Next(t, i), "GROUP") && IsAt(t, Next(t, Next(t, i)), "("))
                 {

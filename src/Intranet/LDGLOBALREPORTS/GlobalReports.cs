@@ -175,13 +175,13 @@ namespace globalreports
                 string lcClientrmsdpm = string.Empty;
                 if (!string.IsNullOrEmpty(tcClientfilter))
                 {
-                    lcClient=loVelmera.Inputstringsplitter(tcClientfilter,1);
-                    lcClientnew=loVelmera.Inputstringsplitter(tcClientfilter,2);
-                    lcClientM=loVelmera.Inputstringsplitter(tcClientfilter,9);
-                    lcClientD=loVelmera.Inputstringsplitter(tcClientfilter,10);
-                    lcClienddpm=loVelmera.Inputstringsplitter(tcClientfilter,11);
-                    lcClientrmsdpm=loVelmera.Inputstringsplitter(tcClientfilter,8);
-                    lcClientannexure=loVelmera.Inputstringsplitter(tcClientfilter,21);
+                    lcClient=StringPool.Get(1391) + loVelmera.Inputstringsplitter(tcClientfilter,1) + StringPool.Get(1475);
+                    lcClientnew=StringPool.Get(1391) + loVelmera.Inputstringsplitter(tcClientfilter,2) + StringPool.Get(1475);
+                    lcClientM=StringPool.Get(1391) + loVelmera.Inputstringsplitter(tcClientfilter,9) + StringPool.Get(1475);
+                    lcClientD=StringPool.Get(1391) + loVelmera.Inputstringsplitter(tcClientfilter,10) + StringPool.Get(1475);
+                    lcClienddpm=StringPool.Get(1391) + loVelmera.Inputstringsplitter(tcClientfilter,11) + StringPool.Get(1475);
+                    lcClientrmsdpm=StringPool.Get(1391) + loVelmera.Inputstringsplitter(tcClientfilter,8) + StringPool.Get(1475);
+                    lcClientannexure=StringPool.Get(1391) + loVelmera.Inputstringsplitter(tcClientfilter,21) + StringPool.Get(1475);
                 }
 
                 if (!string.IsNullOrEmpty(tcStartclientcode))
@@ -925,7 +925,7 @@ namespace globalreports
                 lcSqlstring+=StringPool.Get(711601);
                 lcSqlstring+=StringPool.Get(711765);
                 lcSqlstring+=StringPool.Get(711963);
-                lcSqlstring+=StringPool.Get(712111) + loVelmera.gcFirmnumber + StringPool.Get(684);
+                lcSqlstring+=StringPool.Get(712111) + loVelmera.gcFirmnumber + StringPool.Get(684) + lcStarsqlstringA + lcStarsqlstringE;
                 lcSqlstring+=StringPool.Get(111300) + loVelmera.gcFinancialyear + StringPool.Get(684);
                 lcSqlstring+=StringPool.Get(712253);
                 lcSqlstring+=StringPool.Get(712387);
