@@ -1,0 +1,64 @@
+using System;
+using System.Data;
+using Xunit;
+using static Sydalia.Tests.TestSession;
+
+namespace Sydalia.Tests
+{
+    public class Str1Tests
+    {
+        private const string mcScrips = @"
+INSERT INTO COMPANYMASTER (FIRMNUMBER, COMPANYCODE, COMPANYNAME, ISINCODE, GROUPCODE, FACEVALUE) VALUES ('001', 'INFY', 'Infosys', 'INE009A01021', 'A', 5);
+INSERT INTO COMPANYMASTER (FIRMNUMBER, COMPANYCODE, COMPANYNAME, ISINCODE, GROUPCODE, FACEVALUE) VALUES ('001', 'TCS', 'Tata Consultancy', 'INE467B01029', 'A', 1);
+INSERT INTO COMPANYMASTER (FIRMNUMBER, COMPANYCODE, COMPANYNAME, ISINCODE, GROUPCODE, FACEVALUE) VALUES ('002', 'WIPRO', 'Wipro', 'INE075A01022', 'A', 2);
+INSERT INTO EXCHSCRIP (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, COMPANYCODE, STOCKCODE, FULLSTOCKCODE, SERIES, MARKETLOT, ACTIVE) VALUES ('001', 'NSE', 'TT', 'INFY', 'INFY', 'INFY-BE', 'BE', 1, 'Y');
+INSERT INTO EXCHSCRIP (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, COMPANYCODE, STOCKCODE, FULLSTOCKCODE, SERIES, MARKETLOT, ACTIVE) VALUES ('001', 'NSE', 'TT', 'TCS', NULL, 'TCS-BE', 'BE', 1, 'Y');
+INSERT INTO EXCHSCRIP (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, COMPANYCODE, STOCKCODE, FULLSTOCKCODE, SERIES, MARKETLOT, ACTIVE) VALUES ('001', 'NSE', 'RL', 'TCS', 'TCS', 'TCS-EQ', 'EQ', 1, 'Y');
+INSERT INTO EXCHSCRIP (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, COMPANYCODE, STOCKCODE, FULLSTOCKCODE, SERIES, MARKETLOT, ACTIVE) VALUES ('001', 'BSE', 'TT', 'INFY', 'INFY', 'INFY-T', 'T', 1, 'Y');
+INSERT INTO TRADEFORTRADE (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, COMPANYCODE, FROMDATE) VALUES ('001', 'NSE', 'TT', 'INFY', '01-Jan-2020');
+INSERT INTO BOOKTYPEMASTER (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, DESCRIPTION) VALUES ('001', 'NSE', 'TT', 'Trade for trade');
+";
+
+        private static DataTable Companies(Velmera.branomex toSession, string tcExchange, string tcBook, int tnFullstkcode, int tnMode, string tcMain = "") =>
+            toSession.CompanyForExchange_Booktype(tcExchange, tcBook, tnFullstkcode, "", 0, 0, tcMain, tnMode);
+
+        [Fact]
+        public void CompanyForExchange_Booktype_lists_the_scrips_of_an_exchange_and_book_type()
+        {
+            Velmera.branomex loSession = Open(mcScrips);
+            DataTable loTable = Companies(loSession, "NSE", "TT", 0, 1, " ORDER BY E.COMPANYCODE");
+            Assert.Equal(new[] { "INFY", "TCS" }, Column(loTable, "COMPANYCODE"));
+            Assert.Equal(new[] { "INFY", "TCS-BE" }, Column(loTable, "STOCKCODE"));
+            Assert.Equal(new[] { "Y", "N" }, Column(loTable, "T2T"));
+            Assert.Equal("OK 2", loSession.gcErrormessage);
+
+            Assert.Equal(new[] { "INFY-BE", "TCS-BE" }, Column(Companies(loSession, "NSE", "TT", 1, 1, " AND E.SERIES = 'BE'"), "STOCKCODE"));
+            Assert.False(Companies(loSession, "NSE", "RL", 1, 1).Columns.Contains("T2T"));
+            Assert.Equal(new[] { "INFY", "TCS" }, Column(Companies(loSession, "", "", 0, 1), "COMPANYCODE"));
+        }
+
+        [Fact]
+        public void CompanyForExchange_Booktype_mode_14_adds_the_book_types_description()
+        {
+            Velmera.branomex loSession = Open(mcScrips);
+            DataTable loTable = Companies(loSession, "NSE", "TT", 0, 14, " ORDER BY E.COMPANYCODE");
+            Assert.Equal(new[] { "INFY", "TCS" }, Column(loTable, "COMPANYCODE"));
+            Assert.Equal(new[] { "Trade for trade", "Trade for trade" }, Column(loTable, "BOOKTYPEDESCRIPTION"));
+        }
+
+        [Fact]
+        public void CompanyForExchange_Booktype_needs_an_open_connection_and_logs_a_failing_query()
+        {
+            Velmera.branomex loSession = Open(mcScrips);
+            loSession.gcConn.Close();
+            Assert.Null(Companies(loSession, "NSE", "TT", 0, 1));
+            Assert.Equal("ADO.NET connection failed. restart the!....", loSession.gcErrormessage);
+
+            loSession.gcConn.Open();
+            Assert.Null(Companies(loSession, "NSE", "TT", 0, 5, " AND NOSUCHCOLUMN = 1"));
+            Assert.Matches(@"^ADO.NET error occurred:ORA-00904.*\r?\nError at:CompanyForExchange_Booktype at line: [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("CompanyForExchange_Booktype", ErrorLog(loSession));
+        }
+    }
+}
