@@ -60,5 +60,34 @@ INSERT INTO BOOKTYPEMASTER (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, DESCRIPTION)
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
             Assert.Contains("CompanyForExchange_Booktype", ErrorLog(loSession));
         }
+
+        private static DataTable Table(params string[] taColumnsThenValues)
+        {
+            DataTable loTable = new DataTable();
+            int lnColumns = Array.IndexOf(taColumnsThenValues, "|");
+            for (int i = 0; i < lnColumns; i++) loTable.Columns.Add(taColumnsThenValues[i]);
+            for (int i = lnColumns + 1; i < taColumnsThenValues.Length; i += lnColumns) loTable.Rows.Add(new ArraySegment<string>(taColumnsThenValues, i, lnColumns).ToArray());
+            return loTable;
+        }
+
+        [Fact]
+        public void getdescription_reads_the_firms_caption_or_the_charge_table_with_default_texts()
+        {
+            Velmera.branomex loSession = new Velmera.branomex();
+            DataTable loFirm = Table("STAMPDUTY_CAPTION", "SEBI_CAPTION", "|", "Stamp duty (state)", "");
+            DataTable loCharges = Table("SCRIPCODE", "CHARGEDESCRIPTION", "|", "BROKERAG", "Brokerage", "SGST_BRK", "");
+            Assert.Equal("Stamp duty (state)", loSession.getdescription("STAMPDUTY ", loFirm, loCharges));
+            Assert.Equal("SEBI Turnover Fee", loSession.getdescription("SEBIFEE", loFirm, loCharges));
+            Assert.Equal("Round Off Adjustment", loSession.getdescription("ROUNDOFAMT", loFirm, loCharges));
+            Assert.Equal("Brokerage", loSession.getdescription("BROKERAG", loFirm, loCharges));
+            Assert.Equal("State GST on Chgs.", loSession.getdescription("SGST_BRK", loFirm, loCharges));
+            Assert.Equal("OK ", loSession.gcErrormessage);
+            Assert.Equal(1, loFirm.Rows.Count);
+            Assert.Equal("Brokerage on Trades", loSession.getdescription("BROKERAG", loFirm, loCharges.Clone()));
+            Assert.Equal("", loSession.getdescription("NOSUCHCD", loFirm, loCharges));
+            Assert.Equal("Stamp Duty Chgs", loSession.getdescription("STAMPDUTY", loFirm.Clone(), loCharges));
+            Assert.Null(loSession.getdescription("BROKERAG", null, loCharges));
+            Assert.Matches(@"^Execute Block : .*\r?\nError at: getdescription line- 22$", loSession.gcErrormessage);
+        }
     }
 }

@@ -29,7 +29,7 @@ namespace Velmera
                     else if (string.IsNullOrEmpty(loAlias.Rows[0][StringTable.Get(1559179)].ToString().Trim()))
                         lcDescription = StringTable.Get(1559148);
                     else
-                        lcDescription = Convert.ToString(loAlias.Rows[lnRow][StringTable.Get(1559214)]);
+                        lcDescription = Convert.ToString(loAlias.Rows[lnRow][StringTable.Get(1559179)]);
                 }
                 else if (lcCode == StringTable.Get(1559097))
                 {
@@ -64,14 +64,14 @@ namespace Velmera
                 }
                 else
                 {
-                    loAlias.Clear();
+                    loAlias = null;
                     loAlias = toChgDbfalias;
                     lnRecno = loAlias.Rows.Count;
                     lnRow = 0;
                     laFound = loAlias.Select(StringTable.Get(1559494) + tcScripcode.Replace("'", "''") + StringTable.Get(684));
-                    if (laFound.Length > 0)
+                    if (laFound.Length > 0 || lnRecno == 0)
                     {
-                        lnRow = loAlias.Rows.IndexOf(laFound[0]);
+                        if (laFound.Length > 0) lnRow = loAlias.Rows.IndexOf(laFound[0]);
 
                         // code, text when the table is empty, text when the value is blank
                         int[,] laCodes =
@@ -173,7 +173,7 @@ namespace Velmera
 				int gnGlobalError=0;
 				if(Regex.IsMatch(e.StackTrace, "line")){
 					if(Regex.Match(e.StackTrace, "line").Index>0){
-						gnGlobalError = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf("line", 0)+6));
+						gnGlobalError = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf("line", 0)+5));
 					}
 				}
 				gcErrormessage = "Execute Block : " + e.Message + Environment.NewLine +
