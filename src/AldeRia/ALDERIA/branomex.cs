@@ -478,7 +478,7 @@ namespace AldeRia
                     if ((tcExchangecode != string.Empty) && (tcBooktypecode != string.Empty))
                     {
                         table2 = this.getbooktypelookup(1, tnDatasessionid, MyProject.Application.app_messageDictionary.getmessgae(1803650), MyProject.Application.app_messageDictionary.getmessgae(1803673) + booktypecodeSql + MyProject.Application.app_messageDictionary.getmessgae(684), "", MyProject.Application.app_messageDictionary.getmessgae(813670), 1, loVelmera);
-                        if (loVelmera.gcErrormessage.Substring(0, 2) != MyProject.Application.app_messageDictionary.getmessgae(1592816))
+                        if (!loVelmera.gcErrormessage.StartsWith(MyProject.Application.app_messageDictionary.getmessgae(1592816)))
                         {
                             if (loVelmera.gcConn.State == ConnectionState.Open)
                             {
@@ -488,11 +488,11 @@ namespace AldeRia
                         }
                         if (Math.Abs(tnAngleselection) == 6)
                         {
-                            loVelmera.gcErrormessage = MyProject.Application.app_messageDictionary.getmessgae(1536606) + tcExchangecode + MyProject.Application.app_messageDictionary.getmessgae(6724) + Convert.ToString(table2.Rows[0][MyProject.Application.app_messageDictionary.getmessgae(1803746)]).Trim() + MyProject.Application.app_messageDictionary.getmessgae(6724) + tdTransactiondate.ToString() + MyProject.Application.app_messageDictionary.getmessgae(1803765);
+                            loVelmera.gcErrormessage = MyProject.Application.app_messageDictionary.getmessgae(1536606) + tcExchangecode + MyProject.Application.app_messageDictionary.getmessgae(6724) + Convert.ToString(table2.Rows.Count > 0 ? table2.Rows[0][MyProject.Application.app_messageDictionary.getmessgae(1803746)] : tcBooktypecode).Trim() + MyProject.Application.app_messageDictionary.getmessgae(6724) + tdTransactiondate.ToString() + MyProject.Application.app_messageDictionary.getmessgae(1803765);
                         }
                         else
                         {
-                            loVelmera.gcErrormessage = string.Concat(new object[] { MyProject.Application.app_messageDictionary.getmessgae(1536606), tcExchangecode, MyProject.Application.app_messageDictionary.getmessgae(6724), Convert.ToString(table2.Rows[0][MyProject.Application.app_messageDictionary.getmessgae(1803746)]).Trim(), MyProject.Application.app_messageDictionary.getmessgae(6724), tnSettlement, MyProject.Application.app_messageDictionary.getmessgae(1803765) });
+                            loVelmera.gcErrormessage = string.Concat(new object[] { MyProject.Application.app_messageDictionary.getmessgae(1536606), tcExchangecode, MyProject.Application.app_messageDictionary.getmessgae(6724), Convert.ToString(table2.Rows.Count > 0 ? table2.Rows[0][MyProject.Application.app_messageDictionary.getmessgae(1803746)] : tcBooktypecode).Trim(), MyProject.Application.app_messageDictionary.getmessgae(6724), tnSettlement, MyProject.Application.app_messageDictionary.getmessgae(1803765) });
                         }
                         return null;
                     }
