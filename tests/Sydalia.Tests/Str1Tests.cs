@@ -30,7 +30,7 @@ INSERT INTO BOOKTYPEMASTER (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, DESCRIPTION)
             Assert.Equal(new[] { "INFY", "TCS" }, Column(loTable, "COMPANYCODE"));
             Assert.Equal(new[] { "INFY", "TCS-BE" }, Column(loTable, "STOCKCODE"));
             Assert.Equal(new[] { "Y", "N" }, Column(loTable, "T2T"));
-            Assert.Equal("OK 2", loSession.gcErrormessage);
+            Assert.Equal("OK:2", loSession.gcErrormessage);
 
             Assert.Equal(new[] { "INFY-BE", "TCS-BE" }, Column(Companies(loSession, "NSE", "TT", 1, 1, " AND E.SERIES = 'BE'"), "STOCKCODE"));
             Assert.False(Companies(loSession, "NSE", "RL", 1, 1).Columns.Contains("T2T"));
@@ -56,7 +56,7 @@ INSERT INTO BOOKTYPEMASTER (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, DESCRIPTION)
 
             loSession.gcConn.Open();
             Assert.Null(Companies(loSession, "NSE", "TT", 0, 5, " AND NOSUCHCOLUMN = 1"));
-            Assert.Matches(@"^ADO.NET error occurred:ORA-00904.*\r?\nError at:CompanyForExchange_Booktype at line: [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Matches(@"^Error in the process : ORA-00904.*\r?\nMethod : CompanyForExchange_Booktype Line No : [1-9]\d*$", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
             Assert.Contains("CompanyForExchange_Booktype", ErrorLog(loSession));
         }
@@ -81,7 +81,7 @@ INSERT INTO BOOKTYPEMASTER (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, DESCRIPTION)
             Assert.Equal("Round Off Adjustment", loSession.getdescription("ROUNDOFAMT", loFirm, loCharges));
             Assert.Equal("Brokerage", loSession.getdescription("BROKERAG", loFirm, loCharges));
             Assert.Equal("State GST on Chgs.", loSession.getdescription("SGST_BRK", loFirm, loCharges));
-            Assert.Equal("OK ", loSession.gcErrormessage);
+            Assert.Equal("OK:", loSession.gcErrormessage);
             Assert.Equal(1, loFirm.Rows.Count);
             Assert.Equal("Brokerage on Trades", loSession.getdescription("BROKERAG", loFirm, loCharges.Clone()));
             Assert.Equal("", loSession.getdescription("NOSUCHCD", loFirm, loCharges));

@@ -26,7 +26,7 @@ INSERT INTO SETTLEMENTMASTER (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, SETTLEMENT
             Assert.Equal(new[] { "2024102" }, Column(loTable, "SETTLEMENTNUMBER"));
             Assert.Equal(new[] { "Rolling settlement" }, Column(loTable, "BOOKTYPENAME"));
             Assert.Equal(new[] { "02/07/2024" }, Column(loTable, "FROMDT"));
-            Assert.Equal("OK 1", loSession.gcErrormessage);
+            Assert.Equal("OK:1", loSession.gcErrormessage);
             Assert.Equal(new[] { "2024102", "2024901" }, Column(Settlements(loSession, 11, "RL", 0, new DateTime(2024, 7, 3)), "SETTLEMENTNUMBER"));
         }
 
