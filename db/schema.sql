@@ -1438,3 +1438,29 @@ CREATE TABLE PNETLIQADDON.BROKERAGE_RATE_CHARGE_MASTER (
     COMMTYPE VARCHAR2(10),
     COMMRATEVALUE NUMBER(12,6)
 );
+
+-- ALDE3: company list (getcompanylisttable), service tax payable (getServicetaxPayable), account list
+-- (getAccountlisttable); the per-firm tables are those of the start's firm 001
+CREATE TABLE "001MPQ_256" (
+    COMPANY VARCHAR2(20),
+    NAME VARCHAR2(100),
+    FUNCTION VARCHAR2(40),
+    STATUS VARCHAR2(20),
+    DEPARTMENT VARCHAR2(40),
+    EVENT VARCHAR2(20),
+    DATE_ADDED DATE,
+    VAL_1TX VARCHAR2(20)
+);
+
+CREATE TABLE sd7 (
+    EVENT VARCHAR2(20),
+    ACCOUNT VARCHAR2(20),
+    "DATE" DATE,
+    AMOUNT NUMBER(14,2),
+    EFFORT NUMBER(10,2)
+);
+
+CREATE TABLE Projects (
+    INVENTORY VARCHAR2(20),
+    QUESTIONS NUMBER(10)
+);

@@ -52,44 +52,44 @@ namespace AldeRia {
 						lcQuery = "SELECT ";
 						lcQuery += "company, ";
 						lcQuery += "name ";
-						lcQuery = lcQuery + "from " + loVelmera.gcFirmnumber + "MPQ_256.";
+						lcQuery = lcQuery + "from \"" + loVelmera.gcFirmnumber + "MPQ_256\" ";
 						lcQuery += tcMainstring + tcSubstring;
 						break;
 					case 3:
 					case 9:
 						lcQuery = "SELECT ";
 						lcQuery += "function ";
-						lcQuery = lcQuery + "FROM  " + loVelmera.gcFirmnumber + "MPQ_256 ";
+						lcQuery = lcQuery + "FROM  \"" + loVelmera.gcFirmnumber + "MPQ_256\" ";
 						lcQuery += tcMainstring + tcSubstring;
 						break;
 					case 4:
 						lcQuery = "SELECT ";
 						lcQuery += "name ";
-						lcQuery = lcQuery + "from " + loVelmera.gcFirmnumber + "MPQ_256";
+						lcQuery = lcQuery + "from \"" + loVelmera.gcFirmnumber + "MPQ_256\" ";
 						lcQuery += tcMainstring + tcSubstring;
 						break;
 					case 5:
 						lcQuery = "SELECT ";
-						lcQuery += " [STATUS] as 'WDL <>0',";
+						lcQuery += " STATUS as \"WDL <>0\",";
 						lcQuery +=
-						" 	[FUNCTION],[DEPARTMENT],[EVENT],[date_added] AS  [NEW <= 100] ";
-						lcQuery = lcQuery + "FROM  " + loVelmera.gcFirmnumber + "MPQ_256 ";
+						" 	FUNCTION,DEPARTMENT,EVENT,date_added AS  \"NEW <= 100\" ";
+						lcQuery = lcQuery + "FROM  \"" + loVelmera.gcFirmnumber + "MPQ_256\" ";
 						lcQuery += tcMainstring + tcSubstring;
 						break;
 					case 6:
 						lcQuery = "SELECT ";
-						lcQuery += " [STATUS],[FUNCTION],[DEPARTMENT] ";
-						lcQuery = lcQuery + "FROM " + loVelmera.gcFirmnumber + "MPQ_256";
+						lcQuery += " STATUS,FUNCTION,DEPARTMENT ";
+						lcQuery = lcQuery + "FROM \"" + loVelmera.gcFirmnumber + "MPQ_256\" ";
 						lcQuery += tcMainstring + tcSubstring;
 						break;
 					case 7:
 						lcQuery = "SELECT ";
-						lcQuery += "sd2.[EVENT],";
-						lcQuery += "sd2.[FUNCTION],";
-						lcQuery += "sd2.[DEPARTMENT],";
-						lcQuery += "sd2.[STATUS],";
-						lcQuery += "sd2.[date_added] ";
-						lcQuery = lcQuery + "FROM " + loVelmera.gcFirmnumber + "MPQ_256 ";
+						lcQuery += "sd2.EVENT,";
+						lcQuery += "sd2.FUNCTION,";
+						lcQuery += "sd2.DEPARTMENT,";
+						lcQuery += "sd2.STATUS,";
+						lcQuery += "sd2.date_added ";
+						lcQuery = lcQuery + "FROM \"" + loVelmera.gcFirmnumber + "MPQ_256\" sd2 ";
 						lcQuery += tcMainstring + tcSubstring;
 						break;
 					case 8:
@@ -109,21 +109,21 @@ namespace AldeRia {
 					case 10:
 						lcQuery = "SELECT ";
 						lcQuery += "company, ";
-						lcQuery = lcQuery + "* ";
-						lcQuery = lcQuery + "from " + loVelmera.gcFirmnumber + "MPQ_256.";
+						lcQuery = lcQuery + "sd2.* ";
+						lcQuery = lcQuery + "from \"" + loVelmera.gcFirmnumber + "MPQ_256\" sd2";
 						break;
 					case 11:
 						lcQuery = "SELECT ";
 						lcQuery += "company, ";
-						lcQuery = lcQuery + "* ";
-						lcQuery = lcQuery + "from " + loVelmera.gcFirmnumber + "MPQ_256.";
+						lcQuery = lcQuery + "sd2.* ";
+						lcQuery = lcQuery + "from \"" + loVelmera.gcFirmnumber + "MPQ_256\" sd2 ";
 						lcQuery += tcMainstring + tcSubstring;
 						break;
 					case 12:
 						lcQuery = "SELECT ";
 						lcQuery += "company, ";
-						lcQuery = lcQuery + "* ";
-						lcQuery = lcQuery + "from " + loVelmera.gcFirmnumber + "MPQ_256.";
+						lcQuery = lcQuery + "sd2.* ";
+						lcQuery = lcQuery + "from \"" + loVelmera.gcFirmnumber + "MPQ_256\" sd2 ";
 						lcQuery += tcMainstring + tcSubstring;
 						break;
 					case 13:
@@ -147,38 +147,38 @@ namespace AldeRia {
 						break;
 					case 98:
 						lcQuery = "SELECT ";
-						lcQuery += "sd2.[EVENT], ";
-						lcQuery += "sd2.[FUNCTION], ";
-						lcQuery += "max(sd7.ACCOUNT) as sd7.[1]Restype, ";
-						lcQuery += "sd7.[DATE], ";
-						lcQuery += "SUM(sd7.AMOUNT) as sd7.[1]Total, ";
-						lcQuery += "case [val_1tx] Case 'Stems' Then 1 Case 'Plugs' Then 2 End,";
+						lcQuery += "sd2.EVENT, ";
+						lcQuery += "sd2.FUNCTION, ";
+						lcQuery += "max(sd7.ACCOUNT) as \"sd7.[1]Restype\", ";
+						lcQuery += "sd7.\"DATE\", ";
+						lcQuery += "SUM(sd7.AMOUNT) as \"sd7.[1]Total\", ";
+						lcQuery += "case val_1tx When 'Stems' Then 1 When 'Plugs' Then 2 End,";
 						lcQuery += "sd7.ACCOUNT " ;
-						lcQuery = lcQuery + "from " + loVelmera.gcFirmnumber + "MPQ_256";
-						lcQuery += " INNER JOIN [Projects] ";
+						lcQuery = lcQuery + "from \"" + loVelmera.gcFirmnumber + "MPQ_256\" sd2";
+						lcQuery += " INNER JOIN sd7 ON sd7.EVENT = sd2.EVENT CROSS JOIN Projects ";
 						lcQuery += "WHERE ";
-						lcQuery += "inventory = '' ";
-						lcQuery = lcQuery + "and [function] = '" + loVelmera.gcFirmnumber + "MPQ_256";
-						lcQuery += "' and [questions] Between";
+						lcQuery += "inventory is null ";
+						lcQuery = lcQuery + "and function = '" + loVelmera.gcFirmnumber + "MPQ_256";
+						lcQuery += "' and questions Between";
 						lcQuery = lcQuery + " " + tcMainstring + " " + tcSubstring;
 						break;
 					case 99:
 						lcQuery = "SELECT ";
-						lcQuery += "sd2.[EVENT], ";
-						lcQuery += "sd2.[FUNCTION], ";
-						lcQuery += "sd7.ACCOUNT as sd7.ACCOUNT, ";
-						lcQuery += "sd7.[DATE], ";
-						lcQuery += "sd7.EFFORT as sd7.EFFORT, ";
-						lcQuery += "case [val_1tx] Case 'Stems' Then 1 Case 'Plugs' Then 2 End as [sd7.SORT], ";
+						lcQuery += "sd2.EVENT, ";
+						lcQuery += "sd2.FUNCTION, ";
+						lcQuery += "sd7.ACCOUNT as \"sd7.ACCOUNT\", ";
+						lcQuery += "sd7.\"DATE\", ";
+						lcQuery += "sd7.EFFORT as \"sd7.EFFORT\", ";
+						lcQuery += "case val_1tx When 'Stems' Then 1 When 'Plugs' Then 2 End as \"sd7.SORT\", ";
 						lcQuery += "sd7.AMOUNT " ;
-						lcQuery = lcQuery + "from " + loVelmera.gcFirmnumber + "MPQ_256";
+						lcQuery = lcQuery + "from \"" + loVelmera.gcFirmnumber + "MPQ_256\" sd2";
 						lcQuery += " INNER JOIN sd7 ";
-						lcQuery += "ON sd7.[EVENT] = sd2.[EVENT] ";
-						lcQuery += " INNER JOIN [Projects] ";
+						lcQuery += "ON sd7.EVENT = sd2.EVENT ";
+						lcQuery += " CROSS JOIN Projects ";
 						lcQuery += "WHERE ";
-						lcQuery += "inventory = '' ";
-						lcQuery = lcQuery + "and [function] = '" + loVelmera.gcFirmnumber + "MPQ_256";
-						lcQuery += "' and [questions] Between";
+						lcQuery += "inventory is null ";
+						lcQuery = lcQuery + "and function = '" + loVelmera.gcFirmnumber + "MPQ_256";
+						lcQuery += "' and questions Between";
 						lcQuery = lcQuery + " " + tcMainstring + " " + tcSubstring;
 						break;
 				}
@@ -188,12 +188,12 @@ namespace AldeRia {
 				return ltResultset;
 			} catch (Exception moError) {
 				 lnErrorlinenumber = 0;
-				if (Regex.IsMatch(moError.StackTrace, @"linenumber\s\d+")) {
+				if (Regex.IsMatch(moError.StackTrace, @":line\s\d+")) {
 					if (Microsoft.VisualBasic.Conversion.Val(
-						Regex.Match(moError.StackTrace, @"linenumber\s\d+").Index)
+						Regex.Match(moError.StackTrace, @":line\s\d+").Index)
 						> 0) {
 						lnErrorlinenumber = Convert.ToInt32(moError.StackTrace.Substring
-							(moError.StackTrace.IndexOf("line number", 0) + 6));
+							(moError.StackTrace.IndexOf(":line ", 0) + 6));
 					}
 				}
 				loVelmera.gcErrormessage = "Arrgh, something went wrong ..." + " " +
