@@ -42,9 +42,9 @@ namespace Oracle.ManagedDataAccess.Client
             return mdEpoch.AddDays(lnDays).AddSeconds(Math.Round(lnSteps * 86400.0 / (1 << 19)));
         }
 
-        private static readonly Regex moSessiondate = new Regex(@"^\d{1,2}-[A-Za-z]{3}-(\d{2}|\d{4})( \d{1,2}:\d{2}(:\d{2})?( ?[AaPp][Mm])?)?$");
+        private static readonly Regex moSessiondate = new Regex(@"^\d{1,2}([-/])[A-Za-z]{3}\1(\d{2}|\d{4})( \d{1,2}:\d{2}(:\d{2})?( ?[AaPp][Mm])?)?$");
 
-        /// <summary>Text in the session's date format (DD-MON-YYYY, DD-MON-RR, with an optional time).</summary>
+        /// <summary>Text in the session's date format (DD-MON-YYYY, DD-MON-RR, with an optional time; '/' for '-' as Oracle allows).</summary>
         internal static bool TryParseSessionDate(string tcText, out DateTime tdDate)
         {
             tdDate = default(DateTime);
@@ -271,6 +271,7 @@ namespace Oracle.ManagedDataAccess.Client
         {
             toConnection.CreateFunction("ORA_SYSDATE", () => Encode(DateTime.Now));
             toConnection.CreateFunction("ORA_STR", (object a) => Text(a));
+            toConnection.CreateFunction("ORA_LISTVAL", (object a) => IsNull(a) ? null : Text(a));
             toConnection.CreateFunction("NVL", (object a, object b) => IsNull(a) ? b : a);
             toConnection.CreateFunction("NVL2", (object a, object b, object c) => IsNull(a) ? c : b);
             toConnection.CreateFunction("DECODE", (object[] a) =>

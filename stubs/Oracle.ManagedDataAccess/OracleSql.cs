@@ -130,7 +130,17 @@ namespace Oracle.ManagedDataAccess.Client
                     k.Text = OracleFunctions.Encode(ldDate).ToString("R", CultureInfo.InvariantCulture);
                 else if (k.Is("SYSDATE") || k.Is("SYSTIMESTAMP")) k.Text = "ORA_SYSDATE()";
                 else if (k.Is("MINUS")) k.Text = "EXCEPT";
-                else if (k.Is("LISTAGG")) k.Text = "group_concat";
+                else if (k.Is("LISTAGG"))
+                {
+                    // The measure goes in as Oracle's text (a date in the session format); NULLs stay out.
+                    k.Text = "group_concat";
+                    int lnOpen = Next(t, i);
+                    if (!IsAt(t, lnOpen, "(")) continue;
+                    int lnArg = IsAt(t, Next(t, lnOpen), "DISTINCT") ? Next(t, lnOpen) : lnOpen, lnEnd = lnArg + 1;
+                    while (lnEnd < t.Count && t[lnEnd].Text != "," && t[lnEnd].Text != ")") lnEnd = t[lnEnd].Text == "(" ? Match(t, lnEnd) + 1 : lnEnd + 1;
+                    t.Insert(lnEnd, new Token(Kind.Symbol, ")"));
+                    t.Insert(lnArg + 1, new Token(Kind.Word, "ORA_LISTVAL("));
+                }
                 else if (k.Is("WITHIN") && IsAt(t, Next(t, i), "GROUP") && IsAt(t, Next(t, Next(t, i)), "("))
                 {
                     int lnOpen = Next(t, Next(t, i));

@@ -53,5 +53,49 @@ INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES (NULL, 50);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
             Assert.Contains("getcompanylisttable", TestSession.ErrorLog(loSession));
         }
+
+        private const string mcServicetax = @"
+INSERT INTO adm_locationmaster (AENTRYID, AWORD, AEXCHANGE, AFUNSTANDCHARGE, AZONE, AVENDOR) VALUES ('L1', 'V1', 'X1', 25, 'Z1', 'L1');
+INSERT INTO com_location (AENTRYID, AACCID, AREGION, COMPVENDOR, AFROMDATE, ATODATE, APUNCHDATE, VSERVICE, SECURITYDEPOSIT, ARECIEVEDDOCUMENTREFPARTI, EVENTCODE) VALUES ('E1', 'AC1', 'L1', 'CV', '01-Jan-2024', '10-Jan-2024', '05-Jan-2024', 3650, 100, 'R1', 'EV1');
+INSERT INTO com_location (AENTRYID, AACCID, AREGION, COMPVENDOR, AFROMDATE, ATODATE, APUNCHDATE, VSERVICE, SECURITYDEPOSIT, ARECIEVEDDOCUMENTREFPARTI, EVENTCODE) VALUES ('E2', 'AC2', 'L1', NULL, '01-Jan-2024', '10-Jan-2024', '05-Jan-2024', 3650, 100, 'R1', 'EV2');
+INSERT INTO com_location (AENTRYID, AACCID, AREGION, COMPVENDOR, AFROMDATE, ATODATE, APUNCHDATE, VSERVICE, SECURITYDEPOSIT, ARECIEVEDDOCUMENTREFPARTI, EVENTCODE) VALUES ('E3', 'AC3', 'L1', 'CV', '01-Mar-2024', '10-Mar-2024', '05-Mar-2024', 3650, 100, 'R1', 'EV3');
+INSERT INTO adm_exchange (AENTRYID) VALUES ('X1');
+INSERT INTO am_po (APONO, APOCUSTOMER) VALUES ('PO1', 'R1');
+INSERT INTO am_invoice (AENTRYID, AVENDOR, ATRANSDATE, ANUMBER, ASUFFIX, AFINANCIALYEAR) VALUES ('I1', 'L1', '06-Jan-2024', 'INV9', 'A', '2024');
+INSERT INTO am_invoicedata (APARENTID, APONO, APOCUSTOMER, AENTRYTYPE, INVOICENUMBER, INVOICEDATE) VALUES ('I1', 'PO1', 'R1', 'T', 'N1', '07-Jan-2024');
+INSERT INTO adm_vendor (AENTRYID, VENDORNAME, AAREA, ACITY, STATE) VALUES ('V1', 'Vendor one', 'A1', 'CT1', 'ST1');
+INSERT INTO adm_area (AENTRYID, AREANAME) VALUES ('A1', 'Area one');
+INSERT INTO adm_city (AENTRYID, CITYNAME) VALUES ('CT1', 'Kochi');
+INSERT INTO adm_state (AENTRYID, STATEDESC) VALUES ('ST1', 'Kerala');
+";
+
+        private static DataTable Servicetax(Velmera.branomex toSession, string tcScripcharges, string tcTrxcharge = "azone='Z1' or") =>
+            new AldeRia.branomex().getServicetaxPayable(new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), tcScripcharges, tcTrxcharge, "azone='Z1' or", "azone='Z1' or", "2024", toSession);
+
+        [Fact]
+        public void getServicetaxPayable_prorates_the_vendors_service_in_the_window_with_its_invoices()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcServicetax);
+            DataTable loTable = Servicetax(loSession, "SCRIP CHARGES");
+            Assert.Equal(new[] { "E1", null }, TestSession.Column(loTable, "AENTRYID"));
+            DataRow loRow = loTable.Rows[0];
+            Assert.Equal(new object[] { 100m, 10m, "INV9//A", "PO1", "N1", "07-JAN-24", "X1", "Vendor one", "Kochi", "Kerala" },
+                new[] { "VSERVICE", "NUMBEROFDAYS", "REFDOCNO", "PONO", "POINVNO", "POINVDT", "CLIENTCODE", "VENDORNAME", "CITYNAME", "STATEDESC" }.Select(c => loRow[c]));
+            Assert.Equal("Z1", loTable.Rows[1]["RAZO"]);
+            Assert.Equal("Rec_Count:2", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+
+        [Fact]
+        public void getServicetaxPayable_other_charges_take_the_same_rows_and_an_empty_fragment_fails_with_its_line()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcServicetax);
+            Assert.Equal(new[] { "E1", null }, TestSession.Column(Servicetax(loSession, "TRX CHARGES"), "AENTRYID"));
+
+            loSession.gcConn.Open();
+            Assert.Null(Servicetax(loSession, "SCRIP CHARGES", ""));
+            Assert.Matches(@"^Exception:(.|\n)*\nMethod:getServicetaxPayable\|line:[1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
     }
 }

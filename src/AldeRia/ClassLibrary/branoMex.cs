@@ -52,14 +52,14 @@ namespace AldeRia
                 trxcharge = "";
                 if (tcTrxcharge.Trim() != string.Empty)
                 {
-                    trxcharge = trxcharge + " afunstandcharge,azone,avendor FROM adm_locationmaster where ";
+                    trxcharge = trxcharge + " 'S','998389 - OTHER SOFTWARE SERVICES N.E.C. - CAT 8',afunstandcharge,'','','','','','','','',null,null,avendor,null,azone,'','',0,'',0,'',0,0,'','','','','' FROM adm_locationmaster where ";
                     trxcharge = trxcharge + tcTrxcharge.Replace(":NULL:::", " ");
                 }
                 trxcharge = trxcharge.Trim().Substring(0, trxcharge.Trim().Length - 2);
                 sebifees = "";
                 if (tcSebiFees.Trim() != string.Empty)
                 {
-                    sebifees = sebifees + " afunstandcharge,azone,avendor FROM adm_locationmaster where ";
+                    sebifees = sebifees + " 'S','998389 - OTHER SOFTWARE SERVICES N.E.C. - CAT 8',afunstandcharge,'','','','','','','','',null,null,avendor,null,azone,'','',0,'',0,'',0,0,'','','','','' FROM adm_locationmaster where ";
                     sebifees = sebifees + tcSebiFees.Replace(":NULL:::", " ");
                 }
                 sebifees = sebifees.Trim().Substring(0, sebifees.Trim().Length - 2);
@@ -71,29 +71,29 @@ namespace AldeRia
                     lcSql = "";
                     lcSql += " select d.*,g.vendorname,(case when(gsttype='EXEMPT') then 0 else 1 end) isguessamt,h.areaname, ";
                     lcSql += " i.cityname,j.statedesc ";
-                    lcSql += " from(";
+                    lcSql += " from ";
                     lcSql += " (SELECT  x.aentryid, x.aaccid, sum(case when punchdate=to_date('2017-06-30','YYYY-MM-DD') then round(vservice) else round((vservice/'365') * numberofdays) end)vservice,";
                     lcSql += " x.afromdate, x.atodate, '' as contractvendor, x.vendor,";
                     lcSql += " (case when punchdate>= '2017-07-01' then '18' else '15' end) servicetax,0 as swachtatax,";
                     lcSql += " x.razo,x.companyname,gstin,x.code,x.gsttype,sacCode,c.aentrytype,x.apunchdate,x.securitydeposit,";
-                    lcSql += " string_agg(c.apocustomer,',') as apocustomer, ";
-                    lcSql += " string_agg(refparti,',') as refparti, CONCAT(max(a.anumber),'//',max(a.asuffix))as refdocno,max(d.anumber) as reversalinvoice, ";
-                    lcSql += " string_agg(pono,',') as pono,  string_agg(pinvbillrecived.invoiceNumber,',') as POInvNo,string_agg(pinvbillrecived.invoiceDate,',') as POInvDt, ";
+                    lcSql += " listagg(c.apocustomer,',') within group (order by c.apocustomer) as apocustomer, ";
+                    lcSql += " listagg(arecieveddocumentrefparti,',') within group (order by arecieveddocumentrefparti) as refparti, max(a.anumber)||'//'||max(a.asuffix) as refdocno,max(d.anumber) as reversalinvoice, ";
+                    lcSql += " listagg(pono,',') within group (order by pono) as pono,  listagg(c.invoiceNumber,',') within group (order by c.invoiceNumber) as POInvNo,listagg(c.invoiceDate,',') within group (order by c.invoiceDate) as POInvDt, ";
                     lcSql += " x.vendupgradable,x.avalidvoucher,  SAC_N, SAC_D,punchdate,'' as asuffix,numberofdays, ";
-                    lcSql += " 0 as afinalbrokamt,0 as aproposedbrokamt,  0 as countofcontractuser,0 as isnationwide,count(eventcode)eventcode ";
+                    lcSql += " 0 as afinalbrokamt,0 as aproposedbrokamt,  0 as countofcontractuser,0 as isnationwide,count(eventcode)eventcode,x.clientcode ";
                     lcSql += " FROM ( ";
                     lcSql += " select '' SAC_Scrapper,'S'SAC_N, '998389 - OTHER SOFTWARE SERVICES N.E.C. - CAT 8'SAC_D,0 as trxcharges ,'' companyname,'' gstin,";
                     lcSql += " '' code,'' sacCode,'' gsttype,'' as punchdate,";
                     lcSql += " jg.aentryid,jg.aaccid,jg.atodate,jg.afromdate,jg.vendor,jg.apunchdate,jg.razo,arecieveddocumentrefparti,am.apono pono, ";
                     lcSql += " jg.vservice,jg.avalidvoucher,securitydeposit,jg.vendupgradable as vendupgradable,numberofdays,guessamt, ";
-                    lcSql += " recxpires,transtype,eventcode,remarks from ( ";
+                    lcSql += " recxpires,transtype,eventcode,remarks,jg.clientcode from ( ";
                     lcSql += " SELECT adm_locationmaster.aword as razo,adm_locationmaster.aentryid as vendor,adm_exchange.aentryid as clientcode, ";
                     lcSql += " com_location.aentryid,com_location.aaccid,com_location.atodate,com_location.afromdate,com_location.apunchdate, ";
                     lcSql += " com_location.vservice,com_location.avalidvoucher,com_location.securitydeposit, ";
-                    lcSql += " adm_locationmaster.aword as vendupgradable,datediff(day,com_location.afromdate,com_location.atodate)+1 as numberofdays, 0 as guessamt, ";
+                    lcSql += " adm_locationmaster.aword as vendupgradable,(com_location.atodate-com_location.afromdate)+1 as numberofdays, 0 as guessamt, ";
                     lcSql += " com_location.arecieveddocumentrefparti,com_location.recxpires,com_location.transtype,com_location.eventcode,com_location.remarks ";
                     lcSql += " FROM adm_locationmaster ";
-                    lcSql += " INNER JOIN com_location ON COM_LOCATION.AREGION=ADM_LOCATIONMASTER.AENTRYID  and isnull(com_location.COMPVENDOR,'')!='' ";
+                    lcSql += " INNER JOIN com_location ON COM_LOCATION.AREGION=ADM_LOCATIONMASTER.AENTRYID  and com_location.COMPVENDOR is not null ";
                     lcSql += " INNER JOIN adm_exchange ON adm_locationmaster.aexchange=adm_exchange.aentryid  WHERE ";
                     lcSql = lcSql + " adm_locationmaster.aentryid in (select avendor from (select " + multifirm + ")) ";
                     lcSql = lcSql + " and ((com_location.apunchdate between '" + tdFromdate.ToString("dd/MMM/yyyy") + "' ";
@@ -107,14 +107,14 @@ namespace AldeRia
                     lcSql += " '' code,'' sacCode,'' gsttype,'' as punchdate,";
                     lcSql += " jg.aentryid,jg.aaccid,jg.atodate,jg.afromdate,jg.vendor,jg.apunchdate,jg.razo,arecieveddocumentrefparti,am.apono pono, ";
                     lcSql += " jg.vservice,jg.avalidvoucher,securitydeposit,jg.vendupgradable as vendupgradable,numberofdays,guessamt, ";
-                    lcSql += " recxpires,transtype,eventcode,remarks from ( ";
+                    lcSql += " recxpires,transtype,eventcode,remarks,jg.clientcode from ( ";
                     lcSql += " SELECT adm_locationmaster.aword as razo,adm_locationmaster.aentryid as vendor,adm_exchange.aentryid as clientcode, ";
                     lcSql += " com_location.aentryid,com_location.aaccid,com_location.atodate,com_location.afromdate,com_location.apunchdate, ";
                     lcSql += " com_location.vservice,com_location.avalidvoucher,com_location.securitydeposit, ";
-                    lcSql += " adm_locationmaster.aword as vendupgradable,datediff(day,com_location.afromdate,com_location.atodate)+1 as numberofdays, 0 as guessamt, ";
+                    lcSql += " adm_locationmaster.aword as vendupgradable,(com_location.atodate-com_location.afromdate)+1 as numberofdays, 0 as guessamt, ";
                     lcSql += " com_location.arecieveddocumentrefparti,com_location.recxpires,com_location.transtype,com_location.eventcode,com_location.remarks ";
                     lcSql += " FROM adm_locationmaster ";
-                    lcSql += " INNER JOIN com_location ON COM_LOCATION.AREGION=ADM_LOCATIONMASTER.AENTRYID  and isnull(com_location.COMPVENDOR,'')!='' ";
+                    lcSql += " INNER JOIN com_location ON COM_LOCATION.AREGION=ADM_LOCATIONMASTER.AENTRYID  and com_location.COMPVENDOR is not null ";
                     lcSql += " INNER JOIN adm_exchange ON adm_locationmaster.aexchange=adm_exchange.aentryid  WHERE ";
                     lcSql = lcSql + " adm_locationmaster.aentryid in (select avendor from (select " + multifirm + ")) ";
                     lcSql = lcSql + " and ((com_location.PREVVENDORENTRYID between '" + tdFromdate.ToString("dd/MMM/yyyy") + "' ";
@@ -139,7 +139,7 @@ namespace AldeRia
                     lcSql = lcSql + " left join am_invoice d on d.avendor in (select avendor from (select " + multifirm + ")) ";
                     lcSql = lcSql + " where x.vendor in (select avendor from (select " + multifirm + ")) ";
                     lcSql = lcSql + " and a.afinancialyear='" + (tcFinancialyear ?? string.Empty).Replace("'", "''") + "'";
-                    lcSql += " GROUP BY x.aentryid, x.aaccid, numberofdays, x.afromdate, x.atodate, x.vendor, x.afinalbrokerage,numberofdays, guessamt,isnationwide,";
+                    lcSql += " GROUP BY x.aentryid, x.aaccid, numberofdays, x.afromdate, x.atodate, x.vendor, numberofdays, guessamt,x.clientcode,";
                     lcSql += " x.razo, remarks,eventcode,x.companyname, gstin, x.code, x.gsttype,sacCode,c.aentrytype,x.apunchdate,x.securitydeposit,x.vendupgradable, x.avalidvoucher, ";
                     lcSql += " SAC_N, SAC_D,punchdate ";
                     lcSql += " order by apunchdate desc";
@@ -156,29 +156,29 @@ namespace AldeRia
                     lcSql = "";
                     lcSql += " select d.*,g.vendorname,(case when(gsttype='EXEMPT') then 0 else 1 end) isguessamt,h.areaname, ";
                     lcSql += " i.cityname,j.statedesc ";
-                    lcSql += " from(";
+                    lcSql += " from ";
                     lcSql += " (SELECT  x.aentryid, x.aaccid, sum(case when punchdate=to_date('2017-06-30','YYYY-MM-DD') then round(vservice) else round((vservice/'365') * numberofdays) end)vservice,";
                     lcSql += " x.afromdate, x.atodate, '' as contractvendor, x.vendor,";
                     lcSql += " (case when punchdate>= '2017-07-01' then '18' else '15' end) servicetax,0 as swachtatax,";
                     lcSql += " x.razo,x.companyname,gstin,x.code,x.gsttype,sacCode,c.aentrytype,x.apunchdate,x.securitydeposit,";
-                    lcSql += " string_agg(c.apocustomer,',') as apocustomer,";
-                    lcSql += " string_agg(refparti,',') as refparti, CONCAT(max(a.anumber),'//',max(a.asuffix))as refdocno,max(d.anumber) as reversalinvoice, ";
-                    lcSql += " string_agg(pono,',') as pono, string_agg(pinvbillrecived.invoiceNumber,',') as POInvNo,string_agg(pinvbillrecived.invoiceDate,',') as POInvDt, ";
+                    lcSql += " listagg(c.apocustomer,',') within group (order by c.apocustomer) as apocustomer,";
+                    lcSql += " listagg(arecieveddocumentrefparti,',') within group (order by arecieveddocumentrefparti) as refparti, max(a.anumber)||'//'||max(a.asuffix) as refdocno,max(d.anumber) as reversalinvoice, ";
+                    lcSql += " listagg(pono,',') within group (order by pono) as pono, listagg(c.invoiceNumber,',') within group (order by c.invoiceNumber) as POInvNo,listagg(c.invoiceDate,',') within group (order by c.invoiceDate) as POInvDt, ";
                     lcSql += " x.vendupgradable,x.avalidvoucher, SAC_N, SAC_D,punchdate,'' as asuffix,numberofdays, ";
-                    lcSql += " 0 as afinalbrokamt,0 as aproposedbrokamt, 0 as countofcontractuser,0 as isnationwide,count(eventcode)eventcode ";
+                    lcSql += " 0 as afinalbrokamt,0 as aproposedbrokamt, 0 as countofcontractuser,0 as isnationwide,count(eventcode)eventcode,x.clientcode ";
                     lcSql += " FROM ( ";
                     lcSql += " select '' SAC_Scrapper,'S'SAC_N, '998389 - OTHER SOFTWARE SERVICES N.E.C. - CAT 8'SAC_D,0 as trxcharges ,'' companyname,'' gstin,";
                     lcSql += " '' code,'' sacCode,'' gsttype,'' as punchdate,";
                     lcSql += " jg.aentryid,jg.aaccid,jg.atodate,jg.afromdate,jg.vendor,jg.apunchdate,jg.razo,arecieveddocumentrefparti,am.apono pono, ";
                     lcSql += " jg.vservice,jg.avalidvoucher,securitydeposit,jg.vendupgradable as vendupgradable,numberofdays,guessamt, ";
-                    lcSql += " recxpires,transtype,eventcode,remarks from ( ";
+                    lcSql += " recxpires,transtype,eventcode,remarks,jg.clientcode from ( ";
                     lcSql += " SELECT adm_locationmaster.aword as razo,adm_locationmaster.aentryid as vendor,adm_exchange.aentryid as clientcode, ";
                     lcSql += " com_location.aentryid,com_location.aaccid,com_location.atodate,com_location.afromdate,com_location.apunchdate, ";
                     lcSql += " com_location.vservice,com_location.avalidvoucher,com_location.securitydeposit, ";
-                    lcSql += " adm_locationmaster.aword as vendupgradable,datediff(day,com_location.afromdate,com_location.atodate)+1 as numberofdays, 0 as guessamt, ";
+                    lcSql += " adm_locationmaster.aword as vendupgradable,(com_location.atodate-com_location.afromdate)+1 as numberofdays, 0 as guessamt, ";
                     lcSql += " com_location.arecieveddocumentrefparti,com_location.recxpires,com_location.transtype,com_location.eventcode,com_location.remarks ";
                     lcSql += " FROM adm_locationmaster ";
-                    lcSql += " INNER JOIN com_location ON COM_LOCATION.AREGION=ADM_LOCATIONMASTER.AENTRYID   and isnull(com_location.COMPVENDOR,'')!=''  ";
+                    lcSql += " INNER JOIN com_location ON COM_LOCATION.AREGION=ADM_LOCATIONMASTER.AENTRYID   and com_location.COMPVENDOR is not null  ";
                     lcSql += " INNER JOIN adm_exchange ON adm_locationmaster.aexchange=adm_exchange.aentryid  WHERE ";
                     lcSql = lcSql + " adm_locationmaster.aentryid in (select avendor from (select " + multifirm + ")) ";
                     lcSql = lcSql + " and ((com_location.apunchdate between '" + tdFromdate.ToString("dd/MMM/yyyy") + "' ";
@@ -192,14 +192,14 @@ namespace AldeRia
                     lcSql += " '' code,'' sacCode,'' gsttype,'' as punchdate,";
                     lcSql += " jg.aentryid,jg.aaccid,jg.atodate,jg.afromdate,jg.vendor,jg.apunchdate,jg.razo,arecieveddocumentrefparti,am_po.apono pono, ";
                     lcSql += " jg.vservice,jg.avalidvoucher,securitydeposit,jg.vendupgradable as vendupgradable,numberofdays,guessamt, ";
-                    lcSql += " recxpires,transtype,eventcode,remarks from ( ";
+                    lcSql += " recxpires,transtype,eventcode,remarks,jg.clientcode from ( ";
                     lcSql += " SELECT adm_locationmaster.aword as razo,adm_locationmaster.aentryid as vendor,adm_exchange.aentryid as clientcode, ";
                     lcSql += " com_location.aentryid,com_location.aaccid,com_location.atodate,com_location.afromdate,com_location.apunchdate, ";
                     lcSql += " com_location.vservice,com_location.avalidvoucher,com_location.securitydeposit, ";
-                    lcSql += " adm_locationmaster.aword as vendupgradable,datediff(day,com_location.afromdate,com_location.atodate)+1 as numberofdays, 0 as guessamt, ";
+                    lcSql += " adm_locationmaster.aword as vendupgradable,(com_location.atodate-com_location.afromdate)+1 as numberofdays, 0 as guessamt, ";
                     lcSql += " com_location.arecieveddocumentrefparti,com_location.recxpires,com_location.transtype,com_location.eventcode,com_location.remarks ";
                     lcSql += " FROM adm_locationmaster ";
-                    lcSql += " INNER JOIN com_location ON COM_LOCATION.AREGION=ADM_LOCATIONMASTER.AENTRYID  and isnull(com_location.COMPVENDOR,'')!='' ";
+                    lcSql += " INNER JOIN com_location ON COM_LOCATION.AREGION=ADM_LOCATIONMASTER.AENTRYID  and com_location.COMPVENDOR is not null ";
                     lcSql += " INNER JOIN adm_exchange ON adm_locationmaster.aexchange=adm_exchange.aentryid  WHERE ";
                     lcSql = lcSql + " adm_locationmaster.aentryid in (select avendor from (select " + multifirm + ")) ";
                     lcSql = lcSql + " and ((com_location.PREVVENDORENTRYID between '" + tdFromdate.ToString("dd/MMM/yyyy") + "' ";
@@ -224,7 +224,7 @@ namespace AldeRia
                     lcSql = lcSql + " left join am_invoice d on d.avendor in (select avendor from (select " + multifirm + ")) ";
                     lcSql = lcSql + " where x.vendor in (select avendor from (select " + multifirm + ")) ";
                     lcSql = lcSql + " and a.afinancialyear='" + (tcFinancialyear ?? string.Empty).Replace("'", "''") + "'";
-                    lcSql += " GROUP BY x.aentryid, x.aaccid, numberofdays, x.afromdate, x.atodate, x.vendor, x.afinalbrokerage,numberofdays, guessamt,isnationwide,";
+                    lcSql += " GROUP BY x.aentryid, x.aaccid, numberofdays, x.afromdate, x.atodate, x.vendor, numberofdays, guessamt,x.clientcode,";
                     lcSql += " x.razo, remarks,eventcode,x.companyname, gstin, x.code, x.gsttype,sacCode,c.aentrytype,x.apunchdate,x.securitydeposit,x.vendupgradable, x.avalidvoucher, ";
                     lcSql += " SAC_N, SAC_D,punchdate ";
                     lcSql += " order by apunchdate desc";
@@ -252,7 +252,7 @@ namespace AldeRia
                 {
                     if (Regex.Match(loEx.StackTrace, "line").Index > 0)
                     {
-                        lcErrmsg = Convert.ToString(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf(",", 0) + 6));
+                        lcErrmsg = Convert.ToString(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf(":line ", 0) + 6));
                     }
                 }
                 loVelmera.gcErrormessage = "Exception:" + loEx.Message + Environment.NewLine + "Method:" + MethodBase.GetCurrentMethod().Name + "|line:" + lcErrmsg;
