@@ -36,7 +36,7 @@ INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES (NULL, 50);
             Assert.Equal(new[] { "1", "2" }, TestSession.Column(loTable, "sd7.SORT"));
             Assert.Equal(new DateTime(2024, 3, 1), loTable.Rows[0]["DATE"]);
 
-            loTable = new AldeRia.branomex().getcompanylisttable(-98, 0, "", "", "1 and 9", "group by sd2.EVENT, sd2.FUNCTION, sd7.\"DATE\", val_1tx, sd7.ACCOUNT", loSession);
+            loTable = new AldeRia.branomex().getcompanylisttable(-98, 0, "", "", "1 and 9", "", loSession);
             Assert.Equal(new[] { "100", "50" }, TestSession.Column(loTable, "sd7.[1]Total"));
 
             loTable = new AldeRia.branomex().getcompanylisttable(5, 0, "", "", "", " order by company desc", loSession);
@@ -96,6 +96,73 @@ INSERT INTO adm_state (AENTRYID, STATEDESC) VALUES ('ST1', 'Kerala');
             Assert.Null(Servicetax(loSession, "SCRIP CHARGES", ""));
             Assert.Matches(@"^Exception:(.|\n)*\nMethod:getServicetaxPayable\|line:[1-9]\d*$", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+
+        private const string mcAccounts = @"
+INSERT INTO vartable (""NUMBER"", CLIENTID, CARDNO, CARDNAME, INVALIDYN, EXPIRED_DATE, MEMO, DATAORIGIN, ETYPE) VALUES (7, 'CL1', 'K2', 'Card two', 'F', '01-Jan-2020', 'note', 'P', 'C');
+INSERT INTO vartable (""NUMBER"", CLIENTID, CARDNO, CARDNAME, INVALIDYN, EXPIRED_DATE, MEMO, DATAORIGIN, ETYPE) VALUES (8, 'CL2', 'K1', 'Card one', 'T', '01-Jan-2099', 'limit', 'P', 'C');
+INSERT INTO vartable (""NUMBER"", CLIENTID, CARDNO, DATAORIGIN, ETYPE) VALUES (9, 'CL3', 'K3', 'X', 'C');
+INSERT INTO ""001-lvardar"" (""NUMBER"", DTYPE, EMAIL, UNITNO) VALUES (7, 'D7', 'a@x', '001');
+INSERT INTO ""001-lvardar"" (""NUMBER"", DTYPE, EMAIL, UNITNO) VALUES (8, 'D8', 'b@x', '001');
+INSERT INTO ""001-lvardar"" (""NUMBER"", DTYPE, EMAIL, UNITNO) VALUES (9, 'D9', 'c@x', '001');
+INSERT INTO ""001-que"" (""NUMBER"", TRAN_DATE, BDESC, AMOUNT, UNITNO, PCBRANCHID, CGROUPID, CAGENTID, FINAL, CUST_IDNO, CREATED, RUNTIME) VALUES (1, '05-Jan-2024', 'first', 10, '001', 'B1', 'G1', 'AG1', 'T', 'C9', '04-Jan-2024', '10:15');
+INSERT INTO ""001-que"" (""NUMBER"", TRAN_DATE, BDESC, AMOUNT, UNITNO, PCBRANCHID, CGROUPID, CAGENTID, FINAL) VALUES (2, '06-Jan-2024', 'second', 20, '001', 'B2', 'G2', 'AG2', 'F');
+INSERT INTO ""001-que"" (""NUMBER"", TRAN_DATE, BDESC, AMOUNT, UNITNO, PCBRANCHID, CGROUPID, CAGENTID, FINAL) VALUES (3, '07-Jan-2024', 'third', 30, '001', 'B3', 'G3', 'AG1', 'F');
+INSERT INTO fsevent.ql_001_que (""NUMBER"", TRAN_DATE, BDESC, AMOUNT, CUST_IDNO, UNITNO) VALUES (1, '05-Jan-2024', 'q', 10, 'AD1', '001');
+INSERT INTO administrator (ID, NAME, USERLOGIN, ACCESS1, ACCESS2, ACCESS3, ACCESS4, ACCESS5, ACCESS6, ACCESS7, ACCESS8) VALUES ('AD1', 'Admin', 'adm', 1, 1, 1, 1, 1, 1, 1, 1);
+INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) VALUES (1, 1, 1, 1, 1, 1, 1, 1, 'read');
+INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) VALUES (1, 1, 1, 1, 1, 1, 1, 1, 'write');
+";
+
+        private static DataTable Accounts(Velmera.branomex toSession, int tnMode, string tcMainstring) =>
+            new AldeRia.branomex().getAccountlisttable(tnMode, 0, "", "", tcMainstring, "", toSession);
+
+        [Fact]
+        public void getAccountlisttable_lists_the_firms_cards_with_their_data_entry()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcAccounts);
+            DataTable loTable = Accounts(loSession, 1, "");
+            Assert.Equal(new[] { "K1", "K2" }, TestSession.Column(loTable, "CARDNO"));
+            Assert.Equal(new[] { "INVALID", "ACTIVE" }, TestSession.Column(loTable, "INVALIDYN"));
+            Assert.Equal(new[] { "NOT EXPIRED", "EXPIRED" }, TestSession.Column(loTable, "EXPIREDDATE"));
+            Assert.Equal(new[] { "D8", "D7" }, TestSession.Column(loTable, "DATAID"));
+            Assert.Equal(new[] { "b@x", "a@x" }, TestSession.Column(loTable, "EMAIL"));
+            Assert.Equal("Successfully retrieve accountlist - Query  with 2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getAccountlisttable_a_branch_login_sees_its_group_code_or_its_sub_branches()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcAccounts);
+            loSession.gcBranchid = "Y0001";
+            loSession.gcBranchcode = "AG1";
+            Assert.Equal(new[] { "1", "3" }, TestSession.Column(Accounts(loSession, 8, " where unitno = '001'"), "NUMBER"));
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "G1", "G3", "" };
+            Assert.Equal(new[] { "1", "3" }, TestSession.Column(Accounts(loSession, 5, " order by 1"), "NUMBER"));
+            loSession.gcBranchid = "Y0000";
+            Assert.Equal(3, Accounts(loSession, 5, "").Rows.Count);
+        }
+
+        [Fact]
+        public void getAccountlisttable_cancel_remarks_and_access_rights_in_oracle_sql()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcAccounts);
+            Assert.Equal(new[] { "Cancel on 04-JAN-24 by C9 (10:15)", null, null }, TestSession.Column(Accounts(loSession, 27, " order by 1"), "REMARKS"));
+            Assert.Equal(new[] { "Encashed", "Pending", "Pending" }, TestSession.Column(Accounts(loSession, 7, " order by 2"), "STATUS"));
+            DataRow loRow = Assert.Single(Accounts(loSession, 25, "").Rows.Cast<DataRow>());
+            Assert.Equal("read,write", loRow["access"]);
+            Assert.Equal("Admin", loRow["NAME"]);
+        }
+
+        [Fact]
+        public void getAccountlisttable_a_failing_statement_closes_the_connection_and_names_the_line()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcAccounts);
+            Assert.Null(Accounts(loSession, 17, "1=1"));
+            Assert.Matches(@"^Error occurs:ORA-00904.*\r?\n in :getAccountlisttable at line [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("GetAccountlistTable", TestSession.ErrorLog(loSession));
         }
     }
 }
