@@ -164,5 +164,15 @@ INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) V
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
             Assert.Contains("GetAccountlistTable", TestSession.ErrorLog(loSession));
         }
+
+        [Fact]
+        public void getCollateraldetails_ends_in_its_error_path_with_the_line_and_a_closed_connection()
+        {
+            Velmera.branomex loSession = TestSession.Open();
+            Assert.Null(new AldeRia.branomex().getCollateraldetails(1, "", "", "All", 1, new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), loSession));
+            Assert.Matches(@"^Class - ORA-\d{5}.*\r?\n Function - getCollateraldetails:line[1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("getCollateraldetails", TestSession.ErrorLog(loSession));
+        }
     }
 }
