@@ -139,7 +139,8 @@ namespace Oracle.ManagedDataAccess.Client
                     int lnArg = IsAt(t, Next(t, lnOpen), "DISTINCT") ? Next(t, lnOpen) : lnOpen, lnEnd = lnArg + 1;
                     while (lnEnd < t.Count && t[lnEnd].Text != "," && t[lnEnd].Text != ")") lnEnd = t[lnEnd].Text == "(" ? Match(t, lnEnd) + 1 : lnEnd + 1;
                     t.Insert(lnEnd, new Token(Kind.Symbol, ")"));
-                    t.Insert(lnArg + 1, new Token(Kind.Word, "ORA_LISTVAL("));
+                    t.Insert(lnArg + 1, new Token(Kind.Symbol, "("));
+                    t.Insert(lnArg + 1, new Token(Kind.Word, "ORA_LISTVAL"));
                 }
                 else if (k.Is("WITHIN") && IsAt(t, Next(t, i), "GROUP") && IsAt(t, Next(t, Next(t, i)), "("))
                 {
