@@ -904,14 +904,11 @@ CREATE TABLE kesdata.t_loan_header_full (
     SLIPNO VARCHAR2(20)
 );
 
--- The firm's units (code, name, ..., region, branch, division, parent house), read by tell_aprofessionalfirm.
+-- The firm's units (code, name, region, branch, division, parent house), read by tell_aprofessionalfirm.
 CREATE TABLE kesdata.t_professional_firm (
     FIRM_NO VARCHAR2(10),
     PF_CODE VARCHAR2(10),
     PF_NAME VARCHAR2(100),
-    PF_ADDRESS VARCHAR2(200),
-    PF_CITY VARCHAR2(50),
-    PF_ZONE VARCHAR2(50),
     PF_REGION VARCHAR2(50),
     PF_BRANCH VARCHAR2(50),
     PF_DIVISION VARCHAR2(50),
@@ -990,7 +987,8 @@ CREATE TABLE kesdata.lmv_dp_only (
     PITPERADD4 VARCHAR2(100),
     PITPERCITY VARCHAR2(50),
     PITPERPIN VARCHAR2(10),
-    PSTATE VARCHAR2(50)
+    PSTATE VARCHAR2(50),
+    LOANCATEGORY VARCHAR2(20)
 );
 
 CREATE TABLE kesdata.lcv_branch (
@@ -1414,7 +1412,8 @@ CREATE TABLE PNETLIQADDON.CLIENT_FUND_MASTER (
     ALT_TRDR_ID VARCHAR2(20),
     ENABLE_ORDER_TRANSFER VARCHAR2(1),
     ECN_LOCATIONCODE VARCHAR2(10),
-    ML_LOCATIONCODE VARCHAR2(10)
+    ML_LOCATIONCODE VARCHAR2(10),
+    CLI_CODE VARCHAR2(20)
 );
 
 CREATE TABLE PNETLIQADDON.CONTRA_BROKER_INFO (

@@ -77,11 +77,11 @@ INSERT INTO adm_state (AENTRYID, STATEDESC) VALUES ('ST1', 'Kerala');
         {
             Velmera.branomex loSession = TestSession.Open(mcServicetax);
             DataTable loTable = Servicetax(loSession, "SCRIP CHARGES");
-            Assert.Equal(new[] { "E1", null }, TestSession.Column(loTable, "AENTRYID"));
-            DataRow loRow = loTable.Rows[0];
+            Assert.Equal(new[] { null, "E1" }, TestSession.Column(loTable, "AENTRYID"));
+            DataRow loRow = loTable.Rows[1];
             Assert.Equal(new object[] { 100m, 10m, "INV9//A", "PO1", "N1", "07-JAN-24", "X1", "Vendor one", "Kochi", "Kerala" },
                 new[] { "VSERVICE", "NUMBEROFDAYS", "REFDOCNO", "PONO", "POINVNO", "POINVDT", "CLIENTCODE", "VENDORNAME", "CITYNAME", "STATEDESC" }.Select(c => loRow[c]));
-            Assert.Equal("Z1", loTable.Rows[1]["RAZO"]);
+            Assert.Equal("Z1", loTable.Rows[0]["RAZO"]);
             Assert.Equal("Rec_Count:2", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
         }
@@ -90,7 +90,7 @@ INSERT INTO adm_state (AENTRYID, STATEDESC) VALUES ('ST1', 'Kerala');
         public void getServicetaxPayable_other_charges_take_the_same_rows_and_an_empty_fragment_fails_with_its_line()
         {
             Velmera.branomex loSession = TestSession.Open(mcServicetax);
-            Assert.Equal(new[] { "E1", null }, TestSession.Column(Servicetax(loSession, "TRX CHARGES"), "AENTRYID"));
+            Assert.Equal(new[] { null, "E1" }, TestSession.Column(Servicetax(loSession, "TRX CHARGES"), "AENTRYID"));
 
             loSession.gcConn.Open();
             Assert.Null(Servicetax(loSession, "SCRIP CHARGES", ""));
