@@ -1438,3 +1438,43 @@ CREATE TABLE PNETLIQADDON.BROKERAGE_RATE_CHARGE_MASTER (
     COMMTYPE VARCHAR2(10),
     COMMRATEVALUE NUMBER(12,6)
 );
+
+-- FINS1: financial statements (financialstatement.financestmt): digital statement list,
+-- segment activation list, life-data client list, client print information, statement
+-- decryption, client flash
+CREATE TABLE par_basic (
+    partycode VARCHAR2(15),
+    ucc VARCHAR2(15),
+    shortname VARCHAR2(50),
+    mode_of_op VARCHAR2(20),
+    ac VARCHAR2(1),
+    acctype VARCHAR2(1),
+    obtype VARCHAR2(1),
+    openingdr NUMBER(14,2),
+    address1 VARCHAR2(50),
+    address2 VARCHAR2(50),
+    address3 VARCHAR2(50),
+    address4 VARCHAR2(50),
+    city VARCHAR2(50),
+    phoneno1 VARCHAR2(20),
+    email1 VARCHAR2(100),
+    hiscreated DATE,
+    exchange VARCHAR2(10),
+    subho VARCHAR2(10),
+    subbroker VARCHAR2(10),
+    family VARCHAR2(15),
+    subfamily VARCHAR2(15),
+    dealer VARCHAR2(15),
+    curCompanydealer VARCHAR2(15),
+    teamleader VARCHAR2(15),
+    promotercode VARCHAR2(15),
+    relationshipmgr VARCHAR2(15)
+);
+
+CREATE TABLE par_history (
+    pcode VARCHAR2(15),
+    tdt DATE,
+    exchange VARCHAR2(10),
+    subho VARCHAR2(10),
+    subbroker VARCHAR2(10)
+);

@@ -53,7 +53,7 @@ namespace financialstatement
                             for (i = 0; i < loVelmera.gaSubbranchho.Length - 1; i++)
                             {
                                 lcGroupSubho = lcGroupSubho + " subho in ('" + loVelmera.gaSubbranchho[i] + "')";
-                                lcGroupSubbranch = lcGroupSubbranch + " subbroker in ('" + loVelmera.gaSubbranchho[i] + "')";
+                                lcGroupSubbranch = lcGroupSubbranch + " b.subbroker in ('" + loVelmera.gaSubbranchho[i] + "')";
                                 lcGroupSubbranchOr = lcGroupSubbranchOr + " a.subbroker in ('" + loVelmera.gaSubbranchho[i] + "')";
                                 if (i + 1 <= loVelmera.gaSubbranchho.Length - 1)
                                 {
@@ -128,8 +128,8 @@ namespace financialstatement
                         else
                         {
                             lcGroupSubho = " and  subho in (" + "'" + loVelmera.gcBranchcode + "')";
-                            lcGroupSubbranch = " and subbroker in ('" + loVelmera.gcBranchcode + "')";
-                            lcGroupSubbranchOr = "  or subbroker = (" + "'" + loVelmera.gcBranchcode + "')";
+                            lcGroupSubbranch = " and b.subbroker in ('" + loVelmera.gcBranchcode + "')";
+                            lcGroupSubbranchOr = "  and a.subbroker = (" + "'" + loVelmera.gcBranchcode + "')";
                         }
                     }
                 }
@@ -137,15 +137,11 @@ namespace financialstatement
                 string lcExchangecode = string.Empty;
                 if (tnParticularexchange == 1)
                 {
-                    lcExchangecode = " and exchange in (" + tcExchangecode.Replace("~", "','") + ")";
+                    lcExchangecode = " and b.exchange in (" + tcExchangecode.Replace("~", "','") + ")";
                 }
 
                 if (tnAngleselection == 1)
                 {
-                    lcSqlstatement = @"create table #pdfgeneration
-(Firmnumber CHAR(6),finyear CHAR(2),Updatetype char(100), partycode char(15),shortname char(50),filetype CHAR(10),createdon DATETIME NULL,emailresult CHAR(100), openingdr NUMERIC(14,2),pdfname CHAR(1000),QRCodename CHAR(1000), obtype char(1),acctype char(1),address1 char(50),address2 char(50),address3 char(50),address4 char(50),city char(50),phoneno1 char(20), email1 char(100), scripttype CHAR(50),profile char(1000),jobid char(15)) ;";
-                    lcSqlstatement = lcSqlstatement + @"insert into #pdfgeneration (firmnumber, finyear, partycode, shortname, createdon, filetype, emailresult, openingdr, pdfname,
-obtype, acctype, address1, address2, address3, address4, city, phoneno1, email1, scripttype, qrcodename, profile, jobid) ";
                     if (string.IsNullOrEmpty(tcClientFilter))
                     {
                         lcSqlstatement = lcSqlstatement + @"select '" + loVelmera.gcFirmnumber + @"' firmnumber, '" + loVelmera.gnFinancialyear + @"' finyear, b.partycode, b.shortname, ";
@@ -196,18 +192,16 @@ u.obtype, u.acctype, u.address1, u.address2, u.address3, u.address4, u.city, u.p
                     lcSqlstatement = string.Empty;
                     if (tnMergeclientmargin == 1)
                     {
-                        lcSqlstatement = @"create table #merpdfgeneration
-(Firmnumber CHAR(6),finyear CHAR(2),partycode char(15),shortname char(50),createdon DATETIME NULL,filetype CHAR(10),emailresult CHAR(100), openingdr NUMERIC(14,2),pdfname CHAR(1000), obtype char(1),acctype char(1),address1 char(50),address2 char(50),address3 char(50),address4 char(50),city char(50),phoneno1 char(20), email1 char(100), scripttype CHAR(50),QRCodename CHAR(1000),profile char(1000),jobid char(15));";
-                        lcSqlstatement = lcSqlstatement + @"insert into #merpdfgeneration select '" + loVelmera.gcFirmnumber + @"' firmnumber, '' finyear, partycode, shortname, sysdate createdon, 'Margin' filetype, '' emailresult, openingdr, '' pdfname,
+                        lcSqlstatement = @"with merpdfgeneration as (";
+                        lcSqlstatement = lcSqlstatement + @"select '" + loVelmera.gcFirmnumber + @"' firmnumber, '' finyear, partycode, shortname, sysdate createdon, 'Margin' filetype, '' emailresult, openingdr, '' pdfname,
 obtype, acctype, address1, address2, address3, address4, city, phoneno1, email1, 'Merpdfgeneration' scripttype, '' qrcodename, '' profile, '' jobid ";
                         lcSqlstatement = lcSqlstatement + @"from par_basic where mode_of_op <> 'PENDING' " + tcClientFilter;
-                        lcSqlstatement = lcSqlstatement + @" and partycode in (select pcode from par_history) ;";
+                        lcSqlstatement = lcSqlstatement + @" and partycode in (select pcode from par_history)) ";
                     }
-                    lcSqlstatement = lcSqlstatement + @"create table #Finstpdfgeneration
-(Firmnumber CHAR(6),finyear CHAR(2),Updatetype char(100), partycode char(15),shortname char(50),filetype CHAR(10),createdon DATETIME NULL,emailresult CHAR(100), openingdr NUMERIC(14,2),pdfname CHAR(1000),QRCodename CHAR(1000), obtype char(1),acctype char(1),address1 char(50),address2 char(50),address3 char(50),address4 char(50),city char(50),phoneno1 char(20), email1 char(100), scripttype CHAR(50),profile char(1000),jobid char(15)) ;";
-                    lcSqlstatement = lcSqlstatement + @"insert into #Finstpdfgeneration (firmnumber, finyear, partycode, shortname, createdon, filetype, emailresult, openingdr, pdfname,
-obtype, acctype, address1, address2, address3, address4, city, phoneno1, email1, scripttype, qrcodename, profile, jobid) ";
-                    lcSqlstatement = lcSqlstatement + (tnMergeclientmargin == 1 ? "select * from #merpdfgeneration union " : "");
+                    lcSqlstatement = lcSqlstatement + (tnMergeclientmargin == 1 ? ", " : "with ") + "Finstpdfgeneration";
+                    lcSqlstatement = lcSqlstatement + @" (firmnumber, finyear, partycode, shortname, createdon, filetype, emailresult, openingdr, pdfname,
+obtype, acctype, address1, address2, address3, address4, city, phoneno1, email1, scripttype, qrcodename, profile, jobid) as (";
+                    lcSqlstatement = lcSqlstatement + (tnMergeclientmargin == 1 ? "select * from merpdfgeneration union " : "");
                     if (string.IsNullOrEmpty(tcClientFilter))
                     {
                         lcSqlstatement = lcSqlstatement + @"select '" + loVelmera.gcFirmnumber + @"' firmnumber, '" + loVelmera.gnFinancialyear + @"' finyear, b.partycode, b.shortname, ";
@@ -250,7 +244,7 @@ u.obtype, u.acctype, u.address1, u.address2, u.address3, u.address4, u.city, u.p
                     if (tnMergeclientmargin == 1)
                     {
                         lcSqlstatement = lcSqlstatement + " and u.partycode not in ";
-                        lcSqlstatement = lcSqlstatement + "(select partycode from #merpdfgeneration) ";
+                        lcSqlstatement = lcSqlstatement + "(select partycode from merpdfgeneration) ";
                     }
                     if (tnOnlyclients == 1)
                     {
@@ -260,18 +254,14 @@ u.obtype, u.acctype, u.address1, u.address2, u.address3, u.address4, u.city, u.p
                     {
                         lcSqlstatement = lcSqlstatement + " and u.partycode is not null ";
                     }
-                    lcSqlstatement = lcSqlstatement + ";";
-                    lcSqlstatement = lcSqlstatement + @"create table #pdfgeneration
-(Firmnumber CHAR(6),finyear CHAR(2),Updatetype char(100), partycode char(15),shortname char(50),filetype CHAR(10),createdon DATETIME NULL,emailresult CHAR(100), openingdr NUMERIC(14,2),pdfname CHAR(1000),QRCodename CHAR(1000), obtype char(1),acctype char(1),address1 char(50),address2 char(50),address3 char(50),address4 char(50),city char(50),phoneno1 char(20), email1 char(100), scripttype CHAR(50),profile char(1000),jobid char(15)) ;";
-                    lcSqlstatement = lcSqlstatement + @"insert into #pdfgeneration (firmnumber, finyear, partycode, shortname, createdon, filetype, emailresult, openingdr, pdfname,
-obtype, acctype, address1, address2, address3, address4, city, phoneno1, email1, scripttype, qrcodename, profile, jobid) ";
+                    lcSqlstatement = lcSqlstatement + ") ";
                     if (string.IsNullOrEmpty(tcClientFilter))
                     {
                         if (tnParticularexchange == 1)
                         {
                             lcExchangecode = " and a.exchange in (" + tcExchangecode.Replace("~", "','") + ")";
                         }
-                        lcSqlstatement = lcSqlstatement + @"select * from #Finstpdfgeneration union ";
+                        lcSqlstatement = lcSqlstatement + @"select * from Finstpdfgeneration union ";
                         lcSqlstatement = lcSqlstatement + @"select '" + loVelmera.gcFirmnumber + @"' firmnumber, '' finyear, b.partycode, b.shortname, ";
                         lcSqlstatement = lcSqlstatement + @"to_date('" + tdStartdate.ToString("dd-MM-yyyy") + @"','dd-mm-yyyy') createdon, 'Digital' filetype, '' emailresult, openingdr, '' pdfname,
 obtype, acctype, address1, address2, address3, address4, city, phoneno1, email1, 'Filegeneration' scripttype, '' qrcodename, '' profile, '' jobid
@@ -311,18 +301,13 @@ u.obtype, u.acctype, u.address1, u.address2, u.address3, u.address4, u.city, u.p
                     lcSqlstatement = string.Empty;
                     if (tnMergeclientmargin == 1)
                     {
-                        lcSqlstatement = @"create table #merpdfgeneration
-(Firmnumber CHAR(6),finyear CHAR(2),partycode char(15),shortname char(50),createdon DATETIME NULL,filetype CHAR(10),emailresult CHAR(100), openingdr NUMERIC(14,2),pdfname CHAR(1000), obtype char(1),acctype char(1),address1 char(50),address2 char(50),address3 char(50),address4 char(50),city char(50),phoneno1 char(20), email1 char(100), scripttype CHAR(50),QRCodename CHAR(1000),profile char(1000),jobid char(15));";
-                        lcSqlstatement = lcSqlstatement + @"insert into #merpdfgeneration select '" + loVelmera.gcFirmnumber + @"' firmnumber, '' finyear, partycode, shortname, sysdate createdon, 'Margin' filetype, '' emailresult, openingdr, '' pdfname,
+                        lcSqlstatement = @"with merpdfgeneration as (";
+                        lcSqlstatement = lcSqlstatement + @"select '" + loVelmera.gcFirmnumber + @"' firmnumber, '' finyear, partycode, shortname, sysdate createdon, 'Margin' filetype, '' emailresult, openingdr, '' pdfname,
 obtype, acctype, address1, address2, address3, address4, city, phoneno1, email1, 'Merpdfgeneration' scripttype, '' qrcodename, '' profile, '' jobid ";
                         lcSqlstatement = lcSqlstatement + @"from par_basic where mode_of_op <> 'PENDING' " + tcClientFilter;
-                        lcSqlstatement = lcSqlstatement + @" and partycode in (select pcode from par_history) ;";
+                        lcSqlstatement = lcSqlstatement + @" and partycode in (select pcode from par_history)) ";
                     }
-                    lcSqlstatement = lcSqlstatement + @"create table #Finstpdfgeneration
-(Firmnumber CHAR(6),finyear CHAR(2),Updatetype char(100), partycode char(15),shortname char(50),filetype CHAR(10),createdon DATETIME NULL,emailresult CHAR(100), openingdr NUMERIC(14,2),pdfname CHAR(1000),QRCodename CHAR(1000), obtype char(1),acctype char(1),address1 char(50),address2 char(50),address3 char(50),address4 char(50),city char(50),phoneno1 char(20), email1 char(100), scripttype CHAR(50),profile char(1000),jobid char(15)) ;";
-                    lcSqlstatement = lcSqlstatement + @"insert into #Finstpdfgeneration (firmnumber, finyear, partycode, shortname, createdon, filetype, emailresult, openingdr, pdfname,
-obtype, acctype, address1, address2, address3, address4, city, phoneno1, email1, scripttype, qrcodename, profile, jobid) ";
-                    lcSqlstatement = lcSqlstatement + (tnMergeclientmargin == 1 ? "select * from #merpdfgeneration union " : "");
+                    lcSqlstatement = lcSqlstatement + (tnMergeclientmargin == 1 ? "select * from merpdfgeneration union " : "");
                     if (string.IsNullOrEmpty(tcClientFilter))
                     {
                         lcSqlstatement = lcSqlstatement + @"select '" + loVelmera.gcFirmnumber + @"' firmnumber, '" + loVelmera.gnFinancialyear + @"' finyear, b.partycode, b.shortname, ";
@@ -361,7 +346,7 @@ u.obtype, u.acctype, u.address1, u.address2, u.address3, u.address4, u.city, u.p
                     if (tnMergeclientmargin == 1)
                     {
                         lcSqlstatement = lcSqlstatement + " and u.partycode not in ";
-                        lcSqlstatement = lcSqlstatement + "(select partycode from #merpdfgeneration) ";
+                        lcSqlstatement = lcSqlstatement + "(select partycode from merpdfgeneration) ";
                     }
                     if (tnIgnoreinactiveclient == 1)
                     {
