@@ -1478,3 +1478,50 @@ CREATE TABLE par_history (
     subho VARCHAR2(10),
     subbroker VARCHAR2(10)
 );
+
+CREATE TABLE iv_client_master (
+    firm_no VARCHAR2(10),
+    fin_year NUMBER(4),
+    cm_co_code VARCHAR2(10),
+    cm_brch_code VARCHAR2(10),
+    cm_inst_type VARCHAR2(10),
+    cm_trd_party_code VARCHAR2(15),
+    cm_holding_type VARCHAR2(10),
+    slp_entry_dt DATE,
+    con_credited VARCHAR2(10),
+    cm_brok_code VARCHAR2(10),
+    sb_exch_code VARCHAR2(10),
+    cm_cd_balamt NUMBER(15,2),
+    cm_active_flag NUMBER(1),
+    cm_email VARCHAR2(1),
+    cm_addr_type VARCHAR2(1),
+    cm_cat_cd VARCHAR2(1),
+    cm_hold_temp VARCHAR2(10),
+    NSDL_POA_FLAG VARCHAR2(1),
+    CDSL_POA_FLAG VARCHAR2(1)
+);
+
+CREATE TABLE iv_clin_pos_trf_rates (
+    firm_no VARCHAR2(10),
+    fin_year NUMBER(4),
+    cm_co_code VARCHAR2(10),
+    cm_brch_code VARCHAR2(10),
+    cm_inst_type VARCHAR2(10),
+    cm_trd_party_code VARCHAR2(15),
+    cm_holding_type VARCHAR2(10),
+    slip_dt DATE,
+    sb_exch_code VARCHAR2(10),
+    sb_family_code VARCHAR2(15),
+    sub_fam_code VARCHAR2(15),
+    sb_orignal_dealer_code VARCHAR2(15),
+    sb_cur_dealer_code VARCHAR2(15),
+    sb_team_leader_code VARCHAR2(15),
+    sb_introducer_code VARCHAR2(15),
+    sb_rele_mgr_code VARCHAR2(15)
+);
+
+CREATE TABLE mism_cust_trades (
+    firm_number VARCHAR2(10),
+    letter_code VARCHAR2(20),
+    cm_brok_code VARCHAR2(10)
+);

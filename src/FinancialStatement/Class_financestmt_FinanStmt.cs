@@ -54,13 +54,11 @@ namespace financialstatement
                                 for (ilCount = 0; ilCount <= loVelmera.gaSubbranchho.Length - 1; ilCount++)
                                 {
                                     lcSptbranchconstring = lcSptbranchconstring + " cm_brok_code = '" + escapeSqlliteral(loVelmera.gaSubbranchho[ilCount]) + "' or ";
-                                    lcSptbranchconstring1 = lcSptbranchconstring1 + " msajag.con_credited = '" + escapeSqlliteral(loVelmera.gaSubbranchho[ilCount]) + "' or ";
+                                    lcSptbranchconstring1 = lcSptbranchconstring1 + " clm.con_credited = '" + escapeSqlliteral(loVelmera.gaSubbranchho[ilCount]) + "' or ";
                                     if (ilCount + 1 <= loVelmera.gaSubbranchho.Length - 1)
                                     {
                                         if (loVelmera.gaSubbranchho[ilCount + 1].Trim() != string.Empty)
                                         {
-                                            lcSptbranchconstring = lcSptbranchconstring + " or";
-                                            lcSptbranchconstring1 = lcSptbranchconstring1 + " or";
                                         }
                                         else
                                         {
@@ -76,7 +74,7 @@ namespace financialstatement
                                 lcSptbranchconstring = " and (cm_brok_code";
                                 lcSptbranchconstring = lcSptbranchconstring + " in (select cm_brok_code from mism_cust_trades where mism_cust_trades.firm_number = '" + escapeSqlliteral(loVelmera.gcFirmnumber) + "' and mism_cust_trades.letter_code = '" + escapeSqlliteral(loVelmera.gcUserid) + "') ";
                                 lcSptbranchconstring = lcSptbranchconstring + ")";
-                                lcSptbranchconstring1 = " and (msajag.con_credited";
+                                lcSptbranchconstring1 = " and (clm.con_credited";
                                 lcSptbranchconstring1 = lcSptbranchconstring1 + " in (select cm_brok_code from mism_cust_trades where mism_cust_trades.firm_number = '" + escapeSqlliteral(loVelmera.gcFirmnumber) + "' and mism_cust_trades.letter_code = '" + escapeSqlliteral(loVelmera.gcUserid) + "') ";
                                 lcSptbranchconstring1 = lcSptbranchconstring1 + ")";
                             }
@@ -104,7 +102,7 @@ namespace financialstatement
                                     }
                                     else if (loVelmera.gnCrossdealerfilter == 1)
                                     {
-                                        lcWhere = lcWhere + " citrd.sb_orignal_dealer_code = '" + escapeSqlliteral(loVelmera.gaSubbranchcode[ilCount]) + "' and citrd.sb_orignal_dealer_code != '" + escapeSqlliteral(loVelmera.gaSubbranchcode[ilCount]) + "' or ";
+                                        lcWhere = lcWhere + " citrd.sb_orignal_dealer_code = '" + escapeSqlliteral(loVelmera.gaSubbranchcode[ilCount]) + "' and citrd.sb_cur_dealer_code != '" + escapeSqlliteral(loVelmera.gaSubbranchcode[ilCount]) + "' or ";
                                     }
                                     else if (loVelmera.gnTeamleaderfilter == 1)
                                     {
@@ -122,7 +120,6 @@ namespace financialstatement
                                     {
                                         if (loVelmera.gaSubbranchcode[ilCount + 1].Trim() != string.Empty)
                                         {
-                                            lcWhere = lcWhere + " or";
                                         }
                                         else
                                         {
@@ -136,7 +133,7 @@ namespace financialstatement
                         else
                         {
                             lcSptbranchconstring = " and cm_brok_code = '" + escapeSqlliteral(loVelmera.gcBranchcode) + "' ";
-                            lcSptbranchconstring1 = " and msajag.con_credited = '" + escapeSqlliteral(loVelmera.gcBranchcode) + "' ";
+                            lcSptbranchconstring1 = " and clm.con_credited = '" + escapeSqlliteral(loVelmera.gcBranchcode) + "' ";
                         }
                     }
                 }
@@ -172,19 +169,19 @@ namespace financialstatement
                                 lcSqlStatement = lcSqlStatement + "  from iv_client_master clm";
                                 lcSqlStatement = lcSqlStatement + " where firm_no = '" + escapeSqlliteral(loVelmera.gcFirmnumber) + "'";
                                 lcSqlStatement = lcSqlStatement + "  and fin_year = " + loVelmera.gnFinancialyear;
-                                lcSqlStatement = lcSqlStatement + "   and slp_entry_dt >= To_date('" + tdStartdate.ToString("MM/dd/yyyy") + "', 'MM/dd/yyyy') " + "" + lcSptbranchconstring1 + " " + lcExchname + "";
+                                lcSqlStatement = lcSqlStatement + "   and slp_entry_dt >= To_date('" + tdStartdate.ToString("MM/dd/yyyy") + "', 'MM/dd/yyyy') " + "" + lcSptbranchconstring1 + " " + lcExchname.Replace("citrd.", "clm.") + "";
                                 lcSqlStatement = lcSqlStatement + " and (cm_trd_party_code, cm_inst_type, cm_co_code,";
                                 lcSqlStatement = lcSqlStatement + "   cm_brch_code, cm_holding_type ) not in";
                                 lcSqlStatement = lcSqlStatement + "   (select citrd.cm_trd_party_code,";
                                 lcSqlStatement = lcSqlStatement + " citrd.cm_inst_type, citrd.cm_co_code, citrd.cm_brch_code, citrd.cm_holding_type";
                                 lcSqlStatement = lcSqlStatement + "  from iv_clin_pos_trf_rates citrd";
                             }
-                            lcSqlStatement = lcSqlStatement + " )";
+                            lcSqlStatement = lcSqlStatement + (tnPrintacctwithouttran == 0 ? " )" : "");
                             lcSqlStatement = lcSqlStatement + " and clm.firm_no = '" + escapeSqlliteral(loVelmera.gcFirmnumber) + "'";
                             lcSqlStatement = lcSqlStatement + " and clm.cm_cd_balamt <> 0 and clm.cm_active_flag = 0 ";
                             if (tnEconfirmFlag == 1)
                             {
-                                lcSqlStatement = lcSqlStatement + " and (clm.cm_email = 'N' or clm.cm_email = null) ";
+                                lcSqlStatement = lcSqlStatement + " and (clm.cm_email = 'N' or clm.cm_email is null) ";
                             }
                             else if (tnEconfirmFlag == 2)
                             {
@@ -192,7 +189,7 @@ namespace financialstatement
                             }
                             if (tnOnlyactiveclients == 1)
                             {
-                                lcSqlStatement = lcSqlStatement + " and clm.cm_active_flag = 9 ";
+                                lcSqlStatement = lcSqlStatement + " and clm.cm_active_flag <> 9 ";
                             }
                             lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring + tcSubstring + lcWhere;
                             break;
@@ -222,24 +219,24 @@ namespace financialstatement
                                 lcSqlStatement = lcSqlStatement + "  from iv_client_master clm";
                                 lcSqlStatement = lcSqlStatement + " where firm_no = '" + escapeSqlliteral(loVelmera.gcFirmnumber) + "'";
                                 lcSqlStatement = lcSqlStatement + "  and fin_year = " + loVelmera.gnFinancialyear;
-                                lcSqlStatement = lcSqlStatement + "   and slp_entry_dt >= To_date('" + tdStartdate.ToString("MM/dd/yyyy") + "', 'MM/dd/yyyy') " + "" + lcSptbranchconstring1 + " " + lcExchname + "";
+                                lcSqlStatement = lcSqlStatement + "   and slp_entry_dt >= To_date('" + tdStartdate.ToString("MM/dd/yyyy") + "', 'MM/dd/yyyy') " + "" + lcSptbranchconstring1 + " " + lcExchname.Replace("citrd.", "clm.") + "";
                                 lcSqlStatement = lcSqlStatement + " and (cm_trd_party_code, cm_inst_type, cm_co_code,";
                                 lcSqlStatement = lcSqlStatement + "   cm_brch_code, cm_holding_type ) not in";
                                 lcSqlStatement = lcSqlStatement + "   (select citrd.cm_trd_party_code,";
                                 lcSqlStatement = lcSqlStatement + " citrd.cm_inst_type, citrd.cm_co_code, citrd.cm_brch_code, citrd.cm_holding_type";
                                 lcSqlStatement = lcSqlStatement + "  from iv_clin_pos_trf_rates citrd";
                             }
-                            lcSqlStatement = lcSqlStatement + " )";
+                            lcSqlStatement = lcSqlStatement + (tnPrintacctwithouttran == 0 ? " )" : "");
                             lcSqlStatement = lcSqlStatement + " and clm.firm_no = '" + escapeSqlliteral(loVelmera.gcFirmnumber) + "'";
                             lcSqlStatement = lcSqlStatement + " and clm.cm_cd_balamt <> 0 and clm.cm_active_flag = 0  ";
-                            lcSqlStatement = lcSqlStatement + " and (clm.cm_addr_type = 'T' OR  clm.cm_addr_type = null OR ";
+                            lcSqlStatement = lcSqlStatement + " and (clm.cm_addr_type = 'T' OR  clm.cm_addr_type is null OR ";
                             lcSqlStatement = lcSqlStatement + "  clm.cm_cat_cd = 'O' OR ";
                             lcSqlStatement = lcSqlStatement + "  clm.NSDL_POA_FLAG = 'Y' OR  ";
                             lcSqlStatement = lcSqlStatement + "  clm.CDSL_POA_FLAG = 'Y') ";
 
                             if (tnEconfirmFlag == 1)
                             {
-                                lcSqlStatement = lcSqlStatement + " and (clm.cm_email = 'N' or clm.cm_email = null) ";
+                                lcSqlStatement = lcSqlStatement + " and (clm.cm_email = 'N' or clm.cm_email is null) ";
                             }
                             else if (tnEconfirmFlag == 2)
                             {
@@ -247,7 +244,7 @@ namespace financialstatement
                             }
                             if (tnOnlyactiveclients == 1)
                             {
-                                lcSqlStatement = lcSqlStatement + " and clm.cm_active_flag = 9 ";
+                                lcSqlStatement = lcSqlStatement + " and clm.cm_active_flag <> 9 ";
                             }
 
                             lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring + tcSubstring + lcWhere;
@@ -255,11 +252,11 @@ namespace financialstatement
                         }
                     case 4:
                         {
-                            lcSqlStatement = lcSqlStatement + " SELECT CM_CO_CODE,";
-                            lcSqlStatement = lcSqlStatement + " 		   CM_BRCH_CODE,";
-                            lcSqlStatement = lcSqlStatement + " 		   CM_INST_TYPE,";
-                            lcSqlStatement = lcSqlStatement + " 		   CM_TRD_PARTY_CODE,";
-                            lcSqlStatement = lcSqlStatement + " 		   CM_HOLDING_TYPE";
+                            lcSqlStatement = lcSqlStatement + " SELECT citrd.CM_CO_CODE,";
+                            lcSqlStatement = lcSqlStatement + " 		   citrd.CM_BRCH_CODE,";
+                            lcSqlStatement = lcSqlStatement + " 		   citrd.CM_INST_TYPE,";
+                            lcSqlStatement = lcSqlStatement + " 		   citrd.CM_TRD_PARTY_CODE,";
+                            lcSqlStatement = lcSqlStatement + " 		   citrd.CM_HOLDING_TYPE";
                             lcSqlStatement = lcSqlStatement + "  FROM IV_CLIN_POS_TRF_RATES citrd,";
                             lcSqlStatement = lcSqlStatement + "       IV_CLIENT_MASTER CLM";
                             lcSqlStatement = lcSqlStatement + " WHERE CLM.CM_CO_CODE = CITRD.CM_CO_CODE";
@@ -269,7 +266,7 @@ namespace financialstatement
                             lcSqlStatement = lcSqlStatement + " and citrd.firm_no = '" + escapeSqlliteral(loVelmera.gcFirmnumber) + "'";
                             lcSqlStatement = lcSqlStatement + " and citrd.cm_trd_party_code not in (" + tcMainstring.Replace("citrd.CM_TRD_PARTY_CODE", "CM_TRD_PARTY_CODE") + ")";
                             lcSqlStatement = lcSqlStatement + " union";
-                            lcSqlStatement = lcSqlStatement + "select citrd.cm_co_code,";
+                            lcSqlStatement = lcSqlStatement + " select citrd.cm_co_code,";
                             lcSqlStatement = lcSqlStatement + "		   citrd.cm_brch_code,";
                             lcSqlStatement = lcSqlStatement + "		   citrd.cm_inst_type,";
                             lcSqlStatement = lcSqlStatement + "		   citrd.cm_trd_party_code,";
@@ -292,22 +289,22 @@ namespace financialstatement
                                 lcSqlStatement = lcSqlStatement + "  from iv_client_master clm";
                                 lcSqlStatement = lcSqlStatement + " where firm_no = '" + escapeSqlliteral(loVelmera.gcFirmnumber) + "'";
                                 lcSqlStatement = lcSqlStatement + "  and fin_year = " + loVelmera.gnFinancialyear;
-                                lcSqlStatement = lcSqlStatement + "   and slp_entry_dt >= To_date('" + tdStartdate.ToString("MM/dd/yyyy") + "', 'MM/dd/yyyy') " + "" + lcSptbranchconstring1 + " " + lcExchname + "";
+                                lcSqlStatement = lcSqlStatement + "   and slp_entry_dt >= To_date('" + tdStartdate.ToString("MM/dd/yyyy") + "', 'MM/dd/yyyy') " + "" + lcSptbranchconstring1 + " " + lcExchname.Replace("citrd.", "clm.") + "";
                                 lcSqlStatement = lcSqlStatement + " and (cm_trd_party_code, cm_inst_type, cm_co_code,";
                                 lcSqlStatement = lcSqlStatement + "   cm_brch_code, cm_holding_type ) not in";
                                 lcSqlStatement = lcSqlStatement + "   (select citrd.cm_trd_party_code,";
                                 lcSqlStatement = lcSqlStatement + " citrd.cm_inst_type, citrd.cm_co_code, citrd.cm_brch_code, citrd.cm_holding_type";
                                 lcSqlStatement = lcSqlStatement + "  from iv_clin_pos_trf_rates citrd";
                             }
-                            lcSqlStatement = lcSqlStatement + " )";
+                            lcSqlStatement = lcSqlStatement + (tnPrintacctwithouttran == 0 ? " )" : "");
                             lcSqlStatement = lcSqlStatement + " and clm.firm_no = '" + escapeSqlliteral(loVelmera.gcFirmnumber) + "'";
                             lcSqlStatement = lcSqlStatement + " and clm.cm_cd_balamt <> 0 and clm.cm_active_flag = 0  ";
                             lcSqlStatement = lcSqlStatement + " and (clm.cm_addr_type = 'T' OR  clm.cm_addr_type = '0' OR ";
-                            lcSqlStatement = lcSqlStatement + " (clm.cm_cat_cd = 'O' and cm_hold_temp = ''))";
+                            lcSqlStatement = lcSqlStatement + " (clm.cm_cat_cd = 'O' and clm.cm_hold_temp is null))";
 
                             if (tnEconfirmFlag == 1)
                             {
-                                lcSqlStatement = lcSqlStatement + " and (clm.cm_email = 'N' or clm.cm_email = null) ";
+                                lcSqlStatement = lcSqlStatement + " and (clm.cm_email = 'N' or clm.cm_email is null) ";
                             }
                             else if (tnEconfirmFlag == 2)
                             {
@@ -315,7 +312,7 @@ namespace financialstatement
                             }
                             if (tnOnlyactiveclients == 1)
                             {
-                                lcSqlStatement = lcSqlStatement + " and clm.cm_active_flag = 9 ";
+                                lcSqlStatement = lcSqlStatement + " and clm.cm_active_flag <> 9 ";
                             }
                             lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring.Replace("CM_TRD_PARTY_CODE", "citrd.CM_TRD_PARTY_CODE") + tcSubstring + lcWhere;
                             break;
@@ -336,7 +333,7 @@ namespace financialstatement
                             lcSqlStatement = lcSqlStatement + " and clm.firm_no = '" + escapeSqlliteral(loVelmera.gcFirmnumber) + "'";
                             lcSqlStatement = lcSqlStatement + "   and clm.cm_cd_balamt <> 0 and clm.cm_active_flag = 0 ";
                             lcSqlStatement = lcSqlStatement + " and (clm.cm_addr_type = 'T' OR  clm.cm_addr_type = '0' OR ";
-                            lcSqlStatement = lcSqlStatement + " (clm.cm_cat_cd = 'O' and clm.cm_hold_temp = ''))";
+                            lcSqlStatement = lcSqlStatement + " (clm.cm_cat_cd = 'O' and clm.cm_hold_temp is null))";
                             lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring + tcSubstring + lcWhere;
                             break;
                         }

@@ -50,5 +50,42 @@ INSERT INTO par_history (pcode, tdt, exchange, subbroker) VALUES ('U1', '10-Apr-
             DataTable loOther = new financialstatement.financestmt().Financedigitalclifilter(loSession, "", 1, new DateTime(2024, 4, 1), new DateTime(2024, 4, 5), 0, 3, "", "", "/st", null, 0, "", 1, 1, 0);
             Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(loOther, "partycode").Distinct());
         }
+
+        private const string mcSegments = @"
+INSERT INTO iv_client_master (firm_no, fin_year, cm_co_code, cm_brch_code, cm_inst_type, cm_trd_party_code, cm_holding_type, slp_entry_dt, con_credited, cm_brok_code, sb_exch_code, cm_cd_balamt, cm_active_flag, cm_email, cm_addr_type, cm_cat_cd) VALUES ('001', 2024, 'CO1', 'B1', 'EQ', 'P1', 'H', '02-Apr-2024', 'SB1', 'SB1', 'NSE', 500, 0, 'N', 'T', 'O');
+INSERT INTO iv_client_master (firm_no, fin_year, cm_co_code, cm_brch_code, cm_inst_type, cm_trd_party_code, cm_holding_type, slp_entry_dt, con_credited, cm_brok_code, sb_exch_code, cm_cd_balamt, cm_active_flag, cm_email, cm_addr_type, cm_cat_cd) VALUES ('001', 2024, 'CO1', 'B1', 'EQ', 'P2', 'H', '03-Apr-2024', 'SB2', 'SB2', 'BSE', 700, 0, NULL, 'X', 'O');
+INSERT INTO iv_client_master (firm_no, fin_year, cm_co_code, cm_brch_code, cm_inst_type, cm_trd_party_code, cm_holding_type, slp_entry_dt, con_credited, cm_brok_code, sb_exch_code, cm_cd_balamt, cm_active_flag, cm_email, cm_addr_type, cm_cat_cd) VALUES ('001', 2024, 'CO1', 'B1', 'EQ', 'P3', 'H', '03-Apr-2024', 'SB3', 'SB3', 'NSE', 900, 0, 'Y', 'T', 'O');
+INSERT INTO iv_clin_pos_trf_rates (firm_no, fin_year, cm_co_code, cm_brch_code, cm_inst_type, cm_trd_party_code, cm_holding_type, slip_dt, sb_exch_code) VALUES ('001', 2024, 'CO1', 'B1', 'EQ', 'P1', 'H', '05-Apr-2024', 'NSE');
+";
+
+        private static DataTable Segments(Velmera.branomex toSession, int tnAngleselection, int tnParticularexchange, int tnEconfirmflag, int tnPrintacctwithouttran) =>
+            new financialstatement.financestmt().getClientsegactivate(tnAngleselection, 1, "", "", "", "", toSession, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), tnParticularexchange, "~NSE~", tnEconfirmflag, tnPrintacctwithouttran, 1);
+
+        [Fact]
+        public void getClientsegactivate_lists_the_traded_accounts_and_the_new_ones_without_trades()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcSegments);
+            loSession.gcBranchid = "H000";
+            DataTable loTable = Segments(loSession, 2, 0, 1, 0);
+            Assert.Equal(new[] { "P1", "P2" }, TestSession.Column(loTable, "CM_TRD_PARTY_CODE"));
+            Assert.Equal("Number of rows retrieved = 2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getClientsegactivate_modes_without_new_accounts_and_under_branch_scope_keep_their_filters()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcSegments);
+            loSession.gcBranchid = "H000";
+            Assert.Equal(new[] { "P1" }, TestSession.Column(Segments(loSession, 4, 0, 0, 1), "CM_TRD_PARTY_CODE"));
+            loSession = TestSession.Open(mcSegments);
+            loSession.gcBranchid = "H001";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "SB1", "SB3", "" };
+            Assert.Equal(new[] { "P1", "P3" }, TestSession.Column(Segments(loSession, 3, 1, 0, 0), "CM_TRD_PARTY_CODE"));
+            loSession = TestSession.Open(mcSegments);
+            loSession.gcBranchid = "H001";
+            loSession.gcBranchcode = "SB2";
+            Assert.Equal(new string[0], TestSession.Column(Segments(loSession, 5, 0, 0, 0), "CM_TRD_PARTY_CODE"));
+        }
     }
 }
