@@ -1525,3 +1525,84 @@ CREATE TABLE mism_cust_trades (
     letter_code VARCHAR2(20),
     cm_brok_code VARCHAR2(10)
 );
+
+CREATE TABLE lifedata (
+    firmnumber VARCHAR2(10),
+    clientnbr VARCHAR2(15),
+    idnbr VARCHAR2(15),
+    casename VARCHAR2(15),
+    lastname VARCHAR2(50),
+    firstname VARCHAR2(50),
+    middleinit VARCHAR2(5),
+    birthday DATE,
+    clientcode VARCHAR2(15),
+    branchnbr VARCHAR2(10),
+    ZZLIFENBR VARCHAR2(10),
+    familycode VARCHAR2(15),
+    branchcode VARCHAR2(15),
+    dlracode VARCHAR2(15),
+    currdlracode VARCHAR2(15),
+    teamleadercode VARCHAR2(15),
+    introducercode VARCHAR2(15)
+);
+
+CREATE TABLE ldapplicationdata (
+    clientnbr VARCHAR2(15),
+    keyf VARCHAR2(15)
+);
+
+CREATE TABLE ldapp (
+    key VARCHAR2(15),
+    firmnumber VARCHAR2(10),
+    clientnbr VARCHAR2(15),
+    polnbr VARCHAR2(15),
+    agentnbr VARCHAR2(10),
+    status VARCHAR2(5),
+    smoexporttype VARCHAR2(10),
+    enrolmentdate DATE,
+    commencement_date DATE,
+    timetype VARCHAR2(10),
+    AGEN_CODE VARCHAR2(30),
+    ASSURING_CLIENTNBR VARCHAR2(15),
+    PROPOSALNBR VARCHAR2(15),
+    IMPORT_SCREEN VARCHAR2(30)
+);
+
+CREATE TABLE applocsoc (
+    entityno VARCHAR2(10),
+    firmnumber VARCHAR2(10)
+);
+
+CREATE TABLE WORK (
+    key VARCHAR2(15),
+    firmnumber VARCHAR2(10),
+    clientnbr VARCHAR2(15),
+    spanrecord VARCHAR2(15),
+    activity VARCHAR2(10),
+    creationdate DATE,
+    creationtime VARCHAR2(6),
+    enddate DATE
+);
+
+CREATE TABLE workclass (
+    WRKCLIENTNBR VARCHAR2(15),
+    keyf VARCHAR2(15)
+);
+
+CREATE TABLE WORKComments (
+    key VARCHAR2(15),
+    firmnumber VARCHAR2(10)
+);
+
+CREATE TABLE SYREFCODEDATA (
+    LABELID VARCHAR2(30),
+    code VARCHAR2(10),
+    fielddesc VARCHAR2(50)
+);
+
+CREATE TABLE frsentities (
+    firmnumber VARCHAR2(10),
+    userid VARCHAR2(20),
+    menusource VARCHAR2(5),
+    entityno VARCHAR2(10)
+);

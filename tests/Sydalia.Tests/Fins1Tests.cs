@@ -87,5 +87,43 @@ INSERT INTO iv_clin_pos_trf_rates (firm_no, fin_year, cm_co_code, cm_brch_code, 
             loSession.gcBranchcode = "SB2";
             Assert.Equal(new string[0], TestSession.Column(Segments(loSession, 5, 0, 0, 0), "CM_TRD_PARTY_CODE"));
         }
+
+        private const string mcLifeclients = @"
+INSERT INTO lifedata (firmnumber, clientnbr, idnbr, casename, lastname, firstname, middleinit, birthday, clientcode, ZZLIFENBR, dlracode) VALUES ('001', 'CL1', 'I2', 'C100', ' Rao ', 'Anil', 'K', '12-Mar-1980', 'X1', 'L1', 'D1');
+INSERT INTO lifedata (firmnumber, clientnbr, idnbr, casename, lastname, firstname, middleinit, birthday, clientcode, ZZLIFENBR, dlracode) VALUES ('001', 'CL2', 'I1', 'C200', 'Shah', 'Bina', 'M', '01-Jan-1975', NULL, '999999', 'D2');
+INSERT INTO ldapplicationdata (clientnbr, keyf) VALUES ('CL1', 'K1');
+INSERT INTO ldapplicationdata (clientnbr, keyf) VALUES ('CL2', 'K2');
+INSERT INTO ldapp (key, firmnumber, clientnbr, polnbr, agentnbr, status, smoexporttype, enrolmentdate, commencement_date, timetype, AGEN_CODE, ASSURING_CLIENTNBR, PROPOSALNBR, IMPORT_SCREEN) VALUES ('K1', '001', 'CL1', 'P1', '001', '14', 'NEW', '01-Jan-2020', '01-Jan-2020', 'TIM01', 'Reinstatement REQ', '0', 'PR1', 'SCREEN');
+INSERT INTO ldapp (key, firmnumber, clientnbr, polnbr, agentnbr, status, smoexporttype, enrolmentdate, commencement_date, timetype, AGEN_CODE, ASSURING_CLIENTNBR, PROPOSALNBR, IMPORT_SCREEN) VALUES ('K2', '001', 'CL2', 'P2', '001', '1', 'NEW', '01-Jan-2021', '01-Jan-2021', 'TIM01', NULL, '0', 'PR2', 'SCREEN');
+INSERT INTO SYREFCODEDATA (LABELID, code, fielddesc) VALUES ('WORK.WORKACT', 'A1', 'Review');
+INSERT INTO workclass (WRKCLIENTNBR, keyf) VALUES ('CL1', 'W1');
+INSERT INTO WORK (key, firmnumber, clientnbr, spanrecord, activity, creationdate, creationtime, enddate) VALUES ('W1', '001', 'CL1', 'P1', 'A1', trunc(sysdate), '120000', sysdate - 60);
+";
+
+        [Fact]
+        public void getClientlisttable_lists_the_firms_life_clients_with_their_full_names()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLifeclients);
+            DataTable loTable = new financialstatement.financestmt().getClientlisttable(18, 1, "", "fullname", "", "", "", loSession);
+            Assert.Equal(new[] { "Anil K ( C100)", "Bina M ( C200)" }, TestSession.Column(loTable, "fullname"));
+            Assert.Equal("Rao", loTable.Rows[0]["lastname"]);
+            Assert.Equal("1980-03-12", loTable.Rows[0]["birthday"]);
+            Assert.Equal("Client Records Retrieved : 2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getClientlisttable_modes_read_recent_work_lapsed_policies_and_the_branch_scope()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLifeclients);
+            financialstatement.financestmt loStmt = new financialstatement.financestmt();
+            Assert.Equal(new[] { "I2" }, TestSession.Column(loStmt.getClientlisttable(118, 1, "", "", "", "", "", loSession), "idnbr"));
+            Assert.Equal(new[] { "I2" }, TestSession.Column(loStmt.getClientlisttable(86, 1, "", "", "", "", "", loSession), "idnbr"));
+            Assert.Equal(new[] { "I1" }, TestSession.Column(loStmt.getClientlisttable(50, 1, "", "", "", "", "", loSession), "idnbr"));
+            loSession.gcBranchid = "Z001";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "L1", "L9", "" };
+            Assert.Equal(new[] { "I2" }, TestSession.Column(loStmt.getClientlisttable(86, 1, "", "", "", "", "", loSession), "idnbr"));
+            Assert.Empty(loStmt.getClientlisttable(50, 1, "", "", "", "", "", loSession).Rows);
+        }
     }
 }

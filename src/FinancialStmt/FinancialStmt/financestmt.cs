@@ -231,8 +231,8 @@ namespace financialstatement
                         lcSQL = lcSQL + Constants.vbCrLf + "to_char(ldb.birthday,'YYYY-MM-DD') as birthday, ";
                         lcSQL = lcSQL + Constants.vbCrLf + "ldb.firmnumber ";
                         lcSQL = lcSQL + Constants.vbCrLf + "from lifedata ldb ";
-                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapplicationdata LDA on ldb.clientnbr=LDA.clientnbr ";
-                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapp lda on lda.key=LDA.keyf ";
+                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapplicationdata LDAD on ldb.clientnbr=LDAD.clientnbr ";
+                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapp lda on lda.key=LDAD.keyf ";
                         lcSQL = lcSQL + Constants.vbCrLf + "left outer join applocsoc al on (al.entityno=ldb.branchnbr and al.firmnumber='" + SqlText(loVelmera.gcFirmnumber) + "'";
                         lcSQL = lcSQL + ") ";
                         lcSQL = lcSQL + Constants.vbCrLf + "left outer join WORK workcom on (workcom.clientnbr=lda.clientnbr and workcom.firmnumber=lda.firmnumber and workcom.spanrecord=lda.polnbr) ";
@@ -280,8 +280,8 @@ namespace financialstatement
                         lcSQL = lcSQL + Constants.vbCrLf + "to_char(ldb.birthday,'YYYY-MM-DD') as birthday, ";
                         lcSQL = lcSQL + Constants.vbCrLf + "ldb.firmnumber ";
                         lcSQL = lcSQL + Constants.vbCrLf + "from lifedata ldb ";
-                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapplicationdata LDA on ldb.clientnbr=LDA.clientnbr ";
-                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapp lda on lda.key=LDA.keyf ";
+                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapplicationdata LDAD on ldb.clientnbr=LDAD.clientnbr ";
+                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapp lda on lda.key=LDAD.keyf ";
                         lcSQL = lcSQL + Constants.vbCrLf + "where lda.firmnumber='" + SqlText(loVelmera.gcFirmnumber) + "' ";
                         lcSQL = lcSQL + Constants.vbCrLf + "and lda.status in ('1','14') ";
                         lcSQL = lcSQL + Constants.vbCrLf + "and lda.smoexporttype not in ('OLD') ";
@@ -320,8 +320,8 @@ namespace financialstatement
                         lcSQL = lcSQL + Constants.vbCrLf + "to_char(ldb.birthday,'YYYY-MM-DD') as birthday, ";
                         lcSQL = lcSQL + Constants.vbCrLf + "ldb.firmnumber ";
                         lcSQL = lcSQL + Constants.vbCrLf + "from lifedata ldb ";
-                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapplicationdata LDA on ldb.clientnbr=LDA.clientnbr ";
-                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapp lda on lda.key=LDA.keyf ";
+                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapplicationdata LDAD on ldb.clientnbr=LDAD.clientnbr ";
+                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapp lda on lda.key=LDAD.keyf ";
                         lcSQL = lcSQL + Constants.vbCrLf + "Where lda.firmnumber = '" + SqlText(loVelmera.gcFirmnumber) + "'";
                         lcSQL = lcSQL + Constants.vbCrLf + "and lda.smoexporttype not in ('OLD') ";
                         lcSQL = lcSQL + Constants.vbCrLf;
@@ -357,8 +357,8 @@ namespace financialstatement
                         lcSQL = lcSQL + Constants.vbCrLf + "ldb.firmnumber ";
                         lcSQL = lcSQL + Constants.vbCrLf + "from lifedata ldb ";
 
-                        lcSQL = lcSQL + Constants.vbCrLf + "LEFT OUTER JOIN ldapplicationdata LDA ON ldb.clientnbr = LDA.clientnbr ";
-                        lcSQL = lcSQL + Constants.vbCrLf + "LEFT OUTER JOIN ldapp lda ON LDA.Keyf = lda.KEY ";
+                        lcSQL = lcSQL + Constants.vbCrLf + "LEFT OUTER JOIN ldapplicationdata LDAD ON ldb.clientnbr = LDAD.clientnbr ";
+                        lcSQL = lcSQL + Constants.vbCrLf + "LEFT OUTER JOIN ldapp lda ON LDAD.Keyf = lda.KEY ";
                         if (tnAngleselection == 118) lcSQL = lcSQL + Constants.vbCrLf + " and lda.timetype='TIM01' ";
 
                         lcSQL = lcSQL + Constants.vbCrLf + "LEFT OUTER JOIN workclass LWC ON ldb.CLIENTNBR = LWC.WRKCLIENTNBR ";
@@ -370,7 +370,7 @@ namespace financialstatement
                         lcSQL = lcSQL + Constants.vbCrLf +
                                 " and ((lw.creationdate >= trunc(sysdate-1) and lw.creationtime >= to_char(add_months(sysdate-1,-1),'hh24miss')) or (lw.creationdate >= trunc(sysdate-1) and lw.creationtime <= to_char(add_months(sysdate-1,-1),'hh24miss')) or (lw.creationdate >= trunc(sysdate-1) and lw.creationdate <= trunc(sysdate)))";
                         lcSQL = lcSQL + Constants.vbCrLf + "AND lda.agentnbr = '" + SqlText(loVelmera.gcFirmnumber) + "' ";
-                        lcSQL = lcSQL + Constants.vbCrLf + "and (ldb.clientcode <>'' or lda.status is not null) ";
+                        lcSQL = lcSQL + Constants.vbCrLf + "and (ldb.clientcode is not null or lda.status is not null) ";
                         lcSQL = lcSQL + Constants.vbCrLf + "and lda.smoexporttype <> 'OLD' ";
                         lcSQL = lcSQL + Constants.vbCrLf + "And upper(trim(S.fielddesc)) <> 'RETRENCHMENT' ";
                         lcSQL = lcSQL + Constants.vbCrLf + "And ( (lda.STATUS = '14' AND lda.AGEN_CODE = 'Reinstatement REQ') OR (lda.ASSURING_CLIENTNBR <> '0' And lda.Status <> '9') OR (lda.ASSURING_CLIENTNBR <> '0' And lda.Status = '9' And lda.AGEN_CODE = 'MTC-POLICY LAPSE') OR (lda.STATUS <> '9' and lda.STATUS <> '20' and lda.PROPOSALNBR <> ' ') ) ";
@@ -413,8 +413,8 @@ namespace financialstatement
                         lcSQL = lcSQL + Constants.vbCrLf + "to_char(ldb.birthday,'YYYY-MM-DD') as birthday, ";
                         lcSQL = lcSQL + Constants.vbCrLf + "ldb.firmnumber ";
                         lcSQL = lcSQL + Constants.vbCrLf + "from lifedata ldb ";
-                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapplicationdata LDA on ldb.clientnbr=LDA.clientnbr ";
-                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapp lda on lda.key=LDA.keyf ";
+                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapplicationdata LDAD on ldb.clientnbr=LDAD.clientnbr ";
+                        lcSQL = lcSQL + Constants.vbCrLf + "left outer join ldapp lda on lda.key=LDAD.keyf ";
                         lcSQL = lcSQL + Constants.vbCrLf +
                                 "left outer join WORK workcom on(workcom.clientnbr=lda.clientnbr and workcom.firmnumber=lda.firmnumber and workcom.spanrecord=lda.polnbr) ";
                         lcSQL = lcSQL + Constants.vbCrLf +
