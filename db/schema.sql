@@ -1606,3 +1606,20 @@ CREATE TABLE frsentities (
     menusource VARCHAR2(5),
     entityno VARCHAR2(10)
 );
+
+CREATE TABLE sbsflashdata.ldstclight (
+    firm_number VARCHAR2(10),
+    cif_no VARCHAR2(15),
+    balmarketvalue VARCHAR2(20),
+    balcash VARCHAR2(20),
+    blocked NUMBER(15,2),
+    subbroker VARCHAR2(10),
+    broker VARCHAR2(10),
+    family_id VARCHAR2(15),
+    multicode VARCHAR2(15),
+    key_dealer VARCHAR2(15),
+    dealer VARCHAR2(15),
+    team_leader VARCHAR2(15),
+    introducer VARCHAR2(15),
+    relation_id VARCHAR2(15)
+);

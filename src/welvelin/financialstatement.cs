@@ -64,35 +64,35 @@ namespace financialstatement
                                 {
                                     if (loVelmera.gnFamilyfilter == 1)
                                     {
-                                        lcFilterwhere = lcFilterwhere + " b" + ".family_id = " + loVelmera.gaSubbranchcode[ii] + " or ";
+                                        lcFilterwhere = lcFilterwhere + " a" + ".family_id = '" + loVelmera.gaSubbranchcode[ii] + "' or ";
                                     }
                                     else if (loVelmera.gnSubFamilyfilter == 1)
                                     {
-                                        lcFilterwhere = lcFilterwhere + " b" + ".multicode = " + loVelmera.gaSubbranchcode[ii] + " or ";
+                                        lcFilterwhere = lcFilterwhere + " a" + ".multicode = '" + loVelmera.gaSubbranchcode[ii] + "' or ";
                                     }
                                     else if (loVelmera.gnDealerfilter == 1)
                                     {
-                                        lcFilterwhere = lcFilterwhere + " b" + ".key_dealer = " + loVelmera.gaSubbranchcode[ii] + " or ";
+                                        lcFilterwhere = lcFilterwhere + " a" + ".key_dealer = '" + loVelmera.gaSubbranchcode[ii] + "' or ";
                                     }
                                     else if (loVelmera.gnCurDealerfilter == 1)
                                     {
-                                        lcFilterwhere = lcFilterwhere + " aa" + ".dealer = " + loVelmera.gaSubbranchcode[ii] + " or ";
+                                        lcFilterwhere = lcFilterwhere + " a" + ".dealer = '" + loVelmera.gaSubbranchcode[ii] + "' or ";
                                     }
                                     else if (loVelmera.gnCrossdealerfilter == 1)
                                     {
-                                        lcFilterwhere = lcFilterwhere + " b" + ".key_dealer = " + loVelmera.gaSubbranchcode[ii] + " or b.key_dealer = " + loVelmera.gaSubbranchcode[ii] + " or ";
+                                        lcFilterwhere = lcFilterwhere + " a" + ".key_dealer = '" + loVelmera.gaSubbranchcode[ii] + "' or a.dealer = '" + loVelmera.gaSubbranchcode[ii] + "' or ";
                                     }
                                     else if (loVelmera.gnTeamleaderfilter == 1)
                                     {
-                                        lcFilterwhere = lcFilterwhere + " b" + ".team_leader = " + loVelmera.gaSubbranchcode[ii] + " or ";
+                                        lcFilterwhere = lcFilterwhere + " a" + ".team_leader = '" + loVelmera.gaSubbranchcode[ii] + "' or ";
                                     }
                                     else if (loVelmera.gnIntroducerfilter == 1)
                                     {
-                                        lcFilterwhere = lcFilterwhere + " b" + ".introducer = " + loVelmera.gaSubbranchcode[ii] + " or ";
+                                        lcFilterwhere = lcFilterwhere + " a" + ".introducer = '" + loVelmera.gaSubbranchcode[ii] + "' or ";
                                     }
                                     else
                                     {
-                                        lcFilterwhere = lcFilterwhere + " b" + ".relation_id = " + loVelmera.gaSubbranchcode[ii] + " or ";
+                                        lcFilterwhere = lcFilterwhere + " a" + ".relation_id = '" + loVelmera.gaSubbranchcode[ii] + "' or ";
                                     }
                                     if ((ii + 1) <= loVelmera.gaSubbranchcode.Length - 1)
                                     {
@@ -111,7 +111,7 @@ namespace financialstatement
                         }
                         else
                         {
-                            lcBranchwhere = " and a" + ".broker = " + loVelmera.gcBranchcode + " ";
+                            lcBranchwhere = " and a" + ".broker = '" + loVelmera.gcBranchcode + "' ";
                         }
                     }
                 }

@@ -125,5 +125,40 @@ INSERT INTO WORK (key, firmnumber, clientnbr, spanrecord, activity, creationdate
             Assert.Equal(new[] { "I2" }, TestSession.Column(loStmt.getClientlisttable(86, 1, "", "", "", "", "", loSession), "idnbr"));
             Assert.Empty(loStmt.getClientlisttable(50, 1, "", "", "", "", "", loSession).Rows);
         }
+
+        private const string mcFlash = @"
+INSERT INTO sbsflashdata.ldstclight (firm_number, cif_no, balmarketvalue, balcash, blocked, subbroker, broker, family_id, key_dealer, dealer) VALUES ('001', 'F1', '1500.00', '20.00', 5, 'SB1', 'BR1', 'FAM1', 'D1', 'D2');
+INSERT INTO sbsflashdata.ldstclight (firm_number, cif_no, balmarketvalue, balcash, blocked, subbroker, broker, family_id, key_dealer, dealer) VALUES ('001', 'F2', '0.00', '20.00', NULL, 'SB1', 'BR1', 'FAM1', 'D1', 'D1');
+INSERT INTO sbsflashdata.ldstclight (firm_number, cif_no, balmarketvalue, balcash, blocked, subbroker, broker, family_id, key_dealer, dealer) VALUES ('001', 'F3', '300.00', '10.00', NULL, 'SB2', 'BR2', 'FAM2', 'D3', 'D1');
+INSERT INTO sbsflashdata.ldstclight (firm_number, cif_no, balmarketvalue, balcash, blocked, subbroker, broker, family_id, key_dealer, dealer) VALUES ('002', 'F4', '300.00', '10.00', NULL, 'SB2', 'BR2', 'FAM2', 'D3', 'D1');
+";
+
+        [Fact]
+        public void getClientsubInformation_lists_the_firms_clients_with_stock_and_cash()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFlash);
+            DataTable loTable = new financialstatement.financestmt().getClientsubInformation(6, 1, "", "", "", loSession);
+            Assert.Equal(new[] { "F1", "F3" }, TestSession.Column(loTable, "cif_no"));
+            Assert.Equal("1500.00", loTable.Rows[0]["stockval"]);
+            Assert.Equal(5m, loTable.Rows[0]["blocked"]);
+            Assert.Equal(0m, loTable.Rows[1]["blocked"]);
+            Assert.Equal("Records returned 2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getClientsubInformation_branch_scope_filters_by_sub_branch_broker_and_cross_dealer()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFlash);
+            loSession.gcBranchid = "11";
+            loSession.gnSubho = 1;
+            loSession.gnCrossdealerfilter = 1;
+            loSession.gaSubbranchho = new[] { "SB1", "SB2", "" };
+            loSession.gaSubbranchcode = new[] { "D2", "" };
+            Assert.Equal(new[] { "F1" }, TestSession.Column(new financialstatement.financestmt().getClientsubInformation(6, 1, "", "", "", loSession), "cif_no"));
+            loSession = TestSession.Open(mcFlash);
+            loSession.gcBranchid = "11";
+            loSession.gcBranchcode = "BR2";
+            Assert.Equal(new[] { "F3" }, TestSession.Column(new financialstatement.financestmt().getClientsubInformation(6, 1, "", "", "", loSession), "cif_no"));
+        }
     }
 }
