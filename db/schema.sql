@@ -1623,3 +1623,100 @@ CREATE TABLE sbsflashdata.ldstclight (
     introducer VARCHAR2(15),
     relation_id VARCHAR2(15)
 );
+
+CREATE TABLE owner.client (
+    client_code VARCHAR2(15),
+    trading_account_id NUMBER(15),
+    ORG_CO_CODE VARCHAR2(10),
+    BRANCH_CODE VARCHAR2(10),
+    sub_broker VARCHAR2(10),
+    short_name VARCHAR2(50),
+    full_name VARCHAR2(100),
+    contact_person_name VARCHAR2(50),
+    P_ADDR1 VARCHAR2(50),
+    P_ADDR2 VARCHAR2(50),
+    P_ADDR3 VARCHAR2(50),
+    CORR_ADDR1 VARCHAR2(50),
+    CORR_ADDR2 VARCHAR2(50),
+    CORR_ADDR3 VARCHAR2(50),
+    p_phone_no VARCHAR2(20),
+    p_pincode VARCHAR2(10),
+    p_email VARCHAR2(100),
+    EMAIL_ID VARCHAR2(100),
+    E_CONFIRM_EMAIL_YN VARCHAR2(1),
+    mobile_pager VARCHAR2(20),
+    fax1_no VARCHAR2(20),
+    regn_addr1 VARCHAR2(50),
+    regn_addr2 VARCHAR2(50),
+    regn_addr3 VARCHAR2(50),
+    reg_no VARCHAR2(20),
+    PAN_GIR_NO VARCHAR2(15),
+    dp_id VARCHAR2(10),
+    sec_pwd VARCHAR2(20),
+    fina_pwd VARCHAR2(20),
+    cmduserpass VARCHAR2(20),
+    cdduserpass VARCHAR2(20),
+    income_group VARCHAR2(20),
+    int_nature_code VARCHAR2(10),
+    actual_trading_type VARCHAR2(10),
+    Trading_Ac_Type VARCHAR2(10),
+    PAYMENT VARCHAR2(10),
+    other_cat_code VARCHAR2(10),
+    broker_pcode_1 VARCHAR2(10),
+    DIST_CODE_1 VARCHAR2(10),
+    family_code VARCHAR2(15),
+    sms_flag VARCHAR2(1),
+    status VARCHAR2(1),
+    alert_flag VARCHAR2(1),
+    suspend_mode VARCHAR2(20),
+    SUSPEND_DATE DATE,
+    suspend_upto DATE,
+    confirmed_yn VARCHAR2(1)
+);
+
+CREATE TABLE owner.corporate_branchmaster (
+    BRANCH_CODE VARCHAR2(10),
+    mem_short_name VARCHAR2(30),
+    tm_short_name VARCHAR2(30),
+    fm_short_name VARCHAR2(30),
+    fm_fmly_code VARCHAR2(15),
+    cur_fm_fmly_code VARCHAR2(15)
+);
+
+CREATE TABLE owner.subbroking_master (
+    sub_b_code VARCHAR2(10)
+);
+
+CREATE TABLE owner.GTCDPARTY (
+    trading_account_id NUMBER(15),
+    BRANCH_CODE VARCHAR2(10),
+    ACCOUNTNO VARCHAR2(15),
+    accounttype VARCHAR2(10),
+    llname VARCHAR2(50),
+    cont_person_name VARCHAR2(50),
+    add_1 VARCHAR2(50),
+    add_2 VARCHAR2(50),
+    telno VARCHAR2(20),
+    PIN VARCHAR2(10),
+    EMAIL VARCHAR2(100),
+    FAX VARCHAR2(20),
+    CMDUSERPASS VARCHAR2(20)
+);
+
+CREATE TABLE TRANSACTION_CLSBAL (
+    trading_account_id NUMBER(15),
+    clientcode VARCHAR2(15),
+    BRANCH_CODE VARCHAR2(10),
+    org_co_code VARCHAR2(10),
+    exchange VARCHAR2(10),
+    f_year NUMBER(4),
+    sauda_date DATE,
+    obligation NUMBER(15,2),
+    closing_balance NUMBER(15,2)
+);
+
+CREATE TABLE trxdattable (
+    tradecontVAL VARCHAR2(15),
+    BRANCHid VARCHAR2(10),
+    USERID VARCHAR2(20)
+);

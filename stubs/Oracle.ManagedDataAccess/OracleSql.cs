@@ -125,7 +125,7 @@ namespace Oracle.ManagedDataAccess.Client
             for (int i = 0; i < t.Count; i++)
             {
                 Token k = t[i];
-                if (k.Kind == Kind.Text && k.Text == "''") k.Text = "NULL";
+                if (k.Kind == Kind.Text && k.Text == "''") k.Text = i + 1 < t.Count && t[i + 1].Kind == Kind.Word ? "NULL " : "NULL"; // ''ALIAS
                 else if (k.Kind == Kind.Text && OracleFunctions.TryParseSessionDate(k.Text.Substring(1, k.Text.Length - 2).Replace("''", "'"), out DateTime ldDate))
                     k.Text = OracleFunctions.Encode(ldDate).ToString("R", CultureInfo.InvariantCulture);
                 else if (k.Is("SYSDATE") || k.Is("SYSTIMESTAMP")) k.Text = "ORA_SYSDATE()";

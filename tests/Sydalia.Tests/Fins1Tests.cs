@@ -160,5 +160,42 @@ INSERT INTO sbsflashdata.ldstclight (firm_number, cif_no, balmarketvalue, balcas
             loSession.gcBranchcode = "BR2";
             Assert.Equal(new[] { "F3" }, TestSession.Column(new financialstatement.financestmt().getClientsubInformation(6, 1, "", "", "", loSession), "cif_no"));
         }
+
+        // Branch codes and account ids are read against the firm number (CL.BRANCH_CODE in(001)): numbers in Oracle.
+        private const string mcPrintclients = @"
+INSERT INTO owner.client (client_code, trading_account_id, ORG_CO_CODE, BRANCH_CODE, sub_broker, short_name, full_name, P_ADDR1, P_ADDR2, p_email, EMAIL_ID, E_CONFIRM_EMAIL_YN, status, sec_pwd, dp_id) VALUES ('CL1', 1, '10', '1', 'S1', 'Ravi', 'Ravi Kumar', '1 Road', ' Pune', 'r@x', 'r@x', 'Y', 'A', 'pw1', 'IN302759');
+INSERT INTO owner.client (client_code, trading_account_id, ORG_CO_CODE, BRANCH_CODE, sub_broker, short_name, full_name, status, sec_pwd) VALUES ('CL2', 1, '10', '1', 'S1', 'Asha', 'Asha Rao', 'N', 'pw2');
+INSERT INTO owner.corporate_branchmaster (BRANCH_CODE, mem_short_name, tm_short_name, fm_short_name) VALUES ('1', 'MEM', 'TM', 'FIRM');
+INSERT INTO owner.subbroking_master (sub_b_code) VALUES ('S1');
+INSERT INTO owner.GTCDPARTY (trading_account_id, BRANCH_CODE, ACCOUNTNO, accounttype, llname, add_1, add_2, EMAIL, CMDUSERPASS) VALUES (1, '1', 'AC1', 'ANG', 'Angle One', 'A', 'B', 'a@x', 'cp');
+INSERT INTO TRANSACTION_CLSBAL (trading_account_id, clientcode, BRANCH_CODE, org_co_code, exchange, f_year, sauda_date, obligation, closing_balance) VALUES (1, 'CL1', '1', '10', 'NSE', 2024, '05-Apr-2024', -250, 100);
+INSERT INTO TRANSACTION_CLSBAL (trading_account_id, BRANCH_CODE, org_co_code, exchange, f_year, sauda_date, obligation, closing_balance) VALUES (1, '1', '10', 'BSE', 2024, '06-Apr-2024', 0, -40);
+";
+
+        private static DataTable Printinformation(int tnAngleselection, int tnEconfirmflag, int tnOnlyclients = 0) =>
+            new financialstatement.financestmt().getClientprintinformation(TestSession.Open(mcPrintclients), "", 1, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), tnOnlyclients, tnAngleselection, "", 1, "(NSE(", tnEconfirmflag, 0, 0);
+
+        [Fact]
+        public void getClientprintinformation_lists_open_clients_with_a_balance_and_their_branch()
+        {
+            DataTable loTable = Printinformation(1, 1);
+            Assert.Equal(new[] { "CL1" }, TestSession.Column(loTable, "cclientcode"));
+            Assert.Equal("CL:Ravi Kumar", loTable.Rows[0]["cfullname"]);
+            Assert.Equal("1 Road Pune", loTable.Rows[0]["ctrdadd"]);
+            Assert.Equal("MEM", loTable.Rows[0]["ccptcode"]);
+            Assert.Equal(1m, loTable.Rows[0]["NSDCLIENT"]);
+        }
+
+        [Fact]
+        public void getClientprintinformation_folio_and_angle_modes_join_their_parts_and_keep_the_email_filters()
+        {
+            Assert.Equal(new[] { "CL1" }, TestSession.Column(Printinformation(2, 1), "cclientcode"));
+            DataRow[] laAngles = Printinformation(3, 0).Select("", "cclientcode");
+            Assert.Equal(new[] { "1", "CL2" }, laAngles.Select(r => r["cclientcode"]));
+            Assert.Equal("Angle One", laAngles[0]["cclientname"]);
+            Assert.Equal("ANGLE", laAngles[0]["cfullname"]);
+            Assert.Equal(new[] { "1", "CL1" }, TestSession.Column(Printinformation(4, 1), "cclientcode").OrderBy(c => c));
+            Assert.Empty(Printinformation(1, 1, 1).Rows);
+        }
     }
 }

@@ -204,7 +204,7 @@ namespace financialstatement
 					//If the Exchange is not blank then filter the records of the exchange
 					if (tnParticularexchange == 1)
 					{
-                        lcExchangefitler = " AND SY.exchange IN (" + tcExchangecode.Replace("(", "'") + ") ";
+                        lcExchangefitler = " AND tc.exchange IN (" + tcExchangecode.Replace("(", "'") + ") ";
 					}
 
 
@@ -236,18 +236,18 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + " WHEN SUSPEND_DATE >=Sysdate THEN 'Y' ELSE 'N' END,decode(status,'N','Y',decode(status,'I','T',alert_flag))) as ACCOUNTSTATUS";
 								lcCmdtxt = lcCmdtxt + ",cl.suspend_mode SUSPENDREASON,cl.suspend_date SUSPENDFROMDATE,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_upto SUSPENDUPTODATE,cl.confirmed_yn CONFIRMEDFLAG";
-								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm ";
+								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm,TRANSACTION_CLSBAL tc ";
 								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10'";
 
 								if (string.IsNullOrEmpty(tcClientFilter))
 								{
-									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =cs2.trading_account_id";
+									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =tc.trading_account_id";
 
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
 
-									lcCmdtxt = lcCmdtxt + " and cs2.f_year=" + loVelmera.gnFinancialyear + " and cs2.sauda_date>='" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
+									lcCmdtxt = lcCmdtxt + " and tc.f_year=" + loVelmera.gnFinancialyear + " and tc.sauda_date>='" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
 
-									lcCmdtxt = lcCmdtxt + " and cs2.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterec + "" + lcExchangefitler + "";
+									lcCmdtxt = lcCmdtxt + " and tc.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterec + "" + lcExchangefitler + "";
 
 									//only accounts with a closing balance
 									if (tnPrintacctwithouttran == 0)
@@ -264,11 +264,11 @@ namespace financialstatement
 								}
 
 								lcCmdtxt = lcCmdtxt + " and CC.BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")";
-								lcCmdtxt = lcCmdtxt + " and CL.BRANCH_CODE  IN " + lcFilterrecords + lcFilterrecordscc;
+								lcCmdtxt = lcCmdtxt + (lcFilterrecords == "" ? "" : " and CL.BRANCH_CODE  IN " + lcFilterrecords + lcFilterrecordscc);
 								lcCmdtxt = lcCmdtxt + " and cl.status != 'N'"; //Remove only closed accounts
 								if (tnEconfirmFlag == 1 | tnEconfirmFlag == 2 | tnOnlyactiveclients == 1)
 								{
-									lcCmdtxt = lcCmdtxt + " and (rhi.EMAIL_ID!=NULL OR trim(rhi.EMAIL_ID)<>'')";
+									lcCmdtxt = lcCmdtxt + " and (cl.EMAIL_ID is not null OR trim(cl.EMAIL_ID) is not null)";
 									if (tnEconfirmFlag == 1)
 									{
 										lcCmdtxt = lcCmdtxt + " and decode(cl.E_CONFIRM_EMAIL_YN,NULL,'N',cl.E_CONFIRM_EMAIL_YN)='Y'";
@@ -290,7 +290,7 @@ namespace financialstatement
 
 								if (tnOnlyclients == 1)
 								{
-									lcCmdtxt = lcCmdtxt + " and trn.clientcode is null";
+									lcCmdtxt = lcCmdtxt + " and tc.clientcode is null";
 								}
 
 								if (string.IsNullOrEmpty(tcClientFilter))
@@ -332,18 +332,18 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + " WHEN SUSPEND_DATE >=Sysdate THEN 'Y' ELSE 'N' END,decode(status,'N','Y',decode(status,'I','T',alert_flag))) as ACCOUNTSTATUS,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_mode SUSPENDREASON,cl.suspend_date SUSPENDFROMDATE,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_upto  SUSPENDUPTODATE,cl.confirmed_yn CONFIRMEDFLAG";
-								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm ";
+								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm,TRANSACTION_CLSBAL tc ";
 								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10'";
 
 								if (string.IsNullOrEmpty(tcClientFilter))
 								{
-									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =cs2.trading_account_id";
+									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =tc.trading_account_id";
 
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
 
-									lcCmdtxt = lcCmdtxt + " and cs2.f_year=" + loVelmera.gnFinancialyear + " and cs2.sauda_date>='" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
+									lcCmdtxt = lcCmdtxt + " and tc.f_year=" + loVelmera.gnFinancialyear + " and tc.sauda_date>='" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
 
-									lcCmdtxt = lcCmdtxt + " and cs2.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterec + "" + lcExchangefitler + "";
+									lcCmdtxt = lcCmdtxt + " and tc.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterec + "" + lcExchangefitler + "";
 
 									//only accounts with a closing balance
 									if (tnPrintacctwithouttran == 0)
@@ -359,9 +359,9 @@ namespace financialstatement
 									}
 								}
 								lcCmdtxt = lcCmdtxt + " and CC.BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")";
-								lcCmdtxt = lcCmdtxt + " and CL.BRANCH_CODE  IN " + lcFilterrecords + lcFilterrecordscc;
+								lcCmdtxt = lcCmdtxt + (lcFilterrecords == "" ? "" : " and CL.BRANCH_CODE  IN " + lcFilterrecords + lcFilterrecordscc);
 								lcCmdtxt = lcCmdtxt + " and cl.status != 'N'"; //Remove only closed accounts
-								lcCmdtxt = lcCmdtxt + " and (rhi.EMAIL_ID!=NULL OR trim(rhi.EMAIL_ID)<>'')";
+								lcCmdtxt = lcCmdtxt + " and (cl.EMAIL_ID is not null OR trim(cl.EMAIL_ID) is not null)";
 								if (tnEconfirmFlag == 1)
 								{
 									lcCmdtxt = lcCmdtxt + " and decode(cl.E_CONFIRM_EMAIL_YN,NULL,'N',cl.E_CONFIRM_EMAIL_YN)='Y'";
@@ -380,7 +380,7 @@ namespace financialstatement
 
 								if (tnOnlyclients == 1)
 								{
-									lcCmdtxt = lcCmdtxt + " and trn.clientcode is null";
+									lcCmdtxt = lcCmdtxt + " and tc.clientcode is null";
 								}
 
 								if (string.IsNullOrEmpty(tcClientFilter))
@@ -391,7 +391,7 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + " AND CL.CLIENT_CODE IS NOT NULL ";
 								lcCmdtxt = lcCmdtxt + " AND (CL.CLIENT_CODE <> CL.TRADING_ACCOUNT_ID ";
 								lcCmdtxt = lcCmdtxt + " or CL.CLIENT_CODE <> LTRIM(TO_CHAR(CL.TRADING_ACCOUNT_ID, '0'))) ";
-								lcCmdtxt = lcCmdtxt + " CL.short_name  cclientname,'CL:'||cl.full_name cfullname,CC.mem_short_name ccptcode,cc.tm_short_name trader,cc.fm_short_name ffirmname,";
+								lcCmdtxt = lcCmdtxt + " union select distinct cl.client_code cclientcode,cl.sec_pwd ,cl.fina_pwd , CL.short_name  cclientname,'CL:'||cl.full_name cfullname,CC.mem_short_name ccptcode,cc.tm_short_name trader,cc.fm_short_name ffirmname,";
 								lcCmdtxt = lcCmdtxt + " CL.contact_person_name CONTACT_PERSON_NAME,(CL.p_addr1 || CL.p_addr2 || CL.p_addr3 ||CL.CORR_ADDR1|| CL.CORR_ADDR2|| CL.CORR_ADDR3) ctrdadd,";
 								lcCmdtxt = lcCmdtxt + " CL.P_PHONE_NO CPHONENO,CL.CLIENT_CODE FOLIONAME,CL.CLIENT_CODE CDPIDCLIENTID,'' CDPID,";
 								lcCmdtxt = lcCmdtxt + " decode(CL.REG_NO,NULL,'',CL.REG_NO)CLIENTREGNO,";
@@ -409,23 +409,23 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + " WHEN SUSPEND_DATE >=Sysdate THEN 'Y' ELSE 'N' END,decode(status,'N','Y',decode(status,'I','T',alert_flag))) as ACCOUNTSTATUS,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_mode SUSPENDREASON,cl.suspend_date SUSPENDFROMDATE,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_upto  SUSPENDUPTODATE,cl.confirmed_yn CONFIRMEDFLAG";
-								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm ";
+								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm,TRANSACTION_CLSBAL tc ";
 								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10'";
 
 								if (string.IsNullOrEmpty(tcClientFilter))
 								{
-									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =cs2.trading_account_id";
+									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =tc.trading_account_id";
 
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
 
-									lcCmdtxt = lcCmdtxt + " and cs2.sauda_date>='" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
+									lcCmdtxt = lcCmdtxt + " and tc.sauda_date>='" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
 
-									lcCmdtxt = lcCmdtxt + " and cs2.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterrhi + "";
+									lcCmdtxt = lcCmdtxt + " and tc.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterrhi + "";
 								}
 								lcCmdtxt = lcCmdtxt + " and CC.BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")";
-								lcCmdtxt = lcCmdtxt + " and CL.BRANCH_CODE  IN " + lcFilterrecords + lcFilterrecordscc;
+								lcCmdtxt = lcCmdtxt + (lcFilterrecords == "" ? "" : " and CL.BRANCH_CODE  IN " + lcFilterrecords + lcFilterrecordscc);
 								lcCmdtxt = lcCmdtxt + " and cl.status != 'N'"; //Remove only closed accounts
-								lcCmdtxt = lcCmdtxt + " and (rhi.EMAIL_ID!=NULL OR trim(rhi.EMAIL_ID)<>'')";
+								lcCmdtxt = lcCmdtxt + " and (cl.EMAIL_ID is not null OR trim(cl.EMAIL_ID) is not null)";
 								if (tnEconfirmFlag == 1)
 								{
 									lcCmdtxt = lcCmdtxt + " and decode(cl.E_CONFIRM_EMAIL_YN,NULL,'N',cl.E_CONFIRM_EMAIL_YN)='Y'";
@@ -444,7 +444,7 @@ namespace financialstatement
 
 								if (tnOnlyclients == 1)
 								{
-									lcCmdtxt = lcCmdtxt + " and trn.clientcode is null";
+									lcCmdtxt = lcCmdtxt + " and tc.clientcode is null";
 								}
 
 								if (string.IsNullOrEmpty(tcClientFilter))
@@ -469,7 +469,7 @@ namespace financialstatement
 
 								//Angle wise balance print
 								lcCmdtxt = " select distinct tc.trading_account_id cclientcode,'' sec_pwd, '' fina_pwd ,";
-								lcCmdtxt = lcCmdtxt + " 'ANGLE' cfullname,rhi.llname cclientname, ";
+								lcCmdtxt = lcCmdtxt + " rhi.llname cclientname,'ANGLE' cfullname, ";
 								lcCmdtxt = lcCmdtxt + " CC.mem_short_name ccptcode,cc.tm_short_name trader,cc.fm_short_name ffirmname,rhi.cont_person_name CONTACT_PERSON_NAME,(rhi.add_1|| rhi.add_2) ctrdadd,rhi.telno cphoneno,";
 								lcCmdtxt = lcCmdtxt + " RHI.ACCOUNTNO FOLIONAME,''CDPIDCLIENTID,''CDPID,''CLIENTREGNO,''PANNO,rhi.PIN CLIENTPINCODE,rhi.EMAIL CLIENTEMAIL,''COBMAILNOTIPWD,CMDUSERPASS CUPD,''CTRADINGNOTIPWD,";
 								lcCmdtxt = lcCmdtxt + " ''CTD,''CLIENTREGNADD,''CLIENTREGNADD1,rhi.FAX CLIENTFAX,'' SALARY,'' OCCUPATION,accounttype ACCTYPENAME,''MODEOFPAYMENT,''MOBILE,''NSDCLIENT, 'ANGLE' TYPE,";
@@ -489,7 +489,7 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + " and rhi.trading_account_id=tc.trading_account_id ";
 								lcCmdtxt = lcCmdtxt + " " + tcClientFilter;
 
-								lcCmdtxt = lcCmdtxt + " CL.client_code cclientcode,cl.sec_pwd ,cl.fina_pwd ,";
+								lcCmdtxt = lcCmdtxt + " union select distinct CL.client_code cclientcode,cl.sec_pwd ,cl.fina_pwd ,";
 								lcCmdtxt = lcCmdtxt + " CL.short_name cclientname,'CL:'||cl.full_name cfullname,CC.mem_short_name ccptcode,cc.tm_short_name trader,cc.fm_short_name ffirmname,";
 								lcCmdtxt = lcCmdtxt + " CL.contact_person_name CONTACT_PERSON_NAME,(CL.P_ADDR1 || CL.P_ADDR2 || CL.P_ADDR3|| CL.CORR_ADDR1|| CL.CORR_ADDR2|| CL.CORR_ADDR3) ctrdadd,";
 								lcCmdtxt = lcCmdtxt + " CL.p_phone_no cphoneno,client_code folioname,client_code  cdpidclientid, dp_id cdpid,";
@@ -506,19 +506,19 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + " WHEN SUSPEND_DATE >=Sysdate THEN 'Y' ELSE 'N' END,decode(status,'N','Y',decode(status,'I','T',alert_flag))) as ACCOUNTSTATUS";
 								lcCmdtxt = lcCmdtxt + ",cl.suspend_mode SUSPENDREASON,cl.suspend_date SUSPENDFROMDATE,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_upto SUSPENDUPTODATE,cl.confirmed_yn CONFIRMEDFLAG";
-								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm ";
+								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm,TRANSACTION_CLSBAL tc ";
 								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10'";
 
 
 								if (string.IsNullOrEmpty(tcClientFilter))
 								{
-									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =cs2.trading_account_id";
+									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =tc.trading_account_id";
 
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
 
-									lcCmdtxt = lcCmdtxt + " and cs2.f_year=" + loVelmera.gnFinancialyear + " and cs2.sauda_date>='" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
+									lcCmdtxt = lcCmdtxt + " and tc.f_year=" + loVelmera.gnFinancialyear + " and tc.sauda_date>='" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
 
-									lcCmdtxt = lcCmdtxt + " and cs2.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterec + "" + lcExchangefitler + "";
+									lcCmdtxt = lcCmdtxt + " and tc.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterec + "" + lcExchangefitler + "";
 
                                     if (tnPrintacctwithouttran == 0)
                                     {
@@ -534,8 +534,8 @@ namespace financialstatement
 
 									lcCmdtxt = lcCmdtxt + " and exists (select TCV.trading_account_id from TRANSACTION_CLSBAL TCV WHERE cl.trading_account_id=TCV.trading_account_id";
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
-									lcCmdtxt = lcCmdtxt + " and cs2.f_year=" + loVelmera.gnFinancialyear + " and cs2.sauda_date>='" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
-									lcCmdtxt = lcCmdtxt + " and cs2.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterec + "" + lcExchangefitler + "";
+									lcCmdtxt = lcCmdtxt + " and tc.f_year=" + loVelmera.gnFinancialyear + " and tc.sauda_date>='" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
+									lcCmdtxt = lcCmdtxt + " and tc.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterec + "" + lcExchangefitler + "";
 
                                     if (tnPrintacctwithouttran == 0)
                                     {
@@ -546,6 +546,7 @@ namespace financialstatement
 										lcCmdtxt = lcCmdtxt + " " + lcFilterec + "" + lcExchangefitler;
 										lcCmdtxt = lcCmdtxt + ")";
                                     }
+									lcCmdtxt = lcCmdtxt + ")";
 								}
 
 
@@ -554,27 +555,27 @@ namespace financialstatement
 
 								lcCmdtxt = lcCmdtxt + " AND cc.BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")";
 
-								lcCmdtxt = lcCmdtxt + " AND TC.BRANCH_CODE IN " + lcFilterrecords + lcFilterrecordscc;
+								lcCmdtxt = lcCmdtxt + (lcFilterrecords == "" ? "" : " AND TC.BRANCH_CODE IN " + lcFilterrecords + lcFilterrecordscc);
 								lcCmdtxt = lcCmdtxt + " and tc.exchange!='BSE'";
 								if (tnEconfirmFlag == 0)
 								{
-									lcCmdtxt = lcCmdtxt + " and (rhi.EMAIL_ID is null or trim(rhi.EMAIL_ID)='')";
+									lcCmdtxt = lcCmdtxt + " and (cl.EMAIL_ID is null or trim(cl.EMAIL_ID) is null)";
 								}
 								else
 								{
-									lcCmdtxt = lcCmdtxt + " and (rhi.EMAIL_ID!=NULL OR trim(rhi.EMAIL_ID)<>'')";
+									lcCmdtxt = lcCmdtxt + " and (cl.EMAIL_ID is not null OR trim(cl.EMAIL_ID) is not null)";
 								}
 								if (tnEconfirmFlag == 1)
 								{
-									lcCmdtxt = lcCmdtxt + " and decode(rhi.E_CONFIRM_EMAIL_YN,NULL,'N',rhi.E_CONFIRM_EMAIL_YN)='Y'";
+									lcCmdtxt = lcCmdtxt + " and decode(cl.E_CONFIRM_EMAIL_YN,NULL,'N',cl.E_CONFIRM_EMAIL_YN)='Y'";
 								}
 								else if (tnEconfirmFlag == 2)
 								{
-									lcCmdtxt = lcCmdtxt + " and decode(rhi.E_CONFIRM_EMAIL_YN,NULL,'N',rhi.E_CONFIRM_EMAIL_YN)='N'";
+									lcCmdtxt = lcCmdtxt + " and decode(cl.E_CONFIRM_EMAIL_YN,NULL,'N',cl.E_CONFIRM_EMAIL_YN)='N'";
 								}
 								if (tnOnlyactiveclients == 1)
 								{
-									lcCmdtxt = lcCmdtxt + " AND rhi.status != 'I' ";
+									lcCmdtxt = lcCmdtxt + " AND cl.status != 'I' ";
 								}
 
 								lcCmdtxt = lcCmdtxt + " and tc.org_co_code in (10) ";
@@ -585,7 +586,7 @@ namespace financialstatement
 
 								if (tnOnlyclients == 1)
 								{
-									lcCmdtxt = lcCmdtxt + " and trn.clientcode is null";
+									lcCmdtxt = lcCmdtxt + " and tc.clientcode is null";
 								}
 
 
@@ -612,7 +613,7 @@ namespace financialstatement
 
 								//Angle wise balance print
 								lcCmdtxt = " select distinct tc.trading_account_id cclientcode,'' sec_pwd, '' fina_pwd ,";
-                                lcCmdtxt = lcCmdtxt + " 'ANGLE' cfullname,rhi.llname cclientname, ";
+                                lcCmdtxt = lcCmdtxt + " rhi.llname cclientname,'ANGLE' cfullname, ";
 								lcCmdtxt = lcCmdtxt + " CC.mem_short_name ccptcode,cc.tm_short_name trader,cc.fm_short_name ffirmname,rhi.cont_person_name CONTACT_PERSON_NAME,(rhi.add_1|| rhi.add_2) ctrdadd,rhi.telno cphoneno,";
 								lcCmdtxt = lcCmdtxt + " RHI.ACCOUNTNO FOLIONAME,''CDPIDCLIENTID,''CDPID,''CLIENTREGNO,''PANNO,rhi.PIN CLIENTPINCODE,rhi.EMAIL CLIENTEMAIL,''COBMAILNOTIPWD,CMDUSERPASS CUPD,''CTRADINGNOTIPWD,";
 								lcCmdtxt = lcCmdtxt + " ''CTD,''CLIENTREGNADD,''CLIENTREGNADD1,rhi.FAX CLIENTFAX,'' SALARY,'' OCCUPATION,accounttype ACCTYPENAME,''MODEOFPAYMENT,''MOBILE,''NSDCLIENT, 'ANGLE' TYPE,";
@@ -632,7 +633,7 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + " and rhi.trading_account_id=tc.trading_account_id ";
 								lcCmdtxt = lcCmdtxt + " " + tcClientFilter;
 
-								lcCmdtxt = lcCmdtxt + " select distinct";
+								lcCmdtxt = lcCmdtxt + " union select distinct";
 								lcCmdtxt = lcCmdtxt + " CL.client_code cclientcode,cl.sec_pwd ,cl.fina_pwd ,";
 								lcCmdtxt = lcCmdtxt + " CL.short_name cclientname,'CL:'||cl.full_name cfullname,CC.mem_short_name ccptcode,cc.tm_short_name trader,cc.fm_short_name ffirmname,";
 								lcCmdtxt = lcCmdtxt + " CL.contact_person_name CONTACT_PERSON_NAME,(CL.P_ADDR1 || CL.P_ADDR2 || CL.P_ADDR3|| CL.CORR_ADDR1|| CL.CORR_ADDR2|| CL.CORR_ADDR3) ctrdadd,";
@@ -650,19 +651,19 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + " WHEN SUSPEND_DATE >=Sysdate THEN 'Y' ELSE 'N' END,decode(status,'N','Y',decode(status,'I','T',alert_flag))) as ACCOUNTSTATUS";
 								lcCmdtxt = lcCmdtxt + ",cl.suspend_mode SUSPENDREASON,cl.suspend_date SUSPENDFROMDATE,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_upto SUSPENDUPTODATE,cl.confirmed_yn CONFIRMEDFLAG";
-								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm ";
+								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm,TRANSACTION_CLSBAL tc ";
 								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10'";
 
 
 								if (string.IsNullOrEmpty(tcClientFilter))
 								{
-									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =cs2.trading_account_id";
+									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =tc.trading_account_id";
 
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
 
-									lcCmdtxt = lcCmdtxt + " and cs2.f_year=" + loVelmera.gnFinancialyear + " and cs2.sauda_date>='" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
+									lcCmdtxt = lcCmdtxt + " and tc.f_year=" + loVelmera.gnFinancialyear + " and tc.sauda_date>='" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
 
-									lcCmdtxt = lcCmdtxt + " and cs2.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterec + "" + lcExchangefitler + "";
+									lcCmdtxt = lcCmdtxt + " and tc.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterec + "" + lcExchangefitler + "";
 
 									if (tnPrintacctwithouttran == 0)
 									{
@@ -681,25 +682,25 @@ namespace financialstatement
 
 
 
-								lcCmdtxt = lcCmdtxt + " AND rhi.BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")";
+								lcCmdtxt = lcCmdtxt + " AND cl.BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")";
 
-								lcCmdtxt = lcCmdtxt + " and rhi.ORG_CO_CODE='10'";
+								lcCmdtxt = lcCmdtxt + " and cl.ORG_CO_CODE='10'";
 
-								lcCmdtxt = lcCmdtxt + " AND TC.BRANCH_CODE IN " + lcFilterrecords + lcFilterrecordscc;
+								lcCmdtxt = lcCmdtxt + (lcFilterrecords == "" ? "" : " AND TC.BRANCH_CODE IN " + lcFilterrecords + lcFilterrecordscc);
 								lcCmdtxt = lcCmdtxt + " and tc.exchange!='BSE'";
 								lcCmdtxt = lcCmdtxt + " and tc.org_co_code in (10) ";
-								lcCmdtxt = lcCmdtxt + " and (rhi.EMAIL_ID!=NULL OR trim(rhi.EMAIL_ID)<>'')";
+								lcCmdtxt = lcCmdtxt + " and (cl.EMAIL_ID is not null OR trim(cl.EMAIL_ID) is not null)";
 								if (tnEconfirmFlag == 1)
 								{
-									lcCmdtxt = lcCmdtxt + " and decode(rhi.E_CONFIRM_EMAIL_YN,NULL,'N',rhi.E_CONFIRM_EMAIL_YN)='Y'";
+									lcCmdtxt = lcCmdtxt + " and decode(cl.E_CONFIRM_EMAIL_YN,NULL,'N',cl.E_CONFIRM_EMAIL_YN)='Y'";
 								}
 								else if (tnEconfirmFlag == 2)
 								{
-									lcCmdtxt = lcCmdtxt + " and decode(rhi.E_CONFIRM_EMAIL_YN,NULL,'N',rhi.E_CONFIRM_EMAIL_YN)='N'";
+									lcCmdtxt = lcCmdtxt + " and decode(cl.E_CONFIRM_EMAIL_YN,NULL,'N',cl.E_CONFIRM_EMAIL_YN)='N'";
 								}
 								if (tnOnlyactiveclients == 1)
 								{
-									lcCmdtxt = lcCmdtxt + " AND rhi.status != 'I' ";
+									lcCmdtxt = lcCmdtxt + " AND cl.status != 'I' ";
 								}
 
 								lcCmdtxt = lcCmdtxt + " and cc.BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")";
@@ -709,7 +710,7 @@ namespace financialstatement
 
 								if (tnOnlyclients == 1)
 								{
-									lcCmdtxt = lcCmdtxt + " and trn.clientcode is null";
+									lcCmdtxt = lcCmdtxt + " and tc.clientcode is null";
 								}
 
 
@@ -721,7 +722,7 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + " AND CL.CLIENT_CODE IS NOT NULL ";
 								lcCmdtxt = lcCmdtxt + " AND (CL.CLIENT_CODE <> CL.TRADING_ACCOUNT_ID ";
 								lcCmdtxt = lcCmdtxt + " or CL.CLIENT_CODE <> LTRIM(TO_CHAR(CL.TRADING_ACCOUNT_ID, '0'))) ";
-								lcCmdtxt = lcCmdtxt + " CL.short_name cclientname,'CL:'||cl.full_name cfullname,CC.mem_short_name ccptcode,cc.tm_short_name trader,cc.fm_short_name ffirmname,";
+								lcCmdtxt = lcCmdtxt + " union select distinct cl.client_code cclientcode,cl.sec_pwd ,cl.fina_pwd , CL.short_name cclientname,'CL:'||cl.full_name cfullname,CC.mem_short_name ccptcode,cc.tm_short_name trader,cc.fm_short_name ffirmname,";
 								lcCmdtxt = lcCmdtxt + " CL.contact_person_name CONTACT_PERSON_NAME,(CL.P_ADDR1 || CL.P_ADDR2 || CL.P_ADDR3|| CL.CORR_ADDR1|| CL.CORR_ADDR2|| CL.CORR_ADDR3) ctrdadd,";
 								lcCmdtxt = lcCmdtxt + " CL.p_phone_no cphoneno,client_code folioname,client_code  cdpidclientid, dp_id cdpid,";
 								lcCmdtxt = lcCmdtxt + " decode(CL.reg_no,NULL,'',CL.reg_no)CLIENTREGNO,PAN_GIR_NO  PANNO, p_pincode  CLIENTPINCODE,";
@@ -737,21 +738,21 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + " WHEN SUSPEND_DATE >=Sysdate THEN 'Y' ELSE 'N' END,decode(status,'N','Y',decode(status,'I','T',alert_flag))) as ACCOUNTSTATUS";
 								lcCmdtxt = lcCmdtxt + ",cl.suspend_mode SUSPENDREASON,cl.suspend_date SUSPENDFROMDATE,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_upto SUSPENDUPTODATE,cl.confirmed_yn CONFIRMEDFLAG";
-								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm ";
+								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm,TRANSACTION_CLSBAL tc ";
 								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10'";
 
 								if (string.IsNullOrEmpty(tcClientFilter))
 								{
-									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =cs2.trading_account_id";
+									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =tc.trading_account_id";
 
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
 
-									lcCmdtxt = lcCmdtxt + " and cs2.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterrhi + "";
+									lcCmdtxt = lcCmdtxt + " and tc.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterrhi + "";
 								}
 								lcCmdtxt = lcCmdtxt + " and CC.BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")";
-								lcCmdtxt = lcCmdtxt + " and CL.BRANCH_CODE  IN " + lcFilterrecords + lcFilterrecordscc;
+								lcCmdtxt = lcCmdtxt + (lcFilterrecords == "" ? "" : " and CL.BRANCH_CODE  IN " + lcFilterrecords + lcFilterrecordscc);
 								lcCmdtxt = lcCmdtxt + " and cl.status != 'N'"; //Remove only closed accounts
-								lcCmdtxt = lcCmdtxt + " and (rhi.EMAIL_ID!=NULL OR trim(rhi.EMAIL_ID)<>'')";
+								lcCmdtxt = lcCmdtxt + " and (cl.EMAIL_ID is not null OR trim(cl.EMAIL_ID) is not null)";
 								if (tnEconfirmFlag == 1)
 								{
 									lcCmdtxt = lcCmdtxt + " and decode(cl.E_CONFIRM_EMAIL_YN,NULL,'N',cl.E_CONFIRM_EMAIL_YN)='Y'";
@@ -770,7 +771,7 @@ namespace financialstatement
 
 								if (tnOnlyclients == 1)
 								{
-									lcCmdtxt = lcCmdtxt + " and trn.clientcode is null";
+									lcCmdtxt = lcCmdtxt + " and tc.clientcode is null";
 								}
 
 								if (string.IsNullOrEmpty(tcClientFilter))
