@@ -1720,3 +1720,15 @@ CREATE TABLE trxdattable (
     BRANCHid VARCHAR2(10),
     USERID VARCHAR2(20)
 );
+
+CREATE TABLE ITEXTRA (
+    Firmnumber VARCHAR2(10),
+    year_ NUMBER(12),
+    ac_number VARCHAR2(15),
+    description VARCHAR2(100),
+    memo1 VARCHAR2(4000),
+    memo2 VARCHAR2(4000),
+    accessword VARCHAR2(4000),
+    sub_word VARCHAR2(4000),
+    constant NUMBER(12,2)
+);

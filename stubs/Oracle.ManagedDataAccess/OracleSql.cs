@@ -292,6 +292,14 @@ namespace Oracle.ManagedDataAccess.Client
                 int n = Next(t, i);
                 if (IsAt(t, n, "-")) n = Next(t, n);
                 int lnEnd = Prev(t, i);
+                if (n < t.Count && t[n].Kind == Kind.Bind && IsNumericNvl(t, lnEnd))
+                {
+                    // NVL(column, 0) = :bind: Oracle reads the bound text as a number.
+                    t.Insert(n + 1, new Token(Kind.Symbol, ")"));
+                    t.Insert(n, new Token(Kind.Symbol, "("));
+                    t.Insert(n, new Token(Kind.Word, "ORA_NUM"));
+                    continue;
+                }
                 if (n >= t.Count || t[n].Kind != Kind.Number || lnEnd < 0 || t[lnEnd].Kind != Kind.Word || IsKeyword(t[lnEnd]) || t[lnEnd].Is("ROWNUM") || t[lnEnd].Is("LEVEL")) continue;
                 int lnStart = lnEnd;
                 while (lnStart >= 2 && t[lnStart - 1].Text == "." && t[lnStart - 2].Kind == Kind.Word) lnStart -= 2;
@@ -303,6 +311,9 @@ namespace Oracle.ManagedDataAccess.Client
                 i += 3;
             }
         }
+
+        private static bool IsNumericNvl(List<Token> t, int tnClose) =>
+            tnClose > 0 && t[tnClose].Text == ")" && IsAt(t, Prev(t, Match(t, tnClose)), "NVL") && t[Prev(t, tnClose)].Kind == Kind.Number;
 
         /// <summary>A condition as the value of a CASE branch (THEN a = 0) is not SQL in Oracle: ORA-00905.</summary>
         private static void CheckCaseValues(List<Token> t)

@@ -197,5 +197,37 @@ INSERT INTO TRANSACTION_CLSBAL (trading_account_id, BRANCH_CODE, org_co_code, ex
             Assert.Equal(new[] { "1", "CL1" }, TestSession.Column(Printinformation(4, 1), "cclientcode").OrderBy(c => c));
             Assert.Empty(Printinformation(1, 1, 1).Rows);
         }
+
+        // 'ABZTC' turns the row by its first letter (A) and reads B, Z, T, C through the second row: RAVI.
+        private const string mcStatementkeys = @"
+INSERT INTO ITEXTRA (Firmnumber, year_, ac_number, description, memo1, memo2, accessword, sub_word, constant) VALUES ('001', 2024000000, 'A1', 'Cash', 'ABZTC', NULL, 'ABZTC', 'A/', 5);
+INSERT INTO ITEXTRA (Firmnumber, year_, ac_number, description, memo1, memo2, accessword, sub_word, constant) VALUES ('001', 2024000000, 'A2', 'Bank', 'AZ', 'AC', NULL, NULL, NULL);
+INSERT INTO ITEXTRA (Firmnumber, year_, ac_number, description, memo1, constant) VALUES ('001', 2023000000, 'A1', 'Cash', 'ABZTC', 5);
+";
+
+        [Fact]
+        public void Financialstatementnonencrypt_writes_back_the_years_decrypted_texts()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcStatementkeys);
+            Assert.True(new financialstatement.financestmt().Financialstatementnonencrypt(loSession, 1));
+            loSession.gcConn.Open();
+            DataTable loTable = new DataTable();
+            new Oracle.ManagedDataAccess.Client.OracleDataAdapter("select memo1, memo2, sub_word from ITEXTRA order by year_ desc, ac_number", loSession.gcConn).Fill(loTable);
+            Assert.Equal(new[] { "Ravi", "A", "ABZTC" }, TestSession.Column(loTable, "memo1"));
+            Assert.Equal(new[] { null, "I", null }, TestSession.Column(loTable, "memo2"));
+            Assert.Equal("E", loTable.Rows[0]["sub_word"]);
+        }
+
+        [Fact]
+        public void Financialstatementnonencrypt_reports_the_server_message_without_rows_or_connection()
+        {
+            Velmera.branomex loSession = TestSession.Open();
+            financialstatement.financestmt loStmt = new financialstatement.financestmt();
+            Assert.False(loStmt.Financialstatementnonencrypt(loSession, 1));
+            string lcMessage = loSession.gcErrormessage;
+            Assert.StartsWith("Financial statement data not available", lcMessage);
+            Assert.False(loStmt.Financialstatementnonencrypt(loSession, 1));
+            Assert.Equal(lcMessage, loSession.gcErrormessage);
+        }
     }
 }

@@ -67,7 +67,7 @@ namespace financialstatement
                 firstrow = firstrow + firstrow;
                 if (position > 0)
                 {
-                    firstrow = firstrow.Substring(position - 1, 59);
+                    firstrow = firstrow.Substring(position - 1);
                 }
 
                 retDecryptedString = "";
@@ -87,7 +87,7 @@ namespace financialstatement
                     retDecryptedString = retDecryptedString + inletter;
                 }
 
-                retDecryptedString = Strings.StrConv(retDecryptedString, VbStrConv.ProperCase, 0);
+                retDecryptedString = System.Globalization.CultureInfo.CurrentCulture.TextInfo.ToTitleCase(Strings.LCase(retDecryptedString)); // StrConv(ProperCase) is not served on this platform
 
                 return retDecryptedString;
             }
@@ -143,10 +143,10 @@ public bool Financialstatementnonencrypt(Velmera.branomex loVelmera, int tnDatas
 		
 		lcSqlStatement = "SELECT ";
 		lcSqlStatement = lcSqlStatement + "Itextra.ac_number, Itextra.description, ";
-		lcSqlStatement = lcSqlStatement + "CAST (NVL(itextra.memo1,'''') AS CHAR(4000)) AS as_macro, ";
-		lcSqlStatement = lcSqlStatement + "CAST (NVL(itextra.memo2,'''') AS CHAR(4000)) AS sub_macro, ";
-		lcSqlStatement = lcSqlStatement + "CAST (NVL(itextra.accessword,'''') AS CHAR(4000)) AS as_word, ";
-		lcSqlStatement = lcSqlStatement + "CAST (NVL(itextra.sub_word,'''') AS CHAR(4000)) AS sub_word, ";
+		lcSqlStatement = lcSqlStatement + "CAST (NVL(itextra.memo1,'''') AS VARCHAR2(4000)) AS as_macro, ";
+		lcSqlStatement = lcSqlStatement + "CAST (NVL(itextra.memo2,'''') AS VARCHAR2(4000)) AS sub_macro, ";
+		lcSqlStatement = lcSqlStatement + "CAST (NVL(itextra.accessword,'''') AS VARCHAR2(4000)) AS as_word, ";
+		lcSqlStatement = lcSqlStatement + "CAST (NVL(itextra.sub_word,'''') AS VARCHAR2(4000)) AS sub_word, ";
 		lcSqlStatement = lcSqlStatement + "NVL(itextra.constant,0) as as_constant ";
 		lcSqlStatement = lcSqlStatement + "From ITEXTRA ";
 		lcSqlStatement = lcSqlStatement + "Where Firmnumber = :pc_firmnumber ";
