@@ -172,8 +172,12 @@ INSERT INTO TRANSACTION_CLSBAL (trading_account_id, clientcode, BRANCH_CODE, org
 INSERT INTO TRANSACTION_CLSBAL (trading_account_id, BRANCH_CODE, org_co_code, exchange, f_year, sauda_date, obligation, closing_balance) VALUES (1, '1', '10', 'BSE', 2024, '06-Apr-2024', 0, -40);
 ";
 
-        private static DataTable Printinformation(int tnAngleselection, int tnEconfirmflag, int tnOnlyclients = 0) =>
-            new financialstatement.financestmt().getClientprintinformation(TestSession.Open(mcPrintclients), "", 1, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), tnOnlyclients, tnAngleselection, "", 1, "(NSE(", tnEconfirmflag, 0, 0);
+        private static DataTable Printinformation(int tnAngleselection, int tnEconfirmflag, int tnOnlyclients = 0, Action<Velmera.branomex> toScope = null)
+        {
+            Velmera.branomex loSession = TestSession.Open(mcPrintclients);
+            toScope?.Invoke(loSession);
+            return new financialstatement.financestmt().getClientprintinformation(loSession, "", 1, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), tnOnlyclients, tnAngleselection, "", 1, "(NSE(", tnEconfirmflag, 0, 0);
+        }
 
         [Fact]
         public void getClientprintinformation_lists_open_clients_with_a_balance_and_their_branch()
@@ -228,6 +232,16 @@ INSERT INTO ITEXTRA (Firmnumber, year_, ac_number, description, memo1, constant)
             Assert.StartsWith("Financial statement data not available", lcMessage);
             Assert.False(loStmt.Financialstatementnonencrypt(loSession, 1));
             Assert.Equal(lcMessage, loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getClientprintinformation_branch_logins_see_their_branch_or_sub_branch_list()
+        {
+            Assert.Equal(new[] { "CL1" }, TestSession.Column(Printinformation(1, 1, 0, s => { s.gcBranchid = "51"; s.gcBranchcode = "1"; }), "cclientcode"));
+            Assert.Empty(Printinformation(1, 1, 0, s => { s.gcBranchid = "51"; s.gcBranchcode = "2"; }).Rows);
+            Assert.Contains("1", TestSession.Column(Printinformation(3, 0, 0, s => { s.gcBranchid = "51"; s.gcBranchcode = "1"; }), "cclientcode"));
+            Assert.Equal(new[] { "CL1" }, TestSession.Column(Printinformation(2, 1, 0, s => { s.gcBranchid = "51"; s.gnSubho = 1; s.gaSubbranchho = new[] { "7", "1", "" }; }), "cclientcode"));
+            Assert.Empty(Printinformation(2, 1, 0, s => { s.gcBranchid = "51"; s.gnSubho = 1; s.gnFamilyfilter = 1; s.gaSubbranchho = new[] { "1", "" }; s.gaSubbranchcode = new[] { "F9", "" }; }).Rows);
         }
     }
 }

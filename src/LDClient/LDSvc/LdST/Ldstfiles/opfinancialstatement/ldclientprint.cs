@@ -58,9 +58,9 @@ namespace financialstatement
 								lnLoopcounter = 0;
 								if (loVelmera.gaSubbranchho.Length <= 75 | loVelmera.gnIndividuallogin == 1)
 								{
-									lcFilterrecords = "'N'";
-									lcFilterec = "'N'";
-									lcFilterrhi = "'N'";
+									lcFilterrecords = "('N'";
+									lcFilterec = " and CL.BRANCH_CODE in ('N'";
+									lcFilterrhi = " and CL.BRANCH_CODE in ('N'";
 									lnLoopcounter = 0;
 									for (; lnLoopcounter < loVelmera.gaSubbranchho.Length - 1; lnLoopcounter++)
 									{
@@ -87,9 +87,6 @@ namespace financialstatement
 										{
 											if (loVelmera.gaSubbranchho[lnLoopcounter + 1].Trim() != string.Empty)
 											{
-												lcFilterrecords = lcFilterrecords + ",";
-												lcFilterec = lcFilterec + ",";
-												lcFilterrhi = lcFilterrhi + ",";
 											}
 											else
 											{
@@ -119,13 +116,13 @@ namespace financialstatement
                                             }
                                     }
 
-                                    lcFilterec = "(SELECT trading_account_id from owner.client " + " WHERE BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")" + " AND ORG_CO_CODE IN (" + loVelmera.gcUserid + "))";
-                                    lcFilterrhi = "(SELECT trading_account_id from owner.client " + " WHERE BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")" + " AND ORG_CO_CODE IN (" + loVelmera.gcUserid + "))";
+                                    lcFilterec = " and CL.trading_account_id in (SELECT trading_account_id from owner.client " + " WHERE BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")" + " AND ORG_CO_CODE IN (" + loVelmera.gcUserid + "))";
+                                    lcFilterrhi = " and CL.trading_account_id in (SELECT trading_account_id from owner.client " + " WHERE BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")" + " AND ORG_CO_CODE IN (" + loVelmera.gcUserid + "))";
                                 }
                                 if (loVelmera.gnFamilyfilter == 1 | loVelmera.gnSubFamilyfilter == 1 | loVelmera.gnDealerfilter == 1 | loVelmera.gnTeamleaderfilter == 1 | loVelmera.gnIntroducerfilter == 1 | loVelmera.gnRelationshipfilter == 1 | loVelmera.gnCurDealerfilter == 1 | loVelmera.gnCrossdealerfilter == 1)
 								{
 									lnLoopcounter = 0;
-									lcFilterrecordscc += " and CC.fm_fmly_code in (";
+									lcFilterrecordscc += " and CC.fm_fmly_code in ('N'";
 									for (lnLoopcounter = 0; lnLoopcounter <= loVelmera.gaSubbranchcode.Length - 1; lnLoopcounter++)
 									{
 										if (loVelmera.gnFamilyfilter == 1)
@@ -165,7 +162,6 @@ namespace financialstatement
 										{
 											if (loVelmera.gaSubbranchcode[lnLoopcounter + 1].Trim() != string.Empty)
 											{
-												lcFilterrecordscc = lcFilterrecordscc + ",";
 											}
 											else
 											{
@@ -193,8 +189,8 @@ namespace financialstatement
 										break;
                                         }
 								}
-								lcFilterec = "'" + loVelmera.gcBranchcode + "'";
-								lcFilterrhi = "'" + loVelmera.gcBranchcode + "'";
+								lcFilterec = " and CL.BRANCH_CODE in ('" + loVelmera.gcBranchcode + "')";
+								lcFilterrhi = " and CL.BRANCH_CODE in ('" + loVelmera.gcBranchcode + "')";
 							}
 						}
 					}
@@ -555,7 +551,7 @@ namespace financialstatement
 
 								lcCmdtxt = lcCmdtxt + " AND cc.BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")";
 
-								lcCmdtxt = lcCmdtxt + (lcFilterrecords == "" ? "" : " AND TC.BRANCH_CODE IN " + lcFilterrecords + lcFilterrecordscc);
+								lcCmdtxt = lcCmdtxt + (lcFilterrecords == "" ? "" : " AND TC.trading_account_id IN " + lcFilterrecords + lcFilterrecordscc);
 								lcCmdtxt = lcCmdtxt + " and tc.exchange!='BSE'";
 								if (tnEconfirmFlag == 0)
 								{
@@ -686,7 +682,7 @@ namespace financialstatement
 
 								lcCmdtxt = lcCmdtxt + " and cl.ORG_CO_CODE='10'";
 
-								lcCmdtxt = lcCmdtxt + (lcFilterrecords == "" ? "" : " AND TC.BRANCH_CODE IN " + lcFilterrecords + lcFilterrecordscc);
+								lcCmdtxt = lcCmdtxt + (lcFilterrecords == "" ? "" : " AND TC.trading_account_id IN " + lcFilterrecords + lcFilterrecordscc);
 								lcCmdtxt = lcCmdtxt + " and tc.exchange!='BSE'";
 								lcCmdtxt = lcCmdtxt + " and tc.org_co_code in (10) ";
 								lcCmdtxt = lcCmdtxt + " and (cl.EMAIL_ID is not null OR trim(cl.EMAIL_ID) is not null)";
