@@ -191,7 +191,7 @@ namespace financialstatement
                             {
                                 lcSqlStatement = lcSqlStatement + " and clm.cm_active_flag <> 9 ";
                             }
-                            lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring + tcSubstring + lcWhere;
+                            lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring + tcSubstring + (tnPrintacctwithouttran == 0 ? lcWhere.Replace("citrd.", "clm.") : lcWhere);
                             break;
                         }
                     case 3:
@@ -247,7 +247,7 @@ namespace financialstatement
                                 lcSqlStatement = lcSqlStatement + " and clm.cm_active_flag <> 9 ";
                             }
 
-                            lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring + tcSubstring + lcWhere;
+                            lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring + tcSubstring + (tnPrintacctwithouttran == 0 ? lcWhere.Replace("citrd.", "clm.") : lcWhere);
                             break;
                         }
                     case 4:
@@ -314,7 +314,7 @@ namespace financialstatement
                             {
                                 lcSqlStatement = lcSqlStatement + " and clm.cm_active_flag <> 9 ";
                             }
-                            lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring.Replace("CM_TRD_PARTY_CODE", "citrd.CM_TRD_PARTY_CODE") + tcSubstring + lcWhere;
+                            lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring.Replace("CM_TRD_PARTY_CODE", "citrd.CM_TRD_PARTY_CODE") + tcSubstring + (tnPrintacctwithouttran == 0 ? lcWhere.Replace("citrd.", "clm.") : lcWhere);
                             break;
                         }
                     case 5:

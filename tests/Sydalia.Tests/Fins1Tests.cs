@@ -84,6 +84,13 @@ INSERT INTO iv_clin_pos_trf_rates (firm_no, fin_year, cm_co_code, cm_brch_code, 
             Assert.Equal(new[] { "P1", "P3" }, TestSession.Column(Segments(loSession, 3, 1, 0, 0), "CM_TRD_PARTY_CODE"));
             loSession = TestSession.Open(mcSegments);
             loSession.gcBranchid = "H001";
+            loSession.gnSubho = 1;
+            loSession.gnFamilyfilter = 1;
+            loSession.gaSubbranchho = new[] { "SB1", "SB3", "" };
+            loSession.gaSubbranchcode = new[] { "FAM9", "" };
+            Assert.Equal(new[] { "P1" }, TestSession.Column(Segments(loSession, 3, 1, 0, 0), "CM_TRD_PARTY_CODE"));
+            loSession = TestSession.Open(mcSegments);
+            loSession.gcBranchid = "H001";
             loSession.gcBranchcode = "SB2";
             Assert.Equal(new string[0], TestSession.Column(Segments(loSession, 5, 0, 0, 0), "CM_TRD_PARTY_CODE"));
         }
