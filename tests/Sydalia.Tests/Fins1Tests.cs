@@ -250,5 +250,16 @@ INSERT INTO ITEXTRA (Firmnumber, year_, ac_number, description, memo1, constant)
             Assert.Equal(new[] { "CL1" }, TestSession.Column(Printinformation(2, 1, 0, s => { s.gcBranchid = "51"; s.gnSubho = 1; s.gaSubbranchho = new[] { "7", "1", "" }; }), "cclientcode"));
             Assert.Empty(Printinformation(2, 1, 0, s => { s.gcBranchid = "51"; s.gnSubho = 1; s.gnFamilyfilter = 1; s.gaSubbranchho = new[] { "1", "" }; s.gaSubbranchcode = new[] { "F9", "" }; }).Rows);
         }
+
+        [Fact]
+        public void getClientprintinformation_mode_without_sql_ends_in_the_error_path_with_its_line()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcPrintclients);
+            Assert.Null(new financialstatement.financestmt().getClientprintinformation(loSession, "", 1, DateTime.Today, DateTime.Today, 0, 102, "", 0, "", 0, 0, 0));
+            Assert.StartsWith("ST-9001", loSession.gcErrormessage);
+            Assert.Matches(@"Error Line No: [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("SEGCLIENTTFRtx-getClientprintinformation", TestSession.ErrorLog(loSession));
+        }
     }
 }
