@@ -467,7 +467,7 @@ u.obtype, u.acctype, u.address1, u.address2, u.address3, u.address4, u.city, u.p
                 {
                     if (System.Text.RegularExpressions.Regex.Match(oException.StackTrace, @"(^| )at ").Index > 0)
                     {
-                        lcErrorline = Convert.ToString(oException.StackTrace.Substring(oException.StackTrace.IndexOf("using igmisc.misc.igmiscClass.", 0) + 6));
+                        lcErrorline = Convert.ToString(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":line ", 0) + 6));
                     }
                 }
                 loVelmera.gcErrormessage = "Error "+ oException.Message + Environment.NewLine+

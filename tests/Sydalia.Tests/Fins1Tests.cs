@@ -261,5 +261,20 @@ INSERT INTO ITEXTRA (Firmnumber, year_, ac_number, description, memo1, constant)
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
             Assert.Contains("SEGCLIENTTFRtx-getClientprintinformation", TestSession.ErrorLog(loSession));
         }
+
+        [Fact]
+        public void statement_lists_report_a_failing_statement_with_its_line_and_close_the_connection()
+        {
+            Velmera.branomex loSession = Digitalsession();
+            loSession.gcFirmnumber = "001";
+            Assert.Null(new financialstatement.financestmt().Financedigitalclifilter(loSession, "", 1, DateTime.Today, DateTime.Today, 0, 1, "", "", "", null, 0, "", 0, 0, 0));
+            Assert.Matches(@"Thrown on Financedigitalclifilter Line [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Contains("001partymaster", TestSession.ErrorLog(loSession));
+            loSession = TestSession.Open();
+            loSession.glEnablesecurity = true;
+            Assert.Null(new financialstatement.financestmt().getClientlisttable(18, 1, "", "", " and fs.nosuchcolumn = 1", "", "", loSession));
+            Assert.Matches(@"^Error : ORA-00904.*line: [1-9]\d*$", loSession.gcErrormessage.Replace(Environment.NewLine, " "));
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
     }
 }

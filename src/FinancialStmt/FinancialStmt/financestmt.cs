@@ -454,10 +454,10 @@ namespace financialstatement
             {
                 lnError = 0;
 
-                if (Regex.IsMatch(ex.StackTrace, " line (\\d+)") == true)
+                if (Regex.IsMatch(ex.StackTrace, ":line (\\d+)") == true)
                 {
-                    if (Regex.Match(ex.StackTrace, " line (\\d+)").Index > 0)
-                        lnError = Convert.ToInt32(Regex.Match(ex.StackTrace, " line (\\d+)").Groups[1].Value);
+                    if (Regex.Match(ex.StackTrace, ":line (\\d+)").Index > 0)
+                        lnError = Convert.ToInt32(Regex.Match(ex.StackTrace, ":line (\\d+)").Groups[1].Value);
                 }
 
                 loVelmera.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + "StackTrace: " +
