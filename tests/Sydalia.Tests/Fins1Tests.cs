@@ -62,22 +62,22 @@ INSERT INTO iv_clin_pos_trf_rates (firm_no, fin_year, cm_co_code, cm_brch_code, 
             new financialstatement.financestmt().getClientsegactivate(tnAngleselection, 1, "", "", "", "", toSession, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), tnParticularexchange, "~NSE~", tnEconfirmflag, tnPrintacctwithouttran, 1);
 
         [Fact]
-        public void getClientsegactivate_lists_the_traded_accounts_and_the_new_ones_without_trades()
+        public void getClientsegactivate_lists_the_traded_accounts_and_the_new_ones_without_trades_when_asked()
         {
             Velmera.branomex loSession = TestSession.Open(mcSegments);
             loSession.gcBranchid = "H000";
             DataTable loTable = Segments(loSession, 2, 0, 1, 0);
             Assert.Equal(new[] { "P1", "P2" }, TestSession.Column(loTable, "CM_TRD_PARTY_CODE"));
             Assert.Equal("Number of rows retrieved = 2", loSession.gcErrormessage);
+            loSession = TestSession.Open(mcSegments);
+            loSession.gcBranchid = "H000";
+            Assert.Equal(new[] { "P1" }, TestSession.Column(Segments(loSession, 2, 0, 1, 1), "CM_TRD_PARTY_CODE"));
         }
 
         [Fact]
-        public void getClientsegactivate_modes_without_new_accounts_and_under_branch_scope_keep_their_filters()
+        public void getClientsegactivate_under_branch_scope_keeps_the_sub_branch_exchange_and_family_filters()
         {
             Velmera.branomex loSession = TestSession.Open(mcSegments);
-            loSession.gcBranchid = "H000";
-            Assert.Equal(new[] { "P1" }, TestSession.Column(Segments(loSession, 4, 0, 0, 1), "CM_TRD_PARTY_CODE"));
-            loSession = TestSession.Open(mcSegments);
             loSession.gcBranchid = "H001";
             loSession.gnSubho = 1;
             loSession.gaSubbranchho = new[] { "SB1", "SB3", "" };
