@@ -1438,6 +1438,307 @@ CREATE TABLE PNETLIQADDON.BROKERAGE_RATE_CHARGE_MASTER (
     COMMRATEVALUE NUMBER(12,6)
 );
 
+-- FINS1: financial statements (financialstatement.financestmt): digital statement list,
+-- segment activation list, life-data client list, client print information, statement
+-- decryption, client flash
+CREATE TABLE par_basic (
+    partycode VARCHAR2(15),
+    ucc VARCHAR2(15),
+    shortname VARCHAR2(50),
+    mode_of_op VARCHAR2(20),
+    ac VARCHAR2(1),
+    acctype VARCHAR2(1),
+    obtype VARCHAR2(1),
+    openingdr NUMBER(14,2),
+    address1 VARCHAR2(50),
+    address2 VARCHAR2(50),
+    address3 VARCHAR2(50),
+    address4 VARCHAR2(50),
+    city VARCHAR2(50),
+    phoneno1 VARCHAR2(20),
+    email1 VARCHAR2(100),
+    hiscreated DATE,
+    exchange VARCHAR2(10),
+    subho VARCHAR2(10),
+    subbroker VARCHAR2(10),
+    family VARCHAR2(15),
+    subfamily VARCHAR2(15),
+    dealer VARCHAR2(15),
+    curCompanydealer VARCHAR2(15),
+    teamleader VARCHAR2(15),
+    promotercode VARCHAR2(15),
+    relationshipmgr VARCHAR2(15)
+);
+
+CREATE TABLE par_history (
+    pcode VARCHAR2(15),
+    tdt DATE,
+    exchange VARCHAR2(10),
+    subho VARCHAR2(10),
+    subbroker VARCHAR2(10)
+);
+
+CREATE TABLE iv_client_master (
+    firm_no VARCHAR2(10),
+    fin_year NUMBER(4),
+    cm_co_code VARCHAR2(10),
+    cm_brch_code VARCHAR2(10),
+    cm_inst_type VARCHAR2(10),
+    cm_trd_party_code VARCHAR2(15),
+    cm_holding_type VARCHAR2(10),
+    slp_entry_dt DATE,
+    con_credited VARCHAR2(10),
+    cm_brok_code VARCHAR2(10),
+    sb_exch_code VARCHAR2(10),
+    sb_family_code VARCHAR2(15),
+    sub_fam_code VARCHAR2(15),
+    sb_orignal_dealer_code VARCHAR2(15),
+    sb_cur_dealer_code VARCHAR2(15),
+    sb_team_leader_code VARCHAR2(15),
+    sb_introducer_code VARCHAR2(15),
+    sb_rele_mgr_code VARCHAR2(15),
+    cm_cd_balamt NUMBER(15,2),
+    cm_active_flag NUMBER(1),
+    cm_email VARCHAR2(1),
+    cm_addr_type VARCHAR2(1),
+    cm_cat_cd VARCHAR2(1),
+    cm_hold_temp VARCHAR2(10),
+    NSDL_POA_FLAG VARCHAR2(1),
+    CDSL_POA_FLAG VARCHAR2(1)
+);
+
+CREATE TABLE iv_clin_pos_trf_rates (
+    firm_no VARCHAR2(10),
+    fin_year NUMBER(4),
+    cm_co_code VARCHAR2(10),
+    cm_brch_code VARCHAR2(10),
+    cm_inst_type VARCHAR2(10),
+    cm_trd_party_code VARCHAR2(15),
+    cm_holding_type VARCHAR2(10),
+    slip_dt DATE,
+    sb_exch_code VARCHAR2(10),
+    sb_family_code VARCHAR2(15),
+    sub_fam_code VARCHAR2(15),
+    sb_orignal_dealer_code VARCHAR2(15),
+    sb_cur_dealer_code VARCHAR2(15),
+    sb_team_leader_code VARCHAR2(15),
+    sb_introducer_code VARCHAR2(15),
+    sb_rele_mgr_code VARCHAR2(15)
+);
+
+CREATE TABLE mism_cust_trades (
+    firm_number VARCHAR2(10),
+    letter_code VARCHAR2(20),
+    cm_brok_code VARCHAR2(10)
+);
+
+CREATE TABLE lifedata (
+    firmnumber VARCHAR2(10),
+    clientnbr VARCHAR2(15),
+    idnbr VARCHAR2(15),
+    casename VARCHAR2(15),
+    lastname VARCHAR2(50),
+    firstname VARCHAR2(50),
+    middleinit VARCHAR2(5),
+    birthday DATE,
+    clientcode VARCHAR2(15),
+    branchnbr VARCHAR2(10),
+    ZZLIFENBR VARCHAR2(10),
+    familycode VARCHAR2(15),
+    branchcode VARCHAR2(15),
+    dlracode VARCHAR2(15),
+    currdlracode VARCHAR2(15),
+    teamleadercode VARCHAR2(15),
+    introducercode VARCHAR2(15)
+);
+
+CREATE TABLE ldapplicationdata (
+    clientnbr VARCHAR2(15),
+    keyf VARCHAR2(15)
+);
+
+CREATE TABLE ldapp (
+    key VARCHAR2(15),
+    firmnumber VARCHAR2(10),
+    clientnbr VARCHAR2(15),
+    polnbr VARCHAR2(15),
+    agentnbr VARCHAR2(10),
+    status VARCHAR2(5),
+    smoexporttype VARCHAR2(10),
+    enrolmentdate DATE,
+    commencement_date DATE,
+    timetype VARCHAR2(10),
+    AGEN_CODE VARCHAR2(30),
+    ASSURING_CLIENTNBR VARCHAR2(15),
+    PROPOSALNBR VARCHAR2(15),
+    IMPORT_SCREEN VARCHAR2(30)
+);
+
+CREATE TABLE applocsoc (
+    entityno VARCHAR2(10),
+    firmnumber VARCHAR2(10)
+);
+
+CREATE TABLE WORK (
+    key VARCHAR2(15),
+    firmnumber VARCHAR2(10),
+    clientnbr VARCHAR2(15),
+    spanrecord VARCHAR2(15),
+    activity VARCHAR2(10),
+    creationdate DATE,
+    creationtime VARCHAR2(6),
+    enddate DATE
+);
+
+CREATE TABLE workclass (
+    WRKCLIENTNBR VARCHAR2(15),
+    keyf VARCHAR2(15)
+);
+
+CREATE TABLE WORKComments (
+    key VARCHAR2(15),
+    firmnumber VARCHAR2(10)
+);
+
+CREATE TABLE SYREFCODEDATA (
+    LABELID VARCHAR2(30),
+    code VARCHAR2(10),
+    fielddesc VARCHAR2(50)
+);
+
+CREATE TABLE frsentities (
+    firmnumber VARCHAR2(10),
+    userid VARCHAR2(20),
+    menusource VARCHAR2(5),
+    entityno VARCHAR2(10)
+);
+
+CREATE TABLE sbsflashdata.ldstclight (
+    firm_number VARCHAR2(10),
+    cif_no VARCHAR2(15),
+    balmarketvalue VARCHAR2(20),
+    balcash VARCHAR2(20),
+    blocked NUMBER(15,2),
+    subbroker VARCHAR2(10),
+    broker VARCHAR2(10),
+    family_id VARCHAR2(15),
+    multicode VARCHAR2(15),
+    key_dealer VARCHAR2(15),
+    dealer VARCHAR2(15),
+    team_leader VARCHAR2(15),
+    introducer VARCHAR2(15),
+    relation_id VARCHAR2(15)
+);
+
+CREATE TABLE owner.client (
+    client_code VARCHAR2(15),
+    trading_account_id NUMBER(15),
+    ORG_CO_CODE VARCHAR2(10),
+    BRANCH_CODE VARCHAR2(10),
+    sub_broker VARCHAR2(10),
+    short_name VARCHAR2(50),
+    full_name VARCHAR2(100),
+    contact_person_name VARCHAR2(50),
+    P_ADDR1 VARCHAR2(50),
+    P_ADDR2 VARCHAR2(50),
+    P_ADDR3 VARCHAR2(50),
+    CORR_ADDR1 VARCHAR2(50),
+    CORR_ADDR2 VARCHAR2(50),
+    CORR_ADDR3 VARCHAR2(50),
+    p_phone_no VARCHAR2(20),
+    p_pincode VARCHAR2(10),
+    p_email VARCHAR2(100),
+    EMAIL_ID VARCHAR2(100),
+    E_CONFIRM_EMAIL_YN VARCHAR2(1),
+    mobile_pager VARCHAR2(20),
+    fax1_no VARCHAR2(20),
+    regn_addr1 VARCHAR2(50),
+    regn_addr2 VARCHAR2(50),
+    regn_addr3 VARCHAR2(50),
+    reg_no VARCHAR2(20),
+    PAN_GIR_NO VARCHAR2(15),
+    dp_id VARCHAR2(10),
+    sec_pwd VARCHAR2(20),
+    fina_pwd VARCHAR2(20),
+    cmduserpass VARCHAR2(20),
+    cdduserpass VARCHAR2(20),
+    income_group VARCHAR2(20),
+    int_nature_code VARCHAR2(10),
+    actual_trading_type VARCHAR2(10),
+    Trading_Ac_Type VARCHAR2(10),
+    PAYMENT VARCHAR2(10),
+    other_cat_code VARCHAR2(10),
+    broker_pcode_1 VARCHAR2(10),
+    DIST_CODE_1 VARCHAR2(10),
+    family_code VARCHAR2(15),
+    sms_flag VARCHAR2(1),
+    status VARCHAR2(1),
+    alert_flag VARCHAR2(1),
+    suspend_mode VARCHAR2(20),
+    SUSPEND_DATE DATE,
+    suspend_upto DATE,
+    confirmed_yn VARCHAR2(1)
+);
+
+CREATE TABLE owner.corporate_branchmaster (
+    BRANCH_CODE VARCHAR2(10),
+    mem_short_name VARCHAR2(30),
+    tm_short_name VARCHAR2(30),
+    fm_short_name VARCHAR2(30),
+    fm_fmly_code VARCHAR2(15),
+    cur_fm_fmly_code VARCHAR2(15)
+);
+
+CREATE TABLE owner.subbroking_master (
+    sub_b_code VARCHAR2(10)
+);
+
+CREATE TABLE owner.GTCDPARTY (
+    trading_account_id NUMBER(15),
+    BRANCH_CODE VARCHAR2(10),
+    ACCOUNTNO VARCHAR2(15),
+    accounttype VARCHAR2(10),
+    llname VARCHAR2(50),
+    cont_person_name VARCHAR2(50),
+    add_1 VARCHAR2(50),
+    add_2 VARCHAR2(50),
+    telno VARCHAR2(20),
+    PIN VARCHAR2(10),
+    EMAIL VARCHAR2(100),
+    FAX VARCHAR2(20),
+    CMDUSERPASS VARCHAR2(20)
+);
+
+CREATE TABLE TRANSACTION_CLSBAL (
+    trading_account_id NUMBER(15),
+    clientcode VARCHAR2(15),
+    BRANCH_CODE VARCHAR2(10),
+    org_co_code VARCHAR2(10),
+    exchange VARCHAR2(10),
+    f_year NUMBER(4),
+    sauda_date DATE,
+    obligation NUMBER(15,2),
+    closing_balance NUMBER(15,2)
+);
+
+CREATE TABLE trxdattable (
+    tradecontVAL VARCHAR2(15),
+    BRANCHid VARCHAR2(10),
+    USERID VARCHAR2(20)
+);
+
+CREATE TABLE ITEXTRA (
+    Firmnumber VARCHAR2(10),
+    year_ NUMBER(12),
+    ac_number VARCHAR2(15),
+    description VARCHAR2(100),
+    memo1 VARCHAR2(4000),
+    memo2 VARCHAR2(4000),
+    accessword VARCHAR2(4000),
+    sub_word VARCHAR2(4000),
+    constant NUMBER(12,2)
+);
+
 -- STR1: companies listed per exchange and book type, trade-for-trade lists, book types (Velmera.branomex CompanyForExchange_Booktype)
 CREATE TABLE COMPANYMASTER (
     FIRMNUMBER VARCHAR2(10),

@@ -124,7 +124,7 @@ namespace Oracle.ManagedDataAccess.Client
             for (int i = 0; i < t.Count; i++)
             {
                 Token k = t[i];
-                if (k.Kind == Kind.Text && k.Text == "''") k.Text = "NULL";
+                if (k.Kind == Kind.Text && k.Text == "''") k.Text = i + 1 < t.Count && t[i + 1].Kind == Kind.Word ? "NULL " : "NULL"; // ''ALIAS
                 else if (k.Kind == Kind.Text && OracleFunctions.TryParseSessionDate(k.Text.Substring(1, k.Text.Length - 2).Replace("''", "'"), out DateTime ldDate))
                     k.Text = OracleFunctions.Encode(ldDate).ToString("R", CultureInfo.InvariantCulture);
                 else if (k.Is("SYSDATE")) k.Text = "ORA_SYSDATE()";
@@ -303,6 +303,14 @@ namespace Oracle.ManagedDataAccess.Client
                 int n = Next(t, i);
                 if (IsAt(t, n, "-")) n = Next(t, n);
                 int lnEnd = Prev(t, i);
+                if (n < t.Count && t[n].Kind == Kind.Bind && IsNumericNvl(t, lnEnd))
+                {
+                    // NVL(column, 0) = :bind: Oracle reads the bound text as a number.
+                    t.Insert(n + 1, new Token(Kind.Symbol, ")"));
+                    t.Insert(n, new Token(Kind.Symbol, "("));
+                    t.Insert(n, new Token(Kind.Word, "ORA_NUM"));
+                    continue;
+                }
                 if (n >= t.Count || t[n].Kind != Kind.Number || lnEnd < 0 || t[lnEnd].Kind != Kind.Word || IsKeyword(t[lnEnd]) || t[lnEnd].Is("ROWNUM") || t[lnEnd].Is("LEVEL")) continue;
                 int lnStart = lnEnd;
                 while (lnStart >= 2 && t[lnStart - 1].Text == "." && t[lnStart - 2].Kind == Kind.Word) lnStart -= 2;
@@ -314,6 +322,9 @@ namespace Oracle.ManagedDataAccess.Client
                 i += 3;
             }
         }
+
+        private static bool IsNumericNvl(List<Token> t, int tnClose) =>
+            tnClose > 0 && t[tnClose].Text == ")" && IsAt(t, Prev(t, Match(t, tnClose)), "NVL") && t[Prev(t, tnClose)].Kind == Kind.Number;
 
         /// <summary>A condition as the value of a CASE branch (THEN a = 0) is not SQL in Oracle: ORA-00905.</summary>
         private static void CheckCaseValues(List<Token> t)
