@@ -147,7 +147,7 @@ namespace globalreports
                     case 4:
                         lcSqlcommand = "select * from ( SELECT  A.firmnumber, A.userid, A.firstname, A.lastname, A.jobtitle , A.securitycode,A.fee ,A.subhocode,A.branchcode, A.verification,A.firm,A.street,A.street2,A.cityzip,A.telephone,fax,firmcontact,  A.subsmcode, A.subdealercode, A.introducer, C.cfullname,B.firm subsmffirm ";
                         lcSqlcommand += "FROM SECURITY A LEFT OUTER JOIN FIRM B";
-                        lcSqlcommand += " ON A.subsmcode = B.firmkey and B.branch = '' LEFT OUTER JOIN client C ";
+                        lcSqlcommand += " ON A.subsmcode = B.firmkey and B.branch IS NULL LEFT OUTER JOIN client C ";
                         lcSqlcommand = lcSqlcommand + " ON A.subdealercode = C.sourceid and C.category = 'S' WHERE A.FIrmnumber = " + loVelmera.gcFirmnumber + " ";
                         lcSqlcommand += " AND A.subsmcode IS NOT NULL";
                         lcSqlcommand = lcSqlcommand + lcSubbranchcode;
@@ -155,7 +155,7 @@ namespace globalreports
 
                         lcSqlcommand += " UNION SELECT  A.firmnumber, A.userid, A.firstname, A.lastname, A.jobtitle , A.securitycode,A.fee ,A.subhocode,A.branchcode, A.verification,A.firm,A.street,A.street2,A.cityzip,A.telephone,fax,firmcontact,  A.subsmcode, A.subdealercode, A.introducer, C.cfullname,B.firm subsmffirm ";
                         lcSqlcommand += "FROM SECURITY A LEFT OUTER JOIN FIRM B";
-                        lcSqlcommand += " ON A.subsmcode = B.firmkey and B.branch = '' LEFT OUTER JOIN client C ";
+                        lcSqlcommand += " ON A.subsmcode = B.firmkey and B.branch IS NULL LEFT OUTER JOIN client C ";
                         lcSqlcommand = lcSqlcommand + " ON A.subdealercode = C.sourceid and C.category = 'S' WHERE A.FIrmnumber = " + loVelmera.gcFirmnumber + " ";
                         lcSqlcommand += " AND A.subdealercode IS NOT NULL";
                         lcSqlcommand = lcSqlcommand + lcSubbranchcode;
@@ -163,7 +163,7 @@ namespace globalreports
 
                         lcSqlcommand += " UNION SELECT  A.firmnumber, A.userid, A.firstname, A.lastname, A.jobtitle , A.securitycode,A.fee ,A.subhocode,A.branchcode, A.verification,A.firm,A.street,A.street2,A.cityzip,A.telephone,fax,firmcontact,  A.subsmcode, A.subdealercode, A.introducer, C.cfullname,B.firm subsmffirm ";
                         lcSqlcommand += "FROM SECURITY A LEFT OUTER JOIN FIRM B";
-                        lcSqlcommand += " ON A.subsmcode = B.firmkey and B.branch = '' LEFT OUTER JOIN client C ";
+                        lcSqlcommand += " ON A.subsmcode = B.firmkey and B.branch IS NULL LEFT OUTER JOIN client C ";
                         lcSqlcommand = lcSqlcommand + " ON A.subdealercode = C.sourceid and C.category = 'S' WHERE A.FIrmnumber = " + loVelmera.gcFirmnumber + " ";
                         lcSqlcommand += " AND A.introducer <> 0";
                         lcSqlcommand = lcSqlcommand + lcSubbranchcode;
@@ -171,7 +171,7 @@ namespace globalreports
 
                         lcSqlcommand += " UNION SELECT  A.firmnumber, A.userid, A.firstname, A.lastname, A.jobtitle , A.securitycode,A.fee ,A.subhocode,A.branchcode, A.verification,A.firm,A.street,A.street2,A.cityzip,A.telephone,fax,firmcontact,  A.subsmcode, A.subdealercode, A.introducer, C.cfullname,B.firm subsmffirm ";
                         lcSqlcommand += "FROM SECURITY A LEFT OUTER JOIN FIRM B";
-                        lcSqlcommand += " ON A.subsmcode = B.firmkey and B.branch = '' LEFT OUTER JOIN client C ";
+                        lcSqlcommand += " ON A.subsmcode = B.firmkey and B.branch IS NULL LEFT OUTER JOIN client C ";
                         lcSqlcommand = lcSqlcommand + " ON A.subdealercode = C.sourceid and C.category = 'S' WHERE A.FIrmnumber = " + loVelmera.gcFirmnumber + " ";
                         lcSqlcommand += " AND A.subsmcode IS NULL AND A.subdealercode IS NULL AND A.introducer = 0";
                         lcSqlcommand = lcSqlcommand + lcSubbranchcode;
@@ -225,7 +225,7 @@ namespace globalreports
                         {
                             lcSqlcommand += " and A.Securitycode <= 'PROCESSORZ'";
                         }
-                        lcSqlcommand += " and B.Branch='' and b.denystatus !='Y' ";
+                        lcSqlcommand += " and B.Branch IS NULL and b.denystatus !='Y' ";
                         lcSqlcommand = lcSqlcommand + " AND " + lcFirmFilterNew + " ";
                         lcSqlcommand = lcSqlcommand + tcMainstring + tcSubstring + lcSubbranchcode + lcFamilycode;
                         lcSqlcommand += ") A";

@@ -173,6 +173,8 @@ namespace Oracle.ManagedDataAccess.Client
         {
             if (_connection == null || _connection.State != ConnectionState.Open)
                 throw new InvalidOperationException("Connection must be open for this operation");
+            if (string.IsNullOrWhiteSpace(CommandText))
+                throw new InvalidOperationException("Operation is not valid due to the current state of the object");
             List<OracleResult> laResults = new List<OracleResult>();
             foreach (string lcStatement in OracleSql.SplitBlock(CommandText))
             {
