@@ -67,5 +67,78 @@ INSERT INTO SECURITY (FIRMNUMBER, USERID, SECURITYCODE, SUBHOCODE, SECURFIRM, IN
             Assert.Contains("CLS_GLOBALDETAILS  getClientlisttable", TestSession.ErrorLog(loSession));
         }
         #endregion
+
+        #region J061 getRealfamilybalance, J062 getRealfamilydetails
+        private const string mcFamily = @"
+INSERT INTO TRAN_CUSTOMERMASTER (TRANCMP_FINCD, TRANFYEAR_FYEAR, TRANKYC_NO, TRANCLIENT_NAME1, TRANBRN_FCLYCO, TRANTBL_MKTCDE, TRANTBL_EXCD, TRANTBL_CMDCD, TRANBRN_CODE, TRANPRO_CODE, TRANACT_NO, TRANSCR_NO, TRANREC_DELIND) VALUES ('001', '2024-25', 'K1', 'Ravi', 'BR00001X', 'N', 'F', 'FU', 'B1', 'FU', 'A1', 'S1', 'N');
+INSERT INTO TRAN_CUSTOMERMASTER (TRANCMP_FINCD, TRANFYEAR_FYEAR, TRANKYC_NO, TRANCLIENT_NAME1, TRANBRN_FCLYCO, TRANTBL_MKTCDE, TRANTBL_EXCD, TRANTBL_CMDCD, TRANBRN_CODE, TRANPRO_CODE, TRANACT_NO, TRANSCR_NO, TRANREC_DELIND) VALUES ('001', '2024-25', 'K1', 'Ravi', 'BR00001X', 'N', 'C', 'EQ', 'B1', 'EQ', 'A2', 'S2', 'N');
+INSERT INTO TRAN_CUSTOMERMASTER (TRANCMP_FINCD, TRANFYEAR_FYEAR, TRANKYC_NO, TRANCLIENT_NAME1, TRANBRN_FCLYCO, TRANTBL_MKTCDE, TRANTBL_EXCD, TRANTBL_CMDCD, TRANBRN_CODE, TRANPRO_CODE, TRANACT_NO, TRANSCR_NO, TRANREC_DELIND) VALUES ('001', '2024-25', 'K2', 'Sita', 'BR00002X', 'N', 'C', 'EQ', 'B2', 'EQ', 'A3', 'S3', 'N');
+INSERT INTO TRAN_CUSTOMERMASTER (TRANCMP_FINCD, TRANFYEAR_FYEAR, TRANKYC_NO, TRANCLIENT_NAME1, TRANBRN_FCLYCO, TRANTBL_MKTCDE, TRANTBL_EXCD, TRANTBL_CMDCD, TRANBRN_CODE, TRANPRO_CODE, TRANACT_NO, TRANSCR_NO, TRANREC_DELIND) VALUES ('001', '2024-25', 'K3', 'Gone', 'BR00001X', 'N', 'C', 'EQ', 'B1', 'EQ', 'A4', 'S4', 'D');
+INSERT INTO RPT_OPENINGBAL (TRANBAL_ACCNO, TRANBAL_AMOUNT) VALUES ('B1.FU.A1', 500);
+INSERT INTO TRAN_COLLATERALREPORT (TRANCOLLAT_PARTYNO, TRANTRAN_BRANCHCODE, TRANTRAN_PRODCODE, TRANTRAN_ACTNO, TRANCOLLAT_DATE, TRANCOLLAT_TYPE, TRANVOU_DATE, TRANTRAN_CR_DR, TRANCOLLAT_AMOUNT) VALUES ('S1', 'B1', 'FU', 'A1', '02-Jan-2024', 'C', '02-Jan-2024', 'CR', 1000);
+INSERT INTO TRAN_COLLATERALREPORT (TRANCOLLAT_PARTYNO, TRANTRAN_BRANCHCODE, TRANTRAN_PRODCODE, TRANTRAN_ACTNO, TRANCOLLAT_DATE, TRANCOLLAT_TYPE, TRANVOU_DATE, TRANTRAN_CR_DR, TRANCOLLAT_AMOUNT) VALUES ('S1', 'B1', 'FU', 'A1', '03-Jan-2024', 'M', '03-Jan-2024', 'CR', 200);
+INSERT INTO TRAN_COLLATERALREPORT (TRANCOLLAT_PARTYNO, TRANTRAN_BRANCHCODE, TRANTRAN_PRODCODE, TRANTRAN_ACTNO, TRANCOLLAT_DATE, TRANCOLLAT_TYPE, TRANVOU_DATE, TRANTRAN_CR_DR, TRANCOLLAT_AMOUNT) VALUES ('S1', 'B1', 'FU', 'A1', '09-Jan-2024', 'C', '09-Jan-2024', 'DR', 50);
+INSERT INTO TRAN_COLLATERALREPORT (TRANCOLLAT_PARTYNO, TRANTRAN_BRANCHCODE, TRANTRAN_PRODCODE, TRANTRAN_ACTNO, TRANCOLLAT_DATE, TRANCOLLAT_TYPE, TRANVOU_DATE, TRANTRAN_CR_DR, TRANCOLLAT_AMOUNT) VALUES ('S2', 'B1', 'EQ', 'A2', '02-Jan-2024', 'C', '02-Jan-2024', 'CR', 70);
+";
+
+        private static DataTable Balance(Velmera.branomex toSession, int tnIncludemargin, int tnEntireexchange, string tcExchange, int tnEntireproduct) =>
+            new globalreports.globaldetails().getRealfamilybalance(new DateTime(2024, 1, 5), 1, "K1,B1", toSession, false, tnIncludemargin, tnEntireexchange, tcExchange, tnEntireproduct);
+
+        [Fact]
+        public void getRealfamilybalance_lists_the_familys_collateral_up_to_the_date()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFamily);
+            Assert.Equal(new[] { "K1 Ravi Y FU 1000 0 0", "K1 Ravi Y EQ 70 0 0" },
+                Rows(Balance(loSession, 0, 1, "", 1), "FCLIENT", "REALFAMILY", "TRANTRAN_PRODCODE", "TRANCOLLAT_AMOUNT", "CMNAMT", "TRANCOSE_ROYE"));
+            Assert.Equal("Total records returned : 2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getRealfamilybalance_margin_accounts_exchanges_and_futures_only()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFamily);
+            Assert.Equal(new[] { "1000", "200" }, Rows(Balance(loSession, 1, 0, "F,X", 0), "TRANCOLLAT_AMOUNT"));
+            Assert.Equal(new[] { "1000", "70" }, Rows(Balance(loSession, 0, 0, "C,F", 1), "TRANCOLLAT_AMOUNT"));
+            Assert.Empty(Balance(loSession, 0, 0, "C", 0).Rows);
+        }
+
+        [Fact]
+        public void getRealfamilydetails_gives_the_clients_accounts_and_their_opening_balances()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFamily);
+            loSession.gcBranchid = "HO0000";
+            globalreports.globaldetails loReports = new globalreports.globaldetails();
+            Assert.Equal(new[] { "N.F.FU Y", "N.C.EQ Y" }, Rows(loReports.getRealfamilydetails(1, 0, loSession, "K1"), "FCLIENT", "REALFAMILY"));
+            Assert.Equal("Total records returned : 2", loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            Assert.Equal(new[] { "N.F.FU B1.FU.A1 500" }, Rows(loReports.getRealfamilydetails(2, 0, loSession, "N.F.FU"), "CLIENT_CODE", "TRANBAL_ACCNO", "TRANBAL_AMOUNT"));
+            loSession.gcConn.Open();
+            Assert.Equal(new[] { "K1 N.C.EQ", "K2 N.C.EQ", "K1 N.F.FU" }, Rows(loReports.getRealfamilydetails(4, 0, loSession, ""), "CLIENT_CODE", "FCLIENT"));
+        }
+
+        [Fact]
+        public void getRealfamilydetails_branch_angle_and_dealer_filters_hold_in_both_union_halves()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFamily);
+            loSession.gcBranchid = "HO0000";
+            globalreports.globaldetails loReports = new globalreports.globaldetails();
+            Assert.Equal(new[] { "K1", "K1" }, Rows(loReports.getRealfamilydetails(3, 0, loSession, "BR00001,1"), "CLIENT_CODE"));
+            loSession.gcConn.Open();
+            loSession.gcBranchid = "HB1";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "BR00001", "BR00002", "" };
+            loSession.gnDealerfilter = 1;
+            loSession.gaSubbranchcode = new[] { "BR00002", "" };
+            Assert.Equal(new[] { "K2" }, Rows(loReports.getRealfamilydetails(4, 0, loSession, ""), "CLIENT_CODE"));
+            loSession.gcConn.Open();
+            loSession.gnSubho = 0;
+            loSession.gcBranchcode = "BR00002";
+            Assert.Equal(new[] { "N.C.EQ" }, Rows(loReports.getRealfamilydetails(1, 0, loSession, "K2"), "FCLIENT"));
+            loSession.gcConn.Open();
+            Assert.Null(loReports.getRealfamilydetails(3, 0, loSession, "BR00001"));
+            Assert.Matches(@"^Error in execution : .*\r?\n in executing method getRealfamilydetails at line number [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Contains("getRealfamilydetails", TestSession.ErrorLog(loSession));
+        }
+        #endregion
     }
 }

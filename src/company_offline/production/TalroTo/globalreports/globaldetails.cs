@@ -147,7 +147,7 @@ namespace globalreports
                         lcSubBranch = "and substr(co.tranbrn_fclyco,1,7) = :branchcode";
                         loParameters.Add(new OracleParameter("branchcode", loVelmera.gcBranchcode));
                     }
-                   
+                    lcSubBranch = lcSubBranch + " " + lcTempsubbranch;
                 }
 
 
@@ -180,7 +180,7 @@ namespace globalreports
                     lcSqlcommand = lcSqlcommand + "SELECT distinct co.trantbl_mktcde || '.' || co.trantbl_excd || '.' || co.trantbl_cmdcd ";
                     lcSqlcommand = lcSqlcommand + " as fclient,'' as realfamily  ,tranclient_name1 ,co.trantbl_mktcde || '.' || co.trantbl_excd || '.' || co.trantbl_cmdcd client_code,tranbrn_code || '.' || tranpro_code || '.' || tranact_no as tranbal_accno,";
                     lcSqlcommand = lcSqlcommand + @" co.*,openingdetails.* FROM TRAN_CUSTOMERMASTER co left outer join RPT_OPENINGBAL openingdetails on co.tranbrn_code || '.' || co.tranpro_code || '.' || co.tranact_no=openingdetails.tranbal_accno ";
-                    lcSqlcommand = lcSqlcommand + @"    WHERE tranrec_delind<>'D' AND cmp_fincd=:firmnumber";
+                    lcSqlcommand = lcSqlcommand + @"    WHERE tranrec_delind<>'D' AND co.trancmp_fincd=:firmnumber";
                     lcSqlcommand = lcSqlcommand + @"    AND co.trantbl_mktcde || '.' || co.trantbl_excd || '.' || co.trantbl_cmdcd = :clientcode";
                     lcSqlcommand = lcSqlcommand + " " + lcSubBranch + " ";
                     lcSqlcommand = lcSqlcommand + @" 	 UNION";
@@ -195,7 +195,7 @@ namespace globalreports
                     lcSqlcommand = lcSqlcommand + @" AND trantbl_mktcde='N'  ";
                     lcSqlcommand = lcSqlcommand + @" AND trantbl_excd='F'  ";
                     lcSqlcommand = lcSqlcommand + @" AND trantbl_cmdcd='FU'  ";
-                    lcSqlcommand = lcSqlcommand + @" AND cmp_fincd=:firmnumber";
+                    lcSqlcommand = lcSqlcommand + @" AND co.trancmp_fincd=:firmnumber";
                     lcSqlcommand = lcSqlcommand + " " + lcSubBranch + " ";
                     loParameters.Add(new OracleParameter("clientcode", tcClientcode));
                 }
@@ -204,7 +204,7 @@ namespace globalreports
                     lcSqlcommand = lcSqlcommand + "SELECT distinct co.trantbl_mktcde || '.' || co.trantbl_excd || '.' || co.trantbl_cmdcd ";
                     lcSqlcommand = lcSqlcommand + " as fclient,'' as realfamily  ,tranclient_name1 ,trankyc_no client_code,tranbrn_code || '.' || tranpro_code || '.' || tranact_no as tranbal_accno,";
                     lcSqlcommand = lcSqlcommand + @" co.*,openingdetails.* FROM TRAN_CUSTOMERMASTER co left outer join RPT_OPENINGBAL openingdetails on co.tranbrn_code || '.' || co.tranpro_code || '.' || co.tranact_no=openingdetails.tranbal_accno ";
-                    lcSqlcommand = lcSqlcommand + @"    WHERE tranrec_delind<>'D' AND cmp_fincd=:firmnumber";
+                    lcSqlcommand = lcSqlcommand + @"    WHERE tranrec_delind<>'D' AND co.trancmp_fincd=:firmnumber";
                     lcSqlcommand = lcSqlcommand + " " + lcSubBranch + " ";
                     lcSqlcommand = lcSqlcommand + @" 	 UNION";
                     lcSqlcommand = lcSqlcommand + @" 	 SELECT distinct co.trantbl_mktcde || '.' || co.trantbl_excd || '.' || co.trantbl_cmdcd as fclient,'' as realfamily  ,tranclient_name1 ,";
@@ -212,7 +212,8 @@ namespace globalreports
                     lcSqlcommand = lcSqlcommand + @"FROM TRAN_CUSTOMERMASTER co left outer join RPT_OPENINGBAL openingdetails";
                     lcSqlcommand = lcSqlcommand + @" on co.tranbrn_code || '.' || co.tranpro_code || '.' || co.tranact_no=openingdetails.tranbal_accno ";
                     lcSqlcommand = lcSqlcommand + @" WHERE tranrec_delind<>'D' ";
-                    lcSqlcommand = lcSqlcommand + @" AND cmp_fincd=:firmnumber";
+                    lcSqlcommand = lcSqlcommand + @" AND co.trancmp_fincd=:firmnumber";
+                    lcSqlcommand = lcSqlcommand + " " + lcSubBranch + " ";
                 }
                 loParameters.Add(new OracleParameter("firmnumber", loVelmera.gcFirmnumber));
                 loVelmera.moDataadapter = new OracleDataAdapter(lcSqlcommand, loVelmera.gcConn);
@@ -340,8 +341,8 @@ namespace globalreports
                     lcSqlcommand = lcSqlcommand + @"    ,N.trancollat_type,N.tranclient_name1, N.trankyc_no, N.tranusr_id, N.trandate, N.trantran_type, N.trantran_cr_dr, N.trancollat_amount,N.cmnamt,N.trancose_roye,0 tranledger_balance,clname   from";
                 }
                 lcSqlcommand = lcSqlcommand + @"        ( Select M11.client1 fclient,decode(m11.client1,'','','Y') as realfamily,M11.tranvou_date, M11.trantran_mode, M11.trantran_branchcode,M11.trantran_prodcode, M11.trantran_actno ,M11.trantran_code,  M11.trantran_partno, M11.tranmrg_date";
-                lcSqlcommand = lcSqlcommand + @"        , M11.trancollat_type,M11.tranclient_name1, M11.trankyc_no, M11.tranusr_id, M11.trandate, M11.trantran_type, M11.trantran_cr_dr, M11.trancollat_amount,0""cmnamt"",0""trancose_roye"",0 tranledger_balance,M11.clname from (  ";
-                lcSqlcommand = lcSqlcommand + @"       Select distinct m21.trankyc_no || ' ' || m21.tranclient_name1 as ""client1"",m21.trankyc_no fclientcode ,m21.tranclient_name1 clname ,m21.*";
+                lcSqlcommand = lcSqlcommand + @"        , M11.trancollat_type,M11.tranclient_name1, M11.trankyc_no, M11.tranusr_id, M11.trandate, M11.trantran_type, M11.trantran_cr_dr, M11.trancollat_amount,0 cmnamt,0 trancose_roye,0 tranledger_balance,M11.clname from (  ";
+                lcSqlcommand = lcSqlcommand + @"       Select distinct m21.trankyc_no || ' ' || m21.tranclient_name1 as client1,m21.trankyc_no fclientcode ,m21.tranclient_name1 clname ,m21.*";
                 lcSqlcommand = lcSqlcommand + @"        from (  Select distinct tranvou_date,fnNullval(trantran_mode,  '') trantran_mode,fnNullval(tranbrn_code,   tranbrn_code) trantran_branchcode,fnNullval(tranpro_code,    tranpro_code) trantran_prodcode,fnNullval(tranact_no,     tranact_no) trantran_actno ,fnNullval(transcr_no,     tranact_no) trantran_code,  fnNullval(tranpartno,    '') trantran_partno, fnNullval(tranmrg_date, tranvou_date) tranmrg_date";
                 lcSqlcommand = lcSqlcommand + @"        , fnNullval(trancollat_type, '')trancollat_type,fnNullval(tranclient_name1, '') tranclient_name1, fnNullval(trankyc_no, '') trankyc_no, fnNullval(tranusr_id, '') tranusr_id, fnNullval( trandate, '') trandate, fnNullval(trantran_type, '') trantran_type, fnNullval(trantran_cr_dr, '') trantran_cr_dr, fnNullval(trancollat_amount, 0) trancollat_amount";
                 lcSqlcommand = lcSqlcommand + @"        from (select trankyc_no,tranclient_name1,tranpro_code,tranbrn_code,tranact_no,trantbl_cmdcd,trantbl_excd,transcr_no,tranmrg_date,trantran_mode,trancmp_fincd,tranfyear_fyear from tran_customermaster ) co";
