@@ -140,5 +140,63 @@ INSERT INTO TRAN_COLLATERALREPORT (TRANCOLLAT_PARTYNO, TRANTRAN_BRANCHCODE, TRAN
             Assert.Contains("getRealfamilydetails", TestSession.ErrorLog(loSession));
         }
         #endregion
+
+        #region J059 Globaldigitalclientfilter
+        private const string mcDigital = @"
+INSERT INTO ARBRAN_VW (FIRMNUMBER, BRANCHCODE, BRANCHNAME, ECONFIRM, SUBBROKER, FAMILYCODE, DEALERCODE, SINGLELOGIN) VALUES ('001', 'B1', 'Branch one', 1, NULL, NULL, 'D1', '001ADMIN');
+INSERT INTO ARBRAN_VW (FIRMNUMBER, BRANCHCODE, BRANCHNAME, ECONFIRM, SUBBROKER, FAMILYCODE, DEALERCODE, SINGLELOGIN) VALUES ('001', 'B2', 'Branch two', 0, 'SB', 'F1', 'D2', '001OTHER');
+INSERT INTO ARMAST (FIRMNUMBER, FIRMNAME) VALUES ('001', 'Firm one');
+INSERT INTO ARMAST_LK (FIRMNUMBER, BRANCHHO, REPORTHEADER) VALUES ('001', 'HO1', 'Header');
+INSERT INTO ACTDITYDATA (FIRMNUMBER, BRANCHCODE, LADOCNAME, TGTLOCATION, EMAILID, MOBILENO) VALUES ('001', 'B1', 'doc1.pdf', 'x', 'a@b', '99');
+INSERT INTO ACTDITYDATA (FIRMNUMBER, BRANCHCODE, LADOCNAME, TGTLOCATION, EMAILID, MOBILENO) VALUES ('001', 'B2', 'doc2.pdf', 'y', 'c@d', '98');
+INSERT INTO ACTDITYDATA (FIRMNUMBER, BRANCHCODE, LADOCNAME, TGTLOCATION, EMAILID, MOBILENO) VALUES ('001', 'B2', 'doc3.pdf', NULL, 'c@d', '98');
+INSERT INTO ARENDER (FIRMNUMBER, USERID) VALUES ('001', 'ADMIN');
+";
+
+        private static DataTable Digital(Velmera.branomex toSession, string tcFolder, int tnIgnoreeconfirm = 0, int tnIgnorefamily = 0) =>
+            new globalreports.globaldetails().Globaldigitalclientfilter(new DateTime(2024, 1, 5), toSession, 1, 0, "", "", "CIAL", tcFolder, 0, 0, null, tnIgnoreeconfirm, tnIgnorefamily, 0);
+
+        [Fact]
+        public void Globaldigitalclientfilter_lists_the_branches_documents_and_whether_each_file_is_there()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcDigital);
+            string lcFolder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sydalia-digital-" + Guid.NewGuid().ToString("N"));
+            string lcFile = lcFolder + @"\LD_Documents\ANGEL\05-Jan-2024\doc1.pdf";
+            System.IO.File.WriteAllText(lcFile, "pdf");
+            try
+            {
+                DataTable loTable = Digital(loSession, lcFolder);
+                Assert.Equal(new[] { "B1 doc1.pdf ANGEL Firm one Header Yes", "B2 doc2.pdf ANGEL Firm one Header No" },
+                    Rows(loTable, "BRANCHCODE", "LADOCNAME", "DIGITALPROVIDER", "FIRMNAME", "REPORTHEADER", "FILEEXISTS"));
+                Assert.Equal(lcFile, loTable.Rows[0]["FILEPATH"]);
+                Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            }
+            finally { System.IO.File.Delete(lcFile); }
+        }
+
+        [Fact]
+        public void Globaldigitalclientfilter_econfirm_family_and_branch_filters()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcDigital);
+            Assert.Equal(new[] { "B2" }, Rows(Digital(loSession, "", 1), "BRANCHCODE"));
+            loSession.gcConn.Open();
+            Assert.Equal(new[] { "B1" }, Rows(Digital(loSession, "", 0, 1), "BRANCHCODE"));
+            loSession.gcConn.Open();
+            loSession.gcBranchid = "F1";
+            loSession.gcBranchcode = "HO2";
+            Assert.Null(Digital(loSession, ""));
+            Assert.Equal("No rows found", loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "HO2", "HO1", "" };
+            loSession.gnDealerfilter = 1;
+            loSession.gaSubbranchcode = new[] { "D2", "" };
+            Assert.Equal(new[] { "B2" }, Rows(Digital(loSession, ""), "BRANCHCODE"));
+            loSession.gcConn.Open();
+            loSession.gnDealerfilter = 0;
+            loSession.gaSubbranchho = Enumerable.Repeat("HO2", 76).ToArray();
+            Assert.Equal(new[] { "B1" }, Rows(Digital(loSession, ""), "BRANCHCODE"));
+        }
+        #endregion
     }
 }

@@ -78,7 +78,7 @@ namespace globalreports
                         {
                             lcSubbranchholist = "  and a.singlelogin in (";
                             lcSubbranchholist = lcSubbranchholist + " select a.firmnumber||a.userid  from arender  a where  a.firmnumber = '" + loVelmera.gcFirmnumber + "' and a.userid = '" + loVelmera.gcUserid + "' ";
-                            lcSubbranchholist += " union all select a.firmnumber||a.userid  from armapping a  where firmnumber = '";
+                            lcSubbranchholist += " union all select a.firmnumber||a.userid  from armapping a  where firmnumber = '" + loVelmera.gcFirmnumber + "' and userid = '" + loVelmera.gcUserid + "' )";
                         }
                         if (loVelmera.gnFamilyfilter == 1 | loVelmera.gnSubFamilyfilter == 1 | loVelmera.gnDealerfilter == 1 | loVelmera.gnTeamleaderfilter == 1 | loVelmera.gnIntroducerfilter == 1 | loVelmera.gnRelationshipfilter == 1 | loVelmera.gnCurDealerfilter == 1 | loVelmera.gnCrossdealerfilter == 1)
                         {
@@ -145,7 +145,7 @@ namespace globalreports
                 lcSqlStatement += "  left  outer join  armast_lk d on b.firmnumber = d.firmnumber ";
                 lcSqlStatement += "  inner join ACTDITYDATA c ON a.firmnumber = c.firmnumber and a.branchcode = c.branchcode ";
                 lcSqlStatement = lcSqlStatement + " where   a.firmnumber = :firmnumber ";
-                lcSqlStatement = lcSqlStatement + "  and c.ladocname is not null " + lcSubbranchlist;
+                lcSqlStatement = lcSqlStatement + "  and c.ladocname is not null " + lcSubbranchlist + lcSubbranchholist;
                 lcSqlStatement = lcSqlStatement + "  " + tcClientnamefilter;
                 lcSqlStatement += "  and nvl(c.tgtlocation,' ') <> ' ' ";
                 if (tnIgnoreeconfirm == 1)
@@ -212,11 +212,11 @@ namespace globalreports
                     lcFilepath = string.Empty;
                     if (tcDigitalprovider == "CIAL")
                     {
-                        lcFilepath = tcFilepath + @"\LD_Documents\ANGEL\" + tdTransactiondate.ToString("dd-MMM-yyyy") + "\\" + Convert.ToString(loDatatable.Rows[lnIndex]["ladocname"]).Trim() + @"\";
+                        lcFilepath = tcFilepath + @"\LD_Documents\ANGEL\" + tdTransactiondate.ToString("dd-MMM-yyyy") + "\\" + Convert.ToString(loDatatable.Rows[lnIndex]["ladocname"]).Trim();
                     }
                     else
                     {
-                        lcFilepath = tcFilepath + @"\LD_Documents\ANGEL\" + tdTransactiondate.ToString("dd-MMM-yyyy") + "\\" + Convert.ToString(loDatatable.Rows[lnIndex]["ladocname"]).Trim() + @"\";
+                        lcFilepath = tcFilepath + @"\LD_Documents\ANGEL\" + tdTransactiondate.ToString("dd-MMM-yyyy") + "\\" + Convert.ToString(loDatatable.Rows[lnIndex]["ladocname"]).Trim();
                     }
                     loDigRow = loDigtable.NewRow();
                     loDigRow["firmnumber"] = loVelmera.gcFirmnumber;
