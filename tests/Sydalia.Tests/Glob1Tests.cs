@@ -198,5 +198,64 @@ INSERT INTO ARENDER (FIRMNUMBER, USERID) VALUES ('001', 'ADMIN');
             Assert.Equal(new[] { "B1" }, Rows(Digital(loSession, ""), "BRANCHCODE"));
         }
         #endregion
+
+        #region J058 Futuresnotionalplincl
+        private const string mcTrades = @"
+INSERT INTO TRD_CLIENT_MASTER (FIRMNUMBER, CLICODE, CLIBB, BRANCHCODE, SUBBRANCHCODE, BOOKTYPE, PRODUCT) VALUES ('001', 'C1', 'C1BB', 'BR1', 'SB1', 'FO', 'FUT');
+INSERT INTO TRDBOOK (TRANSACTIONNUMBER, FIRMNUMBER, CLICODE, CLIBB, EXCHANGE, SEGMENT, CONTRACT, TMARK, NORMAL, COMPETITIVE, SAUDA_DATE, BARGAIN, BARIND, BRANCHCODE, SETTNO, SETTYPE, BOOKTYPE, SCRIP_CD, SERIES, ORDER_NO, DP_TYPE, DPAM_ID, SETT_NO, SETT_TYPE, PRO_CLI, TRADEFOR, MARKETRATE, CONTRACTNUMBER, CONTRACTSTATUS, VALUETYPE, ISIN, PRODUCTCODE, INSTRUMENTNAME, CONTRACTVALUE, ORDERQTY, SETTLEMENTVALUE, CANCELLED, INTERNAL)
+ VALUES (1, '001', 'C1', 'C1BB', 'NSE', 'FO', 'NIFTY', 'T', 'N', 'C', '03/01/2024', '03-Jan-2024', 'B', 'BR1', 5, 'F', 'FO', 'NIFTY', 'FUT', 'O1', 'D', 'X', 5, 'F', 'PC', 'C', 100.5, 'CN1', 'A', 'V', 'INE1', 'FUT', 'FUTIDX', 1005.456, 10, 1005, '0', '0');
+INSERT INTO TRDBOOK (TRANSACTIONNUMBER, FIRMNUMBER, CLICODE, CLIBB, EXCHANGE, SEGMENT, CONTRACT, TMARK, NORMAL, COMPETITIVE, SAUDA_DATE, BARGAIN, BARIND, BRANCHCODE, SETTNO, SETTYPE, BOOKTYPE, SCRIP_CD, SERIES, ORDER_NO, DP_TYPE, DPAM_ID, SETT_NO, SETT_TYPE, PRO_CLI, TRADEFOR, MARKETRATE, CONTRACTNUMBER, CONTRACTSTATUS, VALUETYPE, ISIN, PRODUCTCODE, INSTRUMENTNAME, CONTRACTVALUE, ORDERQTY, SETTLEMENTVALUE, CANCELLED, INTERNAL)
+ VALUES (2, '001', 'C1', 'C1BB', 'NSE', 'FO', 'NIFTY', 'T', 'N', 'C', '09/01/2024', '09-Jan-2024', 'B', 'BR1', 5, 'F', 'FO', 'NIFTY', 'FUT', 'O2', 'D', 'X', 5, 'F', 'PC', 'C', 100.5, 'CN2', 'A', 'V', 'INE1', 'FUT', 'FUTIDX', 2000, 10, 2000, '0', '0');
+INSERT INTO TRDBOOK (TRANSACTIONNUMBER, FIRMNUMBER, CLICODE, CLIBB, EXCHANGE, SEGMENT, CONTRACT, TMARK, NORMAL, COMPETITIVE, SAUDA_DATE, BARGAIN, BARIND, BRANCHCODE, SETTNO, SETTYPE, BOOKTYPE, SCRIP_CD, SERIES, ORDER_NO, DP_TYPE, DPAM_ID, SETT_NO, SETT_TYPE, PRO_CLI, TRADEFOR, MARKETRATE, CONTRACTNUMBER, CONTRACTSTATUS, VALUETYPE, ISIN, PRODUCTCODE, INSTRUMENTNAME, CONTRACTVALUE, ORDERQTY, SETTLEMENTVALUE, CANCELLED, INTERNAL)
+ VALUES (3, '001', 'C1', 'C1BB', 'BSE', 'FO', 'SENSEX', 'T', 'N', 'C', '04/01/2024', '04-Jan-2024', 'B', 'BR1', 6, 'F', 'FO', 'SENSEX', 'FUT', 'O3', 'D', 'X', 6, 'F', 'PC', 'C', 10, 'CN3', 'A', 'V', 'INE2', 'FUT', 'FUTIDX', 300, 3, 300, '0', '0');
+INSERT INTO TRDNOTIONALINTEG (FIRMNUMBER, BPFIRMNUMBER, POABB, EXCHANGE, SEGMENT, TMARK, MIGRATION, BARGAINDATE, BARIND, BPBRANCHCODE, SUBBRANCHCODE, SETTNO, SETT_NO, SETT_TYPE, PF, BOOKTYPE, POPARTY, INST_CODE, BRRETCD, TRCLCODE, CONTRACTNUMBER, ST_PRODUCT, QUANTITY, BUSINESS, CANCELLED, INTERNAL)
+ VALUES ('001', '001', 'C1', 'NSE', 'FO', 'T', 'M', '04-Jan-2024', 'N', 'BR1', 'SB1', 5, 5, 'F', 'P', 'FO', 'NIFTY', 'I1', 'D', 'TC', 'CN9', 'FUT', 7.6, 70.4, '0', '0');
+";
+
+        private static DataTable Notional(Velmera.branomex toSession, int tnEntireexchange, string tcExchange, int tnStartsettlement = 0, int tnEndsettlement = 0, int tnIgnorefirm = 0, string tcFirmfilter = "") =>
+            new globalreports.globaldetails().Futuresnotionalplincl(tnEntireexchange, tcExchange, 0, "FO", tnStartsettlement, tnEndsettlement, new DateTime(2024, 1, 1), new DateTime(2024, 1, 5),
+                tnIgnorefirm, 1, 0, "", "", "", 0, "", "", false, "", 0, 0, new DateTime(2024, 1, 5), tcFirmfilter, toSession, "", "", null, 0);
+
+        [Fact]
+        public void Futuresnotionalplincl_gives_the_exchanges_trades_and_notional_rows_in_the_window()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcTrades);
+            DataTable loTable = Notional(loSession, 0, "NSE");
+            Assert.Equal(new[] { "0 C1 TC 8 70", "1 C1BB PC 1005.46 1005" }, Rows(loTable, "TRANSACTIONNUMBER", "CLIBB", "PRO_CLI", "CONTRACTVALUE", "SETTLEMENTVALUE"));
+            Assert.Equal("Grid Populated Successfully. Number of records fetched is- 2", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+
+        [Fact]
+        public void Futuresnotionalplincl_exchange_settlement_firm_and_branch_filters()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcTrades);
+            Assert.Equal(new[] { "0", "1", "3" }, Rows(Notional(loSession, 1, null), "TRANSACTIONNUMBER"));
+            loSession.gcConn.Open();
+            Assert.Equal(new[] { "3" }, Rows(Notional(loSession, 0, "NSE,BSE", 6, 6), "TRANSACTIONNUMBER"));
+            loSession.gcConn.Open();
+            Assert.Equal(new[] { "0", "1" }, Rows(Notional(loSession, 0, "NSE", 4, 5), "TRANSACTIONNUMBER"));
+            loSession.gcConn.Open();
+            Assert.Empty(Notional(loSession, 0, "NSE", 0, 0, 1, "002,003").Rows);
+            loSession.gcConn.Open();
+            loSession.gcBranchid = "$B";
+            loSession.gcBranchcode = "BR2";
+            Assert.Empty(Notional(loSession, 0, "NSE").Rows);
+            loSession.gcConn.Open();
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "BR2", "BR1", "" };
+            Assert.Equal(2, Notional(loSession, 0, "NSE").Rows.Count);
+        }
+
+        [Fact]
+        public void Futuresnotionalplincl_fails_with_the_line_of_the_fault()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcTrades);
+            Assert.Null(Notional(loSession, 0, null));
+            Assert.Matches(@"^CLASS--> .*\r?\nFUNCTION--> Futuresnotionalplincl\.\.LINE NO\.\.\.[1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("Tentativegrossmargin", TestSession.ErrorLog(loSession));
+        }
+        #endregion
     }
 }

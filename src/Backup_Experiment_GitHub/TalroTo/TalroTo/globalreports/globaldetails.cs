@@ -78,8 +78,8 @@ namespace globalreports
 							lnNounused = 0;
 							if (loVelmera.gaSubbranchho.Length <= 75 || loVelmera.gnIndividuallogin == 1)
 							{
-								lcWhereclause = " where branchcode in (";
-								lcBrokeragefirmclause = " and actsegment.trfby in (";
+								lcWhereclause = " and trdbook.branchcode in (";
+								lcBrokeragefirmclause = " and trdnotionalinteg.bpbranchcode in (";
 								for (lnNounused = 0; lnNounused <= loVelmera.gaSubbranchho.Length - 1; lnNounused++)
 								{
 									lcWhereclause = lcWhereclause + "'" + loVelmera.gaSubbranchho[lnNounused] + "',";
@@ -93,8 +93,8 @@ namespace globalreports
 										}
 										else
 										{
-											lcWhereclause = lcWhereclause + ")";
-											lcBrokeragefirmclause = lcBrokeragefirmclause + ")";
+											lcWhereclause = lcWhereclause.TrimEnd(',') + ")";
+											lcBrokeragefirmclause = lcBrokeragefirmclause.TrimEnd(',') + ")";
 											break;
 										}
 									}
@@ -102,10 +102,10 @@ namespace globalreports
 							}
 							else
 							{
-								lcWhereclause = "where branchcode in (select subbranchcode from vumasub";
+								lcWhereclause = " and trdbook.branchcode in (select subbranchcode from vumasub";
 								lcWhereclause = lcWhereclause + " where branchcode = '" + loVelmera.gcFirmnumber + "' and userid = '" + loVelmera.gcUserid + "')";
 								lcWhereclause = lcWhereclause + "";
-								lcBrokeragefirmclause = "and actsegment.trfby in (select subbranchcode from vumasub";
+								lcBrokeragefirmclause = " and trdnotionalinteg.bpbranchcode in (select subbranchcode from vumasub";
 								lcBrokeragefirmclause = lcBrokeragefirmclause + " where branchcode = '" + loVelmera.gcFirmnumber + "' and userid = '" + loVelmera.gcUserid + "')";
 								lcBrokeragefirmclause = lcBrokeragefirmclause + "";
 							}
@@ -164,8 +164,8 @@ namespace globalreports
 						}
 						else
 						{
-							lcWhereclause = "where branchcode in ('" + loVelmera.gcBranchcode + "')";
-							lcBrokeragefirmclause = "and actsegment.trfby in ('" + loVelmera.gcBranchcode + "')";
+							lcWhereclause = " and trdbook.branchcode in ('" + loVelmera.gcBranchcode + "')";
+							lcBrokeragefirmclause = " and trdnotionalinteg.bpbranchcode in ('" + loVelmera.gcBranchcode + "')";
 						}
 					}
 				}
@@ -180,10 +180,10 @@ namespace globalreports
 					lcClientfilter = loVelmera.Inputstringsplitter(tcClientfilter, 20);
 				}
 				lcEntireexchangeclause = " and trdbook.barind = 'B' and trdbook.bargain >= :lddate1 and trdbook.bargain <= :lddate2 ";
-				lcEntirebooktypeclause = " and trdbook.barind <> 'B' and trdbook.bargain >= :lddate1 and trdbook.bargain <= :lddate2 ";
+				lcEntirebooktypeclause = " and trdnotionalinteg.barind <> 'B' and trdnotionalinteg.bargaindate >= :lddate1 and trdnotionalinteg.bargaindate <= :lddate2 ";
 				if (tnEntireexchange == 0)
 				{
-					lcExchangeclause = " and trdbook.exchange in (" + lcEntireexchangeclause + "'" + tcExchangecode.Replace("lccommoncode", "'" + lcEntireexchangeclause + "'") + ")";
+					lcExchangeclause = " and trdbook.exchange in ('" + tcExchangecode.Replace(",", "','") + "')";
 				}
 				else
 				{
@@ -191,7 +191,7 @@ namespace globalreports
 				}
 				if (tnEntireexchange == 0)
 				{
-					lcNotionalexchangeclause = " and trdbook.exchange in (" + lcEntirebooktypeclause + "'" + tcExchangecode.Replace("lccommoncode", "'" + lcEntirebooktypeclause + "'") + ")";
+					lcNotionalexchangeclause = " and trdnotionalinteg.exchange in ('" + tcExchangecode.Replace(",", "','") + "')";
 				}
 				else
 				{
@@ -199,7 +199,7 @@ namespace globalreports
 				}
 				if ((tnEntireexchange == 0 && tnEntirebooktype == 0))
 				{
-					lcBooktypeclause = " and trdbook.booktype in (" + lcEntireexchangeclause + "'" + tcBooktypecode.Replace("lccommoncode", "'" + lcEntireexchangeclause + "'") + ")";
+					lcBooktypeclause = " and trdbook.booktype in ('" + tcBooktypecode.Replace(",", "','") + "')";
 				}
 				else
 				{
@@ -207,7 +207,7 @@ namespace globalreports
 				}
 				if ((tnEntireexchange == 0 && tnEntirebooktype == 0))
 				{
-					lcNotionalbooktypeclause = " and trdbook.booktype in (" + lcEntirebooktypeclause + "'" + tcBooktypecode.Replace("lccommoncode", "'" + lcEntirebooktypeclause + "'") + ")";
+					lcNotionalbooktypeclause = " and trdnotionalinteg.booktype in ('" + tcBooktypecode.Replace(",", "','") + "')";
 				}
 				else
 				{
@@ -221,41 +221,41 @@ namespace globalreports
 					{
 						if (tnStartsettlement == tnEndSettlement)
 						{
-							lcSettlementclause = " and " + lcEntireexchangeclause + " and trdbook.settno = " + tnStartsettlement + " ";
-							lcNotionalsettlementclause = " and " + lcEntirebooktypeclause + " and trdbook.settno = " + tnStartsettlement + " ";
+							lcSettlementclause = lcEntireexchangeclause + " and trdbook.settno = " + tnStartsettlement + " ";
+							lcNotionalsettlementclause = lcEntirebooktypeclause + " and trdnotionalinteg.settno = " + tnStartsettlement + " ";
 						}
 						else
 						{
-							lcSettlementclause = " and " + lcEntireexchangeclause + " and trdbook.settno >= " + tnStartsettlement + " and " + lcEntireexchangeclause + " and trdbook.settno <= " + tnEndSettlement + " ";
-							lcNotionalsettlementclause = " and " + lcEntirebooktypeclause + " and trdbook.settno >= " + tnStartsettlement + " and " + lcEntirebooktypeclause + " and trdbook.settno <= " + tnEndSettlement + " ";
+							lcSettlementclause = lcEntireexchangeclause + " and trdbook.settno >= " + tnStartsettlement + lcEntireexchangeclause + " and trdbook.settno <= " + tnEndSettlement + " ";
+							lcNotionalsettlementclause = lcEntirebooktypeclause + " and trdnotionalinteg.settno >= " + tnStartsettlement + lcEntirebooktypeclause + " and trdnotionalinteg.settno <= " + tnEndSettlement + " ";
 						}
 					}
 				}
 				if (tnIgnorefirmnumber != 0)
 				{
-					lcFirmclause = " and trdbook.firmnumber in (" + lcEntireexchangeclause + "'" + tcFirmfilter.Replace("lccommoncode", "'" + lcEntireexchangeclause + "'") + ")";
+					lcFirmclause = " and trdbook.firmnumber in ('" + tcFirmfilter.Replace(",", "','") + "')";
 				}
 				else
 				{
-					lcFirmclause = " and " + lcEntireexchangeclause + " and trdbook.firmnumber in (" + loVelmera.gcFirmnumber + ")";
+					lcFirmclause = lcEntireexchangeclause + " and trdbook.firmnumber in ('" + loVelmera.gcFirmnumber + "')";
 				}
 				if (tnIgnorefirmnumber != 0)
 				{
-					lcNotionalfirmclause = " and trdbook.firmnumber in (" + lcEntirebooktypeclause + "'" + tcFirmfilter.Replace("lccommoncode", "'" + lcEntirebooktypeclause + "'") + ")";
+					lcNotionalfirmclause = " and trdnotionalinteg.firmnumber in ('" + tcFirmfilter.Replace(",", "','") + "')";
 				}
 				else
 				{
-					lcNotionalfirmclause = " and " + lcEntirebooktypeclause + " and trdbook.firmnumber in (" + loVelmera.gcFirmnumber + ")";
+					lcNotionalfirmclause = lcEntirebooktypeclause + " and trdnotionalinteg.firmnumber in ('" + loVelmera.gcFirmnumber + "')";
 				}
 				if (tdStartdate == tdEnddate)
 				{
-					lcDateclause = " and " + lcEntireexchangeclause + " and trdbook.bargain >= to_date('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy') ";
-					lcNotionaldateclause = " and " + lcEntirebooktypeclause + " and trdbook.bargain >= to_date('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy') ";
+					lcDateclause = lcEntireexchangeclause + " and trdbook.bargain >= to_date('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy') ";
+					lcNotionaldateclause = lcEntirebooktypeclause + " and trdnotionalinteg.bargaindate >= to_date('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy') ";
 				}
 				else
 				{
-					lcDateclause = " and " + lcEntireexchangeclause + " and trdbook.bargain >= to_date('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy') " + " and " + lcEntireexchangeclause + " and trdbook.bargain <= to_date('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy') ";
-					lcNotionaldateclause = " and " + lcEntirebooktypeclause + " and trdbook.bargain >= to_date('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy') " + " and " + lcEntirebooktypeclause + " and trdbook.bargain <= to_date('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy') ";
+					lcDateclause = lcEntireexchangeclause + " and trdbook.bargain >= to_date('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy') " + lcEntireexchangeclause + " and trdbook.bargain <= to_date('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy') ";
+					lcNotionaldateclause = lcEntirebooktypeclause + " and trdnotionalinteg.bargaindate >= to_date('" + tdStartdate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy') " + lcEntirebooktypeclause + " and trdnotionalinteg.bargaindate <= to_date('" + tdEnddate.ToString("dd-MMM-yyyy") + "','dd-mon-yyyy') ";
 				}
 				lcBinclause = "";
 				lcQuery = lcQuery + "select trdbook.transactionnumber, ";
@@ -274,8 +274,8 @@ namespace globalreports
 				lcQuery = lcQuery + "round(trdbook.contractvalue,2) contractvalue, round(trdbook.contractvalue,2) contractvalue, ";
 				lcQuery = lcQuery + "round(trdbook.contractvalue,2) contractvalue, trdbook.orderqty, ";
 				lcQuery = lcQuery + "trdbook.settlementvalue, trdclientmaster.product, trdbook.branchcode, trdbook.pro_cli  ";
-				lcQuery = lcQuery + "from trdbook, trdclientmaster";
-				lcQuery = lcQuery + " where trdbook.exchange from lccommoncode ";
+				lcQuery = lcQuery + "from trdbook, trd_client_master trdclientmaster";
+				lcQuery = lcQuery + " where trdbook.exchange is not null ";
 				lcQuery = lcQuery + " and trdbook.clicode = trdclientmaster.clicode " + lcClientdefinition + lcClientdescription + lcBinclause;
 				lcQuery = lcQuery + lcExchangeclause + lcBooktypeclause + lcSettlementclause + lcFirmclause + lcWhereclause;
 				lcQuery = lcQuery + tcMainstring + tcSubstring + lcDateclause + lcFirmfilter + " ";
@@ -320,8 +320,8 @@ namespace globalreports
 				lcQuery = lcQuery + "and trdbook.orderqty Is Not Null ";
 				lcQuery = lcQuery + "and trdbook.settlementvalue Is Not Null ";
 				lcQuery = lcQuery + "and trdbook.marketrate Is Not Null ";
-				lcQuery = lcQuery + "order by trdbook.branchcode, trdbook.dp_type, ";
-				lcQuery = lcQuery + "trdbook.tmark, trdclientmaster.clibb, trdbook.pro_cli, trdbook.sauda_date ";
+				lcQuery = lcQuery + "";
+				lcQuery = lcQuery + "";
 				lcQuery = lcQuery + " ";
 				lcQuery = lcQuery + "union all ";
 				lcQuery = lcQuery + "select";
@@ -344,7 +344,7 @@ namespace globalreports
 				lcQuery = lcQuery + "round(trdnotionalinteg.business) settlementvalue, trdclientmaster.product, trdclientmaster.branchcode ,trdnotionalinteg.poabb  ";
 				lcQuery = lcQuery + "from ";
 				lcQuery = lcQuery + " trdnotionalinteg, trd_client_master trdclientmaster ";
-				lcQuery = lcQuery + " where trdnotionalinteg.exchange from lccommoncode ";
+				lcQuery = lcQuery + " where trdnotionalinteg.exchange is not null ";
 				lcQuery = lcQuery + " and trdnotionalinteg.poabb = trdclientmaster.clicode " + lcNotionalexchangeclause;
 				lcQuery = lcQuery + lcNotionalbooktypeclause + lcNotionalsettlementclause + lcNotionalfirmclause + lcBrokeragefirmclause + lcBranchclause;
 				lcQuery = lcQuery + tcMainstring + tcSubstring + lcNotionaldateclause + lcClientfilter + " ";
@@ -371,10 +371,13 @@ namespace globalreports
 				lcQuery = lcQuery + "and trdnotionalinteg.pf Is Not Null ";
 				lcQuery = lcQuery + "and trdnotionalinteg.settno Is Not Null ";
 				lcQuery = lcQuery + " and trdnotionalinteg.bpfirmnumber = '" + loVelmera.gcFirmnumber + "' ";
-				lcQuery = lcQuery + "order by trdnotionalinteg.bpbranchcode, trdnotionalinteg.brretcd, trdnotionalinteg.tmark, trdnotionalinteg.poabb ";
-				lcQuery = lcQuery + ", to_char(trdnotionalinteg.bargaindate, 'dd-mon-yyyy')";
+				lcQuery = lcQuery + "order by 10, 17, 5, 4 ";
+				lcQuery = lcQuery + ", 23, 8";
 				lcQuery = lcQuery + " ";
 				loVelmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcQuery, loVelmera.gcConn);
+				loVelmera.moDataadapter.SelectCommand.BindByName = true;
+				loVelmera.moDataadapter.SelectCommand.Parameters.Add("lddate1", tdStartdate);
+				loVelmera.moDataadapter.SelectCommand.Parameters.Add("lddate2", tdEnddate);
 				lnNounused = loVelmera.moDataadapter.Fill(loProcessdt);
 				loVelmera.gcErrormessage = "Grid Populated Successfully. Number of records fetched is- " + loProcessdt.Rows.Count;
 				if ((new System.Diagnostics.StackTrace()).GetFrame(1).GetMethod().Name.ToString().ToUpper().Trim() != "GETCONTRACTNOTEDATA")
@@ -390,11 +393,11 @@ namespace globalreports
 			{
 				int lnPos;
 				lnPos = 0;
-				if (System.Text.RegularExpressions.Regex.IsMatch(loException.StackTrace, "globalReports"))
+				if (System.Text.RegularExpressions.Regex.IsMatch(loException.StackTrace, ":line"))
 				{
-					if (System.Text.RegularExpressions.Regex.Match(loException.StackTrace, "globalReports").Index > 0)
+					if (System.Text.RegularExpressions.Regex.Match(loException.StackTrace, ":line").Index > 0)
 					{
-						lnPos = Convert.ToInt32(loException.StackTrace.Substring(loException.StackTrace.IndexOf("globalReports", 0) + 6));
+						lnPos = Convert.ToInt32(loException.StackTrace.Substring(loException.StackTrace.IndexOf(":line", 0) + 6));
 					}
 				}
 				loVelmera.gcErrormessage = "CLASS--> " + loException.Message + Environment.NewLine + "FUNCTION--> " + System.Reflection.MethodBase.GetCurrentMethod().Name + "..LINE NO..." + lnPos;
