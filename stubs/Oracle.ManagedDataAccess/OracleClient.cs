@@ -345,6 +345,7 @@ namespace Oracle.ManagedDataAccess.Client
             ("syntax error", "ORA-00933: SQL command not properly ended"),
             ("incomplete input", "ORA-00907: missing right parenthesis"),
             ("must have the same number of result columns", "ORA-01789: query block has incorrect number of result columns"),
+            ("do not have the same number of result columns", "ORA-01789: query block has incorrect number of result columns"),
             ("values for", "ORA-00947: not enough values"),
             ("Must add values", "ORA-01008: not all variables bound"),
         };

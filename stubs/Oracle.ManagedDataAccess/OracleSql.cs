@@ -164,6 +164,7 @@ namespace Oracle.ManagedDataAccess.Client
             CheckCaseValues(t);
             RewriteConcat(t);
             RewriteFetch(t);
+            RewriteCompoundBlocks(t);
             for (int i = t.Count - 1; i >= 0; i--)
                 if (t[i].Is("SELECT")) RewriteSelect(t, i, toConnection);
 
@@ -342,6 +343,23 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
         }
+
+        /// <summary>Oracle's parenthesised query blocks of a compound query, (SELECT ...) UNION (SELECT ...): SQLite takes them bare.</summary>
+        private static void RewriteCompoundBlocks(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (t[i].Text != "(" || !IsAt(t, Next(t, i), "SELECT")) continue;
+                int lnClose = Match(t, i), lnPrev = Prev(t, i);
+                bool llBlockAfter = IsSetOperator(t, lnPrev) || (IsAt(t, lnPrev, "ALL") && IsSetOperator(t, Prev(t, lnPrev)));
+                bool llBlockBefore = IsSetOperator(t, Next(t, lnClose)) && (lnPrev < 0 || t[lnPrev].Text == "(" || t[lnPrev].Is("AS"));
+                if (!llBlockAfter && !llBlockBefore) continue;
+                t[i] = new Token(Kind.Space, " ");
+                t[lnClose] = new Token(Kind.Space, " ");
+            }
+        }
+
+        private static bool IsSetOperator(List<Token> t, int i) => IsAt(t, i, "UNION") || IsAt(t, i, "INTERSECT") || IsAt(t, i, "EXCEPT") || IsAt(t, i, "MINUS");
 
         #region SELECT scopes: ROWNUM and (+) outer joins
         private static void RewriteSelect(List<Token> t, int tnSelect, SqliteConnection toConnection)

@@ -257,5 +257,51 @@ INSERT INTO TRDNOTIONALINTEG (FIRMNUMBER, BPFIRMNUMBER, POABB, EXCHANGE, SEGMENT
             Assert.Contains("Tentativegrossmargin", TestSession.ErrorLog(loSession));
         }
         #endregion
+
+        #region J060 getBillplusfinance
+        private const string mcBills = @"
+INSERT INTO BPclient3 (PARTY_CODE, PARTY_NAME, PAN_NO, CL_CODE, SUB_BROKER, BRANCH_CD, TRADER, CUR_TRADER, HEAD_BO) VALUES ('P1', 'asha', 'AAAPA1111A', 'CL1', 'SB1', 'BR1', 'T1', 'CT1', 'HB1');
+INSERT INTO BPRMSclient3 (PARTY_CODE, PARTY_NAME, PAN_NO, CL_CODE, SUB_BROKER, BRANCH_CD, TRADER, CUR_TRADER, HEAD_BO) VALUES ('P2', 'bala', 'BBBPB2222B', 'CL2', 'SB2', 'BR2', 'T2', 'CT2', 'HB2');
+INSERT INTO BPCLIENT1 (CL_CODE, SUB_BR, CD, HO_BR) VALUES ('CL3', 'SB3', 'D3', 'HB3');
+INSERT INTO BPCLIENT1 (CL_CODE, SUB_BR, CD, HO_BR) VALUES ('CL9', 'SB9', 'D9', 'HB9');
+INSERT INTO BPclient2 (CL_CODE, PARTY_CODE, PARTY_NAME, LONG_NAME, PAN_NO, PAN_GIR_NO, BRANCH_CD, ACCOUNTID, AC_TYPE, TD_ACC_NO, FP_ACC_NO, D_MAPIN) VALUES ('CL3', 'P3', 'chitra', 'Chitra K', 'CCCPC3333C', 'CCCPC3333C', 'BR3', 'AC3', 'T', 'TD3', 'FP3', '123456789');
+INSERT INTO BPaccbill (ACCOUNTID, PAN, DBADDR1, DBADDR4) VALUES ('AC3', 'X', 'BR3', ' SB3 ');
+INSERT INTO BPaccounts (ACCOUNTID, OTH_AC_TYP) VALUES ('AC3', 'FP');
+INSERT INTO BPtradact (CL_CODE) VALUES ('0123456789');
+INSERT INTO BPclc_deal (PARTY_CODE, SAUDA_DATE) VALUES ('U1/C1', '03-Jan-2024');
+INSERT INTO BPclc_deal (PARTY_CODE, SAUDA_DATE) VALUES ('U2/C2', '04-Jan-2024');
+INSERT INTO BPclc_deal (PARTY_CODE, SAUDA_DATE) VALUES ('U1/C9', '09-Jan-2024');
+INSERT INTO BPclc_dealer (PARTY_CODE, USERCODE, NSE_MCX, CASH_SIN_NO, TYPE, CASH_NAME, CASH_GROUP, CASH_CATEGORY) VALUES ('U1/C1', 'U1', 1, 'AJNH', 1, 'KTWL', 'AR', NULL);
+INSERT INTO BPclc_dealer (PARTY_CODE, USERCODE, NSE_MCX, CASH_SIN_NO, TYPE, CASH_NAME, CASH_GROUP, CASH_CATEGORY) VALUES ('U2/C2', 'C2', 1, 'S22', 0, 'Plain', 'G2', 'K2');
+INSERT INTO BPclc_dealer (PARTY_CODE, USERCODE, NSE_MCX, CASH_SIN_NO, TYPE, CASH_NAME, CASH_GROUP, CASH_CATEGORY) VALUES ('U1/C9', 'U1', 1, 'S9', 0, 'Late', 'G9', 'K9');
+";
+
+        private static DataTable Bills(Velmera.branomex toSession, int tnAngleselection) =>
+            new globalreports.globaldetails().getBillplusfinance(new DateTime(2024, 1, 1), new DateTime(2024, 1, 5), new DateTime(2024, 1, 1), new DateTime(2024, 1, 5), 1, "", tnAngleselection, "", "", "", "", toSession, null, "", "", "", "");
+
+        [Fact]
+        public void getBillplusfinance_lists_the_firms_clients_and_its_cash_codes_with_their_decrypted_details()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcBills);
+            loSession.gcFirmnumber = "BP";
+            DataTable loTable = Bills(loSession, 1);
+            Assert.Equal(new[] { "P1 SB1 T1 HB1 ", "P2 SB2 T2 HB2 ", "P3 SB3 D3 HB3 ", "P3 SB3 FP3  ", "P3 SB3 TD3  ", "U1/C1   U1 ABC#WXY#G###", "U2/C2   C2 S22#Plain#G2#K2#" },
+                Rows(loTable, "CLIENTCODE", "SUBBROKERCODE", "DEALERCODE", "TEAMCODE", "MERGE1"));
+            Assert.False(loTable.Columns.Contains("Cash_Sin_no"));
+            Assert.Equal("Number of records -> 7", loSession.gcErrormessage);
+            Assert.Contains("ServiceError", TestSession.ErrorLog(loSession));
+        }
+
+        [Fact]
+        public void getBillplusfinance_fails_on_a_firm_without_its_tables_with_the_line()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcBills);
+            loSession.gcFirmnumber = "ZZ";
+            Assert.Null(Bills(loSession, 1));
+            Assert.Matches(@"^Error -> ORA-00942: .*\r?\n in Function getBillplusfinance @ Line [1-9]\d{2}$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("getBillplusfinance Procedure", TestSession.ErrorLog(loSession));
+        }
+        #endregion
     }
 }

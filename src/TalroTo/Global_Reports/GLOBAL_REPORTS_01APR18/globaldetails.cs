@@ -255,7 +255,7 @@ namespace globalreports
 				lcSqlstring = lcSqlstring + "  a.branch_cd BRANCHCODE, " + " ";
 				lcSqlstring = lcSqlstring + "  a.trader DEALERCODE, " + " ";
 				lcSqlstring = lcSqlstring + "  a.cur_trader CURRENCYDEALERCODE, ";
-				lcSqlstring = lcSqlstring + "  a.head_bo TEAMCODE " + "  from	" + " " + loVelmera.gcFirmnumber + "client3 a" + " " + " where " + " " + "1 = 1 ";
+				lcSqlstring = lcSqlstring + "  a.head_bo TEAMCODE " + ", '' Cash_Sin_no, '' type, '' Cash_name, '' cash_group, '' Cash_category, '' merge1 " + "  from	" + " " + loVelmera.gcFirmnumber + "client3 a" + " " + " where " + " " + "1 = 1 ";
 				
 				
 				lcSqlstring = lcSqlstring + " " + " " + " " + lcClientcode + " " + " " + " " + lcSubbranchho2;
@@ -279,7 +279,7 @@ namespace globalreports
 				
 				
 				lcSqlstring = lcSqlstring + "  a.sub_broker SUBBROKERCODE, " + "  a.branch_cd BRANCHCODE, ";
-				lcSqlstring = lcSqlstring + "  a.trader DEALERCODE, " + "  a.cur_trader CURRENCYDEALERCODE, " + "  a.head_bo TEAMCODE " + "  from	" + " " + loVelmera.gcFirmnumber + "RMS" + "client3 a" + " " + " where " + " " + "1 = 1 ";
+				lcSqlstring = lcSqlstring + "  a.trader DEALERCODE, " + "  a.cur_trader CURRENCYDEALERCODE, " + "  a.head_bo TEAMCODE " + ", '' Cash_Sin_no, '' type, '' Cash_name, '' cash_group, '' Cash_category, '' merge1 " + "  from	" + " " + loVelmera.gcFirmnumber + "RMS" + "client3 a" + " " + " where " + " " + "1 = 1 ";
 				
 				
 				lcSqlstring = lcSqlstring + " " + " " + " " + lcClientcode + " " + " " + " " + lcSubbranchho2;
@@ -297,14 +297,14 @@ namespace globalreports
 				
 				lcSqlstring = lcSqlstring + "  select	CLIENT2.Party_Code CLIENTCODE, " + "  UPPER(CLIENT2.Party_Name) NAME, ";
 				lcSqlstring = lcSqlstring + "  CLIENT2.Pan_No PAN, " + "  CLIENT2.Cl_Code BSEREPORTINGID, ";
-				lcSqlstring = lcSqlstring + "  SUB_BR SUBBROKERCODE, " + "  CLIENT2.branch_cd BRANCHCODE, " + "  CD DEALERCODE, " + "  CD CURRENCYDEALERCODE, " + "  HO_BR TEAMCODE " + "  FROM	" + " " + loVelmera.gcFirmnumber + "CLIENT1 CLIENT1, " + " " + loVelmera.gcFirmnumber + "client2 CLIENT2" + " " + " where " + " " + "1 = 1 " + " " + lcClientcode + " " + " " + lcSubbranchho2;
+				lcSqlstring = lcSqlstring + "  SUB_BR SUBBROKERCODE, " + "  CLIENT2.branch_cd BRANCHCODE, " + "  CD DEALERCODE, " + "  CD CURRENCYDEALERCODE, " + "  HO_BR TEAMCODE " + ", '' Cash_Sin_no, '' type, '' Cash_name, '' cash_group, '' Cash_category, '' merge1 " + "  FROM	" + " " + loVelmera.gcFirmnumber + "CLIENT1 CLIENT1, " + " " + loVelmera.gcFirmnumber + "client2 CLIENT2" + " " + " where " + " " + "CLIENT1.cl_code = CLIENT2.cl_code " + " " + lcClientcode + " " + " " + lcSubbranchho2;
 				
 				
 				lcSqlstring = lcSqlstring + " " + "";
 				
 				lcSqlstring = lcSqlstring + " " + " union ";
 				
-				lcSqlstring = lcSqlstring + " SELECT" + " client.party_code clientcode, " + " upper(client.long_name) name, " + " lpad(substr(client.pan_gir_no, 1, 5), 10, '#') || decode(nvl(substr(cname.pan, 1, 1), ' '), " + " ' ', 'C', 'R') pan, " + " '' BSEREPORTINGID, " + " trim(dbaddr4) SUBBROKERCODE, " + " dbaddr1 branchcode, " + " case when client.ac_type='N' then '' else NVL(trim(client.td_acc_no),'') end DEALERCODE, " + " '' CURRENCYDEALERCODE, " + " '' TEAMCODE " + " FROM" + " " + loVelmera.gcFirmnumber + "accbill cname," + " " + loVelmera.gcFirmnumber + "client2 client " + " WHERE upper(client.accountid) = upper(cname.accountid) " + " and exists(select trim(cl_code) from " + loVelmera.gcFirmnumber + "tradact where trim(cl_code)= (case when length(rtrim(ltrim(d_mapin)))=9 then '0' else '' end) || rtrim(ltrim(d_mapin)) )  ";
+				lcSqlstring = lcSqlstring + " SELECT" + " client.party_code clientcode, " + " upper(client.long_name) name, " + " lpad(substr(client.pan_gir_no, 1, 5), 10, '#') || decode(nvl(substr(cname.pan, 1, 1), ' '), " + " ' ', 'C', 'R') pan, " + " '' BSEREPORTINGID, " + " trim(dbaddr4) SUBBROKERCODE, " + " dbaddr1 branchcode, " + " case when client.ac_type='N' then '' else NVL(trim(client.td_acc_no),'') end DEALERCODE, " + " '' CURRENCYDEALERCODE, " + " '' TEAMCODE " + ", '' Cash_Sin_no, '' type, '' Cash_name, '' cash_group, '' Cash_category, '' merge1 " + " FROM" + " " + loVelmera.gcFirmnumber + "accbill cname," + " " + loVelmera.gcFirmnumber + "client2 client " + " WHERE upper(client.accountid) = upper(cname.accountid) " + " and exists(select trim(cl_code) from " + loVelmera.gcFirmnumber + "tradact where trim(cl_code)= (case when length(rtrim(ltrim(d_mapin)))=9 then '0' else '' end) || rtrim(ltrim(d_mapin)) )  ";
 				lcSqlstring = lcSqlstring + lcClientcode + lcSubbranchho + " " + lcSp1;
 				
 				if ((!string.IsNullOrEmpty(tcStartclientname)) && (!string.IsNullOrEmpty(tcEndclientname)))
@@ -313,7 +313,7 @@ namespace globalreports
 				}
 				lcSqlstring = lcSqlstring + " " + "union ";
 				
-				lcSqlstring = lcSqlstring + " SELECT" + " client.party_code clientcode, " + " upper(client.long_name) name, " + " lpad(substr(client.pan_gir_no, 1, 5), 10, '#') || decode(nvl(substr(cname.pan, 1, 1), ' '), " + " ' ', 'C', 'R') pan, " + " '' BSEREPORTINGID, " + " trim(dbaddr4) SUBBROKERCODE, " + " dbaddr1 branchcode, " + " case when a.oth_ac_typ is null then '' else NVL(trim(client.fp_acc_no),'') END DEALERCODE, " + " '' CURRENCYDEALERCODE, " + " '' TEAMCODE " + " FROM" + " " + loVelmera.gcFirmnumber + "accbill cname," + " " + loVelmera.gcFirmnumber + "client2 client," + " " + loVelmera.gcFirmnumber + "accounts a " + " WHERE upper(client.accountid) = upper(cname.accountid) " + " and upper(client.accountid) = upper(a.accountid) " + " and a.oth_ac_typ='FP' " ;
+				lcSqlstring = lcSqlstring + " SELECT" + " client.party_code clientcode, " + " upper(client.long_name) name, " + " lpad(substr(client.pan_gir_no, 1, 5), 10, '#') || decode(nvl(substr(cname.pan, 1, 1), ' '), " + " ' ', 'C', 'R') pan, " + " '' BSEREPORTINGID, " + " trim(dbaddr4) SUBBROKERCODE, " + " dbaddr1 branchcode, " + " case when a.oth_ac_typ is null then '' else NVL(trim(client.fp_acc_no),'') END DEALERCODE, " + " '' CURRENCYDEALERCODE, " + " '' TEAMCODE " + ", '' Cash_Sin_no, '' type, '' Cash_name, '' cash_group, '' Cash_category, '' merge1 " + " FROM" + " " + loVelmera.gcFirmnumber + "accbill cname," + " " + loVelmera.gcFirmnumber + "client2 client," + " " + loVelmera.gcFirmnumber + "accounts a " + " WHERE upper(client.accountid) = upper(cname.accountid) " + " and upper(client.accountid) = upper(a.accountid) " + " and a.oth_ac_typ='FP' " ;
 				lcSqlstring = lcSqlstring + lcClientcode + lcSubbranchho + " ";
 				
 				if ((!string.IsNullOrEmpty(tcStartclientname)) && (!string.IsNullOrEmpty(tcEndclientname)))
@@ -323,20 +323,20 @@ namespace globalreports
 				lcSqlstring = lcSqlstring + " and exists(select trim(cl_code) from " + loVelmera.gcFirmnumber + "tradact where trim(cl_code)= (case when length(rtrim(ltrim(d_mapin)))=9 then '0' else '' end) || rtrim(ltrim(d_mapin)) )  " + lcSp1;
 				lcSqlstring = lcSqlstring + " " + "union ";
 				
-				lcSqlstring = lcSqlstring + "- Only Cash Code (RLM/MLM)" + " athena1 as" + " (       (select /*index(clc u_entryty)*/ distinct " + " trim(EXPANDCLIENTCODE(sauda_date,rtrim(ltrim(clc.party_code)))) party_code, " + " sauda_date," + " '' region," + " '' location, " + " '' subbroker, " + " '' sub1broker, " + " '' trader, " + " '' userid, " + " trim(clc_dealer.usercode) as head_branchcode " + " from " + loVelmera.gcFirmnumber + "clc_deal clc, " + loVelmera.gcFirmnumber + "clc_dealer clc_dealer" + " WHERE ";
-				lcSqlstring = lcSqlstring + " clc_dealer.usercode=case when instr(clc_dealer.usercode,'/')>0 then substr(clc_dealer.usercode,1,instr(clc_dealer.usercode,'/')-1) else clc_dealer.usercode end " + " and clc.trim(party_code) = clc_dealer.trim(party_code) and nse_mcx =1 " + " and  sauda_date  between " + "'" + tdCashpayindate.ToString("dd-MMM-yyyy") + "'" + " and  " + "'" + tdCashpayoutdate.ToString("dd-MMM-yyyy") + "'" + " and trim(clc_dealer.usercode)=trim(substr(party_code,1,instr(party_code,'/')-1)) " + lcClientcode + "" + lcSp1 + ")";
-				lcSqlstring = lcSqlstring + " union " + " (select /*index(clc u_entryty)*/ distinct " + " trim(party_code) party_code, " + " sauda_date, " + " '' region," + " '' location, " + " '' subbroker, " + " '' sub1broker, " + " '' trader, " + " '' userid," + " trim(substr(trim(party_code),instr(trim(party_code),'/')+1,length(trim(party_code)) -instr(trim(party_code),'/'))) head_branchcode " + " from " + loVelmera.gcFirmnumber + "clc_deal clc, " + loVelmera.gcFirmnumber + "clc_dealer clc_dealer" + " WHERE ";
-				lcSqlstring = lcSqlstring + " clc_dealer.usercode=case when instr(clc_dealer.usercode,'/')>0 then substr(clc_dealer.usercode,1,instr(clc_dealer.usercode,'/')-1) else clc_dealer.usercode end " + " and clc.party_code = clc_dealer.party_code and nse_mcx =1 " + " and  sauda_date  between " + "'" + tdCashpayindate.ToString("dd-MMM-yyyy") + "'" + " and  " + "'" + tdCashpayoutdate.ToString("dd-MMM-yyyy") + "'" + " and trim(clc_dealer.usercode)<>trim(substr(party_code,1,instr(party_code,'/')-1)) " + lcClientcode + " " + lcSp1 + ") " + " UNION ";
-				lcSqlstring = lcSqlstring + " (SELECT distinct " + " CHILD_PARTY_CODE PARTY_CODE, " + " '' SAUDA_DATE, " + " '' region," + " '' location, " + " '' subbroker, " + " '' sub1broker, " + " '' trader, " + " '' userid," + " '' head_branchcode" + " from " + loVelmera.gcFirmnumber + "FAMILY2SUB2 family2sub, " + " " + loVelmera.gcFirmnumber + "CLIENT2 CLIENT2 " + " WHERE CLIENT2.PARTY_CODE = FAMILY2SUB2.PARTY_CODE ";
+				lcSqlstring = lcSqlstring + " select * from (with" + " athena1 as" + " (       (select /*index(clc u_entryty)*/ distinct " + " trim(EXPANDCLIENTCODE(sauda_date,rtrim(ltrim(clc.party_code)))) party_code, " + " sauda_date," + " '' region," + " '' location, " + " '' subbroker, " + " '' sub1broker, " + " '' trader, " + " '' userid, " + " trim(clc_dealer.usercode) as head_branchcode " + ", clc_dealer.Cash_Sin_no, clc_dealer.type, clc_dealer.Cash_name, clc_dealer.cash_group, clc_dealer.Cash_category, '' merge1 " + " from " + loVelmera.gcFirmnumber + "clc_deal clc, " + loVelmera.gcFirmnumber + "clc_dealer clc_dealer" + " WHERE ";
+				lcSqlstring = lcSqlstring + " clc_dealer.usercode=case when instr(clc_dealer.usercode,'/')>0 then substr(clc_dealer.usercode,1,instr(clc_dealer.usercode,'/')-1) else clc_dealer.usercode end " + " and trim(clc.party_code) = trim(clc_dealer.party_code) and nse_mcx =1 " + " and  sauda_date  between " + "'" + tdCashpayindate.ToString("dd-MMM-yyyy") + "'" + " and  " + "'" + tdCashpayoutdate.ToString("dd-MMM-yyyy") + "'" + " and trim(clc_dealer.usercode)=trim(substr(clc.party_code,1,instr(clc.party_code,'/')-1)) " + lcClientcode + "" + lcSp1 + ")";
+				lcSqlstring = lcSqlstring + " union " + " (select /*index(clc u_entryty)*/ distinct " + " trim(clc.party_code) party_code, " + " sauda_date, " + " '' region," + " '' location, " + " '' subbroker, " + " '' sub1broker, " + " '' trader, " + " '' userid," + " trim(substr(trim(clc.party_code),instr(trim(clc.party_code),'/')+1,length(trim(clc.party_code)) -instr(trim(clc.party_code),'/'))) head_branchcode " + ", clc_dealer.Cash_Sin_no, clc_dealer.type, clc_dealer.Cash_name, clc_dealer.cash_group, clc_dealer.Cash_category, '' merge1 " + " from " + loVelmera.gcFirmnumber + "clc_deal clc, " + loVelmera.gcFirmnumber + "clc_dealer clc_dealer" + " WHERE ";
+				lcSqlstring = lcSqlstring + " clc_dealer.usercode=case when instr(clc_dealer.usercode,'/')>0 then substr(clc_dealer.usercode,1,instr(clc_dealer.usercode,'/')-1) else clc_dealer.usercode end " + " and clc.party_code = clc_dealer.party_code and nse_mcx =1 " + " and  sauda_date  between " + "'" + tdCashpayindate.ToString("dd-MMM-yyyy") + "'" + " and  " + "'" + tdCashpayoutdate.ToString("dd-MMM-yyyy") + "'" + " and trim(clc_dealer.usercode)<>trim(substr(clc.party_code,1,instr(clc.party_code,'/')-1)) " + lcClientcode + " " + lcSp1 + ") " + " UNION ";
+				lcSqlstring = lcSqlstring + " (SELECT distinct " + " CHILD_PARTY_CODE PARTY_CODE, " + " '' SAUDA_DATE, " + " '' region," + " '' location, " + " '' subbroker, " + " '' sub1broker, " + " '' trader, " + " '' userid," + " '' head_branchcode" + ", '' Cash_Sin_no, '' type, '' Cash_name, '' cash_group, '' Cash_category, '' merge1 " + " from " + loVelmera.gcFirmnumber + "FAMILY2SUB2 family2sub, " + " " + loVelmera.gcFirmnumber + "CLIENT2 CLIENT2 " + " WHERE CLIENT2.PARTY_CODE = family2sub.PARTY_CODE ";
 				lcSqlstring = lcSqlstring + " " + lcSubbranchho1 + lcClientcode;
-				lcSqlstring = lcSqlstring + ")))" ;
+				lcSqlstring = lcSqlstring + "))" ;
 				
 				lcSqlstring = lcSqlstring + " " + "";
 				
 				lcSqlstring = lcSqlstring + " " + " select ";
 				
 				lcSqlstring = lcSqlstring + " " + " /*+ parallel(vararr,16) */";
-				lcSqlstring = lcSqlstring + "  distinct vararr.*" + "  from " + "  athena1 vararr, " + loVelmera.gcFirmnumber + "clc_dealer clc_dealer" + "  where vararr.party_code=clc_dealer.party_code" + " and vararr.head_branchcode=clc_dealer.usercode " + lcSp1 + " " + " " + "";
+				lcSqlstring = lcSqlstring + "  distinct vararr.*" + "  from " + "  athena1 vararr, " + loVelmera.gcFirmnumber + "clc_dealer clc_dealer" + "  where vararr.party_code=clc_dealer.party_code" + " and vararr.head_branchcode=clc_dealer.usercode " + lcSp1 + " " + " " + ")";
 
 				}
 				else
@@ -379,7 +379,7 @@ namespace globalreports
 
 					lcSqlstring = lcSqlstring + "  select	CLIENT2.Party_Code CLIENTCODE, " + "  UPPER(CLIENT2.Party_Name) NAME, ";
 					lcSqlstring = lcSqlstring + "  CLIENT2.Pan_No PAN, " + "  CLIENT2.Cl_Code BSEREPORTINGID, ";
-					lcSqlstring = lcSqlstring + "  '' SUBBROKERCODE, " + "  CLIENT2.branch_cd BRANCHCODE, " + "  DEALERCODE, UCCCODE, MEMBERCODE,SORCENAME,TRGRECVDTM,CLRMEM,ORDERTYPE " + "  FROM	 " + loVelmera.gcFirmnumber + "CLIENT1 CLIENT1, 'RMS" + "CLIENT2 CLIENT2" + " " + " where " + " " + "1 = 1 " + " " + lcClientcode + " " + " " + lcSubbranchho2;
+					lcSqlstring = lcSqlstring + "  '' SUBBROKERCODE, " + "  CLIENT2.branch_cd BRANCHCODE, " + "  DEALERCODE, UCCCODE, MEMBERCODE,SORCENAME,TRGRECVDTM,CLRMEM,ORDERTYPE " + "  FROM	 " + loVelmera.gcFirmnumber + "CLIENT1 CLIENT1, " + loVelmera.gcFirmnumber + "RMS" + "CLIENT2 CLIENT2" + " " + " where " + " " + "CLIENT1.cl_code = CLIENT2.cl_code " + " " + lcClientcode + " " + " " + lcSubbranchho2;
 
 
 					lcSqlstring = lcSqlstring + " " + "";
@@ -405,13 +405,13 @@ namespace globalreports
 					lcSqlstring = lcSqlstring + " and exists(select trim(cl_code) from " + loVelmera.gcFirmnumber + "tradact where trim(cl_code)= (case when length(rtrim(ltrim(d_mapin)))=9 then '0' else '' end) || rtrim(ltrim(d_mapin)) )  " + lcSp1;
 					lcSqlstring = lcSqlstring + " " + "union ";
 
-					lcSqlstring = lcSqlstring + "- Only Cash Code (RLM/MLM)" + " athena1 as" + " (       (select /*index(clc u_entryty)*/ distinct " + " trim(EXPANDCLIENTCODE(sauda_date,rtrim(ltrim(clc.party_code)))) party_code, " + " sauda_date," + " '' UCCCODE,  '' MEMBERCODE, '' SORCENAME, '' TRGRECVDTM,  '' CLRMEM, '' ORDERTYPE, " + " trim(clc_dealer.usercode) as head_branchcode, " + " '' clrmem, " + " '' commgrp" + " from " + loVelmera.gcFirmnumber + "clc_deal clc, " + loVelmera.gcFirmnumber + "clc_dealer clc_dealer" + " WHERE ";
-					lcSqlstring = lcSqlstring + " clc_dealer.usercode=case when instr(clc_dealer.usercode,'/')>0 then substr(clc_dealer.usercode,1,instr(clc_dealer.usercode,'/')-1) else clc_dealer.usercode end " + " and clc.trim(party_code) = clc_dealer.trim(party_code) and nse_mcx =1 " + " and  sauda_date  between " + "'" + tdCashpayindate.ToString("dd-MMM-yyyy") + "'" + " and  " + "'" + tdCashpayoutdate.ToString("dd-MMM-yyyy") + "'" + " and trim(clc_dealer.usercode)=trim(substr(party_code,1,instr(party_code,'/')-1)) " + lcClientcode + "" + lcSp1 + ")";
-					lcSqlstring = lcSqlstring + " union " + " (select /*index(clc u_entryty)*/ distinct " + " trim(party_code) party_code, " + " sauda_date,  '' UCCCODE,   '' MEMBERCODE,  '' SORCENAME,  '' TRGRECVDTM,   '' CLRMEM,  '' ORDERTYPE, " + " trim(substr(trim(party_code),instr(trim(party_code),'/')+1,length(trim(party_code)) -instr(trim(party_code),'/'))) head_branchcode, " + " '' clrmem," + " '' commgrp" + " from " + loVelmera.gcFirmnumber + "clc_deal clc, " + loVelmera.gcFirmnumber + "clc_dealer clc_dealer" + " WHERE ";
-					lcSqlstring = lcSqlstring + " clc_dealer.usercode=case when instr(clc_dealer.usercode,'/')>0 then substr(clc_dealer.usercode,1,instr(clc_dealer.usercode,'/')-1) else clc_dealer.usercode end " + " and clc.party_code = clc_dealer.party_code and nse_mcx =1 " + " and  sauda_date  between " + "'" + tdCashpayindate.ToString("dd-MMM-yyyy") + "'" + " and  " + "'" + tdCashpayoutdate.ToString("dd-MMM-yyyy") + "'" + " and trim(clc_dealer.usercode)<>trim(substr(party_code,1,instr(party_code,'/')-1)) " + lcClientcode + " " + lcSp1 + ") " + " UNION ";
-					lcSqlstring = lcSqlstring + " (SELECT distinct " + " CHILD_PARTY_CODE PARTY_CODE, " + " '' SAUDA_DATE,  '' UCCCODE,   '' MEMBERCODE,  '' SORCENAME,  '' TRGRECVDTM,   '' CLRMEM,  '' ORDERTYPE, " + " '' head_branchcode, " + " '' clrmem, " + " '' commgrp" + " from " + loVelmera.gcFirmnumber + "FAMILY2SUB2 family2sub, " + " " + loVelmera.gcFirmnumber + "CLIENT2 CLIENT2 " + " WHERE CLIENT2.PARTY_CODE = FAMILY2SUB2.PARTY_CODE ";
+					lcSqlstring = lcSqlstring + " select * from (with" + " athena1 as" + " (       (select /*index(clc u_entryty)*/ distinct " + " trim(EXPANDCLIENTCODE(sauda_date,rtrim(ltrim(clc.party_code)))) party_code, " + " sauda_date," + " '' UCCCODE,  '' MEMBERCODE, '' SORCENAME, '' TRGRECVDTM,  '' CLRMEM, '' ORDERTYPE, " + " trim(clc_dealer.usercode) as head_branchcode, " + " '' clrmem, " + " '' commgrp" + " from " + loVelmera.gcFirmnumber + "clc_deal clc, " + loVelmera.gcFirmnumber + "clc_dealer clc_dealer" + " WHERE ";
+					lcSqlstring = lcSqlstring + " clc_dealer.usercode=case when instr(clc_dealer.usercode,'/')>0 then substr(clc_dealer.usercode,1,instr(clc_dealer.usercode,'/')-1) else clc_dealer.usercode end " + " and trim(clc.party_code) = trim(clc_dealer.party_code) and nse_mcx =1 " + " and  sauda_date  between " + "'" + tdCashpayindate.ToString("dd-MMM-yyyy") + "'" + " and  " + "'" + tdCashpayoutdate.ToString("dd-MMM-yyyy") + "'" + " and trim(clc_dealer.usercode)=trim(substr(clc.party_code,1,instr(clc.party_code,'/')-1)) " + lcClientcode + "" + lcSp1 + ")";
+					lcSqlstring = lcSqlstring + " union " + " (select /*index(clc u_entryty)*/ distinct " + " trim(clc.party_code) party_code, " + " sauda_date,  '' UCCCODE,   '' MEMBERCODE,  '' SORCENAME,  '' TRGRECVDTM,   '' CLRMEM,  '' ORDERTYPE, " + " trim(substr(trim(clc.party_code),instr(trim(clc.party_code),'/')+1,length(trim(clc.party_code)) -instr(trim(clc.party_code),'/'))) head_branchcode, " + " '' clrmem," + " '' commgrp" + " from " + loVelmera.gcFirmnumber + "clc_deal clc, " + loVelmera.gcFirmnumber + "clc_dealer clc_dealer" + " WHERE ";
+					lcSqlstring = lcSqlstring + " clc_dealer.usercode=case when instr(clc_dealer.usercode,'/')>0 then substr(clc_dealer.usercode,1,instr(clc_dealer.usercode,'/')-1) else clc_dealer.usercode end " + " and clc.party_code = clc_dealer.party_code and nse_mcx =1 " + " and  sauda_date  between " + "'" + tdCashpayindate.ToString("dd-MMM-yyyy") + "'" + " and  " + "'" + tdCashpayoutdate.ToString("dd-MMM-yyyy") + "'" + " and trim(clc_dealer.usercode)<>trim(substr(clc.party_code,1,instr(clc.party_code,'/')-1)) " + lcClientcode + " " + lcSp1 + ") " + " UNION ";
+					lcSqlstring = lcSqlstring + " (SELECT distinct " + " CHILD_PARTY_CODE PARTY_CODE, " + " '' SAUDA_DATE,  '' UCCCODE,   '' MEMBERCODE,  '' SORCENAME,  '' TRGRECVDTM,   '' CLRMEM,  '' ORDERTYPE, " + " '' head_branchcode, " + " '' clrmem, " + " '' commgrp" + " from " + loVelmera.gcFirmnumber + "FAMILY2SUB2 family2sub, " + " " + loVelmera.gcFirmnumber + "CLIENT2 CLIENT2 " + " WHERE CLIENT2.PARTY_CODE = family2sub.PARTY_CODE ";
 					lcSqlstring = lcSqlstring + " " + lcSubbranchho1 + lcClientcode;
-					lcSqlstring = lcSqlstring + ")))";
+					lcSqlstring = lcSqlstring + "))";
 
 
 					lcSqlstring = lcSqlstring + " " + "";
@@ -419,7 +419,7 @@ namespace globalreports
 					lcSqlstring = lcSqlstring + " " + " select ";
 
 					lcSqlstring = lcSqlstring + " " + " /*+ parallel(vararr,16) */";
-					lcSqlstring = lcSqlstring + "  distinct vararr.*" + "  from " + "  athena1 vararr, " + loVelmera.gcFirmnumber + "clc_dealer clc_dealer" + "  where vararr.party_code=clc_dealer.party_code" + " and vararr.head_branchcode=clc_dealer.usercode " + lcSp1 + " " + " " + "";
+					lcSqlstring = lcSqlstring + "  distinct vararr.*" + "  from " + "  athena1 vararr, " + loVelmera.gcFirmnumber + "clc_dealer clc_dealer" + "  where vararr.party_code=clc_dealer.party_code" + " and vararr.head_branchcode=clc_dealer.usercode " + lcSp1 + " " + " " + ")";
 				}
 				loVelmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlstring, loVelmera.gcConn);
 				loVelmera.moDataadapter.Fill((loTemptable));
@@ -473,7 +473,7 @@ namespace globalreports
 				{
 					if (Regex.Match(excep.StackTrace, "line ").Index > 0)
 					{
-						lnErrlinenumber = Convert.ToInt32(excep.StackTrace.Substring(excep.StackTrace.IndexOf("line ", 0) + 6));
+						lnErrlinenumber = Convert.ToInt32(excep.StackTrace.Substring(excep.StackTrace.IndexOf("line ", 0) + 5));
 					}
 				}
 				loVelmera.gcErrormessage = "Error -> " + excep.Message + Constants.vbCrLf + " in Function " + System.Reflection.MethodBase.GetCurrentMethod().Name + " @ Line " + lnErrlinenumber;

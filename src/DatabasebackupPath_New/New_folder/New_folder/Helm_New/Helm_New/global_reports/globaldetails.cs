@@ -10,7 +10,7 @@ namespace globalreports
 {
     public partial class globaldetails
     {
-        private string fnfkeydecrypt(string pioMessagein, int piitypeout, branomex poClasslib)
+        private string decrypted(string pioMessagein, int piitypeout, branomex poClasslib)
         {
 
             string functionReturnValue = null;
@@ -99,7 +99,7 @@ namespace globalreports
                     
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace,"(line)").Index > 0)
                     {
-                        ilnenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line") + 6));
+                        ilnenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line") + 5));
                     }
                     
 
