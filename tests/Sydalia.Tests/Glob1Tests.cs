@@ -293,6 +293,32 @@ INSERT INTO BPclc_dealer (PARTY_CODE, USERCODE, NSE_MCX, CASH_SIN_NO, TYPE, CASH
         }
 
         [Fact]
+        public void getBillplusfinance_branch_users_see_their_branches_clients_and_dealers()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcBills + @"
+INSERT INTO BPclient3 (PARTY_CODE, PARTY_NAME, CL_CODE, BRANCH_CD, TRADER) VALUES ('P4', 'devi', 'CL4', 'D9', 'T4');
+INSERT INTO BPRMSBRANCHES (BRANCH_CD) VALUES ('D9');
+INSERT INTO BPRMSBRANCHES (BRANCH_CD) VALUES ('D1');
+INSERT INTO BPRMSSUBBROK (SUB_BROKER, BRANCH_CD) VALUES ('ADMIN', 'D5');
+");
+            loSession.gcFirmnumber = "BP";
+            loSession.gcBranchid = "D1";
+            loSession.gcBranchcode = "BR3";
+            Assert.Equal(new[] { "P3", "P3", "P3", "U1/C1", "U2/C2" }, Rows(Bills(loSession, 1), "CLIENTCODE"));
+            loSession.gcConn.Open();
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "BR1", "BR2", "" };
+            loSession.gnDealerfilter = 1;
+            loSession.gaSubbranchcode = new[] { "T2", "" };
+            Assert.Equal(new[] { "P2", "U1/C1", "U2/C2" }, Rows(Bills(loSession, 1), "CLIENTCODE"));
+            loSession.gcConn.Open();
+            loSession.gcBranchid = "D";
+            loSession.gnDealerfilter = 0;
+            loSession.gaSubbranchho = Enumerable.Repeat("BR1", 76).ToArray();
+            Assert.Equal(new[] { "P4", "U1/C1", "U2/C2" }, Rows(Bills(loSession, 1), "CLIENTCODE"));
+        }
+
+        [Fact]
         public void getBillplusfinance_fails_on_a_firm_without_its_tables_with_the_line()
         {
             Velmera.branomex loSession = TestSession.Open(mcBills);

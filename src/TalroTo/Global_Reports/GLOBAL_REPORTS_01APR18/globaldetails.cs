@@ -91,12 +91,12 @@ namespace globalreports
 								lnI = 0;
 								for (lnI = 0; lnI <= loVelmera.gaSubbranchho.Length - 1; lnI++)
 								{
-									lcSubbranchho = lcSubbranchho + "  OR (   c.branch_cd like '" + loVelmera.gaSubbranchho[lnI] + "%') ";
+									lcSubbranchho = lcSubbranchho + "  OR (   client.branch_cd like '" + loVelmera.gaSubbranchho[lnI] + "%') ";
 									lcSubbranchho2 = lcSubbranchho2 + "  OR (   branch_cd like '" + loVelmera.gaSubbranchho[lnI] + "%') ";
 									lcSubbranchho3 = lcSubbranchho3 + "  OR (   head_bo like '" + loVelmera.gaSubbranchho[lnI] + "%') ";
 									lcSubbranchho4 = lcSubbranchho4 + "  OR (   dncbr like '" + loVelmera.gaSubbranchho[lnI] + "%') ";
 									lcSubbranchho5 = lcSubbranchho5 + "  OR (   c.head_bo like '" + loVelmera.gaSubbranchho[lnI] + "%') ";
-									lcSubbranchho1 = lcSubbranchho1 + "  OR (   l.BRCHCD like '" + loVelmera.gaSubbranchho[lnI] + "%') ";
+									lcSubbranchho1 = lcSubbranchho1 + "  OR (   family2sub.BRCHCD like '" + loVelmera.gaSubbranchho[lnI] + "%') ";
 									if (lnI + 1 <= loVelmera.gaSubbranchho.Length - 1)
 									{
 										if (loVelmera.gaSubbranchho[lnI + 1].Trim() != String.Empty)
@@ -123,18 +123,18 @@ namespace globalreports
 							}
 							else
 							{
-								lcSubbranchho = "  AND (" + "  " + " c.branch_cd IN (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "BRANCHES WHERE BRANCH_CD LIKE '" + loVelmera.gcBranchid + "%'";
-								lcSubbranchho = lcSubbranchho + " AND BRANCH_CD >= (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "SUBBROK WHERE SUB_BROKER = '" + loVelmera.gcUserid + "')";
+								lcSubbranchho = "  AND (" + "  " + " client.branch_cd IN (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "BRANCHES WHERE BRANCH_CD LIKE '" + loVelmera.gcBranchid + "%'";
+								lcSubbranchho = lcSubbranchho + " AND BRANCH_CD >= (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "SUBBROK WHERE SUB_BROKER = '" + loVelmera.gcUserid + "')))";
 								lcSubbranchho2 = "  AND (" + "  " + " branch_cd IN (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "BRANCHES WHERE BRANCH_CD LIKE '" + loVelmera.gcBranchid + "%'";
-								lcSubbranchho2 = lcSubbranchho2 + " AND BRANCH_CD >= (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "SUBBROK WHERE SUB_BROKER = '" + loVelmera.gcUserid + "')";
+								lcSubbranchho2 = lcSubbranchho2 + " AND BRANCH_CD >= (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "SUBBROK WHERE SUB_BROKER = '" + loVelmera.gcUserid + "')))";
 								lcSubbranchho3 = "  AND (" + "  " + " head_bo IN (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "BRANCHES WHERE BRANCH_CD LIKE '" + loVelmera.gcBranchid + "%'";
 								lcSubbranchho3 = lcSubbranchho3 + " AND BRANCH_CD >= (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "SUBBROK WHERE SUB_BROKER = '" + loVelmera.gcUserid + "')";
 								lcSubbranchho4 = "  AND (" + "  " + " dncbr IN (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "BRANCHES WHERE BRANCH_CD LIKE '" + loVelmera.gcBranchid + "%'";
 								lcSubbranchho4 = lcSubbranchho4 + " AND BRANCH_CD >= (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "SUBBROK WHERE SUB_BROKER = '" + loVelmera.gcUserid + "')";
 								lcSubbranchho5 = "  AND (" + "  " + " c.head_bo IN (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "BRANCHES WHERE BRANCH_CD LIKE '" + loVelmera.gcBranchid + "%'";
 								lcSubbranchho5 = lcSubbranchho5 + " AND BRANCH_CD >= (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "SUBBROK WHERE SUB_BROKER = '" + loVelmera.gcUserid + "')";
-								lcSubbranchho1 = "  AND (" + "  " + " l.BRCHCD IN (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "BRANCHES WHERE BRANCH_CD LIKE '" + loVelmera.gcBranchid + "%'";
-								lcSubbranchho1 = lcSubbranchho1 + " AND BRANCH_CD >= (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "SUBBROK WHERE SUB_BROKER = '" + loVelmera.gcUserid + "')";
+								lcSubbranchho1 = "  AND (" + "  " + " family2sub.BRCHCD IN (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "BRANCHES WHERE BRANCH_CD LIKE '" + loVelmera.gcBranchid + "%'";
+								lcSubbranchho1 = lcSubbranchho1 + " AND BRANCH_CD >= (SELECT BRANCH_CD FROM " + " " + loVelmera.gcFirmnumber + "RMS" + "SUBBROK WHERE SUB_BROKER = '" + loVelmera.gcUserid + "')))";
 							}
 							
 							if ((loVelmera.gnFamilyfilter == 1) || (loVelmera.gnSubFamilyfilter == 1) || (loVelmera.gnDealerfilter == 1) || (loVelmera.gnTeamleaderfilter == 1) || (loVelmera.gnIntroducerfilter == 1) || (loVelmera.gnRelationshipfilter == 1) || (loVelmera.gnCurDealerfilter == 1) || (loVelmera.gnCrossdealerfilter == 1))
@@ -196,8 +196,8 @@ namespace globalreports
 						}
 						else
 						{
-							lcSubbranchho = "  AND (   c.branch_cd = '" + loVelmera.gcBranchcode + "')";
-							lcSubbranchho1 = "  AND (   l.BRCHCD = '" + loVelmera.gcBranchcode + "')";
+							lcSubbranchho = "  AND (   client.branch_cd = '" + loVelmera.gcBranchcode + "')";
+							lcSubbranchho1 = "  AND (   family2sub.BRCHCD = '" + loVelmera.gcBranchcode + "')";
 							lcSubbranchho2 = "  AND (   branch_cd = '" + loVelmera.gcBranchcode + "')";
 							lcSubbranchho3 = "  AND (   head_bo = '" + loVelmera.gcBranchcode + "')";
 							lcSubbranchho4 = "  AND (   dncbr = '" + loVelmera.gcBranchcode + "')";
@@ -258,7 +258,7 @@ namespace globalreports
 				lcSqlstring = lcSqlstring + "  a.head_bo TEAMCODE " + ", '' Cash_Sin_no, '' type, '' Cash_name, '' cash_group, '' Cash_category, '' merge1 " + "  from	" + " " + loVelmera.gcFirmnumber + "client3 a" + " " + " where " + " " + "1 = 1 ";
 				
 				
-				lcSqlstring = lcSqlstring + " " + " " + " " + lcClientcode + " " + " " + " " + lcSubbranchho2;
+				lcSqlstring = lcSqlstring + " " + " " + " " + lcClientcode + " " + " " + " " + lcSubbranchho2 + lcSubbranchcode;
 				
 				lcSqlstring = lcSqlstring + " " + "GROUP	BY	a.Party_Code, " + " " + " " + " " + " " + " a.Party_Name, ";
 				lcSqlstring = lcSqlstring + "  a.Pan_No, " + " " + "  a.Cl_Code, ";
@@ -282,7 +282,7 @@ namespace globalreports
 				lcSqlstring = lcSqlstring + "  a.trader DEALERCODE, " + "  a.cur_trader CURRENCYDEALERCODE, " + "  a.head_bo TEAMCODE " + ", '' Cash_Sin_no, '' type, '' Cash_name, '' cash_group, '' Cash_category, '' merge1 " + "  from	" + " " + loVelmera.gcFirmnumber + "RMS" + "client3 a" + " " + " where " + " " + "1 = 1 ";
 				
 				
-				lcSqlstring = lcSqlstring + " " + " " + " " + lcClientcode + " " + " " + " " + lcSubbranchho2;
+				lcSqlstring = lcSqlstring + " " + " " + " " + lcClientcode + " " + " " + " " + lcSubbranchho2 + lcSubbranchcode;
 				
 				lcSqlstring = lcSqlstring + " " + "GROUP	BY	a.Party_Code, " + " " + " " + " " + " " + " a.Party_Name, ";
 				lcSqlstring = lcSqlstring + "  a.Pan_No, " + " " + "  a.Cl_Code, ";
@@ -351,7 +351,7 @@ namespace globalreports
 					lcSqlstring = lcSqlstring + "  DEALERCODE, UCCCODE, MEMBERCODE,SORCENAME,TRGRECVDTM,CLRMEM,ORDERTYPE " + "  from	" + " " + loVelmera.gcFirmnumber + "client3 a" + " " + " where " + " " + "1 = 1 ";
 
 
-					lcSqlstring = lcSqlstring + " " + " " + " " + lcClientcode + " " + " " + " " + lcSubbranchho2;
+					lcSqlstring = lcSqlstring + " " + " " + " " + lcClientcode + " " + " " + " " + lcSubbranchho2 + lcSubbranchcode;
 
 					
 					
@@ -368,7 +368,7 @@ namespace globalreports
 					lcSqlstring = lcSqlstring + "  DEALERCODE, UCCCODE, MEMBERCODE,SORCENAME,TRGRECVDTM,CLRMEM,ORDERTYPE " + "  from	" + " " + loVelmera.gcFirmnumber + "RMS" + "client3 a" + " " + " where " + " " + "1 = 1 ";
 
 
-					lcSqlstring = lcSqlstring + " " + " " + " " + lcClientcode + " " + " " + " " + lcSubbranchho2;
+					lcSqlstring = lcSqlstring + " " + " " + " " + lcClientcode + " " + " " + " " + lcSubbranchho2 + lcSubbranchcode;
 
 
 
