@@ -201,6 +201,7 @@ INSERT INTO ARENDER (FIRMNUMBER, USERID) VALUES ('001', 'ADMIN');
 
         #region J058 Futuresnotionalplincl
         private const string mcTrades = @"
+INSERT INTO VUMASUB (BRANCHCODE, USERID, SUBBRANCHCODE) VALUES ('001', 'ADMIN', 'BR1');
 INSERT INTO TRD_CLIENT_MASTER (FIRMNUMBER, CLICODE, CLIBB, BRANCHCODE, SUBBRANCHCODE, BOOKTYPE, PRODUCT) VALUES ('001', 'C1', 'C1BB', 'BR1', 'SB1', 'FO', 'FUT');
 INSERT INTO TRDBOOK (TRANSACTIONNUMBER, FIRMNUMBER, CLICODE, CLIBB, EXCHANGE, SEGMENT, CONTRACT, TMARK, NORMAL, COMPETITIVE, SAUDA_DATE, BARGAIN, BARIND, BRANCHCODE, SETTNO, SETTYPE, BOOKTYPE, SCRIP_CD, SERIES, ORDER_NO, DP_TYPE, DPAM_ID, SETT_NO, SETT_TYPE, PRO_CLI, TRADEFOR, MARKETRATE, CONTRACTNUMBER, CONTRACTSTATUS, VALUETYPE, ISIN, PRODUCTCODE, INSTRUMENTNAME, CONTRACTVALUE, ORDERQTY, SETTLEMENTVALUE, CANCELLED, INTERNAL)
  VALUES (1, '001', 'C1', 'C1BB', 'NSE', 'FO', 'NIFTY', 'T', 'N', 'C', '03/01/2024', '03-Jan-2024', 'B', 'BR1', 5, 'F', 'FO', 'NIFTY', 'FUT', 'O1', 'D', 'X', 5, 'F', 'PC', 'C', 100.5, 'CN1', 'A', 'V', 'INE1', 'FUT', 'FUTIDX', 1005.456, 10, 1005, '0', '0');
@@ -244,6 +245,9 @@ INSERT INTO TRDNOTIONALINTEG (FIRMNUMBER, BPFIRMNUMBER, POABB, EXCHANGE, SEGMENT
             loSession.gcConn.Open();
             loSession.gnSubho = 1;
             loSession.gaSubbranchho = new[] { "BR2", "BR1", "" };
+            Assert.Equal(2, Notional(loSession, 0, "NSE").Rows.Count);
+            loSession.gcConn.Open();
+            loSession.gaSubbranchho = Enumerable.Repeat("BR2", 76).ToArray();
             Assert.Equal(2, Notional(loSession, 0, "NSE").Rows.Count);
         }
 
