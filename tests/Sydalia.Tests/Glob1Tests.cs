@@ -58,6 +58,25 @@ INSERT INTO SECURITY (FIRMNUMBER, USERID, SECURITYCODE, SUBHOCODE, SECURFIRM, IN
         }
 
         [Fact]
+        public void getClientlisttable_branch_family_introducer_team_leader_and_sm_modes()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcUsers + @"
+INSERT INTO FIRMBRANCH (BRNGROUP, BRANCHKEY, SUBCODE, INTRODUCERCODE, DENYSTATUS) VALUES (1, 'AAA', 'BBB', 'ZZZZZ', 'N');
+INSERT INTO FIRMBRANCH (BRNGROUP, BRANCHKEY, SUBCODE, INTRODUCERCODE, DENYSTATUS) VALUES (1, 'CCC', NULL, NULL, 'Y');
+INSERT INTO FIRMFAMILY (FIRMNUMBERBRANCH, SUBCODE) VALUES (1, 'BBB');
+INSERT INTO FIRMINTRODUCER (INTRODUCERCODE) VALUES ('AAA');
+INSERT INTO FIRMTEAMLEADER (LEADERCODE) VALUES ('BBB');
+INSERT INTO SMSECUR (FIRMNUMBER, FNAME, JOBCODE, SECURFIRM, BOSSNAME) VALUES (1, 'Esha', 'J1', 'Head firm', 'boss');
+");
+            Assert.Equal(new[] { "AAA", "BBB" }, Rows(Users(loSession, 5), "SECURITYCODE"));
+            Assert.Equal(new[] { "BBB" }, Rows(Users(loSession, 22), "SECURITYCODE"));
+            Assert.Equal(new[] { "ZZZZZ" }, Rows(Users(loSession, 28), "SECURITYCODE"));
+            Assert.Equal(new[] { "AAA" }, Rows(Users(loSession, 19), "SECURITYCODE"));
+            Assert.Equal(new[] { "BBB" }, Rows(Users(loSession, 23), "SECURITYCODE"));
+            Assert.Equal(new[] { "0 Esha J1 Head firm boss" }, Rows(Users(loSession, 5018), "FIRMNUMBER", "FIRSTNAME", "SECURITYCODE", "FIRM", "FIRMCONTACT"));
+        }
+
+        [Fact]
         public void getClientlisttable_a_mode_without_sql_fails_with_its_line()
         {
             Velmera.branomex loSession = TestSession.Open(mcUsers);
