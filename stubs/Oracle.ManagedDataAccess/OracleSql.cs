@@ -1,5 +1,5 @@
 // Part of the Oracle stand-in: translates Oracle SQL into SQLite SQL, token by token
-// ('' as NULL, session-format date literals, SYSDATE, DUAL, MINUS, schema prefixes, || with
+// ('' as NULL, session-format date literals, SYSDATE, DUAL, schema prefixes, || with
 // NULL as '', ROWNUM, (+) outer joins, LISTAGG, FETCH NEXT, :name binds).
 using System;
 using System.Collections.Generic;
@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Microsoft.Data.Sqlite;
 
 namespace Oracle.ManagedDataAccess.Client
 {
@@ -32,7 +31,7 @@ namespace Oracle.ManagedDataAccess.Client
             public ISet<string> QuotedNames = new HashSet<string>();
         }
 
-        private static readonly string[] maClauses = { "SELECT", "FROM", "WHERE", "GROUP", "HAVING", "ORDER", "CONNECT", "START", "UNION", "MINUS", "EXCEPT", "INTERSECT", "FETCH" };
+        private static readonly string[] maClauses = { "SELECT", "FROM", "WHERE", "GROUP", "HAVING", "ORDER", "CONNECT", "START", "UNION", "EXCEPT", "INTERSECT", "FETCH" };
 
         #region Tokens
         internal static List<Token> Tokenize(string tcSql)
@@ -116,7 +115,7 @@ namespace Oracle.ManagedDataAccess.Client
             return laStatements.Where(s => !string.IsNullOrWhiteSpace(s)).ToList();
         }
 
-        internal static Translation Translate(string tcSql, bool tlBindbyname, SqliteConnection toConnection)
+        internal static Translation Translate(string tcSql, bool tlBindbyname)
         {
             Translation loResult = new Translation();
             List<Token> t = Tokenize(OracleMerge.Rewrite(tcSql).Trim().TrimEnd(';'));
@@ -125,12 +124,23 @@ namespace Oracle.ManagedDataAccess.Client
             for (int i = 0; i < t.Count; i++)
             {
                 Token k = t[i];
-                if (k.Kind == Kind.Text && k.Text == "''") k.Text = "NULL";
+                if (k.Kind == Kind.Text && k.Text == "''") k.Text = i + 1 < t.Count && t[i + 1].Kind == Kind.Word ? "NULL " : "NULL"; // ''ALIAS
                 else if (k.Kind == Kind.Text && OracleFunctions.TryParseSessionDate(k.Text.Substring(1, k.Text.Length - 2).Replace("''", "'"), out DateTime ldDate))
                     k.Text = OracleFunctions.Encode(ldDate).ToString("R", CultureInfo.InvariantCulture);
-                else if (k.Is("SYSDATE") || k.Is("SYSTIMESTAMP")) k.Text = "ORA_SYSDATE()";
-                else if (k.Is("MINUS")) k.Text = "EXCEPT";
-                else if (k.Is("LISTAGG")) k.Text = "group_concat";
+                else if (k.Is("SYSDATE")) k.Text = "ORA_SYSDATE()";
+                else if (k.Kind == Kind.Symbol && k.Text == "/") k.Text = "* 1.0 /"; // Oracle divides as numbers, never as integers
+                else if (k.Is("LISTAGG"))
+                {
+                    // The measure goes in as Oracle's text (a date in the session format); NULLs stay out.
+                    k.Text = "group_concat";
+                    int lnOpen = Next(t, i);
+                    if (!IsAt(t, lnOpen, "(")) continue;
+                    int lnArg = IsAt(t, Next(t, lnOpen), "DISTINCT") ? Next(t, lnOpen) : lnOpen, lnEnd = lnArg + 1;
+                    while (lnEnd < t.Count && t[lnEnd].Text != "," && t[lnEnd].Text != ")") lnEnd = t[lnEnd].Text == "(" ? Match(t, lnEnd) + 1 : lnEnd + 1;
+                    t.Insert(lnEnd, new Token(Kind.Symbol, ")"));
+                    t.Insert(lnArg + 1, new Token(Kind.Symbol, "("));
+                    t.Insert(lnArg + 1, new Token(Kind.Word, "ORA_LISTVAL"));
+                }
                 else if (k.Is("WITHIN") && IsAt(t, Next(t, i), "GROUP") && IsAt(t, Next(t, Next(t, i)), "("))
                 {
                     int lnOpen = Next(t, Next(t, i));
@@ -159,14 +169,15 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
 
+            RewriteOrder(t);
             RewriteNumberCompare(t);
             OracleCollections.Rewrite(t);
             CheckCaseValues(t);
             RewriteConcat(t);
             RewriteFetch(t);
-            RewriteSetOperands(t);
+            RewriteCompoundBlocks(t);
             for (int i = t.Count - 1; i >= 0; i--)
-                if (t[i].Is("SELECT")) RewriteSelect(t, i, toConnection);
+                if (t[i].Is("SELECT")) RewriteSelect(t, i);
 
             StringBuilder loSql = new StringBuilder();
             Dictionary<string, string> laNamed = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -293,6 +304,14 @@ namespace Oracle.ManagedDataAccess.Client
                 int n = Next(t, i);
                 if (IsAt(t, n, "-")) n = Next(t, n);
                 int lnEnd = Prev(t, i);
+                if (n < t.Count && t[n].Kind == Kind.Bind && IsNumericNvl(t, lnEnd))
+                {
+                    // NVL(column, 0) = :bind: Oracle reads the bound text as a number.
+                    t.Insert(n + 1, new Token(Kind.Symbol, ")"));
+                    t.Insert(n, new Token(Kind.Symbol, "("));
+                    t.Insert(n, new Token(Kind.Word, "ORA_NUM"));
+                    continue;
+                }
                 if (n >= t.Count || t[n].Kind != Kind.Number || lnEnd < 0 || t[lnEnd].Kind != Kind.Word || IsKeyword(t[lnEnd]) || t[lnEnd].Is("ROWNUM") || t[lnEnd].Is("LEVEL")) continue;
                 int lnStart = lnEnd;
                 while (lnStart >= 2 && t[lnStart - 1].Text == "." && t[lnStart - 2].Kind == Kind.Word) lnStart -= 2;
@@ -304,6 +323,9 @@ namespace Oracle.ManagedDataAccess.Client
                 i += 3;
             }
         }
+
+        private static bool IsNumericNvl(List<Token> t, int tnClose) =>
+            tnClose > 0 && t[tnClose].Text == ")" && IsAt(t, Prev(t, Match(t, tnClose)), "NVL") && t[Prev(t, tnClose)].Kind == Kind.Number;
 
         /// <summary>A condition as the value of a CASE branch (THEN a = 0) is not SQL in Oracle: ORA-00905.</summary>
         private static void CheckCaseValues(List<Token> t)
@@ -328,18 +350,21 @@ namespace Oracle.ManagedDataAccess.Client
             }
         }
 
-        /// <summary>UNION [ALL] (SELECT ...): SQLite takes no parentheses around a compound's operand.</summary>
-        private static void RewriteSetOperands(List<Token> t)
+        /// <summary>ORDER BY: Oracle puts NULLs last ascending and first descending (SQLite the opposite).</summary>
+        private static void RewriteOrder(List<Token> t)
         {
             for (int i = 0; i < t.Count; i++)
             {
-                if (!(t[i].Is("UNION") || t[i].Is("EXCEPT") || t[i].Is("INTERSECT"))) continue;
-                int n = Next(t, i);
-                if (IsAt(t, n, "ALL")) n = Next(t, n);
-                if (!IsAt(t, n, "(") || !IsAt(t, Next(t, n), "SELECT")) continue;
-                int m = Match(t, n);
-                t.RemoveAt(m);
-                t.RemoveAt(n);
+                if (!t[i].Is("ORDER") || !IsAt(t, Next(t, i), "BY")) continue;
+                for (int j = Next(t, Next(t, i)); ; j++)
+                {
+                    if (j < t.Count && t[j].Text == "(") { j = Match(t, j); continue; }
+                    bool llEnd = j >= t.Count || t[j].Text == ")" || t[j].Text == ";" || (t[j].Kind == Kind.Word && maClauses.Contains(t[j].Text.ToUpperInvariant()));
+                    if (!llEnd && t[j].Text != ",") continue;
+                    int lnLast = Prev(t, j);
+                    if (!IsAt(t, Prev(t, lnLast), "NULLS")) { t.Insert(lnLast + 1, new Token(Kind.Word, IsAt(t, lnLast, "DESC") ? " NULLS FIRST" : " NULLS LAST")); j++; }
+                    if (llEnd) break;
+                }
             }
         }
 
@@ -359,8 +384,25 @@ namespace Oracle.ManagedDataAccess.Client
             }
         }
 
+        /// <summary>Oracle's parenthesised query blocks of a compound query, (SELECT ...) UNION (SELECT ...): SQLite takes them bare.</summary>
+        private static void RewriteCompoundBlocks(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (t[i].Text != "(" || !IsAt(t, Next(t, i), "SELECT")) continue;
+                int lnClose = Match(t, i), lnPrev = Prev(t, i);
+                bool llBlockAfter = IsSetOperator(t, lnPrev) || (IsAt(t, lnPrev, "ALL") && IsSetOperator(t, Prev(t, lnPrev)));
+                bool llBlockBefore = IsSetOperator(t, Next(t, lnClose)) && (lnPrev < 0 || t[lnPrev].Text == "(" || t[lnPrev].Is("AS"));
+                if (!llBlockAfter && !llBlockBefore) continue;
+                t[i] = new Token(Kind.Space, " ");
+                t[lnClose] = new Token(Kind.Space, " ");
+            }
+        }
+
+        private static bool IsSetOperator(List<Token> t, int i) => IsAt(t, i, "UNION") || IsAt(t, i, "INTERSECT") || IsAt(t, i, "EXCEPT") || IsAt(t, i, "MINUS");
+
         #region SELECT scopes: ROWNUM and (+) outer joins
-        private static void RewriteSelect(List<Token> t, int tnSelect, SqliteConnection toConnection)
+        private static void RewriteSelect(List<Token> t, int tnSelect)
         {
             int lnEnd = tnSelect;
             int lnFrom = -1, lnWhere = -1, lnWhereend = -1;
@@ -370,7 +412,7 @@ namespace Oracle.ManagedDataAccess.Client
                 if (t[j].Text == ")" || t[j].Text == ";") break;
                 if (t[j].Kind == Kind.Word && maClauses.Contains(t[j].Text.ToUpperInvariant()))
                 {
-                    if (t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT") || t[j].Is("MINUS")) break;
+                    if (t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT")) break;
                     if (t[j].Is("FROM") && lnFrom < 0) lnFrom = j;
                     else if (t[j].Is("WHERE")) lnWhere = j;
                     else if (lnWhere >= 0 && lnWhereend < 0) lnWhereend = j;

@@ -9,8 +9,10 @@ namespace Oracle.ManagedDataAccess.Client
     {
         static void RegisterLdfinconf_fn_checkclientconfirm(SqliteConnection toConnection)
         {
-            toConnection.CreateFunction("ldfinconf_fn_checkclientconfirm", (object toClient, object toBranch) =>
-                string.IsNullOrWhiteSpace(Convert.ToString(toClient)) || string.IsNullOrWhiteSpace(Convert.ToString(toBranch)) ? 0 : 1);
+            toConnection.CreateFunction("ldfinconf_fn_checkclientconfirm", (Func<object, object, int>)CheckClientconfirm);
         }
+
+        static int CheckClientconfirm(object toClient, object toBranch) =>
+            string.IsNullOrWhiteSpace(Convert.ToString(toClient)) || string.IsNullOrWhiteSpace(Convert.ToString(toBranch)) ? 0 : 1;
     }
 }

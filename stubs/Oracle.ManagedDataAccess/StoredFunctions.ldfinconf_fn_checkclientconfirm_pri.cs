@@ -1,5 +1,5 @@
 // Part of the Oracle stand-in: the product's stored function ldfinconf_fn_checkclientconfirm_pri(client, branch),
-// 1 when a contract confirmation names both its client and its branch, else 0.
+// the primary-contract twin of ldfinconf_fn_checkclientconfirm, with the same answer.
 using System;
 using Microsoft.Data.Sqlite;
 
@@ -9,8 +9,7 @@ namespace Oracle.ManagedDataAccess.Client
     {
         static void RegisterLdfinconf_fn_checkclientconfirm_pri(SqliteConnection toConnection)
         {
-            toConnection.CreateFunction("ldfinconf_fn_checkclientconfirm_pri", (object toClient, object toBranch) =>
-                string.IsNullOrWhiteSpace(Convert.ToString(toClient)) || string.IsNullOrWhiteSpace(Convert.ToString(toBranch)) ? 0 : 1);
+            toConnection.CreateFunction("ldfinconf_fn_checkclientconfirm_pri", (Func<object, object, int>)CheckClientconfirm);
         }
     }
 }
