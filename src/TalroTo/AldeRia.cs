@@ -142,7 +142,7 @@ namespace AldeRia
                         }
                         else
                         {
-                            sidestring = @" and Exchange in (" + tcExchangecode.Replace("|", @"','") + @") ";
+                            sidestring = @" and Trn.Exchange in (" + tcExchangecode.Replace("|", @"','") + @") ";
                         }
 
                         // differentiate query based on angle.
@@ -189,6 +189,7 @@ namespace AldeRia
                                                 from CLIENT_PERSONAL_BO_DTLS cp group by cp.clicode) boid
                                             on boid.CLICODE = substr(clm.client_code,-11) ";
                             sqlstr = sqlstr + @"where trunc(clm.submitted_date) <= to_date('" + tdUptodate.ToString("dd-MMM-yyyy") + @"','DD-MON-YYYY') ";
+                            sqlstr = sqlstr + @"and clm.FIRMNUMBER = '" + firmnumber + @"' and ei.FIRMNUMBER = '" + firmnumber + @"' ";
                             if (tnEconfirmFlag == 1)
                             {
                                 sqlstr += @"and NVL(clm.ECONFIRM_STATUS,'N') = 'Y' ";
