@@ -51,5 +51,46 @@ INSERT INTO imposed_payin_summ_v10 (FIRMNUMBER, CLIENT_CODE, EXCHANGE, SEGMENT, 
             loSession.gcBranchid = "HO";
             Assert.Equal(new[] { "3" }, TestSession.Column(Holding(loSession, "'BSE'", 1), "DPMQINCQTY"));
         }
+
+        private const string mcDaybook = @"
+INSERT INTO area (FIRMNUMBER, AREA) VALUES ('001', 'A1');
+INSERT INTO cashbooktype (FIRMNUMBER, FIRMNAME, KEYFIELD, BOOKTYPECODE, INSTYPE, LEANAMOUNT, LASTDATE) VALUES ('001', 'Firm one', 2, 'C', 'CH', 10, '05-Jan-2024');
+INSERT INTO cashbooktype (FIRMNUMBER, FIRMNAME, KEYFIELD, BOOKTYPECODE, INSTYPE, LEANAMOUNT, LASTDATE) VALUES ('001', 'Firm one', 1, 'PC', 'DD', 5, '06-Feb-2024');
+INSERT INTO accountmast (FIRMNUMBER, FIRMNAME, ACCOUNTCODE, ACCOUNTNAME) VALUES ('001', 'Firm one', 'GL1', 'Cash account');
+INSERT INTO cashdaybook (FIRMNUMBER, FIRMNAME, AREA, PINCODE, BRANCHCODE, EXCHANGECODE, INSTYPE, EXCHANGELAN, NUMBEROFTRANSACTION, CURRENCYVALUE, GLCODE) VALUES ('001', 'Firm one', 'A1', '400001', 'B1', 'NSE', 'CH', 5, 1, 100, 'GL1');
+INSERT INTO cashdaybook (FIRMNUMBER, FIRMNAME, AREA, PINCODE, BRANCHCODE, EXCHANGECODE, INSTYPE, EXCHANGELAN, NUMBEROFTRANSACTION, CURRENCYVALUE, GLCODE) VALUES ('001', 'Firm one', 'A1', '400001', 'B2', 'NSE', 'CH', 7, 2, 200, 'GL1');
+INSERT INTO cashdaybook (FIRMNUMBER, FIRMNAME, AREA, PINCODE, BRANCHCODE, EXCHANGECODE, INSTYPE, EXCHANGELAN, NUMBEROFTRANSACTION, CURRENCYVALUE, GLCODE) VALUES ('001', 'Firm one', 'A1', '400001', 'B3', 'BSE', 'CH', 9, 1, 900, 'GL1');
+INSERT INTO cashdaybook (FIRMNUMBER, FIRMNAME, AREA, PINCODE, BRANCHCODE, EXCHANGECODE, INSTYPE, EXCHANGELAN, NUMBEROFTRANSACTION, CURRENCYVALUE) VALUES ('002', 'Firm two', 'A1', '400001', 'B1', 'NSE', 'CH', 9, 1, 900);
+";
+
+        private static DataTable Daybook(Velmera.branomex toSession, int tnEntire, int tnStart, int tnEnd, int tnMode) =>
+            new AldeRia.branomex().getBillsummaryInformation(tnEntire, "NSE", tnEntire, tnMode == 1 ? "CH" : "C", tnStart, tnEnd, tnMode, 1, "", "", "", toSession,
+                new DateTime(2024, 1, 1), new DateTime(2024, 1, 31));
+
+        [Fact]
+        public void getBillsummaryInformation_sums_the_firms_day_book_for_the_exchange_and_book_type()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcDaybook);
+            DataTable loTable = Daybook(loSession, 1, 0, 0, 1);
+            DataRow loRow = Assert.Single(loTable.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "001", "A1", 12L, 3L, 300L }, new[] { "FIRMNUMBER", "AREA", "EXCHANGELAN", "NUMBEROFTRANSACTION", "CURRENCYVALUE" }.Select(c => loRow[c] is decimal n ? (long)n : loRow[c]));
+            Assert.Equal("Rows Fetched=1", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getBillsummaryInformation_filters_exchange_book_type_amounts_branches_and_dates()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcDaybook);
+            Assert.Equal(new[] { "12" }, TestSession.Column(Daybook(loSession, 0, 5, 9, 6), "EXCHANGELAN"));
+            Assert.Equal(new[] { "5" }, TestSession.Column(Daybook(loSession, 0, 5, 5, 6), "EXCHANGELAN"));
+            Assert.Equal(new[] { "BSE", "NSE" }, TestSession.Column(Daybook(loSession, 1, 0, 0, -6), "EXCHANGECODE"));
+            Assert.Equal(new[] { "C" }, TestSession.Column(Daybook(loSession, 1, 0, 0, 4), "BOOKTYPECODE"));
+            loSession.gcBranchid = "41";
+            loSession.gcBranchcode = "B2";
+            Assert.Equal(new[] { "7" }, TestSession.Column(Daybook(loSession, 1, 0, 0, 1), "EXCHANGELAN"));
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B1", "B3", "" };
+            Assert.Equal(new[] { "9", "5" }, TestSession.Column(Daybook(loSession, 1, 0, 0, 6), "EXCHANGELAN"));
+        }
     }
 }

@@ -50,7 +50,7 @@ namespace AldeRia
                                     {
                                         if ((loVelmera.gaSubbranchho[(loTmp + 1)].Trim() != String.Empty))
                                         {
-                                            gcSubbranch = (gcSubbranch + ",");
+                                            gcSubbranch = (gcSubbranch + " ");
                                         }
                                         else
                                         {
@@ -62,7 +62,7 @@ namespace AldeRia
                             }
                             else
                             {
-                                gcSubbranch = (" and (cashdaybook.branchcode=\'" + (loVelmera.gcBranchcode + ("\'))" + "\r\n")));
+                                gcSubbranch = (" and (cashdaybook.branchcode=\'" + (loVelmera.gcBranchcode + ("\')" + "\r\n")));
                             }
                         }
                         else
@@ -78,7 +78,7 @@ namespace AldeRia
                                     {
                                         if ((loVelmera.gaSubbranchho[(loTmp + 1)].Trim() != String.Empty))
                                         {
-                                            gcSubbranch = (gcSubbranch + ",");
+                                            gcSubbranch = (gcSubbranch + " ");
                                         }
                                         else
                                         {
@@ -90,12 +90,12 @@ namespace AldeRia
                             }
                             else
                             {
-                                gcSubbranch = (" and (cashdaybook.boid=\'" + (loVelmera.gcBranchcode + ("\'))" + "\r\n")));
+                                gcSubbranch = (" and (cashdaybook.boid=\'" + (loVelmera.gcBranchcode + ("\')" + "\r\n")));
                             }
                         }
                     }
                 }
-                lcEntireexchange = ((tnEntireexchange == 0) ? (" " + ("and (cashdaybook.exchangecode=\'" + (tcExchangecode + ("\'))" + "\r\n")))) : "");
+                lcEntireexchange = ((tnEntireexchange == 0) ? (" " + ("and (cashdaybook.exchangecode=\'" + (tcExchangecode + ("\')" + "\r\n")))) : "");
                 lcEntirecashbooktype = (((tnEntireexchange == 0) & (tnEntirebooktype == 0)) | (Math.Abs(tnAngleselection) == 7) ? " and (cashbooktype.booktypecode=\'" + (tcBooktypecode + ("\')" + "\r\n")) : "");
                 if (Math.Abs(tnAngleselection) == 6)
                 {
@@ -126,11 +126,12 @@ namespace AldeRia
                         str = (str + ", sum(cashdaybook.currencyvalue) as currencyvalue" + "\r\n");
                         str = (str + "From \r\n");
                         str = (str + " cashdaybook \r\n");
-                        str = (str + "inner join   area on cashdaybook.firmnumber=area.firmnumber and cashdaybook.area = area.area " + loVelmera.gcFirmnumber + "\r\n");
+                        str = (str + "inner join   area on cashdaybook.firmnumber=area.firmnumber and cashdaybook.area = area.area " + "\r\n");
                         str = (str + "left outer join cashbooktype on cashbooktype.firmnumber=cashdaybook.firmnumber and cashbooktype.instype=cashdaybook.instype" + "\r\n");
-                        str = (str + "Where (cashdaybook.firmnumber= '" + tcExchangecode + "') " + "\r\n");
+                        str = (str + "Where (cashdaybook.firmnumber= '" + loVelmera.gcFirmnumber + "') And (cashdaybook.exchangecode='" + tcExchangecode + "') " + "\r\n");
                         str = (str + "And (cashdaybook.instype = '" + tcBooktypecode + "') " + "\r\n");
-                        str = (str + "And ((cashdaybook.exchangelan >= " + tnStartvallan + ") " + "\r\n" + tcMainstring + gcSubbranch);
+                        str = (str + "And (cashdaybook.exchangelan >= " + tnStartvallan + ") " + "\r\n" + tcMainstring + gcSubbranch);
+                        str = (str + "Group By cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.area, cashdaybook.pincode" + "\r\n");
                         break;
                     case 2:
                         str = "select cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.area, cashdaybook.pincode" + "\r\n";
@@ -140,12 +141,12 @@ namespace AldeRia
                         str = (str + ", sum(cashdaybook.currencyvalue) as currencyvalue" + "\r\n");
                         str = (str + "From \r\n");
                         str = (str + " cashdaybook \r\n");
-                        str = (str + "inner join   area on cashdaybook.firmnumber=area.firmnumber and cashdaybook.area = area.area " + loVelmera.gcFirmnumber + "\r\n");
+                        str = (str + "inner join   area on cashdaybook.firmnumber=area.firmnumber and cashdaybook.area = area.area " + "\r\n");
                         str = (str + "left outer join cashbooktype on cashbooktype.firmnumber=cashdaybook.firmnumber and cashbooktype.instype=cashdaybook.instype" + "\r\n");
-                        str = (str + "Where (cashdaybook.firmnumber=\'" + tcExchangecode + "\') " + "\r\n" + "And (cashdaybook.exchangecode=\'" + tcBooktypecode + "\') " + "\r\n");
-                        str = (str + "And ((cashdaybook.exchangelan >=" + tnStartvallan + ") " + "\r\n" + tcMainstring);
-                        str = (str + "Group By cashdaybook.firmnumber" + "\r\n");
-                        str = str + "group by cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.area, cashdaybook.pincode" + loVelmera.gcFirmnumber + "\r\n" + gcSubbranch;
+                        str = (str + "Where (cashdaybook.firmnumber=\'" + loVelmera.gcFirmnumber + "\') " + "\r\n" + "And (cashdaybook.exchangecode=\'" + tcExchangecode + "\') And (cashdaybook.instype=\'" + tcBooktypecode + "\') " + "\r\n");
+                        str = (str + "And (cashdaybook.exchangelan >=" + tnStartvallan + ") " + "\r\n" + tcMainstring + gcSubbranch);
+                        str = (str + "Group By cashdaybook.exchangecode" + "\r\n");
+                        str = str + ", cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.area, cashdaybook.pincode" + "\r\n";
                         break;
                     case 3:
                         str = "select cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.area, cashdaybook.pincode" + "\r\n";
@@ -155,8 +156,8 @@ namespace AldeRia
                         str = (str + ", sum(cashdaybook.currencyvalue) as currencyvalue" + "\r\n");
                         str = (str + "From \r\n");
                         str = (str + " cashdaybook \r\n");
-                        str = (str + "inner join   area on cashdaybook.firmnumber=area.firmnumber and cashdaybook.area = area.area " + loVelmera.gcFirmnumber + "\r\n" + "left join cashbooktype on cashbooktype.firmnumber=cashdaybook.firmnumber and cashbooktype.instype=cashdaybook.instype" + "\r\n");
-                        str = (str + "Where (cashdaybook.firmnumber=\'" + tcExchangecode + "\') " + "\r\n" + "And (cashdaybook.exchangecode=\'" + tcBooktypecode + "\') " + "\r\n" + "And ((cashdaybook.exchangelan >=" + tnStartvallan + ") " + "\r\n" + tcMainstring + "Group By cashdaybook.firmnumber" + "\r\n" + "group by cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.area, cashdaybook.pincode" + loVelmera.gcFirmnumber + "\r\n" + gcSubbranch);
+                        str = (str + "inner join   area on cashdaybook.firmnumber=area.firmnumber and cashdaybook.area = area.area " + "\r\n" + "left join cashbooktype on cashbooktype.firmnumber=cashdaybook.firmnumber and cashbooktype.instype=cashdaybook.instype" + "\r\n");
+                        str = (str + "Where (cashdaybook.firmnumber=\'" + loVelmera.gcFirmnumber + "\') " + "\r\n" + "And (cashdaybook.exchangecode=\'" + tcExchangecode + "\') And (cashdaybook.instype=\'" + tcBooktypecode + "\') " + "\r\n" + "And (cashdaybook.exchangelan >=" + tnStartvallan + ") " + "\r\n" + tcMainstring + gcSubbranch + "Group By cashdaybook.branchcode" + "\r\n" + ", cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.area, cashdaybook.pincode" + "\r\n");
                         break;
                     case 4:
                         str = "select Distinct cashbooktype.firmnumber, cashbooktype.firmname, Nvl(cashbooktype.keyfield,0) as keyfield" + "\r\n";
@@ -227,7 +228,7 @@ namespace AldeRia
                         str = (str + " cashbooktype \r\n");
                         str = (str + "Where (cashbooktype.firmnumber=\'" + loVelmera.gcFirmnumber + "\') " + "\r\n" + gcSubbranch);
                         str = (str + lcEntireexchange + lcEntirecashbooktype + lcValueofLan + tcMainstring + "\r\n");
-                        str = (str + "Group By cashbooktype.firmnumber, cashbooktype.firmname" + loVelmera.gcFirmnumber);
+                        str = (str + "Group By cashbooktype.firmnumber, cashbooktype.firmname");
                         str = (str + " order by cashbooktype.firmnumber" + "\r\n");
                         break;
                     case 6:
@@ -246,9 +247,10 @@ namespace AldeRia
                         str = (str + " cashdaybook \r\n");
                         str = (str + " left outer join costcenter on costcenter.firmnumber=cashdaybook.firmnumber and costcenter.costcentercode=cashdaybook.costcentercode " + "\r\n");
                         str = (str + " left outer join accountmast on cashdaybook.firmnumber=accountmast.firmnumber and cashdaybook.glcode=accountmast.accountcode " + "\r\n");
+                        str = (str + " left outer join cashbooktype on cashbooktype.firmnumber=cashdaybook.firmnumber and cashbooktype.instype=cashdaybook.instype" + "\r\n");
                         str = (str + "Where (cashdaybook.firmnumber=\'" + loVelmera.gcFirmnumber + "\') " + "\r\n" + gcSubbranch);
                         str = (str + lcEntireexchange + lcEntirecashbooktype + lcValueofLan + tcMainstring + "\r\n");
-                        str = (str + "Group By accountmast.firmnumber, accountmast.firmname, accountmast.accountcode, accountmast.accountname" + "\r\n" + ", costcenter.costcentercode, costcenter.costcentername" + "\r\n" + ", cashdaybook.exchangecode, cashdaybook.glcode, cashdaybook.securitytypecode" + "\r\n" + ", cashdaybook.bankcode, cashdaybook.creditcode" + "\r\n" + ", cashdaybook.bana_cashbooktype" + "\r\n" + ", cashdaybook.bookkeeping" + "\r\n" + ", cashdaybook.skipzerovalue" + "\r\n" + loVelmera.gcFirmnumber);
+                        str = (str + "Group By accountmast.firmnumber, accountmast.firmname, accountmast.accountcode, accountmast.accountname" + "\r\n" + ", costcenter.costcentercode, costcenter.costcentername" + "\r\n" + ", cashdaybook.exchangecode, cashdaybook.glcode, cashdaybook.securitytypecode" + "\r\n" + ", cashdaybook.bankcode, cashdaybook.creditcode" + "\r\n" + ", cashdaybook.bana_cashbooktype" + "\r\n" + ", cashdaybook.bookkeeping" + "\r\n" + ", cashdaybook.skipzerovalue" + "\r\n" + ", cashdaybook.firmnumber");
                         str = (str + " Order By cashdaybook.firmnumber, cashdaybook.exchangecode, cashdaybook.glcode, cashdaybook.securitytypecode, cashdaybook.bankcode, cashdaybook.creditcode" + "\r\n");
                         break;
                     case 8:
@@ -259,9 +261,9 @@ namespace AldeRia
                         str = (str + ", sum(cashdaybook.currencyvalue) as currencyvalue" + "\r\n");
                         str = (str + "From \r\n");
                         str = (str + " cashdaybook \r\n");
-                        str = (str + "inner join   area on cashdaybook.firmnumber=area.firmnumber and cashdaybook.area = area.area " + loVelmera.gcFirmnumber + "\r\n");
-                        str = (str + "left outer join cashbooktype on cashbooktype.firmnumber=cashdaybook.firmnumber and cashbooktype.instype=cashdaybook.instype" + "\r\n" + "Where (cashdaybook.firmnumber=\'" + tcExchangecode + "\') " + "\r\n" + "And (cashdaybook.instype=\'" + tcBooktypecode + "\') " + "\r\n" + "And ((cashdaybook.exchangelan >=" + tnStartvallan + ") " + "\r\n" + tcMainstring);
-                        str = (str + "Group By cashdaybook.boid, cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.exchangecode, cashdaybook.area" + "\r\n" + "Order By cashdaybook.boid, cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.exchangecode, cashdaybook.area, cashdaybook.pincode" + loVelmera.gcFirmnumber + "\r\n" + gcSubbranch);
+                        str = (str + "inner join   area on cashdaybook.firmnumber=area.firmnumber and cashdaybook.area = area.area " + "\r\n");
+                        str = (str + "left outer join cashbooktype on cashbooktype.firmnumber=cashdaybook.firmnumber and cashbooktype.instype=cashdaybook.instype" + "\r\n" + "Where (cashdaybook.firmnumber=\'" + loVelmera.gcFirmnumber + "\') And (cashdaybook.exchangecode=\'" + tcExchangecode + "\') " + "\r\n" + "And (cashdaybook.instype=\'" + tcBooktypecode + "\') " + "\r\n" + "And (cashdaybook.exchangelan >=" + tnStartvallan + ") " + "\r\n" + tcMainstring + gcSubbranch);
+                        str = (str + "Group By cashdaybook.boid, cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.exchangecode, cashdaybook.area, cashdaybook.pincode" + "\r\n" + "Order By cashdaybook.boid, cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.exchangecode, cashdaybook.area, cashdaybook.pincode" + "\r\n");
                         break;
                     case 10:
                         str = "select cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.area, cashdaybook.pincode" + "\r\n";
@@ -271,12 +273,12 @@ namespace AldeRia
                         str = (str + ", sum(cashdaybook.currencyvalue) as currencyvalue" + "\r\n");
                         str = (str + "From \r\n");
                         str = (str + " cashdaybook \r\n");
-                        str = (str + "inner join   area on cashdaybook.firmnumber=area.firmnumber and cashdaybook.area = area.area " + loVelmera.gcFirmnumber + "\r\n");
+                        str = (str + "inner join   area on cashdaybook.firmnumber=area.firmnumber and cashdaybook.area = area.area " + "\r\n");
                         str = (str + "left join cashbooktype on cashbooktype.firmnumber=cashdaybook.firmnumber and cashbooktype.instype=cashdaybook.instype" + "\r\n");
-                        str = (str + "Where (cashdaybook.firmnumber=\'" + tcExchangecode + "\') " + "\r\n");
-                        str = (str + "And (cashdaybook.exchangecode=\'" + tcBooktypecode + "\') " + "\r\n");
-                        str = (str + "And ((cashdaybook.exchangelan >= " + tnStartvallan + ")" + " And (cashdaybook.securitytypecode not in (\'VM\', \'VF\')) " + "\r\n" + tcMainstring);
-                        str = (str + "Group By cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.area, cashdaybook.pincode" + loVelmera.gcFirmnumber + "\r\n" + "Group By cashdaybook.branchcode" + "\r\n" + "Order By branchcode" + "\r\n" + gcSubbranch);
+                        str = (str + "Where (cashdaybook.firmnumber=\'" + loVelmera.gcFirmnumber + "\') " + "\r\n");
+                        str = (str + "And (cashdaybook.exchangecode=\'" + tcExchangecode + "\') And (cashdaybook.instype=\'" + tcBooktypecode + "\') " + "\r\n");
+                        str = (str + "And (cashdaybook.exchangelan >= " + tnStartvallan + ")" + " And (cashdaybook.securitytypecode not in (\'VM\', \'VF\')) " + "\r\n" + tcMainstring + gcSubbranch);
+                        str = (str + "Group By cashdaybook.firmnumber, cashdaybook.firmname, cashdaybook.area, cashdaybook.pincode" + "\r\n" + ", cashdaybook.branchcode" + "\r\n" + "Order By branchcode" + "\r\n");
                         break;
                     case 11:
                         str = "select cashdaybook.firmnumber, cashdaybook.firmname" + "\r\n";
@@ -313,10 +315,10 @@ namespace AldeRia
                         str = (str + ", Sum(cashdaybook.calshortspname) as calshortspname" + "\r\n");
                         str = (str + ", Sum(cashdaybook.calmag_cash_dr_amt) as calmag_cash_dr_amt" + "\r\n");
                         str = (str + "from cashdaybook \r\n");
-                        str = (str + "left outer join custgstdetails on cashdaybook.firmnumber = custgstdetails.firmnumber and cashdaybook.stcode = custgstdetails.state and cashdaybook.partyid = custgstdetails.partyid " + loVelmera.gcFirmnumber + "\r\n");
-                        str = (str + "where (cashdaybook.firmnumber=\'" + tcExchangecode + "\') " + "\r\n" + "and (cashdaybook.instype=\'" + tcBooktypecode + "\') " + "\r\n" + "And ((cashdaybook.exchangelan >=" + tnStartvallan + ") " + "\r\n" + tcMainstring + "group by cashdaybook.firmnumber, cashdaybook.firmname" + loVelmera.gcFirmnumber + "\r\n");
+                        str = (str + "left outer join custgstdetails on cashdaybook.firmnumber = custgstdetails.firmnumber and cashdaybook.stcode = custgstdetails.state and cashdaybook.partyid = custgstdetails.partyid " + "\r\n");
+                        str = (str + "where (cashdaybook.firmnumber=\'" + loVelmera.gcFirmnumber + "\') And (cashdaybook.exchangecode=\'" + tcExchangecode + "\') " + "\r\n" + "and (cashdaybook.instype=\'" + tcBooktypecode + "\') " + "\r\n" + "And (cashdaybook.exchangelan >=" + tnStartvallan + ") " + "\r\n" + tcMainstring + gcSubbranch + "group by cashdaybook.firmnumber, cashdaybook.firmname" + "\r\n");
                         str = (str + ", cashdaybook.boid" + "\r\n" + ", cashdaybook.area" + "\r\n" + ", cashdaybook.pincode" + "\r\n" + ", cashdaybook.region" + "\r\n" + ", custgstdetails.gstcustkeyfield, custgstdetails.gstnumber" + "\r\n");
-                        str = (str + ", cashdaybook.exchangecode" + "\r\n" + ", cashdaybook.panno" + "\r\n" + ", cashdaybook.applyslab" + "\r\n" + ", cashdaybook.state, cashdaybook.stcode" + "\r\n" + gcSubbranch);
+                        str = (str + ", cashdaybook.exchangecode" + "\r\n" + ", cashdaybook.panno" + "\r\n" + ", cashdaybook.applyslab" + "\r\n" + ", cashdaybook.state, cashdaybook.stcode" + "\r\n");
                         break;
                     case 12:
                         str = "Select accountservicetax.firmnumber, accountservicetax.keyfield, accountservicetax.servicetaxcode, accountservicetax.servdes" + "\r\n";
@@ -355,7 +357,7 @@ namespace AldeRia
                 {
                     if (Regex.Match(ex.StackTrace, "line").Index > 0)
                     {
-                        num2 = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf("line", 0) + 6)));
+                        num2 = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf("line", 0) + 5)));
                     }
                 }
                 loVelmera.gcErrormessage = "Err.Description:" + ex.Message + Environment.NewLine + "Sub/Function:" + MethodBase.GetCurrentMethod().Name + ";\r\nLine Number:" + num2;
