@@ -173,6 +173,7 @@ namespace Oracle.ManagedDataAccess.Client
         {
             if (_connection == null || _connection.State != ConnectionState.Open)
                 throw new InvalidOperationException("Connection must be open for this operation");
+            if (string.IsNullOrWhiteSpace(CommandText)) throw new OracleException("ORA-00900: invalid SQL statement");
             List<OracleResult> laResults = new List<OracleResult>();
             foreach (string lcStatement in OracleSql.SplitBlock(CommandText))
             {

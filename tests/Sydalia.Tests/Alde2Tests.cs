@@ -92,5 +92,55 @@ INSERT INTO cashdaybook (FIRMNUMBER, FIRMNAME, AREA, PINCODE, BRANCHCODE, EXCHAN
             loSession.gaSubbranchho = new[] { "B1", "B3", "" };
             Assert.Equal(new[] { "9", "5" }, TestSession.Column(Daybook(loSession, 1, 0, 0, 6), "EXCHANGELAN"));
         }
+
+        private const string mcDemat = @"
+INSERT INTO vw_dmattransactiondetails_multientitylot (FIRMNUMBER, ISIN2, SCRIPCODE, SETTFLAG, TRXTYPE, DDPPID, DDPCLTID, DEPTRXID, DEPTRXTYPE, BRANCHCODE, PARTYCODE, QTY, EXCHANGE, BOOKTYPE, SETTTYPE, TRANDATE, SETTDATE, GROUPCODE, PHYSLIP, ACTIVETAGTYPE, ACTIVE, REAPPAVALS, APPROAVALS) VALUES ('001', 'INE001', 'S1', 'N', 1, 'IN30', 'C001', 'T1', 1, 'B1', 'P1', 100, 'NSE', 'CM', 5, '05/01/2024 10:30', '06/01/2024', 'G1', NULL, 0, 0, 2, 0);
+INSERT INTO vw_dmattransactiondetails_multientitylot (FIRMNUMBER, ISIN2, SCRIPCODE, SETTFLAG, TRXTYPE, DDPPID, DDPCLTID, DEPTRXID, DEPTRXTYPE, BRANCHCODE, PARTYCODE, QTY, EXCHANGE, BOOKTYPE, SETTTYPE, TRANDATE, SETTDATE, GROUPCODE, PHYSLIP, ACTIVETAGTYPE, ACTIVE, REAPPAVALS, APPROAVALS) VALUES ('001', 'INE002', 'S2', 'A', 95599, 'IN30', 'C001', 'T2', 1, 'B1', 'P1', 50, 'NSE', 'CM', 5, '05/01/2024 11:00', '06/01/2024', 'G1', NULL, 8, 0, 0, 0);
+INSERT INTO vw_dmattransactiondetails_multientitylot (FIRMNUMBER, ISIN2, SCRIPCODE, SETTFLAG, TRXTYPE, DDPPID, DDPCLTID, DEPTRXID, DEPTRXTYPE, BRANCHCODE, PARTYCODE, QTY, EXCHANGE, BOOKTYPE, SETTTYPE, TRANDATE, SETTDATE, GROUPCODE, PHYSLIP, ACTIVETAGTYPE, ACTIVE, REAPPAVALS, APPROAVALS) VALUES ('001', 'INE003', 'S3', 'N', -2, 'IN30', 'C002', 'T3', 1, 'B2', 'P2', 70, 'NSE', 'CM', 5, '05/01/2024 12:00', '06/01/2024', 'G1', 'SL1', 1, 0, 0, 0);
+INSERT INTO vw_dmattransactiondetails_multientitylot (FIRMNUMBER, ISIN2, SCRIPCODE, SETTFLAG, TRXTYPE, DDPPID, DDPCLTID, DEPTRXID, DEPTRXTYPE, BRANCHCODE, PARTYCODE, QTY, EXCHANGE, BOOKTYPE, SETTTYPE, TRANDATE, SETTDATE, GROUPCODE, PHYSLIP, ACTIVETAGTYPE, ACTIVE, REAPPAVALS, APPROAVALS) VALUES ('001', 'INE004', 'S4', 'N', 7, 'IN30', 'C002', 'T4', 1, 'B2', 'P2', 70, 'NSE', 'CM', 5, '05/01/2024 12:00', '06/01/2024', 'G1', NULL, 1, 0, 0, 0);
+INSERT INTO vw_dmattransactiondetails_multientitylot (FIRMNUMBER, ISIN2, SCRIPCODE, SETTFLAG, TRXTYPE, DDPPID, DDPCLTID, DEPTRXID, DEPTRXTYPE, BRANCHCODE, PARTYCODE, QTY, EXCHANGE, BOOKTYPE, SETTTYPE, TRANDATE, SETTDATE, GROUPCODE, PHYSLIP, ACTIVETAGTYPE, ACTIVE, REAPPAVALS, APPROAVALS) VALUES ('001', 'INE005', 'S5', 'N', 1, 'IN30', 'C002', 'T5', 1, 'B2', 'P2', 70, 'BSE', 'CM', 5, '07/01/2024 12:00', '08/01/2024', 'G1', NULL, 1, 0, 0, 0);
+INSERT INTO tblscrips (SCRIPCODE, SCRIPNAME, OPENINGDATE) VALUES ('S1', 'Scrip one', '01-Jan-2020');
+INSERT INTO tblscrips (SCRIPCODE, SCRIPNAME) VALUES ('S2', 'Scrip two');
+INSERT INTO tblscrips (SCRIPCODE, SCRIPNAME, OPENINGDATE) VALUES ('S3', 'Scrip three', '01-Jan-2021');
+INSERT INTO entitymaster (FIRMNUMBER, STPACCOUNTNUMBER, DDPID, BRANCHCODE, ENTITYNAME, ACCOUNTNUMBER) VALUES ('001', 'C001', '1', 'B1', 'Entity one', 'A1');
+INSERT INTO entitymaster (FIRMNUMBER, STPACCOUNTNUMBER, BRANCHCODE, ENTITYNAME, ACCOUNTNUMBER) VALUES ('001', 'P1', 'B1', 'Entity one', 'A1');
+INSERT INTO instruction (FIRMNUMBER, DDPID, DDPCLTID, DEPTRXID, EXCTRXTYPE, SENTDATE) VALUES ('001', 'IN30', 'C001', 'T1', 1, '05-Jan-2024');
+INSERT INTO DMATOPENINGSLIP (FIRMNUMBER, DEPOSITORYCODE, BODCLIENTID, PARTYCODE, OPENINGDATE) VALUES ('001', 'IN30', 'C001', 'P1', '01-Jan-2023');
+INSERT INTO tblgroup (FIRMNUMBER, GROUPCODE) VALUES ('001', 'G1');
+INSERT INTO tbldmattrxtypemaster (TABLETRXCODE, TRXDESC, TRANTYPEDESC) VALUES (1, 0, 'Delivery in');
+INSERT INTO dpdetailmaster (DPCODE, DPNAME) VALUES ('IN30', 'NSDL DP');
+INSERT INTO dpholdingtransaction (ISIN1, PARTYCODE, SCRIPCODE, CUSTODIANACCOUNT, PARVALUE, BRANCHCODE, SETTFLAG, VALTABLENAME, TRXACTIVETAGTYPE, ADDDPCODE, ROLLTYPE, TRXTYPE, ACTIVETAGTYPE, ACTIVE, REAPPAVALS, EXCHANGE, TRANDATE, PHYSLIP, GROUPCODE) VALUES ('ine001', 'P1', 'S1', 'CU1', 10, 'B1', 'N', 'V1', 1, 'IN30', 1, 1, 0, 0, 3, 'NSE', '05/01/2024', NULL, 'G1');
+INSERT INTO dpholdingtransaction (ISIN1, PARTYCODE, SCRIPCODE, CUSTODIANACCOUNT, PARVALUE, BRANCHCODE, SETTFLAG, VALTABLENAME, TRXACTIVETAGTYPE, ADDDPCODE, ROLLTYPE, TRXTYPE, ACTIVETAGTYPE, ACTIVE, REAPPAVALS, EXCHANGE, TRANDATE, PHYSLIP) VALUES ('ine002', 'P1', 'S2', 'CU1', 20, 'B1', 'A', 'V1', 0, 'IN30', 7, 1, 0, 0, 0, 'NSE', '05/01/2024', NULL);
+";
+
+        private static DataTable Demat(Velmera.branomex toSession, int tnMode, int tnStartday, int tnEndday, string tcCriteria = "") =>
+            new AldeRia.branomex().demattransaction(0, "NSE", 1, "", 0, 0, 0, tnMode, 1, "", "", "", "", new DateTime(2024, 1, tnStartday), new DateTime(2024, 1, tnEndday), tcCriteria, 0, toSession);
+
+        [Fact]
+        public void demattransaction_lists_the_days_transactions_with_their_status_marks()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcDemat);
+            DataTable loTable = Demat(loSession, 4, 5, 5);
+            Assert.Equal(new[] { "INE002", "INE001", "INE003" }, TestSession.Column(loTable, "ISIN"));
+            Assert.Equal(new[] { "6", "1", "3" }, TestSession.Column(loTable, "active"));
+            Assert.Equal(new[] { "BUY", "BUY", "SELL" }, TestSession.Column(loTable, "TRANSACTIONTYPE"));
+            Assert.Equal("Rows :3", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void demattransaction_modes_sort_filter_opening_dates_read_holdings_and_refuse_modes_without_sql()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcDemat);
+            Assert.Equal(new[] { "S2", "S1", "S3" }, TestSession.Column(Demat(loSession, 6, 1, 31), "Scrip Code"));
+            loSession.gcConn.Open();
+            Assert.Equal(new[] { "INE001", "INE003" }, TestSession.Column(Demat(loSession, 4, 1, 31, " opening date"), "ISIN"));
+            loSession.gcConn.Open();
+            DataRow loRow = Assert.Single(Demat(loSession, 8, 1, 31).Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "INE001", "Active", "purchaseinout", "001" }, new[] { "ISIN", "DETAILEDDESC", "CONDITION", "FIRMNUMBER" }.Select(c => loRow[c]));
+            loSession.gcConn.Open();
+            Assert.Null(Demat(loSession, 3, 5, 5));
+            Assert.StartsWith("Error:ORA-00900", loSession.gcErrormessage);
+            Assert.Matches(@"line no:\d{3}$", loSession.gcErrormessage);
+        }
     }
 }

@@ -144,7 +144,7 @@ namespace AldeRia
                                     else if (loVelmera.gnCrossdealerfilter == 1)
                                     {
                                         lcSubbranchcondition = lcSubbranchcondition + " dealercode  = " +
-                                                               ":subbranch" + i + " or partycode=" + 
+                                                               ":subbranch" + i + " or a.partycode=" + 
                                                                ":subbranch" + i;
                                     }
 
@@ -211,12 +211,12 @@ namespace AldeRia
                             {
                                 case " opening date":
                                     {
-                                        lcDataCriteria1 = " b.openingdate";
+                                        lcDataCriteria1 = " and b.openingdate is not null";
                                         break;
                                     }
                                 case " opening":
                                     {
-                                        lcDataCriteria1 = " b.openingdate";
+                                        lcDataCriteria1 = " and b.openingdate is not null";
                                         break;
                                     }
                             }
@@ -225,11 +225,11 @@ namespace AldeRia
 
                             lcQuery = lcQuery + @"select a.isin2 ISIN, a.firmnumber ""Firmnumber"", a.scripcode ""Scrip Code"",scripname ""Scrip Name"",settflag ""Sett. Flag"", settppcode ""Sett. Type"",decode(sign(trxtype), 1, 'BUY', 3, 'BUY', 0, 'NA', 'SELL') transactiontype,
 a.ddppid DPID,a.ddpcltid Clientid,decode(sign(trxtype), 1, 'Pending', 3, 'Pending', 0, 'NA', 'Complete') transactionstatus,
-deptrxid transactionid,trxdate ""Transaction Date/Time"",a.branchcode,a.partycode,a.segmentcode,qty ""Quantity"",deptrxdate, custodian account,
+a.deptrxid transactionid,trxdate ""Transaction Date/Time"",a.branchcode,a.partycode,a.segmentcode,qty ""Quantity"",deptrxdate, custodian account,
 familypartycode,detaileddesc comments,vtype,angle,systemtime,stckrecno,tyingsegmentrecno,tradersignon ""Rate of Interest"", e.openingdate,f.sentdate,f.senteracctno,f.settcode ,a.deptrxdate ""Valuation date"",g.accountnumber,g.receiveracctno,g.entitycode,g.receivername,g.receiveraddrp1,g.receiveraddrp2,g.receiveraddrp3,
 g.receivercity,g.receiverpincode,g.receivercountry,g.receiverphonep,g.receiverfaxp,g.receiveremailp,g.receiverdetails, gen_numb_01 , gen_numb_02 , gen_numb_03 , gen_date_01 , gen_date_02 , gen_char_01 , gen_char_02 , gen_char_03 ,gen_char_04 ,
 a.ddptrxid ""Ddptrxid"",a.ddpinorout ""Account Depository"",trxtype,h.trantypedesc, entityname ""Account name"", settlementid,
-isslip, physlip, tendercode, creationdate
+isslip, physlip, tendercode, creationdate, a.activetagtype, a.active, a.earlierentryid, a.tenderno, a.entitylotno, a.approavals, a.reappavals
 from vw_dmattransactiondetails_multientitylot a left join tblscrips b on a.scripcode=b.scripcode";
                             lcQuery = lcQuery + @"
  left join entitymaster g  on g.stpaccountnumber=a.ddpcltid and g.ddpid=a.ddpinorout   and g.branchcode = a.branchcode and g.firmnumber = :firmnumber ";
@@ -259,12 +259,12 @@ order by a.partycode, a.branchcode, a.isin2";
                             {
                                 case " opening date":
                                     {
-                                        lcDataCriteria1 = " b.openingdate";
+                                        lcDataCriteria1 = " and b.openingdate is not null";
                                         break;
                                     }
                                 case " opening":
                                     {
-                                        lcDataCriteria1 = " b.openingdate";
+                                        lcDataCriteria1 = " and b.openingdate is not null";
                                         break;
                                     }
                             }
@@ -276,10 +276,10 @@ order by a.partycode, a.branchcode, a.isin2";
                             loParameters.Add(new OracleParameter("firmnumber", loVelmera.gcFirmnumber ?? string.Empty));
 
                             lcQuery = lcQuery + @"select UPPER(isin1) ISIN, partycode accountnumber,
-scripcode, '" + lcDpid + @"' dpid, custodianaccount Account,parvalue Qty,branchcode ,settflag ""Sett. Flag"",
+a.scripcode, '" + lcDpid + @"' dpid, custodianaccount Account,parvalue Qty,a.branchcode ,settflag ""Sett. Flag"",
 valtablename,trnxservicetaxrate DPcharges, trxactivetagtype detailed, 
 fnCheckActiveTag(trxactivetagtype) detaileddesc,isslip,patid,e.dpcode,e.dpname,rolltype ""Transaction Type"",par_value ,
-fa ,sb,params";
+fa ,sb,params, a.physlip, a.trxtype, a.activetagtype, a.active, a.earlierentryid, a.tenderno, a.entitylotno, a.approavals, a.reappavals";
                             lcQuery = lcQuery + @", '" + lcCondition + "' condition, :firmnumber Firmnumber ";
                             lcQuery = lcQuery + @"
 from dpholdingtransaction a left join tblscrips b on a.scripcode=b.scripcode 
@@ -293,7 +293,7 @@ where 1 = 1" + lcExchangecondition + lcBooktypecondition + lcSettlementcondition
                             lcQuery = lcQuery + " and a.rolltype <> " + lnStartfieldsize + " ";
                             lcQuery = lcQuery + " and a.trxtype <> " + lnEndfieldsize + " ";
                             lcQuery = lcQuery + @"
-order by partycode, branchcode,valtablename,isin";
+order by partycode, a.branchcode,valtablename,isin";
                             break;
 
                         }
@@ -384,13 +384,13 @@ order by partycode, branchcode,valtablename,isin";
                     case 4:
                     case 7:
                     case 8:
-                        Dt.DefaultView.Sort = "physlip asc,settflag asc,isin asc";
+                        Dt.DefaultView.Sort = "physlip asc,[Sett. Flag] asc,isin asc";
                         Dt = Dt.DefaultView.ToTable();
                         break;
                     case 5:
                     case 6:
                     default:
-                        Dt.DefaultView.Sort = "partycode asc,settflag,isin asc,scripcode asc";
+                        Dt.DefaultView.Sort = "partycode asc,[Sett. Flag],isin asc,[Scrip Code] asc";
                         Dt = Dt.DefaultView.ToTable();
                         break;
                 }
@@ -410,7 +410,7 @@ order by partycode, branchcode,valtablename,isin";
                 {
                     if (Regex.Match(erre.StackTrace, "line ").Index > 0)
                     {
-                        lnError = Convert.ToInt32(erre.StackTrace.Substring(erre.StackTrace.IndexOf("line ", 0) + 6));
+                        lnError = Convert.ToInt32(erre.StackTrace.Substring(erre.StackTrace.IndexOf("line ", 0) + 5));
                     }
                 }
 
