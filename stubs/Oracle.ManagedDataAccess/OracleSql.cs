@@ -356,7 +356,7 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     if (t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT") || t[j].Is("MINUS")) break;
                     if (t[j].Is("FROM") && lnFrom < 0) lnFrom = j;
-                    else if (t[j].Is("WHERE")) lnWhere = j;
+                    else if (t[j].Is("WHERE") && lnWhere < 0) lnWhere = j;
                     else if (lnWhere >= 0 && lnWhereend < 0) lnWhereend = j;
                 }
                 if (t[j].Is("LIMIT") || t[j].Text.StartsWith("LIMIT ", StringComparison.OrdinalIgnoreCase)) { if (lnWhere >= 0 && lnWhereend < 0) lnWhereend = j; }

@@ -142,5 +142,57 @@ INSERT INTO dpholdingtransaction (ISIN1, PARTYCODE, SCRIPCODE, CUSTODIANACCOUNT,
             Assert.StartsWith("Error:ORA-00900", loSession.gcErrormessage);
             Assert.Matches(@"line no:\d{3}$", loSession.gcErrormessage);
         }
+
+        private const string mcClients = @"
+INSERT INTO clientm (FIRMNUMBER, CLIENTCODE, CLIENTNAME, BRANCHID, BRANCHCODE, UNITCODE, OCCUPATIONCODE, QUALIFICODE, RESIDENTINDICATOR, RESCOUNTRY, RESPINCODE, DEPENDANTS, FINYEAR, INCEPTIONDATE, APPLNTCODE, RELATCHCODE) VALUES ('001', 'C1', 'Asha', 'Y1', 'B1', 'U1', 'O1', 'Q1', 'R', 'IN', '400001', 2, 2024, '05-Jan-2024', 'C2', 'R1');
+INSERT INTO clientm (FIRMNUMBER, CLIENTCODE, CLIENTNAME, BRANCHID, BRANCHCODE, UNITCODE, RESIDENTINDICATOR, RESCOUNTRY, FINYEAR, INCEPTIONDATE) VALUES ('001', 'C2', 'Bala', 'Y2', 'B2', 'U2', 'R', 'IN', 2023, '06-Feb-2023');
+INSERT INTO clientm (FIRMNUMBER, CLIENTCODE, CLIENTNAME, BRANCHID, BRANCHCODE) VALUES ('002', 'C9', 'Other firm', 'Y1', 'B1');
+INSERT INTO clientdetail (FIRMNUMBER, CLIENTCODE, CLIENTNAME, BRANCHID, BRANCHCODE, UNITCODE, FINYEAR, MONTHNUMBER, PHASECODE) VALUES ('001', 'C1', 'Asha', 'Y1', 'B1', 'U1', 2024, 1, 'P1');
+INSERT INTO branchm (FIRMNUMBER, BRANCHID, BRANCHCODE, BRANCHNAME) VALUES ('001', 'Y1', 'B1', 'Main');
+INSERT INTO branchm (FIRMNUMBER, BRANCHID, BRANCHCODE, BRANCHNAME) VALUES ('001', 'Y2', 'B2', 'Second');
+INSERT INTO brokaddm (FIRMNUMBER, BRANCHID, BRANCHCODE, BRANCHNAME, REMUNARATIONTYPE, REMUNARATION) VALUES ('001', 'Y1', 'B1', 'Adviser one', 'F', 100);
+INSERT INTO brokaddmlt (FIRMNUMBER, BRANCHID, BRANCHCODE, BRANCHNAME, REMUNARATIONTYPE, REMUNARATION) VALUES ('001', 'Y1', 'B1', 'Adviser one', 'F', 100);
+INSERT INTO unit (FIRMNUMBER, UNITCODE, UNITNAME) VALUES ('001', 'U1', 'INDIVIDUAL');
+INSERT INTO unit (FIRMNUMBER, UNITCODE, UNITNAME) VALUES ('001', 'U2', 'CORPORATE');
+INSERT INTO ind375m (FIRMNUMBER, OCCUPATIONCODE) VALUES ('001', 'O1');
+INSERT INTO qualifim (FIRMNUMBER, QUALIFICODE) VALUES ('001', 'Q1');
+INSERT INTO country (COUNTRYCODE) VALUES ('IN');
+INSERT INTO pincodedata (FIRMNUMBER, PINCODE, PINCODETYPE) VALUES ('001', '400001', 'Respincode');
+INSERT INTO relationts (FIRMNUMBER, RELATIVECODE) VALUES ('001', 'R1');
+";
+
+        private static DataTable Clients(Velmera.branomex toSession, int tnMode, string tcMainstring = "", string tcSubstring = "", string tcOrder = "") =>
+            new AldeRia.branomex().getClientlisttable(tnMode, 1, "", tcOrder, tcMainstring, tcSubstring, "", toSession);
+
+        [Fact]
+        public void getClientlisttable_lists_the_firms_clients()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients);
+            DataTable loTable = Clients(loSession, 0);
+            Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(loTable, "CLIENTCODE").OrderBy(c => c));
+            Assert.Equal("LOADED 2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getClientlisttable_mode_17_counts_the_clients_its_filter_keeps_and_refuses_a_statement_as_filter()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients);
+            Assert.Equal(new[] { "2" }, TestSession.Column(Clients(loSession, 17), "CNT"));
+            Assert.Equal(new[] { "1" }, TestSession.Column(Clients(loSession, 17, " and cA.unitcode = 'U1'"), "CNT"));
+            Assert.Null(Clients(loSession, 17, "delete from lihform_mst where formnumber='27'"));
+            Assert.Matches(@"^PROCERROR ORA-00933: .*getClientlisttable \d+$", loSession.gcErrormessage.Replace(Environment.NewLine, " "));
+        }
+
+        [Fact]
+        public void getClientlisttable_keeps_a_branch_login_to_its_branches()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients);
+            loSession.gcBranchid = "Y5";
+            loSession.gcBranchcode = "Y2";
+            Assert.Equal(new[] { "C2" }, TestSession.Column(Clients(loSession, 0), "CLIENTCODE"));
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "Y1", "Y2", "" };
+            Assert.Equal(2, Clients(loSession, 0).Rows.Count);
+        }
     }
 }

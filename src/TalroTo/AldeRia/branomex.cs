@@ -78,20 +78,20 @@ namespace AldeRia
                             switch (Math.Abs(tnAngleselection))
                             {
                                 case 26:
-                                     lcBranchstringho = lcBranchstringho + " Branchid ='" + loVelmera.gaSubbranchho[i] + "'";            
+                                     lcBranchstringho = lcBranchstringho + " cl.Branchid ='" + loVelmera.gaSubbranchho[i] + "'";            
                                     break;
                                 case 27:
-                                     lcBranchstringho = lcBranchstringho + " Branchid ='" + loVelmera.gaSubbranchho[i] + "'";            
+                                     lcBranchstringho = lcBranchstringho + " cl.Branchid ='" + loVelmera.gaSubbranchho[i] + "'";            
                                     break;
                                 case 8:
                                 case 18:
                                 case 19:
                                 case 20:
                                 case 21:
-                                    lcBranchstringho = lcBranchstringho + " Branchid ='" + loVelmera.gaSubbranchho[i] + "'";      
+                                    lcBranchstringho = lcBranchstringho + " cl.Branchid ='" + loVelmera.gaSubbranchho[i] + "'";      
                                     break;
                                 default:
-                                    lcBranchstringho = lcBranchstringho + " Branchid ='" + loVelmera.gaSubbranchho[i] + "'";   
+                                    lcBranchstringho = lcBranchstringho + " cl.Branchid ='" + loVelmera.gaSubbranchho[i] + "'";   
                                     break;
                             }
 
@@ -118,23 +118,23 @@ namespace AldeRia
                             {
                                 if (loVelmera.gnFamilyfilter == 1)
                                 {
-                                    lcBranchstring = lcBranchstring + " csb.branchcode ='" + loVelmera.gaSubbranchcode[i] + "'";
+                                    lcBranchstring = lcBranchstring + " cl.branchcode ='" + loVelmera.gaSubbranchcode[i] + "'";
                                 }
                                 else if (loVelmera.gnSubFamilyfilter == 1)
                                 {
-                                    lcBranchstring = lcBranchstring + " csb.branchcode ='" + loVelmera.gaSubbranchcode[i] + "'";
+                                    lcBranchstring = lcBranchstring + " cl.branchcode ='" + loVelmera.gaSubbranchcode[i] + "'";
                                 }
                                 else if (loVelmera.gnDealerfilter == 1)
                                 {
-                                    lcBranchstring = lcBranchstring + " csb.branchcode ='" + loVelmera.gaSubbranchcode[i] + "'";
+                                    lcBranchstring = lcBranchstring + " cl.branchcode ='" + loVelmera.gaSubbranchcode[i] + "'";
                                 }
                                 else if (loVelmera.gnCurDealerfilter == 1)
                                 {
-                                    lcBranchstring = lcBranchstring + " csb.branchcode ='" + loVelmera.gaSubbranchcode[i] + "'";
+                                    lcBranchstring = lcBranchstring + " cl.branchcode ='" + loVelmera.gaSubbranchcode[i] + "'";
                                 }
                                 else if (loVelmera.gnCrossdealerfilter == 1)
                                 {
-                                    lcBranchstring = lcBranchstring + " csb.branchcode ='" + loVelmera.gaSubbranchcode[i] + "' or csb.crossdealercode='" + loVelmera.gaSubbranchcode[i] + "'";
+                                    lcBranchstring = lcBranchstring + " cl.branchcode ='" + loVelmera.gaSubbranchcode[i] + "' or cl.crossdealercode='" + loVelmera.gaSubbranchcode[i] + "'";
                                 }
                                 else if (loVelmera.gnTeamleaderfilter == 1)
                                 {
@@ -234,8 +234,8 @@ namespace AldeRia
                         lcSubbranch = "left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
 
                         lcsqlstr = "Select cl.*";
-                        lcsqlstr = lcsqlstr + " From clientm cl  left outer join branchm b on b.branchid = cl.branchid and b.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + lcSubbranch + " " + lcBranchstringho;
+                        lcsqlstr = lcsqlstr + " From clientm cl  left outer join branchm b on b.branchid = cl.branchid and b.branchcode = cl.branchcode " + lcSubbranch;
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' " + lcBranchstringho;
                         break;
                     case 1:
                     case 17:
@@ -1278,7 +1278,7 @@ namespace AldeRia
                 if (Regex.IsMatch(exc.StackTrace, @":line (\d+)$"))
                 {
                     if (Regex.Match(exc.StackTrace, @":line (\d+)$").Index > 0)
-                    { startIndex = Convert.ToInt32(exc.StackTrace.Substring(exc.StackTrace.IndexOf(@":line (\d+)$", 0) + 6)); }
+                    { startIndex = Convert.ToInt32(exc.StackTrace.Substring(Regex.Match(exc.StackTrace, @":line (\d+)$").Index + 6)); }
                 }
 
                 loVelmera.gcErrormessage = "PROCERROR " + exc.Message + System.Environment.NewLine + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + " " + startIndex;
