@@ -194,5 +194,57 @@ INSERT INTO relationts (FIRMNUMBER, RELATIVECODE) VALUES ('001', 'R1');
             loSession.gaSubbranchho = new[] { "Y1", "Y2", "" };
             Assert.Equal(2, Clients(loSession, 0).Rows.Count);
         }
+
+        private const string mcLedgers = @"
+INSERT INTO schbranches (FIRMNUMBER, BANKCODE, DESCRIPTION) VALUES ('001', 'BK1', 'Bank one');
+INSERT INTO schledgers (FIRMNUMBER, FINANCIALYEAR, LEDGERCODE, MAINGROUPCODE, GROUPCODE, LEDGERNAME, LEDGERAPPDATE, NIGHTSPROOF, CREDITBILLWISE, EXTRA1, CONDITIONSTART, CONDITION, CONDITIONEND) VALUES ('001', 2024, 'GL1', 'MG', 'G1', 'Ledger one', '01-Apr-2024', 'N', 'Y', 5, '<a [glcode] [title]>', '[ledcd]', '</a>');
+INSERT INTO schledgercodes (FIRMNUMBER, LEDGERCODE, MAINLEDGERCODE, LEDGERGLCODE, HIERARICHALORDER, MAXIMUMBILLNO) VALUES ('001', 'GL1', 'ML1', 'GL1', 1, 3);
+INSERT INTO schaccountgroups (FIRMNUMBER, GROUPCODE, PARENTGROUP, ROOTID, GROUPNAME, NATURE, HEADCODE, DEALERTYPE) VALUES ('001', 'G1', NULL, NULL, 'Group one', 1, 'GL1', 'D');
+INSERT INTO schaccountgroups (FIRMNUMBER, GROUPCODE, PARENTGROUP, ROOTID, GROUPNAME, NATURE) VALUES ('001', 'G2', 'G1', 'G3', 'Group two', 1);
+INSERT INTO schaccountgroups (FIRMNUMBER, GROUPCODE, GROUPNAME, NATURE) VALUES ('001', 'G3', 'Main group', 3);
+INSERT INTO schglcodewiseledgercodes (FIRMNUMBER, BRANCHCODE, GLCODE, LEDCODE, LEDTYPE, BANKAC) VALUES ('001', 'B1', 'GL1', 'LC1', 'P', 'N');
+INSERT INTO ledgerops (FIRMNUMBER, BANKCODE, LEDGERGLCODE, LEDCODE, BSE_ENTRYTYPE, LEDGERAMOUNT, COMPLEDGERAMOUNT) VALUES ('001', 'BK1', 'GL1', 'LC1', 'M', 100, 40);
+INSERT INTO ledgerops (FIRMNUMBER, BANKCODE, LEDGERGLCODE, LEDCODE, BSE_ENTRYTYPE, LEDGERAMOUNT, COMPLEDGERAMOUNT) VALUES ('001', 'BK1', 'GL2', 'LC2', 'M', 50, 50);
+INSERT INTO ledgersummary (FIRMNUMBER, BANKCODE, LEDGERGLCODE, FINANCIALYEAR) VALUES ('001', 'BK1', 'GL1', 2024);
+INSERT INTO schgllmledgers (FIRMNUMBER, MAINGLCODE, LEDGERGLCODE, TAG, BSE_ENTRYTYPE) VALUES ('001', 'GL1', 'GL1', 2, 'M');
+INSERT INTO billoutstanding (FIRMNUMBER, LEDGERGLCODE, OBDB, OBCR, AMT, AMTCR, RECEIVABLEDATA) VALUES ('001', 'GL1', 10, 0, 5, 0, 3);
+INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, MODULE_HEAD, HEADS, LEDCODE, LEB_HEAD, LEDGERAPPDATE, LEDGERNAME, NIGHTSPROOF, DEALERTYPE, PARENT, CREDITBILLWISE, BSE_ENTRYTYPE, TAG, OBDB, OBCR, OBBALANCE, OBBALANCECR, AMT, AMTCR, RECEIVABLEDATA) VALUES ('001', 'BK1', 'GL1', 'Accounts', 'Head one', 'LC1', 'Ledger', '01-Apr-2024', 'Ledger one', 'N', 'D', 'P1', 'Y', 'M', 'T', 60, 0, 60, 0, 60, 0, 0);
+INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERNAME, PARENT, BSE_ENTRYTYPE) VALUES ('001', 'BK1', 'GL2', 'Head two', 'LC2', 'Ledger two', 'P1', 'M');
+INSERT INTO schbranches (FIRMNUMBER, BANKCODE, DESCRIPTION) VALUES ('001', 'BK2', 'Bank two');
+INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERNAME, PARENT, BSE_ENTRYTYPE, OBDB, OBCR, OBBALANCE, OBBALANCECR, AMT, AMTCR, RECEIVABLEDATA) VALUES ('001', 'BK2', 'GL1', 'Head three', 'LC3', 'Ledger three', 'P1', 'M', 0, 0, 0, 0, 0, 0, 0);
+";
+
+        private static DataTable Bills(Velmera.branomex toSession, int tnIncludejv, int tnMode) =>
+            new AldeRia.branomex().Billsummary("", 1, "", tnIncludejv, tnMode, "1=1", "1=1", new DateTime(2024, 12, 31), toSession, 0, new DateTime(2024, 6, 1));
+
+        [Fact]
+        public void Billsummary_lists_the_unbalanced_ledgers_with_the_banks()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLedgers);
+            loSession.gcReportorder = "Heads";
+            DataTable loTable = Bills(loSession, 0, 2);
+            Assert.Equal(new[] { "Bank one", "Bank two", "Head one", "Head three" }, TestSession.Column(loTable, "HEADS"));
+            Assert.Equal(new[] { "0", "0", "60", "0" }, TestSession.Column(loTable, "OBDB"));
+            Assert.Equal("No of records in Billsum 4", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void Billsummary_keeps_a_branch_to_its_banks_sums_the_journal_and_links_the_last_row()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLedgers);
+            loSession.gcReportorder = "Heads";
+            Assert.Equal(new[] { "60", "0" }, TestSession.Column(Bills(loSession, 1, 4), "OBBALANCE"));
+            loSession.gcConn.Open();
+            DataTable loTable = Bills(loSession, 0, 1);
+            Assert.Equal(new[] { null, null, null, "</a>" }, TestSession.Column(loTable, "CONDITION"));
+            loSession.gcConn.Open();
+            loSession.gcBranchid = "1B";
+            loSession.gcBranchcode = "BK1";
+            Assert.Equal(new[] { "Bank one", "Head one" }, TestSession.Column(Bills(loSession, 0, 2), "HEADS"));
+            loSession.gcConn.Open();
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "BK2", "BK9", "" };
+            Assert.Equal(new[] { "Bank two", "Head three" }, TestSession.Column(Bills(loSession, 0, 2), "HEADS"));
+        }
     }
 }

@@ -48,7 +48,7 @@ namespace AldeRia
 
                 String lcBankcode = "";
                 string lcBankwithledgers = string.Empty;
-                string lcBankwithoutledgers = string.Empty;
+                string lcBankwithoutledgers = "1=1";
                 //CREATING BANK CONDITION
                 if (loVelmera.gcBranchid.Substring(0, 1) == "1")
                 {
@@ -67,19 +67,19 @@ namespace AldeRia
                                 for (i = 0; i <= loVelmera.gaSubbranchho.Length - 1; ++i)
                                 {
 
-                                    lcBankcode = lcBankcode + " '" + Sqlvalue(loVelmera.gaSubbranchho[i]) + "',";
-                                    lcBankwithoutledgers = lcBankwithoutledgers + " '" + Sqlvalue(loVelmera.gaSubbranchho[i]) + "',";
+                                    lcBankcode = lcBankcode + " '" + Sqlvalue(loVelmera.gaSubbranchho[i]) + "'";
+                                    lcBankwithoutledgers = lcBankwithoutledgers + " '" + Sqlvalue(loVelmera.gaSubbranchho[i]) + "'";
                                     if (i + 1 <= loVelmera.gaSubbranchho.Length - 1)
                                     {
                                         if (loVelmera.gaSubbranchho[i + 1].Trim() != String.Empty)
                                         {
-                                            lcBankcode += "))or(";
-                                            lcBankwithoutledgers += "))or(";
+                                            lcBankcode += ",";
+                                            lcBankwithoutledgers += ",";
                                         }
                                         else
                                         {
-                                            lcBankcode += ")))";
-                                            lcBankwithoutledgers += ")))";
+                                            lcBankcode += ")) AND ";
+                                            lcBankwithoutledgers += "))";
                                             break;
                                         }
                                     }
@@ -95,19 +95,19 @@ namespace AldeRia
                                     {
                                         if (loVelmera.gnFamilyfilter == 1)
                                         {
-                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "' ,";
+                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "'";
                                         }
                                         else if (loVelmera.gnSubFamilyfilter == 1)
                                         {
-                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "' ,";
+                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "'";
                                         }
                                         else if (loVelmera.gnDealerfilter == 1)
                                         {
-                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "' ,";
+                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "'";
                                         }
                                         else if (loVelmera.gnCurDealerfilter == 1)
                                         {
-                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "' ,";
+                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "'";
                                         }
                                         else if (loVelmera.gnCrossdealerfilter == 1)
                                         {
@@ -115,25 +115,25 @@ namespace AldeRia
                                         }
                                         else if (loVelmera.gnTeamleaderfilter == 1)
                                         {
-                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "' ,";
+                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "'";
                                         }
                                         else if (loVelmera.gnIntroducerfilter == 1)
                                         {
-                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "' ,";
+                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "'";
                                         }
                                         else
                                         {
-                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "' ,";
+                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "'";
                                         }
                                         if (i + 1 <= loVelmera.gaSubbranchcode.Length - 1)
                                         {
                                             if (loVelmera.gaSubbranchcode[i + 1].Trim() != String.Empty)
                                             {
-                                                lcBankwithledgers += "))or(";
+                                                lcBankwithledgers += ",";
                                             }
                                             else
                                             {
-                                                lcBankwithledgers += ")))";
+                                                lcBankwithledgers += ") AND ";
                                                 break;
                                             }
                                         }
@@ -145,17 +145,17 @@ namespace AldeRia
                                 lcBankcode = "((bankcode in (Select code from tmp_userowndepartments";
                                 lcBankcode = lcBankcode + " WHERE firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' and userid='" + Sqlvalue(loVelmera.gcUserid) + "' ))";
 
-                                lcBankcode += ")";
+                                lcBankcode += ") AND ";
 
                                 lcBankwithoutledgers = " (bankcode in (Select code from tmp_userowndepartments";
                                 lcBankwithoutledgers = lcBankwithoutledgers + " WHERE firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' and userid='" + Sqlvalue(loVelmera.gcUserid) + "' ))";
 
-                                lcBankwithoutledgers += ")";
+                                lcBankwithoutledgers += " ";
                             }
                         }
                         else
                         {
-                            lcBankcode = "(bankcode='" + Sqlvalue(loVelmera.gcBranchcode) + "')";
+                            lcBankcode = "(bankcode='" + Sqlvalue(loVelmera.gcBranchcode) + "') AND ";
                             lcBankwithoutledgers = "(Bankcode='" + Sqlvalue(loVelmera.gcBranchcode) + "')";
                         }
                     }
@@ -170,7 +170,7 @@ namespace AldeRia
                 loVelmera.moDataadapter.Fill(ldtTempbankledger);
 
                 DataTable ldtLedgerEntries = new DataTable();
-                lcSqlstatement = "select led.creditbillwise,led.leb_head,led.ledgerappdate,led.module_head,led.lastreconciledate,led.bankreconciliation,led.mul_branchcode,led.ledgerglcode,sc.ledgercode,sc.maingroupcode,sc.groupcode,le.mainledgercode,le.ledgercode,led.maingrouphead,led.groupname,sc.ledgername as ledgerhead,ledgergroupcode,li.limitsharing,le.hierarichalorder,led.subledtype,led.bankac,le.maximumbillno ";
+                lcSqlstatement = "select led.creditbillwise,led.leb_head,led.ledgerappdate,led.module_head,led.lastreconciledate,led.bankreconciliation,led.mul_branchcode,led.ledgerglcode,sc.ledgercode,sc.maingroupcode,sc.groupcode,le.mainledgercode,le.ledgercode,led.maingrouphead,led.groupname,sc.ledgername as ledgerhead,ledgergroupcode,li.limitsharing,le.hierarichalorder,led.subledtype,led.bankac,le.maximumbillno,sc.extra1,sc.condition,sc.conditionstart,sc.conditionend ";
                 lcSqlstatement += "from schledgers sc ";
                 lcSqlstatement += "inner join schledgercodes le on sc.ledgercode=le.ledgercode and sc.firmnumber=le.firmnumber ";
                 lcSqlstatement += "inner join ( ";
@@ -242,7 +242,12 @@ namespace AldeRia
                                 lcSqlstatement = "SELECT * FROM (SELECT '1' AS RECORDOPTIONS,led.glcode AS ledgerglcode,led.module_head ,led.heads,";
                                 lcSqlstatement += " led.ledcode as ledcd,led.leb_head,led.ledgerappdate,led.ledgername,led.nightsproof,";
                                 lcSqlstatement += " CASE WHEN COALESCE(dealertype,'D')<>'S' THEN 'YES' ELSE 'NO' END AS Detailing,";
-                                lcSqlstatement += " parent,dealertype,led.creditbillwise,bse_entrytype,TAG FROM glsmasterview led ";
+                                lcSqlstatement += " parent,dealertype,led.creditbillwise,bse_entrytype,TAG,led.MAINGROUPNAME,";
+                                lcSqlstatement += " led.MAINGROUPHEAD1,led.MAINGROUPHEAD2,led.MAINGROUPHEAD3,led.MAINGROUPHEAD4,led.MAINGROUPHEAD5,led.MAINGROUPHEAD6,led.MAINGROUPHEAD7,led.MAINGROUPHEAD8,led.MAINGROUPHEAD9,led.MAINGROUPHEAD10,led.MAINGROUPHEAD11,led.MAINGROUPHEAD12,led.MAINGROUPHEAD13,led.MAINGROUPHEAD14,led.MAINGROUPHEAD15,led.MAINGROUPHEAD16,led.MAINGROUPHEAD17,led.MAINGROUPHEAD18,led.MAINGROUPHEAD19,led.MAINGROUPHEAD20,led.MAINGROUPHEAD21,led.MAINGROUPHEAD22,";
+                                lcSqlstatement += " led.ledgersource,led.ledgerdestination,led.invoiceno,led.CUSTOMERNO,led.CHEQUEBANKNAME,led.CHEQUEDATE,led.DUEDATE,led.receivabledata,";
+                                lcSqlstatement += " led.TRANSACTIONTYPECODE,led.dealerholddetails,led.obdb,led.obcr,led.obbalance,led.obbalancecr,led.amt,led.amtcr,";
+                                lcSqlstatement += " led.employeelevel,led.bankreconciliation,led.lastreconciledate,led.mul_branchcode,led.maximumbillno,led.show_availablemarginflag,";
+                                lcSqlstatement += " led.tag_cheque,led.condition,led.ledcode,led.bankcode FROM glsmasterview led ";
                                 lcSqlstatement = lcSqlstatement + " WHERE led.firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' AND ";
                                 lcSqlstatement = lcSqlstatement + " " + lcBankcode + tcBillsumfilter + " AND led.glcode IN (";
                                 lcSqlstatement += "SELECT ledgerglcode FROM ledgerops WHERE bse_entrytype='M' ";
@@ -404,12 +409,12 @@ namespace AldeRia
                                 lcSqlstatement = lcSqlstatement + " AND financialyear=" + loVelmera.gnFinancialyear + " ";
                                 lcSqlstatement = lcSqlstatement + " AND " + lcBankwithoutledgers + " ";
                                 lcSqlstatement += " ) s ON s.ledgerglcode=c.ledgerglcode ";
-                                lcSqlstatement += " INNER JOIN (SELECT headcode,dealertype, groupname as heads,parentgroup as parent ";
+                                lcSqlstatement += " INNER JOIN (SELECT headcode,dealertype, groupname as heads,parentgroup as parent,firmnumber ";
                                 lcSqlstatement += " FROM schaccountgroups) ag ON ag.headcode=c.ledgerglcode ";
-                                lcSqlstatement += " INNER JOIN (SELECT mainglcode,ledgerglcode,'P' as ledtype,tag,bse_entrytype ";
+                                lcSqlstatement += " INNER JOIN (SELECT mainglcode,ledgerglcode,'P' as ledtype,tag,bse_entrytype,firmnumber ";
                                 lcSqlstatement += " FROM schgllmledgers where tag=2 ) ldg ON ldg.mainglcode=ag.headcode ";
                                 lcSqlstatement = lcSqlstatement + " WHERE ldg.firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' ";
-                                lcSqlstatement = lcSqlstatement + " AND " + lcBankwithledgers + lcBankcode + " ";
+                                lcSqlstatement = lcSqlstatement + " AND " + lcBankwithledgers + lcBankcode + " 1=1 ";
                                 lcSqlstatement += " AND c.tr_ledgeramount<>0 ";
                                 lcSqlstatement += " UNION ALL SELECT '1' AS RECORDOPTIONS,ledgerglcode,ledcode as ledcd,";
                                 lcSqlstatement += " 0 AS obbalance,0 AS obbalancecr,bse_entrytype FROM ledgerops ";
@@ -463,7 +468,7 @@ namespace AldeRia
                                 lcSqlstatement += " LEFT OUTER JOIN (SELECT ledgercode,ledgername,ledgerappdate,nightsproof,creditbillwise ";
                                 lcSqlstatement = lcSqlstatement + " FROM schledgers WHERE firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' ";
                                 lcSqlstatement += " ) l ON l.ledgercode=t.ledgerglcode ";
-                                lcSqlstatement += " LEFT OUTER JOIN (SELECT bankcode,description AS heads,description AS parent ";
+                                lcSqlstatement += " LEFT OUTER JOIN (SELECT bankcode,description AS heads,description AS parent,bankcode AS ledcode ";
                                 lcSqlstatement = lcSqlstatement + " FROM schbranches WHERE firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' ";
                                 lcSqlstatement += " ) h ON h.bankcode=t.ledcd ";
                                 lcSqlstatement += " LEFT OUTER JOIN (SELECT ledgerglcode AS condglcode,'' AS condition FROM ledgerops ";
@@ -473,8 +478,8 @@ namespace AldeRia
                                 lcSqlstatement += " '' as MAINGROUPHEAD4,'' as MAINGROUPHEAD5,'' as MAINGROUPHEAD6,'' as MAINGROUPHEAD7,'' as MAINGROUPHEAD8,";
                                 lcSqlstatement += " '' as MAINGROUPHEAD9,'' as MAINGROUPHEAD10,'' as MAINGROUPHEAD11,'' as MAINGROUPHEAD12,'' as MAINGROUPHEAD13,";
                                 lcSqlstatement += " '' as MAINGROUPHEAD14,'' as MAINGROUPHEAD15,'' as MAINGROUPHEAD16,'' as MAINGROUPHEAD17,'' as MAINGROUPHEAD18,";
-                                lcSqlstatement += " '' as MAINGROUPHEAD19,'' as MAINGROUPHEAD20,'' as MAINGROUPHEAD21,'' as MAINGROUPHEAD22,";
-                                lcSqlstatement += " t.ledcd AS ledcode FROM dual) m ";
+                                lcSqlstatement += " '' as MAINGROUPHEAD19,'' as MAINGROUPHEAD20,'' as MAINGROUPHEAD21,'' as MAINGROUPHEAD22";
+                                lcSqlstatement += " FROM dual) m ";
                                 lcSqlstatement += " ORDER BY ";
                                 if (loVelmera.gcReportorder.Trim() == "Heads")
                                 {
@@ -500,7 +505,8 @@ namespace AldeRia
                                 lcSqlstatement = "SELECT * FROM (SELECT '1' AS RECORDOPTIONS,led.glcode AS ledgerglcode,led.module_head ,led.heads,";
                                 lcSqlstatement += " led.ledcode as ledcd,led.leb_head,led.ledgerappdate,led.ledgername,led.nightsproof,";
                                 lcSqlstatement += " CASE WHEN COALESCE(dealertype,'D')<>'S' THEN 'YES' ELSE 'NO' END AS Detailing,";
-                                lcSqlstatement += " parent,dealertype,led.creditbillwise,bse_entrytype,TAG FROM glsmasterview led ";
+                                lcSqlstatement += " parent,dealertype,led.creditbillwise,bse_entrytype,TAG,led.ledgersource,led.ledgerdestination,led.invoiceno,led.CUSTOMERNO,";
+                                lcSqlstatement += " led.obdb,led.obcr,led.obbalance,led.obbalancecr,led.amt,led.amtcr,led.receivabledata,led.condition,led.ledcode,led.bankcode FROM glsmasterview led ";
                                 lcSqlstatement = lcSqlstatement + " WHERE led.firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' AND ";
                                 lcSqlstatement = lcSqlstatement + " " + lcBankcode + tcBillsumfilter + " AND led.glcode IN (";
                                 lcSqlstatement += "SELECT ledgerglcode FROM ledgerops WHERE bse_entrytype='M' ";
@@ -653,10 +659,10 @@ namespace AldeRia
                                 lcSqlstatement = lcSqlstatement + " AND financialyear=" + loVelmera.gnFinancialyear + " ";
                                 lcSqlstatement = lcSqlstatement + " AND " + lcBankwithoutledgers + " ";
                                 lcSqlstatement += " ) s ON s.ledgerglcode=c.ledgerglcode ";
-                                lcSqlstatement += " INNER JOIN (SELECT headcode,dealertype, groupname as heads,parentgroup as parent ";
+                                lcSqlstatement += " INNER JOIN (SELECT headcode,dealertype, groupname as heads,parentgroup as parent,firmnumber ";
                                 lcSqlstatement += " FROM schaccountgroups) ag ON ag.headcode=c.ledgerglcode ";
                                 lcSqlstatement = lcSqlstatement + " WHERE ag.firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' ";
-                                lcSqlstatement = lcSqlstatement + " AND " + lcBankwithledgers + lcBankcode + " ";
+                                lcSqlstatement = lcSqlstatement + " AND " + lcBankwithledgers + lcBankcode + " 1=1 ";
                                 lcSqlstatement += " AND c.tr_ledgeramount<>0 ";
                                 lcSqlstatement += " UNION ALL SELECT '1' AS RECORDOPTIONS,ledgerglcode,ledcode as ledcd,";
                                 lcSqlstatement += " 0 AS obbalance,0 AS obbalancecr,bse_entrytype FROM ledgerops ";
