@@ -246,5 +246,18 @@ INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERN
             loSession.gaSubbranchho = new[] { "BK2", "BK9", "" };
             Assert.Equal(new[] { "Bank two", "Head three" }, TestSession.Column(Bills(loSession, 0, 2), "HEADS"));
         }
+
+        [Fact]
+        public void getClientlisttable_modes_close_their_subqueries_join_before_filtering_and_select_the_dependants()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients);
+            Assert.Equal(2, Clients(loSession, 2).Rows.Count);
+            Assert.Equal(new[] { "C1" }, TestSession.Column(Clients(loSession, 6), "CLIENTCODE"));
+            Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(Clients(loSession, 24, " and cl.finyear > 2000"), "CLIENTCODE").OrderBy(c => c));
+            Assert.Equal(new[] { "Adviser one", null }, TestSession.Column(Clients(loSession, 13, "", "", " applstatgrpcode , applstat , clientcode"), "BRANCHNAME"));
+            DataRow loRow = Assert.Single(Clients(loSession, 5).Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "C1", "B1", "2" }, new[] { "CLIENTCODE", "ADVBRANCHCODE", "DEPENDANTS1" }.Select(c => Convert.ToString(loRow[c])));
+            Assert.Equal(new[] { "C1" }, TestSession.Column(Clients(loSession, 86, "'C1'"), "CLIENTCODE"));
+        }
     }
 }

@@ -268,7 +268,7 @@ namespace AldeRia
                     case 2:
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + "    From (  Select Column1 From clientm cA  ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring;
+                        lcsqlstr = lcsqlstr + " Where cA.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + ") cl";
                         break;
                     case 3:
                     case 6:
@@ -282,8 +282,8 @@ namespace AldeRia
                         else
                         {
                             lcsqlstr = "Select cl.*";
-                            lcsqlstr = lcsqlstr + " From  (Select * FROM CLIENTDETAIL  ";
-                            lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring;
+                            lcsqlstr = lcsqlstr + " From  (Select * FROM CLIENTDETAIL CL ";
+                            lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + ") cl";
                         }
                         break;
                     case 300:
@@ -303,53 +303,53 @@ namespace AldeRia
                     case 4:
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + "  From (Select Column1 From clientm cA  Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
-                        lcsqlstr = lcsqlstr + "Left outer join branchm b on b.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + ") cl Left outer join branchm b on b.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "' ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + tcSubstring + lcBranchstringho + " ";
                         break;
                     case 5:
                         lcsqlstr = " Select cl.*  ,";
-                        lcsqlstr = lcsqlstr + "  adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  from CLIENTM cL";
-                        lcsqlstr = lcsqlstr + " ,case when isnull(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants   ";
-                        lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cA.firmnumber and sr.clientcode = cA.staffrelatch ";
-                        lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cA.firmnumber and iq.occupationcode = cA.occupationcode ";
-                        lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.firmnumber = cA.firmnumber and eq.qualificode = cA.qualificode ";
+                        lcsqlstr = lcsqlstr + "  adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  ";
+                        lcsqlstr = lcsqlstr + " ,case when NVL(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants from CLIENTM cL ";
+                        lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cl.firmnumber and sr.clientcode = cl.staffrelatch ";
+                        lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cl.firmnumber and iq.occupationcode = cl.occupationcode ";
+                        lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.firmnumber = cl.firmnumber and eq.qualificode = cl.qualificode ";
                         lcsqlstr = lcsqlstr + " left outer join branchm b on b.FIRMNUMBER = cl.FIRMNUMBER and b.branchid = cl.branchid and b.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join country c on (CL.Residentindicator='R' AND  C.CountryCode = CL.ResCountry ) ";
                         lcsqlstr = lcsqlstr + " OR (CL.Residentindicator='NR' AND C.CountryCode = CL.Offcountry ) ";
                         lcsqlstr = lcsqlstr + " left outer join pincodedata p on p.pincode = cl.respincode ";
-                        lcsqlstr = lcsqlstr + " Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " and p.pincodetype = 'Respincode' ";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + lcBranchstringho + " ";
                         lcsqlstr = lcsqlstr + " union ";
                         lcsqlstr = lcsqlstr + " Select cl.*  ,";
-                        lcsqlstr = lcsqlstr + "  adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  from CLIENTM cL";
-                        lcsqlstr = lcsqlstr + " ,case when isnull(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants   ";
-                        lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cA.firmnumber and sr.clientcode = cA.staffrelatch ";
-                        lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cA.firmnumber and iq.occupationcode = cA.occupationcode ";
-                        lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.firmnumber = cA.firmnumber and eq.qualificode = cA.qualificode ";
+                        lcsqlstr = lcsqlstr + "  adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  ";
+                        lcsqlstr = lcsqlstr + " ,case when NVL(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants from CLIENTM cL ";
+                        lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cl.firmnumber and sr.clientcode = cl.staffrelatch ";
+                        lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cl.firmnumber and iq.occupationcode = cl.occupationcode ";
+                        lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.firmnumber = cl.firmnumber and eq.qualificode = cl.qualificode ";
                         lcsqlstr = lcsqlstr + " left outer join branchm b on b.FIRMNUMBER = cl.FIRMNUMBER and b.branchid = cl.branchid and b.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join country c on (CL.Residentindicator='R' AND  C.CountryCode = CL.ResCountry ) ";
                         lcsqlstr = lcsqlstr + " OR (CL.Residentindicator='NR' AND C.CountryCode = CL.Offcountry ) ";
                         lcsqlstr = lcsqlstr + " left outer join pincodedata p on p.pincode = cl.respincode";
-                        lcsqlstr = lcsqlstr + " Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " and p.pincodetype = 'Respincode'";
                         lcsqlstr = lcsqlstr + " " + tcSubstring + lcBranchstringho + " ";
                         break;
                     case 500:
                         lcsqlstr = " Select cl.*  ,";
-                        lcsqlstr = lcsqlstr + "  adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  from CLIENTM cL";
-                        lcsqlstr = lcsqlstr + " ,case when isnull(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants   ";
-                        lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cA.firmnumber and sr.clientcode = cA.staffrelatch ";
-                        lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cA.firmnumber and iq.occupationcode = cA.occupationcode ";
-                        lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.firmnumber = cA.firmnumber and eq.qualificode = cA.qualificode ";
+                        lcsqlstr = lcsqlstr + "  adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  ";
+                        lcsqlstr = lcsqlstr + " ,case when NVL(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants from CLIENTM cL ";
+                        lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cl.firmnumber and sr.clientcode = cl.staffrelatch ";
+                        lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cl.firmnumber and iq.occupationcode = cl.occupationcode ";
+                        lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.firmnumber = cl.firmnumber and eq.qualificode = cl.qualificode ";
                         lcsqlstr = lcsqlstr + " left outer join branchm b on b.FIRMNUMBER = cl.FIRMNUMBER and b.branchid = cl.branchid and b.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join country c on (CL.Residentindicator='R' AND  C.CountryCode = CL.ResCountry ) ";
                         lcsqlstr = lcsqlstr + " OR (CL.Residentindicator='NR' AND C.CountryCode = CL.Offcountry ) ";
                         lcsqlstr = lcsqlstr + " left outer join pincodedata p on p.pincode = cl.respincode  ";
-                        lcsqlstr = lcsqlstr + " Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + tcSubstring + lcBranchstringho + " ";
                         break;
                     case 7:
@@ -360,7 +360,7 @@ namespace AldeRia
                         break;
                     case 8:
                         lcsqlstr = "Select cl.* ";
-                        lcsqlstr = lcsqlstr + "  , u.unitname as unitname, cast(isnull(cl.dependants,0) as int) dependants ";
+                        lcsqlstr = lcsqlstr + "  , u.unitname as unitname, cast(NVL(cl.dependants,0) as int) dependants From clientm cl ";
                         lcsqlstr = lcsqlstr + " left outer join clientm ra on ra.firmnumber = cl.firmnumber and ra.clientcode = cl.relatchcode";
                         lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cl.firmnumber and sr.clientcode = cl.staffrelatch";
                         lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cl.firmnumber and iq.occupationcode = cl.occupationcode";
@@ -404,20 +404,20 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + " union ";
                         lcsqlstr = lcsqlstr + "Select cl.*, adv.branchcode as advbranchcode ,adv.branchname as branchname";
                         lcsqlstr = lcsqlstr + " From clientm cl  left outer join ";
-                        lcsqlstr = lcsqlstr + " (Select FIRMNUMBER,BRANCHID,BRANCHCODE,BRANCHNAME From brokaddmlt Where FIRMNUMBER = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " (Select FIRMNUMBER,BRANCHID,BRANCHCODE,BRANCHNAME From brokaddmlt Where FIRMNUMBER = '" + loVelmera.gcFirmnumber + "') adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcSubstring + " ";
                         break;
                     case 14:
                         lcsqlstr = "Select cl.* ";
                         lcsqlstr = lcsqlstr + "    From (  Select Column1 From clientm cA  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + tcSubstring;
+                        lcsqlstr = lcsqlstr + " Where cA.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + tcSubstring + ") cl";
                         break;
                     case 15:
                         lcsqlstr = "Select cl.* ";
                         lcsqlstr = lcsqlstr + "    From (  Select Column1 From clientm cA  ";
-                        lcsqlstr = lcsqlstr + " left outer join (Select FIRMNUMBER,BRANCHID,BRANCHCODE,BRANCHNAME, case remunarationtype when 'F' then remunaration else 0.00 end as advremunaration From brokaddmlt Where FIRMNUMBER = '" + loVelmera.gcFirmnumber + "') adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + tcSubstring;
+                        lcsqlstr = lcsqlstr + " left outer join (Select FIRMNUMBER,BRANCHID,BRANCHCODE,BRANCHNAME, case remunarationtype when 'F' then remunaration else 0.00 end as advremunaration From brokaddmlt Where FIRMNUMBER = '" + loVelmera.gcFirmnumber + "') adv on adv.branchid = cA.branchid and adv.branchcode = cA.branchcode ";
+                        lcsqlstr = lcsqlstr + " Where cA.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + tcSubstring + ") cl";
                         break;
                     case 16:
                         lcsqlstr = "Select cl.* ";
@@ -497,30 +497,30 @@ namespace AldeRia
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join relationts ra on ra.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + " " + tcSubstring;
                         break;
                     case 25:
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join clientm ct on ct.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + " ";
                         lcsqlstr = lcsqlstr + " union ";
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + " ";
                         lcsqlstr = lcsqlstr + " union ";
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + " ";
                         lcsqlstr = lcsqlstr + " union ";
                         lcsqlstr = lcsqlstr + "Select cl.*";
@@ -532,16 +532,16 @@ namespace AldeRia
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join unit feu on feu.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + lcBranchstringho + " ";
                         break;
                     case 27:
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join clientm ct on ct.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + tcSubstring + lcBranchstringho + " ";
                         break;
                     case 28:
@@ -552,7 +552,7 @@ namespace AldeRia
                         break;
                     case 29:
                         lcsqlstr = lcsqlstr + "Select cl.* ";
-                        lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname,";
+                        lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname";
                         lcsqlstr = lcsqlstr + " From clientm cl left outer join branchm b on b.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "' ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode Where cl.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + lcBranchstringho;
                         break;
@@ -620,8 +620,8 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join pincodedata p on p.pincode = cl.respincode and p.pincodetype = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + " ";
                         break;
                     case 41:
@@ -639,8 +639,8 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join pincodedata p on p.pincode = cl.respincode and p.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + " " + tcSubstring;
                         break;
                     case 43:
@@ -663,8 +663,8 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join pincodedata p on p.pincode = cl.respincode and p.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + " " + tcSubstring;
                         break;
                     case 47:
@@ -742,9 +742,9 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  left outer join branchm b on b.branchid = cl.branchid and b.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join h_elbip ins on CL.FirmNumber = ins.FirmNumber and Cl.PolicyNumber = ins.PolicyNumber ";
+                        lcsqlstr = lcsqlstr + " left outer join h_elbip pcy on CL.FirmNumber = pcy.FirmNumber and Cl.PolicyNumber = pcy.PolicyNumber ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' and cl.branchid = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " and cl.clientcode = '" + loVelmera.gcFirmnumber + "'";
-                        lcsqlstr = lcsqlstr + " left outer join h_elbip pcy on CL.FirmNumber = pcy.FirmNumber and Cl.PolicyNumber = pcy.PolicyNumber ";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + lcBranchstringho + " ";
                         break;
                     case 61:
@@ -758,14 +758,14 @@ namespace AldeRia
                     case 64:
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + "  From (Select Column1 From clientm cA  Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
-                        lcsqlstr = lcsqlstr + " left outer join unit feu on feu.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " ) cl left outer join unit feu on feu.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + tcSubstring + " ";
                         break;
                     case 65:
-                        lcsqlstr = "Select cl.*";
+                        lcsqlstr = "Select cl.*,";
                         lcsqlstr = lcsqlstr + "  adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  From clientm cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join clientm ct on ct.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + tcSubstring + " ";
                         break;
                     case 66:
@@ -779,9 +779,9 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + " where cl.clientcode in (Select clientcode from Clientm where firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcSubstring + " ";
                         break;
                     case 67:
-                        lcsqlstr = " Select cl.*  ,";
+                        lcsqlstr = " Select cl.*  ";
                         lcsqlstr = lcsqlstr + "  From clientm cl left outer join branchm b on b.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "' ";
-                        lcsqlstr = lcsqlstr + " where cl.clientcode in (Select clientcode from Clientm where firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + tcSubstring + " ";
+                        lcsqlstr = lcsqlstr + " where cl.clientcode in (Select clientcode from Clientm where firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + tcSubstring + ") ";
                         break;
                     case 68:
                         lnIsbrokerappgen = 1;
@@ -798,8 +798,8 @@ namespace AldeRia
                     case 117:
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + "    From (  Select Column1 From clientm cA  ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
-                        lcsqlstr = lcsqlstr + " " + tcMainstring;
+                        lcsqlstr = lcsqlstr + " Where cA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
+                        lcsqlstr = lcsqlstr + " " + tcMainstring + ") cl";
                         break;
                     case 103:
                     case 106:
@@ -813,8 +813,8 @@ namespace AldeRia
                         else
                         {
                             lcsqlstr = "Select cl.*";
-                            lcsqlstr = lcsqlstr + " From  (Select * FROM CLIENTDETAIL  ";
-                            lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring;
+                            lcsqlstr = lcsqlstr + " From  (Select * FROM CLIENTDETAIL CL ";
+                            lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + ") cl";
                         }
                         break;
                     case 123:
@@ -945,8 +945,8 @@ namespace AldeRia
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  left outer join branchm b on b.branchid = cl.branchid and b.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = cl.firmnumber and u.unitcode = cl.unitcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' and cl.branchid = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join Country c on c.countrycode = cl.ResCountry ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' and cl.branchid = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + lcBranchstringho + " ";
                         break;
                     case 82:
@@ -962,8 +962,8 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = cl.firmnumber and u.unitcode = cl.unitcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' and cl.branchid = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join Country c on c.countrycode = cl.ResCountry ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' and cl.branchid = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + lcBranchstringho + " ";
                         break;
                     case 84:
@@ -987,16 +987,16 @@ namespace AldeRia
                         {
                             lcsqlstr = "Select cl.*";
                             lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname  from clientdetail cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                            lcsqlstr = lcsqlstr + " Where cl.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
                             lcsqlstr = lcsqlstr + " left outer join branchm b On b.branchid = cl.branchid AND b.branchcode = cl.branchcode ";
+                            lcsqlstr = lcsqlstr + " Where cl.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
                             lcsqlstr = lcsqlstr + " AND CL.clientcode = " + lcBranchstringho + tcMainstring;
                         }
                         else
                         {
                             lcsqlstr = "Select cl.*";
                             lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname  from clientdetail cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                            lcsqlstr = lcsqlstr + " Where cl.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
                             lcsqlstr = lcsqlstr + " left outer join branchm b On b.branchid = cl.branchid AND b.branchcode = cl.branchcode ";
+                            lcsqlstr = lcsqlstr + " Where cl.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
                             lcsqlstr = lcsqlstr + " AND CL.clientcode Like " + lcBranchstringho + tcMainstring;
                         }
                         break;
