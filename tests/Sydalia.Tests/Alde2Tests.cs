@@ -258,6 +258,7 @@ INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERN
             DataRow loRow = Assert.Single(Clients(loSession, 5).Rows.Cast<DataRow>());
             Assert.Equal(new object[] { "C1", "B1", "2" }, new[] { "CLIENTCODE", "ADVBRANCHCODE", "DEPENDANTS1" }.Select(c => Convert.ToString(loRow[c])));
             Assert.Equal(new[] { "C1" }, TestSession.Column(Clients(loSession, 86, "'C1'"), "CLIENTCODE"));
+            Assert.Equal(12, Clients(loSession, 21).Rows.Count);
         }
     }
 }

@@ -447,9 +447,9 @@ namespace AldeRia
                         break;
                     case 21:
                         lcsqlstr = " Select cl.*  ,";
-                        lcsqlstr = lcsqlstr + "  adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  from CLIENTM cL";
-                        lcsqlstr = lcsqlstr + " ,case when isnull(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants   ";
-                        lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.firmnumber = cA.firmnumber and eq.qualificode = cA.qualificode ";
+                        lcsqlstr = lcsqlstr + "  adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  ";
+                        lcsqlstr = lcsqlstr + " ,case when NVL(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants from CLIENTM cL ";
+                        lcsqlstr = lcsqlstr + " left outer join qualifim eq2 on eq2.firmnumber = cl.firmnumber and eq2.qualificode = cl.qualificode ";
                         lcsqlstr = lcsqlstr + " left outer join relationts ra on ra.firmnumber = cl.firmnumber and ra.relativecode = cl.relatchcode ";
                         lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cl.firmnumber and sr.clientcode = cl.staffrelatch ";
                         lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cl.firmnumber and iq.occupationcode = cl.occupationcode ";
@@ -464,7 +464,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + " " + tcMainstring + tcSubstring + lcBranchstringho;
                         if (string.IsNullOrWhiteSpace(tcOrdercriteria))
                         {
-                            lcsqlstr = lcsqlstr + "Order By {0}";
+                            lcsqlstr = lcsqlstr + "Order By ";
                             lcsqlstr = lcsqlstr + " CL.Inceptiondate";
                         }
                         break;
@@ -788,7 +788,7 @@ namespace AldeRia
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname ";
                         lcsqlstr = lcsqlstr + " From clientm cl  left outer join branchm b on b.branchid = cl.branchid and b.branchcode = cl.branchcode left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " left outer join (SELECT Clientcode,BrokergenId,policynumber,UserafNumber FROM GENMST ) B on B.clientcode = CL.Clientcode";
+                        lcsqlstr = lcsqlstr + " left outer join (SELECT Clientcode,BrokergenId,policynumber,UserafNumber FROM GENMST ) g on g.clientcode = CL.Clientcode";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' and cl.branchid = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " OR CL.Branchid = 'Y3' ";
                         lcsqlstr = lcsqlstr + " or CL.Branchcode in (Select Branchcode from Member Where Firmnumber = '" + loVelmera.gcFirmnumber + "' and Phasecode = " + lnIsbrokerappgen;
