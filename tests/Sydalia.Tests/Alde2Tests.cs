@@ -259,6 +259,9 @@ INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERN
             Assert.Equal(new object[] { "C1", "B1", "2" }, new[] { "CLIENTCODE", "ADVBRANCHCODE", "DEPENDANTS1" }.Select(c => Convert.ToString(loRow[c])));
             Assert.Equal(new[] { "C1" }, TestSession.Column(Clients(loSession, 86, "'C1'"), "CLIENTCODE"));
             Assert.Equal(12, Clients(loSession, 21).Rows.Count);
+            Assert.Equal(new[] { "Adviser one", null }, TestSession.Column(Clients(loSession, 30, "", "", " applstatgrpcode , applstat , clientcode"), "BRANCHNAME"));
+            Assert.Empty(Clients(loSession, 49).Rows);
+            Assert.Equal("LOADED 0", loSession.gcErrormessage);
         }
     }
 }

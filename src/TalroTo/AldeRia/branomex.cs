@@ -558,17 +558,17 @@ namespace AldeRia
                         break;
                     case 30:
                         lcsqlstr = lcsqlstr + "Select cl.*";
-                        lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname,";
-                        lcsqlstr = lcsqlstr + " From clientm cl Where cl.firmnumber ='" + loVelmera.gcFirmnumber + "'" + tcMainstring + lcBranchstringho;
+                        lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname";
+                        lcsqlstr = lcsqlstr + " From clientm cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode Where cl.firmnumber ='" + loVelmera.gcFirmnumber + "'" + tcMainstring + lcBranchstringho;
                         break;
                     case 31:
                     case 33:
                     case 36:
-                        lcsqlstr = lcsqlstr + "Select cl.*";
+                        lcsqlstr = lcsqlstr + "Select cl.*,";
                         lcsqlstr = lcsqlstr + "  adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname,";
-                        lcsqlstr = lcsqlstr + "  case adv.remunarationtype when 'F' then adv.remunaration else 0.00 end as advremunaration  From clientdetail cl";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + "  case adv.remunarationtype when 'F' then adv.remunaration else 0.00 end as advremunaration  From clientdetail cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join branchm b on b.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "' " + tcMainstring;
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
                         break;
                     case 32:
                         lcsqlstr = lcsqlstr + " Select cl.* ,";
@@ -673,20 +673,20 @@ namespace AldeRia
                         break;
                     case 49:
                     case 51:
-                        lcSubbraagentcode = (tnAngleselection == 49) ? " ca.agentccode ='' " : "";
+                        lcSubbraagentcode = (tnAngleselection == 49) ? " and cl.agentccode ='' " : "";
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname ";
-                        lcsqlstr = lcsqlstr + " From clientdetail cl left outer join unit u on u.unitcode = cl.unitcode";
+                        lcsqlstr = lcsqlstr + " From clientdetail cl left outer join unit u on u.unitcode = cl.unitcode left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'" + lcSubbraagentcode + tcMainstring;
                         break;
                     case 50:
                     case 52:
                     case 55:
                     case 58:
-                        lcSubbraagentccode = (tnAngleselection == 50) ? " clcode ='' " : "";
+                        lcSubbraagentccode = (tnAngleselection == 50) ? " and clcode ='' " : "";
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname ";
-                        lcsqlstr = lcsqlstr + " From clientdetail cl left outer join unit u on u.unitcode = cl.unitcode ";
+                        lcsqlstr = lcsqlstr + " From clientdetail cl left outer join unit u on u.unitcode = cl.unitcode left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join Finmonm Fm on Fm.firmnumber = cl.firmnumber and Fm.finyear = cl.finyear and Fm.monthnumber = cl.monthnumber";
                         lcsqlstr = lcsqlstr + " left outer join phasedl Fp on Fp.firmnumber = cl.firmnumber and Fp.finyear = cl.finyear and Fp.phasecode = cl.phasecode";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'" + lcSubbraagentccode + lcBranchstringho + tcMainstring + " ";
@@ -726,7 +726,7 @@ namespace AldeRia
                         break;
                     case 57:
                         lcsqlstr = lcsqlstr + " Select cl.*  ,";
-                        lcsqlstr = lcsqlstr + " adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  From clientm cl";
+                        lcsqlstr = lcsqlstr + " adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  From clientm cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join branchm b on b.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "' ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + tcSubstring + " ";
                         break;
@@ -734,7 +734,7 @@ namespace AldeRia
                         lcSubbraagentccode = "";
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname ";
-                        lcsqlstr = lcsqlstr + " From clientdetail cl left outer join unit u on u.unitcode = cl.unitcode ";
+                        lcsqlstr = lcsqlstr + " From clientdetail cl left outer join unit u on u.unitcode = cl.unitcode left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' " + lcSubbraagentccode + tcMainstring;
                         break;
@@ -751,7 +751,7 @@ namespace AldeRia
                         lcSubbraagentccode = "";
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname ";
-                        lcsqlstr = lcsqlstr + " From clientdetail cl left outer join unit u on u.unitcode = cl.unitcode ";
+                        lcsqlstr = lcsqlstr + " From clientdetail cl left outer join unit u on u.unitcode = cl.unitcode left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' " + lcSubbraagentccode + tcMainstring;
                         break;
@@ -828,7 +828,7 @@ namespace AldeRia
                         lcSubbrabrokertype = "SF";
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname ";
-                        lcsqlstr = lcsqlstr + " From clientdetail cl left outer join unit u on u.unitcode = cl.unitcode";
+                        lcsqlstr = lcsqlstr + " From clientdetail cl left outer join unit u on u.unitcode = cl.unitcode left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode";
                         lcsqlstr = lcsqlstr + " Where cl.branchid = '" + lcSubbrabrokertype + "'" + lcSubbraagentcode + tcMainstring;
                         break;
                     case 70:
@@ -854,7 +854,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname ";
                         lcsqlstr = lcsqlstr + " From clientm cl   left outer join Ind375m iq on iq.firmnumber = cl.firmnumber and iq.occupationcode = cl.occupationcode";
                         lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.qualificode = cl.qualificode and eq.firmnumber = '" + loVelmera.gcFirmnumber + "'";
-                        lcsqlstr = lcsqlstr + " left outer join CLTCHAIN cp on cp.chainproperty = cl.clientcode and cp.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " left outer join CLTCHAIN cp on cp.chainproperty = cl.clientcode and cp.firmnumber = '" + loVelmera.gcFirmnumber + "' left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + " union ";
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname ";
@@ -926,16 +926,16 @@ namespace AldeRia
                         break;
                     case 80:
                         lcsqlstr = " Select cl.*  ,";
-                        lcsqlstr = lcsqlstr + "  adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  from CLIENTM cL";
-                        lcsqlstr = lcsqlstr + " ,case when isnull(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants   ";
-                        lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cA.firmnumber and sr.clientcode = cA.staffrelatch ";
+                        lcsqlstr = lcsqlstr + "  adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  ";
+                        lcsqlstr = lcsqlstr + " ,case when NVL(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants from CLIENTM cL left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
+                        lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cl.firmnumber and sr.clientcode = cl.staffrelatch ";
                         lcsqlstr = lcsqlstr + " left outer join branchm b on b.FIRMNUMBER = cl.FIRMNUMBER and b.branchid = cl.branchid and b.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join relationts ra on ra.firmnumber = cl.firmnumber and ra.relativecode = cl.relatchcode ";
                         lcsqlstr = lcsqlstr + " left outer join unit feu on feu.firmnumber = cl.firmnumber and feu.unitcode = cl.unitcode ";
-                        lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cA.firmnumber and iq.occupationcode = cA.occupationcode ";
+                        lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cl.firmnumber and iq.occupationcode = cl.occupationcode ";
                         lcsqlstr = lcsqlstr + " left outer join unit u on u.unitcode = cl.UNITCODE ";
                         lcsqlstr = lcsqlstr + " left outer join branchm br on br.branchid  = cl.Branchid and br.Branchcode = cl.Branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " and u.UNITNAME <> 'INDIVIDUAL' ";
                         lcsqlstr = lcsqlstr + " " + tcMainstring;
                         lcsqlstr = lcsqlstr + " Order by cl.DEPENDANTS ";
