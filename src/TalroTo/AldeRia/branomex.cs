@@ -388,12 +388,12 @@ namespace AldeRia
                     case 12:
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + " , adv.branchcode as advbranchcode ,adv.branchname as branchname";
-                        lcsqlstr = lcsqlstr + " From (Select * FROM clientdetail  Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " From (Select * FROM clientdetail CL Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "') cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + lcBranchstringho + " ";
                         lcsqlstr = lcsqlstr + " union ";
                         lcsqlstr = lcsqlstr + " Select cl.*  ,";
                         lcsqlstr = lcsqlstr + " adv.BRANCHCODE as advbranchcode ,adv.BRANCHNAME AS branchname  From clientm cl";
-                        lcsqlstr = lcsqlstr + " left outer join branchm b on b.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " left outer join branchm b on b.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "' left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcSubstring + lcBranchstringho + " ";
                         break;
                     case 13:
@@ -611,9 +611,9 @@ namespace AldeRia
                     case 38:
                         lcsqlstr = lcsqlstr + "Select cl.*";
                         lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname,";
-                        lcsqlstr = lcsqlstr + " case adv.remunarationtype when 'F' then adv.remunaration else 0.00 end as advremunaration  from clientdetail cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
+                        lcsqlstr = lcsqlstr + " case adv.remunarationtype when 'F' then adv.remunaration else 0.00 end as advremunaration  from clientdetail cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode left outer join pincodedata p on p.pincode = cl.respincode ";
                         lcsqlstr = lcsqlstr + " Where cl.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
-                        lcsqlstr = lcsqlstr + " and p.pincodetype = '" + loVelmera.gcFirmnumber + "Respincode' ";
+                        lcsqlstr = lcsqlstr + " and p.pincodetype = 'Respincode' ";
                         lcsqlstr = lcsqlstr + " order by " + tcMainstring + lcBranchstringho;
                         break;
                     case 40:
@@ -910,9 +910,9 @@ namespace AldeRia
                     case 78:
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname,";
-                        lcsqlstr = lcsqlstr + " case adv.remunarationtype when 'F' then adv.remunaration else 0.00 end as advremunaration  from clientdetail cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
+                        lcsqlstr = lcsqlstr + " case adv.remunarationtype when 'F' then adv.remunaration else 0.00 end as advremunaration  from clientdetail cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode left outer join pincodedata p on p.pincode = cl.respincode ";
                         lcsqlstr = lcsqlstr + " Where cl.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
-                        lcsqlstr = lcsqlstr + " and p.pincodetype = '" + loVelmera.gcFirmnumber + "Respincode'";
+                        lcsqlstr = lcsqlstr + " and p.pincodetype = 'Respincode'";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + lcBranchstringho;
                         break;
                     case 79:
