@@ -139,7 +139,7 @@ INSERT INTO dpholdingtransaction (ISIN1, PARTYCODE, SCRIPCODE, CUSTODIANACCOUNT,
             Assert.Equal(new object[] { "INE001", "Active", "purchaseinout", "001" }, new[] { "ISIN", "DETAILEDDESC", "CONDITION", "FIRMNUMBER" }.Select(c => loRow[c]));
             loSession.gcConn.Open();
             Assert.Null(Demat(loSession, 3, 5, 5));
-            Assert.StartsWith("Error:ORA-00900", loSession.gcErrormessage);
+            Assert.StartsWith("Error:OracleCommand.CommandText is invalid", loSession.gcErrormessage);
             Assert.Matches(@"line no:\d{3}$", loSession.gcErrormessage);
         }
 

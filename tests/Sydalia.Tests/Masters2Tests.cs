@@ -32,8 +32,8 @@ INSERT INTO tbma_doctor VALUES (2, 5, 'EQ', 'C1', 1, 'U5');
 ";
 
         private const string mcUnits = @"
-INSERT INTO kesdata.t_professional_firm VALUES ('001', 'KOC', 'Kochi', NULL, 'Kochi', 'South', 'Central', 'Kochi branch', 'Retail', 'KER');
-INSERT INTO kesdata.t_professional_firm VALUES ('001', 'KER', 'Kerala house', NULL, NULL, 'South', 'Kerala', 'Trivandrum', 'Retail', NULL);
+INSERT INTO kesdata.t_professional_firm (FIRM_NO, PF_CODE, PF_NAME, PF_REGION, PF_BRANCH, PF_DIVISION, PF_PARENTHOUSE) VALUES ('001', 'KOC', 'Kochi', 'Central', 'Kochi branch', 'Retail', 'KER');
+INSERT INTO kesdata.t_professional_firm (FIRM_NO, PF_CODE, PF_NAME, PF_REGION, PF_BRANCH, PF_DIVISION, PF_PARENTHOUSE) VALUES ('001', 'KER', 'Kerala house', 'Kerala', 'Trivandrum', 'Retail', NULL);
 ";
 
         private static string Exchfilenames(Velmera.branomex toSession, string tcFiletype, string tcBankcode, out string tcFormat, out DataTable toExport) =>
@@ -74,6 +74,18 @@ INSERT INTO kesdata.t_professional_firm VALUES ('001', 'KER', 'Kerala house', NU
         }
 
         [Fact]
+        public void getExchfilenames_fills_date_tokens_anywhere_and_keeps_the_bank_filter_with_a_format()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFiles + @"
+INSERT INTO TBMA_DATA_FILES (FIRM_NUMB, DATA_FILES_CODE, DATA_FILES_TYPE, DATA_FILES_STATUS, EXCH_CODE, DATA_FILES_FILENAMEFORMAT) VALUES ('001', 'F8', 'TOK', 'A', 'NSE', '[ddMMMyy]_[dd-MMM-yyyy]_[ddmmmyy]_[ddMMM(lastyear)yy]_[ddMMM(nextyear)yyyy].txt');
+");
+            Assert.Equal("05Jan24_05-Jan-2024_05Jan24_05Jan23_05Jan2025.txt", Exchfilenames(loSession, "TOK", "", out string lcFormat, out DataTable loExport));
+            loSession.gcConn.Open();
+            Assert.Equal("pay_0501.txt", new Ldmasters.branomex().getExchfilenames("NSE", new DateTime(2024, 1, 5), "", "", "HDFC", "H2H", loSession, out lcFormat, 2024123, out loExport));
+            Assert.Single(loExport.Rows);
+        }
+
+        [Fact]
         public void getTeamleadermaster_lists_the_firms_team_leaders_with_their_level()
         {
             Velmera.branomex loSession = TestSession.Open(mcTeam);
@@ -91,6 +103,16 @@ INSERT INTO kesdata.t_professional_firm VALUES ('001', 'KER', 'Kerala house', NU
             Assert.Equal(new[] { "1 EQ U1", "3 TS U3" }, loMasters.getTeamleadermaster(2, 0, "", "", "", loSession).Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
             Assert.Equal(4, loMasters.getTeamleadermaster(3, 0, "", "", "", loSession).Rows.Count);
             Assert.Equal(new[] { "1 EQ U1", "2 EQ U2", "4 EQ U4", "5 EQ U5" }, loMasters.getTeamleadermaster(4, 0, "", "", "", loSession).Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
+        }
+
+        [Fact]
+        public void getTeamleadermaster_an_unknown_mode_runs_no_sql_and_ends_in_the_error_path()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcTeam);
+            Assert.Null(new Ldmasters.branomex().getTeamleadermaster(9, 0, "", "", "", loSession));
+            Assert.Matches(@"^Exception : .+\nClass & Method :getTeamleadermasterLine no: [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("| getTeamleadermaster |", TestSession.ErrorLog(loSession));
         }
 
         [Fact]
@@ -163,6 +185,29 @@ INSERT INTO kesdata.t_cntrl_hdr_full (FIRM_NO, COM_CODE, SL_ACT_NO, CTCLIPGROUP)
             Assert.Equal(new[] { "CG3/B2" }, laGroups());
             loSession.gcBranchid = "7000";
             Assert.Equal(4, laGroups().Length);
+        }
+
+        [Fact]
+        public void getCtclipgroup_family_and_current_dealer_filters_read_the_depositor()
+        {
+            Velmera.branomex loSession = TestSession.Open(@"
+INSERT INTO ldmasters.tblctclipmaster (FIRMNUMBER, BRANCHID, ACCTCLIPGROUP) VALUES ('001', 'B1', 'FA1');
+INSERT INTO ldmasters.tblctclipmaster (FIRMNUMBER, BRANCHID, ACCTCLIPGROUP) VALUES ('001', 'B1', 'FA2');
+INSERT INTO kesdata.t_cntrl_hdr_full (FIRM_NO, COM_CODE, SL_ACT_NO, ISS_NO, CTCLIPGROUP) VALUES ('001', 'B1', 'FA1', 'AP1', 'CG5');
+INSERT INTO kesdata.t_cntrl_hdr_full (FIRM_NO, COM_CODE, SL_ACT_NO, ISS_NO, CTCLIPGROUP) VALUES ('001', 'B1', 'FA2', 'AP2', 'CG6');
+INSERT INTO kesdata.lmv_dp_only (FIRM_NO, COM_CODE, APPLICATIONNUMBER, CUSTCATEGORY, LOANCATEGORY) VALUES ('001', 'B1', 'AP1', 'FA1', 'DX');
+INSERT INTO kesdata.lmv_dp_only (FIRM_NO, COM_CODE, APPLICATIONNUMBER, CUSTCATEGORY, LOANCATEGORY) VALUES ('001', 'B1', 'AP2', 'FA2', 'DA2');
+");
+            loSession.gcBranchid = "7001";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B1", "" };
+            loSession.gaSubbranchcode = new[] { "A1", "A9", "" };
+            loSession.gnFamilyfilter = 1;
+            Assert.Equal(new[] { "CG5" }, TestSession.Column(new Ldmasters.branomex().getCtclipgroup(1, 0, "", "", "", loSession), "CTCLIPGROUP"));
+            loSession.gnFamilyfilter = 0;
+            loSession.gnCurDealerfilter = 1;
+            loSession.gaSubbranchcode = new[] { "A2", "" };
+            Assert.Equal(new[] { "CG6" }, TestSession.Column(new Ldmasters.branomex().getCtclipgroup(1, 0, "", "", "", loSession), "CTCLIPGROUP"));
         }
 
         [Fact]
