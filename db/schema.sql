@@ -1438,3 +1438,108 @@ CREATE TABLE PNETLIQADDON.BROKERAGE_RATE_CHARGE_MASTER (
     COMMTYPE VARCHAR2(10),
     COMMRATEVALUE NUMBER(12,6)
 );
+
+-- DEMB1: demat plus pledge holding, demat e-confirmations, demat confirmation documents,
+-- currency master, bill dispatch list, PDC payment list (dematconfirmation.dematconf, Billdetails.clientbill)
+CREATE TABLE CURRENCY (
+    CURR_CODE_PK VARCHAR2(10),
+    CURR_EXRNCIES VARCHAR2(50),
+    CURR_LOCCURR VARCHAR2(10),
+    CURR_CURRNCYCONTRCT_NO VARCHAR2(20),
+    CURR_STRTDATE DATE,
+    CURR_EXPRE DATE,
+    CURR_SSPND NUMBER(1),
+    CURR_ACTIONFLAG VARCHAR2(1),
+    CURR_UPDATEDDATE DATE
+);
+
+CREATE TABLE dmat_angnabarddetail (
+    firm_number VARCHAR2(10),
+    beneficiary_code VARCHAR2(20),
+    dpm_id VARCHAR2(20),
+    isin_code VARCHAR2(20),
+    scrip_broker_id VARCHAR2(20),
+    holding_date DATE,
+    benef_current_balance NUMBER(15,3),
+    pending_bal NUMBER(15,3)
+);
+
+CREATE TABLE dmat_angnabarddetail_pledge (
+    firm_number VARCHAR2(10),
+    pledge_dpm_id VARCHAR2(20),
+    beneficiary_code VARCHAR2(20),
+    dpm_id VARCHAR2(20),
+    isin_code VARCHAR2(20),
+    scrip_broker_id VARCHAR2(20),
+    holding_date DATE,
+    qty NUMBER(15,3),
+    scrip_status VARCHAR2(20)
+);
+
+CREATE TABLE tam (
+    firm_number VARCHAR2(10),
+    beneficiary_code VARCHAR2(20),
+    sh_name VARCHAR2(100),
+    subho_code VARCHAR2(20)
+);
+
+CREATE TABLE scrip (
+    firm_number VARCHAR2(10),
+    isin_code VARCHAR2(20),
+    scrip_name VARCHAR2(100),
+    category VARCHAR2(30),
+    scrip_bankid VARCHAR2(20)
+);
+
+CREATE TABLE brmaster (
+    brcode VARCHAR2(20),
+    scrip_bankid VARCHAR2(20)
+);
+
+CREATE TABLE marketrate (
+    isin_code VARCHAR2(20),
+    series VARCHAR2(5),
+    eff_date DATE,
+    ltp NUMBER(15,4),
+    closeprc NUMBER(15,4)
+);
+
+CREATE VIEW vw_marketrate_allseries AS SELECT isin_code, series, eff_date, ltp, closeprc FROM marketrate;
+
+CREATE TABLE charges_slab (
+    firm_number VARCHAR2(10),
+    beneficiary_code VARCHAR2(20),
+    isin_code VARCHAR2(20),
+    eff_date DATE,
+    charges_applied_upto DATE,
+    charges_per_qty NUMBER(15,4)
+);
+
+CREATE TABLE dpaccounts (
+    firm_number VARCHAR2(10),
+    cd_bna VARCHAR2(20),
+    dpm_id VARCHAR2(20),
+    beneficiary_type VARCHAR2(20)
+);
+
+CREATE TABLE audsmry (
+    firm_number VARCHAR2(10),
+    type VARCHAR2(30),
+    ca_clientid VARCHAR2(20),
+    ca_dpmid VARCHAR2(20),
+    isin_code VARCHAR2(20),
+    tran_date DATE,
+    qty NUMBER(15,3)
+);
+
+CREATE TABLE client (
+    firm_number VARCHAR2(10),
+    beneficiary_code VARCHAR2(20),
+    client_name VARCHAR2(100),
+    address VARCHAR2(200),
+    phone NUMBER(15),
+    mobile NUMBER(15),
+    pan VARCHAR2(10)
+);
+
+CREATE VIEW vw_client AS SELECT firm_number, beneficiary_code, client_name FROM client;

@@ -39,6 +39,7 @@ namespace Oracle.ManagedDataAccess.Client
             Inner.Open();
             OracleFunctions.Register(Inner);
             OracleCollections.Register(Inner);
+            OracleKeep.Register(Inner);
             StoredFunctions.Register(Inner);
         }
 

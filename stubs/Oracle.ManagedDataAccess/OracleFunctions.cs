@@ -118,7 +118,8 @@ namespace Oracle.ManagedDataAccess.Client
                 string lcUpper = lcPart.ToUpperInvariant();
                 if (lcUpper == "FM") continue;
                 if (i >= lcText.Length) break;
-                if (lcUpper == "MONTH" || lcUpper == "MON")
+                // MM takes a month name as well, as Oracle's TO_DATE does.
+                if (lcUpper == "MONTH" || lcUpper == "MON" || (lcUpper == "MM" && char.IsLetter(lcText[i])))
                 {
                     string lcName = Regex.Match(lcText.Substring(i), "^[A-Za-z]+").Value;
                     int lnFound = Array.FindIndex(moCulture.DateTimeFormat.AbbreviatedMonthNames, m => m.Length > 0 && lcName.StartsWith(m, StringComparison.OrdinalIgnoreCase));
@@ -337,7 +338,7 @@ namespace Oracle.ManagedDataAccess.Client
             return Compare(a, b) == 0;
         }
 
-        private static int Compare(object a, object b)
+        internal static int Compare(object a, object b)
         {
             if (a is string || b is string)
             {

@@ -159,6 +159,8 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
 
+            OracleKeep.Rewrite(t);
+            OracleOrderBy.NameColumns(t);
             RewriteNumberCompare(t);
             OracleCollections.Rewrite(t);
             CheckCaseValues(t);

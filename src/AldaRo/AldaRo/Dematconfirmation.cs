@@ -550,7 +550,7 @@ namespace dematconfirmation
               {
                   if (Regex.Match(excep.StackTrace, "line").Index > 0)
                   {
-                      line = Convert.ToInt32(excep.StackTrace.Substring(excep.StackTrace.IndexOf("line", 0) + 6));
+                      line = Convert.ToInt32(excep.StackTrace.Substring(excep.StackTrace.IndexOf("line", 0) + 5));
                   }
               }
               loVelmera.gcErrormessage = "Error Message: " + excep.Message + System.Environment.NewLine + "Function: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line No.: " + line;

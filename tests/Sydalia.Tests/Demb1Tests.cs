@@ -1,0 +1,106 @@
+using System;
+using System.Data;
+using Sydalia.Run;
+using Xunit;
+
+namespace Sydalia.Tests
+{
+    public class Demb1Tests
+    {
+        private const string mcCurrencies = @"
+INSERT INTO CURRENCY (CURR_CODE_PK, CURR_EXRNCIES, CURR_LOCCURR, CURR_SSPND, CURR_STRTDATE) VALUES ('001', 'USD', 'INR', 0, '01-Jan-2024');
+INSERT INTO CURRENCY (CURR_CODE_PK, CURR_EXRNCIES, CURR_LOCCURR, CURR_SSPND) VALUES ('001', 'EUR', 'INR', 1);
+INSERT INTO CURRENCY (CURR_CODE_PK, CURR_EXRNCIES, CURR_LOCCURR, CURR_SSPND) VALUES ('002', 'GBP', 'INR', 0);
+";
+
+        [Fact]
+        public void getExchangemaster_lists_the_active_currencies_of_the_firms_code_and_reports_a_failure()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcCurrencies);
+            DataTable loTable = new Billdetails.clientbill().getExchangemaster(1, "", loSession);
+            Assert.Equal(new[] { "USD" }, TestSession.Column(loTable, "CURR_EXRNCIES"));
+            Assert.Equal(new DateTime(2024, 1, 1), loTable.Rows[0]["CURR_STRTDATE"]);
+            Assert.Equal("Rows : 1", loSession.gcErrormessage);
+
+            Start.RunScript(loSession.gcConn, "DROP TABLE CURRENCY;");
+            Assert.Null(new Billdetails.clientbill().getExchangemaster(1, "", loSession));
+            Assert.Matches(@"^Error occurred : ORA-00942: .*\r?\n @getExchangemaster @ [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("FROM CURRENCY", TestSession.ErrorLog(loSession));
+        }
+
+        private const string mcHoldings = @"
+INSERT INTO tam (firm_number, beneficiary_code, sh_name, subho_code) VALUES ('001', 'B1', 'ASHA', 'S1');
+INSERT INTO tam (firm_number, beneficiary_code, sh_name, subho_code) VALUES ('001', 'B2', 'BINU', 'S2');
+INSERT INTO scrip (firm_number, isin_code, scrip_name, category, scrip_bankid) VALUES ('001', 'INE1', 'ACME LTD', 'equity', 'K1');
+INSERT INTO brmaster (brcode, scrip_bankid) VALUES ('BR1', 'K1');
+INSERT INTO dmat_angnabarddetail (firm_number, beneficiary_code, dpm_id, isin_code, scrip_broker_id, holding_date, benef_current_balance, pending_bal) VALUES ('001', 'B1', 'D1', 'INE1', 'BR1', '01-Jan-2024', 50, 0);
+INSERT INTO dmat_angnabarddetail (firm_number, beneficiary_code, dpm_id, isin_code, scrip_broker_id, holding_date, benef_current_balance, pending_bal) VALUES ('001', 'B1', 'D1', 'INE1', 'BR1', '03-Jan-2024', 100, 5);
+INSERT INTO dmat_angnabarddetail (firm_number, beneficiary_code, dpm_id, isin_code, scrip_broker_id, holding_date, benef_current_balance, pending_bal) VALUES ('001', 'B1', 'D1', 'INE1', 'BR1', '09-Jan-2024', 999, 0);
+INSERT INTO dmat_angnabarddetail_pledge (firm_number, pledge_dpm_id, beneficiary_code, dpm_id, isin_code, scrip_broker_id, holding_date, qty, scrip_status) VALUES ('001', 'B1', 'B2', 'D1', 'INE1', 'BR1', '02-Jan-2024', 30, 'PLEDGED');
+INSERT INTO marketrate (isin_code, series, eff_date, ltp, closeprc) VALUES ('INE1', 'EQ', '02-Jan-2024', 11, 10);
+INSERT INTO marketrate (isin_code, series, eff_date, ltp, closeprc) VALUES ('INE1', 'BE', '02-Jan-2024', 12, 9);
+INSERT INTO marketrate (isin_code, series, eff_date, ltp, closeprc) VALUES ('INE1', 'EQ', '01-Jan-2024', 50, 50);
+INSERT INTO marketrate (isin_code, series, eff_date, ltp, closeprc) VALUES ('INE1', 'EQ', '08-Jan-2024', 70, 70);
+INSERT INTO charges_slab (firm_number, beneficiary_code, isin_code, eff_date, charges_applied_upto, charges_per_qty) VALUES ('001', 'B1', 'INE1', '01-Jan-2024', '31-Dec-2024', 0.5);
+INSERT INTO dpaccounts (firm_number, cd_bna, dpm_id, beneficiary_type) VALUES ('001', 'B1', 'D1', 'IND');
+INSERT INTO client (firm_number, beneficiary_code, client_name, address, phone, mobile, pan) VALUES ('001', 'B1', 'Asha K', ' Kochi ', 4842, 98470, 'ABCDE1234F');
+";
+
+        private static DataTable Holdings(Velmera.branomex toSession, string tcClients, int tnAngle, int tnLtp, bool tlBrowse) =>
+            new dematconfirmation.dematconf().dematpluspledgeholding(toSession, new DateTime(2024, 1, 1), new DateTime(2024, 1, 5), tcClients, tnAngle,
+                "A", "Z", "", "", tnLtp, new DateTime(2024, 1, 5), tlBrowse, tlBrowse ? 1 : 0);
+
+        [Fact]
+        public void dematpluspledgeholding_lists_demat_pledged_and_pending_holdings_at_the_last_close_on_or_before_the_market_date()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcHoldings);
+            DataTable loTable = Holdings(loSession, "", 1, 0, false);
+            Assert.Equal(new[] { "PENDING", "PLEDGE", "DEMAT", "PLEDGEE" }, TestSession.Column(loTable, "HOLDING_TYPE"));
+            Assert.Equal(new[] { "5", "0", "100", "0" }, TestSession.Column(loTable, "QTY"));
+            Assert.Equal(new[] { "0", "10", "10", "10" }, TestSession.Column(loTable, "LTP"));
+            Assert.Equal(new[] { "0", "300", "0", "300" }, TestSession.Column(loTable, "PLEDGED_VALUE"));
+            Assert.Equal("02/01/2024", loTable.Rows[2]["LAST_PLEDGE_DATE"]);
+            Assert.Equal("05/01/2024", loTable.Rows[2]["REPORT_DATE"]);
+            Assert.Equal("Total recors 4", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void dematpluspledgeholding_browse_mode_takes_the_latest_ltp_the_category_and_the_client_details()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcHoldings);
+            DataTable loTable = Holdings(loSession, "B1", 0, 1, true);
+            Assert.Equal(new[] { "PENDING", "PLEDGE", "DEMAT" }, TestSession.Column(loTable, "HOLDING_TYPE"));
+            Assert.Equal(new[] { "0", "70", "70" }, TestSession.Column(loTable, "LTP"));
+            Assert.Equal("Equit", loTable.Rows[2]["CATEGORY"]);
+            Assert.Equal("Kochi", loTable.Rows[2]["ADDRESS"]);
+            Assert.Equal("PLEDGED", loTable.Rows[1]["SCRIP_STATUS"]);
+        }
+
+        [Fact]
+        public void dematpluspledgeholding_scopes_a_branch_login_to_its_branches_and_sub_brokers()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcHoldings);
+            loSession.gcBranchid = "AB2";
+            loSession.gcBranchcode = "BR2";
+            Assert.Empty(Holdings(loSession, "", 1, 0, false).Rows);
+
+            loSession.gcConn.Open();
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "BR9", "BR1", "" };
+            loSession.gnFamilyfilter = 1;
+            loSession.gaSubbranchcode = new[] { "S1", "" };
+            Assert.Equal(new[] { "PENDING", "PLEDGE", "DEMAT", "PLEDGEE" }, TestSession.Column(Holdings(loSession, "", 1, 0, false), "HOLDING_TYPE"));
+        }
+
+        [Fact]
+        public void dematpluspledgeholding_reports_the_failing_line()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcHoldings);
+            Start.RunScript(loSession.gcConn, "DROP TABLE charges_slab;");
+            Assert.Null(Holdings(loSession, "", 1, 0, false));
+            Assert.Matches(@"^Error Message: ORA-00942: .*\r?\nFunction: dematpluspledgeholding Line No\.: 537$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+    }
+}
