@@ -352,7 +352,7 @@ namespace Oracle.ManagedDataAccess.Client
             int lnFrom = -1, lnWhere = -1, lnWhereend = -1;
             for (int j = tnSelect + 1; j < t.Count; j++)
             {
-                if (t[j].Text == "(") { j = Match(t, j); continue; }
+                if (t[j].Text == "(") { j = lnEnd = Match(t, j); continue; }
                 if (t[j].Text == ")" || t[j].Text == ";") break;
                 if (t[j].Kind == Kind.Word && maClauses.Contains(t[j].Text.ToUpperInvariant()))
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using Sydalia.Run;
 using Xunit;
 
@@ -101,6 +102,63 @@ INSERT INTO client (firm_number, beneficiary_code, client_name, address, phone, 
             Assert.Null(Holdings(loSession, "", 1, 0, false));
             Assert.Matches(@"^Error Message: ORA-00942: .*\r?\nFunction: dematpluspledgeholding Line No\.: 537$", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+
+        private const string mcTransfers = @"
+INSERT INTO ali_data.SUB_ACCOUNT_TABLE (SUB_ACCOUNT_IN, SUB_ACCOUNT_SH_NAME, SUB_ACCOUNT_NAME, AC_OPEN_DATE, AC_STATUS, TIME_STAMP, INCOME_TAX_PAN, FRM_SUB_ACCOUNT_IN, TO_SUB_ACCOUNT_IN, ETL_CURRENT_FLAG) VALUES ('C1', 'ASHA K', 'Asha Kumar', '10-Jan-2024', 'A', '10-Jan-2024', 'ABCDE1234F', 'C1', 'C1', 1);
+INSERT INTO ali_data.SUB_ACCOUNT_TABLE (SUB_ACCOUNT_IN, SUB_ACCOUNT_SH_NAME, SUB_ACCOUNT_NAME, AC_OPEN_DATE, AC_STATUS, TIME_STAMP, FRM_SUB_ACCOUNT_IN, TO_SUB_ACCOUNT_IN, ETL_CURRENT_FLAG) VALUES ('C2', 'BINU', 'Binu', '10-Jan-2024', 'A', '10-Jan-2024', 'C2', 'C2', 1);
+INSERT INTO ali_data.SUB_BRK (SUB_ACCOUNT_IN, SUB_BROKER, AC_OPEN_DATE, ETL_CURRENT_FLAG) VALUES ('C1', 'OB1', '10-Jan-2024', 1);
+INSERT INTO ali_data.SUB_BRK (SUB_ACCOUNT_IN, SUB_BROKER, AC_OPEN_DATE, ETL_CURRENT_FLAG) VALUES ('C2', 'OB2', '10-Jan-2024', 1);
+INSERT INTO ali_data.SUB_ACCOUNT_DETAILS (SUB_ACCOUNT_IN, COMPANY_CODE, TRADING_ACCOUNT, DPID_CODE, CLIENT_ID, RES_FAX1, ETL_CURRENT_FLAG) VALUES ('C1', 'NSE', 'T1', 'IN300', '1001', 'F1', 1);
+INSERT INTO ali_data.SUB_ACCOUNT_DETAILS (SUB_ACCOUNT_IN, COMPANY_CODE, TRADING_ACCOUNT, DPID_CODE, CLIENT_ID, ETL_CURRENT_FLAG) VALUES ('C2', 'NSE', 'T2', 'IN300', '1002', 1);
+INSERT INTO ali_data.common_company (COMPANY_CODE, COMPANY_SHORT_NAME, COMPANY_NAME) VALUES ('NSE', 'NSE', 'National Stock Exchange');
+INSERT INTO ali_data.PROVIDER_ACCOUNT (PROVIDER_CODE, ACCOUNT_IN, COMPANY_CODE, RES_PHONE1, RES_CITY, RES_STATE, RES_PIN, ETL_CURRENT_FLAG) VALUES ('OB1', 'C1', 'NSE', '484', 'KOCHI', 'KERALA', '682001', '1');
+INSERT INTO ali_data.PROVIDER_ACCOUNT (PROVIDER_CODE, ACCOUNT_IN, COMPANY_CODE, RES_CITY, ETL_CURRENT_FLAG) VALUES ('OB2', 'C2', 'NSE', 'PUNE', '1');
+INSERT INTO ali_data.capital_gain_total_sub_prof (SUB_ACCOUNT_IN, TOTAL_LT_DIV_PAID, TOTAL_TDS_PAID) VALUES ('C1', 100, 10);
+INSERT INTO ali_data.MST_PERMISSIBLE_TRAN_TYPE (ACCOUNT_IN, PERMITTED_TRAN_TYPE, TRAN_ACCOUNT_TYPE, TRAN_DATE, TRAN_NUMBER, TRAN_QUANTITY, TRAN_PRICE, TRAN_CHARGE, TRAN_TYPE, ALT_ID, TRAN_SETTM_NO) VALUES ('C1', '01', '105', '12-Jan-2024', 'X1', 10, 25, 2, 'TIG', 'C1', 'S1');
+INSERT INTO ali_data.MST_PERMISSIBLE_TRAN_TYPE (ACCOUNT_IN, PERMITTED_TRAN_TYPE, TRAN_ACCOUNT_TYPE, TRAN_DATE, TRAN_NUMBER, TRAN_QUANTITY, TRAN_PRICE, TRAN_CHARGE, TRAN_TYPE, ALT_ID, TRAN_SETTM_NO) VALUES ('C2', '02', '104', '12-Jan-2024', 'X2', 5, 10, 1, 'BUY', 'C2', 'S1');
+INSERT INTO ali_data.MST_TRANSACTION_MASTER (FIRM_NUMBER, ACCOUNT_IN, TRAN_DATE, TRAN_NUMBER, TRAN_TYPE, ALT_ID, DEL_TRN_TRANSACTION_FLAG) VALUES ('001', 'C1', '13-Jan-2024', 'F1', 'TNF', 'C2', '1');
+INSERT INTO ali_data.EXCHANGE_ASP_DATA (ASP_BO_TRANSFER_ID, CLIENT_ACN_NO, TRADING_ACN_NO, EXECUTION_DATE, DP_QUANTITY, DP_ID, EXCHANGE, INOUT_FLAG, CONFIRMATION_FLAG, SETTM_NO) VALUES ('X1', '1001', 'T1', '12-Jan-2024', 10, 'IN300', 'NSE', 'I', 'B', 'S1');
+INSERT INTO ali_data.EXCHANGE_ASP_DATA (ASP_BO_TRANSFER_ID, CLIENT_ACN_NO, TRADING_ACN_NO, EXECUTION_DATE, DP_QUANTITY, DP_ID, EXCHANGE, INOUT_FLAG, CONFIRMATION_FLAG, SETTM_NO) VALUES ('X2', '1002', '1002', '12-Jan-2024', 5, 'IN300', 'NSE', 'O', 'E', 'S1');
+INSERT INTO ali_data.EXCHANGE_ASP_DATA (ASP_BO_TRANSFER_ID, CLIENT_ACN_NO, TRADING_ACN_NO, EXECUTION_DATE, DP_QUANTITY, DP_ID, EXCHANGE, INOUT_FLAG, CONFIRMATION_FLAG, EMAIL_STATUS) VALUES ('F1', '1001', 'T1', '13-Jan-2024', 0, 'IN300', 'NSE', 'O', 'D', NULL);
+INSERT INTO ali_data.xml_deliver_rev_master (EH_SUB_ACCOUNT_IN, EH_NOTICE_CLIENTS, DEL_REV_TRAN_TYPE, ETL_CURRENT_FLAG) VALUES ('C1', 'Notice sent', 'XCP', 1);
+";
+
+        private static DataTable Transfers(Velmera.branomex toSession, int tnIncludebeneficiary, string tcClients, int tnAngle, int tnEntireexchange, string tcStartname, string tcEndname, int tnEconfirm) =>
+            new dematconfirmation.dematconf().demattransaction(toSession, "NSDL", new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), tnIncludebeneficiary, tcClients, tnAngle,
+                tnEntireexchange, "NSE", tcStartname, tcEndname, "", "", tnEconfirm);
+
+        [Fact]
+        public void demattransaction_lists_the_e_confirmations_and_fund_transfers_of_clients_opened_in_the_window()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcTransfers);
+            DataTable loTable = Transfers(loSession, 1, "", 2, 0, "", "", 0);
+            Assert.Equal(55, loTable.Columns.Count);
+            Assert.Equal(new[] { "X1", "X2", "F1" }, TestSession.Column(loTable, "TRAN_NUMBER"));
+            Assert.Equal(new[] { "DEMAT", "PHYSICAL", "FUND_DELIVERY" }, TestSession.Column(loTable, "TRAN_ACCOUNT_TYPE"));
+            Assert.Equal(new[] { "BOTH", "EXCHANGE", "DEPOSITORY" }, TestSession.Column(loTable, "EAD_CONFIRMATION_FLAG_DESC"));
+            Assert.Equal(new[] { "National Stock Exchange", "Kerala", "110", "250" }, new[] { "COMPANY_NAME", "RES_STATE", "REALISEDPROFITHQ", "AMOUNT" }.Select(c => Convert.ToString(loTable.Rows[0][c])));
+            Assert.Equal("Row count: 3", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void demattransaction_filters_clients_exchanges_transfer_types_confirmations_and_the_branch()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcTransfers);
+            DataTable loTable = Transfers(loSession, 0, "C1,C2", 1, 1, "", "", 0);
+            Assert.Equal(37, loTable.Columns.Count);
+            Assert.Equal(new[] { "X1", "F1" }, TestSession.Column(loTable, "TRAN_NUMBER"));
+            loSession.gcConn.Open();
+            Assert.Equal(new[] { "X1", "F1" }, TestSession.Column(Transfers(loSession, 1, "", 2, 0, "A", "B", 1), "TRAN_NUMBER"));
+
+            loSession.gcConn.Open();
+            loSession.gcBranchid = "OB2";
+            loSession.gcBranchcode = "OB2";
+            Assert.Equal(new[] { "X2", "F1" }, TestSession.Column(Transfers(loSession, 1, "", 2, 0, "", "", 0), "TRAN_NUMBER"));
+            loSession.gcConn.Open();
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "OB1", "" };
+            Assert.Equal(new[] { "X1", "F1" }, TestSession.Column(Transfers(loSession, 1, "", 2, 0, "", "", 0), "TRAN_NUMBER"));
         }
     }
 }

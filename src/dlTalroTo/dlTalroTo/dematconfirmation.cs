@@ -132,7 +132,7 @@ namespace dematconfirmation
                     }
                     else
                     {
-                        lcSubbranchstr = " and asub.SUB_BROKER in (" + loVelmera.gcBranchcode + ")";
+                        lcSubbranchstr = " and asub.SUB_BROKER in ('" + loVelmera.gcBranchcode + "')";
                     }
                 }
                 /********************************************************************************************/
@@ -147,21 +147,21 @@ namespace dematconfirmation
                 lcClientfilter = string.Empty;
                 if (!String.IsNullOrEmpty(tcClientfilter))
                 {
-                    lcClientfilter = " and asub.sub_account_in in ('" + tcClientfilter.Replace("'", "''").Replace(",", "','") + "')";
+                    lcClientfilter = " and client.sub_account_in in ('" + tcClientfilter.Replace("'", "''").Replace(",", "','") + "')";
 
                 }
                 if (!String.IsNullOrEmpty(tcStartclientnamefilter))
                 {
                     if (!String.IsNullOrEmpty(tcEndclientnamefilter))
                     {
-                        lcClientfilter = " and asub.sub_account_sh_name between '" + tcStartclientnamefilter.Replace("'", "''") + "'" + " and '" + tcEndclientnamefilter.Replace("'", "''") + "'";
+                        lcClientfilter = " and client.sub_account_sh_name between '" + tcStartclientnamefilter.Replace("'", "''") + "'" + " and '" + tcEndclientnamefilter.Replace("'", "''") + "'";
 
                     }
                 }
                 lcExchangecode = string.Empty;
                 if (tnEntireexchange == 1)
                 {
-                    lcExchangecode = " and comc.company_code in ('" + tcExchangecode.Replace("'", "''").Replace(",", "','") + "'" + ")";
+                    lcExchangecode = " and client.company_code in ('" + tcExchangecode.Replace("'", "''").Replace(",", "','") + "'" + ")";
                 }
 
                 /* Default indexes for the e-confirm data held in the demat advice table */
@@ -170,7 +170,7 @@ namespace dematconfirmation
                 /********************************************************************************/
 
                 sqlstr = sqlstr + " select CLIENT.SUB_ACCOUNT_IN,INITCAP(CLIENT.SUB_ACCOUNT_SH_NAME)SUB_ACCOUNT_SH_NAME,CLIENT.AC_OPEN_DATE,CLIENT.TRADING_ACCOUNT,CLIENT.AC_STATUS,";
-                sqlstr = sqlstr + " ATYPE.TRAN_NUMBER,ATYPE.TRAN_DATE,CLIENT.DPID_CODE,CLIENT.CLIENT_ID,CLIENT.RES_PHONE1,INITCAP(CLIENT.RES_CITY)RES_CITY,comc.COMPANY_SHORT_NAME, comc.COMPANY_CODE,client.RES_ADD1,client.RES_ADD2,";
+                sqlstr = sqlstr + " ATYPE.TRAN_NUMBER,ATYPE.TRAN_DATE,CLIENT.DPID_CODE,CLIENT.CLIENT_ID,CLIENT.RES_PHONE1,INITCAP(CLIENT.RES_CITY)RES_CITY,client.COMPANY_SHORT_NAME, client.COMPANY_CODE,client.RES_ADD1,client.RES_ADD2,";
 
 
 
@@ -178,7 +178,7 @@ namespace dematconfirmation
                 {
                     sqlstr = sqlstr + " ATYPE.TRAN_QUANTITY,ATYPE.TRAN_PRICE,ATYPE.TRAN_CHARGE,ATYPE.TRAN_QUANTITY*ATYPE.TRAN_PRICE as AMOUNT,";
                     sqlstr = sqlstr + " DECODE(ATYPE.TRAN_ACCOUNT_TYPE,'105','DEMAT',ATYPE.TRAN_TYPE) as TRAN_TYPE,DECODE(TRAN_ACCOUNT_TYPE,'104','PHYSICAL','DEMAT') AS TRAN_ACCOUNT_TYPE,";
-                    sqlstr = sqlstr + " INITCAP(CLIENT.RES_PIN)RES_PIN,CLIENT.RES_FAX1,comc.COMPANY_NAME,INITCAP(CLIENT.RES_STATE)RES_STATE,";
+                    sqlstr = sqlstr + " INITCAP(CLIENT.RES_PIN)RES_PIN,CLIENT.RES_FAX1,client.COMPANY_NAME,INITCAP(CLIENT.RES_STATE)RES_STATE,";
                     sqlstr = sqlstr + " INITCAP(CLIENT.RES_COUNTRY)RES_COUNTRY,CLIENT.RES_EMAIL1,CLIENT.DOB,CLIENT.PAN_GIR_NUMBER,CLIENT.REALISEDPROFITHQ,NOTICES.EH_NOTICE_CLIENTS,ATYPE.ALT_ID,ATYPE.tran_settm_no,";
                 }
 
@@ -196,7 +196,7 @@ namespace dematconfirmation
                 sqlstr = sqlstr + " client.sub_dob as DOB,client.INCOME_TAX_PAN as PAN_GIR_NUMBER,(nvl(cgtsplprft.total_lt_div_paid,0) + nvl(cgtsplprft.total_tds_paid,0)) as REALISEDPROFITHQ";
                 sqlstr = sqlstr + " from ali_data.SUB_ACCOUNT_TABLE client,ali_data.SUB_BRK asub,ali_data.SUB_ACCOUNT_DETAILS subdet,ali_data.common_company comc, ";
                 sqlstr = sqlstr + " (select distinct PROVIDER_CODE, ACCOUNT_IN, RES_PHONE1, RES_CITY, COMPANY_CODE, RES_ADD1, RES_ADD2, ";
-                sqlstr = sqlstr + " RES_STATE, RES_COUNTRY, RES_EMAIL1, RES_PIN  from ali_data.PROVIDER_ACCOUNT where ETL_CURRENT_FLAG = '1') prov01, ";
+                sqlstr = sqlstr + " RES_STATE, RES_COUNTRY, RES_EMAIL1, RES_PIN, ETL_CURRENT_FLAG  from ali_data.PROVIDER_ACCOUNT where ETL_CURRENT_FLAG = '1') prov01, ";
                 sqlstr = sqlstr + " ali_data.capital_gain_total_sub_prof cgtsplprft ";
                 sqlstr = sqlstr + " where client.SUB_ACCOUNT_IN = asub.SUB_ACCOUNT_IN and client.SUB_ACCOUNT_IN = subdet.SUB_ACCOUNT_IN and subdet.company_code = comc.company_code  ";
                 sqlstr = sqlstr + " and asub.SUB_BROKER = prov01.PROVIDER_CODE and asub.SUB_ACCOUNT_IN = prov01.ACCOUNT_IN and prov01.company_code = comc.company_code ";
@@ -210,10 +210,10 @@ namespace dematconfirmation
                 sqlstr = sqlstr + " from ali_data.MST_PERMISSIBLE_TRAN_TYPE ";
                 sqlstr = sqlstr + " ) atype,";
                 sqlstr = sqlstr + " (";
-                sqlstr = sqlstr + " select ASP_BO_TRANSFER_ID, CLIENT_ACN_NO, TRADING_ACN_NO,EXECUTION_DATE,";
-                sqlstr = sqlstr + " DP_QUANTITY, AGGREGATE_WEIGHTED_PRICE, AGGREGATE_TRX_CHARGE, NET_AMOUNT_PAY_RCVBLE, ASP_COMPANY_CODE,DP_ID,BENEFICIARY_ID,";
-                sqlstr = sqlstr + " EXCHANGE,FIRM_NAME, FIRM_ADD1, FIRM_ADD2, FIRM_ADD3, FIRM_CITY, FIRM_PINCODE, FIRM_PH1, FIRM_PH2, ";
-                sqlstr = sqlstr + " FIRM_FAX, REMARKS_1, INOUT_FLAG,CONFIRMATION_FLAG,SETTM_NO";
+                sqlstr = sqlstr + " select ASP_BO_TRANSFER_ID EAD_ASP_BO_TRANSFER_ID, CLIENT_ACN_NO EAD_CLIENT_ACN_NO, TRADING_ACN_NO EAD_TRADING_ACN_NO,EXECUTION_DATE EAD_EXECUTION_DATE,";
+                sqlstr = sqlstr + " DP_QUANTITY EAD_DP_QUANTITY, AGGREGATE_WEIGHTED_PRICE EAD_AGGREGATE_WEIGHTED_PRICE, AGGREGATE_TRX_CHARGE EAD_AGGREGATE_TRX_CHARGE, NET_AMOUNT_PAY_RCVBLE EAD_NET_AMOUNT_PAY_RCVBLE, ASP_COMPANY_CODE EAD_ASP_COMPANY_CODE,DP_ID EAD_DP_ID,BENEFICIARY_ID EAD_BENEFICIARY_ID,";
+                sqlstr = sqlstr + " EXCHANGE EAD_EXCHANGE,FIRM_NAME, FIRM_ADD1, FIRM_ADD2, FIRM_ADD3, FIRM_CITY EAD_FIRM_CITY, FIRM_PINCODE EAD_FIRM_PINCODE, FIRM_PH1 EAD_FIRM_PH1, FIRM_PH2 EAD_FIRM_PH2, ";
+                sqlstr = sqlstr + " FIRM_FAX EAD_FIRM_FAX, REMARKS_1 EAD_REMARKS_1, INOUT_FLAG EAD_INOUT_FLAG,CONFIRMATION_FLAG EAD_CONFIRMATION_FLAG,SETTM_NO EAD_SETTM_NO";
                 sqlstr = sqlstr + " from ali_data.EXCHANGE_ASP_DATA";
                 sqlstr = sqlstr + " where EMAIL_STATUS is NULL";
                 sqlstr = sqlstr + " ) adv,";
@@ -229,7 +229,7 @@ namespace dematconfirmation
                 sqlstr = sqlstr + " select to_sub_account_in, to_sub_account_sh_name from ali_data.sub_account_table where etl_current_flag = 1 ";
                 sqlstr = sqlstr + " ) toclient,";
                 sqlstr = sqlstr + " (";
-                sqlstr = sqlstr + " select eh_sub_account_in,del_rev_tran_type,del_rev_settm_id,del_rev_party_trans_sta_no,del_rev_client_id,del_ad_addr1,";
+                sqlstr = sqlstr + " select eh_sub_account_in,eh_notice_clients,del_rev_tran_type,del_rev_settm_id,del_rev_party_trans_sta_no,del_rev_client_id,del_ad_addr1,";
                 sqlstr = sqlstr + " del_ad_addr2,del_ad_area,del_ad_city,del_ad_state,del_ad_country,del_ad_pin  from ali_data.xml_deliver_rev_master ";
                 sqlstr = sqlstr + " where del_rev_tran_type = 'XCP' and nvl(CANCELLED,'N') = 'N' and nvl(IS_FUTURE_NOTICE,'N') = 'N' and etl_current_flag = 1 ";
                 sqlstr = sqlstr + " ) notices";
@@ -240,16 +240,16 @@ namespace dematconfirmation
                 sqlstr = sqlstr + " and (client.trading_account = adv.EAD_TRADING_ACN_NO or client.client_id = adv.EAD_TRADING_ACN_NO )";
                 sqlstr = sqlstr + " and atype.ACCOUNT_IN = fromclient.frm_sub_account_in(+)";
 
+                sqlstr = sqlstr + " and atype.ALT_ID = toclient.to_sub_account_in(+)";
                 if (tnAngleselection == 2)
                 {
-                    sqlstr = sqlstr + " and atype.ALT_ID = toclient.to_sub_account_in(+)";
                     sqlstr = sqlstr + " and atype.TRAN_NUMBER = notices.del_rev_tran_type(+)";
                     sqlstr = sqlstr + " and atype.ALT_ID = notices.del_rev_settm_id(+)";
                     sqlstr = sqlstr + " and atype.tran_settm_no = notices.del_rev_party_trans_sta_no(+)";
                 }
 
                 sqlstr = sqlstr + " and client.SUB_ACCOUNT_IN in (select asub.SUB_ACCOUNT_IN from ali_data.SUB_BRK asub" + lcRange + " ";
-                sqlstr = sqlstr + " and asub.ETL_CURRENT_FLAG=1) and " + lnmainstrindex + " > 0";
+                sqlstr = sqlstr + " and asub.ETL_CURRENT_FLAG=1" + lcSubbranchstr + " " + lcFamilystr + ") and " + lnmainstrindex + " > 0";
                 sqlstr = sqlstr + " and " + lnsubstrirndex + " > 0" + " ";
                 sqlstr = sqlstr + " and client.ac_status <> 'D' and client.ac_status <> 'S'";
                 sqlstr = sqlstr + " and client.SUB_ACCOUNT_IN = notices.eh_sub_account_in(+)";
@@ -263,11 +263,11 @@ namespace dematconfirmation
                     }
                     else if (tnEconfirmFlag == 2)
                     {
-                        lcSubbranchstr += " and lower(trim(ADV.EAD_CONFIRMATION_FLAG)) = " + "'" + "destat" + "'";
+                        sqlstr += " and lower(trim(ADV.EAD_CONFIRMATION_FLAG)) = " + "'" + "destat" + "'";
                     }
                 }
 
-                sqlstr = sqlstr + lcClientfilter + " " + lcExchangecode + " " + lcSubbranchstr + " " + lcFamilystr;
+                sqlstr = sqlstr + lcClientfilter + " " + lcExchangecode;
 
                 /* Following filter to be passed if Depository/Exchange e-confirmation is required only */
                 if (tnIncludebeneficiary == 0)
@@ -279,13 +279,16 @@ namespace dematconfirmation
                 /* Funds transfers to be included */
                 sqlstr = sqlstr + " union all ";
                 sqlstr = sqlstr + " select CLIENT.SUB_ACCOUNT_IN,INITCAP(CLIENT.SUB_ACCOUNT_SH_NAME)SUB_ACCOUNT_SH_NAME,CLIENT.AC_OPEN_DATE,CLIENT.TRADING_ACCOUNT,CLIENT.AC_STATUS,";
-                sqlstr = sqlstr + " ATYPE.TRAN_NUMBER,ATYPE.TRAN_DATE,CLIENT.DPID_CODE,CLIENT.CLIENT_ID,CLIENT.RES_PHONE1,INITCAP(CLIENT.RES_CITY)RES_CITY,comc.COMPANY_SHORT_NAME, comc.COMPANY_CODE,client.RES_ADD1,client.RES_ADD2,";
+                sqlstr = sqlstr + " ATYPE.TRAN_NUMBER,ATYPE.TRAN_DATE,CLIENT.DPID_CODE,CLIENT.CLIENT_ID,CLIENT.RES_PHONE1,INITCAP(CLIENT.RES_CITY)RES_CITY,client.COMPANY_SHORT_NAME, client.COMPANY_CODE,client.RES_ADD1,client.RES_ADD2,";
 
 
+                if (tnAngleselection == 2)
+                {
                 sqlstr = sqlstr + " '' AS TRAN_QUANTITY,'' AS TRAN_PRICE,'' AS TRAN_CHARGE,'' as AMOUNT,";
                 sqlstr = sqlstr + " ATYPE.TRAN_TYPE as TRAN_TYPE, decode(atype.tran_type,'TNF','FUND_DELIVERY','FUND_RECEIPT')  AS TRAN_ACCOUNT_TYPE,";
-                sqlstr = sqlstr + " INITCAP(CLIENT.RES_PIN)RES_PIN,CLIENT.RES_FAX1,comc.COMPANY_NAME,INITCAP(CLIENT.RES_STATE)RES_STATE,";
+                sqlstr = sqlstr + " INITCAP(CLIENT.RES_PIN)RES_PIN,CLIENT.RES_FAX1,client.COMPANY_NAME,INITCAP(CLIENT.RES_STATE)RES_STATE,";
                 sqlstr = sqlstr + " INITCAP(CLIENT.RES_COUNTRY)RES_COUNTRY,CLIENT.RES_EMAIL1,CLIENT.DOB,CLIENT.PAN_GIR_NUMBER,CLIENT.REALISEDPROFITHQ,NOTICES.EH_NOTICE_CLIENTS,'' AS ALT_ID,'' AS tran_settm_no,";
+                }
 
                 sqlstr = sqlstr + " ADV.EAD_ASP_BO_TRANSFER_ID,ADV.EAD_CLIENT_ACN_NO, ADV.EAD_TRADING_ACN_NO, ADV.EAD_EXECUTION_DATE, ADV.EAD_DP_QUANTITY, ADV.EAD_AGGREGATE_WEIGHTED_PRICE,";
                 sqlstr = sqlstr + " ADV.EAD_AGGREGATE_TRX_CHARGE, ADV.EAD_NET_AMOUNT_PAY_RCVBLE, ADV.EAD_ASP_COMPANY_CODE,ADV.EAD_DP_ID,ADV.EAD_BENEFICIARY_ID, ADV.EAD_EXCHANGE,";
@@ -301,7 +304,7 @@ namespace dematconfirmation
                 sqlstr = sqlstr + " client.sub_dob as DOB,client.INCOME_TAX_PAN as PAN_GIR_NUMBER,(nvl(cgtsplprft.total_lt_div_paid,0) + nvl(cgtsplprft.total_tds_paid,0)) as REALISEDPROFITHQ";
                 sqlstr = sqlstr + " from ali_data.SUB_ACCOUNT_TABLE client,ali_data.SUB_BRK asub,ali_data.SUB_ACCOUNT_DETAILS subdet,ali_data.common_company comc, ";
                 sqlstr = sqlstr + " (select distinct PROVIDER_CODE, ACCOUNT_IN, RES_PHONE1, RES_CITY, COMPANY_CODE, RES_ADD1, RES_ADD2, ";
-                sqlstr = sqlstr + " RES_STATE, RES_COUNTRY, RES_EMAIL1, RES_PIN  from ali_data.PROVIDER_ACCOUNT where ETL_CURRENT_FLAG = '1') prov01, ";
+                sqlstr = sqlstr + " RES_STATE, RES_COUNTRY, RES_EMAIL1, RES_PIN, ETL_CURRENT_FLAG  from ali_data.PROVIDER_ACCOUNT where ETL_CURRENT_FLAG = '1') prov01, ";
                 sqlstr = sqlstr + " ali_data.capital_gain_total_sub_prof cgtsplprft ";
                 sqlstr = sqlstr + " where client.SUB_ACCOUNT_IN = asub.SUB_ACCOUNT_IN and client.SUB_ACCOUNT_IN = subdet.SUB_ACCOUNT_IN and subdet.company_code = comc.company_code  ";
                 sqlstr = sqlstr + " and asub.SUB_BROKER = prov01.PROVIDER_CODE and asub.SUB_ACCOUNT_IN = prov01.ACCOUNT_IN and prov01.company_code = comc.company_code ";
@@ -316,10 +319,10 @@ namespace dematconfirmation
                 sqlstr = sqlstr + " where DEL_TRN_TRANSACTION_FLAG = '1' and FIRM_NUMBER = '" + loVelmera.gcFirmnumber + "'";
                 sqlstr = sqlstr + " ) atype,";
                 sqlstr = sqlstr + " (";
-                sqlstr = sqlstr + " select ASP_BO_TRANSFER_ID, CLIENT_ACN_NO, TRADING_ACN_NO,EXECUTION_DATE,";
-                sqlstr = sqlstr + " DP_QUANTITY, AGGREGATE_WEIGHTED_PRICE, AGGREGATE_TRX_CHARGE, NET_AMOUNT_PAY_RCVBLE, ASP_COMPANY_CODE,DP_ID,BENEFICIARY_ID,";
-                sqlstr = sqlstr + " EXCHANGE,FIRM_NAME, FIRM_ADD1, FIRM_ADD2, FIRM_ADD3, FIRM_CITY, FIRM_PINCODE, FIRM_PH1, FIRM_PH2, ";
-                sqlstr = sqlstr + " FIRM_FAX, REMARKS_1, INOUT_FLAG,CONFIRMATION_FLAG,SETTM_NO";
+                sqlstr = sqlstr + " select ASP_BO_TRANSFER_ID EAD_ASP_BO_TRANSFER_ID, CLIENT_ACN_NO EAD_CLIENT_ACN_NO, TRADING_ACN_NO EAD_TRADING_ACN_NO,EXECUTION_DATE EAD_EXECUTION_DATE,";
+                sqlstr = sqlstr + " DP_QUANTITY EAD_DP_QUANTITY, AGGREGATE_WEIGHTED_PRICE EAD_AGGREGATE_WEIGHTED_PRICE, AGGREGATE_TRX_CHARGE EAD_AGGREGATE_TRX_CHARGE, NET_AMOUNT_PAY_RCVBLE EAD_NET_AMOUNT_PAY_RCVBLE, ASP_COMPANY_CODE EAD_ASP_COMPANY_CODE,DP_ID EAD_DP_ID,BENEFICIARY_ID EAD_BENEFICIARY_ID,";
+                sqlstr = sqlstr + " EXCHANGE EAD_EXCHANGE,FIRM_NAME, FIRM_ADD1, FIRM_ADD2, FIRM_ADD3, FIRM_CITY EAD_FIRM_CITY, FIRM_PINCODE EAD_FIRM_PINCODE, FIRM_PH1 EAD_FIRM_PH1, FIRM_PH2 EAD_FIRM_PH2, ";
+                sqlstr = sqlstr + " FIRM_FAX EAD_FIRM_FAX, REMARKS_1 EAD_REMARKS_1, INOUT_FLAG EAD_INOUT_FLAG,CONFIRMATION_FLAG EAD_CONFIRMATION_FLAG,SETTM_NO EAD_SETTM_NO";
                 sqlstr = sqlstr + " from ali_data.EXCHANGE_ASP_DATA";
                 sqlstr = sqlstr + " where EMAIL_STATUS is NULL";
                 sqlstr = sqlstr + " ) adv,";
@@ -336,7 +339,7 @@ namespace dematconfirmation
                 sqlstr = sqlstr + " select to_sub_account_in, to_sub_account_sh_name from ali_data.sub_account_table where etl_current_flag = 1 ";
                 sqlstr = sqlstr + " ) toclient,";
                 sqlstr = sqlstr + " (";
-                sqlstr = sqlstr + " select eh_sub_account_in,del_rev_tran_type,del_rev_settm_id,del_rev_party_trans_sta_no,del_rev_client_id,del_ad_addr1,";
+                sqlstr = sqlstr + " select eh_sub_account_in,eh_notice_clients,del_rev_tran_type,del_rev_settm_id,del_rev_party_trans_sta_no,del_rev_client_id,del_ad_addr1,";
                 sqlstr = sqlstr + " del_ad_addr2,del_ad_area,del_ad_city,del_ad_state,del_ad_country,del_ad_pin  from ali_data.xml_deliver_rev_master ";
                 sqlstr = sqlstr + " where del_rev_tran_type = 'XCP' and nvl(CANCELLED,'N') = 'N' and nvl(IS_FUTURE_NOTICE,'N') = 'N' and etl_current_flag = 1 ";
                 sqlstr = sqlstr + " ) notices";
