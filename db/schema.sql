@@ -1681,3 +1681,142 @@ CREATE TABLE ld_users_user_providers (
     login_name VARCHAR2(30),
     ldp_broker_code VARCHAR2(20)
 );
+
+CREATE TABLE cloperation (
+    tran_cat_type VARCHAR2(20),
+    fodarf_firm_name VARCHAR2(10),
+    fodarf_fin_year VARCHAR2(10),
+    fodarf_cln_ac VARCHAR2(20),
+    fodarf_cln_ac1 VARCHAR2(20),
+    fodarf_cln_ac1_type VARCHAR2(5),
+    fodarf_cln_ac1_edit VARCHAR2(20),
+    fodarf_cln_ac2 VARCHAR2(20),
+    fodarf_ac_schm_code VARCHAR2(20),
+    fodarf_isin VARCHAR2(20),
+    fodarf_scheme VARCHAR2(20),
+    fodarf_trans_flag VARCHAR2(4),
+    foacnt_firm_name VARCHAR2(10),
+    fobrnc_trnf_issf_br VARCHAR2(20),
+    fotrdb_date DATE,
+    fotrdb_trans_no VARCHAR2(20),
+    fotrdb_trans_catg VARCHAR2(5),
+    fotrdb_trans_type VARCHAR2(5),
+    fotrdb_trans_locn VARCHAR2(20),
+    fotrdb_service_type VARCHAR2(1),
+    fotrdb_microdoc_serial_no VARCHAR2(20),
+    fotrdb_foacnt_no VARCHAR2(20),
+    fotrdb_upf_no VARCHAR2(20),
+    fotrdb_lf_no VARCHAR2(20),
+    fotrdb_batch_no VARCHAR2(20),
+    fotrdb_regd_seqno VARCHAR2(20),
+    fotrdb_bill_no VARCHAR2(20)
+);
+
+CREATE VIEW cloperation_vw AS SELECT * FROM cloperation;
+
+CREATE TABLE foeffinancialyear (
+    foefinbt_fin_yr VARCHAR2(10)
+);
+
+CREATE TABLE fobranch (
+    fobrnc_firm_name VARCHAR2(20),
+    fobrnc_brok_name VARCHAR2(100)
+);
+
+CREATE TABLE fo_cp_report_bro_code (
+    fodarf_firm_name VARCHAR2(10),
+    fotrdb_fin_yr VARCHAR2(10),
+    fodarf_cln_ac VARCHAR2(20),
+    main_brok_brok_code VARCHAR2(20),
+    sub_brok_brok_code VARCHAR2(20),
+    dealer_brok_brok_code VARCHAR2(20),
+    cur_dealer_brok_code VARCHAR2(20),
+    team_leader_brok_code VARCHAR2(20),
+    relation_details_1 VARCHAR2(20),
+    relation_details_2 VARCHAR2(20),
+    is_introducer_flag VARCHAR2(20)
+);
+
+CREATE VIEW FO_CP_REPORT_BRO_CODE_VW AS SELECT * FROM fo_cp_report_bro_code;
+
+CREATE TABLE cloppledge (
+    fodarf_firm_no VARCHAR2(10),
+    fodarf_fin_year VARCHAR2(10),
+    fodarf_wrac_bnfccy_no VARCHAR2(20),
+    fodarf_isin VARCHAR2(20)
+);
+
+CREATE VIEW cloppledge_vw AS SELECT * FROM cloppledge;
+
+CREATE TABLE foefinbt_cdsl_id_table (
+    foefinbt_nsdl_cdsl_id VARCHAR2(20),
+    foefinbt_cam_id_no VARCHAR2(20)
+);
+
+CREATE TABLE fotrdbocharge_dt (
+    fotrdbo_firm_name VARCHAR2(10),
+    fotrdbo_fin_year VARCHAR2(10),
+    fotrdbo_trans_no VARCHAR2(20),
+    fotrdbo_bill_indicator VARCHAR2(2)
+);
+
+CREATE TABLE fttabt (
+    fotabt_firm_code VARCHAR2(10),
+    fotabt_fin_yr VARCHAR2(10),
+    fotabt_tab_acno VARCHAR2(20),
+    fotabt_tab_actype VARCHAR2(5),
+    fotabt_cc_cd VARCHAR2(10),
+    fttab_schm_efct_from DATE,
+    fttab_schm_efct_to DATE
+);
+
+CREATE TABLE fattmf_account_master (
+    attmfacm_firm_name VARCHAR2(10),
+    attmfacm_cln_ac1 VARCHAR2(20),
+    attmfacm_cln_ac1_type VARCHAR2(5),
+    attmfacm_cln_ac_edit VARCHAR2(20),
+    attmfacm_cln_ac2 VARCHAR2(20),
+    attmfacm_firmname_entry_date DATE,
+    attmfacm_firmname_crsv_date DATE,
+    foename_bb_name VARCHAR2(100)
+);
+
+CREATE TABLE fostrategymaster (
+    foscherule_firm_code VARCHAR2(10),
+    foscherule_scheme_code VARCHAR2(20),
+    foscherule_effctve_from_dt DATE,
+    foscheme_scheme_name VARCHAR2(100)
+);
+
+CREATE TABLE foscherulesd_dt (
+    foscherulesd_firm_no VARCHAR2(10),
+    foscherulesd_scheme_code VARCHAR2(20),
+    foscherulesd_effctve_from_dt DATE,
+    foscherulesd_bill_no VARCHAR2(20),
+    foscherulesd_type_of_fees VARCHAR2(10),
+    foscherulesd_ruleorper_code VARCHAR2(10),
+    foscherulesoft_err_desc VARCHAR2(100)
+);
+
+CREATE TABLE fottprulesop_details (
+    foscherulesop_id_no VARCHAR2(10),
+    foscherulesop_short_name VARCHAR2(30)
+);
+
+CREATE TABLE foscherulestype_details (
+    foschemetype_id_no VARCHAR2(10),
+    foschemetype_penaltyschemename VARCHAR2(100)
+);
+
+CREATE TABLE fobank (
+    foebnk_bnk_code VARCHAR2(10),
+    foebnk_bnk_nm VARCHAR2(100)
+);
+
+CREATE TABLE cp_firmuser (
+    firm_code VARCHAR2(10),
+    col2 VARCHAR2(30),
+    br_sbrk VARCHAR2(20)
+);
+
+CREATE VIEW cp_firmuser_vw AS SELECT * FROM cp_firmuser;

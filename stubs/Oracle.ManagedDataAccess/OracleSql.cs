@@ -161,6 +161,7 @@ namespace Oracle.ManagedDataAccess.Client
 
             OracleKeep.Rewrite(t);
             OracleOrderBy.NameColumns(t);
+            OracleRowValues.Rewrite(t);
             RewriteNumberCompare(t);
             OracleCollections.Rewrite(t);
             CheckCaseValues(t);

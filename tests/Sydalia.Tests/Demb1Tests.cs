@@ -160,5 +160,75 @@ INSERT INTO ali_data.xml_deliver_rev_master (EH_SUB_ACCOUNT_IN, EH_NOTICE_CLIENT
             loSession.gaSubbranchho = new[] { "OB1", "" };
             Assert.Equal(new[] { "X1", "F1" }, TestSession.Column(Transfers(loSession, 1, "", 2, 0, "", "", 0), "TRAN_NUMBER"));
         }
+
+        private const string mcDocuments = @"
+INSERT INTO cloperation (tran_cat_type, fodarf_firm_name, fodarf_fin_year, fodarf_cln_ac, fodarf_cln_ac1, fodarf_cln_ac1_type, fodarf_cln_ac1_edit, fodarf_cln_ac2, fodarf_isin, fodarf_scheme, fodarf_trans_flag, foacnt_firm_name, fobrnc_trnf_issf_br, fotrdb_date, fotrdb_trans_no, fotrdb_trans_catg, fotrdb_trans_type, fotrdb_trans_locn, fotrdb_service_type, fotrdb_foacnt_no, fotrdb_upf_no, fotrdb_lf_no, fotrdb_batch_no, fotrdb_regd_seqno, fotrdb_bill_no) VALUES ('CDSL', '001', '2024', 'CAM00001', 'A1', 'T', 'A1', 'K2', 'INE1', 'SC1', '0020', '001', 'W01', '10-Jan-2024', 'N1', 'M', 'DL', 'L2', 'D', 'F1', 'U1', 'L1', 'B1', 'R1', 'BL1');
+INSERT INTO cloperation (tran_cat_type, fodarf_firm_name, fodarf_fin_year, fodarf_cln_ac, fodarf_cln_ac1, fodarf_cln_ac1_type, fodarf_cln_ac1_edit, fodarf_cln_ac2, fodarf_isin, fodarf_scheme, fodarf_trans_flag, foacnt_firm_name, fobrnc_trnf_issf_br, fotrdb_date, fotrdb_trans_no, fotrdb_trans_catg, fotrdb_trans_type, fotrdb_trans_locn, fotrdb_service_type, fotrdb_foacnt_no, fotrdb_upf_no, fotrdb_lf_no, fotrdb_batch_no, fotrdb_regd_seqno, fotrdb_bill_no) VALUES ('CDSL', '001', '2024', 'CAM00001', 'A1', 'T', 'A1', 'K1', 'INE1', 'SC1', '0020', '001', 'W01', '11-Jan-2024', 'N2', 'M', 'RC', 'L1', 'I', 'F2', 'U2', 'L2', 'B2', 'R2', 'BL2');
+INSERT INTO cloperation (tran_cat_type, fodarf_firm_name, fodarf_fin_year, fodarf_cln_ac, fodarf_cln_ac1, fodarf_cln_ac1_type, fodarf_cln_ac2, fodarf_isin, fodarf_trans_flag, foacnt_firm_name, fobrnc_trnf_issf_br, fotrdb_date, fotrdb_trans_no, fotrdb_trans_catg, fotrdb_trans_type, fotrdb_service_type) VALUES ('CDSL', '001', '2024', 'CAM00001', 'A1', 'T', 'K3', 'INE1', '0050', '001', 'W01', '12-Jan-2024', 'N3', 'M', 'DL', 'I');
+INSERT INTO cloperation (tran_cat_type, fodarf_firm_name, fodarf_fin_year, fodarf_cln_ac, fodarf_cln_ac1, fodarf_cln_ac1_type, fodarf_cln_ac2, fodarf_isin, fodarf_trans_flag, foacnt_firm_name, fobrnc_trnf_issf_br, fotrdb_date, fotrdb_trans_no, fotrdb_trans_catg, fotrdb_trans_type, fotrdb_service_type) VALUES ('CDSL', '001', '2024', 'CAM00001', 'A1', 'T', 'K4', 'INE1', '0010', '001', 'W01', '12-Jan-2024', 'N4', 'M', 'DL', 'D');
+INSERT INTO foeffinancialyear (foefinbt_fin_yr) VALUES ('2024');
+INSERT INTO fobranch (fobrnc_firm_name, fobrnc_brok_name) VALUES ('W01', 'West branch');
+INSERT INTO fo_cp_report_bro_code (fodarf_firm_name, fotrdb_fin_yr, fodarf_cln_ac, main_brok_brok_code, sub_brok_brok_code) VALUES ('001', '2024', 'CAM00001', 'MB1', 'SB1');
+INSERT INTO cloppledge (fodarf_firm_no, fodarf_fin_year, fodarf_wrac_bnfccy_no, fodarf_isin) VALUES ('001', '2024', 'CAM00001', 'INE1');
+INSERT INTO foefinbt_cdsl_id_table (foefinbt_nsdl_cdsl_id, foefinbt_cam_id_no) VALUES ('W01', 'CAM00001');
+INSERT INTO fotrdbocharge_dt (fotrdbo_firm_name, fotrdbo_fin_year, fotrdbo_trans_no, fotrdbo_bill_indicator) VALUES ('001', '2024', 'N1', '00');
+INSERT INTO fotrdbocharge_dt (fotrdbo_firm_name, fotrdbo_fin_year, fotrdbo_trans_no, fotrdbo_bill_indicator) VALUES ('001', '2024', 'N2', '00');
+INSERT INTO fotrdbocharge_dt (fotrdbo_firm_name, fotrdbo_fin_year, fotrdbo_trans_no, fotrdbo_bill_indicator) VALUES ('001', '2024', 'N3', '00');
+INSERT INTO fotrdbocharge_dt (fotrdbo_firm_name, fotrdbo_fin_year, fotrdbo_trans_no, fotrdbo_bill_indicator) VALUES ('001', '2024', 'N4', '00');
+INSERT INTO fttabt (fotabt_firm_code, fotabt_fin_yr, fotabt_tab_acno, fotabt_tab_actype, fotabt_cc_cd, fttab_schm_efct_from) VALUES ('001', '2024', 'A1', 'T', 'HDF', '01-Apr-2023');
+INSERT INTO fattmf_account_master (attmfacm_firm_name, attmfacm_cln_ac1, attmfacm_cln_ac1_type, attmfacm_cln_ac_edit, attmfacm_cln_ac2, attmfacm_firmname_entry_date, foename_bb_name) VALUES ('001', 'A1', 'T', 'A1', 'K2', '01-Jan-2024', 'Asha K');
+INSERT INTO fostrategymaster (foscherule_firm_code, foscherule_scheme_code, foscherule_effctve_from_dt, foscheme_scheme_name) VALUES ('001', 'SC1', '01-Apr-2023', 'Gold scheme');
+INSERT INTO foscherulesd_dt (foscherulesd_firm_no, foscherulesd_scheme_code, foscherulesd_effctve_from_dt, foscherulesd_bill_no, foscherulesd_type_of_fees, foscherulesd_ruleorper_code, foscherulesoft_err_desc) VALUES ('001', 'SC1', '01-Apr-2023', 'BL1', 'P1', 'R9', 'Flat fee');
+INSERT INTO fottprulesop_details (foscherulesop_id_no, foscherulesop_short_name) VALUES ('R9', 'FLAT');
+INSERT INTO foscherulestype_details (foschemetype_id_no, foschemetype_penaltyschemename) VALUES ('P1', 'Late penalty');
+INSERT INTO fobank (foebnk_bnk_code, foebnk_bnk_nm) VALUES ('HDF', 'HDFC Bank');
+";
+
+        private static DataTable Documents(Velmera.branomex toSession, string tcProvider, int tnEconfirm) =>
+            new dematconfirmation.dematconf().Dematconfdigitalfilter(1, 1, "", "", "", "", "", toSession, "docs", tcProvider, new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), tnEconfirm);
+
+        [Fact]
+        public void Dematconfdigitalfilter_lists_the_confirmation_documents_of_the_window_with_their_file_names()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcDocuments);
+            DataTable loTable = Documents(loSession, "115", 2);
+            Assert.Equal(new[] { "K1", "K2" }, TestSession.Column(loTable, "KEYWORD2"));
+            Assert.Equal(@"CDSL\\\@@MDL@W01@F1@@U1@L1@B1@R1.pdf", loTable.Rows[1]["KEYWORD1"]);
+            Assert.Equal(@"docs\@@CDSL\\\@@MDL@W01@F1@@U1@L1@B1@R1.pdf.2024-01-31.pdf", loTable.Rows[1]["FILETOUPLOAD"]);
+            Assert.Equal(new[] { "BL2", "BL1" }, TestSession.Column(loTable, "KEYWORD9"));
+            Assert.Equal("No", loTable.Rows[0]["Isexists"]);
+            Assert.Equal("Total Records Selected:2", loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            Assert.Equal("docsCDSL\\\\\\@@MRC@W01@F2@@U2@L2@B2@R2.pdf/1.2024-01-31.pdf", Documents(loSession, "500", 1).Rows[0]["FILETOUPLOAD"]);
+        }
+
+        [Fact]
+        public void Dematconfdigitalfilter_closes_the_branch_and_family_lists_of_a_branch_login()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcDocuments + @"
+INSERT INTO cp_firmuser (firm_code, col2, br_sbrk) VALUES ('001', 'ADMIN', 'W01');
+");
+            loSession.gcBranchid = "W02";
+            loSession.gcBranchcode = "W02";
+            Assert.Empty(Documents(loSession, "115", 1).Rows);
+            loSession.gcConn.Open();
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "W02", "W01", "" };
+            loSession.gnSubFamilyfilter = 1;
+            loSession.gaSubbranchcode = new[] { "SB9", "SB1", "" };
+            Assert.Equal(2, Documents(loSession, "115", 1).Rows.Count);
+            loSession.gcConn.Open();
+            loSession.gaSubbranchcode = new[] { "SB9", "" };
+            Assert.Empty(Documents(loSession, "115", 1).Rows);
+            loSession.gcConn.Open();
+            loSession.gnSubFamilyfilter = 0;
+            loSession.gaSubbranchho = new string[80];
+            Assert.Equal(2, Documents(loSession, "115", 1).Rows.Count);
+
+            loSession.gcConn.Open();
+            Start.RunScript(loSession.gcConn, "DROP TABLE fobank;");
+            Assert.Null(Documents(loSession, "115", 1));
+            Assert.Matches(@"^Error: ORA-00942: .*\r?\nMethod: DematconfdigitalfilterLine: [1-9]\d*$", loSession.gcErrormessage);
+        }
     }
 }

@@ -74,7 +74,7 @@ namespace dematconfirmation
                                         }
                                         else
                                         {
-                                            strBranchcode += "";
+                                            strBranchcode = strBranchcode.TrimEnd(',') + ")";
                                             break;
                                         }
                                     }
@@ -82,7 +82,7 @@ namespace dematconfirmation
                             }
                             else
                             {
-                                strBranchcode = "and (x.fobrnc_trnf_issf_br,fobrnc_firm_name) in (select br_sbrk,firm_code from cp_firmuser_vw where firm_code='" + EscapeSqlLiteral(loVelmera.gcFirmnumber) +
+                                strBranchcode = "and (x.fobrnc_trnf_issf_br,x.fodarf_firm_name) in (select br_sbrk,firm_code from cp_firmuser_vw where firm_code='" + EscapeSqlLiteral(loVelmera.gcFirmnumber) +
                                     "' and col2='" + EscapeSqlLiteral(loVelmera.gcUserid) + "')";
                                 strBranchcode += "";
                             }
@@ -134,7 +134,7 @@ namespace dematconfirmation
                                         }
                                         else
                                         {
-                                            strResult += "";
+                                            strResult = strResult.Substring(0, strResult.Length - 4) + ")";
                                             break;
                                         }
                                     }
@@ -198,8 +198,8 @@ namespace dematconfirmation
                 CmdStr += ",fobank h";
                 CmdStr += " where e.foefinbt_fin_yr=x.fodarf_fin_year";
                 CmdStr = CmdStr + " and d.fodarf_firm_name='" + EscapeSqlLiteral(loVelmera.gcFirmnumber) + "'";
-                CmdStr = CmdStr + " and x.fotrdb_date >= '" + tdStartdate.ToString("yyyy-MM-dd") + "'";
-                CmdStr = CmdStr + " and x.fotrdb_date <= '" + tdEnddate.ToString("yyyy-MM-dd") + "'";
+                CmdStr = CmdStr + " and x.fotrdb_date >= '" + tdStartdate.ToString("dd-MMM-yyyy") + "'";
+                CmdStr = CmdStr + " and x.fotrdb_date <= '" + tdEnddate.ToString("dd-MMM-yyyy") + "'";
                 CmdStr += " and e.foefinbt_fin_yr=t.fodarf_fin_year";
                 CmdStr += " and e.foefinbt_fin_yr=d.fotrdb_fin_yr";
                 CmdStr += " and e.foefinbt_fin_yr=f.fotabt_fin_yr";
@@ -366,11 +366,11 @@ namespace dematconfirmation
             catch (Exception ex)
             {
                 n = 0;
-                if (Regex.IsMatch(ex.StackTrace, @"(H\d){1,5}"))
+                if (Regex.IsMatch(ex.StackTrace, @":line "))
                 {
-                    if (Regex.Match(ex.StackTrace, @"(H\d){1,5}").Index > 0)
+                    if (Regex.Match(ex.StackTrace, @":line ").Index > 0)
                     {
-                        n = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("H", 0) + 6));
+                        n = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6));
                     }
                 }
 
