@@ -172,6 +172,7 @@ namespace Oracle.ManagedDataAccess.Client
         /// <summary>Runs the statement (once per array element under ArrayBindCount) and buffers its rows.</summary>
         private List<OracleResult> Run()
         {
+            if (string.IsNullOrWhiteSpace(CommandText)) throw new InvalidOperationException("OracleCommand.CommandText is invalid");
             if (_connection == null || _connection.State != ConnectionState.Open)
                 throw new InvalidOperationException("Connection must be open for this operation");
             List<OracleResult> laResults = new List<OracleResult>();

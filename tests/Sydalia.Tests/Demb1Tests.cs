@@ -230,5 +230,56 @@ INSERT INTO cp_firmuser (firm_code, col2, br_sbrk) VALUES ('001', 'ADMIN', 'W01'
             Assert.Null(Documents(loSession, "115", 1));
             Assert.Matches(@"^Error: ORA-00942: .*\r?\nMethod: DematconfdigitalfilterLine: [1-9]\d*$", loSession.gcErrormessage);
         }
+
+        private const string mcOrders = @"
+INSERT INTO CLIENT (FIRMNUMBER, CLOIOW, CLOCODE, CLONAM, CLON1, CLOADR, CLOCLI, CLOCOD, CLOADD, RGNCODE, CLOREX, CLOSNH, CLOARE, CLOPOS) VALUES ('001', 11, 'C1', 'Asha Kumar', 'Asha', 'ZB1', 'B1', 'C1', 'A1', 'KL', 'Main Rd', 'BR1', 'F1', '682');
+INSERT INTO CLIENT (FIRMNUMBER, CLOIOW, CLOCODE, CLONAM, CLON1, CLOADR, CLOCLI, CLOCOD, CLOADD, RGNCODE, CLOREX, CLOSNH, CLOARE, CLOPOS) VALUES ('001', 12, 'C2', 'Binu', 'Binu', 'B2', 'B2', 'C2', 'A2', 'XX', 'Hill Rd', 'BR2', 'F2', '411');
+INSERT INTO SYSTEM.RGN (RGNCODE, RGNNAM) VALUES ('KL', 'Ker ala');
+INSERT INTO TBLPDCORDER (FIRMNUMBER, INUM, INUMOR, INDAT, IVRIOB, IVRIOW, IVRCDE, IVRADD, IVRAMT) VALUES ('001', 'I1', 'O1', '05-Jan-2024', 11, 11, 'C1', 'A1', 100);
+INSERT INTO TBLPDCORDER (FIRMNUMBER, INUM, INUMOR, INDAT, IVRIOB, IVRIOW, IVRCDE, IVRADD, IVRAMT) VALUES ('001', 'I2', 'O2', '06-Jan-2024', 12, 12, 'C2', 'A2', 200);
+INSERT INTO TBLPDCORDER (FIRMNUMBER, INUM, INUMOR, INDAT, IVRIOB, IVRIOW, IVRCDE, IVRADD, IVRAMT) VALUES ('001', 'I3', 'O3', '06-Jan-2024', 1, 1, 'C9', 'A9', 300);
+INSERT INTO CLIENT (FIRMNUMBER, CLOIOW, CLOCODE, CLONAM, CLOADR, CLOCLI, CLOCOD, CLOADD, CLOSNH) VALUES ('001', 1, 'C9', 'Counter sale', 'B9', 'B9', 'C9', 'A9', 'BR1');
+INSERT INTO TBLBOUNCEDINVOICE (INUM, INUMOR) VALUES ('I2', 'O2');
+INSERT INTO TBLALLBILLS (FIRMNUMBER, INUM, INGIMZ, BILLTYPID, NAM4) VALUES ('001', 'I1', 'BILLSENT', -2, 'DI');
+INSERT INTO TBLDIGITALFAILHIST (FIRMNUMBER, DBF, FLD, BPINUM, INUMOR, INUM, NEWINUM) VALUES ('001', 'INVOICE', 'INBILID', 'I2', 'O2', 'I2', 'I9');
+INSERT INTO TBLDIGITALFAILHIST (FIRMNUMBER, DBF, FLD, BPINUM, INUMOR, INUM, NEWINUM) VALUES ('001', 'INVOICE', 'INBILID', 'I1', 'O1', 'I1', 'I8');
+INSERT INTO BILLSUBHO (CLOSNH) VALUES ('B1');
+";
+
+        private static DataTable Orders(Velmera.branomex toSession, int tnAngle, string tcOrder, string tcClients, int tnBounced, int tnFailures, bool tlAtho) =>
+            new Billdetails.clientbill().getClientlisttable(tnAngle, 1, "", tcOrder, " AND INVOICE.IVRAMT > 0 ", "", toSession, "", "", "", "", tcClients, tnBounced, tnFailures, "", tlAtho);
+
+        [Fact]
+        public void getClientlisttable_lists_the_pdc_orders_with_their_client_bill_to_and_delivery_addresses()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcOrders);
+            DataTable loTable = Orders(loSession, 1, "", "", 0, 0, false);
+            Assert.Equal(new[] { "I1", "I2" }, TestSession.Column(loTable, "INUM"));
+            Assert.Equal(new[] { "Asha", "Binu" }, TestSession.Column(loTable, "CLON1"));
+            Assert.Equal(new[] { "KeralaKLMainRd", "HillRd" }, TestSession.Column(loTable, "CODEX"));
+            Assert.Equal("0-No of Rows-2", loSession.gcErrormessage);
+            Assert.Equal(new[] { "I3" }, TestSession.Column(Orders(loSession, 1, "IN (1)", "", 0, 0, false), "INUM"));
+        }
+
+        [Fact]
+        public void getClientlisttable_keeps_bounced_pending_failed_head_office_and_branch_orders()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcOrders);
+            Assert.Equal(new[] { "I2" }, TestSession.Column(Orders(loSession, 4, "", "", 0, 0, false), "INUM"));
+            Assert.Equal(new[] { "I2" }, TestSession.Column(Orders(loSession, 5, "", "", 0, 0, false), "INUM"));
+            Assert.Equal(new[] { "I2" }, TestSession.Column(Orders(loSession, 1, "", "11,12", 1, 0, false), "INUM"));
+            Assert.Equal(new[] { "I1", "I2" }, TestSession.Column(Orders(loSession, 1, "", "11,12", 0, 1, false), "INUM"));
+            Assert.Equal(new[] { "I1" }, TestSession.Column(Orders(loSession, 1, "", "", 0, 0, true), "INUM"));
+            loSession.gcBranchid = "101";
+            loSession.gcBranchcode = "BR2";
+            Assert.Equal(new[] { "I2" }, TestSession.Column(Orders(loSession, 1, "", "", 0, 0, false), "INUM"));
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "BR1", "BR2", "" };
+            loSession.gnFamilyfilter = 1;
+            loSession.gaSubbranchcode = new[] { "F1", "" };
+            Assert.Equal(new[] { "I1" }, TestSession.Column(Orders(loSession, 1, "", "", 0, 0, false), "INUM"));
+            Assert.Null(Orders(loSession, 2, "", "", 0, 0, false));
+            Assert.StartsWith("9875-", loSession.gcErrormessage);
+        }
     }
 }

@@ -213,7 +213,7 @@ namespace Billdetails
                             lcFailhist = lcFailhist + " AND BPINUM=INVOICE.INUM AND INUMOR=INVOICE.INUMOR AND FLD='INBILID'  AND INUM <> NEWINUM " + lcBouncefilter + " ) ";
                         }
 
-                        lcSqlstring = "SELECT DISTINCT LEFT(CLIENT.CLONAM,100) AS CLONAM,CLIENT.CLOBPB,CLON1,CLON2,CLON3,";
+                        lcSqlstring = "SELECT DISTINCT SUBSTR(CLIENT.CLONAM,1,100) AS CLONAM,CLIENT.CLOBPB,CLIENT.CLON1,CLIENT.CLON2,CLIENT.CLON3,";
                         lcSqlstring = lcSqlstring + "NVL(CLIENT.CLONB1,'') AS CLONB1,NVL(CLIENT.CLONB2,'') AS CLONB2,NVL(CLIENT.CLOREX,'') AS CLOREX,";
                         lcSqlstring = lcSqlstring + "NVL(CLIENT.CLOCO1,'') AS CLOCO1,NVL(CLIENT.CLOCDE,'') AS CLOCDE,NVL(CLIENT.CLOCO2,'') AS CLOCO2,";
                         lcSqlstring = lcSqlstring + "NVL(CLIENT.CLOTE1,'') AS CLOTE1,NVL(CLIENT.CLOTE2,'') AS CLOTE2,NVL(CLIENT.CLOREM,'') AS CLOREM,";
