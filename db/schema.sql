@@ -1909,3 +1909,102 @@ CREATE TABLE TBLBOUNCEDINVOICE (
 CREATE TABLE BILLSUBHO (
     CLOSNH VARCHAR2(20)
 );
+
+CREATE TABLE dataentry.CO_PAYMENTDETAILS (
+    firmnumber VARCHAR2(10),
+    financialyear VARCHAR2(10),
+    branchcode VARCHAR2(20),
+    instructionnumber VARCHAR2(20),
+    lasaccountnumber VARCHAR2(20),
+    businesstype VARCHAR2(10),
+    transactionid VARCHAR2(20),
+    transtype VARCHAR2(10),
+    presentationdate DATE,
+    bank_account_no VARCHAR2(30),
+    chequenumber VARCHAR2(20),
+    chequedate DATE,
+    https VARCHAR2(200),
+    lastmonth VARCHAR2(10),
+    monthendtype VARCHAR2(10),
+    pr_amount NUMBER(15,2),
+    dep_amount NUMBER(15,2),
+    depdate DATE,
+    chequestatus VARCHAR2(20),
+    cancelstatus VARCHAR2(1)
+);
+
+CREATE TABLE dataentry.LD_MASTER (
+    firmnumber VARCHAR2(10),
+    financialyear VARCHAR2(10),
+    branchcode VARCHAR2(20),
+    bhocode VARCHAR2(20),
+    instructionnumber VARCHAR2(20),
+    lasaccountnumber VARCHAR2(20),
+    businesstype VARCHAR2(10),
+    clientcode VARCHAR2(20),
+    clientname VARCHAR2(100),
+    emailaddress1 VARCHAR2(100),
+    phonenum1 VARCHAR2(20),
+    nationality VARCHAR2(30),
+    repaymentmethod VARCHAR2(20),
+    loansanctiondate DATE,
+    categorycode VARCHAR2(10),
+    subcategorycode VARCHAR2(10),
+    productcode VARCHAR2(10),
+    unitcode VARCHAR2(10),
+    colourcode VARCHAR2(10),
+    dataauthsta VARCHAR2(20),
+    applmode VARCHAR2(20),
+    status VARCHAR2(1),
+    holdstatus VARCHAR2(1),
+    sourceofentrycode VARCHAR2(10),
+    norefund VARCHAR2(5)
+);
+
+CREATE TABLE dataentry.CORP_name_ind (
+    firmnumber VARCHAR2(10),
+    financialyear VARCHAR2(10),
+    branchcode VARCHAR2(20),
+    instructionnumber VARCHAR2(20),
+    lasaccountnumber VARCHAR2(20),
+    businesstype VARCHAR2(10),
+    transactionid VARCHAR2(20),
+    relationshiptype VARCHAR2(10),
+    name2 VARCHAR2(100)
+);
+
+CREATE TABLE armasters.LD_DESCRIPTION (
+    firmnumber VARCHAR2(10),
+    branchcode VARCHAR2(20),
+    categorycode VARCHAR2(10),
+    subcategorycode VARCHAR2(10),
+    productcode VARCHAR2(10),
+    unitcode VARCHAR2(10),
+    colourcode VARCHAR2(10),
+    productdesc VARCHAR2(100),
+    unitname VARCHAR2(30)
+);
+
+CREATE TABLE ivmultipoa (
+    firmnumber VARCHAR2(10),
+    clientcode VARCHAR2(20),
+    poatype VARCHAR2(10),
+    relationship VARCHAR2(10)
+);
+
+CREATE TABLE dataentry.ivmultiplekyc (
+    firmnumber VARCHAR2(10), clientcode VARCHAR2(20), clientname VARCHAR2(100), nationality VARCHAR2(30),
+    registeredaddress VARCHAR2(200), supportingfile VARCHAR2(300), supportingfilename VARCHAR2(100),
+    fathername VARCHAR2(100), address VARCHAR2(200), place VARCHAR2(50), housenumber VARCHAR2(20), street VARCHAR2(100),
+    taluk VARCHAR2(50), pincode VARCHAR2(10), apartment VARCHAR2(50), skyscapercomplex VARCHAR2(50), building VARCHAR2(50),
+    blocktype VARCHAR2(20), colony VARCHAR2(50), locality VARCHAR2(50), district VARCHAR2(50), townname VARCHAR2(50),
+    latitude NUMBER(10,6), longitude NUMBER(10,6), statename VARCHAR2(50), countryname VARCHAR2(50), adhaarifnotpresent VARCHAR2(20),
+    phonenum1 VARCHAR2(20), phonenum2 VARCHAR2(20), phonenum3 VARCHAR2(20), urlslink VARCHAR2(200), emailaddress1 VARCHAR2(100),
+    emailaddress2 VARCHAR2(100), circle VARCHAR2(20), linktype VARCHAR2(20), clientbirthday DATE, panno VARCHAR2(10),
+    financialyear VARCHAR2(10), instructionnumber VARCHAR2(20), lasaccountnumber VARCHAR2(20), bhocode VARCHAR2(20),
+    transactiondate DATE, chequenumber VARCHAR2(20), ifscissuingbank VARCHAR2(20), repaymentmethod VARCHAR2(20),
+    loansanctiondate DATE, transactionid VARCHAR2(20), printflag NUMBER(1), presentationdate DATE,
+    transactionamount NUMBER(15,2), transtype VARCHAR2(10), filequalityflag VARCHAR2(10)
+);
+
+CREATE VIEW dataentry.cv_ivmultiplekyc_all AS SELECT * FROM dataentry.ivmultiplekyc;

@@ -104,7 +104,7 @@ namespace Billdetails
                                     }
                                     else
                                     {
-                                        lcSubbranchclause += ")";
+                                        lcSubbranchclause += "))";
                                         break;
                                     }
                                 }
@@ -156,7 +156,7 @@ namespace Billdetails
                                         }
                                         else
                                         {
-                                            lcCurdealerclause += ")";
+                                            lcCurdealerclause += "))";
                                             break;
                                         }
                                     }
@@ -257,7 +257,7 @@ namespace Billdetails
                               " phonenum1,phonenum2,phonenum3,urlslink,emailaddress1,emailaddress2,circle,linktype,clientbirthday,panno" +
                               ",financialyear,instructionnumber,lasaccountnumber,bhocode,transactiondate,chequenumber,ifscissuingbank,repaymentmethod,loansanctiondate" +
                               ",transactionid,printflag,presentationdate,transactionamount,transtype,filequalityflag from dataentry.cv_ivmultiplekyc_all";
-                                lcSqlcmd = lcSqlcmd + " order by clientname";
+                                lcSqlcmd = lcSqlcmd + " where 1=2 order by clientname";
 
                 loVelmera.moDataadapter = new OracleDataAdapter(lcSqlcmd, loVelmera.gcConn);
                 int ln_custCount= loVelmera.moDataadapter.Fill(tempdatatable);
@@ -316,11 +316,11 @@ namespace Billdetails
             {
                 #region Error Handling
                 ln_Err = 0;
-                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "LineNo:"))
+                if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
                 {
-                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "LineNo:").Index > 0)
+                    if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0)
                     {
-                        ln_Err = Convert.ToInt32((ex.StackTrace.Substring(ex.StackTrace.IndexOf(@"LineNo:", 0) + 6)));
+                        ln_Err = Convert.ToInt32((ex.StackTrace.Substring(ex.StackTrace.IndexOf(@":line ", 0) + 6)));
                     }
                 }
                 loVelmera.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + @"ErrorCode : " + MethodBase.GetCurrentMethod().Name + @", LineNo : " + ln_Err;

@@ -281,5 +281,57 @@ INSERT INTO BILLSUBHO (CLOSNH) VALUES ('B1');
             Assert.Null(Orders(loSession, 2, "", "", 0, 0, false));
             Assert.StartsWith("9875-", loSession.gcErrormessage);
         }
+
+        private const string mcPayments = @"
+INSERT INTO dataentry.LD_MASTER (firmnumber, financialyear, branchcode, bhocode, instructionnumber, lasaccountnumber, clientcode, clientname, nationality, repaymentmethod, loansanctiondate, productcode, categorycode, subcategorycode, unitcode, colourcode, dataauthsta, status, sourceofentrycode, norefund) VALUES ('001', '2024', 'BR1', 'H1', 'IN1', 'LA1', 'C1', 'ASHA', 'Indian', 'PDC', '01-Jan-2024', 'P1', 'K', 'S', 'U', 'R', 'Approved', 'C', 'WEB', 'BD');
+INSERT INTO dataentry.LD_MASTER (firmnumber, financialyear, branchcode, bhocode, instructionnumber, lasaccountnumber, clientcode, clientname, nationality, dataauthsta, status) VALUES ('001', '2024', 'BR1', 'H2', 'IN2', 'LA2', 'C2', 'BINU', 'Indian', 'Pending', 'C');
+INSERT INTO dataentry.CO_PAYMENTDETAILS (firmnumber, financialyear, branchcode, businesstype, instructionnumber, lasaccountnumber, transactionid, transtype, presentationdate, bank_account_no, chequenumber, pr_amount, dep_amount, chequestatus, cancelstatus) VALUES ('001', '2024', 'BR1', ' ', 'IN1', 'LA1', 'T1', 'PDC', '05-Jan-2024', 'AC1', '000111', 5000, 0, 'Normal', 'N');
+INSERT INTO dataentry.CO_PAYMENTDETAILS (firmnumber, financialyear, branchcode, businesstype, instructionnumber, lasaccountnumber, transactionid, transtype, presentationdate, bank_account_no, chequenumber, pr_amount, dep_amount, depdate, chequestatus, cancelstatus) VALUES ('001', '2024', 'BR1', ' ', 'IN2', 'LA2', 'T2', 'COD', '06-Jan-2024', 'AC2', '000222', 700, 700, '07-Jan-2024', 'Auto bounced', 'N');
+INSERT INTO dataentry.CO_PAYMENTDETAILS (firmnumber, financialyear, branchcode, businesstype, instructionnumber, lasaccountnumber, transactionid, transtype, presentationdate, bank_account_no, chequenumber, pr_amount, chequestatus, cancelstatus) VALUES ('001', '2024', 'BR1', ' ', 'IN2', 'LA2', 'T3', 'PDC', '06-Jan-2024', 'AC2', '000333', 800, 'Cleared', 'N');
+INSERT INTO dataentry.CORP_name_ind (firmnumber, financialyear, branchcode, instructionnumber, lasaccountnumber, transactionid, businesstype, relationshiptype, name2) VALUES ('001', '2024', 'BR1', 'IN2', 'LA2', 'T2', ' ', 'ben1', 'Payee two');
+INSERT INTO armasters.LD_DESCRIPTION (firmnumber, branchcode, categorycode, subcategorycode, productcode, unitcode, colourcode, productdesc, unitname) VALUES ('001', 'H1', 'K', 'S', 'P1', 'U', 'R', 'Gold loan', 'Gram');
+INSERT INTO ivmultipoa (firmnumber, clientcode, poatype, relationship) VALUES ('001', 'C1', 'drw', 'CLIENT');
+INSERT INTO dataentry.ivmultiplekyc (firmnumber, clientcode, clientname) VALUES ('001', 'K9', 'Kyc only');
+";
+
+        private static DataTable Payments(Velmera.branomex toSession, int tnAngle, int tnBounced, int tnFailures) =>
+            new Billdetails.clientbill().Billdetaildigfilter(tnAngle, 1, "", "Name", " and 1=1 ", "", toSession, "", "", "", "", "", tnBounced, tnFailures, "", "docs/", new DateTime(2024, 1, 31));
+
+        [Fact]
+        public void Billdetaildigfilter_lists_the_pdc_and_cod_payments_due_with_their_document_paths_and_nothing_else()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcPayments);
+            DataTable loTable = Payments(loSession, 1, 0, 0);
+            Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(loTable, "clientcode"));
+            Assert.Equal("docs/C1/AC1/000111/31012024/IN1.pdf", loTable.Rows[0]["supportingfile"]);
+            Assert.Equal(new[] { "5000", "700" }, TestSession.Column(loTable, "transactionamount"));
+            Assert.Equal(new DateTime(2024, 1, 31), loTable.Rows[0]["transactiondate"]);
+            Assert.Equal("Missing", loTable.Rows[0]["filequalityflag"]);
+            Assert.Equal("Total Records fetched 2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void Billdetaildigfilter_keeps_undeposited_bounced_failed_and_branch_payments()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcPayments);
+            Assert.Equal(new[] { "C1" }, TestSession.Column(Payments(loSession, 4, 0, 0), "clientcode"));
+            loSession.gcConn.Open();
+            Assert.Equal(new[] { "C1" }, TestSession.Column(Payments(loSession, 1, 1, 0), "clientcode"));
+            loSession.gcConn.Open();
+            Assert.Equal(new[] { "C1" }, TestSession.Column(Payments(loSession, 1, 0, 1), "clientcode"));
+            loSession.gcConn.Open();
+            loSession.gcBranchid = "C01";
+            loSession.gcBranchcode = "H2";
+            Assert.Equal(new[] { "C2" }, TestSession.Column(Payments(loSession, 1, 0, 0), "clientcode"));
+            loSession.gcConn.Open();
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "H1", "H2", "" };
+            loSession.gnDealerfilter = 1;
+            loSession.gaSubbranchcode = new[] { "H1", "" };
+            Assert.Equal(new[] { "C1" }, TestSession.Column(Payments(loSession, 1, 0, 0), "clientcode"));
+            loSession.gcConn.Open();
+            Assert.Null(Payments(loSession, 2, 0, 0));
+            Assert.Matches(@"^Error : .*\r?\nErrorCode : Billdetaildigfilter, LineNo : [1-9]\d*$", loSession.gcErrormessage);
+        }
     }
 }
