@@ -2008,3 +2008,27 @@ CREATE TABLE dataentry.ivmultiplekyc (
 );
 
 CREATE VIEW dataentry.cv_ivmultiplekyc_all AS SELECT * FROM dataentry.ivmultiplekyc;
+
+-- FTP: the firm's file servers for upload and download (ftpservertransfer.WebRequestput)
+CREATE TABLE ldo.xlmwfcompanyconfig (
+    firmnumber VARCHAR2(10),
+    comconfig VARCHAR2(20),
+    uploadserver VARCHAR2(100),
+    uploadusername VARCHAR2(50),
+    uploadpassword VARCHAR2(50),
+    uploadport NUMBER(5),
+    formsserver VARCHAR2(100),
+    formsusername VARCHAR2(50),
+    formspassword VARCHAR2(50),
+    formsport NUMBER(5),
+    downloadserver VARCHAR2(100),
+    downloadusername VARCHAR2(50),
+    downloadpassword VARCHAR2(50),
+    downloadport NUMBER(5),
+    dataconfig VARCHAR2(100)
+);
+
+CREATE TABLE ldo.xlmwfmodelevent (
+    firmnumber VARCHAR2(10),
+    modelevent VARCHAR2(20)
+);

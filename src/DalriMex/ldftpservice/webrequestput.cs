@@ -40,7 +40,7 @@ namespace ftpservertransfer
                 lcSql = string.Empty;
 
                 lcSql = "Select a.comconfig, nvl(a.uploadserver,' ') as Uploadserver, nvl(a.uploadusername,' ') As Uploadusername,\n";
-                lcSql += "Nvl(a.Uploadpassword,' ') as Uploadpassword, a.uploadport as Portno\n";
+                lcSql += "Nvl(a.Uploadpassword,' ') as Uploadpassword, a.uploadport as Portno, a.formsserver as Formsserver, a.formsusername as Formsusername, a.formspassword as Formspassword, a.formsport as Formsport\n";
                 lcSql += "From ldo.xlmwfcompanyconfig a\n";
                 lcSql += "Where a.firmnumber = :firmnumber\n";
                 lobranomex.moDataadapter = new OracleDataAdapter(lcSql, lobranomex.gcConn);
@@ -75,7 +75,7 @@ namespace ftpservertransfer
                 if (lobranomex.gcFirmnumber.Substring(0, 3) == "529" || lobranomex.gcFirmnumber.Substring(0, 3) == "555" || lobranomex.gcFirmnumber.Substring(0, 3) == "557")
                 {
                     ldtTable.Clear();
-                    lcSql = "Select dataconfig from ldo.xlmwfcompanyconfig x, ldo.xlmwfmodelevent y Where x.firmnumber = y.firmnumber And y.modelevent = 'LLIC010'";
+                    lcSql = "Select dataconfig from ldo.xlmwfcompanyconfig x, ldo.xlmwfmodelevent y Where x.firmnumber = y.firmnumber And y.modelevent = 'LLIC010' And x.firmnumber = '" + lobranomex.gcFirmnumber + "'";
                     lobranomex.moDataadapter = new OracleDataAdapter(lcSql, lobranomex.gcConn);
                     int lnrecords = lobranomex.moDataadapter.Fill(ldtTable);
                     if (ldtTable.Rows.Count > 0)
@@ -91,7 +91,7 @@ namespace ftpservertransfer
 
                 if (lnPortnumber == 22 || lnPortnumber == 999)
                 {
-                    CopyFileusingSFTP(tcSourcefile, tcSourcefile, tcFilename, lnPortnumber, lcServeripaddress, lcUsername, lcPassword, lobranomex);
+                    CopyFileusingSFTP(tcOutputlocation, tcSourcefile, tcFilename, lnPortnumber, lcServeripaddress, lcUsername, lcPassword, lobranomex);
                     if (lobranomex.gcErrormessage.Substring(0, 2) != "OK")
                     {
                         lobranomex.gcErrormessage = "LIC.707U - UNSUCCESSFUL UPLOAD OF FILE TO SERVER";
@@ -126,7 +126,7 @@ namespace ftpservertransfer
                         if (lobranomex.gcFirmnumber.Substring(0, 3) == "529" || lobranomex.gcFirmnumber.Substring(0, 3) == "555" || lobranomex.gcFirmnumber.Substring(0, 3) == "557")
                         {
                             ldtTable.Clear();
-                            lcSql = "Select dataconfig from ldo.xlmwfcompanyconfig x, ldo.xlmwfmodelevent y Where x.firmnumber = y.firmnumber And y.modelevent = 'LLIC010'";
+                            lcSql = "Select dataconfig from ldo.xlmwfcompanyconfig x, ldo.xlmwfmodelevent y Where x.firmnumber = y.firmnumber And y.modelevent = 'LLIC010' And x.firmnumber = '" + lobranomex.gcFirmnumber + "'";
                             lobranomex.moDataadapter = new OracleDataAdapter(lcSql, lobranomex.gcConn);
                             int lnrecords = lobranomex.moDataadapter.Fill(ldtTable);
                             if (ldtTable.Rows.Count > 0)
@@ -141,7 +141,7 @@ namespace ftpservertransfer
 
                         if (lnPortnumber == 22 || lnPortnumber == 999)
                         {
-                            CopyFileusingSFTP(tcSourcefile, tcSourcefile, tcFilename, lnPortnumber, lcServeripaddress, lcUsername, lcPassword, lobranomex);
+                            CopyFileusingSFTP(tcOutputlocation, tcSourcefile, tcFilename, lnPortnumber, lcServeripaddress, lcUsername, lcPassword, lobranomex);
                             if (lobranomex.gcErrormessage.Substring(0, 2) != "OK")
                             {
                                 lobranomex.gcErrormessage = "LIC.707U - UNSUCCESSFUL UPLOAD OF FILE TO SERVER";
@@ -170,11 +170,11 @@ namespace ftpservertransfer
             catch (Exception oException)
             {
                 lcLineNumber = 0;
-                if (Regex.IsMatch(oException.StackTrace, @":lin\Wegg"))
+                if (Regex.IsMatch(oException.StackTrace, @":line "))
                 {
-                    if (Conversion.Val(Regex.Match(oException.StackTrace, @":lin\Wegg").Index) > 0)
+                    if (Conversion.Val(Regex.Match(oException.StackTrace, @":line ").Index) > 0)
                     {
-                        lcLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":lline ", 0) + 6));
+                        lcLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":line ", 0) + 6));
                     }
                 }
 
@@ -250,11 +250,11 @@ namespace ftpservertransfer
             catch (Exception oException)
             {
                 int lcLineNumber = 0;
-                if (Regex.IsMatch(oException.StackTrace, @":lin\Wegg"))
+                if (Regex.IsMatch(oException.StackTrace, @":line "))
                 {
-                    if (Conversion.Val(Regex.Match(oException.StackTrace, @":lin\Wegg").Index) > 0)
+                    if (Conversion.Val(Regex.Match(oException.StackTrace, @":line ").Index) > 0)
                     {
-                        lcLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":lline ", 0) + 6));
+                        lcLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":line ", 0) + 6));
                     }
                 }
 
@@ -316,7 +316,7 @@ namespace ftpservertransfer
                 if (string.IsNullOrWhiteSpace(lcServeripaddress) || lobranomex.gcFirmnumber.Substring(0, 3) == "529" || lobranomex.gcFirmnumber.Substring(0, 3) == "555" || lobranomex.gcFirmnumber.Substring(0, 3) == "557" || lnPortnumber == 22 || lnPortnumber == 999)
                 {
                     ldtTable.Clear();
-                    lcSql = "Select dataconfig from ldo.xlmwfcompanyconfig x, ldo.xlmwfmodelevent y Where x.firmnumber = y.firmnumber And y.modelevent = 'LLIC010'";
+                    lcSql = "Select dataconfig from ldo.xlmwfcompanyconfig x, ldo.xlmwfmodelevent y Where x.firmnumber = y.firmnumber And y.modelevent = 'LLIC010' And x.firmnumber = '" + lobranomex.gcFirmnumber + "'";
                     lobranomex.moDataadapter = new OracleDataAdapter(lcSql, lobranomex.gcConn);
                     lobranomex.moDataadapter.Fill(ldtTable);
                     if (ldtTable.Rows.Count > 0)
@@ -347,10 +347,9 @@ namespace ftpservertransfer
                     }
                     else
                     {
-                        strwritefile = new StreamWriter(tcWritefilename + tcFilename);
+                        strwritefile = new StreamWriter(tcFilepath + tcFilename);
                     }
-                    StreamReader objReader = new StreamReader(ftpWResponse.GetResponseStream());
-                    strwritefile.Write(objReader.ReadToEnd());
+                    objStream.CopyTo(strwritefile.BaseStream);
                     strwritefile.Close();
                     lobranomex.gcErrormessage = "OK";
                     ftpWResponse.Close();
@@ -359,11 +358,11 @@ namespace ftpservertransfer
             catch (Exception oException)
             {
                 lcLineNumber = 0;
-                if (Regex.IsMatch(oException.StackTrace, @":lin\Wegg"))
+                if (Regex.IsMatch(oException.StackTrace, @":line "))
                 {
-                    if (Conversion.Val(Regex.Match(oException.StackTrace, @":lin\Wegg").Index) > 0)
+                    if (Conversion.Val(Regex.Match(oException.StackTrace, @":line ").Index) > 0)
                     {
-                        lcLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":lline ", 0) + 6));
+                        lcLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":line ", 0) + 6));
                     }
                 }
 
@@ -473,11 +472,11 @@ namespace ftpservertransfer
             catch (Exception oException)
             {
                 int lcLineNumber = 0;
-                if (Regex.IsMatch(oException.StackTrace, @":lin\Wegg"))
+                if (Regex.IsMatch(oException.StackTrace, @":line "))
                 {
-                    if (Conversion.Val(Regex.Match(oException.StackTrace, @":lin\Wegg").Index) > 0)
+                    if (Conversion.Val(Regex.Match(oException.StackTrace, @":line ").Index) > 0)
                     {
-                        lcLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":lline ", 0) + 6));
+                        lcLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":line ", 0) + 6));
                     }
                 }
 
