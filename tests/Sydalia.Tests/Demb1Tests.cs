@@ -159,6 +159,10 @@ INSERT INTO ali_data.xml_deliver_rev_master (EH_SUB_ACCOUNT_IN, EH_NOTICE_CLIENT
             loSession.gnSubho = 1;
             loSession.gaSubbranchho = new[] { "OB1", "" };
             Assert.Equal(new[] { "X1", "F1" }, TestSession.Column(Transfers(loSession, 1, "", 2, 0, "", "", 0), "TRAN_NUMBER"));
+            loSession.gcConn.Open();
+            loSession.gaSubbranchho = new string[80];
+            Start.RunScript(loSession.gcConn, "INSERT INTO ld_users_user_providers (firm_number, login_name, ldp_broker_code) VALUES ('001', 'ADMIN', 'OB2');");
+            Assert.Equal(new[] { "X2", "F1" }, TestSession.Column(Transfers(loSession, 1, "", 2, 0, "", "", 0), "TRAN_NUMBER"));
         }
 
         private const string mcDocuments = @"
@@ -280,6 +284,20 @@ INSERT INTO BILLSUBHO (CLOSNH) VALUES ('B1');
             Assert.Equal(new[] { "I1" }, TestSession.Column(Orders(loSession, 1, "", "", 0, 0, false), "INUM"));
             Assert.Null(Orders(loSession, 2, "", "", 0, 0, false));
             Assert.StartsWith("9875-", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getClientlisttable_takes_a_superusers_branches_from_the_firms_login_filter()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcOrders.Replace("'001'", "'F01'") + @"
+CREATE TABLE F01FILTERLOGIN (USR VARCHAR2(30), SBR2 VARCHAR2(20));
+INSERT INTO F01FILTERLOGIN (USR, SBR2) VALUES (' ADMIN ', 'BR2');
+");
+            loSession.gcFirmnumber = "F01";
+            loSession.gcBranchid = "101";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new string[80];
+            Assert.Equal(new[] { "I2" }, TestSession.Column(Orders(loSession, 1, "", "", 0, 0, false), "INUM"));
         }
 
         private const string mcPayments = @"

@@ -232,7 +232,7 @@ namespace Billdetails
                         lcSqlstring += "INVOICE.INUMFS,INVOICE.INUMFSO, INVOICE.INDAT,INVOICE.IVRPAC,INVOICE.IVRAMT,INVOICE.IVRADD,INVOICE.IVRPRT FROM TBLPDCORDER INVOICE, ";
                         lcSqlstring += "CLIENT CLIENT, CLIENT BILLTO,";
                         lcSqlstring += "CLIENT ADDALT,SYSTEM.RGN STAX WHERE INVOICE.FIRMNUMBER=CLIENT.FIRMNUMBER ";
-                        lcSqlstring = lcSqlstring + "AND INVOICE.FIRMNUMBER=" + loVelmera.gcFirmnumber + " ";
+                        lcSqlstring = lcSqlstring + "AND INVOICE.FIRMNUMBER='" + loVelmera.gcFirmnumber + "' ";
                         lcSqlstring += "AND CLIENT.CLOIOW=INVOICE.IVRIOB ";
                         lcSqlstring += "AND BILLTO.FIRMNUMBER=CLIENT.FIRMNUMBER AND REPLACE(BILLTO.CLOADR, 'Z', '') = REPLACE(CLIENT.CLOCLI, 'Z', '') ";
                         lcSqlstring += "AND ADDALT.FIRMNUMBER=CLIENT.FIRMNUMBER AND INVOICE.IVRIOW=ADDALT.CLOIOW ";
