@@ -2358,59 +2358,6 @@ CREATE TABLE sbsflashdata.ldstclight (
     relation_id VARCHAR2(15)
 );
 
-CREATE TABLE owner.client (
-    client_code VARCHAR2(15),
-    trading_account_id NUMBER(15),
-    ORG_CO_CODE VARCHAR2(10),
-    BRANCH_CODE VARCHAR2(10),
-    sub_broker VARCHAR2(10),
-    short_name VARCHAR2(50),
-    full_name VARCHAR2(100),
-    contact_person_name VARCHAR2(50),
-    P_ADDR1 VARCHAR2(50),
-    P_ADDR2 VARCHAR2(50),
-    P_ADDR3 VARCHAR2(50),
-    CORR_ADDR1 VARCHAR2(50),
-    CORR_ADDR2 VARCHAR2(50),
-    CORR_ADDR3 VARCHAR2(50),
-    p_phone_no VARCHAR2(20),
-    p_pincode VARCHAR2(10),
-    p_email VARCHAR2(100),
-    EMAIL_ID VARCHAR2(100),
-    E_CONFIRM_EMAIL_YN VARCHAR2(1),
-    mobile_pager VARCHAR2(20),
-    fax1_no VARCHAR2(20),
-    regn_addr1 VARCHAR2(50),
-    regn_addr2 VARCHAR2(50),
-    regn_addr3 VARCHAR2(50),
-    reg_no VARCHAR2(20),
-    PAN_GIR_NO VARCHAR2(15),
-    dp_id VARCHAR2(10),
-    sec_pwd VARCHAR2(20),
-    fina_pwd VARCHAR2(20),
-    cmduserpass VARCHAR2(20),
-    cdduserpass VARCHAR2(20),
-    income_group VARCHAR2(20),
-    int_nature_code VARCHAR2(10),
-    actual_trading_type VARCHAR2(10),
-    Trading_Ac_Type VARCHAR2(10),
-    PAYMENT VARCHAR2(10),
-    other_cat_code VARCHAR2(10),
-    broker_pcode_1 VARCHAR2(10),
-    DIST_CODE_1 VARCHAR2(10),
-    family_code VARCHAR2(15),
-    sms_flag VARCHAR2(1),
-    status VARCHAR2(1),
-    alert_flag VARCHAR2(1),
-    suspend_mode VARCHAR2(20),
-    SUSPEND_DATE DATE,
-    suspend_upto DATE,
-    confirmed_yn VARCHAR2(1),
-    SOURCEID VARCHAR2(20),
-    CATEGORY VARCHAR2(1),
-    CFULLNAME VARCHAR2(100)
-);
-
 CREATE TABLE owner.corporate_branchmaster (
     BRANCH_CODE VARCHAR2(10),
     mem_short_name VARCHAR2(30),
@@ -2468,6 +2415,650 @@ CREATE TABLE ITEXTRA (
     accessword VARCHAR2(4000),
     sub_word VARCHAR2(4000),
     constant NUMBER(12,2)
+);
+
+-- DEMB1: demat plus pledge holding, demat e-confirmations, demat confirmation documents,
+-- currency master, bill dispatch list, PDC payment list (dematconfirmation.dematconf, Billdetails.clientbill)
+CREATE TABLE CURRENCY (
+    CURR_CODE_PK VARCHAR2(10),
+    CURR_EXRNCIES VARCHAR2(50),
+    CURR_LOCCURR VARCHAR2(10),
+    CURR_CURRNCYCONTRCT_NO VARCHAR2(20),
+    CURR_STRTDATE DATE,
+    CURR_EXPRE DATE,
+    CURR_SSPND NUMBER(1),
+    CURR_ACTIONFLAG VARCHAR2(1),
+    CURR_UPDATEDDATE DATE
+);
+
+CREATE TABLE dmat_angnabarddetail (
+    firm_number VARCHAR2(10),
+    beneficiary_code VARCHAR2(20),
+    dpm_id VARCHAR2(20),
+    isin_code VARCHAR2(20),
+    scrip_broker_id VARCHAR2(20),
+    holding_date DATE,
+    benef_current_balance NUMBER(15,3),
+    pending_bal NUMBER(15,3)
+);
+
+CREATE TABLE dmat_angnabarddetail_pledge (
+    firm_number VARCHAR2(10),
+    pledge_dpm_id VARCHAR2(20),
+    beneficiary_code VARCHAR2(20),
+    dpm_id VARCHAR2(20),
+    isin_code VARCHAR2(20),
+    scrip_broker_id VARCHAR2(20),
+    holding_date DATE,
+    qty NUMBER(15,3),
+    scrip_status VARCHAR2(20)
+);
+
+CREATE TABLE tam (
+    firm_number VARCHAR2(10),
+    beneficiary_code VARCHAR2(20),
+    sh_name VARCHAR2(100),
+    subho_code VARCHAR2(20)
+);
+
+CREATE TABLE scrip (
+    firm_number VARCHAR2(10),
+    isin_code VARCHAR2(20),
+    scrip_name VARCHAR2(100),
+    category VARCHAR2(30),
+    scrip_bankid VARCHAR2(20)
+);
+
+CREATE TABLE brmaster (
+    brcode VARCHAR2(20),
+    scrip_bankid VARCHAR2(20)
+);
+
+CREATE TABLE marketrate (
+    isin_code VARCHAR2(20),
+    series VARCHAR2(5),
+    eff_date DATE,
+    ltp NUMBER(15,4),
+    closeprc NUMBER(15,4)
+);
+
+CREATE VIEW vw_marketrate_allseries AS SELECT isin_code, series, eff_date, ltp, closeprc FROM marketrate;
+
+CREATE TABLE charges_slab (
+    firm_number VARCHAR2(10),
+    beneficiary_code VARCHAR2(20),
+    isin_code VARCHAR2(20),
+    eff_date DATE,
+    charges_applied_upto DATE,
+    charges_per_qty NUMBER(15,4)
+);
+
+CREATE TABLE dpaccounts (
+    firm_number VARCHAR2(10),
+    cd_bna VARCHAR2(20),
+    dpm_id VARCHAR2(20),
+    beneficiary_type VARCHAR2(20)
+);
+
+CREATE TABLE audsmry (
+    firm_number VARCHAR2(10),
+    type VARCHAR2(30),
+    ca_clientid VARCHAR2(20),
+    ca_dpmid VARCHAR2(20),
+    isin_code VARCHAR2(20),
+    tran_date DATE,
+    qty NUMBER(15,3)
+);
+
+CREATE TABLE client (
+    firm_number VARCHAR2(10),
+    beneficiary_code VARCHAR2(20),
+    client_name VARCHAR2(100),
+    address VARCHAR2(200),
+    phone NUMBER(15),
+    mobile NUMBER(15),
+    pan VARCHAR2(10),
+    FIRMNUMBER VARCHAR2(10),
+    CLOIOW NUMBER(10),
+    CLOCODE VARCHAR2(20),
+    CLONAM VARCHAR2(200),
+    CLOBPB VARCHAR2(20),
+    CLON1 VARCHAR2(100),
+    CLON2 VARCHAR2(100),
+    CLON3 VARCHAR2(100),
+    CLON6 VARCHAR2(100),
+    CLONB1 VARCHAR2(100),
+    CLONB2 VARCHAR2(100),
+    CLOREX VARCHAR2(50),
+    CLOCO1 VARCHAR2(50),
+    CLOCO2 VARCHAR2(50),
+    CLOCDE VARCHAR2(20),
+    CLOTE1 VARCHAR2(20),
+    CLOTE2 VARCHAR2(20),
+    CLOREM VARCHAR2(100),
+    CLOMOB VARCHAR2(20),
+    CLOFAX VARCHAR2(20),
+    CLOPOS VARCHAR2(10),
+    CLOSAL VARCHAR2(20),
+    CLONA1 VARCHAR2(100),
+    CLONA2 VARCHAR2(100),
+    CLONA3 VARCHAR2(100),
+    CLOMN1 VARCHAR2(100),
+    CLOMN2 VARCHAR2(100),
+    CLOMN3 VARCHAR2(100),
+    CLOADR VARCHAR2(20),
+    CLOCLI VARCHAR2(20),
+    CLOCOD VARCHAR2(20),
+    CLOADD VARCHAR2(20),
+    RGNCODE VARCHAR2(10),
+    CLOSNH VARCHAR2(20),
+    CLOARE VARCHAR2(20),
+    CLOSUB VARCHAR2(20),
+    CLOASC VARCHAR2(20),
+    CLOSAE VARCHAR2(20),
+    CLOASA VARCHAR2(20),
+    CLOAPA VARCHAR2(20),
+    CLOCRM VARCHAR2(20),
+    client_code VARCHAR2(15),
+    SOURCEID VARCHAR2(20),
+    CATEGORY VARCHAR2(1),
+    CFULLNAME VARCHAR2(100),
+    trading_account_id NUMBER(15),
+    ORG_CO_CODE VARCHAR2(10),
+    BRANCH_CODE VARCHAR2(10),
+    sub_broker VARCHAR2(10),
+    short_name VARCHAR2(50),
+    full_name VARCHAR2(100),
+    contact_person_name VARCHAR2(50),
+    P_ADDR1 VARCHAR2(50),
+    P_ADDR2 VARCHAR2(50),
+    P_ADDR3 VARCHAR2(50),
+    CORR_ADDR1 VARCHAR2(50),
+    CORR_ADDR2 VARCHAR2(50),
+    CORR_ADDR3 VARCHAR2(50),
+    p_phone_no VARCHAR2(20),
+    p_pincode VARCHAR2(10),
+    p_email VARCHAR2(100),
+    EMAIL_ID VARCHAR2(100),
+    E_CONFIRM_EMAIL_YN VARCHAR2(1),
+    mobile_pager VARCHAR2(20),
+    fax1_no VARCHAR2(20),
+    regn_addr1 VARCHAR2(50),
+    regn_addr2 VARCHAR2(50),
+    regn_addr3 VARCHAR2(50),
+    reg_no VARCHAR2(20),
+    PAN_GIR_NO VARCHAR2(15),
+    dp_id VARCHAR2(10),
+    sec_pwd VARCHAR2(20),
+    fina_pwd VARCHAR2(20),
+    cmduserpass VARCHAR2(20),
+    cdduserpass VARCHAR2(20),
+    income_group VARCHAR2(20),
+    int_nature_code VARCHAR2(10),
+    actual_trading_type VARCHAR2(10),
+    Trading_Ac_Type VARCHAR2(10),
+    PAYMENT VARCHAR2(10),
+    other_cat_code VARCHAR2(10),
+    broker_pcode_1 VARCHAR2(10),
+    DIST_CODE_1 VARCHAR2(10),
+    family_code VARCHAR2(15),
+    sms_flag VARCHAR2(1),
+    status VARCHAR2(1),
+    alert_flag VARCHAR2(1),
+    suspend_mode VARCHAR2(20),
+    SUSPEND_DATE DATE,
+    suspend_upto DATE,
+    confirmed_yn VARCHAR2(1)
+);
+
+CREATE VIEW vw_client AS SELECT firm_number, beneficiary_code, client_name FROM client;
+
+CREATE TABLE ali_data.SUB_ACCOUNT_TABLE (
+    SUB_ACCOUNT_IN VARCHAR2(20),
+    SUB_ACCOUNT_SH_NAME VARCHAR2(50),
+    SUB_ACCOUNT_NAME VARCHAR2(100),
+    AC_OPEN_DATE DATE,
+    AC_STATUS VARCHAR2(1),
+    TIME_STAMP DATE,
+    SUB_DOB DATE,
+    INCOME_TAX_PAN VARCHAR2(10),
+    FRM_SUB_ACCOUNT_IN VARCHAR2(20),
+    FRM_SUB_ACCOUNT_SH_NAME VARCHAR2(50),
+    TO_SUB_ACCOUNT_IN VARCHAR2(20),
+    TO_SUB_ACCOUNT_SH_NAME VARCHAR2(50),
+    ETL_CURRENT_FLAG NUMBER(1)
+);
+
+CREATE TABLE ali_data.SUB_BRK (
+    SUB_ACCOUNT_IN VARCHAR2(20),
+    SUB_BROKER VARCHAR2(20),
+    AC_OPEN_DATE DATE,
+    ETL_CURRENT_FLAG NUMBER(1)
+);
+
+CREATE TABLE ali_data.SUB_ACCOUNT_DETAILS (
+    SUB_ACCOUNT_IN VARCHAR2(20),
+    COMPANY_CODE VARCHAR2(10),
+    TRADING_ACCOUNT VARCHAR2(20),
+    DPID_CODE VARCHAR2(20),
+    CLIENT_ID VARCHAR2(20),
+    RES_FAX1 VARCHAR2(20),
+    ETL_CURRENT_FLAG NUMBER(1)
+);
+
+CREATE TABLE ali_data.common_company (
+    COMPANY_CODE VARCHAR2(10),
+    COMPANY_SHORT_NAME VARCHAR2(20),
+    COMPANY_NAME VARCHAR2(100)
+);
+
+CREATE TABLE ali_data.PROVIDER_ACCOUNT (
+    PROVIDER_CODE VARCHAR2(20),
+    ACCOUNT_IN VARCHAR2(20),
+    COMPANY_CODE VARCHAR2(10),
+    RES_PHONE1 VARCHAR2(20),
+    RES_CITY VARCHAR2(50),
+    RES_ADD1 VARCHAR2(100),
+    RES_ADD2 VARCHAR2(100),
+    RES_STATE VARCHAR2(50),
+    RES_COUNTRY VARCHAR2(50),
+    RES_EMAIL1 VARCHAR2(100),
+    RES_PIN VARCHAR2(10),
+    ETL_CURRENT_FLAG VARCHAR2(1)
+);
+
+CREATE TABLE ali_data.capital_gain_total_sub_prof (
+    SUB_ACCOUNT_IN VARCHAR2(20),
+    TOTAL_LT_DIV_PAID NUMBER(15,2),
+    TOTAL_TDS_PAID NUMBER(15,2)
+);
+
+CREATE TABLE ali_data.MST_PERMISSIBLE_TRAN_TYPE (
+    ACCOUNT_IN VARCHAR2(20),
+    PERMITTED_TRAN_TYPE VARCHAR2(2),
+    TRAN_ACCOUNT_TYPE VARCHAR2(3),
+    TRAN_DATE DATE,
+    TRAN_NUMBER VARCHAR2(20),
+    TRAN_QUANTITY NUMBER(15,3),
+    TRAN_PRICE NUMBER(15,4),
+    TRAN_CHARGE NUMBER(15,2),
+    TRAN_TYPE VARCHAR2(5),
+    ALT_ID VARCHAR2(20),
+    TRAN_SETTM_NO VARCHAR2(20)
+);
+
+CREATE TABLE ali_data.MST_TRANSACTION_MASTER (
+    FIRM_NUMBER VARCHAR2(10),
+    ACCOUNT_IN VARCHAR2(20),
+    TRAN_DATE DATE,
+    TRAN_NUMBER VARCHAR2(20),
+    TRAN_TYPE VARCHAR2(5),
+    ALT_ID VARCHAR2(20),
+    DEL_TRN_TRANSACTION_FLAG VARCHAR2(1)
+);
+
+CREATE TABLE ali_data.EXCHANGE_ASP_DATA (
+    ASP_BO_TRANSFER_ID VARCHAR2(20),
+    CLIENT_ACN_NO VARCHAR2(20),
+    TRADING_ACN_NO VARCHAR2(20),
+    EXECUTION_DATE DATE,
+    DP_QUANTITY NUMBER(15,3),
+    AGGREGATE_WEIGHTED_PRICE NUMBER(15,4),
+    AGGREGATE_TRX_CHARGE NUMBER(15,2),
+    NET_AMOUNT_PAY_RCVBLE NUMBER(15,2),
+    ASP_COMPANY_CODE VARCHAR2(10),
+    DP_ID VARCHAR2(20),
+    BENEFICIARY_ID VARCHAR2(20),
+    EXCHANGE VARCHAR2(10),
+    FIRM_NAME VARCHAR2(100),
+    FIRM_ADD1 VARCHAR2(100),
+    FIRM_ADD2 VARCHAR2(100),
+    FIRM_ADD3 VARCHAR2(100),
+    FIRM_CITY VARCHAR2(50),
+    FIRM_PINCODE VARCHAR2(10),
+    FIRM_PH1 VARCHAR2(20),
+    FIRM_PH2 VARCHAR2(20),
+    FIRM_FAX VARCHAR2(20),
+    REMARKS_1 VARCHAR2(200),
+    INOUT_FLAG VARCHAR2(1),
+    CONFIRMATION_FLAG VARCHAR2(1),
+    SETTM_NO VARCHAR2(20),
+    EMAIL_STATUS VARCHAR2(10)
+);
+
+CREATE TABLE ali_data.xml_deliver_rev_master (
+    EH_SUB_ACCOUNT_IN VARCHAR2(20),
+    EH_NOTICE_CLIENTS VARCHAR2(200),
+    DEL_REV_TRAN_TYPE VARCHAR2(5),
+    DEL_REV_SETTM_ID VARCHAR2(20),
+    DEL_REV_PARTY_TRANS_STA_NO VARCHAR2(20),
+    DEL_REV_CLIENT_ID VARCHAR2(20),
+    DEL_AD_ADDR1 VARCHAR2(100),
+    DEL_AD_ADDR2 VARCHAR2(100),
+    DEL_AD_AREA VARCHAR2(50),
+    DEL_AD_CITY VARCHAR2(50),
+    DEL_AD_STATE VARCHAR2(50),
+    DEL_AD_COUNTRY VARCHAR2(50),
+    DEL_AD_PIN VARCHAR2(10),
+    CANCELLED VARCHAR2(1),
+    IS_FUTURE_NOTICE VARCHAR2(1),
+    ETL_CURRENT_FLAG NUMBER(1)
+);
+
+CREATE TABLE ld_users_user_providers (
+    firm_number VARCHAR2(10),
+    login_name VARCHAR2(30),
+    ldp_broker_code VARCHAR2(20)
+);
+
+CREATE TABLE cloperation (
+    tran_cat_type VARCHAR2(20),
+    fodarf_firm_name VARCHAR2(10),
+    fodarf_fin_year VARCHAR2(10),
+    fodarf_cln_ac VARCHAR2(20),
+    fodarf_cln_ac1 VARCHAR2(20),
+    fodarf_cln_ac1_type VARCHAR2(5),
+    fodarf_cln_ac1_edit VARCHAR2(20),
+    fodarf_cln_ac2 VARCHAR2(20),
+    fodarf_ac_schm_code VARCHAR2(20),
+    fodarf_isin VARCHAR2(20),
+    fodarf_scheme VARCHAR2(20),
+    fodarf_trans_flag VARCHAR2(4),
+    foacnt_firm_name VARCHAR2(10),
+    fobrnc_trnf_issf_br VARCHAR2(20),
+    fotrdb_date DATE,
+    fotrdb_trans_no VARCHAR2(20),
+    fotrdb_trans_catg VARCHAR2(5),
+    fotrdb_trans_type VARCHAR2(5),
+    fotrdb_trans_locn VARCHAR2(20),
+    fotrdb_service_type VARCHAR2(1),
+    fotrdb_microdoc_serial_no VARCHAR2(20),
+    fotrdb_foacnt_no VARCHAR2(20),
+    fotrdb_upf_no VARCHAR2(20),
+    fotrdb_lf_no VARCHAR2(20),
+    fotrdb_batch_no VARCHAR2(20),
+    fotrdb_regd_seqno VARCHAR2(20),
+    fotrdb_bill_no VARCHAR2(20)
+);
+
+CREATE VIEW cloperation_vw AS SELECT * FROM cloperation;
+
+CREATE TABLE foeffinancialyear (
+    foefinbt_fin_yr VARCHAR2(10)
+);
+
+CREATE TABLE fobranch (
+    fobrnc_firm_name VARCHAR2(20),
+    fobrnc_brok_name VARCHAR2(100)
+);
+
+CREATE TABLE fo_cp_report_bro_code (
+    fodarf_firm_name VARCHAR2(10),
+    fotrdb_fin_yr VARCHAR2(10),
+    fodarf_cln_ac VARCHAR2(20),
+    main_brok_brok_code VARCHAR2(20),
+    sub_brok_brok_code VARCHAR2(20),
+    dealer_brok_brok_code VARCHAR2(20),
+    cur_dealer_brok_code VARCHAR2(20),
+    team_leader_brok_code VARCHAR2(20),
+    relation_details_1 VARCHAR2(20),
+    relation_details_2 VARCHAR2(20),
+    is_introducer_flag VARCHAR2(20)
+);
+
+CREATE VIEW FO_CP_REPORT_BRO_CODE_VW AS SELECT * FROM fo_cp_report_bro_code;
+
+CREATE TABLE cloppledge (
+    fodarf_firm_no VARCHAR2(10),
+    fodarf_fin_year VARCHAR2(10),
+    fodarf_wrac_bnfccy_no VARCHAR2(20),
+    fodarf_isin VARCHAR2(20)
+);
+
+CREATE VIEW cloppledge_vw AS SELECT * FROM cloppledge;
+
+CREATE TABLE foefinbt_cdsl_id_table (
+    foefinbt_nsdl_cdsl_id VARCHAR2(20),
+    foefinbt_cam_id_no VARCHAR2(20)
+);
+
+CREATE TABLE fotrdbocharge_dt (
+    fotrdbo_firm_name VARCHAR2(10),
+    fotrdbo_fin_year VARCHAR2(10),
+    fotrdbo_trans_no VARCHAR2(20),
+    fotrdbo_bill_indicator VARCHAR2(2)
+);
+
+CREATE TABLE fttabt (
+    fotabt_firm_code VARCHAR2(10),
+    fotabt_fin_yr VARCHAR2(10),
+    fotabt_tab_acno VARCHAR2(20),
+    fotabt_tab_actype VARCHAR2(5),
+    fotabt_cc_cd VARCHAR2(10),
+    fttab_schm_efct_from DATE,
+    fttab_schm_efct_to DATE
+);
+
+CREATE TABLE fattmf_account_master (
+    attmfacm_firm_name VARCHAR2(10),
+    attmfacm_cln_ac1 VARCHAR2(20),
+    attmfacm_cln_ac1_type VARCHAR2(5),
+    attmfacm_cln_ac_edit VARCHAR2(20),
+    attmfacm_cln_ac2 VARCHAR2(20),
+    attmfacm_firmname_entry_date DATE,
+    attmfacm_firmname_crsv_date DATE,
+    foename_bb_name VARCHAR2(100)
+);
+
+CREATE TABLE fostrategymaster (
+    foscherule_firm_code VARCHAR2(10),
+    foscherule_scheme_code VARCHAR2(20),
+    foscherule_effctve_from_dt DATE,
+    foscheme_scheme_name VARCHAR2(100)
+);
+
+CREATE TABLE foscherulesd_dt (
+    foscherulesd_firm_no VARCHAR2(10),
+    foscherulesd_scheme_code VARCHAR2(20),
+    foscherulesd_effctve_from_dt DATE,
+    foscherulesd_bill_no VARCHAR2(20),
+    foscherulesd_type_of_fees VARCHAR2(10),
+    foscherulesd_ruleorper_code VARCHAR2(10),
+    foscherulesoft_err_desc VARCHAR2(100)
+);
+
+CREATE TABLE fottprulesop_details (
+    foscherulesop_id_no VARCHAR2(10),
+    foscherulesop_short_name VARCHAR2(30)
+);
+
+CREATE TABLE foscherulestype_details (
+    foschemetype_id_no VARCHAR2(10),
+    foschemetype_penaltyschemename VARCHAR2(100)
+);
+
+CREATE TABLE fobank (
+    foebnk_bnk_code VARCHAR2(10),
+    foebnk_bnk_nm VARCHAR2(100)
+);
+
+CREATE TABLE cp_firmuser (
+    firm_code VARCHAR2(10),
+    col2 VARCHAR2(30),
+    br_sbrk VARCHAR2(20)
+);
+
+CREATE VIEW cp_firmuser_vw AS SELECT * FROM cp_firmuser;
+
+CREATE TABLE TBLPDCORDER (
+    FIRMNUMBER VARCHAR2(10),
+    INUM VARCHAR2(20),
+    INUMOR VARCHAR2(20),
+    INUMFS VARCHAR2(20),
+    INUMFSO VARCHAR2(20),
+    INDAT DATE,
+    IVRIOB NUMBER(10),
+    IVRIOW NUMBER(10),
+    IVRCDE VARCHAR2(20),
+    IVRADD VARCHAR2(20),
+    IVRPAC VARCHAR2(20),
+    IVRAMT NUMBER(15,2),
+    IVRPRT VARCHAR2(20)
+);
+
+CREATE TABLE SYSTEM.RGN (
+    RGNCODE VARCHAR2(10),
+    RGNNAM VARCHAR2(50)
+);
+
+CREATE TABLE TBLDIGITALFAILHIST (
+    FIRMNUMBER VARCHAR2(10),
+    DBF VARCHAR2(20),
+    FLD VARCHAR2(20),
+    BPINUM VARCHAR2(20),
+    INUMOR VARCHAR2(20),
+    INUM VARCHAR2(20),
+    NEWINUM VARCHAR2(20)
+);
+
+CREATE TABLE TBLALLBILLS (
+    FIRMNUMBER VARCHAR2(10),
+    INUM VARCHAR2(20),
+    INGIMZ VARCHAR2(20),
+    BILLTYPID NUMBER(3),
+    NAM4 VARCHAR2(5)
+);
+
+CREATE TABLE TBLBOUNCEDINVOICE (
+    INUM VARCHAR2(20),
+    INUMOR VARCHAR2(20)
+);
+
+CREATE TABLE BILLSUBHO (
+    CLOSNH VARCHAR2(20)
+);
+
+CREATE TABLE dataentry.CO_PAYMENTDETAILS (
+    firmnumber VARCHAR2(10),
+    financialyear VARCHAR2(10),
+    branchcode VARCHAR2(20),
+    instructionnumber VARCHAR2(20),
+    lasaccountnumber VARCHAR2(20),
+    businesstype VARCHAR2(10),
+    transactionid VARCHAR2(20),
+    transtype VARCHAR2(10),
+    presentationdate DATE,
+    bank_account_no VARCHAR2(30),
+    chequenumber VARCHAR2(20),
+    chequedate DATE,
+    https VARCHAR2(200),
+    lastmonth VARCHAR2(10),
+    monthendtype VARCHAR2(10),
+    pr_amount NUMBER(15,2),
+    dep_amount NUMBER(15,2),
+    depdate DATE,
+    chequestatus VARCHAR2(20),
+    cancelstatus VARCHAR2(1)
+);
+
+CREATE TABLE dataentry.LD_MASTER (
+    firmnumber VARCHAR2(10),
+    financialyear VARCHAR2(10),
+    branchcode VARCHAR2(20),
+    bhocode VARCHAR2(20),
+    instructionnumber VARCHAR2(20),
+    lasaccountnumber VARCHAR2(20),
+    businesstype VARCHAR2(10),
+    clientcode VARCHAR2(20),
+    clientname VARCHAR2(100),
+    emailaddress1 VARCHAR2(100),
+    phonenum1 VARCHAR2(20),
+    nationality VARCHAR2(30),
+    repaymentmethod VARCHAR2(20),
+    loansanctiondate DATE,
+    categorycode VARCHAR2(10),
+    subcategorycode VARCHAR2(10),
+    productcode VARCHAR2(10),
+    unitcode VARCHAR2(10),
+    colourcode VARCHAR2(10),
+    dataauthsta VARCHAR2(20),
+    applmode VARCHAR2(20),
+    status VARCHAR2(1),
+    holdstatus VARCHAR2(1),
+    sourceofentrycode VARCHAR2(10),
+    norefund VARCHAR2(5)
+);
+
+CREATE TABLE dataentry.CORP_name_ind (
+    firmnumber VARCHAR2(10),
+    financialyear VARCHAR2(10),
+    branchcode VARCHAR2(20),
+    instructionnumber VARCHAR2(20),
+    lasaccountnumber VARCHAR2(20),
+    businesstype VARCHAR2(10),
+    transactionid VARCHAR2(20),
+    relationshiptype VARCHAR2(10),
+    name2 VARCHAR2(100)
+);
+
+CREATE TABLE armasters.LD_DESCRIPTION (
+    firmnumber VARCHAR2(10),
+    branchcode VARCHAR2(20),
+    categorycode VARCHAR2(10),
+    subcategorycode VARCHAR2(10),
+    productcode VARCHAR2(10),
+    unitcode VARCHAR2(10),
+    colourcode VARCHAR2(10),
+    productdesc VARCHAR2(100),
+    unitname VARCHAR2(30)
+);
+
+CREATE TABLE ivmultipoa (
+    firmnumber VARCHAR2(10),
+    clientcode VARCHAR2(20),
+    poatype VARCHAR2(10),
+    relationship VARCHAR2(10)
+);
+
+CREATE TABLE dataentry.ivmultiplekyc (
+    firmnumber VARCHAR2(10), clientcode VARCHAR2(20), clientname VARCHAR2(100), nationality VARCHAR2(30),
+    registeredaddress VARCHAR2(200), supportingfile VARCHAR2(300), supportingfilename VARCHAR2(100),
+    fathername VARCHAR2(100), address VARCHAR2(200), place VARCHAR2(50), housenumber VARCHAR2(20), street VARCHAR2(100),
+    taluk VARCHAR2(50), pincode VARCHAR2(10), apartment VARCHAR2(50), skyscapercomplex VARCHAR2(50), building VARCHAR2(50),
+    blocktype VARCHAR2(20), colony VARCHAR2(50), locality VARCHAR2(50), district VARCHAR2(50), townname VARCHAR2(50),
+    latitude NUMBER(10,6), longitude NUMBER(10,6), statename VARCHAR2(50), countryname VARCHAR2(50), adhaarifnotpresent VARCHAR2(20),
+    phonenum1 VARCHAR2(20), phonenum2 VARCHAR2(20), phonenum3 VARCHAR2(20), urlslink VARCHAR2(200), emailaddress1 VARCHAR2(100),
+    emailaddress2 VARCHAR2(100), circle VARCHAR2(20), linktype VARCHAR2(20), clientbirthday DATE, panno VARCHAR2(10),
+    financialyear VARCHAR2(10), instructionnumber VARCHAR2(20), lasaccountnumber VARCHAR2(20), bhocode VARCHAR2(20),
+    transactiondate DATE, chequenumber VARCHAR2(20), ifscissuingbank VARCHAR2(20), repaymentmethod VARCHAR2(20),
+    loansanctiondate DATE, transactionid VARCHAR2(20), printflag NUMBER(1), presentationdate DATE,
+    transactionamount NUMBER(15,2), transtype VARCHAR2(10), filequalityflag VARCHAR2(10)
+);
+
+CREATE VIEW dataentry.cv_ivmultiplekyc_all AS SELECT * FROM dataentry.ivmultiplekyc;
+
+-- FTP: the firm's file servers for upload and download (ftpservertransfer.WebRequestput)
+CREATE TABLE ldo.xlmwfcompanyconfig (
+    firmnumber VARCHAR2(10),
+    comconfig VARCHAR2(20),
+    uploadserver VARCHAR2(100),
+    uploadusername VARCHAR2(50),
+    uploadpassword VARCHAR2(50),
+    uploadport NUMBER(5),
+    formsserver VARCHAR2(100),
+    formsusername VARCHAR2(50),
+    formspassword VARCHAR2(50),
+    formsport NUMBER(5),
+    downloadserver VARCHAR2(100),
+    downloadusername VARCHAR2(50),
+    downloadpassword VARCHAR2(50),
+    downloadport NUMBER(5),
+    dataconfig VARCHAR2(100)
+);
+
+CREATE TABLE ldo.xlmwfmodelevent (
+    firmnumber VARCHAR2(10),
+    modelevent VARCHAR2(20)
 );
 
 -- STR1: companies listed per exchange and book type, trade-for-trade lists, book types (Velmera.branomex CompanyForExchange_Booktype)

@@ -169,6 +169,9 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
 
+            OracleKeep.Rewrite(t);
+            OracleOrderBy.NameColumns(t);
+            OracleRowValues.Rewrite(t);
             RewriteOrder(t);
             RewriteNumberCompare(t);
             OracleCollections.Rewrite(t);
@@ -408,7 +411,7 @@ namespace Oracle.ManagedDataAccess.Client
             int lnFrom = -1, lnWhere = -1, lnWhereend = -1;
             for (int j = tnSelect + 1; j < t.Count; j++)
             {
-                if (t[j].Text == "(") { j = Match(t, j); continue; }
+                if (t[j].Text == "(") { j = lnEnd = Match(t, j); continue; }
                 if (t[j].Text == ")" || t[j].Text == ";") break;
                 if (t[j].Kind == Kind.Word && maClauses.Contains(t[j].Text.ToUpperInvariant()))
                 {
