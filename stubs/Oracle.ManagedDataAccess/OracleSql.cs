@@ -169,6 +169,9 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
 
+            OracleKeep.Rewrite(t);
+            OracleOrderBy.NameColumns(t);
+            OracleRowValues.Rewrite(t);
             RewriteOrder(t);
             RewriteNumberCompare(t);
             OracleCollections.Rewrite(t);
@@ -408,13 +411,13 @@ namespace Oracle.ManagedDataAccess.Client
             int lnFrom = -1, lnWhere = -1, lnWhereend = -1;
             for (int j = tnSelect + 1; j < t.Count; j++)
             {
-                if (t[j].Text == "(") { j = Match(t, j); continue; }
+                if (t[j].Text == "(") { j = lnEnd = Match(t, j); continue; }
                 if (t[j].Text == ")" || t[j].Text == ";") break;
                 if (t[j].Kind == Kind.Word && maClauses.Contains(t[j].Text.ToUpperInvariant()))
                 {
                     if (t[j].Is("UNION") || t[j].Is("EXCEPT") || t[j].Is("INTERSECT")) break;
                     if (t[j].Is("FROM") && lnFrom < 0) lnFrom = j;
-                    else if (t[j].Is("WHERE")) lnWhere = j;
+                    else if (t[j].Is("WHERE") && lnWhere < 0) lnWhere = j;
                     else if (lnWhere >= 0 && lnWhereend < 0) lnWhereend = j;
                 }
                 if (t[j].Is("LIMIT") || t[j].Text.StartsWith("LIMIT ", StringComparison.OrdinalIgnoreCase)) { if (lnWhere >= 0 && lnWhereend < 0) lnWhereend = j; }
