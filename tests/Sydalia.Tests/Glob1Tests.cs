@@ -158,6 +158,19 @@ INSERT INTO TRAN_COLLATERALREPORT (TRANCOLLAT_PARTYNO, TRANTRAN_BRANCHCODE, TRAN
             Assert.Matches(@"^Error in execution : .*\r?\n in executing method getRealfamilydetails at line number [1-9]\d*$", loSession.gcErrormessage);
             Assert.Contains("getRealfamilydetails", TestSession.ErrorLog(loSession));
         }
+        [Fact]
+        public void getRealfamilydetails_cross_dealer_filter_takes_the_branch_or_the_cross_dealer()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFamily + @"
+INSERT INTO TRAN_CUSTOMERMASTER (TRANCMP_FINCD, TRANKYC_NO, TRANCLIENT_NAME1, TRANBRN_FCLYCO, TRANCROSS_TYPE, TRANTBL_MKTCDE, TRANTBL_EXCD, TRANTBL_CMDCD, TRANBRN_CODE, TRANPRO_CODE, TRANACT_NO, TRANREC_DELIND) VALUES ('001', 'K4', 'Uma', 'BR00003X', 'BR00002', 'N', 'C', 'EQ', 'B3', 'EQ', 'A5', 'N');
+");
+            loSession.gcBranchid = "HB1";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "BR00001", "BR00002", "BR00003", "" };
+            loSession.gnCrossdealerfilter = 1;
+            loSession.gaSubbranchcode = new[] { "BR00002", "" };
+            Assert.Equal(new[] { "K2", "K4" }, Rows(new globalreports.globaldetails().getRealfamilydetails(4, 0, loSession, ""), "CLIENT_CODE"));
+        }
         #endregion
 
         #region J059 Globaldigitalclientfilter

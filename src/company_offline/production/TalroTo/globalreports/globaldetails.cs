@@ -111,7 +111,7 @@ namespace globalreports
                                 }
                                 else if (loVelmera.gnCrossdealerfilter == 1)
                                 {
-                                    lcTempsubbranch = lcTempsubbranch + "'" + loVelmera.gaSubbranchcode[lnX] + "' or substr(co.trancross_type,1,7)='" + loVelmera.gaSubbranchcode[lnX] + "'";
+                                    lcTempsubbranch = lcTempsubbranch + "'" + loVelmera.gaSubbranchcode[lnX] + "'";
                                 }
                                 else if (loVelmera.gnTeamleaderfilter == 1)
                                 {
@@ -136,6 +136,7 @@ namespace globalreports
                                     else
                                     {
                                         lcTempsubbranch = lcTempsubbranch + ")";
+                                        if (loVelmera.gnCrossdealerfilter == 1 && loVelmera.gnFamilyfilter != 1 && loVelmera.gnSubFamilyfilter != 1 && loVelmera.gnDealerfilter != 1 && loVelmera.gnCurDealerfilter != 1) lcTempsubbranch = "and (" + lcTempsubbranch.Substring(4) + " or " + lcTempsubbranch.Substring(4).Replace("co.tranbrn_fclyco", "co.trancross_type") + ")";
                                         break;
                                     } //if ((loVelmera.gaSubbranchcode[lnX + 1]).Trim() != string.Empty)
                                 }
