@@ -312,8 +312,8 @@ INSERT INTO BPclc_dealer (PARTY_CODE, USERCODE, NSE_MCX, CASH_SIN_NO, TYPE, CASH
 INSERT INTO BPclc_dealer (PARTY_CODE, USERCODE, NSE_MCX, CASH_SIN_NO, TYPE, CASH_NAME, CASH_GROUP, CASH_CATEGORY) VALUES ('U1/C9', 'U1', 1, 'S9', 0, 'Late', 'G9', 'K9');
 ";
 
-        private static DataTable Bills(Velmera.branomex toSession, int tnAngleselection) =>
-            new globalreports.globaldetails().getBillplusfinance(new DateTime(2024, 1, 1), new DateTime(2024, 1, 5), new DateTime(2024, 1, 1), new DateTime(2024, 1, 5), 1, "", tnAngleselection, "", "", "", "", toSession, null, "", "", "", "");
+        private static DataTable Bills(Velmera.branomex toSession, int tnAngleselection, int tnEntireexchange = 1, string tcExchangecode = "", string tcStartclientcode = "", string tcEndclientcode = "") =>
+            new globalreports.globaldetails().getBillplusfinance(new DateTime(2024, 1, 1), new DateTime(2024, 1, 5), new DateTime(2024, 1, 1), new DateTime(2024, 1, 5), tnEntireexchange, tcExchangecode, tnAngleselection, "", "", "", "", toSession, null, tcStartclientcode, tcEndclientcode, "", "");
 
         [Fact]
         public void getBillplusfinance_lists_the_firms_clients_and_its_cash_codes_with_their_decrypted_details()
@@ -352,6 +352,36 @@ INSERT INTO BPRMSSUBBROK (SUB_BROKER, BRANCH_CD) VALUES ('ADMIN', 'D5');
             loSession.gnDealerfilter = 0;
             loSession.gaSubbranchho = Enumerable.Repeat("BR1", 76).ToArray();
             Assert.Equal(new[] { "P4", "U1/C1", "U2/C2" }, Rows(Bills(loSession, 1), "CLIENTCODE"));
+        }
+
+        [Fact]
+        public void getBillplusfinance_cross_dealer_exchange_and_client_code_filters()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcBills + @"
+INSERT INTO BPclient3 (PARTY_CODE, PARTY_NAME, CL_CODE, BRANCH_CD, TRADER, CROSSDEALER) VALUES ('P5', 'esha', 'CL5', 'BR1', 'T5', 'X9');
+INSERT INTO BPclc_dealer (PARTY_CODE, USERCODE, NSE_MCX) VALUES ('P3', 'C2', 1);
+");
+            loSession.gcFirmnumber = "BP";
+            Assert.Equal(new[] { "P1 T1", "P2 T2", "P3 D3", "P3 FP3", "P3 TD3", "P5 T5", "U2/C2 " }, Rows(Bills(loSession, 1, 0, "'C2'"), "CLIENTCODE", "DEALERCODE"));
+            loSession.gcConn.Open();
+            Assert.Equal(new[] { "P2", "P3", "P3", "P3" }, Rows(Bills(loSession, 1, 1, "", "p2", "p3"), "CLIENTCODE"));
+            loSession.gcConn.Open();
+            loSession.gcBranchid = "D1";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "BR1", "BR2", "" };
+            loSession.gnCrossdealerfilter = 1;
+            loSession.gaSubbranchcode = new[] { "X9", "" };
+            Assert.Equal(new[] { "P5", "U1/C1", "U2/C2" }, Rows(Bills(loSession, 1), "CLIENTCODE"));
+        }
+
+        [Fact]
+        public void getBillplusfinance_other_modes_list_the_clients_exchange_codes_and_the_cash_codes()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcBills);
+            loSession.gcFirmnumber = "BP";
+            DataTable loTable = Bills(loSession, 2);
+            Assert.Equal(new[] { "P1    ", "P2    ", "P3  P3  ", "U1/C1    ABC#WXY#G###", "U2/C2    S22#Plain#G2#K2#" }, Rows(loTable, "CLIENTCODE", "DEALERCODE", "UCCCODE", "CLRMEM", "MERGE1"));
+            Assert.Equal("Number of records -> 5", loSession.gcErrormessage);
         }
 
         [Fact]
