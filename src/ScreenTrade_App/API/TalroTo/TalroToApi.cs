@@ -53,7 +53,7 @@ namespace TalroTo
                 var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand();
                 loCommand.Connection = loVelmera.gcConn;
                 loCommand.BindByName = true;
-                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) ";
+                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
                 loCommand.CommandText = a;
                 loCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
                 loVelmera.moDataadapter = new  Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
@@ -79,7 +79,7 @@ namespace TalroTo
             {
                 var api_Detail_Stacktrace = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
-                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 6)); } }
+                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
                 loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "","0",a);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
@@ -129,7 +129,7 @@ namespace TalroTo
                 var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand();
                 loCommand.Connection = loVelmera.gcConn;
                 loCommand.BindByName = true;
-                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) ";
+                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
                 loCommand.CommandText = a;
                 loCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
                 loVelmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
@@ -180,7 +180,7 @@ namespace TalroTo
             {
                 var api_Detail_Stacktrace = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
-                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 6)); } }
+                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
                 loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
@@ -229,7 +229,7 @@ namespace TalroTo
                 var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand();
                 loCommand.Connection = loVelmera.gcConn;
                 loCommand.BindByName = true;
-                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) ";
+                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
                 loCommand.CommandText = a;
                 loCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
                 loVelmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
@@ -279,7 +279,7 @@ namespace TalroTo
             {
                 var api_Detail_Stacktrace = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
-                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 6)); } }
+                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
                 loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
@@ -328,7 +328,7 @@ namespace TalroTo
                 var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand();
                 loCommand.Connection = loVelmera.gcConn;
                 loCommand.BindByName = true;
-                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) ";
+                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
                 loCommand.CommandText = a;
                 loCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
                 loVelmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
@@ -361,11 +361,11 @@ namespace TalroTo
                     nd_LP1 = 1;
                 }
 
-                foTrantt = loGlobaldetails.globalnetoutstandingposition(nd_LP, tcExchangecode,                                         
+                foTrantt = loGlobaldetails.Futuresnotionalplincl(nd_LP, tcExchangecode,                                         
                       nd_LP1, tcBooktype, 1, 9999999, tdStartdate, tdEnddate,  
                       0, 20, 0, "", "", "",
                       0, "", "", false, lcUserDetail,0,0, tdMarketdate, tcFirmFilter,
-                      loVelmera, tcProduct, "", loAldeRia, false);
+                      loVelmera, tcProduct, "", loAldeRia, 0);
                 if (((loVelmera.gcErrormessage).ToString().Substring(0, 2) != "OK"))
                 {
                     foTrantt = new DataTable();
@@ -379,7 +379,7 @@ namespace TalroTo
             {
                 var api_Detail_Stacktrace = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
-                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 6)); } }
+                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
                 loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
@@ -447,7 +447,7 @@ namespace TalroTo
             {
                 var api_Detail_Stacktrace = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
-                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 6)); } }
+                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
                 loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
@@ -496,7 +496,7 @@ namespace TalroTo
                 var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand();
                 loCommand.Connection = loVelmera.gcConn;
                 loCommand.BindByName = true;
-                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) ";
+                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
                 loCommand.CommandText = a;
                 loCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
                 loVelmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
@@ -552,7 +552,7 @@ namespace TalroTo
             {
                 var api_Detail_Stacktrace = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
-                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 6)); } }
+                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
                 loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
@@ -634,7 +634,7 @@ namespace TalroTo
             {
                 var api_Detail_Stacktrace = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
-                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 6)); } }
+                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
                 loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
@@ -685,13 +685,13 @@ namespace TalroTo
                 var rcnt = loVelmera.moDataadapter.Fill(frmdetail);
                 var loDigitalContracts = FillDigitalContract(frmdetail);
 
-                return "";
+                return System.Text.Json.JsonSerializer.Serialize(loDigitalContracts);
             }
             catch (Exception ex)
             {
                 var api_Detail_Stacktrace = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
-                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 6)); } }
+                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
                 loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
@@ -759,12 +759,12 @@ namespace TalroTo
             {
                 var api_Detail_Stacktrace = string.Empty;
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
-                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 6)); } }
+                { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
                 loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
                 { loVelmera.gcConn.Close(); }
-                return lcFirmFilter;
+                return loVelmera.gcErrormessage;
             }
         }
 
@@ -782,7 +782,7 @@ namespace TalroTo
                 loCommand.Parameters.Add(lcName, lcValue);
                 loNames.Add(":" + lcName);
             }
-            return string.Join(",", loNames);
+            return loNames.Count == 0 ? "NULL" : string.Join(",", loNames);
         }
         #endregion
     }

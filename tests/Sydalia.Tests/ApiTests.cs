@@ -1,0 +1,142 @@
+using System;
+using System.Data;
+using Xunit;
+
+namespace Sydalia.Tests
+{
+    /// <summary>The SYDALIA API (J092-J099): firm list, firm details and the reports each method calls.</summary>
+    public class ApiTests
+    {
+        private const string mcRows = @"
+INSERT INTO MSAJAG.PARAMETERFILE (FIRMNUMBER, FORTYPE, PARAMETER3, SHORTNAME, FORMNAME, FORMFOOTER) VALUES ('001', 'FIRM LIST', 'Y', 'FIRM ONE', 'Firm One', '2024');
+INSERT INTO MSAJAG.PARAMETERFILE (FIRMNUMBER, FORTYPE, PARAMETER3, SHORTNAME, FORMNAME, FORMFOOTER) VALUES ('002', 'FIRM LIST', 'Y', 'FIRM TWO', 'Firm Two', '2023');
+INSERT INTO DMISAJAG.USERSUSER (USERID, FIRMNUMBER, AUTHORISEDBY, FINANICALYEAR) VALUES ('ADMIN', '001', 'ROOT', '2024');
+INSERT INTO MSAJAG.CLIENTMASTER (FIRMNUMBER, CLIENTCODE, CLIENTNAME, ECONFIRM, ACTIVE) VALUES ('001', 'C1', 'Anil', 'Y', 'Y');
+INSERT INTO MSAJAG.CLIENTMASTER (FIRMNUMBER, CLIENTCODE, CLIENTNAME, ECONFIRM, ACTIVE) VALUES ('002', 'C1', 'Anil', 'Y', 'Y');
+INSERT INTO MSAJAG.CLIENTLEDGER (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, VOUCHERDATE, VOUCHERNO, NARRATION, DEBIT, CREDIT) VALUES ('001', '2024', 'C1', 'NSE', '01-Apr-2024', 1, 'Bill', 1000, 0);
+INSERT INTO MSAJAG.CLIENTLEDGER (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, VOUCHERDATE, VOUCHERNO, NARRATION, DEBIT, CREDIT) VALUES ('001', '2024', 'C1', 'NSE', '10-May-2024', 2, 'Receipt', 0, 400);
+INSERT INTO MSAJAG.CLIENTLEDGER (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, VOUCHERDATE, VOUCHERNO, NARRATION, DEBIT, CREDIT) VALUES ('001', '2024', 'C1', 'BSE', '12-May-2024', 3, 'Bill', 250, 0);
+INSERT INTO CASHFOTRANSACTION (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, BOOKTYPE, SETTNO, TRANDATE, CONTRACTNO, PRODUCT, SCRIPCODE, BUYSELL, QUANTITY, RATE, BROKERAGE) VALUES ('001', '2024', 'C1', 'NSE', 'RL', 101, '02-May-2023', 5, 'CASH', 'INFY', 'B', 10, 100, 1);
+INSERT INTO CASHFOTRANSACTION (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, BOOKTYPE, SETTNO, TRANDATE, CONTRACTNO, PRODUCT, SCRIPCODE, BUYSELL, QUANTITY, RATE, BROKERAGE) VALUES ('001', '2024', 'C1', 'NSE', 'RL', 201, '02-May-2024', 6, 'CASH', 'INFY', 'B', 10, 140, 1);
+INSERT INTO CASHFOTRANSACTION (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, BOOKTYPE, SETTNO, TRANDATE, CONTRACTNO, PRODUCT, SCRIPCODE, BUYSELL, QUANTITY, RATE, BROKERAGE) VALUES ('001', '2024', 'C1', 'NSE', 'RL', 202, '20-May-2024', 7, 'CASH', 'INFY', 'S', 5, 150, 1);
+INSERT INTO CASHFOTRANSACTION (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, BOOKTYPE, SETTNO, TRANDATE, CONTRACTNO, PRODUCT, SCRIPCODE, BUYSELL, QUANTITY, RATE, BROKERAGE) VALUES ('001', '2024', 'C1', 'NFO', 'FO', 203, '21-May-2024', 8, 'FUT', 'NIFTY', 'B', 50, 22000, 20);
+INSERT INTO CLOSINGRATE (EXCHANGE, SCRIPCODE, RATEDATE, CLOSERATE) VALUES ('NSE', 'INFY', '31-May-2024', 160);
+INSERT INTO CLOSINGRATE (EXCHANGE, SCRIPCODE, RATEDATE, CLOSERATE) VALUES ('NFO', 'NIFTY', '31-May-2024', 22100);
+INSERT INTO CLIENTBILL (FIRMNUMBER, CLIENTCODE, EXCHANGE, BOOKTYPE, SETTNO, BILLNO, BILLDATE, BILLAMOUNT, DRCR) VALUES ('001', 'C1', 'NSE', 'RL', 201, 11, '03-May-2024', 1401, 'D');
+INSERT INTO CLIENTBILL (FIRMNUMBER, CLIENTCODE, EXCHANGE, BOOKTYPE, SETTNO, BILLNO, BILLDATE, BILLAMOUNT, DRCR) VALUES ('001', 'C1', 'BSE', 'RL', 202, 12, '21-May-2024', 749, 'C');
+INSERT INTO MSAJAG.CONTRACTMASTER (FIRMNUMBER, VCHCLIENTCODE, VCHEXCHANGE, VCHBOOKTYPE, NSETT_NO, CONT_NO, DCONT_DATE, NPRODUCT_CODE, VCHPRODUCTDESC) VALUES ('001', 'C1', 'NSE', 'RL', 201, 6, '02-May-2024', 1, 'Cash');
+INSERT INTO MSAJAG.CONTRACTMASTER (FIRMNUMBER, VCHCLIENTCODE, VCHEXCHANGE, VCHBOOKTYPE, NSETT_NO, CONT_NO, DCONT_DATE, NPRODUCT_CODE, VCHPRODUCTDESC) VALUES ('001', 'C1', 'NFO', 'FO', 203, 8, '21-May-2024', 2, 'Futures');
+";
+        private static readonly DateTime mdStart = new DateTime(2024, 5, 1), mdEnd = new DateTime(2024, 5, 31);
+
+        [Fact]
+        public void getFinancialstmt_gives_the_ledger_from_its_opening_balance_in_the_year_of_the_filtered_firm()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcRows);
+            DataSet loSet = new TalroTo.SYDALIAApi().getFinancialstmt(mdStart, mdEnd, 0, "C1", 1, 0, "", loSession, new AldeRia.branomex(), 0, 0, "001,002");
+            DataTable loLedger = loSet.Tables["Ledger"];
+            Assert.Equal(new[] { "Opening balance", "Receipt", "Bill" }, TestSession.Column(loLedger, "NARRATION"));
+            Assert.Equal(new[] { "1000", "600", "850" }, TestSession.Column(loLedger, "BALANCE"));
+            Assert.StartsWith("OK", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            loSession.gcConn.Open();
+            loLedger = new TalroTo.SYDALIAApi().getFinancialstmt(mdStart, mdEnd, 0, "C1", 1, 1, "BSE", loSession, new AldeRia.branomex(), 0, 0, "001").Tables["Ledger"];
+            Assert.Equal(new[] { "Bill" }, TestSession.Column(loLedger, "NARRATION"));
+        }
+
+        [Fact]
+        public void the_firm_details_take_the_filtered_firm_first_and_an_empty_filter_the_lowest_firm()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcRows);
+            DataSet loSet = new TalroTo.SYDALIAApi().getFinancialstmt(mdStart, mdEnd, 0, "C1", 1, 0, "", loSession, new AldeRia.branomex(), 0, 0, "002");
+            Assert.Empty(loSet.Tables["Ledger"].Rows);
+            loSession.gcConn.Open();
+            loSet = new TalroTo.SYDALIAApi().getFinancialstmt(mdStart, mdEnd, 0, "C1", 1, 0, "", loSession, new AldeRia.branomex(), 0, 0, "");
+            Assert.Equal(3, loSet.Tables["Ledger"].Rows.Count);
+        }
+
+        [Fact]
+        public void getTransactionStmt_lists_the_clients_trades_of_the_window_in_the_exchange_asked_for()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcRows);
+            DataTable loTable = new TalroTo.SYDALIAApi().getTransactionStmt(mdStart, mdEnd, "", "", "C1", "001", "", loSession, new AldeRia.branomex());
+            Assert.Equal(new[] { "6", "7", "8" }, TestSession.Column(loTable, "CONTRACTNO"));
+            Assert.Equal(new[] { "1401", "749", "1100020" }, TestSession.Column(loTable, "NETAMOUNT"));
+            loSession.gcConn.Open();
+            loTable = new TalroTo.SYDALIAApi().getTransactionStmt(mdStart, mdEnd, "NFO", "FO", "C1", "001", "FUT", loSession, new AldeRia.branomex());
+            Assert.Equal(new[] { "8" }, TestSession.Column(loTable, "CONTRACTNO"));
+        }
+
+        [Fact]
+        public void getCapitalgainstmt_values_each_sale_against_the_average_purchase_and_its_term()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcRows);
+            DataTable loTable = new TalroTo.SYDALIAApi().getCapitalgainstmt(mdStart, mdEnd, mdEnd, "", "", "C1", "001", "", loSession, new AldeRia.branomex());
+            Assert.Single(loTable.Rows);
+            Assert.Equal(150m, loTable.Rows[0]["CAPITALGAIN"]);
+            Assert.Equal("LONG TERM", loTable.Rows[0]["GAINTERM"]);
+        }
+
+        [Fact]
+        public void getProfitandloss_values_each_trade_or_each_scrip_at_the_market_date()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcRows);
+            DataTable loTable = new TalroTo.SYDALIAApi().getProfitandloss(mdStart, mdEnd, mdEnd, "NSE", "", "C1", "001", "", loSession, new AldeRia.branomex(), 0);
+            Assert.Equal(new[] { "200", "-50" }, TestSession.Column(loTable, "PROFITLOSS"));
+            loSession.gcConn.Open();
+            loTable = new TalroTo.SYDALIAApi().getProfitandloss(mdStart, mdEnd, mdEnd, "", "", "C1", "001", "", loSession, new AldeRia.branomex(), 1);
+            Assert.Equal(new[] { "NIFTY", "INFY" }, TestSession.Column(loTable, "SCRIPCODE"));
+            Assert.Equal(new[] { "5000", "150" }, TestSession.Column(loTable, "PROFITLOSS"));
+        }
+
+        [Fact]
+        public void getBillDetails_lists_the_clients_bills_of_the_window()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcRows);
+            DataTable loTable = new TalroTo.SYDALIAApi().getBillDetails(mdStart, mdEnd, "", "", "C1", "001", loSession, new AldeRia.branomex());
+            Assert.Equal(new[] { "11", "12" }, TestSession.Column(loTable, "BILLNO"));
+            loSession.gcConn.Open();
+            loTable = new TalroTo.SYDALIAApi().getBillDetails(mdStart, mdEnd, "BSE", "RL", "C1", "001", loSession, new AldeRia.branomex());
+            Assert.Equal(new[] { "12" }, TestSession.Column(loTable, "BILLNO"));
+        }
+
+        [Fact]
+        public void getContractDetails_returns_the_contracts_as_json()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcRows);
+            string lcJson = new TalroTo.SYDALIAApi().getContractDetails(mdStart, mdEnd, "NFO", "C1", "001", loSession, new AldeRia.branomex());
+            Assert.Equal("[{\"Clientcode\":\"C1\",\"Exchange\":\"NFO\",\"BookType\":\"FO\",\"Settle\":203,\"Contract\":8,\"ContDate\":\"2024-05-21T00:00:00\",\"Product\":2,\"ProdDescription\":\"Futures\"}]", lcJson);
+        }
+
+        [Fact]
+        public void the_api_refuses_a_closed_connection_a_user_without_firm_list_and_an_unknown_client()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcRows);
+            loSession.gcConn.Close();
+            Assert.Null(new TalroTo.SYDALIAApi().getBillDetails(mdStart, mdEnd, "", "", "C1", "001", loSession, new AldeRia.branomex()));
+            Assert.Equal(new AldeRia.branomex().gcDbConnectionerr, loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            Assert.Null(new TalroTo.SYDALIAApi().getTransactionStmt(mdStart, mdEnd, "", "", "C9", "001", "", loSession, new AldeRia.branomex()));
+            Assert.Equal("Problem in fetching detail for C9", loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            loSession.gcUserid = "GUEST";
+            Assert.Null(new TalroTo.SYDALIAApi().getCapitalgainstmt(mdStart, mdEnd, mdEnd, "", "", "C1", "001", "", loSession, new AldeRia.branomex()));
+            Assert.StartsWith("Problem in fetching firmlist", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+
+        [Fact]
+        public void a_failing_report_gives_an_empty_result_and_its_error()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcRows + "DROP TABLE CLIENTBILL;");
+            DataTable loTable = new TalroTo.SYDALIAApi().getBillDetails(mdStart, mdEnd, "", "", "C1", "001", loSession, new AldeRia.branomex());
+            Assert.Empty(loTable.Rows);
+            Assert.StartsWith("Error occurred : ", loSession.gcErrormessage);
+            Assert.Matches(@" @getBilldata @ [1-9][0-9]*$", loSession.gcErrormessage);
+            loSession = TestSession.Open("DROP TABLE DMISAJAG.USERSUSER;");
+            Assert.Null(new TalroTo.SYDALIAApi().getBillDetails(mdStart, mdEnd, "", "", "C1", "001", loSession, new AldeRia.branomex()));
+            Assert.StartsWith("<<error>>", loSession.gcErrormessage);
+            Assert.Matches(@"Method Name :Getfirmlist<<<detail>>>(/|[A-Za-z]:\\)\S*TalroToApi.cs:line [0-9]+", loSession.gcErrormessage);
+        }
+    }
+}
