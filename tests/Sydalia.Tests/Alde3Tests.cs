@@ -1,0 +1,178 @@
+using System;
+using System.Data;
+using System.Linq;
+using Xunit;
+
+namespace Sydalia.Tests
+{
+    public class Alde3Tests
+    {
+        private const string mcCompanies = @"
+INSERT INTO ""001MPQ_256"" (COMPANY, NAME, FUNCTION, STATUS, DEPARTMENT, EVENT, DATE_ADDED, VAL_1TX) VALUES ('C1', 'Alpha', '001MPQ_256', 'OPEN', 'Sales', 'E1', '05-Jan-2024', 'Stems');
+INSERT INTO ""001MPQ_256"" (COMPANY, NAME, FUNCTION, STATUS, DEPARTMENT, EVENT, DATE_ADDED, VAL_1TX) VALUES ('C2', 'Beta', '001MPQ_256', 'SHUT', 'Ops', 'E2', '05-Feb-2024', 'Plugs');
+INSERT INTO sd7 (EVENT, ACCOUNT, ""DATE"", AMOUNT, EFFORT) VALUES ('E1', 'A1', '01-Mar-2024', 100, 2);
+INSERT INTO sd7 (EVENT, ACCOUNT, ""DATE"", AMOUNT, EFFORT) VALUES ('E2', 'A2', '02-Mar-2024', 50, 1);
+INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES (NULL, 5);
+INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES ('X', 5);
+INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES (NULL, 50);
+";
+
+        [Fact]
+        public void getcompanylisttable_lists_the_firms_companies()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcCompanies);
+            DataTable loTable = new AldeRia.branomex().getcompanylisttable(1, 0, "", "", " where status = 'OPEN'", " order by company", loSession);
+            DataRow loRow = Assert.Single(loTable.Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "C1", "Alpha" }, loRow.ItemArray);
+            Assert.Equal("Number of rows returned: 1", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getcompanylisttable_events_join_their_accounts_for_projects_with_no_inventory()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcCompanies);
+            DataTable loTable = new AldeRia.branomex().getcompanylisttable(99, 0, "", "", "1 and 9", "order by sd7.ACCOUNT", loSession);
+            Assert.Equal(new[] { "A1", "A2" }, TestSession.Column(loTable, "sd7.ACCOUNT"));
+            Assert.Equal(new[] { "1", "2" }, TestSession.Column(loTable, "sd7.SORT"));
+            Assert.Equal(new DateTime(2024, 3, 1), loTable.Rows[0]["DATE"]);
+
+            loTable = new AldeRia.branomex().getcompanylisttable(-98, 0, "", "", "1 and 9", "", loSession);
+            Assert.Equal(new[] { "100", "50" }, TestSession.Column(loTable, "sd7.[1]Total"));
+
+            loTable = new AldeRia.branomex().getcompanylisttable(5, 0, "", "", "", " order by company desc", loSession);
+            Assert.Equal(new[] { "SHUT", "OPEN" }, TestSession.Column(loTable, "WDL <>0"));
+            Assert.Equal(new DateTime(2024, 2, 5), loTable.Rows[0]["NEW <= 100"]);
+        }
+
+        [Fact]
+        public void getcompanylisttable_a_failing_statement_closes_the_connection_and_names_the_line()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcCompanies);
+            Assert.Null(new AldeRia.branomex().getcompanylisttable(1, 0, "", "", " where nosuchcolumn = 1", "", loSession));
+            Assert.Matches(@"ORA-00904.*\r?\nThe error occured in getcompanylisttable The error occured on line number [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("getcompanylisttable", TestSession.ErrorLog(loSession));
+        }
+
+        private const string mcServicetax = @"
+INSERT INTO adm_locationmaster (AENTRYID, AWORD, AEXCHANGE, AFUNSTANDCHARGE, AZONE, AVENDOR) VALUES ('L1', 'V1', 'X1', 25, 'Z1', 'L1');
+INSERT INTO com_location (AENTRYID, AACCID, AREGION, COMPVENDOR, AFROMDATE, ATODATE, APUNCHDATE, VSERVICE, SECURITYDEPOSIT, ARECIEVEDDOCUMENTREFPARTI, EVENTCODE) VALUES ('E1', 'AC1', 'L1', 'CV', '01-Jan-2024', '10-Jan-2024', '05-Jan-2024', 3650, 100, 'R1', 'EV1');
+INSERT INTO com_location (AENTRYID, AACCID, AREGION, COMPVENDOR, AFROMDATE, ATODATE, APUNCHDATE, VSERVICE, SECURITYDEPOSIT, ARECIEVEDDOCUMENTREFPARTI, EVENTCODE) VALUES ('E2', 'AC2', 'L1', NULL, '01-Jan-2024', '10-Jan-2024', '05-Jan-2024', 3650, 100, 'R1', 'EV2');
+INSERT INTO com_location (AENTRYID, AACCID, AREGION, COMPVENDOR, AFROMDATE, ATODATE, APUNCHDATE, VSERVICE, SECURITYDEPOSIT, ARECIEVEDDOCUMENTREFPARTI, EVENTCODE) VALUES ('E3', 'AC3', 'L1', 'CV', '01-Mar-2024', '10-Mar-2024', '05-Mar-2024', 3650, 100, 'R1', 'EV3');
+INSERT INTO adm_exchange (AENTRYID) VALUES ('X1');
+INSERT INTO am_po (APONO, APOCUSTOMER) VALUES ('PO1', 'R1');
+INSERT INTO am_invoice (AENTRYID, AVENDOR, ATRANSDATE, ANUMBER, ASUFFIX, AFINANCIALYEAR) VALUES ('I1', 'L1', '06-Jan-2024', 'INV9', 'A', '2024');
+INSERT INTO am_invoicedata (APARENTID, APONO, APOCUSTOMER, AENTRYTYPE, INVOICENUMBER, INVOICEDATE) VALUES ('I1', 'PO1', 'R1', 'T', 'N1', '07-Jan-2024');
+INSERT INTO adm_vendor (AENTRYID, VENDORNAME, AAREA, ACITY, STATE) VALUES ('V1', 'Vendor one', 'A1', 'CT1', 'ST1');
+INSERT INTO adm_area (AENTRYID, AREANAME) VALUES ('A1', 'Area one');
+INSERT INTO adm_city (AENTRYID, CITYNAME) VALUES ('CT1', 'Kochi');
+INSERT INTO adm_state (AENTRYID, STATEDESC) VALUES ('ST1', 'Kerala');
+";
+
+        private static DataTable Servicetax(Velmera.branomex toSession, string tcScripcharges, string tcTrxcharge = "azone='Z1' or") =>
+            new AldeRia.branomex().getServicetaxPayable(new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), tcScripcharges, tcTrxcharge, "azone='Z1' or", "azone='Z1' or", "2024", toSession);
+
+        [Fact]
+        public void getServicetaxPayable_prorates_the_vendors_service_in_the_window_with_its_invoices()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcServicetax);
+            DataTable loTable = Servicetax(loSession, "SCRIP CHARGES");
+            Assert.Equal(new[] { null, "E1" }, TestSession.Column(loTable, "AENTRYID"));
+            DataRow loRow = loTable.Rows[1];
+            Assert.Equal(new object[] { 100m, 10m, "INV9//A", "PO1", "N1", "07-JAN-24", "X1", "Vendor one", "Kochi", "Kerala" },
+                new[] { "VSERVICE", "NUMBEROFDAYS", "REFDOCNO", "PONO", "POINVNO", "POINVDT", "CLIENTCODE", "VENDORNAME", "CITYNAME", "STATEDESC" }.Select(c => loRow[c]));
+            Assert.Equal("Z1", loTable.Rows[0]["RAZO"]);
+            Assert.Equal("Rec_Count:2", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+
+        [Fact]
+        public void getServicetaxPayable_other_charges_take_the_same_rows_and_an_empty_fragment_fails_with_its_line()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcServicetax);
+            Assert.Equal(new[] { null, "E1" }, TestSession.Column(Servicetax(loSession, "TRX CHARGES"), "AENTRYID"));
+
+            loSession.gcConn.Open();
+            Assert.Null(Servicetax(loSession, "SCRIP CHARGES", ""));
+            Assert.Matches(@"^Exception:(.|\n)*\nMethod:getServicetaxPayable\|line:[1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+        }
+
+        private const string mcAccounts = @"
+INSERT INTO vartable (""NUMBER"", CLIENTID, CARDNO, CARDNAME, INVALIDYN, EXPIRED_DATE, MEMO, DATAORIGIN, ETYPE) VALUES (7, 'CL1', 'K2', 'Card two', 'F', '01-Jan-2020', 'note', 'P', 'C');
+INSERT INTO vartable (""NUMBER"", CLIENTID, CARDNO, CARDNAME, INVALIDYN, EXPIRED_DATE, MEMO, DATAORIGIN, ETYPE) VALUES (8, 'CL2', 'K1', 'Card one', 'T', '01-Jan-2099', 'limit', 'P', 'C');
+INSERT INTO vartable (""NUMBER"", CLIENTID, CARDNO, DATAORIGIN, ETYPE) VALUES (9, 'CL3', 'K3', 'X', 'C');
+INSERT INTO ""001-lvardar"" (""NUMBER"", DTYPE, EMAIL, UNITNO) VALUES (7, 'D7', 'a@x', '001');
+INSERT INTO ""001-lvardar"" (""NUMBER"", DTYPE, EMAIL, UNITNO) VALUES (8, 'D8', 'b@x', '001');
+INSERT INTO ""001-lvardar"" (""NUMBER"", DTYPE, EMAIL, UNITNO) VALUES (9, 'D9', 'c@x', '001');
+INSERT INTO ""001-que"" (""NUMBER"", TRAN_DATE, BDESC, AMOUNT, UNITNO, PCBRANCHID, CGROUPID, CAGENTID, FINAL, CUST_IDNO, CREATED, RUNTIME) VALUES (1, '05-Jan-2024', 'first', 10, '001', 'B1', 'G1', 'AG1', 'T', 'C9', '04-Jan-2024', '10:15');
+INSERT INTO ""001-que"" (""NUMBER"", TRAN_DATE, BDESC, AMOUNT, UNITNO, PCBRANCHID, CGROUPID, CAGENTID, FINAL) VALUES (2, '06-Jan-2024', 'second', 20, '001', 'B2', 'G2', 'AG2', 'F');
+INSERT INTO ""001-que"" (""NUMBER"", TRAN_DATE, BDESC, AMOUNT, UNITNO, PCBRANCHID, CGROUPID, CAGENTID, FINAL) VALUES (3, '07-Jan-2024', 'third', 30, '001', 'B3', 'G3', 'AG1', 'F');
+INSERT INTO fsevent.ql_001_que (""NUMBER"", TRAN_DATE, BDESC, AMOUNT, CUST_IDNO, UNITNO) VALUES (1, '05-Jan-2024', 'q', 10, 'AD1', '001');
+INSERT INTO administrator (ID, NAME, USERLOGIN, ACCESS1, ACCESS2, ACCESS3, ACCESS4, ACCESS5, ACCESS6, ACCESS7, ACCESS8) VALUES ('AD1', 'Admin', 'adm', 1, 1, 1, 1, 1, 1, 1, 1);
+INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) VALUES (1, 1, 1, 1, 1, 1, 1, 1, 'read');
+INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) VALUES (1, 1, 1, 1, 1, 1, 1, 1, 'write');
+";
+
+        private static DataTable Accounts(Velmera.branomex toSession, int tnMode, string tcMainstring) =>
+            new AldeRia.branomex().getAccountlisttable(tnMode, 0, "", "", tcMainstring, "", toSession);
+
+        [Fact]
+        public void getAccountlisttable_lists_the_firms_cards_with_their_data_entry()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcAccounts);
+            DataTable loTable = Accounts(loSession, 1, "");
+            Assert.Equal(new[] { "K1", "K2" }, TestSession.Column(loTable, "CARDNO"));
+            Assert.Equal(new[] { "INVALID", "ACTIVE" }, TestSession.Column(loTable, "INVALIDYN"));
+            Assert.Equal(new[] { "NOT EXPIRED", "EXPIRED" }, TestSession.Column(loTable, "EXPIREDDATE"));
+            Assert.Equal(new[] { "D8", "D7" }, TestSession.Column(loTable, "DATAID"));
+            Assert.Equal(new[] { "b@x", "a@x" }, TestSession.Column(loTable, "EMAIL"));
+            Assert.Equal("Successfully retrieve accountlist - Query  with 2", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getAccountlisttable_a_branch_login_sees_its_group_code_or_its_sub_branches()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcAccounts);
+            loSession.gcBranchid = "Y0001";
+            loSession.gcBranchcode = "AG1";
+            Assert.Equal(new[] { "1", "3" }, TestSession.Column(Accounts(loSession, 8, " where unitno = '001'"), "NUMBER"));
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "G1", "G3", "" };
+            Assert.Equal(new[] { "1", "3" }, TestSession.Column(Accounts(loSession, 5, " order by 1"), "NUMBER"));
+            loSession.gcBranchid = "Y0000";
+            Assert.Equal(3, Accounts(loSession, 5, "").Rows.Count);
+        }
+
+        [Fact]
+        public void getAccountlisttable_cancel_remarks_and_access_rights_in_oracle_sql()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcAccounts);
+            Assert.Equal(new[] { "Cancel on 04-JAN-24 by C9 (10:15)", null, null }, TestSession.Column(Accounts(loSession, 27, " order by 1"), "REMARKS"));
+            Assert.Equal(new[] { "Encashed", "Pending", "Pending" }, TestSession.Column(Accounts(loSession, 7, " order by 2"), "STATUS"));
+            DataRow loRow = Assert.Single(Accounts(loSession, 25, "").Rows.Cast<DataRow>());
+            Assert.Equal("read,write", loRow["access"]);
+            Assert.Equal("Admin", loRow["NAME"]);
+        }
+
+        [Fact]
+        public void getAccountlisttable_a_failing_statement_closes_the_connection_and_names_the_line()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcAccounts);
+            Assert.Null(Accounts(loSession, 17, "1=1"));
+            Assert.Matches(@"^Error occurs:ORA-00904.*\r?\n in :getAccountlisttable at line [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("GetAccountlistTable", TestSession.ErrorLog(loSession));
+        }
+
+        [Fact]
+        public void getCollateraldetails_ends_in_its_error_path_with_the_line_and_a_closed_connection()
+        {
+            Velmera.branomex loSession = TestSession.Open();
+            Assert.Null(new AldeRia.branomex().getCollateraldetails(1, "", "", "All", 1, new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), loSession));
+            Assert.Matches(@"^Class - ORA-\d{5}.*\r?\n Function - getCollateraldetails:line[1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("getCollateraldetails", TestSession.ErrorLog(loSession));
+        }
+    }
+}
