@@ -79,7 +79,10 @@ namespace financialstatement
                 loCommand.Parameters.Add("startdate", tdStartdate.Date);
                 loCommand.Parameters.Add("enddate", tdEnddate.Date);
                 loCommand.Parameters.Add("finyear", (object)tcFinancialyear ?? DBNull.Value);
-                loCommand.Parameters.Add("firmnumber", (object)tcFirmnumber ?? DBNull.Value);
+                if (tnIgnorefirmnumber == 0)
+                {
+                    loCommand.Parameters.Add("firmnumber", (object)tcFirmnumber ?? DBNull.Value);
+                }
                 loVelmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
                 loVelmera.moDataadapter.Fill(loDataset, "Ledger");
                 loVelmera.gcErrormessage = "OK: " + loDataset.Tables["Ledger"].Rows.Count + " ledger line(s)";
