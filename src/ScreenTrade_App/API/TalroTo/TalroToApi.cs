@@ -366,7 +366,7 @@ namespace TalroTo
                       0, 20, 0, "", "", "",
                       0, "", "", false, lcUserDetail,0,0, tdMarketdate, tcFirmFilter,
                       loVelmera, tcProduct, "", loAldeRia, 0);
-                if (((loVelmera.gcErrormessage).ToString().Substring(0, 2) != "OK"))
+                if (((loVelmera.gcErrormessage).ToString().Substring(0, 4) != "Grid"))
                 {
                     foTrantt = new DataTable();
                 }
@@ -432,9 +432,9 @@ namespace TalroTo
                 }
 
                 foDemat = foDematconf.demattransaction(loVelmera, "NSDL", tdStartdate, tdEnddate, 
-                             1, tcClientcode, 2, nd_LP, "", "",
+                             1, tcClientcode, 2, nd_LP, tcExchangecode, "",
                             "", "", "", 0);
-                if (((loVelmera.gcErrormessage).ToString().Substring(0, 2) != "OK"))
+                if (((loVelmera.gcErrormessage).ToString().Substring(0, 9) != "Row count"))
                 {
                     foDemat = new DataTable();
                 }
