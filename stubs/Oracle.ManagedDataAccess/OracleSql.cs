@@ -124,10 +124,11 @@ namespace Oracle.ManagedDataAccess.Client
             for (int i = 0; i < t.Count; i++)
             {
                 Token k = t[i];
-                if (k.Kind == Kind.Text && k.Text == "''") k.Text = "NULL";
+                if (k.Kind == Kind.Text && k.Text == "''") k.Text = i + 1 < t.Count && t[i + 1].Kind == Kind.Word ? "NULL " : "NULL"; // ''ALIAS
                 else if (k.Kind == Kind.Text && OracleFunctions.TryParseSessionDate(k.Text.Substring(1, k.Text.Length - 2).Replace("''", "'"), out DateTime ldDate))
                     k.Text = OracleFunctions.Encode(ldDate).ToString("R", CultureInfo.InvariantCulture);
                 else if (k.Is("SYSDATE")) k.Text = "ORA_SYSDATE()";
+                else if (k.Kind == Kind.Symbol && k.Text == "/") k.Text = "* 1.0 /"; // Oracle divides as numbers, never as integers
                 else if (k.Is("LISTAGG"))
                 {
                     // The measure goes in as Oracle's text (a date in the session format); NULLs stay out.
@@ -174,6 +175,7 @@ namespace Oracle.ManagedDataAccess.Client
             CheckCaseValues(t);
             RewriteConcat(t);
             RewriteFetch(t);
+            RewriteCompoundBlocks(t);
             for (int i = t.Count - 1; i >= 0; i--)
                 if (t[i].Is("SELECT")) RewriteSelect(t, i);
 
@@ -302,6 +304,14 @@ namespace Oracle.ManagedDataAccess.Client
                 int n = Next(t, i);
                 if (IsAt(t, n, "-")) n = Next(t, n);
                 int lnEnd = Prev(t, i);
+                if (n < t.Count && t[n].Kind == Kind.Bind && IsNumericNvl(t, lnEnd))
+                {
+                    // NVL(column, 0) = :bind: Oracle reads the bound text as a number.
+                    t.Insert(n + 1, new Token(Kind.Symbol, ")"));
+                    t.Insert(n, new Token(Kind.Symbol, "("));
+                    t.Insert(n, new Token(Kind.Word, "ORA_NUM"));
+                    continue;
+                }
                 if (n >= t.Count || t[n].Kind != Kind.Number || lnEnd < 0 || t[lnEnd].Kind != Kind.Word || IsKeyword(t[lnEnd]) || t[lnEnd].Is("ROWNUM") || t[lnEnd].Is("LEVEL")) continue;
                 int lnStart = lnEnd;
                 while (lnStart >= 2 && t[lnStart - 1].Text == "." && t[lnStart - 2].Kind == Kind.Word) lnStart -= 2;
@@ -313,6 +323,9 @@ namespace Oracle.ManagedDataAccess.Client
                 i += 3;
             }
         }
+
+        private static bool IsNumericNvl(List<Token> t, int tnClose) =>
+            tnClose > 0 && t[tnClose].Text == ")" && IsAt(t, Prev(t, Match(t, tnClose)), "NVL") && t[Prev(t, tnClose)].Kind == Kind.Number;
 
         /// <summary>A condition as the value of a CASE branch (THEN a = 0) is not SQL in Oracle: ORA-00905.</summary>
         private static void CheckCaseValues(List<Token> t)
@@ -370,6 +383,23 @@ namespace Oracle.ManagedDataAccess.Client
                 }
             }
         }
+
+        /// <summary>Oracle's parenthesised query blocks of a compound query, (SELECT ...) UNION (SELECT ...): SQLite takes them bare.</summary>
+        private static void RewriteCompoundBlocks(List<Token> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (t[i].Text != "(" || !IsAt(t, Next(t, i), "SELECT")) continue;
+                int lnClose = Match(t, i), lnPrev = Prev(t, i);
+                bool llBlockAfter = IsSetOperator(t, lnPrev) || (IsAt(t, lnPrev, "ALL") && IsSetOperator(t, Prev(t, lnPrev)));
+                bool llBlockBefore = IsSetOperator(t, Next(t, lnClose)) && (lnPrev < 0 || t[lnPrev].Text == "(" || t[lnPrev].Is("AS"));
+                if (!llBlockAfter && !llBlockBefore) continue;
+                t[i] = new Token(Kind.Space, " ");
+                t[lnClose] = new Token(Kind.Space, " ");
+            }
+        }
+
+        private static bool IsSetOperator(List<Token> t, int i) => IsAt(t, i, "UNION") || IsAt(t, i, "INTERSECT") || IsAt(t, i, "EXCEPT") || IsAt(t, i, "MINUS");
 
         #region SELECT scopes: ROWNUM and (+) outer joins
         private static void RewriteSelect(List<Token> t, int tnSelect)
