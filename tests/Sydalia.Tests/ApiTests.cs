@@ -108,6 +108,52 @@ INSERT INTO MSAJAG.CONTRACTMASTER (FIRMNUMBER, VCHCLIENTCODE, VCHEXCHANGE, VCHBO
             Assert.Equal("[{\"Clientcode\":\"C1\",\"Exchange\":\"NFO\",\"BookType\":\"FO\",\"Settle\":203,\"Contract\":8,\"ContDate\":\"2024-05-21T00:00:00\",\"Product\":2,\"ProdDescription\":\"Futures\"}]", lcJson);
         }
 
+        private const string mcPositions = @"
+INSERT INTO TRD_CLIENT_MASTER (FIRMNUMBER, CLICODE, CLIBB, BRANCHCODE, SUBBRANCHCODE, BOOKTYPE, PRODUCT) VALUES ('001', 'C1', 'C1BB', 'BR1', 'SB1', 'FO', 'FUT');
+INSERT INTO TRD_CLIENT_MASTER (FIRMNUMBER, CLICODE, CLIBB, BRANCHCODE, SUBBRANCHCODE, BOOKTYPE, PRODUCT) VALUES ('001', 'C2', 'C2BB', 'BR1', 'SB1', 'FO', 'FUT');
+INSERT INTO TRDBOOK (TRANSACTIONNUMBER, FIRMNUMBER, CLICODE, CLIBB, EXCHANGE, SEGMENT, CONTRACT, TMARK, NORMAL, COMPETITIVE, SAUDA_DATE, BARGAIN, BARIND, BRANCHCODE, SETTNO, SETTYPE, BOOKTYPE, SCRIP_CD, SERIES, ORDER_NO, DP_TYPE, DPAM_ID, SETT_NO, SETT_TYPE, PRO_CLI, TRADEFOR, MARKETRATE, CONTRACTNUMBER, CONTRACTSTATUS, VALUETYPE, ISIN, PRODUCTCODE, INSTRUMENTNAME, CONTRACTVALUE, ORDERQTY, SETTLEMENTVALUE, CANCELLED, INTERNAL)
+ VALUES (1, '001', 'C1', 'C1BB', 'NSE', 'FO', 'NIFTY', 'T', 'N', 'C', '03/01/2024', '03-Jan-2024', 'B', 'BR1', 5, 'F', 'FO', 'NIFTY', 'FUT', 'O1', 'D', 'X', 5, 'F', 'PC', 'C', 100.5, 'CN1', 'A', 'V', 'INE1', 'FUT', 'FUTIDX', 1005.456, 10, 1005, '0', '0');
+INSERT INTO TRDBOOK (TRANSACTIONNUMBER, FIRMNUMBER, CLICODE, CLIBB, EXCHANGE, SEGMENT, CONTRACT, TMARK, NORMAL, COMPETITIVE, SAUDA_DATE, BARGAIN, BARIND, BRANCHCODE, SETTNO, SETTYPE, BOOKTYPE, SCRIP_CD, SERIES, ORDER_NO, DP_TYPE, DPAM_ID, SETT_NO, SETT_TYPE, PRO_CLI, TRADEFOR, MARKETRATE, CONTRACTNUMBER, CONTRACTSTATUS, VALUETYPE, ISIN, PRODUCTCODE, INSTRUMENTNAME, CONTRACTVALUE, ORDERQTY, SETTLEMENTVALUE, CANCELLED, INTERNAL)
+ VALUES (3, '001', 'C2', 'C2BB', 'NSE', 'FO', 'SENSEX', 'T', 'N', 'C', '04/01/2024', '04-Jan-2024', 'B', 'BR1', 6, 'F', 'FO', 'SENSEX', 'FUT', 'O3', 'D', 'X', 6, 'F', 'PC', 'C', 10, 'CN3', 'A', 'V', 'INE2', 'FUT', 'FUTIDX', 300, 3, 300, '0', '0');
+INSERT INTO TRDNOTIONALINTEG (FIRMNUMBER, BPFIRMNUMBER, POABB, EXCHANGE, SEGMENT, TMARK, MIGRATION, BARGAINDATE, BARIND, BPBRANCHCODE, SUBBRANCHCODE, SETTNO, SETT_NO, SETT_TYPE, PF, BOOKTYPE, POPARTY, INST_CODE, BRRETCD, TRCLCODE, CONTRACTNUMBER, ST_PRODUCT, QUANTITY, BUSINESS, CANCELLED, INTERNAL)
+ VALUES ('001', '001', 'C1', 'NSE', 'FO', 'T', 'M', '04-Jan-2024', 'N', 'BR1', 'SB1', 5, 5, 'F', 'P', 'FO', 'NIFTY', 'I1', 'D', 'TC', 'CN9', 'FUT', 7.6, 70.4, '0', '0');
+";
+
+        [Fact]
+        public void getGlobalDeriExp_gives_the_clients_futures_and_notional_positions()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcRows + mcPositions);
+            DataTable loTable = new TalroTo.SYDALIAApi().getGlobalDeriExp(new DateTime(2024, 1, 1), new DateTime(2024, 1, 5), new DateTime(2024, 1, 5), "NSE", "", "C1", "001", "", loSession, new AldeRia.branomex());
+            Assert.Equal(new[] { "0", "1" }, TestSession.Column(loTable, "TRANSACTIONNUMBER"));
+            Assert.StartsWith("Grid Populated Successfully", loSession.gcErrormessage);
+        }
+
+        private const string mcDemat = @"
+INSERT INTO ali_data.SUB_ACCOUNT_TABLE (SUB_ACCOUNT_IN, SUB_ACCOUNT_SH_NAME, SUB_ACCOUNT_NAME, AC_OPEN_DATE, AC_STATUS, TIME_STAMP, INCOME_TAX_PAN, FRM_SUB_ACCOUNT_IN, TO_SUB_ACCOUNT_IN, ETL_CURRENT_FLAG) VALUES ('C1', 'ASHA K', 'Asha Kumar', '10-Jan-2024', 'A', '10-Jan-2024', 'ABCDE1234F', 'C1', 'C1', 1);
+INSERT INTO ali_data.SUB_BRK (SUB_ACCOUNT_IN, SUB_BROKER, AC_OPEN_DATE, ETL_CURRENT_FLAG) VALUES ('C1', 'OB1', '10-Jan-2024', 1);
+INSERT INTO ali_data.SUB_ACCOUNT_DETAILS (SUB_ACCOUNT_IN, COMPANY_CODE, TRADING_ACCOUNT, DPID_CODE, CLIENT_ID, RES_FAX1, ETL_CURRENT_FLAG) VALUES ('C1', 'NSE', 'T1', 'IN300', '1001', 'F1', 1);
+INSERT INTO ali_data.common_company (COMPANY_CODE, COMPANY_SHORT_NAME, COMPANY_NAME) VALUES ('NSE', 'NSE', 'National Stock Exchange');
+INSERT INTO ali_data.PROVIDER_ACCOUNT (PROVIDER_CODE, ACCOUNT_IN, COMPANY_CODE, RES_PHONE1, RES_CITY, RES_STATE, RES_PIN, ETL_CURRENT_FLAG) VALUES ('OB1', 'C1', 'NSE', '484', 'KOCHI', 'KERALA', '682001', '1');
+INSERT INTO ali_data.capital_gain_total_sub_prof (SUB_ACCOUNT_IN, TOTAL_LT_DIV_PAID, TOTAL_TDS_PAID) VALUES ('C1', 100, 10);
+INSERT INTO ali_data.MST_PERMISSIBLE_TRAN_TYPE (ACCOUNT_IN, PERMITTED_TRAN_TYPE, TRAN_ACCOUNT_TYPE, TRAN_DATE, TRAN_NUMBER, TRAN_QUANTITY, TRAN_PRICE, TRAN_CHARGE, TRAN_TYPE, ALT_ID, TRAN_SETTM_NO) VALUES ('C1', '01', '105', '12-Jan-2024', 'X1', 10, 25, 2, 'TIG', 'C1', 'S1');
+INSERT INTO ali_data.MST_TRANSACTION_MASTER (FIRM_NUMBER, ACCOUNT_IN, TRAN_DATE, TRAN_NUMBER, TRAN_TYPE, ALT_ID, DEL_TRN_TRANSACTION_FLAG) VALUES ('001', 'C1', '13-Jan-2024', 'F1', 'TNF', 'C2', '1');
+INSERT INTO ali_data.EXCHANGE_ASP_DATA (ASP_BO_TRANSFER_ID, CLIENT_ACN_NO, TRADING_ACN_NO, EXECUTION_DATE, DP_QUANTITY, DP_ID, EXCHANGE, INOUT_FLAG, CONFIRMATION_FLAG, SETTM_NO) VALUES ('X1', '1001', 'T1', '12-Jan-2024', 10, 'IN300', 'NSE', 'I', 'B', 'S1');
+INSERT INTO ali_data.EXCHANGE_ASP_DATA (ASP_BO_TRANSFER_ID, CLIENT_ACN_NO, TRADING_ACN_NO, EXECUTION_DATE, DP_QUANTITY, DP_ID, EXCHANGE, INOUT_FLAG, CONFIRMATION_FLAG, EMAIL_STATUS) VALUES ('F1', '1001', 'T1', '13-Jan-2024', 0, 'IN300', 'NSE', 'O', 'D', NULL);
+INSERT INTO ali_data.xml_deliver_rev_master (EH_SUB_ACCOUNT_IN, EH_NOTICE_CLIENTS, DEL_REV_TRAN_TYPE, ETL_CURRENT_FLAG) VALUES ('C1', 'Notice sent', 'XCP', 1);
+";
+
+        [Fact]
+        public void getClientDemat_gives_the_clients_demat_transactions_in_the_exchange_asked_for()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcRows + mcDemat);
+            DataTable loTable = new TalroTo.SYDALIAApi().getClientDemat(new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), "", "C1", "001", loSession, new AldeRia.branomex());
+            Assert.Equal(new[] { "X1", "F1" }, TestSession.Column(loTable, "TRAN_NUMBER"));
+            Assert.Equal("Row count: 2", loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            loTable = new TalroTo.SYDALIAApi().getClientDemat(new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), "BSE", "C1", "001", loSession, new AldeRia.branomex());
+            Assert.Equal(new[] { "F1" }, TestSession.Column(loTable, "TRAN_NUMBER"));
+        }
+
         [Fact]
         public void the_api_refuses_a_closed_connection_a_user_without_firm_list_and_an_unknown_client()
         {

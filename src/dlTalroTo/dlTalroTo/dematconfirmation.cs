@@ -159,7 +159,7 @@ namespace dematconfirmation
                     }
                 }
                 lcExchangecode = string.Empty;
-                if (tnEntireexchange == 1)
+                if (tnEntireexchange == 0)
                 {
                     lcExchangecode = " and client.company_code in ('" + tcExchangecode.Replace("'", "''").Replace(",", "','") + "'" + ")";
                 }

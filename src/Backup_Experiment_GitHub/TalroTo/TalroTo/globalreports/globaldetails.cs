@@ -176,8 +176,8 @@ namespace globalreports
 				lcClientfilter = string.Empty;
 				if (!(string.IsNullOrEmpty(tcClientfilter)))
 				{
-					lcFirmfilter = loVelmera.Inputstringsplitter(tcClientfilter, 2);
-					lcClientfilter = loVelmera.Inputstringsplitter(tcClientfilter, 20);
+					lcFirmfilter = " and trdbook.clicode = '" + tcClientfilter.Split('~')[0].Replace("'", "''") + "' ";
+					lcClientfilter = " and trdnotionalinteg.poabb = '" + tcClientfilter.Split('~')[0].Replace("'", "''") + "' ";
 				}
 				lcEntireexchangeclause = " and trdbook.barind = 'B' and trdbook.bargain >= :lddate1 and trdbook.bargain <= :lddate2 ";
 				lcEntirebooktypeclause = " and trdnotionalinteg.barind <> 'B' and trdnotionalinteg.bargaindate >= :lddate1 and trdnotionalinteg.bargaindate <= :lddate2 ";
