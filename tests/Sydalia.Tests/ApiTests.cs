@@ -56,6 +56,20 @@ INSERT INTO MSAJAG.CONTRACTMASTER (FIRMNUMBER, VCHCLIENTCODE, VCHEXCHANGE, VCHBO
         }
 
         [Fact]
+        public void the_ledger_keeps_idle_accounts_only_when_asked_and_e_confirmation_clients_when_asked()
+        {
+            const string lcIdle = "UPDATE MSAJAG.CLIENTMASTER SET ECONFIRM = 'N' WHERE CLIENTCODE = 'C1';";
+            Velmera.branomex loSession = TestSession.Open(mcRows + lcIdle);
+            DateTime ldStart = new DateTime(2024, 6, 1), ldEnd = new DateTime(2024, 6, 30);
+            Assert.Empty(new TalroTo.SYDALIAApi().getFinancialstmt(ldStart, ldEnd, 0, "C1", 1, 0, "", loSession, new AldeRia.branomex(), 0, 0, "001").Tables["Ledger"].Rows);
+            loSession.gcConn.Open();
+            DataTable loLedger = new TalroTo.SYDALIAApi().getFinancialstmt(ldStart, ldEnd, 0, "C1", 1, 0, "", loSession, new AldeRia.branomex(), 0, 1, "001").Tables["Ledger"];
+            Assert.Equal(new[] { "850" }, TestSession.Column(loLedger, "BALANCE"));
+            loSession.gcConn.Open();
+            Assert.Empty(new TalroTo.SYDALIAApi().getFinancialstmt(ldStart, ldEnd, 0, "C1", 1, 0, "", loSession, new AldeRia.branomex(), 1, 1, "001").Tables["Ledger"].Rows);
+        }
+
+        [Fact]
         public void getTransactionStmt_lists_the_clients_trades_of_the_window_in_the_exchange_asked_for()
         {
             Velmera.branomex loSession = TestSession.Open(mcRows);
