@@ -263,7 +263,55 @@ CREATE TABLE scripmaster (
     SYMBOL VARCHAR2(50),
     SERIESNAME VARCHAR2(20),
     EXPIRY_DATE DATE,
-    ACTIVE_STATUS VARCHAR2(1)
+    ACTIVE_STATUS VARCHAR2(1),
+    CBOOKTYPE VARCHAR2(50),
+    CCLIENTCODE VARCHAR2(50),
+    CCODE VARCHAR2(50),
+    CCOMPCONTRACTSYMBOL VARCHAR2(50),
+    CCONTRACTNO VARCHAR2(50),
+    CCONTRACTSYMBOL VARCHAR2(50),
+    CCURTRADERCD VARCHAR2(50),
+    CEXCHCODE VARCHAR2(50),
+    CFIRMCODE VARCHAR2(50),
+    CFIRM_ID VARCHAR2(50),
+    CGROUPSETT VARCHAR2(50),
+    CNOTALLOTTED VARCHAR2(50),
+    CODE VARCHAR2(50),
+    CSCRIPNAME VARCHAR2(50),
+    CSETTTYPE VARCHAR2(50),
+    CTRNNO VARCHAR2(50),
+    CTRNREF VARCHAR2(50),
+    CXPRY VARCHAR2(50),
+    DBRCR VARCHAR2(50),
+    DTRANSACTIONDATE DATE,
+    MAVGBRCHARGE NUMBER(18,4),
+    MBROKCHARGEAMT NUMBER(18,4),
+    MBURSAOPENRATE NUMBER(18,4),
+    MCLOSINGRATE NUMBER(18,4),
+    MCONTAMNT NUMBER(18,4),
+    MFOBROKCHARGEAMT NUMBER(18,4),
+    MMAINTAXAMOUNT NUMBER(18,4),
+    MOPENRATE NUMBER(18,4),
+    MPENALTYAMT NUMBER(18,4),
+    MPRICE NUMBER(18,4),
+    MTFIBIPTAXAMOUNT NUMBER(18,4),
+    MTIGRCINDAMOUNT NUMBER(18,4),
+    MTKRISHIKALYANTAXAMOUNTNSE NUMBER(18,4),
+    MTMANUALINDAMOUNT NUMBER(18,4),
+    MTOTHERSAMOUNT NUMBER(18,4),
+    MTRANSCHARGEAMT NUMBER(18,4),
+    MTSBCTAXAMT NUMBER(18,4),
+    MTSWACHHBHARATAMOUNTNSE NUMBER(18,4),
+    MTTAXESAMT NUMBER(18,4),
+    MTTHREEFRAMEWORKFEESAMOUNT NUMBER(18,4),
+    MTUPLOADINDIAMOUNT NUMBER(18,4),
+    NAVGBRCOST NUMBER(18,4),
+    NCONTAMNT NUMBER(18,4),
+    NCURBROKERCODE VARCHAR2(50),
+    NLOTQTY NUMBER(18,4),
+    NQTY NUMBER(18,4),
+    NROWNO NUMBER(18,4),
+    NSETTPERIOD NUMBER(18,4)
 );
 
 CREATE TABLE series (
@@ -1436,6 +1484,798 @@ CREATE TABLE PNETLIQADDON.BROKERAGE_RATE_CHARGE_MASTER (
     SEGMENT VARCHAR2(10),
     COMMTYPE VARCHAR2(10),
     COMMRATEVALUE NUMBER(12,6)
+);
+
+-- TRAN1: lot transactions, contract-note filter, strike modification, PS03 file, F&O cash settlement file, confirmation client list, commodity delivery marking, option contract details (tranpluspos.tranposplus)
+CREATE TABLE positionbal (
+    SEGMENT1 VARCHAR2(20),
+    SEGMENT2 DATE,
+    SEGMENT3 VARCHAR2(20),
+    SEGMENT4 VARCHAR2(20),
+    SEGMENT5 VARCHAR2(5),
+    SEGMENT6 VARCHAR2(20),
+    SEGMENT7 VARCHAR2(20),
+    QTY_BL NUMBER(15,2)
+);
+
+CREATE TABLE MONTHLYBALANCE (
+    FIRMNUMBER VARCHAR2(10),
+    PRODUCT VARCHAR2(10),
+    RECORDTYPE VARCHAR2(5),
+    SEGMENT1 VARCHAR2(20),
+    SEGMENT2 DATE,
+    SEGMENT3 VARCHAR2(20),
+    SEGMENT4 VARCHAR2(20),
+    SEGMENT5 VARCHAR2(5),
+    SEGMENT6 VARCHAR2(20),
+    SEGMENT7 VARCHAR2(20)
+);
+
+CREATE TABLE orders (
+    FIRMNUMBER VARCHAR2(10),
+    PRODUCT VARCHAR2(10),
+    FIRSTCONTRACT VARCHAR2(20),
+    EXPIRYDATE DATE,
+    STRIKEPRICE VARCHAR2(20),
+    CLIENT_CODE VARCHAR2(20),
+    CLIENT_NAME VARCHAR2(100),
+    BUYSELL VARCHAR2(5),
+    DEALER VARCHAR2(20),
+    CROSSDEALER VARCHAR2(20),
+    QTY NUMBER(15,2),
+    VENUE VARCHAR2(10),
+    CANCELYN NUMBER(1),
+    ENTIT_ID NUMBER(10)
+);
+
+CREATE TABLE Gametran (
+    firmnumber VARCHAR2(10),
+    branchcode VARCHAR2(10),
+    marketcode VARCHAR2(10),
+    drgamecode VARCHAR2(10),
+    gameno VARCHAR2(20),
+    gamenumber VARCHAR2(20),
+    drgameno VARCHAR2(20),
+    origamenumber VARCHAR2(20),
+    gameqty NUMBER(15,3),
+    barcode VARCHAR2(30),
+    itemcode VARCHAR2(20),
+    itemname VARCHAR2(100),
+    size VARCHAR2(20),
+    type VARCHAR2(20),
+    bettype VARCHAR2(20),
+    betamt NUMBER(15,3),
+    insertdate DATE,
+    trandatemultifun DATE,
+    COLUMNNO NUMBER(5),
+    Batno VARCHAR2(20)
+);
+
+CREATE TABLE Baselevelhodetailgocode (
+    itemcode VARCHAR2(20),
+    drgamecode VARCHAR2(10),
+    allowupsetatho VARCHAR2(1),
+    allowsetatho NUMBER(15,3)
+);
+
+CREATE TABLE Hodetailgocode (
+    itemcode VARCHAR2(20),
+    allowupsetatho NUMBER(15,3)
+);
+
+CREATE TABLE Masterhead (
+    marketcode VARCHAR2(10),
+    unit NUMBER(15,3),
+    unitval1 NUMBER(15,3),
+    unitval2 NUMBER(15,3),
+    comission NUMBER(15,3)
+);
+
+CREATE TABLE Baselevelhodetail (
+    ItemCode VARCHAR2(20),
+    drgamecode VARCHAR2(10),
+    allowupsetatho VARCHAR2(1),
+    allowsetatho NUMBER(15,3)
+);
+
+CREATE TABLE Hodetail (
+    firmnumber VARCHAR2(10),
+    userid VARCHAR2(20),
+    ItemCode VARCHAR2(20),
+    allowupsetatho NUMBER(15,3),
+    upallowatho NUMBER(15,3)
+);
+
+CREATE TABLE timvoucherdet001 (
+    voucherno NUMBER(12),
+    voucherdetno NUMBER(12),
+    quantity NUMBER(15,3)
+);
+
+CREATE TABLE timloyvoucherdet001 (
+    voucherno NUMBER(12),
+    voucherdetno NUMBER(12),
+    redeemqty NUMBER(15,3)
+);
+
+CREATE TABLE wrktcomm (
+    firmcode VARCHAR2(10),
+    worktype VARCHAR2(10),
+    wrktlno VARCHAR2(10),
+    instno VARCHAR2(10),
+    sheetno VARCHAR2(4),
+    teethcode VARCHAR2(15),
+    teethcount NUMBER(7),
+    teethdeliveryrate NUMBER(16,2),
+    wrktdelmarking NUMBER(1)
+);
+
+CREATE TABLE wrktsheet (
+    firmcode VARCHAR2(10),
+    wrktlno VARCHAR2(10),
+    instno VARCHAR2(10),
+    sheetno VARCHAR2(4)
+);
+
+CREATE TABLE wrktitem (
+    firmcode VARCHAR2(10),
+    wrktlno VARCHAR2(10),
+    instno VARCHAR2(10),
+    itemcode VARCHAR2(15),
+    wrktstatus VARCHAR2(10)
+);
+
+CREATE TABLE wrkthead (
+    firmcode VARCHAR2(10),
+    wrktlno VARCHAR2(10),
+    wrktdate DATE,
+    wrktcancel NUMBER(1),
+    doctorcode VARCHAR2(15),
+    patientcode VARCHAR2(15)
+);
+
+CREATE TABLE doctor (
+    firmcode VARCHAR2(10),
+    doctorcode VARCHAR2(15),
+    startdate DATE,
+    enddate DATE
+);
+
+CREATE TABLE patient (
+    firmcode VARCHAR2(10),
+    patientcode VARCHAR2(15)
+);
+
+CREATE TABLE item (
+    firmcode VARCHAR2(10),
+    itemcode VARCHAR2(15),
+    itemcodetype VARCHAR2(10)
+);
+
+CREATE TABLE itemextn (
+    firmcode VARCHAR2(10),
+    itemcode VARCHAR2(15),
+    extncode VARCHAR2(15)
+);
+
+CREATE TABLE ldm_fo_git_transactions (
+    account_id VARCHAR2(50),
+    account_type VARCHAR2(50),
+    authorised_by VARCHAR2(50),
+    avg_rate NUMBER(18,4),
+    business_partner VARCHAR2(50),
+    cbranchcd VARCHAR2(50),
+    ccostid VARCHAR2(50),
+    citadel_status VARCHAR2(50),
+    citadel_trade_no VARCHAR2(50),
+    client_account_number VARCHAR2(50),
+    co_id VARCHAR2(50),
+    company_name VARCHAR2(50),
+    con_cm_id VARCHAR2(50),
+    confirmed_by VARCHAR2(50),
+    cp_short_name VARCHAR2(50),
+    cre_cm_id VARCHAR2(50),
+    curve_yield NUMBER(18,4),
+    customer_cp_id VARCHAR2(50),
+    delv_period NUMBER(18,4),
+    demat_com_dtls VARCHAR2(50),
+    deposit_no VARCHAR2(50),
+    depository VARCHAR2(50),
+    depository_participant_id VARCHAR2(50),
+    dp_id VARCHAR2(50),
+    dp_name VARCHAR2(50),
+    efttn_accperiod_fromtime VARCHAR2(50),
+    efttn_accperiod_totime VARCHAR2(50),
+    exchange_cm_id VARCHAR2(50),
+    face_value NUMBER(18,4),
+    fill_date VARCHAR2(50),
+    fill_time VARCHAR2(50),
+    firmnumber VARCHAR2(50),
+    instrument_type VARCHAR2(50),
+    investor_id VARCHAR2(50),
+    isin VARCHAR2(50),
+    last_modified_on VARCHAR2(50),
+    market_lot NUMBER(18,4),
+    market_transaction_id VARCHAR2(50),
+    market_type VARCHAR2(50),
+    member_deposit_no VARCHAR2(50),
+    mod_cm_deposit_no VARCHAR2(50),
+    multi_isin_flag VARCHAR2(50),
+    nnf_field VARCHAR2(50),
+    nscclpro_cr_index VARCHAR2(50),
+    oe_pool_id VARCHAR2(50),
+    order_no VARCHAR2(50),
+    order_time VARCHAR2(50),
+    order_value VARCHAR2(50),
+    participant_remarks VARCHAR2(50),
+    qty NUMBER(18,4),
+    quantity_in_custody_after NUMBER(18,4),
+    quantity_in_custody_before NUMBER(18,4),
+    req_no VARCHAR2(50),
+    security_desc VARCHAR2(50),
+    series VARCHAR2(50),
+    settlement_no NUMBER(18,4),
+    settlement_rate NUMBER(18,4),
+    status_code VARCHAR2(50),
+    storage_id VARCHAR2(50),
+    strategy_deal_flag VARCHAR2(50),
+    system_type VARCHAR2(50),
+    traded_qty NUMBER(18,4),
+    trx_branch_dp VARCHAR2(50),
+    trx_type VARCHAR2(50),
+    txn_date DATE,
+    ucc VARCHAR2(50)
+);
+
+CREATE TABLE ldm_dpca_depo_pca_master (
+    bank_name VARCHAR2(100),
+    client_account_no VARCHAR2(30),
+    depository_account_no VARCHAR2(30),
+    participant_name VARCHAR2(100),
+    participant_remarks VARCHAR2(200),
+    cm_id VARCHAR2(20),
+    depository VARCHAR2(20),
+    dp_id VARCHAR2(20)
+);
+
+CREATE TABLE TRADERS (
+    CTRADERCODE VARCHAR2(20),
+    CDESCRIPT VARCHAR2(100)
+);
+
+CREATE TABLE VW_FO_TRN (
+    CTRNNO VARCHAR2(20),
+    DTRANDATE DATE,
+    CCOMPCONTRACTSYMBOL VARCHAR2(50),
+    CEXCHCODE VARCHAR2(10),
+    CBOOKTYPE VARCHAR2(10),
+    DATA_VALUE VARCHAR2(50),
+    NCALLRATE NUMBER(18,4),
+    NSTRIKE NUMBER(18,4)
+);
+
+CREATE TABLE TXNSETT (
+    CFIRMCODE VARCHAR2(10),
+    CCONTNO VARCHAR2(20),
+    CTRNNO VARCHAR2(20),
+    CEXCHCODE VARCHAR2(10),
+    CBOOKTYPE VARCHAR2(10),
+    CCASHEXCHCODE VARCHAR2(10),
+    CFINYEAR VARCHAR2(10),
+    DSETDATE DATE
+);
+
+CREATE TABLE family (
+    CFIRMCODE VARCHAR2(10),
+    CCODE VARCHAR2(20),
+    CCONFIRM_ID VARCHAR2(20),
+    NCONFIRM NUMBER(6),
+    CCLICODE VARCHAR2(20),
+    CFIRSTHOLDERNAME VARCHAR2(100),
+    CSCRIPGROUP VARCHAR2(20),
+    CACCOWNER VARCHAR2(50),
+    CBALDESCR VARCHAR2(50),
+    CCITY VARCHAR2(10)
+);
+
+CREATE TABLE CLIENTS (
+    CCLICODE VARCHAR2(20),
+    CCITY VARCHAR2(10),
+    CCLIENTTYPE1 VARCHAR2(20)
+);
+
+CREATE TABLE CITYMAST (
+    CCITYCODE VARCHAR2(10),
+    CDESCRIPT VARCHAR2(50)
+);
+
+CREATE TABLE BRKMAST (
+    NFIRMNO VARCHAR2(10),
+    CDESCRIPT VARCHAR2(100),
+    CADDRESS1 VARCHAR2(100),
+    CADDRESS2 VARCHAR2(100),
+    CADDRESS3 VARCHAR2(100),
+    CPHONENO1 VARCHAR2(20),
+    CEMAIL VARCHAR2(100)
+);
+
+CREATE TABLE SCRIPTBL (
+    CSETTTYPE VARCHAR2(10),
+    CEXCHCODE VARCHAR2(10),
+    CDESCRIPT VARCHAR2(100),
+    CCONTNO VARCHAR2(20),
+    CCTRCONTNO VARCHAR2(20),
+    CSERIESTYPE VARCHAR2(10),
+    CTOKENNO VARCHAR2(20),
+    CINSTRUM VARCHAR2(10),
+    CDESC VARCHAR2(100)
+);
+
+CREATE TABLE VW_CHARGESLAB (
+    CFIRMCODE VARCHAR2(10),
+    CCHARGECODE VARCHAR2(10),
+    CEXCHCODE VARCHAR2(10),
+    CSETTTYPE VARCHAR2(10),
+    NVALUE NUMBER(18,4),
+    NCHARGERATE NUMBER(18,4)
+);
+
+CREATE TABLE ADNLDETAILS (
+    CREMTYPE VARCHAR2(10),
+    CFILE VARCHAR2(260)
+);
+
+CREATE TABLE vconfirmindi (
+    cFirmnumber VARCHAR2(100),
+    cclientname VARCHAR2(100),
+    dTransactiondate DATE,
+    cAddress1 VARCHAR2(100),
+    cAddress2 VARCHAR2(100),
+    cAddress3 VARCHAR2(100),
+    cCity VARCHAR2(100),
+    cArea VARCHAR2(100),
+    cPincode VARCHAR2(100),
+    cState VARCHAR2(100),
+    CCountry VARCHAR2(100),
+    cMobileno VARCHAR2(100),
+    cResiphoneno VARCHAR2(100),
+    cOffphoneno VARCHAR2(100),
+    cbroker VARCHAR2(100),
+    nweight NUMBER(15,3),
+    nrate NUMBER(15,3),
+    cemail VARCHAR2(100),
+    cemail1 VARCHAR2(100),
+    istciangle NUMBER(15,3),
+    nstatus NUMBER(15,3),
+    cvalidbackdate VARCHAR2(100),
+    dinterdate DATE,
+    ctfamily VARCHAR2(100),
+    csubfamily VARCHAR2(100),
+    teamleader VARCHAR2(100),
+    introducer VARCHAR2(100),
+    mcurdealers VARCHAR2(100),
+    corpid VARCHAR2(100),
+    ccustcode VARCHAR2(100),
+    cStarclientcode VARCHAR2(100),
+    cEndclientcode VARCHAR2(100),
+    cStarclientname VARCHAR2(100),
+    csecpincode VARCHAR2(100),
+    csecphone VARCHAR2(100)
+);
+
+CREATE TABLE vconfirmjoint (
+    cFirmnumber VARCHAR2(100),
+    cclientname VARCHAR2(100),
+    dTransactiondate DATE,
+    cAddress1 VARCHAR2(100),
+    cAddress2 VARCHAR2(100),
+    cAddress3 VARCHAR2(100),
+    cCity VARCHAR2(100),
+    cArea VARCHAR2(100),
+    cPincode VARCHAR2(100),
+    cState VARCHAR2(100),
+    CCountry VARCHAR2(100),
+    cMobileno VARCHAR2(100),
+    cResiphoneno VARCHAR2(100),
+    cOffphoneno VARCHAR2(100),
+    cbroker VARCHAR2(100),
+    nweight NUMBER(15,3),
+    nrate NUMBER(15,3),
+    cemail VARCHAR2(100),
+    cemail1 VARCHAR2(100),
+    istciangle NUMBER(15,3),
+    nstatus NUMBER(15,3),
+    cvalidbackdate VARCHAR2(100),
+    dinterdate DATE,
+    ctfamily VARCHAR2(100),
+    csubfamily VARCHAR2(100),
+    teamleader VARCHAR2(100),
+    introducer VARCHAR2(100),
+    mcurdealers VARCHAR2(100),
+    corpid VARCHAR2(100),
+    ccustcode VARCHAR2(100),
+    cStarclientcode VARCHAR2(100),
+    cEndclientcode VARCHAR2(100),
+    cStarclientname VARCHAR2(100),
+    csecpincode VARCHAR2(100),
+    csecphone VARCHAR2(100)
+);
+
+CREATE TABLE vbiconfirmedclient (
+    cFirmnumber VARCHAR2(100),
+    cclientname VARCHAR2(100),
+    dTransactiondate DATE,
+    cAddress1 VARCHAR2(100),
+    cAddress2 VARCHAR2(100),
+    cAddress3 VARCHAR2(100),
+    cCity VARCHAR2(100),
+    cArea VARCHAR2(100),
+    cPincode VARCHAR2(100),
+    cState VARCHAR2(100),
+    CCountry VARCHAR2(100),
+    cMobileno VARCHAR2(100),
+    cResiphoneno VARCHAR2(100),
+    cOffphoneno VARCHAR2(100),
+    cbroker VARCHAR2(100),
+    nweight NUMBER(15,3),
+    nrate NUMBER(15,3),
+    cemail VARCHAR2(100),
+    cemail1 VARCHAR2(100),
+    istciangle NUMBER(15,3),
+    nstatus NUMBER(15,3),
+    cvalidbackdate VARCHAR2(100),
+    dinterdate DATE,
+    ctfamily VARCHAR2(100),
+    csubfamily VARCHAR2(100),
+    teamleader VARCHAR2(100),
+    introducer VARCHAR2(100),
+    mcurdealers VARCHAR2(100),
+    corpid VARCHAR2(100),
+    ccustcode VARCHAR2(100),
+    cStarclientcode VARCHAR2(100),
+    cEndclientcode VARCHAR2(100),
+    cStarclientname VARCHAR2(100),
+    csecpincode VARCHAR2(100),
+    csecphone VARCHAR2(100)
+);
+
+CREATE TABLE vcontractindi (
+    cFirmnumber VARCHAR2(100),
+    ccustcode VARCHAR2(100),
+    STATUS NUMBER(15,3),
+    nstatus NUMBER(15,3),
+    ACCOUNTHOLDERNAME VARCHAR2(100),
+    ADDRESS VARCHAR2(100),
+    CONTACT_PERSON_CENTER VARCHAR2(100),
+    CONTACT_PERSON_AREA VARCHAR2(100),
+    PINCODE VARCHAR2(100),
+    DISTRICT VARCHAR2(100),
+    COUNTRY VARCHAR2(100),
+    BRANCHCODE VARCHAR2(100),
+    dtransactiondate DATE,
+    dcontractlogeddate DATE,
+    dentrydate DATE,
+    cemail VARCHAR2(100),
+    cemail1 VARCHAR2(100),
+    cAddress1 VARCHAR2(100),
+    cCity VARCHAR2(100),
+    cPincode VARCHAR2(100),
+    cState VARCHAR2(100),
+    CCountry VARCHAR2(100),
+    cMobileno VARCHAR2(100),
+    nweight NUMBER(15,3),
+    nrate NUMBER(15,3)
+);
+
+CREATE TABLE vcontractjoint (
+    cFirmnumber VARCHAR2(100),
+    ccustcode VARCHAR2(100),
+    STATUS NUMBER(15,3),
+    nstatus NUMBER(15,3),
+    ACCOUNTHOLDERNAME VARCHAR2(100),
+    ADDRESS VARCHAR2(100),
+    CONTACT_PERSON_CENTER VARCHAR2(100),
+    CONTACT_PERSON_AREA VARCHAR2(100),
+    PINCODE VARCHAR2(100),
+    DISTRICT VARCHAR2(100),
+    COUNTRY VARCHAR2(100),
+    BRANCHCODE VARCHAR2(100),
+    dtransactiondate DATE,
+    dcontractlogeddate DATE,
+    dentrydate DATE,
+    cemail VARCHAR2(100),
+    cemail1 VARCHAR2(100),
+    cAddress1 VARCHAR2(100),
+    cCity VARCHAR2(100),
+    cPincode VARCHAR2(100),
+    cState VARCHAR2(100),
+    CCountry VARCHAR2(100),
+    cMobileno VARCHAR2(100),
+    nweight NUMBER(15,3),
+    nrate NUMBER(15,3)
+);
+
+CREATE TABLE vcontractclient (
+    cFirmnumber VARCHAR2(100),
+    ccustcode VARCHAR2(10),
+    cLedgeracc VARCHAR2(1)
+);
+
+CREATE TABLE muserdealers (
+    cFirmnumber VARCHAR2(100),
+    cUserid VARCHAR2(50)
+);
+
+CREATE TABLE str_client_rela (
+    cfirmid VARCHAR2(10),
+    casset_class VARCHAR2(5),
+    cclientcode VARCHAR2(20),
+    creltype VARCHAR2(5),
+    cempcode VARCHAR2(20),
+    crefcode VARCHAR2(20),
+    cbranchcode VARCHAR2(20),
+    cdealerid VARCHAR2(20),
+    cmgrcode VARCHAR2(20),
+    ccatcode VARCHAR2(20),
+    cconnectingdealercode VARCHAR2(20),
+    cservedempcode VARCHAR2(20),
+    cprev_dealer VARCHAR2(20),
+    cbounce_remarks VARCHAR2(100),
+    ndefault NUMBER(5),
+    ndefaultrelationship NUMBER(5),
+    ifrom DATE,
+    ito DATE,
+    dfromdate DATE,
+    dtodate DATE,
+    ncsetno NUMBER(10),
+    nsrno NUMBER(10),
+    ntotalcontracts NUMBER(10),
+    NSTARTCONTRACT_NOS VARCHAR2(100),
+    NENDCONTRACT_NOS VARCHAR2(100)
+);
+
+CREATE TABLE str_client (
+    cclientcode VARCHAR2(20),
+    cdealerid VARCHAR2(20),
+    cfirmid VARCHAR2(10),
+    casset_class VARCHAR2(5),
+    crefcode VARCHAR2(20),
+    cbranchcode VARCHAR2(20)
+);
+
+CREATE TABLE client_master (
+    cclientcode VARCHAR2(20),
+    cclientname VARCHAR2(100),
+    ifileflg NUMBER(1),
+    NDOCNO NUMBER(12)
+);
+
+CREATE TABLE LD_FIN_CONTRACTPRINT_DET_FIRM (
+    cfirmid VARCHAR2(10),
+    cclientcode VARCHAR2(20),
+    nref_sessionid NUMBER(12),
+    DEXCHANGE_DATE DATE,
+    cbroktype VARCHAR2(5),
+    ccontract_prefix_suffix VARCHAR2(5),
+    CBOUNCE_REMARKS VARCHAR2(100),
+    NSTARTCONTRACT_NOS NUMBER(12),
+    NENDCONTRACT_NOS NUMBER(12),
+    cno_prefix VARCHAR2(10),
+    cdate_prefix VARCHAR2(10),
+    cds_prefix VARCHAR2(10),
+    cdate_suffix VARCHAR2(10),
+    nstart NUMBER(7),
+    nend NUMBER(7),
+    nautono NUMBER(12),
+    nref_serial NUMBER(12)
+);
+
+CREATE TABLE client_brok_det (
+    cclientcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    cbrok_type VARCHAR2(5),
+    CBROKERCODE VARCHAR2(20),
+    cbillroundingmethod VARCHAR2(5)
+);
+
+CREATE TABLE str_client_brok_det (
+    cclientcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    cbrok_type VARCHAR2(5)
+);
+
+CREATE TABLE str_client_brok (
+    cclientcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    cbrok_type VARCHAR2(5),
+    cbillroundingmethod VARCHAR2(5)
+);
+
+CREATE TABLE client_brok_details (
+    cclientcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    nstatus NUMBER(2),
+    cconfemailaddr1 VARCHAR2(100),
+    cconfemailaddr2 VARCHAR2(100),
+    cconfemailaddr3 VARCHAR2(1),
+    cinstitutional NUMBER(1),
+    cnonstandard NUMBER(1)
+);
+
+CREATE TABLE str_client_confemail (
+    cclientcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    nstatus NUMBER(2),
+    cemailaddr1 VARCHAR2(100),
+    cemailaddr2 VARCHAR2(100),
+    cemailaddr3 VARCHAR2(1)
+);
+
+CREATE TABLE sett_mst (
+    cdefstlid VARCHAR2(10),
+    cinterface VARCHAR2(1),
+    cdefault VARCHAR2(1),
+    cowncategory VARCHAR2(10)
+);
+
+CREATE TABLE ldfoclicon (
+    cclientcode VARCHAR2(20),
+    dposition_date DATE,
+    nresidual_pnl_actual NUMBER(18,2)
+);
+
+CREATE TABLE str_pendingsettlement_clildsettement (
+    cfirmid VARCHAR2(10),
+    cparentclientcode VARCHAR2(20)
+);
+
+CREATE TABLE LD_FINAPP_CLIENT_CONTRACT_CONFIRM (
+    cfirmid VARCHAR2(10),
+    cclientcode VARCHAR2(20),
+    cbranchcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    ccontract_prefix_suffix VARCHAR2(5),
+    transtart_date DATE,
+    nautono NUMBER(12),
+    nmaxid NUMBER(12)
+);
+
+CREATE TABLE LD_FINAPP_CLIENT_CONTRACT_CONFIRM_AUTO (
+    cfirmid VARCHAR2(10),
+    cclientcode VARCHAR2(20),
+    cbranchcode VARCHAR2(20),
+    casset_class VARCHAR2(5),
+    ccontract_prefix_suffix VARCHAR2(5),
+    ccontractpath VARCHAR2(260),
+    transtart_date DATE,
+    nautono NUMBER(12),
+    nmaxid NUMBER(12)
+);
+
+CREATE TABLE ld_fin_contractprint_det_firm_pri (
+    nautono NUMBER(12),
+    nref_serial NUMBER(12)
+);
+
+CREATE TABLE ld_finapp_client_confemail_log (
+    cfirmid VARCHAR2(10),
+    cclientcode VARCHAR2(20),
+    cbranchcode VARCHAR2(20),
+    ccontract_type VARCHAR2(5),
+    ifolderupd NUMBER(1),
+    nmaxid NUMBER(12)
+);
+
+CREATE TABLE SETT_TERMINAL_MST (
+    FIRM_NUMBER VARCHAR2(10),
+    TERMINAL_ID VARCHAR2(20),
+    EXCHANGE_CODE VARCHAR2(10)
+);
+
+CREATE TABLE SETT_TRADE_LOG (
+    TRADE_ZONE VARCHAR2(1),
+    ADJ_MASTER_SLNO NUMBER(12),
+    WORK_SERIAL NUMBER(12)
+);
+
+CREATE TABLE SETT_PTY_ADJ_CONTROL (
+    TRADE_ZONE VARCHAR2(1),
+    PREV_WORK_SERIAL NUMBER(12)
+);
+
+CREATE TABLE SETT_PTY_ADJ_WORK (
+    FIRM_NUMBER VARCHAR2(10),
+    WORK_SERIAL NUMBER(12),
+    ADJ_MASTER_SLNO NUMBER(12),
+    PARTY_CODE VARCHAR2(20),
+    DEALTYPE_CODE NUMBER(5),
+    PARTY_BRANCH VARCHAR2(20),
+    WORK_ADJ_MASTER_SLNO VARCHAR2(20),
+    PARENT_ADJ_MASTER_SLNO VARCHAR2(20),
+    TRADE_ZONE VARCHAR2(1),
+    SETT_ZONE VARCHAR2(1),
+    ADJ_SERIES_SLNO VARCHAR2(20),
+    EXPIRY_DAY VARCHAR2(20),
+    ORIGINAL_TERMINAL_ID VARCHAR2(20),
+    ORIGINAL_PARTY_CODE VARCHAR2(20),
+    ORIGINAL_SLNO NUMBER(10)
+);
+
+CREATE TABLE LIHFOR_TEMP (
+    FIRM_NUMBER VARCHAR2(10),
+    TRADE_DATE DATE,
+    ADJ_MASTER_SLNO NUMBER(12),
+    WORK_SERIAL NUMBER(12),
+    PARTY_CODE VARCHAR2(20),
+    DEALTYPE_CODE NUMBER(5),
+    PARTY_BRANCH VARCHAR2(20),
+    SCRIP_CODE VARCHAR2(20),
+    EXCHANGE_CODE VARCHAR2(10),
+    NET_AMT NUMBER(18,4),
+    DRCR_FLAG VARCHAR2(1),
+    ROE NUMBER(18,6),
+    SETTL_RATE NUMBER(18,6),
+    SERIES_TRANS_SLNO NUMBER(10),
+    SETTL_CURRENCY VARCHAR2(5),
+    REMARK VARCHAR2(100),
+    PURCH_RATE NUMBER(18,4),
+    TRADE_CODE VARCHAR2(20),
+    ORIGINAL_TERMINAL_ID VARCHAR2(20),
+    ORIGINAL_PARTY_CODE VARCHAR2(20),
+    ORIGINAL_SLNO NUMBER(10)
+);
+
+CREATE TABLE SETT_PTY_ADJUSTMENT (
+    FIRM_NUMBER VARCHAR2(10),
+    TRADE_DATE DATE,
+    ADJ_MASTER_SLNO NUMBER(12),
+    WORK_SERIAL NUMBER(12),
+    PARTY_CODE VARCHAR2(20),
+    DEALTYPE_CODE NUMBER(5),
+    PARTY_BRANCH VARCHAR2(20),
+    SCRIP_CODE VARCHAR2(20),
+    EXCHANGE_CODE VARCHAR2(10),
+    NET_AMT NUMBER(18,4),
+    DRCR_FLAG VARCHAR2(1),
+    ROE NUMBER(18,6),
+    SETTL_RATE NUMBER(18,6),
+    SERIES_TRANS_SLNO NUMBER(10),
+    SETTL_CURRENCY VARCHAR2(5),
+    REMARK VARCHAR2(100),
+    PURCH_RATE NUMBER(18,4),
+    TRADE_CODE VARCHAR2(20),
+    ORIGINAL_TERMINAL_ID VARCHAR2(20),
+    ORIGINAL_PARTY_CODE VARCHAR2(20),
+    ORIGINAL_SLNO NUMBER(10)
+);
+
+CREATE TABLE SETT_ADJ_ACTUAL_MARKET (
+    EXCHANGE_CODE VARCHAR2(10),
+    FIRM_NUMBER VARCHAR2(10),
+    MANAGE_TAG VARCHAR2(30)
+);
+
+CREATE TABLE SETT_ADJ_ACTUAL_FUTURE (
+    EXCHANGE_CODE VARCHAR2(10),
+    SCRIP_CODE VARCHAR2(20),
+    FIRM_NUMBER VARCHAR2(10),
+    MANAGE_TAG VARCHAR2(30)
+);
+
+CREATE TABLE SETT_ADJ_ACTUAL_STOCK (
+    PARTY_CODE VARCHAR2(20),
+    PARTY_BRANCH VARCHAR2(20),
+    DEALTYPE_CODE NUMBER(5),
+    SCRIP_CODE VARCHAR2(20),
+    FIRM_NUMBER VARCHAR2(10)
+);
+
+CREATE TABLE SETT_ADJ_ACTUAL_OPTION (
+    PARTY_CODE VARCHAR2(20),
+    PARTY_BRANCH VARCHAR2(20),
+    DEALTYPE_CODE NUMBER(5),
+    SCRIP_CODE VARCHAR2(20),
+    FIRM_NUMBER VARCHAR2(10)
 );
 
 -- ALDE2: beneficiary holding (AldeRia.branomex.beneficiaryholding)
