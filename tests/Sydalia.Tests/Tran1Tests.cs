@@ -269,6 +269,10 @@ INSERT INTO vcontractclient (cFirmnumber, ccustcode, cLedgeracc) VALUES ('AB.C4'
             loSession.gnFamilyfilter = 1;
             loSession.gaSubbranchcode = new[] { "FA", "FC", "" };
             Assert.Equal(new[] { "AB.C1", "AB.C4" }, TestSession.Column(Clients(loSession, 1), "CFIRMNUMBER"));
+            Start.RunScript(loSession.gcConn, "INSERT INTO muserdealers (cFirmnumber, cUserid) VALUES ('AB.C4', '001.ADMIN'); INSERT INTO muserdealers (cFirmnumber, cUserid) VALUES ('CD.C5', '001.ADMIN');");
+            loSession.gnFamilyfilter = 0;
+            loSession.gaSubbranchho = Enumerable.Repeat("AB", 80).Append("").ToArray();
+            Assert.Equal(new[] { "AB.C4", "CD.C5" }, TestSession.Column(Clients(loSession, 1), "CFIRMNUMBER"));
             loSession.gcConn.Open();
             Assert.Null(new tranpluspos.tranposplus().getClientlisttable(1, 0, "", "", "", "", "", loSession, "", "", "", "", "", 0, 0, "cemail", 0, DateTime.Today));
             Assert.Equal("Please try after selecting a branch.", loSession.gcErrormessage);

@@ -142,12 +142,12 @@ namespace tranpluspos
 								{
 									case 1:
 									case 3:
-										tcBranchcode = " and exists (select * from muserdealers where muserdealers.cFirmnumber =ambrokerage.cFirmnumber and muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
-										tcSubbranchcode = " and exists (select * from muserdealers where muserdealers.cFirmnumber =ambrokerage.cFirmnumber and muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
+										tcBranchcode = " and cFirmnumber in (select muserdealers.cFirmnumber from muserdealers where muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
+										tcSubbranchcode = " and cFirmnumber in (select muserdealers.cFirmnumber from muserdealers where muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
 										break;
 									case 2:
-										tcBranchcode = " and exists (select * from muserdealers where muserdealers.cFirmnumber =ambrokerage.cFirmnumber and muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
-										tcSubbranchcode = " and exists (select * from muserdealers where muserdealers.cFirmnumber =ambrokerage.cFirmnumber and muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
+										tcBranchcode = " and cFirmnumber in (select muserdealers.cFirmnumber from muserdealers where muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
+										tcSubbranchcode = " and cFirmnumber in (select muserdealers.cFirmnumber from muserdealers where muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
 										break;
 								}
 							}
