@@ -167,7 +167,7 @@ INSERT INTO ldm_dpca_depo_pca_master (bank_name, dp_id) VALUES ('Bank one', 'IN3
         }
 
         [Fact]
-        public void Ps03Filegeneration_branch_scope_takes_the_cost_centres_of_its_branches()
+        public void Ps03Filegeneration_branch_scope_takes_the_cost_centres_of_its_branches_and_the_dealers_list()
         {
             Velmera.branomex loSession = TestSession.Open(mcPs03);
             loSession.gcBranchid = "O1";
@@ -176,7 +176,14 @@ INSERT INTO ldm_dpca_depo_pca_master (bank_name, dp_id) VALUES ('Bank one', 'IN3
             DataSet loResult = new tranpluspos.tranposplus().Ps03Filegeneration(1, new DateTime(2024, 1, 5), "", "NSE", "CM", 1, Path.GetTempPath(), loSession);
             Assert.Equal(new[] { "C" }, TestSession.Column(loResult.Tables[0], "TRX_TYPE"));
             loSession.gcConn.Open();
-            Assert.Null(new tranpluspos.tranposplus().Ps03Filegeneration(1, new DateTime(2024, 1, 6), "", "NSE", "CM", 1, Path.GetTempPath(), loSession));
+            loSession.gnDealerfilter = 1;
+            loSession.gaSubbranchcode = new[] { "K1", "K2", "" };
+            Start.RunScript(loSession.gcConn, "UPDATE ldm_fo_git_transactions SET cbranchcd = 'K2~' WHERE trx_type = 'C';");
+            loResult = new tranpluspos.tranposplus().Ps03Filegeneration(1, new DateTime(2024, 1, 5), "", "NSE", "CM", 1, Path.GetTempPath(), loSession);
+            Assert.Equal(new[] { "C" }, TestSession.Column(loResult.Tables[0], "TRX_TYPE"));
+            loSession.gcConn.Open();
+            loSession.gaSubbranchcode = new[] { "K1", "" };
+            Assert.Null(new tranpluspos.tranposplus().Ps03Filegeneration(1, new DateTime(2024, 1, 5), "", "NSE", "CM", 1, Path.GetTempPath(), loSession));
             Assert.Equal("No Transactions found!", loSession.gcErrormessage);
         }
 

@@ -87,44 +87,44 @@ namespace tranpluspos
                             {
 
 
-                                lcSubbranch = "and trim(b.cbranchcd) in ('~'";
+                                lcSubbranch = " and trim(z.cbranchcd) in ('~'";
                                 for (lnJ = 0; lnJ <= loVelmera.gaSubbranchcode.Length - 1; lnJ++)
                                 {
                                     if (loVelmera.gnFamilyfilter == 1)
                                     {
-                                        lcSubbranch = lcSubbranch + "~,'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
+                                        lcSubbranch = lcSubbranch + ",'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
 
                                     }
                                     else if (loVelmera.gnSubFamilyfilter == 1)
                                     {
-                                        lcSubbranch = lcSubbranch + "~,'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
+                                        lcSubbranch = lcSubbranch + ",'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
 
                                     }
                                     else if (loVelmera.gnDealerfilter == 1)
                                     {
-                                        lcSubbranch = lcSubbranch + "~,'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
+                                        lcSubbranch = lcSubbranch + ",'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
                                     }
                                     else if (loVelmera.gnCurDealerfilter == 1)
                                     {
-                                        lcSubbranch = lcSubbranch + "~,'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
+                                        lcSubbranch = lcSubbranch + ",'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
                                     }
                                     else if (loVelmera.gnCrossdealerfilter == 1)
                                     {
-                                        lcSubbranch = lcSubbranch + "~,'" + loVelmera.gaSubbranchcode[lnJ] + "~','" + loVelmera.gaSubbranchcode[lnJ] + "~'";
+                                        lcSubbranch = lcSubbranch + ",'" + loVelmera.gaSubbranchcode[lnJ] + "~','" + loVelmera.gaSubbranchcode[lnJ] + "~'";
                                     }
                                     else if (loVelmera.gnTeamleaderfilter == 1)
                                     {
-                                        lcSubbranch = lcSubbranch + "~,'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
+                                        lcSubbranch = lcSubbranch + ",'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
 
                                     }
                                     else if (loVelmera.gnIntroducerfilter == 1)
                                     {
-                                        lcSubbranch = lcSubbranch + "~,'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
+                                        lcSubbranch = lcSubbranch + ",'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
 
                                     }
                                     else
                                     {
-                                        lcSubbranch = lcSubbranch + "~,'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
+                                        lcSubbranch = lcSubbranch + ",'" + loVelmera.gaSubbranchcode[lnJ] + "~'";
 
                                     }
 
@@ -132,11 +132,11 @@ namespace tranpluspos
                                     {
                                         if (loVelmera.gaSubbranchcode[lnJ + 1].Trim() != string.Empty)
                                         {
-                                            lcSubbranch = lcSubbranch + "~,";
+                                            lcSubbranch = lcSubbranch + "";
                                         }
                                         else
                                         {
-                                            lcSubbranch = lcSubbranch + "~)";
+                                            lcSubbranch = lcSubbranch + ")";
                                             break;
                                         }
                                     }
@@ -204,7 +204,7 @@ namespace tranpluspos
                 lcLogpath = lcLogpath + " and nvl(z.trx_type,'Z') not in ('Z')";
                 lcLogpath = lcLogpath + " and upper(trim(z.exchange_cm_id)) = :exchangecode";
                 lcLogpath = lcLogpath + " and upper(trim(z.market_type)) = :booktypecode";
-                lcLogpath = lcLogpath + " and nvl(z.settlement_no,0) =" + tnSettlement + "  " + lcCostcenter;
+                lcLogpath = lcLogpath + " and nvl(z.settlement_no,0) =" + tnSettlement + "  " + lcCostcenter + lcSubbranch;
                 lcLogpath = lcLogpath + " and trunc(nvl(z.txn_date,sysdate)) = to_date('" + tdCloseoutdate.ToString("yyyyMMdd") + "','YYYYMMDD')";
                 lcLogpath = lcLogpath + " and decode(z.CONFIRMED_BY ,'','MM',SUBSTR(z.CONFIRMED_BY,3)) ='MM' and decode(z.AUTHORISED_BY,'','MM',SUBSTR(z.AUTHORISED_BY,3)) =decode(z.CONFIRMED_BY,'','MM',SUBSTR(z.CONFIRMED_BY,3)) ";
                 lcLogpath += "  and nvl(z.CONFIRMED_BY,'MM1003') not in ('MM1003')   and nvl(z.AUTHORISED_BY,'MM1003') not in ('MM1003')   and nvl(z.AUTHORISED_BY,'MM1003') in  (nvl(z.CONFIRMED_BY,'MM1003'))";
