@@ -1555,12 +1555,14 @@ CREATE TABLE Baselevelhodetailgocode (
     itemcode VARCHAR2(20),
     drgamecode VARCHAR2(10),
     allowupsetatho VARCHAR2(1),
-    allowsetatho NUMBER(15,3)
+    allowsetatho NUMBER(15,3),
+    allowsetatho01 NUMBER(15,3)
 );
 
 CREATE TABLE Hodetailgocode (
     itemcode VARCHAR2(20),
-    allowupsetatho NUMBER(15,3)
+    allowupsetatho NUMBER(15,3),
+    allowupsetatho01 NUMBER(15,3)
 );
 
 CREATE TABLE Masterhead (

@@ -72,6 +72,19 @@ INSERT INTO Gametran (firmnumber, branchcode, marketcode, drgamecode, gameno, ga
         }
 
         [Fact]
+        public void updatelottransaction_branch_login_takes_the_branchs_own_allowance_columns()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLots + @"
+UPDATE Baselevelhodetailgocode SET allowupsetatho = 'F', allowsetatho01 = 3 WHERE itemcode = 'I2';
+INSERT INTO Hodetailgocode (itemcode, allowupsetatho, allowupsetatho01) VALUES ('I2', 5, 7);");
+            loSession.gcBranchid = "0101";
+            loSession.gcBranchcode = "01";
+            DataTable loTable = new tranpluspos.tranposplus().updatelottransaction(1, loSession);
+            Assert.Equal(new[] { "7" }, TestSession.Column(loTable, "UPALLOWSETHO_00"));
+            Assert.Equal(new[] { "3" }, TestSession.Column(loTable, "ALLOWSETATHO_00"));
+        }
+
+        [Fact]
         public void updatelottransaction_error_names_the_method_and_its_line()
         {
             Velmera.branomex loSession = TestSession.Open(mcLots + "UPDATE Masterhead SET unit = NULL;");

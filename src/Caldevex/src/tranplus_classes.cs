@@ -131,8 +131,8 @@ public DataTable updatelottransaction
         }
         else
         {
-          lcUplevelselect=lcUplevelselect+ "(Select Max(case when Baselevelhodetailgocode.allowupsetatho='F' THEN Hodetailgocode.allowupsetatho" + loVelmera.gcBranchcode + " ELSE Hodetailgocode.allowupsetatho END) upallowsetho_00,";
-          lcUplevelselect1="(Select Baselevelhodetailgocode.allowsetatho" + loVelmera.gcBranchcode + " upallowsetho_00,";
+          lcUplevelselect=lcUplevelselect+ "Max(case when Baselevelhodetailgocode.allowupsetatho='F' THEN Hodetailgocode.allowupsetatho" + loVelmera.gcBranchcode + " ELSE Hodetailgocode.allowupsetatho END) upallowsetho_00,";
+          lcUplevelselect1="Max(Baselevelhodetailgocode.allowsetatho" + loVelmera.gcBranchcode + ") allowsetatho_00,";
         }
       }
     }
