@@ -72,6 +72,19 @@ INSERT INTO Gametran (firmnumber, branchcode, marketcode, drgamecode, gameno, ga
         }
 
         [Fact]
+        public void updatelottransaction_branch_login_takes_the_branchs_own_allowance_columns()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLots + @"
+UPDATE Baselevelhodetailgocode SET allowupsetatho = 'F', allowsetatho01 = 3 WHERE itemcode = 'I2';
+INSERT INTO Hodetailgocode (itemcode, allowupsetatho, allowupsetatho01) VALUES ('I2', 5, 7);");
+            loSession.gcBranchid = "0101";
+            loSession.gcBranchcode = "01";
+            DataTable loTable = new tranpluspos.tranposplus().updatelottransaction(1, loSession);
+            Assert.Equal(new[] { "7" }, TestSession.Column(loTable, "UPALLOWSETHO_00"));
+            Assert.Equal(new[] { "3" }, TestSession.Column(loTable, "ALLOWSETATHO_00"));
+        }
+
+        [Fact]
         public void updatelottransaction_error_names_the_method_and_its_line()
         {
             Velmera.branomex loSession = TestSession.Open(mcLots + "UPDATE Masterhead SET unit = NULL;");
@@ -167,7 +180,7 @@ INSERT INTO ldm_dpca_depo_pca_master (bank_name, dp_id) VALUES ('Bank one', 'IN3
         }
 
         [Fact]
-        public void Ps03Filegeneration_branch_scope_takes_the_cost_centres_of_its_branches()
+        public void Ps03Filegeneration_branch_scope_takes_the_cost_centres_of_its_branches_and_the_dealers_list()
         {
             Velmera.branomex loSession = TestSession.Open(mcPs03);
             loSession.gcBranchid = "O1";
@@ -176,7 +189,14 @@ INSERT INTO ldm_dpca_depo_pca_master (bank_name, dp_id) VALUES ('Bank one', 'IN3
             DataSet loResult = new tranpluspos.tranposplus().Ps03Filegeneration(1, new DateTime(2024, 1, 5), "", "NSE", "CM", 1, Path.GetTempPath(), loSession);
             Assert.Equal(new[] { "C" }, TestSession.Column(loResult.Tables[0], "TRX_TYPE"));
             loSession.gcConn.Open();
-            Assert.Null(new tranpluspos.tranposplus().Ps03Filegeneration(1, new DateTime(2024, 1, 6), "", "NSE", "CM", 1, Path.GetTempPath(), loSession));
+            loSession.gnDealerfilter = 1;
+            loSession.gaSubbranchcode = new[] { "K1", "K2", "" };
+            Start.RunScript(loSession.gcConn, "UPDATE ldm_fo_git_transactions SET cbranchcd = 'K2~' WHERE trx_type = 'C';");
+            loResult = new tranpluspos.tranposplus().Ps03Filegeneration(1, new DateTime(2024, 1, 5), "", "NSE", "CM", 1, Path.GetTempPath(), loSession);
+            Assert.Equal(new[] { "C" }, TestSession.Column(loResult.Tables[0], "TRX_TYPE"));
+            loSession.gcConn.Open();
+            loSession.gaSubbranchcode = new[] { "K1", "" };
+            Assert.Null(new tranpluspos.tranposplus().Ps03Filegeneration(1, new DateTime(2024, 1, 5), "", "NSE", "CM", 1, Path.GetTempPath(), loSession));
             Assert.Equal("No Transactions found!", loSession.gcErrormessage);
         }
 
@@ -269,6 +289,10 @@ INSERT INTO vcontractclient (cFirmnumber, ccustcode, cLedgeracc) VALUES ('AB.C4'
             loSession.gnFamilyfilter = 1;
             loSession.gaSubbranchcode = new[] { "FA", "FC", "" };
             Assert.Equal(new[] { "AB.C1", "AB.C4" }, TestSession.Column(Clients(loSession, 1), "CFIRMNUMBER"));
+            Start.RunScript(loSession.gcConn, "INSERT INTO muserdealers (cFirmnumber, cUserid) VALUES ('AB.C4', '001.ADMIN'); INSERT INTO muserdealers (cFirmnumber, cUserid) VALUES ('CD.C5', '001.ADMIN');");
+            loSession.gnFamilyfilter = 0;
+            loSession.gaSubbranchho = Enumerable.Repeat("AB", 80).Append("").ToArray();
+            Assert.Equal(new[] { "AB.C4", "CD.C5" }, TestSession.Column(Clients(loSession, 1), "CFIRMNUMBER"));
             loSession.gcConn.Open();
             Assert.Null(new tranpluspos.tranposplus().getClientlisttable(1, 0, "", "", "", "", "", loSession, "", "", "", "", "", 0, 0, "cemail", 0, DateTime.Today));
             Assert.Equal("Please try after selecting a branch.", loSession.gcErrormessage);
