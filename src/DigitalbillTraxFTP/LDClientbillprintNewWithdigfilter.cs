@@ -175,7 +175,7 @@ namespace Billdetails
                     lcStatusclause = string.Empty;
                     if (tnPrintbouncedcontract == 1)
                     {
-                        lcBouncedclause = " and ((((upper(ldm.DataAuthsta) = 'APPROVED' or (upper(ldm.DataAuthsta) = 'UNAUTHORISED' and upper(ldm.applmode)='LEASE')) and coalesce(ldm.status,'C')='C' and coalesce(ldm.holdstatus,'N')='N') or (coalesce(status,' ') in ('*','#'))) " + tcClientfilter.Replace("^^", "'") + ")";
+                        lcBouncedclause = " and ((((upper(ldm.DataAuthsta) = 'APPROVED' or (upper(ldm.DataAuthsta) = 'UNAUTHORISED' and upper(ldm.applmode)='LEASE')) and coalesce(ldm.status,'C')='C' and coalesce(ldm.holdstatus,'N')='N') or (coalesce(status,' ') in ('*','#'))) " + (tcClientfilter.Trim() != string.Empty ? " and (" + tcClientfilter.Replace("^^", "'") + ")" : "") + ")";
                         lcStatusclause += " and ((ldm.clientcode in (select distinct po.clientcode from ivmultipoa po";
                         lcStatusclause = lcStatusclause + " where po.firmnumber='" + loVelmera.gcFirmnumber + "'";
                         lcStatusclause += " and upper(po.poatype)='DRW'";
@@ -189,7 +189,7 @@ namespace Billdetails
                     }
                     else if (tnOnlyfailures == 1)
                     {
-                        lcFailureclause = " and ((((upper(ldm.DataAuthsta) = 'APPROVED' or (upper(ldm.DataAuthsta) = 'UNAUTHORISED' and upper(ldm.applmode)='LEASE')) and coalesce(ldm.status,'C')='C' and coalesce(ldm.holdstatus,'N')='N') or (coalesce(status,' ') in ('*','#'))) " + tcClientfilter.Replace("^^", "'") + ")";
+                        lcFailureclause = " and ((((upper(ldm.DataAuthsta) = 'APPROVED' or (upper(ldm.DataAuthsta) = 'UNAUTHORISED' and upper(ldm.applmode)='LEASE')) and coalesce(ldm.status,'C')='C' and coalesce(ldm.holdstatus,'N')='N') or (coalesce(status,' ') in ('*','#'))) " + (tcClientfilter.Trim() != string.Empty ? " and (" + tcClientfilter.Replace("^^", "'") + ")" : "") + ")";
                         lcStatusclause += " and ((ldm.clientcode in (select distinct po.clientcode from ivmultipoa po";
                         lcStatusclause = lcStatusclause + " where po.firmnumber='" + loVelmera.gcFirmnumber + "' and upper(po.poatype)='DRW'";
                         lcStatusclause = lcStatusclause + tcDigitalfilter + ") and ldm.norefund='BD'";

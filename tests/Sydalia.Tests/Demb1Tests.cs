@@ -312,8 +312,8 @@ INSERT INTO ivmultipoa (firmnumber, clientcode, poatype, relationship) VALUES ('
 INSERT INTO dataentry.ivmultiplekyc (firmnumber, clientcode, clientname) VALUES ('001', 'K9', 'Kyc only');
 ";
 
-        private static DataTable Payments(Velmera.branomex toSession, int tnAngle, int tnBounced, int tnFailures) =>
-            new Billdetails.clientbill().Billdetaildigfilter(tnAngle, 1, "", "Name", " and 1=1 ", "", toSession, "", "", "", "", "", tnBounced, tnFailures, "", "docs/", new DateTime(2024, 1, 31));
+        private static DataTable Payments(Velmera.branomex toSession, int tnAngle, int tnBounced, int tnFailures, string tcClientfilter = "") =>
+            new Billdetails.clientbill().Billdetaildigfilter(tnAngle, 1, "", "Name", " and 1=1 ", "", toSession, "", "", "", "", tcClientfilter, tnBounced, tnFailures, "", "docs/", new DateTime(2024, 1, 31));
 
         [Fact]
         public void Billdetaildigfilter_lists_the_pdc_and_cod_payments_due_with_their_document_paths_and_nothing_else()
@@ -350,6 +350,15 @@ INSERT INTO dataentry.ivmultiplekyc (firmnumber, clientcode, clientname) VALUES 
             loSession.gcConn.Open();
             Assert.Null(Payments(loSession, 2, 0, 0));
             Assert.Matches(@"^Error : .*\r?\nErrorCode : Billdetaildigfilter, LineNo : [1-9]\d*$", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void Billdetaildigfilter_takes_a_client_filter_with_the_bounced_or_failures_flag()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcPayments);
+            Assert.Equal(new[] { "C1" }, TestSession.Column(Payments(loSession, 1, 1, 0, "ldm.clientcode = 'C1'"), "clientcode"));
+            loSession.gcConn.Open();
+            Assert.Empty(Payments(loSession, 1, 0, 1, "ldm.clientcode <> 'C1'").Rows);
         }
     }
 }
