@@ -264,7 +264,7 @@ namespace financialstatement
                             lcSqlStatement = lcSqlStatement + "   AND CLM.CM_INST_TYPE = CITRD.CM_INST_TYPE";
                             lcSqlStatement = lcSqlStatement + "   AND CLM.CM_TRD_PARTY_CODE = CITRD.CM_TRD_PARTY_CODE";
                             lcSqlStatement = lcSqlStatement + " and citrd.firm_no = '" + escapeSqlliteral(loVelmera.gcFirmnumber) + "'";
-                            lcSqlStatement = lcSqlStatement + " and citrd.cm_trd_party_code not in (" + tcMainstring.Replace("citrd.CM_TRD_PARTY_CODE", "CM_TRD_PARTY_CODE") + ")";
+                            lcSqlStatement = lcSqlStatement + " and citrd.cm_trd_party_code not in (select CM_TRD_PARTY_CODE from iv_client_master where firm_no = '" + escapeSqlliteral(loVelmera.gcFirmnumber) + "'" + tcMainstring.Replace("citrd.CM_TRD_PARTY_CODE", "CM_TRD_PARTY_CODE") + ")";
                             lcSqlStatement = lcSqlStatement + " union";
                             lcSqlStatement = lcSqlStatement + " select citrd.cm_co_code,";
                             lcSqlStatement = lcSqlStatement + "		   citrd.cm_brch_code,";
@@ -314,7 +314,7 @@ namespace financialstatement
                             {
                                 lcSqlStatement = lcSqlStatement + " and clm.cm_active_flag <> 9 ";
                             }
-                            lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring.Replace("CM_TRD_PARTY_CODE", "citrd.CM_TRD_PARTY_CODE") + tcSubstring + (tnPrintacctwithouttran == 0 ? lcWhere.Replace("citrd.", "clm.") : lcWhere);
+                            lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring.Replace("CM_TRD_PARTY_CODE", tnPrintacctwithouttran == 0 ? "clm.CM_TRD_PARTY_CODE" : "citrd.CM_TRD_PARTY_CODE") + tcSubstring + (tnPrintacctwithouttran == 0 ? lcWhere.Replace("citrd.", "clm.") : lcWhere);
                             break;
                         }
                     case 5:

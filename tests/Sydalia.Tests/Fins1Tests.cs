@@ -58,8 +58,8 @@ INSERT INTO iv_client_master (firm_no, fin_year, cm_co_code, cm_brch_code, cm_in
 INSERT INTO iv_clin_pos_trf_rates (firm_no, fin_year, cm_co_code, cm_brch_code, cm_inst_type, cm_trd_party_code, cm_holding_type, slip_dt, sb_exch_code) VALUES ('001', 2024, 'CO1', 'B1', 'EQ', 'P1', 'H', '05-Apr-2024', 'NSE');
 ";
 
-        private static DataTable Segments(Velmera.branomex toSession, int tnAngleselection, int tnParticularexchange, int tnEconfirmflag, int tnPrintacctwithouttran) =>
-            new financialstatement.financestmt().getClientsegactivate(tnAngleselection, 1, "", "", "", "", toSession, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), tnParticularexchange, "~NSE~", tnEconfirmflag, tnPrintacctwithouttran, 1);
+        private static DataTable Segments(Velmera.branomex toSession, int tnAngleselection, int tnParticularexchange, int tnEconfirmflag, int tnPrintacctwithouttran, string tcMainstring = "") =>
+            new financialstatement.financestmt().getClientsegactivate(tnAngleselection, 1, "", tcMainstring, "", "", toSession, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), tnParticularexchange, "~NSE~", tnEconfirmflag, tnPrintacctwithouttran, 1);
 
         [Fact]
         public void getClientsegactivate_lists_the_traded_accounts_and_the_new_ones_without_trades_when_asked()
@@ -93,6 +93,17 @@ INSERT INTO iv_clin_pos_trf_rates (firm_no, fin_year, cm_co_code, cm_brch_code, 
             loSession.gcBranchid = "H001";
             loSession.gcBranchcode = "SB2";
             Assert.Equal(new string[0], TestSession.Column(Segments(loSession, 5, 0, 0, 0), "CM_TRD_PARTY_CODE"));
+        }
+
+        [Fact]
+        public void getClientsegactivate_mode_4_keeps_the_other_accounts_and_the_chosen_ones_of_the_window()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcSegments);
+            loSession.gcBranchid = "H000";
+            Assert.Equal(new[] { "P1" }, TestSession.Column(Segments(loSession, 4, 0, 0, 1, " and CM_TRD_PARTY_CODE = 'P1'"), "CM_TRD_PARTY_CODE"));
+            loSession = TestSession.Open(mcSegments);
+            loSession.gcBranchid = "H000";
+            Assert.Equal(new[] { "P1", "P3" }, TestSession.Column(Segments(loSession, 4, 0, 0, 0, " and CM_TRD_PARTY_CODE = 'P3'"), "CM_TRD_PARTY_CODE"));
         }
 
         private const string mcLifeclients = @"
