@@ -262,6 +262,34 @@ INSERT INTO ITEXTRA (Firmnumber, year_, ac_number, description, memo1, constant)
             Assert.Empty(Printinformation(2, 1, 0, s => { s.gcBranchid = "51"; s.gnSubho = 1; s.gnFamilyfilter = 1; s.gaSubbranchho = new[] { "1", "" }; s.gaSubbranchcode = new[] { "F9", "" }; }).Rows);
         }
 
+        // A second client of branch 1 whose account (5) is not the branch code, with the BSE balance the angle modes ask for.
+        private const string mcSecondclient = @"
+INSERT INTO owner.client (client_code, trading_account_id, ORG_CO_CODE, BRANCH_CODE, sub_broker, short_name, full_name, status) VALUES ('CL3', 5, '10', '1', 'S1', 'Mira', 'Mira Das', 'A');
+INSERT INTO TRANSACTION_CLSBAL (trading_account_id, clientcode, BRANCH_CODE, org_co_code, exchange, f_year, sauda_date, obligation, closing_balance) VALUES (5, 'CL3', '1', '10', 'NSE', 2024, '05-Apr-2024', 90, 0);
+INSERT INTO TRANSACTION_CLSBAL (trading_account_id, BRANCH_CODE, org_co_code, exchange, f_year, sauda_date, obligation, closing_balance) VALUES (5, '1', '10', 'BSE', 2024, '06-Apr-2024', 0, 30);
+";
+
+        [Fact]
+        public void getClientprintinformation_angle_modes_scope_the_accounts_of_the_listed_sub_branches_and_cross_dealers_need_both_codes()
+        {
+            Action<Velmera.branomex, string> loSubbranches = (s, c) => { Sydalia.Run.Start.RunScript(s.gcConn, mcSecondclient); s.gcBranchid = "51"; s.gnSubho = 1; s.gaSubbranchho = new[] { c, "" }; };
+            Assert.Equal(new[] { "1", "CL2", "CL3" }, TestSession.Column(Printinformation(3, 0, 0, s => loSubbranches(s, "1")), "cclientcode").OrderBy(c => c));
+            Assert.Equal(new[] { "1" }, TestSession.Column(Printinformation(4, 0, 0, s => loSubbranches(s, "7")), "cclientcode"));
+            Action<Velmera.branomex, string> loCrossdealer = (s, c) => { Sydalia.Run.Start.RunScript(s.gcConn, "UPDATE owner.corporate_branchmaster SET fm_fmly_code = 'D2', cur_fm_fmly_code = '" + c + "';"); s.gcBranchid = "51"; s.gnSubho = 1; s.gnCrossdealerfilter = 1; s.gaSubbranchho = new[] { "1", "" }; s.gaSubbranchcode = new[] { "D9", "D2", "" }; };
+            Assert.Equal(new[] { "CL1" }, TestSession.Column(Printinformation(2, 1, 0, s => loCrossdealer(s, "D2")), "cclientcode"));
+            Assert.Empty(Printinformation(2, 1, 0, s => loCrossdealer(s, "D3")).Rows);
+        }
+
+        [Fact]
+        public void getClientprintinformation_over_75_sub_branches_reads_the_users_accounts()
+        {
+            Action<Velmera.branomex, string> loUser = (s, c) => { Sydalia.Run.Start.RunScript(s.gcConn, "INSERT INTO trxdattable (tradecontVAL, BRANCHid, USERID) VALUES ('1', '1', '" + c + "');"); s.gcFirmnumber = "1"; s.gcBranchid = "51"; s.gnSubho = 1; s.gaSubbranchho = new string[80]; };
+            Assert.Equal(new[] { "CL1" }, TestSession.Column(Printinformation(1, 1, 0, s => loUser(s, "ADMIN")), "cclientcode"));
+            Assert.Empty(Printinformation(1, 1, 0, s => loUser(s, "OTHER")).Rows);
+            Assert.Equal(new[] { "1", "CL2" }, TestSession.Column(Printinformation(3, 0, 0, s => loUser(s, "ADMIN")), "cclientcode").OrderBy(c => c));
+            Assert.Equal(new[] { "1" }, TestSession.Column(Printinformation(3, 0, 0, s => loUser(s, "OTHER")), "cclientcode"));
+        }
+
         [Fact]
         public void getClientprintinformation_mode_without_sql_ends_in_the_error_path_with_its_line()
         {

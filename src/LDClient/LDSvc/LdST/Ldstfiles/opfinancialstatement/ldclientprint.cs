@@ -58,7 +58,7 @@ namespace financialstatement
 								lnLoopcounter = 0;
 								if (loVelmera.gaSubbranchho.Length <= 75 | loVelmera.gnIndividuallogin == 1)
 								{
-									lcFilterrecords = "('N'";
+									lcFilterrecords = (tnAngleselection == 3 | tnAngleselection == 103 | tnAngleselection == 4 ? "(SELECT trading_account_id from owner.client WHERE BRANCH_CODE in " : "") + "('N'";
 									lcFilterec = " and CL.BRANCH_CODE in ('N'";
 									lcFilterrhi = " and CL.BRANCH_CODE in ('N'";
 									lnLoopcounter = 0;
@@ -70,7 +70,7 @@ namespace financialstatement
                                             case 103 :
                                             case 4 :
                                                 {
-												lcFilterrecords = lcFilterrecords + "," + loVelmera.gaSubbranchho[lnLoopcounter] + "";
+												lcFilterrecords = lcFilterrecords + ",'" + loVelmera.gaSubbranchho[lnLoopcounter] + "'";
 												break;
                                             }
                                             default:
@@ -90,7 +90,7 @@ namespace financialstatement
 											}
 											else
 											{
-												lcFilterrecords = lcFilterrecords + ")";
+												lcFilterrecords = lcFilterrecords + (lcFilterrecords.StartsWith("(SELECT") ? "))" : ")");
 												lcFilterec = lcFilterec + ")";
 												lcFilterrhi = lcFilterrhi + ")";
 												break;
@@ -106,18 +106,18 @@ namespace financialstatement
                                         case 103 :
                                         case 4 :
                                             {
-											lcFilterrecords = "(SELECT tradecontVAL from trxdattable " + " WHERE BRANCHid IN (" + loVelmera.gcFirmnumber + ")" + " AND USERID IN (" + loVelmera.gcUserid + "))";
+											lcFilterrecords = "(SELECT tradecontVAL from trxdattable " + " WHERE BRANCHid IN ('" + loVelmera.gcFirmnumber + "')" + " AND USERID IN ('" + loVelmera.gcUserid + "'))";
 											break;
                                         }
                                         default:
                                             {
-                                                lcFilterrecords = "(SELECT trading_account_id from owner.client " + " WHERE BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")" + " AND ORG_CO_CODE IN (" + loVelmera.gcUserid + "))";
+                                                lcFilterrecords = "(SELECT BRANCH_CODE from owner.client " + " WHERE BRANCH_CODE IN ('" + loVelmera.gcFirmnumber + "')" + " AND trading_account_id IN (SELECT tradecontVAL from trxdattable WHERE USERID IN ('" + loVelmera.gcUserid + "')))";
 											break;
                                             }
                                     }
 
-                                    lcFilterec = " and CL.trading_account_id in (SELECT trading_account_id from owner.client " + " WHERE BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")" + " AND ORG_CO_CODE IN (" + loVelmera.gcUserid + "))";
-                                    lcFilterrhi = " and CL.trading_account_id in (SELECT trading_account_id from owner.client " + " WHERE BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")" + " AND ORG_CO_CODE IN (" + loVelmera.gcUserid + "))";
+                                    lcFilterec = " and CL.trading_account_id in (SELECT trading_account_id from owner.client " + " WHERE BRANCH_CODE IN ('" + loVelmera.gcFirmnumber + "')" + " AND trading_account_id IN (SELECT tradecontVAL from trxdattable WHERE USERID IN ('" + loVelmera.gcUserid + "')))";
+                                    lcFilterrhi = " and CL.trading_account_id in (SELECT trading_account_id from owner.client " + " WHERE BRANCH_CODE IN ('" + loVelmera.gcFirmnumber + "')" + " AND trading_account_id IN (SELECT tradecontVAL from trxdattable WHERE USERID IN ('" + loVelmera.gcUserid + "')))";
                                 }
                                 if (loVelmera.gnFamilyfilter == 1 | loVelmera.gnSubFamilyfilter == 1 | loVelmera.gnDealerfilter == 1 | loVelmera.gnTeamleaderfilter == 1 | loVelmera.gnIntroducerfilter == 1 | loVelmera.gnRelationshipfilter == 1 | loVelmera.gnCurDealerfilter == 1 | loVelmera.gnCrossdealerfilter == 1)
 								{
@@ -143,7 +143,7 @@ namespace financialstatement
 										}
 										else if (loVelmera.gnCrossdealerfilter == 1)
 										{
-											lcFilterrecordscc = lcFilterrecordscc + ",'" + loVelmera.gaSubbranchcode[lnLoopcounter] + "' AND cc.cur_fm_fmly_code in ('" + loVelmera.gaSubbranchcode[lnLoopcounter] + "'" + ")";
+											lcFilterrecordscc = lcFilterrecordscc + ",DECODE(cc.cur_fm_fmly_code,'" + loVelmera.gaSubbranchcode[lnLoopcounter] + "','" + loVelmera.gaSubbranchcode[lnLoopcounter] + "')";
 										}
 										else if (loVelmera.gnTeamleaderfilter == 1)
 										{
