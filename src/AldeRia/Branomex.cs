@@ -46,6 +46,7 @@ namespace AldeRia {
 				}
 				 ltResultset = new DataTable();
 				int tcAngleselection = Math.Abs(tnAngleselection);
+				string lcSdjoins = " INNER JOIN sd3 ON sd3.EVENT = sd2.EVENT INNER JOIN sd4 ON sd4.EVENT = sd2.EVENT INNER JOIN sd8 ON sd8.EVENT = sd2.EVENT ";
 				switch (tcAngleselection) {
 					case 1:
 					case 2:
@@ -94,17 +95,17 @@ namespace AldeRia {
 						break;
 					case 8:
 						lcQuery = "SELECT ";
-						lcQuery += "sd2.[EVENT],";
+						lcQuery += "sd2.EVENT,";
 						lcQuery +=
-						"sd2.[MPQ_256] as [sd2.DEPARTMENT],[sd2.language],[sd2.REPAIR_SITE] as [sd2.LOCATION],";
-						lcQuery += "sd2.[STATUS],";
-						lcQuery += "[src_sd15_tx] as [INSTR], ";
+						"sd2.MPQ_256 as \"sd2.DEPARTMENT\",sd2.language,sd2.REPAIR_SITE as \"sd2.LOCATION\",";
+						lcQuery += "sd2.STATUS,";
+						lcQuery += "src_sd15_tx as \"INSTR\", ";
 						lcQuery +=
-						 		"LTRIM(RTRIM(CONVERT(varchar(128),CONVERT(varbinary(128),sd3.work_Description)))) as [sd3.ACTION], ";
-						lcQuery += "sd4.[RESPONSIBLE], ";
-						lcQuery += "sd8.[DUR] ";
+						 		"LTRIM(RTRIM(SUBSTR(sd3.work_Description,1,128))) as \"sd3.ACTION\", ";
+						lcQuery += "sd4.RESPONSIBLE, ";
+						lcQuery += "sd8.DUR ";
 						string cSelect = lcQuery;
-						lcQuery = cSelect + "from " + loVelmera.gcFirmnumber + "MPQ_256" + tcMainstring + tcSubstring;
+						lcQuery = cSelect + "from \"" + loVelmera.gcFirmnumber + "MPQ_256\" sd2" + lcSdjoins + tcMainstring + tcSubstring;
 						break;
 					case 10:
 						lcQuery = "SELECT ";
@@ -128,22 +129,22 @@ namespace AldeRia {
 						break;
 					case 13:
 						lcQuery = "SELECT  ";
-						lcQuery = lcQuery + "sd2.[EVENT],";
-						lcQuery = lcQuery + "sd2.[MPQ_256] as [sd2.DEPARTMENT],";
-						lcQuery = lcQuery + "sd2.[REPAIR_SITE] as [sd2.[ACTUAL]],";
-						lcQuery += "sd2.[TARGET],";
-						lcQuery = lcQuery + "sd2.[STATUS] as [sd3.STATUS],";
-						lcQuery = lcQuery + "[src_sd15_tx] as [sd3.instr], ";
-						lcQuery += "[value_2tx] as [sd3.priority], ";
-						lcQuery += "CONVERT(varbinary(128),sd3.work_Description) as [sd3.ACTION], ";
-						lcQuery += "sd4.[RESPONSIBLE], convert(varchar(128),sd4.title), ";
-						lcQuery += "sd2.[STATUS],";
-						lcQuery += "'NOTE_035' as sd5.NOTE,";
-						lcQuery = lcQuery + "sd8.% as [DUR],";
+						lcQuery = lcQuery + "sd2.EVENT,";
+						lcQuery = lcQuery + "sd2.MPQ_256 as \"sd2.DEPARTMENT\",";
+						lcQuery = lcQuery + "sd2.REPAIR_SITE as \"sd2.ACTUAL\",";
+						lcQuery += "sd2.TARGET,";
+						lcQuery = lcQuery + "sd2.STATUS as \"sd3.STATUS\",";
+						lcQuery = lcQuery + "src_sd15_tx as \"sd3.instr\", ";
+						lcQuery += "value_2tx as \"sd3.priority\", ";
+						lcQuery += "SUBSTR(sd3.work_Description,1,128) as \"sd3.ACTION\", ";
+						lcQuery += "sd4.RESPONSIBLE, SUBSTR(sd4.title,1,128), ";
+						lcQuery += "sd2.STATUS,";
+						lcQuery += "'NOTE_035' as \"sd5.NOTE\",";
+						lcQuery = lcQuery + "sd8.DUR as \"DUR\",";
 						lcQuery = lcQuery + "sd10.FUNCTION , ";
-						lcQuery = lcQuery + "convert(varchar(128),sd11.question), ";
-						lcQuery = lcQuery + "sd12.[REMARK] ";
-						lcQuery = lcQuery + "FROM  " + loVelmera.gcFirmnumber + "MPQ_256" + tcMainstring + tcSubstring;
+						lcQuery = lcQuery + "SUBSTR(sd11.question,1,128), ";
+						lcQuery = lcQuery + "sd12.REMARK ";
+						lcQuery = lcQuery + "FROM  \"" + loVelmera.gcFirmnumber + "MPQ_256\" sd2" + lcSdjoins + "INNER JOIN sd10 ON sd10.EVENT = sd2.EVENT INNER JOIN sd11 ON sd11.EVENT = sd2.EVENT INNER JOIN sd12 ON sd12.EVENT = sd2.EVENT " + tcMainstring + tcSubstring;
 						break;
 					case 98:
 						lcQuery = "SELECT ";

@@ -237,12 +237,12 @@ namespace AldeRia
                         lcSql = lcSql + " from \"" + Velmera.gcFirmnumber + "-que\" " + tcMainstring + tcSubstring + lcSubstring;
                         break;
                     case 17:
-                        lcSql = "select \"NUMBER\",tran_date,p1.bdesc,amount,cCheckNo,cDocno,C_PAR1,p1.pcBranchId,p1.c_par3,";
+                        lcSql = "select p1.\"NUMBER\",p1.tran_date,p1.bdesc,p1.amount,p1.cCheckNo,p1.cDocno,p1.C_PAR1,p1.pcBranchId,p1.c_par3,";
                         lcSql = lcSql + "p2.bdesc,p2.amount,p2.ccheckno,p2.cdocno,p2.c_par1,p2.pcbranchid,p2.c_par3,p3.bdesc,";
                         lcSql = lcSql + "p3.pbpathname,p3.cpost,p3.pbbacc,p3.pbaccno,p3.pbsub_id,p3.pbsub_host,";
                         lcSql = lcSql + "p3.pbskrill,p3.pbclosed,p3.pcpathname,p3.pcaccno,p3.pcsub_id,p3.pcsub_host,";
                         lcSql = lcSql + "p3.pcskrill,p3.pcclosed ";
-                        lcSql = lcSql + "from \"" + Velmera.gcFirmnumber + "-que\" as p1 ";
+                        lcSql = lcSql + "from \"" + Velmera.gcFirmnumber + "-que\" p1 left join \"" + Velmera.gcFirmnumber + "-que\" p2 on p2.\"NUMBER\"=p1.\"NUMBER\" left join \"" + Velmera.gcFirmnumber + "-que\" p3 on p3.\"NUMBER\"=p1.\"NUMBER\" ";
                         lcSql = lcSql + "where ";
                         lcSql = lcSql + tcMainstring + tcSubstring + lcSubstring;
                         break;

@@ -15,6 +15,12 @@ INSERT INTO sd7 (EVENT, ACCOUNT, ""DATE"", AMOUNT, EFFORT) VALUES ('E2', 'A2', '
 INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES (NULL, 5);
 INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES ('X', 5);
 INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES (NULL, 50);
+INSERT INTO sd3 (EVENT, WORK_DESCRIPTION) VALUES ('E1', '  fix pump  ');
+INSERT INTO sd4 (EVENT, RESPONSIBLE, TITLE) VALUES ('E1', 'Ravi', 'Pump');
+INSERT INTO sd8 (EVENT, DUR) VALUES ('E1', 3);
+INSERT INTO sd10 (EVENT, FUNCTION) VALUES ('E1', 'Repair');
+INSERT INTO sd11 (EVENT, QUESTION) VALUES ('E1', 'Why?');
+INSERT INTO sd12 (EVENT, REMARK) VALUES ('E1', 'done');
 ";
 
         [Fact]
@@ -38,6 +44,11 @@ INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES (NULL, 50);
 
             loTable = new AldeRia.branomex().getcompanylisttable(-98, 0, "", "", "1 and 9", "", loSession);
             Assert.Equal(new[] { "100", "50" }, TestSession.Column(loTable, "sd7.[1]Total"));
+
+            loTable = new AldeRia.branomex().getcompanylisttable(8, 0, "", "", "", "", loSession);
+            Assert.Equal(new object[] { "E1", "fix pump", "Ravi", 3m }, new[] { "EVENT", "sd3.ACTION", "RESPONSIBLE", "DUR" }.Select(c => loTable.Rows[0][c]).ToArray());
+            loTable = new AldeRia.branomex().getcompanylisttable(13, 0, "", "", " where sd2.status = 'OPEN'", "", loSession);
+            Assert.Equal(new object[] { "OPEN", "NOTE_035", 3m, "Repair", "done" }, new[] { "sd3.STATUS", "sd5.NOTE", "DUR", "FUNCTION", "REMARK" }.Select(c => loTable.Rows[0][c]).ToArray());
 
             loTable = new AldeRia.branomex().getcompanylisttable(5, 0, "", "", "", " order by company desc", loSession);
             Assert.Equal(new[] { "SHUT", "OPEN" }, TestSession.Column(loTable, "WDL <>0"));
@@ -159,7 +170,9 @@ INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) V
         public void getAccountlisttable_a_failing_statement_closes_the_connection_and_names_the_line()
         {
             Velmera.branomex loSession = TestSession.Open(mcAccounts);
-            Assert.Null(Accounts(loSession, 17, "1=1"));
+            object[] loRow = Accounts(loSession, 17, "p1.\"NUMBER\"=1").Rows[0].ItemArray;
+            Assert.Equal(new object[] { 31, "first", "first", "first" }, new object[] { loRow.Length, loRow[2], loRow[9], loRow[16] });
+            Assert.Null(Accounts(loSession, 17, "nosuchcolumn=1"));
             Assert.Matches(@"^Error occurs:ORA-00904.*\r?\n in :getAccountlisttable at line [1-9]\d*$", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
             Assert.Contains("GetAccountlistTable", TestSession.ErrorLog(loSession));
