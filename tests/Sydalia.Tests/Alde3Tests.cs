@@ -178,10 +178,41 @@ INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) V
             Assert.Contains("GetAccountlistTable", TestSession.ErrorLog(loSession));
         }
 
+        private const string mcCollateral = @"
+INSERT INTO FNINVESTOR (ACCOUNTNO, SEQUENCENO, LENDCODE, ACCSTSID, ACCTYPID, INVESTORREFNO, APPROVALDATE, LPADATE, LRDDATE, UINSURCODE, UREQUEST, BOOKTYPE, FIRMNUMBER) VALUES ('AC1', 1, 'LN1', 1, 1, 'RF1', '01-Feb-2024', '05-Feb-2024', '01-Mar-2024', 'U1', 'UP', 'ACR', '001');
+INSERT INTO FNCREDITREQ (SEQUENCENO, ACCOUNTNO, ACCOUNTSTATUS, ACCOUNTSUBSTAT, BRANCHCODE, BRANCHDESC, LEASENUMBER, LRDATE, LEGACY_SYSTEM) VALUES (1, 'AC1', 1, 2, 'BR1', 'North', 10, '02-Mar-2024', 'Y');
+INSERT INTO INVESTOR (SEQUENCE_NO, INVESTOR_ID, INVESTOR_DESCR) VALUES ('LN1', 'INV1', 'First Funder');
+INSERT INTO ACCSTS (ACCSTSID, ACCSTSDESC) VALUES (1, 'Active');
+INSERT INTO ACCTYP (ACCTYPID, ACCTYPDESC) VALUES (2, 'Current');
+INSERT INTO L1 (SEQUENCENO, TOP, DIVISION, TOP2) VALUES (10, 'P1', 'Car loans', 'T2');
+INSERT INTO ""F$INSUR"" (ACCOUNTNO, COLLATERALCODE, INSPREM, OBJ_INSURV) VALUES ('AC1', 'RF1', 120, 5000);
+INSERT INTO FN_INLS_DEALERGROUP (GROUPID, GROUPHEADER, INVESTORPRODID, STARTDATE) VALUES ('LN1', 'Lender Ownership', 7, '01-Jan-2020');
+INSERT INTO FN_INLS_INVESTORPRODUCT (INVESTORPRODID, PARAMETERDETAILID2) VALUES (7, 'PD');
+INSERT INTO PARAMETERDETAIL (PARAHEADERID, ALPHACODE, PARAHEADER) VALUES (98, 'ACR', 'Accrual');
+INSERT INTO PARAMETERDETAIL (PARAHEADERID, ALPHACODE, ALPHADESC, INSTLCALCCODE) VALUES (7, 'UP', 'Upfront pay', 1);
+INSERT INTO LOAN (ACCOUNTNO, CL_DT) VALUES ('AC1', '30-Jun-2024');
+INSERT INTO INSURAUTH (ACCOUNTNO, INSURCODE) VALUES ('AC1', 'U1');
+INSERT INTO INSURAUTH (ACCOUNTNO, INSURCODE) VALUES ('AC2', 'U1');
+INSERT INTO FNINVESTOR (ACCOUNTNO, SEQUENCENO, LENDCODE, ACCSTSID, ACCTYPID, INVESTORREFNO, APPROVALDATE, LPADATE) VALUES ('AC2', 1, 'LN1', 1, 1, 'RF2', '01-Feb-2024', '05-Feb-2025');
+";
+
+        private static DataTable Collateral(Velmera.branomex toSession, int tnMode, string tcStatus, int tnEntiredates = 0) =>
+            new AldeRia.branomex().getCollateraldetails(tnMode, "", "", tcStatus, tnEntiredates, new DateTime(2024, 1, 1), new DateTime(2024, 12, 31), toSession);
+
+        [Fact]
+        public void getCollateraldetails_lists_the_funded_accounts_with_their_collateral_insurance()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcCollateral);
+            DataRow loRow = Assert.Single(Collateral(loSession, 1, "All").Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "AC1", "First Funder", "Live", 120m, 2m, 1m, "Upfront", "Upfront pay", "Retained", new DateTime(2024, 6, 30) },
+                new[] { "CAH_CUSTOMER REFNO", "FUNDER_DESC", "ACCOUNT_SUBSTATUS1", "Premium amount charged to the Customer", "Total No of Insurance Covered - B by CAH Collateral Code",
+                    "Total No of Insurance Covered - A by Account No", "Single Premmium Deduction", "Premium Payable Method", "Vehicle Sales Status", "Closure date from the Loanbook" }.Select(c => loRow[c]).ToArray());
+        }
+
         [Fact]
         public void getCollateraldetails_ends_in_its_error_path_with_the_line_and_a_closed_connection()
         {
-            Velmera.branomex loSession = TestSession.Open();
+            Velmera.branomex loSession = TestSession.Open("DROP TABLE LOAN;");
             Assert.Null(new AldeRia.branomex().getCollateraldetails(1, "", "", "All", 1, new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), loSession));
             Assert.Matches(@"^Class - ORA-\d{5}.*\r?\n Function - getCollateraldetails:line[1-9]\d*$", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
