@@ -210,6 +210,16 @@ INSERT INTO FNINVESTOR (ACCOUNTNO, SEQUENCENO, LENDCODE, ACCSTSID, ACCTYPID, INV
         }
 
         [Fact]
+        public void getCollateraldetails_other_modes_write_off_on_the_credit_request_and_exits_filter_on_termination()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcCollateral);
+            DataRow loRow = Assert.Single(Collateral(loSession, 2, "All").Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "AC1", new DateTime(2024, 3, 2), "Upfront pay" }, new[] { "CAH_CUSTOMER REFNO", "Abwriteoffdate", "Premium Payable Method " }.Select(c => loRow[c]).ToArray());
+            Assert.Empty(Collateral(loSession, 2, "Exit").Rows);
+            Assert.Single(Collateral(loSession, 1, "Live", 1).Rows);
+        }
+
+        [Fact]
         public void getCollateraldetails_ends_in_its_error_path_with_the_line_and_a_closed_connection()
         {
             Velmera.branomex loSession = TestSession.Open("DROP TABLE LOAN;");
