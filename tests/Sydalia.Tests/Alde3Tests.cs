@@ -217,6 +217,12 @@ INSERT INTO FNINVESTOR (ACCOUNTNO, SEQUENCENO, LENDCODE, ACCSTSID, ACCTYPID, INV
             Assert.Equal(new object[] { "AC1", new DateTime(2024, 3, 2), "Upfront pay" }, new[] { "CAH_CUSTOMER REFNO", "Abwriteoffdate", "Premium Payable Method " }.Select(c => loRow[c]).ToArray());
             Assert.Empty(Collateral(loSession, 2, "Exit").Rows);
             Assert.Single(Collateral(loSession, 1, "Live", 1).Rows);
+            loSession.gcBranchid = "101";
+            loSession.gcBranchcode = "BR2";
+            Assert.Empty(Collateral(loSession, 1, "Live", 1).Rows);
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "BR2", "BR1", "" };
+            Assert.Single(Collateral(loSession, 2, "Live", 1).Rows);
         }
 
         [Fact]
