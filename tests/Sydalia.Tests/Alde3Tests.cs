@@ -15,6 +15,12 @@ INSERT INTO sd7 (EVENT, ACCOUNT, ""DATE"", AMOUNT, EFFORT) VALUES ('E2', 'A2', '
 INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES (NULL, 5);
 INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES ('X', 5);
 INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES (NULL, 50);
+INSERT INTO sd3 (EVENT, WORK_DESCRIPTION) VALUES ('E1', '  fix pump  ');
+INSERT INTO sd4 (EVENT, RESPONSIBLE, TITLE) VALUES ('E1', 'Ravi', 'Pump');
+INSERT INTO sd8 (EVENT, DUR) VALUES ('E1', 3);
+INSERT INTO sd10 (EVENT, FUNCTION) VALUES ('E1', 'Repair');
+INSERT INTO sd11 (EVENT, QUESTION) VALUES ('E1', 'Why?');
+INSERT INTO sd12 (EVENT, REMARK) VALUES ('E1', 'done');
 ";
 
         [Fact]
@@ -38,6 +44,11 @@ INSERT INTO Projects (INVENTORY, QUESTIONS) VALUES (NULL, 50);
 
             loTable = new AldeRia.branomex().getcompanylisttable(-98, 0, "", "", "1 and 9", "", loSession);
             Assert.Equal(new[] { "100", "50" }, TestSession.Column(loTable, "sd7.[1]Total"));
+
+            loTable = new AldeRia.branomex().getcompanylisttable(8, 0, "", "", "", "", loSession);
+            Assert.Equal(new object[] { "E1", "fix pump", "Ravi", 3m }, new[] { "EVENT", "sd3.ACTION", "RESPONSIBLE", "DUR" }.Select(c => loTable.Rows[0][c]).ToArray());
+            loTable = new AldeRia.branomex().getcompanylisttable(13, 0, "", "", " where sd2.status = 'OPEN'", "", loSession);
+            Assert.Equal(new object[] { "OPEN", "NOTE_035", 3m, "Repair", "done" }, new[] { "sd3.STATUS", "sd5.NOTE", "DUR", "FUNCTION", "REMARK" }.Select(c => loTable.Rows[0][c]).ToArray());
 
             loTable = new AldeRia.branomex().getcompanylisttable(5, 0, "", "", "", " order by company desc", loSession);
             Assert.Equal(new[] { "SHUT", "OPEN" }, TestSession.Column(loTable, "WDL <>0"));
@@ -159,16 +170,65 @@ INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) V
         public void getAccountlisttable_a_failing_statement_closes_the_connection_and_names_the_line()
         {
             Velmera.branomex loSession = TestSession.Open(mcAccounts);
-            Assert.Null(Accounts(loSession, 17, "1=1"));
+            object[] loRow = Accounts(loSession, 17, "p1.\"NUMBER\"=1").Rows[0].ItemArray;
+            Assert.Equal(new object[] { 31, "first", "first", "first" }, new object[] { loRow.Length, loRow[2], loRow[9], loRow[16] });
+            Assert.Null(Accounts(loSession, 17, "nosuchcolumn=1"));
             Assert.Matches(@"^Error occurs:ORA-00904.*\r?\n in :getAccountlisttable at line [1-9]\d*$", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
             Assert.Contains("GetAccountlistTable", TestSession.ErrorLog(loSession));
         }
 
+        private const string mcCollateral = @"
+INSERT INTO FNINVESTOR (ACCOUNTNO, SEQUENCENO, LENDCODE, ACCSTSID, ACCTYPID, INVESTORREFNO, APPROVALDATE, LPADATE, LRDDATE, UINSURCODE, UREQUEST, BOOKTYPE, FIRMNUMBER) VALUES ('AC1', 1, 'LN1', 1, 1, 'RF1', '01-Feb-2024', '05-Feb-2024', '01-Mar-2024', 'U1', 'UP', 'ACR', '001');
+INSERT INTO FNCREDITREQ (SEQUENCENO, ACCOUNTNO, ACCOUNTSTATUS, ACCOUNTSUBSTAT, BRANCHCODE, BRANCHDESC, LEASENUMBER, LRDATE, LEGACY_SYSTEM) VALUES (1, 'AC1', 1, 2, 'BR1', 'North', 10, '02-Mar-2024', 'Y');
+INSERT INTO INVESTOR (SEQUENCE_NO, INVESTOR_ID, INVESTOR_DESCR) VALUES ('LN1', 'INV1', 'First Funder');
+INSERT INTO ACCSTS (ACCSTSID, ACCSTSDESC) VALUES (1, 'Active');
+INSERT INTO ACCTYP (ACCTYPID, ACCTYPDESC) VALUES (2, 'Current');
+INSERT INTO L1 (SEQUENCENO, TOP, DIVISION, TOP2) VALUES (10, 'P1', 'Car loans', 'T2');
+INSERT INTO ""F$INSUR"" (ACCOUNTNO, COLLATERALCODE, INSPREM, OBJ_INSURV) VALUES ('AC1', 'RF1', 120, 5000);
+INSERT INTO FN_INLS_DEALERGROUP (GROUPID, GROUPHEADER, INVESTORPRODID, STARTDATE) VALUES ('LN1', 'Lender Ownership', 7, '01-Jan-2020');
+INSERT INTO FN_INLS_INVESTORPRODUCT (INVESTORPRODID, PARAMETERDETAILID2) VALUES (7, 'PD');
+INSERT INTO PARAMETERDETAIL (PARAHEADERID, ALPHACODE, PARAHEADER) VALUES (98, 'ACR', 'Accrual');
+INSERT INTO PARAMETERDETAIL (PARAHEADERID, ALPHACODE, ALPHADESC, INSTLCALCCODE) VALUES (7, 'UP', 'Upfront pay', 1);
+INSERT INTO LOAN (ACCOUNTNO, CL_DT) VALUES ('AC1', '30-Jun-2024');
+INSERT INTO INSURAUTH (ACCOUNTNO, INSURCODE) VALUES ('AC1', 'U1');
+INSERT INTO INSURAUTH (ACCOUNTNO, INSURCODE) VALUES ('AC2', 'U1');
+INSERT INTO FNINVESTOR (ACCOUNTNO, SEQUENCENO, LENDCODE, ACCSTSID, ACCTYPID, INVESTORREFNO, APPROVALDATE, LPADATE) VALUES ('AC2', 1, 'LN1', 1, 1, 'RF2', '01-Feb-2024', '05-Feb-2025');
+";
+
+        private static DataTable Collateral(Velmera.branomex toSession, int tnMode, string tcStatus, int tnEntiredates = 0) =>
+            new AldeRia.branomex().getCollateraldetails(tnMode, "", "", tcStatus, tnEntiredates, new DateTime(2024, 1, 1), new DateTime(2024, 12, 31), toSession);
+
+        [Fact]
+        public void getCollateraldetails_lists_the_funded_accounts_with_their_collateral_insurance()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcCollateral);
+            DataRow loRow = Assert.Single(Collateral(loSession, 1, "All").Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "AC1", "First Funder", "Live", 120m, 2m, 1m, "Upfront", "Upfront pay", "Retained", new DateTime(2024, 6, 30) },
+                new[] { "CAH_CUSTOMER REFNO", "FUNDER_DESC", "ACCOUNT_SUBSTATUS1", "Premium amount charged to the Customer", "Total No of Insurance Covered - B by CAH Collateral Code",
+                    "Total No of Insurance Covered - A by Account No", "Single Premmium Deduction", "Premium Payable Method", "Vehicle Sales Status", "Closure date from the Loanbook" }.Select(c => loRow[c]).ToArray());
+        }
+
+        [Fact]
+        public void getCollateraldetails_other_modes_write_off_on_the_credit_request_and_exits_filter_on_termination()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcCollateral);
+            DataRow loRow = Assert.Single(Collateral(loSession, 2, "All").Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "AC1", new DateTime(2024, 3, 2), "Upfront pay" }, new[] { "CAH_CUSTOMER REFNO", "Abwriteoffdate", "Premium Payable Method " }.Select(c => loRow[c]).ToArray());
+            Assert.Empty(Collateral(loSession, 2, "Exit").Rows);
+            Assert.Single(Collateral(loSession, 1, "Live", 1).Rows);
+            loSession.gcBranchid = "101";
+            loSession.gcBranchcode = "BR2";
+            Assert.Empty(Collateral(loSession, 1, "Live", 1).Rows);
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "BR2", "BR1", "" };
+            Assert.Single(Collateral(loSession, 2, "Live", 1).Rows);
+        }
+
         [Fact]
         public void getCollateraldetails_ends_in_its_error_path_with_the_line_and_a_closed_connection()
         {
-            Velmera.branomex loSession = TestSession.Open();
+            Velmera.branomex loSession = TestSession.Open("DROP TABLE LOAN;");
             Assert.Null(new AldeRia.branomex().getCollateraldetails(1, "", "", "All", 1, new DateTime(2024, 1, 1), new DateTime(2024, 1, 31), loSession));
             Assert.Matches(@"^Class - ORA-\d{5}.*\r?\n Function - getCollateraldetails:line[1-9]\d*$", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
