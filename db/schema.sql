@@ -5284,6 +5284,11 @@ CREATE TABLE VUMASUB (
     SUBBRANCHCODE VARCHAR2(20)
 );
 
+CREATE TABLE TRDREL (
+    CLICODE VARCHAR2(20),
+    RELATION VARCHAR2(20)
+);
+
 -- getBillplusfinance reads per-firm tables named <firm number><table>; these are the tables of firm BP.
 CREATE TABLE BPclient3 (
     PARTY_CODE VARCHAR2(20),

@@ -284,6 +284,26 @@ INSERT INTO TRDNOTIONALINTEG (FIRMNUMBER, BPFIRMNUMBER, POABB, EXCHANGE, SEGMENT
         }
 
         [Fact]
+        public void Futuresnotionalplincl_family_filter_holds_in_both_union_halves()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcTrades + @"
+INSERT INTO TRD_CLIENT_MASTER (FIRMNUMBER, CLICODE, CLIBB, BRANCHCODE, SUBBRANCHCODE, BOOKTYPE, PRODUCT) VALUES ('001', 'C2', 'C2BB', 'BR1', 'SB1', 'FO', 'FUT');
+INSERT INTO TRDBOOK (TRANSACTIONNUMBER, FIRMNUMBER, CLICODE, CLIBB, EXCHANGE, SEGMENT, CONTRACT, TMARK, NORMAL, COMPETITIVE, SAUDA_DATE, BARGAIN, BARIND, BRANCHCODE, SETTNO, SETTYPE, BOOKTYPE, SCRIP_CD, SERIES, ORDER_NO, DP_TYPE, DPAM_ID, SETT_NO, SETT_TYPE, PRO_CLI, TRADEFOR, MARKETRATE, CONTRACTNUMBER, CONTRACTSTATUS, VALUETYPE, ISIN, PRODUCTCODE, INSTRUMENTNAME, CONTRACTVALUE, ORDERQTY, SETTLEMENTVALUE, CANCELLED, INTERNAL)
+ VALUES (4, '001', 'C2', 'C2BB', 'NSE', 'FO', 'NIFTY', 'T', 'N', 'C', '03/01/2024', '03-Jan-2024', 'B', 'BR1', 5, 'F', 'FO', 'NIFTY', 'FUT', 'O4', 'D', 'X', 5, 'F', 'PC', 'C', 100.5, 'CN4', 'A', 'V', 'INE1', 'FUT', 'FUTIDX', 500, 5, 500, '0', '0');
+INSERT INTO TRDNOTIONALINTEG (FIRMNUMBER, BPFIRMNUMBER, POABB, EXCHANGE, SEGMENT, TMARK, MIGRATION, BARGAINDATE, BARIND, BPBRANCHCODE, SUBBRANCHCODE, SETTNO, SETT_NO, SETT_TYPE, PF, BOOKTYPE, POPARTY, INST_CODE, BRRETCD, TRCLCODE, CONTRACTNUMBER, ST_PRODUCT, QUANTITY, BUSINESS, CANCELLED, INTERNAL)
+ VALUES ('001', '001', 'C2', 'NSE', 'FO', 'T', 'M', '04-Jan-2024', 'N', 'BR1', 'SB1', 5, 5, 'F', 'P', 'FO', 'NIFTY', 'I1', 'D', 'TC', 'CN8', 'FUT', 3, 30, '0', '0');
+INSERT INTO TRDREL (CLICODE, RELATION) VALUES ('C1', 'F1');
+INSERT INTO TRDREL (CLICODE, RELATION) VALUES ('C2', 'F2');
+");
+            loSession.gcBranchid = "$B";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "BR1", "" };
+            loSession.gnFamilyfilter = 1;
+            loSession.gaSubbranchcode = new[] { "F1", "" };
+            Assert.Equal(new[] { "0 C1", "1 C1BB" }, Rows(Notional(loSession, 0, "NSE"), "TRANSACTIONNUMBER", "CLIBB"));
+        }
+
+        [Fact]
         public void Futuresnotionalplincl_fails_with_the_line_of_the_fault()
         {
             Velmera.branomex loSession = TestSession.Open(mcTrades);

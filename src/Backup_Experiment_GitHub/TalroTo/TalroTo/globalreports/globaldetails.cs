@@ -112,7 +112,7 @@ namespace globalreports
 							if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1 || loVelmera.gnTeamleaderfilter == 1 || loVelmera.gnIntroducerfilter == 1 || loVelmera.gnRelationshipfilter == 1 || loVelmera.gnCurDealerfilter == 1 || loVelmera.gnCrossdealerfilter == 1)
 							{
 								lnNounused = 0;
-								lcFinalbranchclause = lcFinalbranchclause + " and trdrel.relation in (";
+								lcFinalbranchclause = lcFinalbranchclause + " and trdclientmaster.clicode in (select trdrel.clicode from trdrel where trdrel.relation in (";
 								for (lnNounused = 0; lnNounused <= loVelmera.gaSubbranchcode.Length - 1; lnNounused++)
 								{
 									if (loVelmera.gnFamilyfilter == 1)
@@ -155,7 +155,7 @@ namespace globalreports
 										}
 										else
 										{
-											lcFinalbranchclause = lcFinalbranchclause + ")";
+											lcFinalbranchclause = lcFinalbranchclause.TrimEnd(',') + "))";
 											break;
 										}
 									}
@@ -277,7 +277,7 @@ namespace globalreports
 				lcQuery = lcQuery + "from trdbook, trd_client_master trdclientmaster";
 				lcQuery = lcQuery + " where trdbook.exchange is not null ";
 				lcQuery = lcQuery + " and trdbook.clicode = trdclientmaster.clicode " + lcClientdefinition + lcClientdescription + lcBinclause;
-				lcQuery = lcQuery + lcExchangeclause + lcBooktypeclause + lcSettlementclause + lcFirmclause + lcWhereclause;
+				lcQuery = lcQuery + lcExchangeclause + lcBooktypeclause + lcSettlementclause + lcFirmclause + lcWhereclause + lcFinalbranchclause;
 				lcQuery = lcQuery + tcMainstring + tcSubstring + lcDateclause + lcFirmfilter + " ";
 				lcQuery = lcQuery + " and trdbook.cancelled <> '1' ";
 				lcQuery = lcQuery + "and trdbook.cancelled = '0' ";
@@ -346,7 +346,7 @@ namespace globalreports
 				lcQuery = lcQuery + " trdnotionalinteg, trd_client_master trdclientmaster ";
 				lcQuery = lcQuery + " where trdnotionalinteg.exchange is not null ";
 				lcQuery = lcQuery + " and trdnotionalinteg.poabb = trdclientmaster.clicode " + lcNotionalexchangeclause;
-				lcQuery = lcQuery + lcNotionalbooktypeclause + lcNotionalsettlementclause + lcNotionalfirmclause + lcBrokeragefirmclause + lcBranchclause;
+				lcQuery = lcQuery + lcNotionalbooktypeclause + lcNotionalsettlementclause + lcNotionalfirmclause + lcBrokeragefirmclause + lcFinalbranchclause + lcBranchclause;
 				lcQuery = lcQuery + tcMainstring + tcSubstring + lcNotionaldateclause + lcClientfilter + " ";
 				lcQuery = lcQuery + " and trdnotionalinteg.cancelled <> '1' ";
 				lcQuery = lcQuery + "and trdnotionalinteg.cancelled = '0' ";
@@ -397,7 +397,7 @@ namespace globalreports
 				{
 					if (System.Text.RegularExpressions.Regex.Match(loException.StackTrace, ":line").Index > 0)
 					{
-						lnPos = Convert.ToInt32(loException.StackTrace.Substring(loException.StackTrace.IndexOf(":line", 0) + 6));
+						lnPos = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(loException.StackTrace, @":line (\d+)").Groups[1].Value);
 					}
 				}
 				loVelmera.gcErrormessage = "CLASS--> " + loException.Message + Environment.NewLine + "FUNCTION--> " + System.Reflection.MethodBase.GetCurrentMethod().Name + "..LINE NO..." + lnPos;
