@@ -263,5 +263,18 @@ INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERN
             Assert.Empty(Clients(loSession, 49).Rows);
             Assert.Equal("LOADED 0", loSession.gcErrormessage);
         }
+
+        [Fact]
+        public void getClientlisttable_count_modes_group_the_columns_they_show_and_count_a_branch_logins_clients()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients);
+            Assert.Equal(new[] { "0", "2" }, TestSession.Column(Clients(loSession, 300), "DEPENDANTS").OrderBy(c => c));
+            Assert.Equal(new[] { "1", "1" }, TestSession.Column(Clients(loSession, 35), "CNT"));
+            DataRow loRow = Assert.Single(Clients(loSession, 89).Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "1", "2", "INDIVIDUAL" }, new[] { "CNT", "DEPENDANTS", "UNITNAME" }.Select(c => Convert.ToString(loRow[c])));
+            loSession.gcBranchid = "Y5";
+            loSession.gcBranchcode = "Y2";
+            Assert.Equal(new[] { "1", "1", "1" }, new[] { 1, 17, 23 }.Select(n => TestSession.Column(Clients(loSession, n), "CNT").Single()));
+        }
     }
 }

@@ -250,7 +250,7 @@ namespace AldeRia
                             lcsqlstr = lcsqlstr + " left outer join unit feu on feu.firmnumber = cA.firmnumber and feu.unitcode = cA.unitcode ";
                             lcsqlstr = lcsqlstr + " ";
                             lcsqlstr = lcsqlstr + " Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
-                            lcsqlstr = lcsqlstr + " " + tcMainstring + lcBranchstringho;
+                            lcsqlstr = lcsqlstr + " " + tcMainstring + lcBranchstringho.Replace("cl.", "cA.");
                         }
                         else
                         {
@@ -262,7 +262,7 @@ namespace AldeRia
                             lcsqlstr = lcsqlstr + " left outer join unit feu on feu.firmnumber = cA.firmnumber and feu.unitcode = cA.unitcode ";
                             lcsqlstr = lcsqlstr + " ";
                             lcsqlstr = lcsqlstr + " Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
-                            lcsqlstr = lcsqlstr + " " + tcMainstring + lcBranchstringho;
+                            lcsqlstr = lcsqlstr + " " + tcMainstring + lcBranchstringho.Replace("cl.", "cA.");
                         }
                         break;
                     case 2:
@@ -287,18 +287,18 @@ namespace AldeRia
                         }
                         break;
                     case 300:
-                        lcsqlstr = " Select count(cA.ClientCode) cnt From clientm cA ";
-                        lcsqlstr = lcsqlstr + " ,case when isnull(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants   ";
+                        lcsqlstr = " Select count(cA.ClientCode) cnt ";
+                        lcsqlstr = lcsqlstr + " ,case when NVL(cA.dependants,0) = 0 then 0 else cA.dependants END AS dependants From clientm cA ";
                         lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cA.firmnumber and sr.clientcode = cA.staffrelatch ";
                         lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cA.firmnumber and iq.occupationcode = cA.occupationcode ";
-                        lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = cl.firmnumber and u.unitcode = cl.unitcode ";
+                        lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = cA.firmnumber and u.unitcode = cA.unitcode ";
                         lcsqlstr = lcsqlstr + " ";
-                        lcsqlstr = lcsqlstr + " left outer join pincodedata p on p.pincode = cl.respincode";
+                        lcsqlstr = lcsqlstr + " left outer join pincodedata p on p.pincode = cA.respincode";
                         lcsqlstr = lcsqlstr + " and p.pincodetype = 'Respincode' ";
-                        lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
+                        lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cA.branchid and adv.branchcode = cA.branchcode ";
                         lcsqlstr = lcsqlstr + " Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " ";
-                        lcsqlstr = lcsqlstr + tcMainstring + tcSubstring;
+                        lcsqlstr = lcsqlstr + tcMainstring + tcSubstring + " Group By cA.dependants";
                         break;
                     case 4:
                         lcsqlstr = "Select cl.*";
@@ -474,23 +474,23 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + tcSubstring + lcBranchstringho;
                         break;
                     case 23:
-                        lcsqlstr = " Select count(cA.ClientCode) cnt From clientm cA ";
-                        lcsqlstr = lcsqlstr + " ,case when isnull(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants   ";
+                        lcsqlstr = " Select count(cA.ClientCode) cnt ";
+                        lcsqlstr = lcsqlstr + " ,case when NVL(cA.dependants,0) = 0 then 0 else cA.dependants END AS dependants From clientm cA ";
                         lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cA.firmnumber and sr.clientcode = cA.staffrelatch ";
-                        lcsqlstr = lcsqlstr + " left outer join branchm b on b.FIRMNUMBER = cl.FIRMNUMBER and b.branchid = cl.branchid and b.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " left outer join relationts ra on ra.firmnumber = cl.firmnumber and ra.relativecode = cl.relatchcode ";
-                        lcsqlstr = lcsqlstr + " left outer join unit feu on feu.firmnumber = cl.firmnumber and feu.unitcode = cl.unitcode ";
+                        lcsqlstr = lcsqlstr + " left outer join branchm b on b.FIRMNUMBER = cA.FIRMNUMBER and b.branchid = cA.branchid and b.branchcode = cA.branchcode ";
+                        lcsqlstr = lcsqlstr + " left outer join relationts ra on ra.firmnumber = cA.firmnumber and ra.relativecode = cA.relatchcode ";
+                        lcsqlstr = lcsqlstr + " left outer join unit feu on feu.firmnumber = cA.firmnumber and feu.unitcode = cA.unitcode ";
                         lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cA.firmnumber and iq.occupationcode = cA.occupationcode ";
-                        lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
+                        lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cA.branchid and adv.branchcode = cA.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.firmnumber = cA.firmnumber and eq.qualificode = cA.qualificode ";
-                        lcsqlstr = lcsqlstr + " left outer join clientm ct on ct.firmnumber = cl.firmnumber and ct.clientcode = cl.applntcode ";
+                        lcsqlstr = lcsqlstr + " left outer join clientm ct on ct.firmnumber = cA.firmnumber and ct.clientcode = cA.applntcode ";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
-                        lcsqlstr = lcsqlstr + " " + tcMainstring + lcBranchstring + lcBranchstringho;
+                        lcsqlstr = lcsqlstr + " " + tcMainstring + (lcBranchstring + lcBranchstringho).Replace("cl.", "cA.") + " Group By cA.dependants";
                         if (string.IsNullOrWhiteSpace(tcOrdercriteria))
                         {
-                            lcsqlstr = lcsqlstr + "Order By{0}";
-                            lcsqlstr = lcsqlstr + " CL.clientcode";
+                            lcsqlstr = lcsqlstr + ", cA.clientcode Order By";
+                            lcsqlstr = lcsqlstr + " cA.clientcode";
                         }
                         break;
                     case 24:
@@ -590,20 +590,20 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + " OR (cA.Residentindicator='NR' AND C.CountryCode = cA.Offcountry ) ";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + tcSubstring;
-                        lcsqlstr = lcsqlstr + " Order By ";
+                        lcsqlstr = lcsqlstr + " Group By ";
                         if (string.IsNullOrWhiteSpace(loVelmera.gcReportorder))
                         {
-                            lcsqlstr = lcsqlstr + " CL.Inceptiondate";
+                            lcsqlstr = lcsqlstr + " cA.Inceptiondate Order By cA.Inceptiondate";
                         }
                         else
                         {
                             switch (loVelmera.gcReportorder.Trim())
                             {
                                 case "Finyear DESC":
-                                    lcsqlstr = lcsqlstr + "Order By Cl.Finyear DESC";
+                                    lcsqlstr = lcsqlstr + " cA.Finyear Order By cA.Finyear DESC";
                                     break;
                                 default:
-                                    lcsqlstr = lcsqlstr + "Order By Cl.Finyear";
+                                    lcsqlstr = lcsqlstr + " cA.Finyear Order By cA.Finyear";
                                     break;
                             }
                         }
@@ -1009,10 +1009,10 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + lcBranchstringho + " ";
                         break;
                     case 89:
-                        lcsqlstr = " Select count(cA.ClientCode) cnt From clientm cA ";
-                        lcsqlstr = lcsqlstr + " ,case when isnull(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants   ";
+                        lcsqlstr = " Select count(cA.ClientCode) cnt ";
+                        lcsqlstr = lcsqlstr + " ,case when NVL(cA.dependants,0) = 0 then 0 else cA.dependants END AS dependants   ";
                         lcsqlstr = lcsqlstr + ",CAST(u.unitname AS varchar(45)) AS unitname";
-                        lcsqlstr = lcsqlstr + " From Member cl  left outer join unit u on u.unitcode = cl.unitcode";
+                        lcsqlstr = lcsqlstr + " From clientm cA  left outer join unit u on u.unitcode = cA.unitcode";
                         lcsqlstr = lcsqlstr + " Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + tcSubstring;
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " ";
@@ -1020,30 +1020,30 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + ")";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " ";
-                        lcsqlstr = lcsqlstr + "Order By {0}";
+                        lcsqlstr = lcsqlstr + " Group By cA.dependants, u.unitname,";
 
                         if (string.IsNullOrWhiteSpace(loVelmera.gcReportorder))
                         {
-                            lcsqlstr = lcsqlstr + " CL.Inceptiondate";
+                            lcsqlstr = lcsqlstr + " cA.Inceptiondate Order By cA.Inceptiondate";
                         }
                         else
                         {
                             switch (loVelmera.gcReportorder.Trim())
                             {
                                 case "Finyear DESC":
-                                    lcsqlstr = lcsqlstr + "Order By Cl.Finyear DESC";
+                                    lcsqlstr = lcsqlstr + " cA.Finyear Order By cA.Finyear DESC";
                                     break;
                                 default:
-                                    lcsqlstr = lcsqlstr + "Order By Cl.Finyear";
+                                    lcsqlstr = lcsqlstr + " cA.Finyear Order By cA.Finyear";
                                     break;
                             }
                         }
                         break;
                     case 90:
-                        lcsqlstr = " Select count(cA.ClientCode) cnt From clientm cA ";
-                        lcsqlstr = lcsqlstr + " ,case when isnull(cl.dependants,0) = 0 then 0 else cl.dependants END AS dependants   ";
+                        lcsqlstr = " Select count(cA.ClientCode) cnt ";
+                        lcsqlstr = lcsqlstr + " ,case when NVL(cA.dependants,0) = 0 then 0 else cA.dependants END AS dependants   ";
                         lcsqlstr = lcsqlstr + ",CAST(u.unitname AS varchar(45)) AS unitname";
-                        lcsqlstr = lcsqlstr + " From Member cl left outer join unit u on u.unitcode = cl.unitcode";
+                        lcsqlstr = lcsqlstr + " From clientm cA left outer join unit u on u.unitcode = cA.unitcode";
                         lcsqlstr = lcsqlstr + " Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + tcSubstring;
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " ";
@@ -1052,20 +1052,20 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + ")";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " ";
-                        lcsqlstr = lcsqlstr + "Order By {0}";
+                        lcsqlstr = lcsqlstr + " Group By cA.dependants, u.unitname,";
                         if (!string.IsNullOrWhiteSpace(tcOrdercriteria.Trim()))
                         {
-                            lcsqlstr = lcsqlstr + " " + tcOrdercriteria;
+                            lcsqlstr = lcsqlstr + " " + tcOrdercriteria + " Order By " + tcOrdercriteria;
                         }
                         else
                         {
                             switch (loVelmera.gcReportorder.Trim())
                             {
                                 case "Finyear DESC":
-                                    lcsqlstr = lcsqlstr + "Order By Cl.Finyear DESC";
+                                    lcsqlstr = lcsqlstr + " cA.Finyear Order By cA.Finyear DESC";
                                     break;
                                 default:
-                                    lcsqlstr = lcsqlstr + "Order By Cl.Finyear";
+                                    lcsqlstr = lcsqlstr + " cA.Finyear Order By cA.Finyear";
                                     break;
                             }
                         }
