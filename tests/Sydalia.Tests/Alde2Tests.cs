@@ -93,6 +93,23 @@ INSERT INTO cashdaybook (FIRMNUMBER, FIRMNAME, AREA, PINCODE, BRANCHCODE, EXCHAN
             Assert.Equal(new[] { "9", "5" }, TestSession.Column(Daybook(loSession, 1, 0, 0, 6), "EXCHANGELAN"));
         }
 
+        [Fact]
+        public void getBillsummaryInformation_book_type_and_service_tax_modes_filter_their_own_table_by_exchange_and_branch()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcDaybook + @"
+INSERT INTO cashbooktype (FIRMNUMBER, FIRMNAME, KEYFIELD, BOOKTYPECODE, INSTYPE, LEANAMOUNT, LASTDATE, EXCHANGECODE, BRANCHCODE, BOID) VALUES ('001', 'Firm one', 3, 'C', 'CQ', 20, '07-Jan-2024', 'NSE', 'B2', 'B2');
+INSERT INTO accountservicetax (FIRMNUMBER, KEYFIELD, SERVICETAXCODE, LASTDATE, EXCHANGECODE, BOOKTYPECODE, BRANCHCODE) VALUES ('001', 1, 'ST1', '07-Jan-2024', 'NSE', 'C', 'B2');
+INSERT INTO accountservicetax (FIRMNUMBER, KEYFIELD, SERVICETAXCODE, LASTDATE, EXCHANGECODE, BOOKTYPECODE, BRANCHCODE) VALUES ('001', 2, 'ST2', '07-Jan-2024', 'BSE', 'C', 'B2');
+");
+            Assert.Equal(new[] { "CQ" }, TestSession.Column(Daybook(loSession, 0, 0, 0, 4), "INSTYPE"));
+            Assert.Equal(new[] { "ST1" }, TestSession.Column(Daybook(loSession, 0, 0, 0, 12), "SERVICETAXCODE"));
+            loSession.gcBranchid = "41";
+            loSession.gcBranchcode = "B2";
+            Assert.Equal(new[] { 20m }, TestSession.Column(Daybook(loSession, 0, 0, 0, 5), "LEANAMOUNT").Select(decimal.Parse));
+            loSession.gcBranchcode = "B1";
+            Assert.Empty(Daybook(loSession, 1, 0, 0, 12).Rows);
+        }
+
         private const string mcDemat = @"
 INSERT INTO vw_dmattransactiondetails_multientitylot (FIRMNUMBER, ISIN2, SCRIPCODE, SETTFLAG, TRXTYPE, DDPPID, DDPCLTID, DEPTRXID, DEPTRXTYPE, BRANCHCODE, PARTYCODE, QTY, EXCHANGE, BOOKTYPE, SETTTYPE, TRANDATE, SETTDATE, GROUPCODE, PHYSLIP, ACTIVETAGTYPE, ACTIVE, REAPPAVALS, APPROAVALS) VALUES ('001', 'INE001', 'S1', 'N', 1, 'IN30', 'C001', 'T1', 1, 'B1', 'P1', 100, 'NSE', 'CM', 5, '05/01/2024 10:30', '06/01/2024', 'G1', NULL, 0, 0, 2, 0);
 INSERT INTO vw_dmattransactiondetails_multientitylot (FIRMNUMBER, ISIN2, SCRIPCODE, SETTFLAG, TRXTYPE, DDPPID, DDPCLTID, DEPTRXID, DEPTRXTYPE, BRANCHCODE, PARTYCODE, QTY, EXCHANGE, BOOKTYPE, SETTTYPE, TRANDATE, SETTDATE, GROUPCODE, PHYSLIP, ACTIVETAGTYPE, ACTIVE, REAPPAVALS, APPROAVALS) VALUES ('001', 'INE002', 'S2', 'A', 95599, 'IN30', 'C001', 'T2', 1, 'B1', 'P1', 50, 'NSE', 'CM', 5, '05/01/2024 11:00', '06/01/2024', 'G1', NULL, 8, 0, 0, 0);

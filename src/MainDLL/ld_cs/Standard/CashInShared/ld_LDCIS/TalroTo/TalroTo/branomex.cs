@@ -210,7 +210,7 @@ namespace AldeRia
                             str = (str + " and (securityrights.accessright=1)" + "\r\n");
                         }
                         str = (str + "Where (cashbooktype.firmnumber=\'" + loVelmera.gcFirmnumber + "\') " + "\r\n" + gcSubbranch);
-                        str = (str + lcEntireexchange + lcEntirecashbooktype + lcValueofLan + tcMainstring + "\r\n");
+                        str = ((str + lcEntireexchange + lcEntirecashbooktype + lcValueofLan).Replace("cashdaybook.", "cashbooktype.") + tcMainstring + "\r\n");
                         str = (str + " and (trunc(lastdate) >= to_date(\'" + tdStartdate.ToString("dd/MM/yyyy") + "\', \'dd/mm/yyyy\'))" + "\r\n");
                         str = (str + " and (trunc(lastdate) <= to_date(\'" + tdEnddate.ToString("dd/MM/yyyy") + "\', \'dd/mm/yyyy\'))" + "\r\n");
                         if (loVelmera.glEnablesecurity)
@@ -227,7 +227,7 @@ namespace AldeRia
                         str = (str + "From \r\n");
                         str = (str + " cashbooktype \r\n");
                         str = (str + "Where (cashbooktype.firmnumber=\'" + loVelmera.gcFirmnumber + "\') " + "\r\n" + gcSubbranch);
-                        str = (str + lcEntireexchange + lcEntirecashbooktype + lcValueofLan + tcMainstring + "\r\n");
+                        str = ((str + lcEntireexchange + lcEntirecashbooktype + lcValueofLan).Replace("cashdaybook.", "cashbooktype.") + tcMainstring + "\r\n");
                         str = (str + "Group By cashbooktype.firmnumber, cashbooktype.firmname");
                         str = (str + " order by cashbooktype.firmnumber" + "\r\n");
                         break;
@@ -339,7 +339,7 @@ namespace AldeRia
                         str = (str + " accountservicetax \r\n");
                         str = (str + "left outer join genusers on accountservicetax.lastuser = genusers.userid" + "\r\n");
                         str = (str + "Where (accountservicetax.firmnumber=\'" + loVelmera.gcFirmnumber + "\') " + "\r\n" + gcSubbranch);
-                        str = (str + lcEntireexchange + lcEntirecashbooktype + lcValueofLan + tcMainstring + "\r\n");
+                        str = ((str + lcEntireexchange + lcEntirecashbooktype + lcValueofLan).Replace("cashdaybook.", "accountservicetax.").Replace("cashbooktype.", "accountservicetax.") + tcMainstring + "\r\n");
                         str = (str + " and (trunc(lastdate) >= to_date(\'" + tdStartdate.ToString("dd/MM/yyyy") + "\', \'dd/mm/yyyy\'))" + "\r\n");
                         str = (str + " and (trunc(lastdate) <= to_date(\'" + tdEnddate.ToString("dd/MM/yyyy") + "\', \'dd/mm/yyyy\'))" + "\r\n");
                         str = (str + "Order By keyfield" + "\r\n");
