@@ -265,6 +265,22 @@ INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERN
         }
 
         [Fact]
+        public void Billsummary_with_the_journal_keeps_a_branch_to_its_banks_and_a_cross_dealer_to_its_banks_and_agencies()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLedgers + "INSERT INTO schbranches (FIRMNUMBER, BANKCODE, DESCRIPTION, ANGENCODE) VALUES ('001', 'BK3', 'Bank three', 'BK2');");
+            loSession.gcReportorder = "Heads";
+            loSession.gcBranchid = "1B";
+            loSession.gcBranchcode = "BK1";
+            Assert.Equal(new[] { "60", "0" }, TestSession.Column(Bills(loSession, 1, 4), "OBBALANCE"));
+            loSession.gcConn.Open();
+            loSession.gnSubho = 1;
+            loSession.gnCrossdealerfilter = 1;
+            loSession.gaSubbranchho = new[] { "BK2", "BK3", "" };
+            loSession.gaSubbranchcode = new[] { "BK2", "" };
+            Assert.Equal(new[] { "Bank three", "Bank two", "Head three" }, TestSession.Column(Bills(loSession, 0, 2), "HEADS"));
+        }
+
+        [Fact]
         public void getClientlisttable_modes_close_their_subqueries_join_before_filtering_and_select_the_dependants()
         {
             Velmera.branomex loSession = TestSession.Open(mcClients);

@@ -89,7 +89,7 @@ namespace AldeRia
                                 {
                                     i = 0;
 
-                                    lcBankwithledgers += "Bankcode IN (";
+                                    lcBankwithledgers += "(Bankcode IN (";
 
                                     for (i = 0; i <= loVelmera.gaSubbranchcode.Length - 1; ++i)
                                     {
@@ -111,7 +111,7 @@ namespace AldeRia
                                         }
                                         else if (loVelmera.gnCrossdealerfilter == 1)
                                         {
-                                            lcBankcode = lcBankcode + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "') OR (angencode='" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "' ,";
+                                            lcBankwithledgers = lcBankwithledgers + " '" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "') OR (angencode='" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "') OR Bankcode IN ('" + Sqlvalue(loVelmera.gaSubbranchcode[i]) + "'";
                                         }
                                         else if (loVelmera.gnTeamleaderfilter == 1)
                                         {
@@ -133,7 +133,7 @@ namespace AldeRia
                                             }
                                             else
                                             {
-                                                lcBankwithledgers += ") AND ";
+                                                lcBankwithledgers += ")) AND ";
                                                 break;
                                             }
                                         }
@@ -247,7 +247,7 @@ namespace AldeRia
                                 lcSqlstatement += " led.ledgersource,led.ledgerdestination,led.invoiceno,led.CUSTOMERNO,led.CHEQUEBANKNAME,led.CHEQUEDATE,led.DUEDATE,led.receivabledata,";
                                 lcSqlstatement += " led.TRANSACTIONTYPECODE,led.dealerholddetails,led.obdb,led.obcr,led.obbalance,led.obbalancecr,led.amt,led.amtcr,";
                                 lcSqlstatement += " led.employeelevel,led.bankreconciliation,led.lastreconciledate,led.mul_branchcode,led.maximumbillno,led.show_availablemarginflag,";
-                                lcSqlstatement += " led.tag_cheque,led.condition,led.ledcode,led.bankcode FROM glsmasterview led ";
+                                lcSqlstatement += " led.tag_cheque,led.condition,led.ledcode,led.bankcode,led.angencode FROM glsmasterview led ";
                                 lcSqlstatement = lcSqlstatement + " WHERE led.firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' AND ";
                                 lcSqlstatement = lcSqlstatement + " " + lcBankcode + tcBillsumfilter + " AND led.glcode IN (";
                                 lcSqlstatement += "SELECT ledgerglcode FROM ledgerops WHERE bse_entrytype='M' ";
@@ -324,7 +324,7 @@ namespace AldeRia
                                 lcSqlstatement += " 0.00 AS obdb,0.00 AS obcr,0.00 AS obbalance,0.00 AS obbalancecr,0.00 AS amt,0.00 AS amtcr,";
                                 lcSqlstatement += " '' AS employeelevel,'' AS bankreconciliation,'13-Aug-1947' AS lastreconciledate,'9999' AS mul_branchcode,";
                                 lcSqlstatement += " 3 AS maximumbillno,'' AS show_availablemarginflag,'' AS tag_cheque,";
-                                lcSqlstatement += " '' AS condition,led.bankcode AS ledcode,led.bankcode AS bankcode ";
+                                lcSqlstatement += " '' AS condition,led.bankcode AS ledcode,led.bankcode AS bankcode,led.angencode ";
                                 lcSqlstatement += " FROM schbranches led ";
 
                                 if (loVelmera.glEnablesecurity)
@@ -403,7 +403,7 @@ namespace AldeRia
                                     lcSqlstatement += " WHERE clearedflag='N' AND bse_entrytype='O' ";
                                     lcSqlstatement += " ) ";
                                 }
-                                lcSqlstatement += " ) c INNER JOIN (SELECT ledgerglcode FROM ledgersummary ";
+                                lcSqlstatement += " ) c INNER JOIN (SELECT ledgerglcode,bankcode,angencode FROM ledgersummary ";
                                 lcSqlstatement = lcSqlstatement + " WHERE firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' ";
                                 lcSqlstatement = lcSqlstatement + " AND " + tcLedgersumfilter + " AND " + lcBankwithoutledgers;
                                 lcSqlstatement = lcSqlstatement + " AND financialyear=" + loVelmera.gnFinancialyear + " ";
@@ -506,7 +506,7 @@ namespace AldeRia
                                 lcSqlstatement += " led.ledcode as ledcd,led.leb_head,led.ledgerappdate,led.ledgername,led.nightsproof,";
                                 lcSqlstatement += " CASE WHEN COALESCE(dealertype,'D')<>'S' THEN 'YES' ELSE 'NO' END AS Detailing,";
                                 lcSqlstatement += " parent,dealertype,led.creditbillwise,bse_entrytype,TAG,led.ledgersource,led.ledgerdestination,led.invoiceno,led.CUSTOMERNO,";
-                                lcSqlstatement += " led.obdb,led.obcr,led.obbalance,led.obbalancecr,led.amt,led.amtcr,led.receivabledata,led.condition,led.ledcode,led.bankcode FROM glsmasterview led ";
+                                lcSqlstatement += " led.obdb,led.obcr,led.obbalance,led.obbalancecr,led.amt,led.amtcr,led.receivabledata,led.condition,led.ledcode,led.bankcode,led.angencode FROM glsmasterview led ";
                                 lcSqlstatement = lcSqlstatement + " WHERE led.firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' AND ";
                                 lcSqlstatement = lcSqlstatement + " " + lcBankcode + tcBillsumfilter + " AND led.glcode IN (";
                                 lcSqlstatement += "SELECT ledgerglcode FROM ledgerops WHERE bse_entrytype='M' ";
@@ -573,7 +573,7 @@ namespace AldeRia
                                 lcSqlstatement += " '' as dealertype,'N' creditbillwise,'M' AS bse_entrytype,'' AS tag,";
                                 lcSqlstatement += " '' AS ledgersource,'' AS ledgerdestination,'' AS invoiceno,'' AS CUSTOMERNO,";
                                 lcSqlstatement += " 0.00 AS obdb,0.00 AS obcr,0.00 AS obbalance,0.00 AS obbalancecr,0.00 AS amt,0.00 AS amtcr,";
-                                lcSqlstatement += " 0.00 AS receivabledata,'' AS condition,led.bankcode AS ledcode,led.bankcode AS bankcode ";
+                                lcSqlstatement += " 0.00 AS receivabledata,'' AS condition,led.bankcode AS ledcode,led.bankcode AS bankcode,led.angencode ";
                                 lcSqlstatement = lcSqlstatement + " FROM schbranches led WHERE led.firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' ";
                                 lcSqlstatement += " AND led.bankcode IS NOT NULL ";
 
@@ -653,7 +653,7 @@ namespace AldeRia
                                     lcSqlstatement += " WHERE clearedflag='N' AND bse_entrytype='O' ";
                                     lcSqlstatement += " ) ";
                                 }
-                                lcSqlstatement += " ) c INNER JOIN (SELECT ledgerglcode FROM ledgersummary ";
+                                lcSqlstatement += " ) c INNER JOIN (SELECT ledgerglcode,bankcode,angencode FROM ledgersummary ";
                                 lcSqlstatement = lcSqlstatement + " WHERE firmnumber='" + Sqlvalue(loVelmera.gcFirmnumber) + "' ";
                                 lcSqlstatement = lcSqlstatement + " AND " + tcLedgersumfilter + " AND " + lcBankwithoutledgers;
                                 lcSqlstatement = lcSqlstatement + " AND financialyear=" + loVelmera.gnFinancialyear + " ";
