@@ -309,5 +309,21 @@ INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERN
             loSession.gcBranchcode = "Y2";
             Assert.Equal(new[] { "1", "1", "1" }, new[] { 1, 17, 23 }.Select(n => TestSession.Column(Clients(loSession, n), "CNT").Single()));
         }
+
+        [Fact]
+        public void getClientlisttable_modes_close_their_lists_join_before_filtering_and_pad_their_union_arms()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients + "INSERT INTO CCODEIL (FIRMNUMBER, CLIENTCODE, PKEY, NAME, COLUMN150) VALUES ('001', 'C1', 1, 'Asha', 'last');");
+            Assert.Equal(new[] { "C1" }, TestSession.Column(Clients(loSession, 7), "CLIENTCODE"));
+            Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(Clients(loSession, 66, " and clientcode = 'C2'", " and clientcode = 'C1'"), "CLIENTCODE").OrderBy(c => c));
+            Assert.Equal(new[] { "Y1" }, TestSession.Column(Clients(loSession, 84, " and cA.clientcode = 'C1'"), "BRANCHID"));
+            Assert.Equal(new[] { 2, 2, 4 }, new[] { 71, 77, 88 }.Select(n => Clients(loSession, n).Rows.Count));
+            DataTable loTable = Clients(loSession, 99, "'C1'");
+            Assert.Equal(185, loTable.Columns.Count);
+            Assert.Equal(new object[] { DBNull.Value, "last" }, loTable.Rows.Cast<DataRow>().Select(r => r[184]).OrderBy(c => c as string));
+            loSession.gcBranchid = "Y5";
+            loSession.gcBranchcode = "Y2";
+            Assert.Equal(new[] { 1, 2, 0 }, new[] { Clients(loSession, 71), Clients(loSession, 88), Clients(loSession, 86, "'C1'") }.Select(t => t.Rows.Count));
+        }
     }
 }

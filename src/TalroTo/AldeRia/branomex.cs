@@ -354,8 +354,8 @@ namespace AldeRia
                         break;
                     case 7:
                         lcsqlstr = "Select cl.* ";
-                        lcsqlstr = lcsqlstr + " From clientm cl  left outer join branchm b on b.branchid = cl.branchid and b.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " From  (Select * FROM clientdetail Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " From  (Select * FROM clientdetail CL Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "') cl ";
+                        lcsqlstr = lcsqlstr + " left outer join branchm b on b.branchid = cl.branchid and b.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + tcSubstring + lcBranchstringho;
                         break;
                     case 8:
@@ -613,8 +613,8 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname,";
                         lcsqlstr = lcsqlstr + " case adv.remunarationtype when 'F' then adv.remunaration else 0.00 end as advremunaration  from clientdetail cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode left outer join pincodedata p on p.pincode = cl.respincode ";
                         lcsqlstr = lcsqlstr + " Where cl.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
-                        lcsqlstr = lcsqlstr + " and p.pincodetype = 'Respincode' ";
-                        lcsqlstr = lcsqlstr + " order by " + tcMainstring + lcBranchstringho;
+                        lcsqlstr = lcsqlstr + " and p.pincodetype = 'Respincode' " + lcBranchstringho;
+                        lcsqlstr = lcsqlstr + " order by " + tcMainstring;
                         break;
                     case 40:
                         lcsqlstr = lcsqlstr + "Select cl.*";
@@ -770,13 +770,13 @@ namespace AldeRia
                         break;
                     case 66:
                         lcsqlstr = "Select cl.*";
-                        lcsqlstr = lcsqlstr + "  From (Select Column1 From clientm cA  Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
+                        lcsqlstr = lcsqlstr + "  From (Select * From clientm cA  Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " ) cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " where cl.clientcode in (Select TOP 1 clientcode from Clientm where firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + " ";
+                        lcsqlstr = lcsqlstr + " where cl.clientcode in (Select clientcode from Clientm where ROWNUM = 1 and firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + ") ";
                         lcsqlstr = lcsqlstr + " union";
-                        lcsqlstr = lcsqlstr + " Select cl.*  ,";
+                        lcsqlstr = lcsqlstr + " Select cl.*  ";
                         lcsqlstr = lcsqlstr + "  From clientm cl left outer join branchm b on b.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "' ";
-                        lcsqlstr = lcsqlstr + " where cl.clientcode in (Select clientcode from Clientm where firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcSubstring + " ";
+                        lcsqlstr = lcsqlstr + " where cl.clientcode in (Select clientcode from Clientm where firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcSubstring + ") ";
                         break;
                     case 67:
                         lcsqlstr = " Select cl.*  ";
@@ -842,12 +842,12 @@ namespace AldeRia
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where cl.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
                         lcsqlstr = lcsqlstr + " left outer join Ind375m iq on iq.firmnumber = cl.firmnumber and iq.occupationcode = cl.occupationcode";
                         lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = '" + loVelmera.gcFirmnumber + "' and u.unitcode = cl.unitcode ";
                         lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.firmnumber = cl.firmnumber and eq.qualificode = cl.qualificode " + tcMainstring + " ";
                         lcsqlstr = lcsqlstr + " left outer join Branchm b on b.firmnumber = cl.firmnumber and b.branchid = cl.branchid and b.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + lcBranchstringho + " ";
+                        lcsqlstr = lcsqlstr + " Where cl.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " and CL.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + lcBranchstringho + " ";
                         break;
                     case 72:
                         lcsqlstr = "Select cl.*";
@@ -903,7 +903,7 @@ namespace AldeRia
                         lcsqlstr = "Select cl.* ";
                         lcsqlstr = lcsqlstr + " From clientm cl  left outer join qualifim eq on eq.qualificode = cl.qualificode ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " left outer join ind375m ia on ia.firmnumber = '" + loVelmera.gcFirmnumber + "') adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
+                        lcsqlstr = lcsqlstr + " left outer join ind375m ia on ia.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + tcSubstring;
                         break;
@@ -968,9 +968,9 @@ namespace AldeRia
                         break;
                     case 84:
                         lcsqlstr = "Select cl.*";
-                        lcsqlstr = lcsqlstr + "  From (Select Column1 From clientm cA  Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
+                        lcsqlstr = lcsqlstr + "  From (Select Column1, branchid, branchcode From clientm cA  Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + tcSubstring + ") cl";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode and adv.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
-                        lcsqlstr = lcsqlstr + " " + tcMainstring + tcSubstring + " ";
+                        lcsqlstr = lcsqlstr + " ";
                         break;
                     case 85:
                         lcsqlstr = "Select cl.* ";
@@ -989,7 +989,7 @@ namespace AldeRia
                             lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname  from clientdetail cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                             lcsqlstr = lcsqlstr + " left outer join branchm b On b.branchid = cl.branchid AND b.branchcode = cl.branchcode ";
                             lcsqlstr = lcsqlstr + " Where cl.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
-                            lcsqlstr = lcsqlstr + " AND CL.clientcode = " + lcBranchstringho + tcMainstring;
+                            lcsqlstr = lcsqlstr + " AND CL.clientcode = " + tcMainstring + lcBranchstringho;
                         }
                         else
                         {
@@ -997,16 +997,16 @@ namespace AldeRia
                             lcsqlstr = lcsqlstr + ", adv.branchcode as advbranchcode ,adv.branchname as branchname  from clientdetail cl left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                             lcsqlstr = lcsqlstr + " left outer join branchm b On b.branchid = cl.branchid AND b.branchcode = cl.branchcode ";
                             lcsqlstr = lcsqlstr + " Where cl.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
-                            lcsqlstr = lcsqlstr + " AND CL.clientcode Like " + lcBranchstringho + tcMainstring;
+                            lcsqlstr = lcsqlstr + " AND CL.clientcode Like " + tcMainstring + lcBranchstringho;
                         }
                         break;
                     case 88:
                         lcsqlstr = "Select cl.*";
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join ( Select Firmnumber,clientcode,clientname from clientm ) als ON ( cl.DealerCode = als.clientcode )";
-                        lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + lcBranchstringho + " ";
+                        lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + lcBranchstringho + " ";
                         break;
                     case 89:
                         lcsqlstr = " Select count(cA.ClientCode) cnt ";
@@ -1083,7 +1083,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + ",Column71,Column72,Column73,Column74,Column75,Column76,Column77,Column78,Column79,Column80";
                         lcsqlstr = lcsqlstr + ",Column81,Column82,Column83,Column84,Column85,Column86,Column87,Column88,Column89,Column90";
                         lcsqlstr = lcsqlstr + ",Column91,Column92,Column93,Column94,Column95,Column96,Column97,Column98,Column99,Column100";
-                        lcsqlstr = lcsqlstr + " From CCODEIL CL ";
+                        lcsqlstr = lcsqlstr + string.Concat(Enumerable.Repeat(",NULL", 50)) + " From CCODEIL CL ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " ";
@@ -1107,7 +1107,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + ",Column71,Column72,Column73,Column74,Column75,Column76,Column77,Column78,Column79,Column80";
                         lcsqlstr = lcsqlstr + ",Column81,Column82,Column83,Column84,Column85,Column86,Column87,Column88,Column89,Column90";
                         lcsqlstr = lcsqlstr + ",Column91,Column92,Column93,Column94,Column95,Column96,Column97,Column98,Column99,Column100";
-                        lcsqlstr = lcsqlstr + " From CCODEIL CL ";
+                        lcsqlstr = lcsqlstr + string.Concat(Enumerable.Repeat(",NULL", 50)) + " From CCODEIL CL ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " ";
@@ -1131,7 +1131,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + ",Column71,Column72,Column73,Column74,Column75,Column76,Column77,Column78,Column79,Column80";
                         lcsqlstr = lcsqlstr + ",Column81,Column82,Column83,Column84,Column85,Column86,Column87,Column88,Column89,Column90";
                         lcsqlstr = lcsqlstr + ",Column91,Column92,Column93,Column94,Column95,Column96,Column97,Column98,Column99,Column100";
-                        lcsqlstr = lcsqlstr + " From CCODEIL CL ";
+                        lcsqlstr = lcsqlstr + string.Concat(Enumerable.Repeat(",NULL", 50)) + " From CCODEIL CL ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " ";
@@ -1155,7 +1155,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + ",Column71,Column72,Column73,Column74,Column75,Column76,Column77,Column78,Column79,Column80";
                         lcsqlstr = lcsqlstr + ",Column81,Column82,Column83,Column84,Column85,Column86,Column87,Column88,Column89,Column90";
                         lcsqlstr = lcsqlstr + ",Column91,Column92,Column93,Column94,Column95,Column96,Column97,Column98,Column99,Column100";
-                        lcsqlstr = lcsqlstr + " From CCODEIL CL ";
+                        lcsqlstr = lcsqlstr + string.Concat(Enumerable.Repeat(",NULL", 50)) + " From CCODEIL CL ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " ";
@@ -1179,7 +1179,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + ",Column71,Column72,Column73,Column74,Column75,Column76,Column77,Column78,Column79,Column80";
                         lcsqlstr = lcsqlstr + ",Column81,Column82,Column83,Column84,Column85,Column86,Column87,Column88,Column89,Column90";
                         lcsqlstr = lcsqlstr + ",Column91,Column92,Column93,Column94,Column95,Column96,Column97,Column98,Column99,Column100";
-                        lcsqlstr = lcsqlstr + " From CCODEIL CL ";
+                        lcsqlstr = lcsqlstr + string.Concat(Enumerable.Repeat(",NULL", 50)) + " From CCODEIL CL ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " ";
@@ -1206,7 +1206,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + ",Column81,Column82,Column83,Column84,Column85,Column86,Column87,Column88,Column89,Column90";
                         lcsqlstr = lcsqlstr + ",Column91,Column92,Column93,Column94,Column95,Column96,Column97,Column98,Column99,Column100";
                         lcsqlstr = lcsqlstr + ",Column101,Column102,Column103,Column104,Column105,Column106,Column107,Column108,Column109,Column110";
-                        lcsqlstr = lcsqlstr + " From CCODEIL CL ";
+                        lcsqlstr = lcsqlstr + string.Concat(Enumerable.Repeat(",NULL", 40)) + " From CCODEIL CL ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " ";
@@ -1240,7 +1240,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + ",Column131,Column132,Column133,Column134,Column135,Column136,Column137,Column138,Column139,Column140";
                         lcsqlstr = lcsqlstr + ",Column141,Column142,Column143,Column144,Column145,Column146,Column147,Column148,Column149,Column150";
                         lcsqlstr = lcsqlstr + " From CCODEIL CL ";
-                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring;
+                        lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' and cl.clientcode = " + tcMainstring;
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " ";
                         lcsqlstr = lcsqlstr + " ";
