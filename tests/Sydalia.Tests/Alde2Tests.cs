@@ -323,7 +323,7 @@ INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERN
             Assert.Equal(new object[] { DBNull.Value, "last" }, loTable.Rows.Cast<DataRow>().Select(r => r[184]).OrderBy(c => c as string));
             loSession.gcBranchid = "Y5";
             loSession.gcBranchcode = "Y2";
-            Assert.Equal(new[] { 1, 2, 0 }, new[] { Clients(loSession, 71), Clients(loSession, 88), Clients(loSession, 86, "'C1'") }.Select(t => t.Rows.Count));
+            Assert.Equal(new[] { 1, 2, 0, 2 }, new[] { Clients(loSession, 71), Clients(loSession, 88), Clients(loSession, 86, "'C1'"), Clients(loSession, 4) }.Select(t => t.Rows.Count));
         }
     }
 }

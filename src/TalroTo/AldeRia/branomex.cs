@@ -302,9 +302,9 @@ namespace AldeRia
                         break;
                     case 4:
                         lcsqlstr = "Select cl.*";
-                        lcsqlstr = lcsqlstr + "  From (Select Column1 From clientm cA  Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'";
+                        lcsqlstr = lcsqlstr + "  From (Select Column1 From clientm cA  Where CA.firmnumber = '" + loVelmera.gcFirmnumber + "'" + lcBranchstringho.Replace("cl.", "cA.");
                         lcsqlstr = lcsqlstr + ") cl Left outer join branchm b on b.FIRMNUMBER = '" + loVelmera.gcFirmnumber + "' ";
-                        lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + tcSubstring + lcBranchstringho + " ";
+                        lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + tcSubstring + " ";
                         break;
                     case 5:
                         lcsqlstr = " Select cl.*  ,";
