@@ -58,8 +58,8 @@ INSERT INTO iv_client_master (firm_no, fin_year, cm_co_code, cm_brch_code, cm_in
 INSERT INTO iv_clin_pos_trf_rates (firm_no, fin_year, cm_co_code, cm_brch_code, cm_inst_type, cm_trd_party_code, cm_holding_type, slip_dt, sb_exch_code) VALUES ('001', 2024, 'CO1', 'B1', 'EQ', 'P1', 'H', '05-Apr-2024', 'NSE');
 ";
 
-        private static DataTable Segments(Velmera.branomex toSession, int tnAngleselection, int tnParticularexchange, int tnEconfirmflag, int tnPrintacctwithouttran) =>
-            new financialstatement.financestmt().getClientsegactivate(tnAngleselection, 1, "", "", "", "", toSession, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), tnParticularexchange, "~NSE~", tnEconfirmflag, tnPrintacctwithouttran, 1);
+        private static DataTable Segments(Velmera.branomex toSession, int tnAngleselection, int tnParticularexchange, int tnEconfirmflag, int tnPrintacctwithouttran, string tcMainstring = "") =>
+            new financialstatement.financestmt().getClientsegactivate(tnAngleselection, 1, "", tcMainstring, "", "", toSession, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), tnParticularexchange, "~NSE~", tnEconfirmflag, tnPrintacctwithouttran, 1);
 
         [Fact]
         public void getClientsegactivate_lists_the_traded_accounts_and_the_new_ones_without_trades_when_asked()
@@ -93,6 +93,17 @@ INSERT INTO iv_clin_pos_trf_rates (firm_no, fin_year, cm_co_code, cm_brch_code, 
             loSession.gcBranchid = "H001";
             loSession.gcBranchcode = "SB2";
             Assert.Equal(new string[0], TestSession.Column(Segments(loSession, 5, 0, 0, 0), "CM_TRD_PARTY_CODE"));
+        }
+
+        [Fact]
+        public void getClientsegactivate_mode_4_keeps_the_other_accounts_and_the_chosen_ones_of_the_window()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcSegments);
+            loSession.gcBranchid = "H000";
+            Assert.Equal(new[] { "P1" }, TestSession.Column(Segments(loSession, 4, 0, 0, 1, " and CM_TRD_PARTY_CODE = 'P1'"), "CM_TRD_PARTY_CODE"));
+            loSession = TestSession.Open(mcSegments);
+            loSession.gcBranchid = "H000";
+            Assert.Equal(new[] { "P1", "P3" }, TestSession.Column(Segments(loSession, 4, 0, 0, 0, " and CM_TRD_PARTY_CODE = 'P3'"), "CM_TRD_PARTY_CODE"));
         }
 
         private const string mcLifeclients = @"
@@ -249,6 +260,34 @@ INSERT INTO ITEXTRA (Firmnumber, year_, ac_number, description, memo1, constant)
             Assert.Contains("1", TestSession.Column(Printinformation(3, 0, 0, s => { s.gcBranchid = "51"; s.gcBranchcode = "1"; }), "cclientcode"));
             Assert.Equal(new[] { "CL1" }, TestSession.Column(Printinformation(2, 1, 0, s => { s.gcBranchid = "51"; s.gnSubho = 1; s.gaSubbranchho = new[] { "7", "1", "" }; }), "cclientcode"));
             Assert.Empty(Printinformation(2, 1, 0, s => { s.gcBranchid = "51"; s.gnSubho = 1; s.gnFamilyfilter = 1; s.gaSubbranchho = new[] { "1", "" }; s.gaSubbranchcode = new[] { "F9", "" }; }).Rows);
+        }
+
+        // A second client of branch 1 whose account (5) is not the branch code, with the BSE balance the angle modes ask for.
+        private const string mcSecondclient = @"
+INSERT INTO owner.client (client_code, trading_account_id, ORG_CO_CODE, BRANCH_CODE, sub_broker, short_name, full_name, status) VALUES ('CL3', 5, '10', '1', 'S1', 'Mira', 'Mira Das', 'A');
+INSERT INTO TRANSACTION_CLSBAL (trading_account_id, clientcode, BRANCH_CODE, org_co_code, exchange, f_year, sauda_date, obligation, closing_balance) VALUES (5, 'CL3', '1', '10', 'NSE', 2024, '05-Apr-2024', 90, 0);
+INSERT INTO TRANSACTION_CLSBAL (trading_account_id, BRANCH_CODE, org_co_code, exchange, f_year, sauda_date, obligation, closing_balance) VALUES (5, '1', '10', 'BSE', 2024, '06-Apr-2024', 0, 30);
+";
+
+        [Fact]
+        public void getClientprintinformation_angle_modes_scope_the_accounts_of_the_listed_sub_branches_and_cross_dealers_need_both_codes()
+        {
+            Action<Velmera.branomex, string> loSubbranches = (s, c) => { Sydalia.Run.Start.RunScript(s.gcConn, mcSecondclient); s.gcBranchid = "51"; s.gnSubho = 1; s.gaSubbranchho = new[] { c, "" }; };
+            Assert.Equal(new[] { "1", "CL2", "CL3" }, TestSession.Column(Printinformation(3, 0, 0, s => loSubbranches(s, "1")), "cclientcode").OrderBy(c => c));
+            Assert.Equal(new[] { "1" }, TestSession.Column(Printinformation(4, 0, 0, s => loSubbranches(s, "7")), "cclientcode"));
+            Action<Velmera.branomex, string> loCrossdealer = (s, c) => { Sydalia.Run.Start.RunScript(s.gcConn, "UPDATE owner.corporate_branchmaster SET fm_fmly_code = 'D2', cur_fm_fmly_code = '" + c + "';"); s.gcBranchid = "51"; s.gnSubho = 1; s.gnCrossdealerfilter = 1; s.gaSubbranchho = new[] { "1", "" }; s.gaSubbranchcode = new[] { "D9", "D2", "" }; };
+            Assert.Equal(new[] { "CL1" }, TestSession.Column(Printinformation(2, 1, 0, s => loCrossdealer(s, "D2")), "cclientcode"));
+            Assert.Empty(Printinformation(2, 1, 0, s => loCrossdealer(s, "D3")).Rows);
+        }
+
+        [Fact]
+        public void getClientprintinformation_over_75_sub_branches_reads_the_users_accounts()
+        {
+            Action<Velmera.branomex, string> loUser = (s, c) => { Sydalia.Run.Start.RunScript(s.gcConn, "INSERT INTO trxdattable (tradecontVAL, BRANCHid, USERID) VALUES ('1', '1', '" + c + "');"); s.gcFirmnumber = "1"; s.gcBranchid = "51"; s.gnSubho = 1; s.gaSubbranchho = new string[80]; };
+            Assert.Equal(new[] { "CL1" }, TestSession.Column(Printinformation(1, 1, 0, s => loUser(s, "ADMIN")), "cclientcode"));
+            Assert.Empty(Printinformation(1, 1, 0, s => loUser(s, "OTHER")).Rows);
+            Assert.Equal(new[] { "1", "CL2" }, TestSession.Column(Printinformation(3, 0, 0, s => loUser(s, "ADMIN")), "cclientcode").OrderBy(c => c));
+            Assert.Equal(new[] { "1" }, TestSession.Column(Printinformation(3, 0, 0, s => loUser(s, "OTHER")), "cclientcode"));
         }
 
         [Fact]
