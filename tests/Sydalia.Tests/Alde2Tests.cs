@@ -93,6 +93,23 @@ INSERT INTO cashdaybook (FIRMNUMBER, FIRMNAME, AREA, PINCODE, BRANCHCODE, EXCHAN
             Assert.Equal(new[] { "9", "5" }, TestSession.Column(Daybook(loSession, 1, 0, 0, 6), "EXCHANGELAN"));
         }
 
+        [Fact]
+        public void getBillsummaryInformation_book_type_and_service_tax_modes_filter_their_own_table_by_exchange_and_branch()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcDaybook + @"
+INSERT INTO cashbooktype (FIRMNUMBER, FIRMNAME, KEYFIELD, BOOKTYPECODE, INSTYPE, LEANAMOUNT, LASTDATE, EXCHANGECODE, BRANCHCODE, BOID) VALUES ('001', 'Firm one', 3, 'C', 'CQ', 20, '07-Jan-2024', 'NSE', 'B2', 'B2');
+INSERT INTO accountservicetax (FIRMNUMBER, KEYFIELD, SERVICETAXCODE, LASTDATE, EXCHANGECODE, BOOKTYPECODE, BRANCHCODE) VALUES ('001', 1, 'ST1', '07-Jan-2024', 'NSE', 'C', 'B2');
+INSERT INTO accountservicetax (FIRMNUMBER, KEYFIELD, SERVICETAXCODE, LASTDATE, EXCHANGECODE, BOOKTYPECODE, BRANCHCODE) VALUES ('001', 2, 'ST2', '07-Jan-2024', 'BSE', 'C', 'B2');
+");
+            Assert.Equal(new[] { "CQ" }, TestSession.Column(Daybook(loSession, 0, 0, 0, 4), "INSTYPE"));
+            Assert.Equal(new[] { "ST1" }, TestSession.Column(Daybook(loSession, 0, 0, 0, 12), "SERVICETAXCODE"));
+            loSession.gcBranchid = "41";
+            loSession.gcBranchcode = "B2";
+            Assert.Equal(new[] { 20m }, TestSession.Column(Daybook(loSession, 0, 0, 0, 5), "LEANAMOUNT").Select(decimal.Parse));
+            loSession.gcBranchcode = "B1";
+            Assert.Empty(Daybook(loSession, 1, 0, 0, 12).Rows);
+        }
+
         private const string mcDemat = @"
 INSERT INTO vw_dmattransactiondetails_multientitylot (FIRMNUMBER, ISIN2, SCRIPCODE, SETTFLAG, TRXTYPE, DDPPID, DDPCLTID, DEPTRXID, DEPTRXTYPE, BRANCHCODE, PARTYCODE, QTY, EXCHANGE, BOOKTYPE, SETTTYPE, TRANDATE, SETTDATE, GROUPCODE, PHYSLIP, ACTIVETAGTYPE, ACTIVE, REAPPAVALS, APPROAVALS) VALUES ('001', 'INE001', 'S1', 'N', 1, 'IN30', 'C001', 'T1', 1, 'B1', 'P1', 100, 'NSE', 'CM', 5, '05/01/2024 10:30', '06/01/2024', 'G1', NULL, 0, 0, 2, 0);
 INSERT INTO vw_dmattransactiondetails_multientitylot (FIRMNUMBER, ISIN2, SCRIPCODE, SETTFLAG, TRXTYPE, DDPPID, DDPCLTID, DEPTRXID, DEPTRXTYPE, BRANCHCODE, PARTYCODE, QTY, EXCHANGE, BOOKTYPE, SETTTYPE, TRANDATE, SETTDATE, GROUPCODE, PHYSLIP, ACTIVETAGTYPE, ACTIVE, REAPPAVALS, APPROAVALS) VALUES ('001', 'INE002', 'S2', 'A', 95599, 'IN30', 'C001', 'T2', 1, 'B1', 'P1', 50, 'NSE', 'CM', 5, '05/01/2024 11:00', '06/01/2024', 'G1', NULL, 8, 0, 0, 0);
@@ -248,6 +265,22 @@ INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERN
         }
 
         [Fact]
+        public void Billsummary_with_the_journal_keeps_a_branch_to_its_banks_and_a_cross_dealer_to_its_banks_and_agencies()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLedgers + "INSERT INTO schbranches (FIRMNUMBER, BANKCODE, DESCRIPTION, ANGENCODE) VALUES ('001', 'BK3', 'Bank three', 'BK2');");
+            loSession.gcReportorder = "Heads";
+            loSession.gcBranchid = "1B";
+            loSession.gcBranchcode = "BK1";
+            Assert.Equal(new[] { "60", "0" }, TestSession.Column(Bills(loSession, 1, 4), "OBBALANCE"));
+            loSession.gcConn.Open();
+            loSession.gnSubho = 1;
+            loSession.gnCrossdealerfilter = 1;
+            loSession.gaSubbranchho = new[] { "BK2", "BK3", "" };
+            loSession.gaSubbranchcode = new[] { "BK2", "" };
+            Assert.Equal(new[] { "Bank three", "Bank two", "Head three" }, TestSession.Column(Bills(loSession, 0, 2), "HEADS"));
+        }
+
+        [Fact]
         public void getClientlisttable_modes_close_their_subqueries_join_before_filtering_and_select_the_dependants()
         {
             Velmera.branomex loSession = TestSession.Open(mcClients);
@@ -262,6 +295,35 @@ INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERN
             Assert.Equal(new[] { "Adviser one", null }, TestSession.Column(Clients(loSession, 30, "", "", " applstatgrpcode , applstat , clientcode"), "BRANCHNAME"));
             Assert.Empty(Clients(loSession, 49).Rows);
             Assert.Equal("LOADED 0", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getClientlisttable_count_modes_group_the_columns_they_show_and_count_a_branch_logins_clients()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients);
+            Assert.Equal(new[] { "0", "2" }, TestSession.Column(Clients(loSession, 300), "DEPENDANTS").OrderBy(c => c));
+            Assert.Equal(new[] { "1", "1" }, TestSession.Column(Clients(loSession, 35), "CNT"));
+            DataRow loRow = Assert.Single(Clients(loSession, 89).Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "1", "2", "INDIVIDUAL" }, new[] { "CNT", "DEPENDANTS", "UNITNAME" }.Select(c => Convert.ToString(loRow[c])));
+            loSession.gcBranchid = "Y5";
+            loSession.gcBranchcode = "Y2";
+            Assert.Equal(new[] { "1", "1", "1" }, new[] { 1, 17, 23 }.Select(n => TestSession.Column(Clients(loSession, n), "CNT").Single()));
+        }
+
+        [Fact]
+        public void getClientlisttable_modes_close_their_lists_join_before_filtering_and_pad_their_union_arms()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients + "INSERT INTO CCODEIL (FIRMNUMBER, CLIENTCODE, PKEY, NAME, COLUMN150) VALUES ('001', 'C1', 1, 'Asha', 'last');");
+            Assert.Equal(new[] { "C1" }, TestSession.Column(Clients(loSession, 7), "CLIENTCODE"));
+            Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(Clients(loSession, 66, " and clientcode = 'C2'", " and clientcode = 'C1'"), "CLIENTCODE").OrderBy(c => c));
+            Assert.Equal(new[] { "Y1" }, TestSession.Column(Clients(loSession, 84, " and cA.clientcode = 'C1'"), "BRANCHID"));
+            Assert.Equal(new[] { 2, 2, 4 }, new[] { 71, 77, 88 }.Select(n => Clients(loSession, n).Rows.Count));
+            DataTable loTable = Clients(loSession, 99, "'C1'");
+            Assert.Equal(185, loTable.Columns.Count);
+            Assert.Equal(new object[] { DBNull.Value, "last" }, loTable.Rows.Cast<DataRow>().Select(r => r[184]).OrderBy(c => c as string));
+            loSession.gcBranchid = "Y5";
+            loSession.gcBranchcode = "Y2";
+            Assert.Equal(new[] { 1, 2, 0, 2 }, new[] { Clients(loSession, 71), Clients(loSession, 88), Clients(loSession, 86, "'C1'"), Clients(loSession, 4) }.Select(t => t.Rows.Count));
         }
     }
 }
