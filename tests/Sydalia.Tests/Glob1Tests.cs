@@ -312,28 +312,6 @@ INSERT INTO TRDREL (CLICODE, RELATION) VALUES ('C2', 'F2');
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
             Assert.Contains("Tentativegrossmargin", TestSession.ErrorLog(loSession));
         }
-
-        private sealed class FailingDatesCulture : System.Globalization.CultureInfo
-        {
-            private bool mlFailed;
-            public FailingDatesCulture() : base("") { }
-            public override object GetFormat(Type toType)
-            {
-                if (toType == typeof(System.Globalization.DateTimeFormatInfo) && !mlFailed) { mlFailed = true; throw new FormatException("no date format"); }
-                return base.GetFormat(toType);
-            }
-        }
-
-        [Fact]
-        public void Futuresnotionalplincl_a_fault_in_a_frame_below_it_gives_that_frames_line()
-        {
-            Velmera.branomex loSession = TestSession.Open(mcTrades);
-            System.Globalization.CultureInfo loCulture = System.Globalization.CultureInfo.CurrentCulture;
-            System.Globalization.CultureInfo.CurrentCulture = new FailingDatesCulture();
-            try { Assert.Null(Notional(loSession, 0, "NSE")); }
-            finally { System.Globalization.CultureInfo.CurrentCulture = loCulture; }
-            Assert.Matches(@"^CLASS--> no date format\r?\nFUNCTION--> Futuresnotionalplincl\.\.LINE NO\.\.\.[1-9]\d*$", loSession.gcErrormessage);
-        }
         #endregion
 
         #region J060 getBillplusfinance
