@@ -77,15 +77,15 @@ namespace AldeRia
                                     loCmd.Parameters.Add(new OracleParameter("pCode" + i, loVelmera.gaSubbranchcode[i]));
                                     if (loVelmera.gnFamilyfilter == 1)
                                     {
-                                        lcBranchcondition = lcBranchcondition + " b.CUSTOMERID = :pCode" + i;
+                                        lcBranchcondition = lcBranchcondition + " CUSTOMER.CUSTOMERID = :pCode" + i;
                                     }
                                     else if (loVelmera.gnSubFamilyfilter == 1)
                                     {
-                                        lcBranchcondition = lcBranchcondition + " c.CUSTOMERID = :pCode" + i;
+                                        lcBranchcondition = lcBranchcondition + " CUSTOMER.CUSTOMERID = :pCode" + i;
                                     }
                                     else if (loVelmera.gnDealerfilter == 1)
                                     {
-                                        lcBranchcondition = lcBranchcondition + " d.CUSTOMERID = :pCode" + i;
+                                        lcBranchcondition = lcBranchcondition + " L4.CUSTOMERID = :pCode" + i;
                                     }
                                     else if (loVelmera.gnCurDealerfilter == 1)
                                     {
@@ -93,19 +93,19 @@ namespace AldeRia
                                     }
                                     else if (loVelmera.gnCrossdealerfilter == 1)
                                     {
-                                        lcBranchcondition = lcBranchcondition + " d.CUSTOMERID = :pCode" + i + " or a.CurDEALERID = :pCode" + i;
+                                        lcBranchcondition = lcBranchcondition + " L4.CUSTOMERID = :pCode" + i + " or a.CurDEALERID = :pCode" + i;
                                     }
                                     else if (loVelmera.gnTeamleaderfilter == 1)
                                     {
-                                        lcBranchcondition = lcBranchcondition + " e.CUSTOMERID = :pCode" + i;
+                                        lcBranchcondition = lcBranchcondition + " L2.CUSTOMERID = :pCode" + i;
                                     }
                                     else if (loVelmera.gnIntroducerfilter == 1)
                                     {
-                                        lcBranchcondition = lcBranchcondition + " x.CUSTOMERID = :pCode" + i;
+                                        lcBranchcondition = lcBranchcondition + " L3.CUSTOMERID = :pCode" + i;
                                     }
                                     else
                                     {
-                                        lcBranchcondition = lcBranchcondition + " g.BROKERID = :pCode" + i;
+                                        lcBranchcondition = lcBranchcondition + " a.BROKERID = :pCode" + i;
                                     }
                                     if (i + 1 <= loVelmera.gaSubbranchcode.Length - 1)
                                     {

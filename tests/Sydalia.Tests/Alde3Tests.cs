@@ -180,7 +180,7 @@ INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) V
 
         private const string mcCollateral = @"
 INSERT INTO FNINVESTOR (ACCOUNTNO, SEQUENCENO, LENDCODE, ACCSTSID, ACCTYPID, INVESTORREFNO, APPROVALDATE, LPADATE, LRDDATE, UINSURCODE, UREQUEST, BOOKTYPE, FIRMNUMBER) VALUES ('AC1', 1, 'LN1', 1, 1, 'RF1', '01-Feb-2024', '05-Feb-2024', '01-Mar-2024', 'U1', 'UP', 'ACR', '001');
-INSERT INTO FNCREDITREQ (SEQUENCENO, ACCOUNTNO, ACCOUNTSTATUS, ACCOUNTSUBSTAT, BRANCHCODE, BRANCHDESC, LEASENUMBER, LRDATE, LEGACY_SYSTEM) VALUES (1, 'AC1', 1, 2, 'BR1', 'North', 10, '02-Mar-2024', 'Y');
+INSERT INTO FNCREDITREQ (SEQUENCENO, ACCOUNTNO, ACCOUNTSTATUS, ACCOUNTSUBSTAT, BRANCHCODE, BRANCHDESC, LEASENUMBER, LRDATE, LEGACY_SYSTEM, CURDEALERID, BROKERID) VALUES (1, 'AC1', 1, 2, 'BR1', 'North', 10, '02-Mar-2024', 'Y', 'CD1', 'BK1');
 INSERT INTO INVESTOR (SEQUENCE_NO, INVESTOR_ID, INVESTOR_DESCR) VALUES ('LN1', 'INV1', 'First Funder');
 INSERT INTO ACCSTS (ACCSTSID, ACCSTSDESC) VALUES (1, 'Active');
 INSERT INTO ACCTYP (ACCTYPID, ACCTYPDESC) VALUES (2, 'Current');
@@ -223,6 +223,31 @@ INSERT INTO FNINVESTOR (ACCOUNTNO, SEQUENCENO, LENDCODE, ACCSTSID, ACCTYPID, INV
             loSession.gnSubho = 1;
             loSession.gaSubbranchho = new[] { "BR2", "BR1", "" };
             Assert.Single(Collateral(loSession, 2, "Live", 1).Rows);
+        }
+
+        [Fact]
+        public void getCollateraldetails_sub_branch_filters_read_the_lease_customer_staff_and_credit_request()
+        {
+            const string lcScope = @"
+INSERT INTO L2 (LEASENUMBER, CUSTOMERID) VALUES (10, 'TL1');
+INSERT INTO L3 (LEASENUMBER, CUSTOMERID) VALUES (10, 'IN1');
+INSERT INTO L4 (LEASENUMBER, CUSTOMERID) VALUES (10, 'EM1');
+INSERT INTO L5 (LEASENUMBER, CUSTOMERID) VALUES (10, 'CU1');
+INSERT INTO CUSTOMER (CUSTOMERID) VALUES ('CU1');
+";
+            foreach ((Action<Velmera.branomex> loFilter, string lcCode) in new (Action<Velmera.branomex>, string)[] {
+                (s => s.gnFamilyfilter = 1, "CU1"), (s => s.gnSubFamilyfilter = 1, "CU1"), (s => s.gnDealerfilter = 1, "EM1"), (s => s.gnCrossdealerfilter = 1, "EM1"),
+                (s => s.gnTeamleaderfilter = 1, "TL1"), (s => s.gnIntroducerfilter = 1, "IN1"), (s => s.gnRelationshipfilter = 1, "BK1"), (s => s.gnCurDealerfilter = 1, "CD1"), (s => s.gnFamilyfilter = 1, "CU9") })
+            {
+                Velmera.branomex loSession = TestSession.Open(mcCollateral + lcScope);
+                loSession.gcBranchid = "101";
+                loSession.gnSubho = 1;
+                loSession.gaSubbranchho = new[] { "BR1", "" };
+                loSession.gaSubbranchcode = new[] { "ZZ", lcCode, "" };
+                loFilter(loSession);
+                Assert.Equal(lcCode == "CU9" ? 0 : 1, Collateral(loSession, 1, "Live", 1).Rows.Count);
+                Assert.Equal(lcCode == "CU9" ? 0 : 1, Collateral(loSession, 2, "Live", 1).Rows.Count);
+            }
         }
 
         [Fact]
