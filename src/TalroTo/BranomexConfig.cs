@@ -244,7 +244,7 @@ namespace AldeRia
                         lcSql = lcSql + "p3.pcskrill,p3.pcclosed ";
                         lcSql = lcSql + "from \"" + Velmera.gcFirmnumber + "-que\" p1 left join \"" + Velmera.gcFirmnumber + "-que\" p2 on p2.\"NUMBER\"=p1.\"NUMBER\" left join \"" + Velmera.gcFirmnumber + "-que\" p3 on p3.\"NUMBER\"=p1.\"NUMBER\" ";
                         lcSql = lcSql + "where ";
-                        lcSql = lcSql + tcMainstring + tcSubstring + lcSubstring;
+                        lcSql = lcSql + tcMainstring + tcSubstring + lcSubstring.Replace("cGroupId", "p1.cGroupId").Replace("cAgentId", "p1.cAgentId");
                         break;
                     case 18:
                         lcSql = "select \"NUMBER\",tran_date,bdesc,amount,cCheckNo,cDocno,C_PAR1,pcBranchId,";

@@ -151,6 +151,7 @@ INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) V
             loSession.gnSubho = 1;
             loSession.gaSubbranchho = new[] { "G1", "G3", "" };
             Assert.Equal(new[] { "1", "3" }, TestSession.Column(Accounts(loSession, 5, " order by 1"), "NUMBER"));
+            Assert.Equal(new[] { "1", "3" }, TestSession.Column(Accounts(loSession, 17, "1=1"), "NUMBER").OrderBy(c => c));
             loSession.gcBranchid = "Y0000";
             Assert.Equal(3, Accounts(loSession, 5, "").Rows.Count);
         }
