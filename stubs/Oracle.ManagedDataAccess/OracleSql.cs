@@ -50,6 +50,7 @@ namespace Oracle.ManagedDataAccess.Client
                 {
                     lnPos++;
                     while (lnPos < tcSql.Length && !(tcSql[lnPos] == lcChar && At(tcSql, lnPos + 1) != lcChar)) lnPos += tcSql[lnPos] == lcChar ? 2 : 1;
+                    if (lnPos >= tcSql.Length) throw new OracleException(lcChar == '\'' ? "ORA-01756: quoted string not properly terminated" : "ORA-01740: missing double quote in identifier");
                     lnPos = Math.Min(lnPos + 1, tcSql.Length);
                     lnKind = lcChar == '\'' ? Kind.Text : Kind.Quoted;
                 }
