@@ -115,7 +115,8 @@ namespace Sydalia.Run
             Type loType = typeof(Velmera.branomex).Assembly.GetType(tcClass, true, true);
             toMethod = loType.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)
                 .Where(m => string.Equals(m.Name, tcMethod, StringComparison.OrdinalIgnoreCase))
-                .FirstOrDefault(m => m.GetParameters().Count(p => !IsInjected(p.ParameterType) && !p.IsOut) == taText.Length)
+                .FirstOrDefault(m => m.GetParameters().Count(p => !IsInjected(p.ParameterType) && !p.IsOut) >= taText.Length
+                    && m.GetParameters().Count(p => !IsInjected(p.ParameterType) && !p.IsOut && !p.IsOptional) <= taText.Length)
                 ?? throw new MissingMethodException(tcClass + "." + tcMethod + " with " + taText.Length + " arguments");
             ParameterInfo[] laParameters = toMethod.GetParameters();
             taArguments = new object[laParameters.Length];
@@ -127,7 +128,7 @@ namespace Sydalia.Run
                 if (loParamtype.IsByRef) loParamtype = loParamtype.GetElementType();
                 taArguments[i] = loParamtype == typeof(Velmera.branomex) ? toSession
                     : IsInjected(loParamtype) ? Activator.CreateInstance(loParamtype)
-                    : Convert(taText[lnText++], loParamtype);
+                    : lnText < taText.Length ? Convert(taText[lnText++], loParamtype) : Type.Missing;
             }
             object loInstance = toMethod.IsStatic ? null : loType == typeof(Velmera.branomex) ? toSession : Activator.CreateInstance(loType);
             return toMethod.Invoke(loInstance, taArguments);

@@ -246,6 +246,15 @@ INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERN
         }
 
         [Fact]
+        public void Billsummary_runs_from_the_start_with_its_optional_parameters_left_out()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLedgers);
+            loSession.gcReportorder = "Heads";
+            object loResult = Sydalia.Run.Start.Invoke(loSession, "AldeRia.branomex", "Billsummary", new[] { "", "1", "", "0", "2", "1=1", "1=1", "2024-12-31" }, out _, out _);
+            Assert.Equal(new[] { "Bank one", "Bank two", "Head one", "Head three" }, TestSession.Column((DataTable)loResult, "HEADS"));
+        }
+
+        [Fact]
         public void Billsummary_keeps_a_branch_to_its_banks_sums_the_journal_and_links_the_last_row()
         {
             Velmera.branomex loSession = TestSession.Open(mcLedgers);
