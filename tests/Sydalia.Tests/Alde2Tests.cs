@@ -207,6 +207,7 @@ INSERT INTO relationts (FIRMNUMBER, RELATIVECODE) VALUES ('001', 'R1');
             loSession.gcBranchid = "Y5";
             loSession.gcBranchcode = "Y2";
             Assert.Equal(new[] { "C2" }, TestSession.Column(Clients(loSession, 0), "CLIENTCODE"));
+            Assert.Equal(new[] { "C2" }, TestSession.Column(Clients(loSession, 21), "CLIENTCODE").Distinct());
             loSession.gnSubho = 1;
             loSession.gaSubbranchho = new[] { "Y1", "Y2", "" };
             Assert.Equal(2, Clients(loSession, 0).Rows.Count);

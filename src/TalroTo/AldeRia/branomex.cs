@@ -461,7 +461,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + " OR (CL.Residentindicator='NR' AND C.CountryCode = CL.Offcountry ) ";
                         lcsqlstr = lcsqlstr + " left outer join pincodedata p on p.pincode = cl.respincode";
                         lcsqlstr = lcsqlstr + " and p.pincodetype = 'Respincode' ";
-                        lcsqlstr = lcsqlstr + " " + tcMainstring + tcSubstring + lcBranchstringho;
+                        lcsqlstr = lcsqlstr + " Where 1 = 1 " + tcMainstring + tcSubstring + lcBranchstringho;
                         if (string.IsNullOrWhiteSpace(tcOrdercriteria))
                         {
                             lcsqlstr = lcsqlstr + "Order By ";
