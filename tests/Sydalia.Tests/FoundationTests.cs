@@ -109,6 +109,15 @@ INSERT INTO LOCKSTATUS VALUES ('001', 'NSE', 1, 'BK1', NULL, '15-Jan-2024', NULL
         }
 
         [Fact]
+        public void the_start_makes_no_database_when_its_schema_file_is_missing()
+        {
+            string lcDatabase = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sydalia-test-" + Guid.NewGuid().ToString("N") + ".db");
+            var laSettings = new System.Collections.Generic.Dictionary<string, string> { ["connection"] = "Data Source=" + lcDatabase, ["schema"] = "no-such-schema.sql" };
+            Assert.Throws<System.IO.FileNotFoundException>(() => Sydalia.Run.Start.OpenSession(laSettings));
+            Assert.False(System.IO.File.Exists(lcDatabase));
+        }
+
+        [Fact]
         public void Oraclegenericerror_sorts_oracle_errors()
         {
             Velmera.branomex loSession = TestSession.Open();
