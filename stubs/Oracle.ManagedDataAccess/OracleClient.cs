@@ -36,6 +36,7 @@ namespace Oracle.ManagedDataAccess.Client
             if (State == ConnectionState.Open) return;
             Inner = new SqliteConnection("Data Source=" + DataSource);
             Inner.Open();
+            using (SqliteCommand loPragma = new SqliteCommand("PRAGMA case_sensitive_like = ON", Inner)) loPragma.ExecuteNonQuery(); // Oracle's LIKE tells cases apart
             OracleFunctions.Register(Inner);
             OracleCollections.Register(Inner);
             OracleKeep.Register(Inner);

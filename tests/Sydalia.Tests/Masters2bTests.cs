@@ -97,6 +97,8 @@ INSERT INTO series VALUES ('001', 'GSEC1', '30-Dec-2030', 'N');
             Assert.Equal(new DateTime(2099, 12, 30), loTable.Rows[2]["EXPIRY_DATE"]);
             loTable = new Ldmasters.branomex().getIsinmaster(1, 0, "", "", " order by expiry_date", "", 0, loSession);
             Assert.Equal(new[] { "GSEC1", "NIFTYFUT", "ABC" }, TestSession.Column(loTable, "SYMBOL"));
+            Assert.Empty(new Ldmasters.branomex().getIsinmaster(1, 0, "", " where symbol like 'nifty%'", "", "", 0, loSession).Rows);
+            Assert.Equal(new[] { "NIFTYFUT" }, TestSession.Column(new Ldmasters.branomex().getIsinmaster(1, 0, "", " where symbol like 'NIFTY%'", "", "", 0, loSession), "SYMBOL"));
         }
 
         [Fact]
