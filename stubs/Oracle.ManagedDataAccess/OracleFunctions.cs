@@ -322,8 +322,16 @@ namespace Oracle.ManagedDataAccess.Client
                 DateTime ldDate = (DateTime)DateArg(d);
                 return Encode(ldDate.AddDays(DateTime.DaysInMonth(ldDate.Year, ldDate.Month) - ldDate.Day));
             });
-            toConnection.CreateFunction("REPLACE", (object s, object x, object y) => IsNull(s) ? (object)DBNull.Value : IsNull(x) ? Text(s) : Text(s).Replace(Text(x), Text(y)));
+            toConnection.CreateFunction("REPLACE", (object s, object x, object y) => IsNull(s) ? (object)DBNull.Value : IsNull(x) ? Text(s) : NullIfEmpty(Text(s).Replace(Text(x), Text(y))));
+            // Oracle's trims give NULL, not '', when nothing is left
+            toConnection.CreateFunction("TRIM", (object s) => NullIfEmpty(Text(s).Trim(' ')));
+            toConnection.CreateFunction("LTRIM", (object s) => NullIfEmpty(Text(s).TrimStart(' ')));
+            toConnection.CreateFunction("LTRIM", (object s, object c) => IsNull(c) ? DBNull.Value : NullIfEmpty(Text(s).TrimStart(Text(c).ToCharArray())));
+            toConnection.CreateFunction("RTRIM", (object s) => NullIfEmpty(Text(s).TrimEnd(' ')));
+            toConnection.CreateFunction("RTRIM", (object s, object c) => IsNull(c) ? DBNull.Value : NullIfEmpty(Text(s).TrimEnd(Text(c).ToCharArray())));
         }
+
+        private static object NullIfEmpty(string tcText) => tcText.Length == 0 ? (object)DBNull.Value : tcText;
 
         private static bool SameValue(object a, object b)
         {

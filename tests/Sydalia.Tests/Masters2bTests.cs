@@ -99,6 +99,7 @@ INSERT INTO series VALUES ('001', 'GSEC1', '30-Dec-2030', 'N');
             Assert.Equal(new[] { "GSEC1", "NIFTYFUT", "ABC" }, TestSession.Column(loTable, "SYMBOL"));
             Assert.Empty(new Ldmasters.branomex().getIsinmaster(1, 0, "", " where symbol like 'nifty%'", "", "", 0, loSession).Rows);
             Assert.Equal(new[] { "NIFTYFUT" }, TestSession.Column(new Ldmasters.branomex().getIsinmaster(1, 0, "", " where symbol like 'NIFTY%'", "", "", 0, loSession), "SYMBOL"));
+            Assert.Equal(new[] { "ABC" }, TestSession.Column(new Ldmasters.branomex().getIsinmaster(1, 0, "", " where ltrim(symbol, 'ABC') is null", "", "", 0, loSession), "SYMBOL"));
         }
 
         [Fact]
