@@ -77,6 +77,18 @@ INSERT INTO SMSECUR (FIRMNUMBER, FNAME, JOBCODE, SECURFIRM, BOSSNAME) VALUES (1,
         }
 
         [Fact]
+        public void getClientlisttable_sm_users_of_a_branch_login_are_those_of_its_sub_branch()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcUsers + @"
+INSERT INTO SMSECUR (FIRMNUMBER, FNAME, JOBCODE, SECURFIRM, SUBHOCODE) VALUES (1, 'Esha', 'J1', 'Head firm', 'S1');
+INSERT INTO SMSECUR (FIRMNUMBER, FNAME, JOBCODE, SECURFIRM, SUBHOCODE) VALUES (1, 'Mira', 'J2', 'Head firm', 'S2');
+");
+            loSession.gcBranchid = "5A";
+            loSession.gcBranchcode = "S1";
+            Assert.Equal(new[] { "J1" }, Rows(Users(loSession, 5018), "SECURITYCODE"));
+        }
+
+        [Fact]
         public void getClientlisttable_a_mode_without_sql_fails_with_its_line()
         {
             Velmera.branomex loSession = TestSession.Open(mcUsers);
