@@ -127,10 +127,19 @@ namespace Sydalia.Run
                 if (loParamtype.IsByRef) loParamtype = loParamtype.GetElementType();
                 taArguments[i] = loParamtype == typeof(Velmera.branomex) ? toSession
                     : IsInjected(loParamtype) ? Activator.CreateInstance(loParamtype)
+                    : loParamtype == typeof(DataTable) ? Query(toSession.gcConn, taText[lnText++])
                     : Convert(taText[lnText++], loParamtype);
             }
             object loInstance = toMethod.IsStatic ? null : loType == typeof(Velmera.branomex) ? toSession : Activator.CreateInstance(loType);
             return toMethod.Invoke(loInstance, taArguments);
+        }
+
+        /// <summary>A table argument is given as the SELECT that fills it.</summary>
+        private static DataTable Query(OracleConnection toConnection, string tcSelect)
+        {
+            DataTable loTable = new DataTable();
+            new OracleDataAdapter(tcSelect, toConnection).Fill(loTable);
+            return loTable;
         }
 
         private static bool IsInjected(Type toType)

@@ -89,5 +89,14 @@ INSERT INTO BOOKTYPEMASTER (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, DESCRIPTION)
             Assert.Null(loSession.getdescription("BROKERAG", null, loCharges));
             Assert.Matches(@"^Execute Block : .*\r?\nError at: getdescription line- 22$", loSession.gcErrormessage);
         }
+
+        [Fact]
+        public void getdescription_runs_from_the_start_with_its_tables_given_as_selects()
+        {
+            Velmera.branomex loSession = Open("");
+            object loResult = Sydalia.Run.Start.Invoke(loSession, "Velmera.branomex", "getdescription", new[] { "STAMPDUTY",
+                "SELECT 'Stamp (state)' AS STAMPDUTY_CAPTION FROM DUAL", "SELECT 'BROKERAG' AS SCRIPCODE FROM DUAL" }, out _, out _);
+            Assert.Equal("Stamp (state)", loResult);
+        }
     }
 }
