@@ -107,6 +107,12 @@ INSERT INTO ldo.xlmwfmodelevent (firmnumber, modelevent) VALUES ('555', 'LLIC010
             WebRequestput.Serverfileupload("/", Source(), "licensed.pdf", loSession);
             Assert.Equal("OK", loSession.gcErrormessage);
             Assert.True(File.Exists(Path.Combine(moServer.Folder, "licensed.pdf")));
+
+            loSession = TestSession.Open(Config("555", "NULL", moServer.Port, "'127.0.0.1', 'ftpuser', 'secret', 22"));
+            loSession.gcFirmnumber = "555";
+            WebRequestput.Serverfileupload("/", Source(), "licensed2.pdf", loSession);
+            Assert.Equal("LIC.707U - UNSUCCESSFUL UPLOAD OF FILE TO SERVER", loSession.gcErrormessage);
+            Assert.True(File.Exists(Path.Combine(moServer.Folder, "licensed2.pdf")));
         }
 
         [Fact]

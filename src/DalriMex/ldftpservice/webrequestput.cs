@@ -74,15 +74,15 @@ namespace ftpservertransfer
 
                 if (lobranomex.gcFirmnumber.Substring(0, 3) == "529" || lobranomex.gcFirmnumber.Substring(0, 3) == "555" || lobranomex.gcFirmnumber.Substring(0, 3) == "557")
                 {
-                    ldtTable.Clear();
+                    DataTable ldtDataconfig = new DataTable();
                     lcSql = "Select dataconfig from ldo.xlmwfcompanyconfig x, ldo.xlmwfmodelevent y Where x.firmnumber = y.firmnumber And y.modelevent = 'LLIC010' And x.firmnumber = '" + lobranomex.gcFirmnumber + "'";
                     lobranomex.moDataadapter = new OracleDataAdapter(lcSql, lobranomex.gcConn);
-                    int lnrecords = lobranomex.moDataadapter.Fill(ldtTable);
-                    if (ldtTable.Rows.Count > 0)
+                    int lnrecords = lobranomex.moDataadapter.Fill(ldtDataconfig);
+                    if (ldtDataconfig.Rows.Count > 0)
                     {
-                        if (Convert.ToString(ldtTable.Rows[0]["dataconfig"]).Trim() != "")
+                        if (Convert.ToString(ldtDataconfig.Rows[0]["dataconfig"]).Trim() != "")
                         {
-                            lcServeripaddress = Convert.ToString(ldtTable.Rows[0]["dataconfig"]);
+                            lcServeripaddress = Convert.ToString(ldtDataconfig.Rows[0]["dataconfig"]);
                         }
 
                     }
