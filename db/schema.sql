@@ -174,6 +174,11 @@ CREATE TABLE FINANCELOCK (
     STT_GENLOCKDATE DATE
 );
 
+-- The users' areas, read by Loginoperatorfilter for a sub-branch login over 75 sub-branches
+CREATE TABLE Lcarea (
+    USERID VARCHAR2(20)
+);
+
 -- Branches and their lien limits (AldeRia.branomex.getBranchlimit)
 CREATE TABLE CI_BRANCH_MASTER (
     FIRMNO VARCHAR2(10),

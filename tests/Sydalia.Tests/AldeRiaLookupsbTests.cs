@@ -72,6 +72,19 @@ INSERT INTO LD_STATEGSTDETAIL VALUES (1, '29');
             Assert.Equal(new object[] { "Pune" }, new AldeRia.branomex().getBranchmaster(2, 0, "", "", "", "", loSession).Rows.Cast<DataRow>().Select(r => r["BRANCHDESC"]));
         }
 
+        [Fact]
+        public void getBranchmaster_a_login_over_75_sub_branches_reads_the_users_areas()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcBranches + @"
+INSERT INTO LD_DEPTBRANCH (FIRMNUMBER, DEPTCODE, BRANCHCODE) VALUES (1, 20, 1);
+INSERT INTO LD_BRANCH (FIRMNUMBER, BRANCHCODE, BRANCHDESC, BRANCHSHORTNAME) VALUES (1, 1, 'Mumbai', 'MUM');
+INSERT INTO Lcarea (USERID) VALUES ('ADMIN');");
+            loSession.gcBranchid = "1B";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = Enumerable.Repeat("5", 80).Concat(new[] { "" }).ToArray();
+            Assert.Equal(new object[] { "Mumbai" }, new AldeRia.branomex().getBranchmaster(2, 0, "", "", "", "", loSession).Rows.Cast<DataRow>().Select(r => r["BRANCHDESC"]));
+        }
+
         private const string mcClients = @"
 INSERT INTO Lddynamicdata (FIRMNUMBER, ID, CNOZ, PAN, NAME1, DYPNAME2, DYPNAME3, DATEOFINCORP, HOOLDCODE, DEALERCODE, LOS, RELATIONSHIP, EMAILZESOFT) VALUES ('001', 1, 'C1', 'PAN1', 'Asha Rao', ' Ravi ', 'Rao', '05-Jan-1980', 'B1', 'D1', 'D2', 'R1', 'asha');
 INSERT INTO Lddynamicdata (FIRMNUMBER, ID, CNOZ, NAME1, HOOLDCODE, DEALERCODE, RELATIONSHIP) VALUES ('001', 2, 'C2', 'Bala', 'B2', 'D9', 'R1');
