@@ -360,6 +360,26 @@ INSERT INTO str_client_brok (cclientcode, casset_class, cbrok_type, cbillroundin
             Assert.Equal(tcClients, string.Join(" ", TestSession.Column(loTable, "CCLIENTCODE")));
         }
 
+        [Fact]
+        public void Confdigitalclientfilter_branch_login_takes_its_branch_its_families_and_the_merged_clients_filter()
+        {
+            Velmera.branomex loSession = ConfirmationSession();
+            loSession.gnBranchlevel = 2;
+            loSession.gcBranchid = "2B1";
+            loSession.gcBranchcode = "B1";
+            Assert.Equal(new[] { "C1", "C1" }, TestSession.Column(new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, 1, 0, "", "", "", "", 0, 0, null, "", "", 0, 0, 0, 1, 0, 0, "", 0), "CCLIENTCODE"));
+            loSession.gcConn.Open();
+            loSession.gnSubho = 1;
+            loSession.gnFamilyfilter = 1;
+            loSession.gaSubbranchho = new[] { "B1", "B2", "" };
+            loSession.gaSubbranchcode = new[] { "R2", "" };
+            Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, 1, 0, "", "", "", "", 0, 0, null, "", "", 0, 0, 0, 1, 0, 0, "", 0), "CCLIENTCODE"));
+            loSession.gcConn.Open();
+            loSession.gcBranchid = "HO";
+            Start.RunScript(loSession.gcConn, "INSERT INTO str_client (cclientcode, cfirmid, casset_class, crefcode) VALUES ('C1', '001', '1', 'R1');");
+            Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, 1, 0, "'C2'", "", "", "", 0, 0, null, "", "", 0, 0, 1, 1, 0, 0, "", 0), "CCLIENTCODE"));
+        }
+
         private const string mcStrikes = @"
 INSERT INTO SETT_TERMINAL_MST (FIRM_NUMBER, TERMINAL_ID, EXCHANGE_CODE) VALUES ('001', 'T1', 'NSE');
 INSERT INTO SETT_TRADE_LOG (TRADE_ZONE, ADJ_MASTER_SLNO, WORK_SERIAL) VALUES ('I', 500, 9);

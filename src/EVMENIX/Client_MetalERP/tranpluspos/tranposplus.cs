@@ -82,21 +82,21 @@ namespace tranpluspos
                                 for (i = 0; i <= loVelmera.gaSubbranchcode.Length - 1; i++)
                                 {
                                     if (loVelmera.gnFamilyfilter == 1)
-                                        lcClientfilter = lcClientfilter + " or rela.crefcode = '" + loVelmera.gaSubbranchcode[i] + "'";
+                                        lcClientfilter = lcClientfilter + " or a.crefcode = '" + loVelmera.gaSubbranchcode[i] + "'";
                                     else if (loVelmera.gnSubFamilyfilter == 1)
-                                        lcClientfilter = lcClientfilter + " or rela.ccatcode = '" + loVelmera.gaSubbranchcode[i] + "'";
+                                        lcClientfilter = lcClientfilter + " or a.ccatcode = '" + loVelmera.gaSubbranchcode[i] + "'";
                                     else if (loVelmera.gnDealerfilter == 1)
-                                        lcClientfilter = lcClientfilter + " or rela.cdealerid = '" + loVelmera.gaSubbranchcode[i] + "'";
+                                        lcClientfilter = lcClientfilter + " or a.cdealerid = '" + loVelmera.gaSubbranchcode[i] + "'";
                                     else if (loVelmera.gnCurDealerfilter == 1)
-                                        lcClientfilter = lcClientfilter + " or rela.cbranchcode = '" + loVelmera.gaSubbranchcode[i] + "'";
+                                        lcClientfilter = lcClientfilter + " or a.cbranchcode = '" + loVelmera.gaSubbranchcode[i] + "'";
                                     else if (loVelmera.gnCrossdealerfilter == 1)
-                                        lcClientfilter = lcClientfilter + " or rela.cdealerid = '" + loVelmera.gaSubbranchcode[i] + "' or rela.cconnectingdealercode = '" + loVelmera.gaSubbranchcode[i]  + "'";
+                                        lcClientfilter = lcClientfilter + " or a.cdealerid = '" + loVelmera.gaSubbranchcode[i] + "' or a.cconnectingdealercode = '" + loVelmera.gaSubbranchcode[i]  + "'";
                                     else if (loVelmera.gnTeamleaderfilter == 1)
-                                        lcClientfilter = lcClientfilter + " or rela.cmgrcode = '" + loVelmera.gaSubbranchcode[i] + "'";
+                                        lcClientfilter = lcClientfilter + " or a.cmgrcode = '" + loVelmera.gaSubbranchcode[i] + "'";
                                     else if (loVelmera.gnIntroducerfilter == 1)
-                                        lcClientfilter = lcClientfilter + " or rela.cservedempcode = '" + loVelmera.gaSubbranchcode[i] + "'";
+                                        lcClientfilter = lcClientfilter + " or a.cservedempcode = '" + loVelmera.gaSubbranchcode[i] + "'";
                                     else
-                                        lcClientfilter = lcClientfilter + " or rela.cempcode = '" + loVelmera.gaSubbranchcode[i] + "'";
+                                        lcClientfilter = lcClientfilter + " or a.cempcode = '" + loVelmera.gaSubbranchcode[i] + "'";
 
                                     if (i + 1 <= loVelmera.gaSubbranchcode.Length - 1)
                                     {
@@ -114,7 +114,7 @@ namespace tranpluspos
                         else
                         {
                             lcStartbranchho = "( a.crefcode = '" + loVelmera.gcBranchcode + "'";
-                            lcBranchfilter = "and (a.cbranchcode ='" + loVelmera.gcBranchcode + "'";
+                            lcBranchfilter = "and (a.cbranchcode ='" + loVelmera.gcBranchcode + "')";
                             lcFossubbrhconditions = "(p.crefcode = '" + loVelmera.gcBranchcode + "' and p.casset_class = '1' ";
                         }
                     }
@@ -466,12 +466,12 @@ namespace tranpluspos
                             loSql = "select a.cclientcode,e.creltype,a.cbranchcode,a.cdealerid,h.CBROKERCODE,";
                             loSql += "cast(NVL(f.NSTARTCONTRACT_NOS,'0') as nvarchar2(100)) NSTARTCONTRACT_NOS,";
                             loSql += "cast(NVL(f.NENDCONTRACT_NOS,'0') as nvarchar2(100)) NENDCONTRACT_NOS,a.crefcode,0 nmaxid,(select cclientname from client_master where cclientcode = a.cclientcode) cclientname,(select ifileflg from client_master where cclientcode = a.cclientcode) ifileflg from (";
-                            loSql = loSql + " select cclientcode,cbranchcode,cdealerid,cmgrcode,cempcode,crefcode,cfirmid from str_client_rela ";
+                            loSql = loSql + " select cclientcode,cbranchcode,cdealerid,cmgrcode,cempcode,crefcode,cfirmid from str_client_rela a ";
                             loSql = loSql + " where cfirmid ='" + loVelmera.gcFirmnumber + "'";
                             loSql = loSql + tcCashsettlementfilter + " " + lcClientfilter + " " + lcBranchfilter;
-                            loSql = loSql + " and ifrom = (select min(ifrom) from str_client_rela where cfirmid ='" + loVelmera.gcFirmnumber + "' ";
+                            loSql = loSql + " and ifrom = (select min(ifrom) from str_client_rela a where cfirmid ='" + loVelmera.gcFirmnumber + "' ";
                             loSql = loSql + lcClientfilter + " " + lcBranchfilter + ")";
-                            loSql = loSql + " and ito = (select max(ito) from str_client_rela where cfirmid ='" + loVelmera.gcFirmnumber + "'";
+                            loSql = loSql + " and ito = (select max(ito) from str_client_rela a where cfirmid ='" + loVelmera.gcFirmnumber + "'";
                             loSql = loSql + tcCashsettlementfilter + " " + lcClientfilter + " " + lcBranchfilter + ")";
                             loSql = loSql + " and substr(cbounce_remarks,1,1) <> '*'";
                             loSql = loSql + " and casset_class = '" + loVelmera.gnSegment + "'";
@@ -504,7 +504,7 @@ namespace tranpluspos
                             loSql = loSql + " inner join (";
                             loSql = loSql + "select concat(concat(concat(concat(concat(cno_prefix,cdate_prefix),lpad(nstart,7-length(nstart),'0')),cds_prefix),cdate_suffix),lpad(nend,7-length(nend),'0')) NSTARTCONTRACT_NOS,";
                             loSql = loSql + "concat(concat(concat(concat(concat(cno_prefix,cdate_prefix),lpad(nend,7-length(nend),'0')),cds_prefix),cdate_suffix),lpad(nend,7-length(nend),'0')) NENDCONTRACT_NOS,cclientcode";
-                            loSql = loSql + " from  LD_FIN_CONTRACTPRINT_DET_FIRM";
+                            loSql = loSql + " from  LD_FIN_CONTRACTPRINT_DET_FIRM a";
                             loSql = loSql + " where cfirmid ='" + loVelmera.gcFirmnumber + "'" + lcClientfilter + " and dexchange_date = to_date('" + tdTransactiondate.ToString("dd-MMM-yyyy") + "','DD-MON-yy' )";
                             loSql = loSql + " and nref_sessionid = " + loVelmera.gcSessionno + " and cbroktype = '" + loVelmera.gcBranchbrok_type + "') f  on a.cclientcode = f.cclientcode";
                             lcJoinpendingsetting = lcJoinpendingsetting.Replace("f.cfirmid", "a.cfirmid");
