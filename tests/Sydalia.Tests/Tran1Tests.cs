@@ -286,6 +286,8 @@ INSERT INTO vcontractclient (cFirmnumber, ccustcode, cLedgeracc) VALUES ('AB.C4'
             loSession.gaSubbranchho = new[] { "AB", "CD", "" };
             Assert.Equal(new[] { "AB.C1", "AB.C4", "CD.C2", "CD.C5" }, TestSession.Column(Clients(loSession, 1), "CFIRMNUMBER"));
             loSession.gcConn.Open();
+            Assert.Equal(new[] { "AB.C1", "AB.C4", "CD.C2", "CD.C5" }, TestSession.Column(Clients(loSession, 4), "CFIRMNUMBER"));
+            loSession.gcConn.Open();
             loSession.gnFamilyfilter = 1;
             loSession.gaSubbranchcode = new[] { "FA", "FC", "" };
             Assert.Equal(new[] { "AB.C1", "AB.C4" }, TestSession.Column(Clients(loSession, 1), "CFIRMNUMBER"));

@@ -111,6 +111,7 @@ namespace tranpluspos
 									switch (Math.Abs(tnAngleselection))
 									{
 										case 1:
+										case 4:
 										case 3:
 											tcBranchcode += ",'" + loVelmera.gaSubbranchho[i] + "'";
 											tcSubbranchcode += ",'" + loVelmera.gaSubbranchho[i] + "'";
@@ -141,6 +142,7 @@ namespace tranpluspos
 								switch (Math.Abs(tnAngleselection))
 								{
 									case 1:
+									case 4:
 									case 3:
 										tcBranchcode = " and cFirmnumber in (select muserdealers.cFirmnumber from muserdealers where muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
 										tcSubbranchcode = " and cFirmnumber in (select muserdealers.cFirmnumber from muserdealers where muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
@@ -209,6 +211,7 @@ namespace tranpluspos
 							switch (Math.Abs(tnAngleselection))
 							{
 								case 1:
+								case 4:
 								case 3:
 									tcBranchcode += " AND cFirmnumber in ('','" + loVelmera.gcBranchcode + "')";
 									tcSubbranchcode += " AND cFirmnumber in ('','" + loVelmera.gcBranchcode + "')";
