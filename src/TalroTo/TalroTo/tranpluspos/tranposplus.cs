@@ -113,10 +113,15 @@ namespace tranpluspos
 										case 1:
 										case 4:
 										case 3:
+										case 6:
+										case 7:
+										case 8:
+										case 9:
 											tcBranchcode += ",'" + loVelmera.gaSubbranchho[i] + "'";
 											tcSubbranchcode += ",'" + loVelmera.gaSubbranchho[i] + "'";
 											break;
 										case 2:
+										case 5:
 											tcBranchcode += ",'" + loVelmera.gaSubbranchho[i] + "'";
 											tcSubbranchcode += ",'" + loVelmera.gaSubbranchho[i] + "'";
 											break;
@@ -144,10 +149,15 @@ namespace tranpluspos
 									case 1:
 									case 4:
 									case 3:
+									case 6:
+									case 7:
+									case 8:
+									case 9:
 										tcBranchcode = " and cFirmnumber in (select muserdealers.cFirmnumber from muserdealers where muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
 										tcSubbranchcode = " and cFirmnumber in (select muserdealers.cFirmnumber from muserdealers where muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
 										break;
 									case 2:
+									case 5:
 										tcBranchcode = " and cFirmnumber in (select muserdealers.cFirmnumber from muserdealers where muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
 										tcSubbranchcode = " and cFirmnumber in (select muserdealers.cFirmnumber from muserdealers where muserdealers.cUserid ='" + loVelmera.gcFirmnumber + "." + loVelmera.gcUserid + "')";
 										break;
@@ -213,10 +223,15 @@ namespace tranpluspos
 								case 1:
 								case 4:
 								case 3:
+								case 6:
+								case 7:
+								case 8:
+								case 9:
 									tcBranchcode += " AND cFirmnumber in ('','" + loVelmera.gcBranchcode + "')";
 									tcSubbranchcode += " AND cFirmnumber in ('','" + loVelmera.gcBranchcode + "')";
 									break;
 								case 2:
+								case 5:
 									tcBranchcode += " AND substr(cFirmnumber,1,2) in ('','" + loVelmera.gcBranchcode + "')";
 									tcSubbranchcode += " AND substr(cFirmnumber,1,2) in ('','" + loVelmera.gcBranchcode + "')";
 									break;
