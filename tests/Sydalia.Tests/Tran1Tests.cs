@@ -286,6 +286,8 @@ INSERT INTO vcontractclient (cFirmnumber, ccustcode, cLedgeracc) VALUES ('AB.C4'
             loSession.gaSubbranchho = new[] { "AB", "CD", "" };
             Assert.Equal(new[] { "AB.C1", "AB.C4", "CD.C2", "CD.C5" }, TestSession.Column(Clients(loSession, 1), "CFIRMNUMBER"));
             loSession.gcConn.Open();
+            Assert.Equal(new[] { "AB.C1", "AB.C4", "CD.C2", "CD.C5" }, TestSession.Column(Clients(loSession, 4), "CFIRMNUMBER"));
+            loSession.gcConn.Open();
             loSession.gnFamilyfilter = 1;
             loSession.gaSubbranchcode = new[] { "FA", "FC", "" };
             Assert.Equal(new[] { "AB.C1", "AB.C4" }, TestSession.Column(Clients(loSession, 1), "CFIRMNUMBER"));
@@ -358,6 +360,26 @@ INSERT INTO client_brok_details (cclientcode, casset_class, nstatus, cinstitutio
 INSERT INTO str_client_brok (cclientcode, casset_class, cbrok_type, cbillroundingmethod) VALUES ('C2', '2', 'E', 'N');");
             DataTable loTable = new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, tnAngle, 0, "", tcName, tcProvider, "", tnBounced, tnFailures, null, "", "", tnIgnore, 0, tnMerge, 1, 0, 0, "", 0);
             Assert.Equal(tcClients, string.Join(" ", TestSession.Column(loTable, "CCLIENTCODE")));
+        }
+
+        [Fact]
+        public void Confdigitalclientfilter_branch_login_takes_its_branch_its_families_and_the_merged_clients_filter()
+        {
+            Velmera.branomex loSession = ConfirmationSession();
+            loSession.gnBranchlevel = 2;
+            loSession.gcBranchid = "2B1";
+            loSession.gcBranchcode = "B1";
+            Assert.Equal(new[] { "C1", "C1" }, TestSession.Column(new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, 1, 0, "", "", "", "", 0, 0, null, "", "", 0, 0, 0, 1, 0, 0, "", 0), "CCLIENTCODE"));
+            loSession.gcConn.Open();
+            loSession.gnSubho = 1;
+            loSession.gnFamilyfilter = 1;
+            loSession.gaSubbranchho = new[] { "B1", "B2", "" };
+            loSession.gaSubbranchcode = new[] { "R2", "" };
+            Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, 1, 0, "", "", "", "", 0, 0, null, "", "", 0, 0, 0, 1, 0, 0, "", 0), "CCLIENTCODE"));
+            loSession.gcConn.Open();
+            loSession.gcBranchid = "HO";
+            Start.RunScript(loSession.gcConn, "INSERT INTO str_client (cclientcode, cfirmid, casset_class, crefcode) VALUES ('C1', '001', '1', 'R1');");
+            Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, 1, 0, "'C2'", "", "", "", 0, 0, null, "", "", 0, 0, 1, 1, 0, 0, "", 0), "CCLIENTCODE"));
         }
 
         private const string mcStrikes = @"
