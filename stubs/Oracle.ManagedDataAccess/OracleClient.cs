@@ -200,8 +200,23 @@ namespace Oracle.ManagedDataAccess.Client
                 }
                 try
                 {
+                    OracleResult loResult;
                     using (SqliteDataReader loReader = loCommand.ExecuteReader())
-                        return OracleResult.Read(loReader, toSql.QuotedNames);
+                        loResult = OracleResult.Read(loReader, toSql.QuotedNames);
+                    // An empty template (where 1=2): Oracle types its columns by their expressions, so take the types of one row without the false condition.
+                    Regex loFalse = new Regex(@"\bwhere\s+1\s*=\s*2\b", RegexOptions.IgnoreCase);
+                    if (loResult.Rows.Count > 0 || loResult.Columns.Length == 0 || !loFalse.IsMatch(toSql.Sql)) return loResult;
+                    loCommand.CommandText = "SELECT * FROM (" + loFalse.Replace(toSql.Sql, "where 1 = 1", 1) + ") LIMIT 1";
+                    try
+                    {
+                        using (SqliteDataReader loReader = loCommand.ExecuteReader())
+                        {
+                            OracleResult loSample = OracleResult.Read(loReader, toSql.QuotedNames);
+                            if (loSample.Rows.Count > 0) loResult.Types = loSample.Types;
+                        }
+                    }
+                    catch (SqliteException) { }
+                    return loResult;
                 }
                 catch (SqliteException loError)
                 {
