@@ -83,9 +83,10 @@ namespace Sydalia.Run
             string lcDatabase = Path.Combine(lcFolder, loConnection.DataSource);
             loConnection.ConnectionString = "Data Source=" + lcDatabase;
             bool llNew = !File.Exists(lcDatabase);
+            string lcSchematext = llNew && taSettings.TryGetValue("schema", out string lcSchema) ? File.ReadAllText(Path.Combine(lcFolder, lcSchema)) : null;
             loConnection.Open();
-            if (llNew && taSettings.TryGetValue("schema", out string lcSchema))
-                RunScript(loConnection, File.ReadAllText(Path.Combine(lcFolder, lcSchema)));
+            if (lcSchematext != null)
+                RunScript(loConnection, lcSchematext);
             loSession.gcConn = loConnection;
             return loSession;
         }
