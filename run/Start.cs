@@ -83,9 +83,10 @@ namespace Sydalia.Run
             string lcDatabase = Path.Combine(lcFolder, loConnection.DataSource);
             loConnection.ConnectionString = "Data Source=" + lcDatabase;
             bool llNew = !File.Exists(lcDatabase);
+            string lcSchematext = llNew && taSettings.TryGetValue("schema", out string lcSchema) ? File.ReadAllText(Path.Combine(lcFolder, lcSchema)) : null;
             loConnection.Open();
-            if (llNew && taSettings.TryGetValue("schema", out string lcSchema))
-                RunScript(loConnection, File.ReadAllText(Path.Combine(lcFolder, lcSchema)));
+            if (lcSchematext != null)
+                RunScript(loConnection, lcSchematext);
             loSession.gcConn = loConnection;
             return loSession;
         }
@@ -128,10 +129,20 @@ namespace Sydalia.Run
                 if (loParamtype.IsByRef) loParamtype = loParamtype.GetElementType();
                 taArguments[i] = loParamtype == typeof(Velmera.branomex) ? toSession
                     : IsInjected(loParamtype) ? Activator.CreateInstance(loParamtype)
-                    : lnText < taText.Length ? Convert(taText[lnText++], loParamtype) : Type.Missing;
+                    : lnText >= taText.Length ? Type.Missing
+                    : loParamtype == typeof(DataTable) ? Query(toSession.gcConn, taText[lnText++])
+                    : Convert(taText[lnText++], loParamtype);
             }
             object loInstance = toMethod.IsStatic ? null : loType == typeof(Velmera.branomex) ? toSession : Activator.CreateInstance(loType);
             return toMethod.Invoke(loInstance, taArguments);
+        }
+
+        /// <summary>A table argument is given as the SELECT that fills it.</summary>
+        private static DataTable Query(OracleConnection toConnection, string tcSelect)
+        {
+            DataTable loTable = new DataTable();
+            new OracleDataAdapter(tcSelect, toConnection).Fill(loTable);
+            return loTable;
         }
 
         private static bool IsInjected(Type toType)

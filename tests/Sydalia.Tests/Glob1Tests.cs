@@ -77,6 +77,18 @@ INSERT INTO SMSECUR (FIRMNUMBER, FNAME, JOBCODE, SECURFIRM, BOSSNAME) VALUES (1,
         }
 
         [Fact]
+        public void getClientlisttable_sm_users_of_a_branch_login_are_those_of_its_sub_branch()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcUsers + @"
+INSERT INTO SMSECUR (FIRMNUMBER, FNAME, JOBCODE, SECURFIRM, SUBHOCODE) VALUES (1, 'Esha', 'J1', 'Head firm', 'S1');
+INSERT INTO SMSECUR (FIRMNUMBER, FNAME, JOBCODE, SECURFIRM, SUBHOCODE) VALUES (1, 'Mira', 'J2', 'Head firm', 'S2');
+");
+            loSession.gcBranchid = "5A";
+            loSession.gcBranchcode = "S1";
+            Assert.Equal(new[] { "J1" }, Rows(Users(loSession, 5018), "SECURITYCODE"));
+        }
+
+        [Fact]
         public void getClientlisttable_a_mode_without_sql_fails_with_its_line()
         {
             Velmera.branomex loSession = TestSession.Open(mcUsers);
@@ -402,6 +414,17 @@ INSERT INTO BPclc_dealer (PARTY_CODE, USERCODE, NSE_MCX) VALUES ('P3', 'C2', 1);
             DataTable loTable = Bills(loSession, 2);
             Assert.Equal(new[] { "P1    ", "P2    ", "P3  P3  ", "U1/C1    ABC#WXY#G###", "U2/C2    S22#Plain#G2#K2#" }, Rows(loTable, "CLIENTCODE", "DEALERCODE", "UCCCODE", "CLRMEM", "MERGE1"));
             Assert.Equal("Number of records -> 5", loSession.gcErrormessage);
+        }
+
+        [Fact]
+        public void getBillplusfinance_cash_code_rows_alone_give_their_deal_date_as_text()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcBills);
+            loSession.gcFirmnumber = "BP";
+            loSession.gcBranchid = "D1";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "BR9", "" };
+            Assert.Equal(new[] { "U1/C1 03-JAN-24 1", "U2/C2 04-JAN-24 0" }, Rows(Bills(loSession, 1), "CLIENTCODE", "NAME", "TYPE"));
         }
 
         [Fact]
