@@ -296,6 +296,7 @@ INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERN
             Velmera.branomex loSession = TestSession.Open(mcClients);
             Assert.Equal(2, Clients(loSession, 2).Rows.Count);
             Assert.Equal(new[] { "C1" }, TestSession.Column(Clients(loSession, 6), "CLIENTCODE"));
+            Assert.Equal(new[] { "C1" }, TestSession.Column(Clients(loSession, 6, "", "", "cl. applstatgrpcode , applstat"), "CLIENTCODE"));
             Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(Clients(loSession, 24, " and cl.finyear > 2000"), "CLIENTCODE").OrderBy(c => c));
             Assert.Equal(new[] { "Adviser one", null }, TestSession.Column(Clients(loSession, 13, "", "", " applstatgrpcode , applstat , clientcode"), "BRANCHNAME"));
             DataRow loRow = Assert.Single(Clients(loSession, 5).Rows.Cast<DataRow>());

@@ -1255,10 +1255,10 @@ namespace AldeRia
                     switch (tcOrdercriteria)
                     {
                         case "cl. applstatgrpcode , applstat":
-                            lcsqlstr = lcsqlstr + "Order By Cl.applstatgrpcode , Cl.applstat ";
+                            lcsqlstr = lcsqlstr + " Order By Cl.applstatgrpcode , Cl.applstat ";
                             break;
                         case " applstatgrpcode , applstat , clientcode":
-                            lcsqlstr = lcsqlstr + "Order By applstatgrpcode , applstat , clientcode ";
+                            lcsqlstr = lcsqlstr + " Order By applstatgrpcode , applstat , clientcode ";
                             break;
                         default:
                             lcsqlstr = lcsqlstr + " ";
