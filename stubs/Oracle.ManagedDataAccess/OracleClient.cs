@@ -128,6 +128,7 @@ namespace Oracle.ManagedDataAccess.Client
     {
         private readonly OracleParameterCollection _parameters = new OracleParameterCollection();
         private OracleConnection _connection;
+        private static readonly Regex moFalse = new Regex(@"\bwhere\s+1\s*=\s*2\b", RegexOptions.IgnoreCase);
 
         public OracleCommand() { }
         public OracleCommand(string tcSql, OracleConnection toConnection) { CommandText = tcSql; _connection = toConnection; }
@@ -205,9 +206,8 @@ namespace Oracle.ManagedDataAccess.Client
                     using (SqliteDataReader loReader = loCommand.ExecuteReader())
                         loResult = OracleResult.Read(loReader, toSql.QuotedNames);
                     // An empty template (where 1=2): Oracle types its columns by their expressions, so take the types of one row without the false condition.
-                    Regex loFalse = new Regex(@"\bwhere\s+1\s*=\s*2\b", RegexOptions.IgnoreCase);
-                    if (loResult.Rows.Count > 0 || loResult.Columns.Length == 0 || !loFalse.IsMatch(toSql.Sql)) return loResult;
-                    loCommand.CommandText = "SELECT * FROM (" + loFalse.Replace(toSql.Sql, "where 1 = 1", 1) + ") LIMIT 1";
+                    if (loResult.Rows.Count > 0 || loResult.Columns.Length == 0 || !moFalse.IsMatch(toSql.Sql)) return loResult;
+                    loCommand.CommandText = "SELECT * FROM (" + moFalse.Replace(toSql.Sql, "where 1 = 1", 1) + ") LIMIT 1";
                     try
                     {
                         using (SqliteDataReader loReader = loCommand.ExecuteReader())
