@@ -65,10 +65,14 @@ INSERT INTO Gametran (firmnumber, branchcode, marketcode, drgamecode, gameno, ga
         [Fact]
         public void updatelottransaction_keeps_the_firms_lots_whose_value_differs_from_the_allowance()
         {
-            Velmera.branomex loSession = TestSession.Open(mcLots);
+            Velmera.branomex loSession = TestSession.Open(mcLots + @"
+INSERT INTO Baselevelhodetailgocode (itemcode, drgamecode) VALUES ('I3', 'G1');
+INSERT INTO Baselevelhodetail (ItemCode, drgamecode) VALUES ('I3', 'G1');
+INSERT INTO Gametran (firmnumber, branchcode, marketcode, drgamecode, gameno, gamenumber, gameqty, itemcode, itemname, size, type, bettype, betamt, insertdate, Batno) VALUES ('001', 'B1', 'M1', 'G1', '4', 'N4', 10, 'I3', 'No allowance', 'S', 'T', 'BOX', 30, '05-Jan-2024', 'BT1');");
             DataTable loTable = new tranpluspos.tranposplus().updatelottransaction(1, loSession);
-            Assert.Equal(new[] { "N2" }, TestSession.Column(loTable, "GAMENUMBER"));
-            Assert.Equal(new[] { "8" }, TestSession.Column(loTable, "COMISSION"));
+            Assert.Equal(new[] { "N2", "N4" }, TestSession.Column(loTable, "GAMENUMBER"));
+            Assert.Equal(new[] { "8", "8" }, TestSession.Column(loTable, "COMISSION"));
+            Assert.Equal(new[] { "30", "0" }, TestSession.Column(loTable, "UPALLOWATHO"));
         }
 
         [Fact]

@@ -144,7 +144,7 @@ public DataTable updatelottransaction
     lcSqlCommand=lcSqlCommand+" gametran.barcode,gametran.itemcode,gametran.itemname, ";
     lcSqlCommand=lcSqlCommand+" gametran.size,gametran.type ,gametran.bettype,gametran.betamt, gametran.drgameno, ";
     lcSqlCommand=lcSqlCommand+" gametran.firmnumber ,gametran.insertdate ,gametran.marketcode,gametran.Batno, "+lcUplevelselect+lcUplevelselect2+lcUplevelselect1+"'X' upallowsetfm, ";
-    lcSqlCommand=lcSqlCommand+" Max(Masterhead.unit) unit, Max(Masterhead.unitval1) unitval1, Max(Masterhead.unitval2) unitval2, Max(Masterhead.comission) comission, Max(Hodetail.upallowatho) upallowatho ";
+    lcSqlCommand=lcSqlCommand+" Max(Masterhead.unit) unit, Max(Masterhead.unitval1) unitval1, Max(Masterhead.unitval2) unitval2, Max(Masterhead.comission) comission, NVL(Max(Hodetail.upallowatho),0) upallowatho ";
     lcSqlCommand=lcSqlCommand+ " From Gametran Inner Join Baselevelhodetailgocode ";
     lcSqlCommand=lcSqlCommand+ " On Gametran.itemcode=Baselevelhodetailgocode.itemcode and Gametran.drgamecode=Baselevelhodetailgocode.drgamecode ";
     lcSqlCommand=lcSqlCommand+ " Left Join Hodetailgocode on Hodetailgocode.itemcode=Gametran.itemcode";
