@@ -213,6 +213,8 @@ INSERT INTO TRANSACTION_CLSBAL (trading_account_id, BRANCH_CODE, org_co_code, ex
             Assert.Equal("1 Road Pune", loTable.Rows[0]["ctrdadd"]);
             Assert.Equal("MEM", loTable.Rows[0]["ccptcode"]);
             Assert.Equal(1m, loTable.Rows[0]["NSDCLIENT"]);
+            Velmera.branomex loSession = TestSession.Open(mcPrintclients + mcSecondclient);
+            Assert.Equal(new[] { "CL1" }, TestSession.Column(new financialstatement.financestmt().getClientprintinformation(loSession, "and cl.client_code in ('CL1', 'CL3')", 1, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), 0, 1, "", 1, "(NSE(", 0, 0, 0), "cclientcode"));
         }
 
         [Fact]

@@ -233,11 +233,10 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + ",cl.suspend_mode SUSPENDREASON,cl.suspend_date SUSPENDFROMDATE,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_upto SUSPENDUPTODATE,cl.confirmed_yn CONFIRMEDFLAG";
 								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm,TRANSACTION_CLSBAL tc ";
-								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10'";
+								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10' AND cl.trading_account_id =tc.trading_account_id";
 
 								if (string.IsNullOrEmpty(tcClientFilter))
 								{
-									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =tc.trading_account_id";
 
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
 
@@ -329,11 +328,10 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + " cl.suspend_mode SUSPENDREASON,cl.suspend_date SUSPENDFROMDATE,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_upto  SUSPENDUPTODATE,cl.confirmed_yn CONFIRMEDFLAG";
 								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm,TRANSACTION_CLSBAL tc ";
-								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10'";
+								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10' AND cl.trading_account_id =tc.trading_account_id";
 
 								if (string.IsNullOrEmpty(tcClientFilter))
 								{
-									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =tc.trading_account_id";
 
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
 
@@ -406,11 +404,10 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + " cl.suspend_mode SUSPENDREASON,cl.suspend_date SUSPENDFROMDATE,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_upto  SUSPENDUPTODATE,cl.confirmed_yn CONFIRMEDFLAG";
 								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm,TRANSACTION_CLSBAL tc ";
-								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10'";
+								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10' AND cl.trading_account_id =tc.trading_account_id";
 
 								if (string.IsNullOrEmpty(tcClientFilter))
 								{
-									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =tc.trading_account_id";
 
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
 
@@ -503,12 +500,11 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + ",cl.suspend_mode SUSPENDREASON,cl.suspend_date SUSPENDFROMDATE,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_upto SUSPENDUPTODATE,cl.confirmed_yn CONFIRMEDFLAG";
 								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm,TRANSACTION_CLSBAL tc ";
-								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10'";
+								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10' AND cl.trading_account_id =tc.trading_account_id";
 
 
 								if (string.IsNullOrEmpty(tcClientFilter))
 								{
-									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =tc.trading_account_id";
 
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
 
@@ -648,12 +644,11 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + ",cl.suspend_mode SUSPENDREASON,cl.suspend_date SUSPENDFROMDATE,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_upto SUSPENDUPTODATE,cl.confirmed_yn CONFIRMEDFLAG";
 								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm,TRANSACTION_CLSBAL tc ";
-								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10'";
+								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10' AND cl.trading_account_id =tc.trading_account_id";
 
 
 								if (string.IsNullOrEmpty(tcClientFilter))
 								{
-									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =tc.trading_account_id";
 
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
 
@@ -735,11 +730,10 @@ namespace financialstatement
 								lcCmdtxt = lcCmdtxt + ",cl.suspend_mode SUSPENDREASON,cl.suspend_date SUSPENDFROMDATE,";
 								lcCmdtxt = lcCmdtxt + " cl.suspend_upto SUSPENDUPTODATE,cl.confirmed_yn CONFIRMEDFLAG";
 								lcCmdtxt = lcCmdtxt + " from owner.client cl,owner.corporate_branchmaster CC,owner.subbroking_master sm,TRANSACTION_CLSBAL tc ";
-								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10'";
+								lcCmdtxt = lcCmdtxt + " WHERE cl.sub_broker=sm.sub_b_code and CC.BRANCH_CODE=CL.BRANCH_CODE and tc.org_co_code='10' AND cl.trading_account_id =tc.trading_account_id";
 
 								if (string.IsNullOrEmpty(tcClientFilter))
 								{
-									lcCmdtxt = lcCmdtxt + " AND cl.trading_account_id =tc.trading_account_id";
 
 									lcCmdtxt = lcCmdtxt + " AND CL.BRANCH_CODE in(" + loVelmera.gcFirmnumber + ")";
 
