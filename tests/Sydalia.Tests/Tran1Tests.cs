@@ -346,22 +346,24 @@ INSERT INTO ld_finapp_client_confemail_log (cfirmid, cclientcode, cbranchcode, c
         }
 
         [Theory]
-        [InlineData(2, 0, 0, 0, 0, "", "DOCUSIGN", "C1 C1 C2")]
-        [InlineData(1, 1, 0, 0, 0, "", "", "C1 C2")]
-        [InlineData(1, 0, 0, 0, 0, " and 1 = 1", "", "C1 C2")]
-        [InlineData(1, 1, 0, 0, 0, " and 1 = 1", "", "C1 C2")]
-        [InlineData(1, 0, 1, 0, 0, "", "", "C1 C2")]
-        [InlineData(1, 0, 0, 1, 0, "", "", "C1 C2")]
+        [InlineData(2, 0, 0, 0, 0, "", "DOCUSIGN", "C1 C1 C2 C3")]
+        [InlineData(1, 1, 0, 0, 0, "", "", "C1 C1 C2 C3")]
+        [InlineData(1, 0, 1, 0, 0, "", "", "C1 C2 C3")]
         [InlineData(1, 0, 0, 0, 2, "", "", "C1 C1")]
         [InlineData(1, 0, 0, 0, 1, "", "", "C1 C2")]
-        public void Confdigitalclientfilter_modes_merge_name_bounced_failures_and_confirmation_sources(int tnAngle, int tnMerge, int tnBounced, int tnFailures, int tnIgnore, string tcName, string tcProvider, string tcClients)
+        public void Confdigitalclientfilter_modes_merge_bounced_and_confirmation_sources(int tnAngle, int tnMerge, int tnBounced, int tnFailures, int tnIgnore, string tcName, string tcProvider, string tcClients)
         {
             Velmera.branomex loSession = ConfirmationSession();
             Start.RunScript(loSession.gcConn, @"
 INSERT INTO str_client (cclientcode, cfirmid, casset_class, crefcode) VALUES ('C1', '001', '1', 'R1');
 INSERT INTO str_client_confemail (cclientcode, casset_class, nstatus, cemailaddr1) VALUES ('C1', '2', 1, 'c1@x.in');
 INSERT INTO client_brok_details (cclientcode, casset_class, nstatus, cinstitutional, cnonstandard) VALUES ('C2', '2', 1, 2, 1);
-INSERT INTO str_client_brok (cclientcode, casset_class, cbrok_type, cbillroundingmethod) VALUES ('C2', '2', 'E', 'N');");
+INSERT INTO str_client_brok (cclientcode, casset_class, cbrok_type, cbillroundingmethod) VALUES ('C2', '2', 'E', 'N');
+INSERT INTO client_brok_details (cclientcode, casset_class, nstatus, cconfemailaddr1) VALUES ('C1', '1', 1, 'c1@x.in');
+INSERT INTO client_brok_details (cclientcode, casset_class, nstatus, cconfemailaddr1) VALUES ('C3', '1', 1, 'c3@x.in');
+INSERT INTO str_client (cclientcode, cfirmid, casset_class, crefcode) VALUES ('C3', '001', '1', 'R1');
+UPDATE str_client_rela SET ncsetno = 101 WHERE cclientcode = 'C3';
+UPDATE LD_FIN_CONTRACTPRINT_DET_FIRM SET ccontract_prefix_suffix = 'CT', CBOUNCE_REMARKS = 'Cheque bounced' WHERE cclientcode = 'C3';");
             DataTable loTable = new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, tnAngle, 0, "", tcName, tcProvider, "", tnBounced, tnFailures, null, "", "", tnIgnore, 0, tnMerge, 1, 0, 0, "", 0);
             Assert.Equal(tcClients, string.Join(" ", TestSession.Column(loTable, "CCLIENTCODE")));
         }

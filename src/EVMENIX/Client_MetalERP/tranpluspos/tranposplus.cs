@@ -132,7 +132,7 @@ namespace tranpluspos
                     lcSql1 += "cast(be.NSTARTCONTRACT_NOS as nvarchar2(100)) NSTARTCONTRACT_NOS,";
                     lcSql1 += "cast(be.NENDCONTRACT_NOS as nvarchar2(100)) NENDCONTRACT_NOS,a.crefcode,0 nmaxid,b.cclientname,b.ifileflg ";
                     lcSql1 = lcSql1 + " from str_client a left outer join client_master b on a.cclientcode = b.cclientcode ";
-                    lcSql1 = lcSql1 + " left outer join LD_FIN_CONTRACTPRINT_DET_FIRM be on a.cclientcode = be.cclientcode  and be.cfirmid='" + loVelmera.gcFirmnumber + "' " + lcClientfilter;
+                    lcSql1 = lcSql1 + " join LD_FIN_CONTRACTPRINT_DET_FIRM be on a.cclientcode = be.cclientcode  and be.cfirmid='" + loVelmera.gcFirmnumber + "' " + lcClientfilter;
                     lcSql1 = lcSql1 + " and be.nref_sessionid ='" + loVelmera.gcSessionno + "'";
                     lcSql1 = lcSql1 + " and be.DEXCHANGE_DATE = to_date('" + tdTransactiondate.ToString("dd/MMM/yyyy") + "','DD/MM/YYYY')";
                     lcSql1 = lcSql1 + " and be.ccontract_prefix_suffix = 'CT'";
