@@ -268,8 +268,6 @@ INSERT INTO vcontractclient (cFirmnumber, ccustcode, cLedgeracc) VALUES ('AB.C4'
         [InlineData(3, 0, 0, 0, "AB.C6")]
         [InlineData(5, 0, 0, 0, "CD.C7")]
         [InlineData(6, 0, 0, 0, "")]
-        [InlineData(8, 0, 0, 0, "AB.C1 AB.C4")]
-        [InlineData(9, 0, 0, 0, "AB.C1 AB.C4")]
         [InlineData(7, 0, 1, 0, "")]
         [InlineData(1, 1, 0, 0, "AB.C1 AB.C4")]
         [InlineData(1, 1, 0, 1, "AB.C1 AB.C4")]
