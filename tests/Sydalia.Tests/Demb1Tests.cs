@@ -48,9 +48,9 @@ INSERT INTO dpaccounts (firm_number, cd_bna, dpm_id, beneficiary_type) VALUES ('
 INSERT INTO client (firm_number, beneficiary_code, client_name, address, phone, mobile, pan) VALUES ('001', 'B1', 'Asha K', ' Kochi ', 4842, 98470, 'ABCDE1234F');
 ";
 
-        private static DataTable Holdings(Velmera.branomex toSession, string tcClients, int tnAngle, int tnLtp, bool tlBrowse) =>
+        private static DataTable Holdings(Velmera.branomex toSession, string tcClients, int tnAngle, int tnLtp, bool tlBrowse, string tcEndname = "Z") =>
             new dematconfirmation.dematconf().dematpluspledgeholding(toSession, new DateTime(2024, 1, 1), new DateTime(2024, 1, 5), tcClients, tnAngle,
-                "A", "Z", "", "", tnLtp, new DateTime(2024, 1, 5), tlBrowse, tlBrowse ? 1 : 0);
+                "A", tcEndname, "", "", tnLtp, new DateTime(2024, 1, 5), tlBrowse, tlBrowse ? 1 : 0);
 
         [Fact]
         public void dematpluspledgeholding_lists_demat_pledged_and_pending_holdings_at_the_last_close_on_or_before_the_market_date()
@@ -76,6 +76,11 @@ INSERT INTO client (firm_number, beneficiary_code, client_name, address, phone, 
             Assert.Equal("Equit", loTable.Rows[2]["CATEGORY"]);
             Assert.Equal("Kochi", loTable.Rows[2]["ADDRESS"]);
             Assert.Equal("PLEDGED", loTable.Rows[1]["SCRIP_STATUS"]);
+            loSession.gcConn.Open();
+            Start.RunScript(loSession.gcConn, "INSERT INTO dmat_angnabarddetail_pledge (firm_number, pledge_dpm_id, beneficiary_code, dpm_id, isin_code, scrip_broker_id, holding_date, qty, scrip_status) VALUES ('001', 'B2', 'B1', 'D1', 'INE1', 'BR1', '02-Jan-2024', 20, 'PLEDGED');");
+            loTable = Holdings(loSession, "", 0, 0, false, "B");
+            Assert.Equal(new[] { "PENDING", "PLEDGEE", "PLEDGE", "DEMAT" }, TestSession.Column(loTable, "HOLDING_TYPE"));
+            Assert.Equal(new[] { "ASHA", "ASHA", "ASHA", "ASHA" }, TestSession.Column(loTable, "CLIENT_NAME"));
         }
 
         [Fact]

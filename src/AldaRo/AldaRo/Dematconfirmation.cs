@@ -224,7 +224,7 @@ namespace dematconfirmation
                     {
                         lcDematclient = lcDematclient + " and tam.sh_name between '" + tcStartclientnamefilter + "' and '" + tcEndclientnamefilter + "'";
                         lcPledgeclient = lcPledgeclient + " and tam.sh_name between '" + tcStartclientnamefilter + "' and '" + tcEndclientnamefilter + "'";
-                        lcPledgeeclient = lcPledgeeclient + " and tam.sh_name between '" + tcStartclientnamefilter + "' and '" + tcEndclientnamefilter + "'";
+                        lcPledgeeclient = lcPledgeeclient + " and pt.sh_name between '" + tcStartclientnamefilter + "' and '" + tcEndclientnamefilter + "'";
                         lcReceiptclient = lcReceiptclient + " and tam.sh_name between '" + tcStartclientnamefilter + "' and '" + tcEndclientnamefilter + "'";
                         lcPendingclient = lcPendingclient + " and tam.sh_name between '" + tcStartclientnamefilter + "' and '" + tcEndclientnamefilter + "'";
                         lcBlockedclient = lcBlockedclient + " and tam.sh_name between '" + tcStartclientnamefilter + "' and '" + tcEndclientnamefilter + "'";
