@@ -208,7 +208,7 @@ namespace Billdetails
                     {
                         lcSqlcmd = lcSqlcmd + ",'' as datesettlementamount";
                     }
-                    lcSqlcmd = lcSqlcmd + " from (select * from dataentry.CO_PAYMENTDETAILS where firmnumber = " + loVelmera.gcFirmnumber + ") cob";
+                    lcSqlcmd = lcSqlcmd + " from (select * from dataentry.CO_PAYMENTDETAILS where firmnumber = '" + loVelmera.gcFirmnumber + "') cob";
                     lcSqlcmd = lcSqlcmd + " join dataentry.LD_MASTER ldm on (ldm.firmnumber=cob.firmnumber and ldm.financialyear=cob.financialyear and ldm.branchcode=cob.branchcode and ldm.instructionnumber=cob.instructionnumber and ldm.lasaccountnumber=cob.lasaccountnumber and coalesce(ldm.businesstype,' ')=cob.BUSINESSTYPE)";
                     lcSqlcmd = lcSqlcmd + " left join dataentry.CORP_name_ind ban2 on (cob.firmnumber=ban2.firmnumber and cob.financialyear=ban2.financialyear and cob.branchcode=ban2.branchcode and cob.instructionnumber=ban2.instructionnumber and cob.lasaccountnumber=ban2.lasaccountnumber and coalesce(cob.businesstype,' ')=ban2.businesstype and cob.transactionid=ban2.transactionid and upper(trim(ban2.relationshiptype))='BEN1')";
                     lcSqlcmd = lcSqlcmd + " left join armasters.LD_DESCRIPTION ld on (ld.firmnumber = ldm.firmnumber and ld.branchcode=ldm.bhocode and ld.categorycode = ldm.categorycode and ld.subcategorycode=ldm.subcategorycode and ld.productcode = ldm.productcode and ld.unitcode=ldm.unitcode and ld.colourcode=ldm.colourcode)";

@@ -323,7 +323,8 @@ INSERT INTO dataentry.ivmultiplekyc (firmnumber, clientcode, clientname) VALUES 
         [Fact]
         public void Billdetaildigfilter_lists_the_pdc_and_cod_payments_due_with_their_document_paths_and_nothing_else()
         {
-            Velmera.branomex loSession = TestSession.Open(mcPayments);
+            Velmera.branomex loSession = TestSession.Open(mcPayments.Replace("'001'", "'F01'"));
+            loSession.gcFirmnumber = "F01";
             DataTable loTable = Payments(loSession, 1, 0, 0);
             Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(loTable, "clientcode"));
             Assert.Equal("docs/C1/AC1/000111/31012024/IN1.pdf", loTable.Rows[0]["supportingfile"]);
