@@ -149,7 +149,8 @@ INSERT INTO ali_data.xml_deliver_rev_master (EH_SUB_ACCOUNT_IN, EH_NOTICE_CLIENT
         [Fact]
         public void demattransaction_filters_clients_exchanges_transfer_types_confirmations_and_the_branch()
         {
-            Velmera.branomex loSession = TestSession.Open(mcTransfers);
+            Velmera.branomex loSession = TestSession.Open(mcTransfers.Replace("'001'", "'F01'"));
+            loSession.gcFirmnumber = "F01";
             DataTable loTable = Transfers(loSession, 0, "C1,C2", 1, 1, "", "", 0);
             Assert.Equal(37, loTable.Columns.Count);
             Assert.Equal(new[] { "X1", "F1" }, TestSession.Column(loTable, "TRAN_NUMBER"));
@@ -166,7 +167,7 @@ INSERT INTO ali_data.xml_deliver_rev_master (EH_SUB_ACCOUNT_IN, EH_NOTICE_CLIENT
             Assert.Equal(new[] { "X1", "F1" }, TestSession.Column(Transfers(loSession, 1, "", 2, 0, "", "", 0), "TRAN_NUMBER"));
             loSession.gcConn.Open();
             loSession.gaSubbranchho = new string[80];
-            Start.RunScript(loSession.gcConn, "INSERT INTO ld_users_user_providers (firm_number, login_name, ldp_broker_code) VALUES ('001', 'ADMIN', 'OB2');");
+            Start.RunScript(loSession.gcConn, "INSERT INTO ld_users_user_providers (firm_number, login_name, ldp_broker_code) VALUES ('F01', 'ADMIN', 'OB2');");
             Assert.Equal(new[] { "X2", "F1" }, TestSession.Column(Transfers(loSession, 1, "", 2, 0, "", "", 0), "TRAN_NUMBER"));
         }
 

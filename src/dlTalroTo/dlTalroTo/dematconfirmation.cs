@@ -75,7 +75,7 @@ namespace dematconfirmation
                         }
                         else
                         {
-                            lcSubbranchstr = " and asub.SUB_BROKER in (select ldp_broker_code from ld_users_user_providers a1 where a1.firm_number = " + loVelmera.gcFirmnumber + " and a1.login_name = '" + loVelmera.gcUserid + "'" + ")";
+                            lcSubbranchstr = " and asub.SUB_BROKER in (select ldp_broker_code from ld_users_user_providers a1 where a1.firm_number = '" + loVelmera.gcFirmnumber + "' and a1.login_name = '" + loVelmera.gcUserid + "'" + ")";
                             lcSubbranchstr += " and asub.SUB_BROKER <> " + "'" + "99999" + "'";
                         }
                         //Fam/Sub/Def/TL/Intro fiter conditions added
