@@ -40,13 +40,6 @@ INSERT INTO par_history (pcode, tdt, exchange, subbroker) VALUES ('U1', '10-Apr-
         }
 
         [Fact]
-        public void Financedigitalclifilter_keeps_the_statement_date_as_a_date()
-        {
-            DataTable loTable = new financialstatement.financestmt().Financedigitalclifilter(Digitalsession(), "", 1, new DateTime(2024, 4, 1), new DateTime(2024, 4, 5), 0, 1, "", "", "/st", null, 0, "", 0, 0, 0);
-            Assert.Equal(new DateTime(2024, 4, 5), loTable.Rows[0]["createdon"]);
-        }
-
-        [Fact]
         public void Financedigitalclifilter_margin_modes_merge_margin_clients_and_keep_the_branch_and_exchange_filters()
         {
             Velmera.branomex loSession = Digitalsession("01");

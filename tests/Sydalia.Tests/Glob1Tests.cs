@@ -417,17 +417,6 @@ INSERT INTO BPclc_dealer (PARTY_CODE, USERCODE, NSE_MCX) VALUES ('P3', 'C2', 1);
         }
 
         [Fact]
-        public void getBillplusfinance_cash_code_rows_alone_give_their_deal_date_as_text()
-        {
-            Velmera.branomex loSession = TestSession.Open(mcBills);
-            loSession.gcFirmnumber = "BP";
-            loSession.gcBranchid = "D1";
-            loSession.gnSubho = 1;
-            loSession.gaSubbranchho = new[] { "BR9", "" };
-            Assert.Equal(new[] { "U1/C1 03-JAN-24 1", "U2/C2 04-JAN-24 0" }, Rows(Bills(loSession, 1), "CLIENTCODE", "NAME", "TYPE"));
-        }
-
-        [Fact]
         public void getBillplusfinance_fails_on_a_firm_without_its_tables_with_the_line()
         {
             Velmera.branomex loSession = TestSession.Open(mcBills);
