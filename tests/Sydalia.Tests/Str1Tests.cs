@@ -40,10 +40,11 @@ INSERT INTO BOOKTYPEMASTER (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, DESCRIPTION)
         [Fact]
         public void CompanyForExchange_Booktype_mode_14_adds_the_book_types_description()
         {
-            Velmera.branomex loSession = Open(mcScrips);
+            Velmera.branomex loSession = Open(mcScrips + "INSERT INTO COMPANYMASTER (FIRMNUMBER, COMPANYCODE, COMPANYNAME) VALUES ('002', 'INFY', 'Infosys of firm 002');");
             DataTable loTable = Companies(loSession, "NSE", "TT", 0, 14, " ORDER BY E.COMPANYCODE");
             Assert.Equal(new[] { "INFY", "TCS" }, Column(loTable, "COMPANYCODE"));
             Assert.Equal(new[] { "Trade for trade", "Trade for trade" }, Column(loTable, "BOOKTYPEDESCRIPTION"));
+            Assert.Equal(new[] { "Infosys", "Tata Consultancy" }, Column(loTable, "COMPANYNAME"));
         }
 
         [Fact]
