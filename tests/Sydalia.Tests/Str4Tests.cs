@@ -31,6 +31,8 @@ INSERT INTO pf_scriprate (FIRMNUMBER, SCRIPCODE, RATEDATE, CLOSERATE) VALUES ('0
 INSERT INTO pf_scripratehistory (FIRMNUMBER, SCRIPCODE, RATEDATE, CLOSERATE) VALUES ('001', 'INE001', '15-Jan-2025', 75);
 INSERT INTO pf_userclient (FIRMNUMBER, USERID, CLIENTCODE, BLOCKFLAG) VALUES ('001', 'ADMIN', 'C1', 'N');
 INSERT INTO pf_userclient (FIRMNUMBER, USERID, CLIENTCODE, BLOCKFLAG) VALUES ('001', 'ADMIN', 'C2', 'Y');
+INSERT INTO pf_trade (FIRMNUMBER, BRANCHCODE, CLIENTCODE, SCRIPCODE, TRADEDATE, SETTLEMENTTYPE, BUYSELL, QUANTITY, RATE) VALUES ('002', 'BR1', 'C1', 'INE001', '20-Jun-2024', 'N', 'B', 5, 70);
+INSERT INTO scripmaster (FIRMCD, ISINNO, SYMBOL, SERIESNAME, ACTIVE_STATUS) VALUES ('002', 'INE001', 'ZETA', 'EQ', 'A');
 ";
 
         private static DataTable Position(Velmera.branomex toSession, int tnMode, int tnMarkethistory = 0, string tcClientfilter = "", string tcScripfilter = "", string tcStartclient = "", string tcEndclient = "")
@@ -54,6 +56,10 @@ INSERT INTO pf_userclient (FIRMNUMBER, USERID, CLIENTCODE, BLOCKFLAG) VALUES ('0
             Assert.Equal(new object[] { 100m, 100m, 50m, 150m, 60m, 13500m, 4500m, 1000m, 100m },
                 Array.ConvertAll(new[] { "OPQTY", "BUYQTY", "SELLQTY", "HOLDQTY", "AVGRATE", "MARKETVALUE", "NOTIONALGAIN", "BOOKEDGAIN", "PORTFOLIOPERCENT" },
                     c => (object)Convert.ToDecimal(Cell(loTable, "C1", "INE001", c))));
+            // firm 002's later trade and symbol of the same client and scrip are not this firm's
+            Assert.Equal("ALPHA", Cell(loTable, "C1", "INE001", "SCRIPNAME"));
+            Assert.Equal(new DateTime(2024, 6, 12), Cell(loTable, "C1", "INE001", "LASTTRADEDATE"));
+            Assert.Equal(292m, Convert.ToDecimal(Cell(loTable, "C1", "INE001", "DAYSHELD")));
             // C2 INE001: opening from a trade before the period, DP and collateral holdings; buys from entries, deliveries and a split; sales.
             Assert.Equal(14m, Convert.ToDecimal(Cell(loTable, "C2", "INE001", "OPQTY")));
             Assert.Equal(50m, Convert.ToDecimal(Cell(loTable, "C2", "INE001", "BUYQTY")));
