@@ -119,6 +119,9 @@ INSERT INTO scripmaster (FIRMCD, ISINNO, SYMBOL, SERIESNAME, ACTIVE_STATUS) VALU
             Assert.Matches(@"^Error in the process : ORA-00904.*\nMethod : Portfolioposition Line No : [1-9]\d*$", loSession.gcErrormessage);
             Assert.Contains("'001'  and ((", TestSession.ErrorLog(loSession));
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            // a filter that is not code,counter pairs fails before the statement: the line is the method's own
+            Assert.Null(Position(loSession, 0, 0, "K1"));
+            Assert.EndsWith("\nMethod : Portfolioposition Line No : " + TestSession.LoggedLine(loSession), loSession.gcErrormessage);
         }
     }
 }

@@ -997,7 +997,7 @@ namespace globalreports
                     LnStackMatch = Regex.Match(e.StackTrace,StringPool.Get(696));
                     if (LnStackMatch.Index>0)
                     {
-                        lnResult= Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(StringPool.Get(707),0)+6));
+                        lnResult= Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.LastIndexOf(StringPool.Get(707))+6));
                     }
                 }
 
