@@ -84,9 +84,13 @@ INSERT INTO MSAJAG.CONTRACTMASTER (FIRMNUMBER, VCHCLIENTCODE, VCHEXCHANGE, VCHBO
         [Fact]
         public void getCapitalgainstmt_values_each_sale_against_the_average_purchase_and_its_term()
         {
-            Velmera.branomex loSession = TestSession.Open(mcRows);
+            // a purchase after the sale and another firm's purchase are not in the sale's buy rate
+            Velmera.branomex loSession = TestSession.Open(mcRows + @"
+INSERT INTO CASHFOTRANSACTION (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, BOOKTYPE, SETTNO, TRANDATE, CONTRACTNO, PRODUCT, SCRIPCODE, BUYSELL, QUANTITY, RATE, BROKERAGE) VALUES ('001', '2024', 'C1', 'NSE', 'RL', 204, '25-May-2024', 9, 'CASH', 'INFY', 'B', 20, 160, 1);
+INSERT INTO CASHFOTRANSACTION (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, BOOKTYPE, SETTNO, TRANDATE, CONTRACTNO, PRODUCT, SCRIPCODE, BUYSELL, QUANTITY, RATE, BROKERAGE) VALUES ('002', '2024', 'C1', 'NSE', 'RL', 201, '02-May-2024', 1, 'CASH', 'INFY', 'B', 100, 50, 1);");
             DataTable loTable = new TalroTo.SYDALIAApi().getCapitalgainstmt(mdStart, mdEnd, mdEnd, "", "", "C1", "001", "", loSession, new AldeRia.branomex());
             Assert.Single(loTable.Rows);
+            Assert.Equal(120m, loTable.Rows[0]["BUYRATE"]);
             Assert.Equal(150m, loTable.Rows[0]["CAPITALGAIN"]);
             Assert.Equal("LONG TERM", loTable.Rows[0]["GAINTERM"]);
         }

@@ -81,8 +81,8 @@ namespace globalreports
                     lcQuery = lcQuery + "round((t.rate - b.buyrate) * t.quantity, 2) capitalgain, ";
                     lcQuery = lcQuery + "case when t.trandate - b.firstbuydate > 365 then 'LONG TERM' else 'SHORT TERM' end gainterm ";
                     lcQuery = lcQuery + "from cashfotransaction t, (select c.clientcode, c.scripcode, round(sum(c.quantity * c.rate) / sum(c.quantity), 4) buyrate, ";
-                    lcQuery = lcQuery + "min(c.trandate) firstbuydate from cashfotransaction c where c.buysell = 'B' and c.trandate <= :lddate2 group by c.clientcode, c.scripcode) b ";
-                    lcQuery = lcQuery + "where t.buysell = 'S' and t.trandate >= :lddate1 and t.trandate <= :lddate2 and b.clientcode = t.clientcode and b.scripcode = t.scripcode " + lcFilter;
+                    lcQuery = lcQuery + "min(c.trandate) firstbuydate, s.firmnumber, s.trandate from cashfotransaction c, cashfotransaction s where c.buysell = 'B' and s.buysell = 'S' and c.clientcode = s.clientcode and c.scripcode = s.scripcode and c.firmnumber = s.firmnumber and c.trandate <= s.trandate group by c.clientcode, c.scripcode, s.firmnumber, s.trandate) b ";
+                    lcQuery = lcQuery + "where t.buysell = 'S' and t.trandate >= :lddate1 and t.trandate <= :lddate2 and b.clientcode = t.clientcode and b.scripcode = t.scripcode and b.firmnumber = t.firmnumber and b.trandate = t.trandate " + lcFilter;
                     lcQuery = lcQuery + " order by t.trandate, t.scripcode";
                 }
                 return Cashfofill(lcQuery, tdStartdate, tdEnddate, loVelmera);
