@@ -58,7 +58,10 @@ INSERT INTO MSAJAG.CONTRACTMASTER (FIRMNUMBER, VCHCLIENTCODE, VCHEXCHANGE, VCHBO
         [Fact]
         public void the_ledger_keeps_idle_accounts_only_when_asked_and_e_confirmation_clients_when_asked()
         {
-            const string lcIdle = "UPDATE MSAJAG.CLIENTMASTER SET ECONFIRM = 'N' WHERE CLIENTCODE = 'C1';";
+            // C1's vouchers of the window are firm 002's and a voucher of another year: C1 is idle in firm 001's year
+            const string lcIdle = "UPDATE MSAJAG.CLIENTMASTER SET ECONFIRM = 'N' WHERE CLIENTCODE = 'C1';" + @"
+INSERT INTO MSAJAG.CLIENTLEDGER (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, VOUCHERDATE, VOUCHERNO, NARRATION, DEBIT, CREDIT) VALUES ('002', '2024', 'C1', 'NSE', '05-Jun-2024', 4, 'Bill', 50, 0);
+INSERT INTO MSAJAG.CLIENTLEDGER (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, VOUCHERDATE, VOUCHERNO, NARRATION, DEBIT, CREDIT) VALUES ('001', '2023', 'C1', 'NSE', '06-Jun-2024', 5, 'Bill', 70, 0);";
             Velmera.branomex loSession = TestSession.Open(mcRows + lcIdle);
             DateTime ldStart = new DateTime(2024, 6, 1), ldEnd = new DateTime(2024, 6, 30);
             Assert.Empty(new TalroTo.SYDALIAApi().getFinancialstmt(ldStart, ldEnd, 0, "C1", 1, 0, "", loSession, new AldeRia.branomex(), 0, 0, "001").Tables["Ledger"].Rows);

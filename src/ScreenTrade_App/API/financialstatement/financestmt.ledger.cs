@@ -71,7 +71,7 @@ namespace financialstatement
                 lcSqlStatement = lcSqlStatement + "and l.voucherdate >= :startdate and l.voucherdate <= :enddate " + lcFilter + tcSubstring + ") stmt ";
                 if (tnPrintacctwithouttran == 0)
                 {
-                    lcSqlStatement = lcSqlStatement + "where clientcode in (select l.clientcode from msajag.clientledger l where l.voucherdate >= :startdate and l.voucherdate <= :enddate) ";
+                    lcSqlStatement = lcSqlStatement + "where clientcode in (select l.clientcode from msajag.clientledger l where l.voucherdate >= :startdate and l.voucherdate <= :enddate and l.financialyear = :finyear " + (tnIgnorefirmnumber == 0 ? "and l.firmnumber = :firmnumber" : "") + ") ";
                 }
                 lcSqlStatement = lcSqlStatement + "order by clientcode, sortorder, voucherdate, voucherno";
                 Oracle.ManagedDataAccess.Client.OracleCommand loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand(lcSqlStatement, loVelmera.gcConn);
