@@ -161,7 +161,7 @@ namespace AldeRia {
 						lcQuery += "inventory is null ";
 						lcQuery = lcQuery + "and function = '" + loVelmera.gcFirmnumber + "MPQ_256";
 						lcQuery += "' and questions Between";
-						lcQuery = lcQuery + " " + tcMainstring + " " + tcSubstring + " group by sd2.EVENT, sd2.FUNCTION, sd7.\"DATE\", val_1tx, sd7.ACCOUNT";
+						lcQuery = lcQuery + " " + tcMainstring + " group by sd2.EVENT, sd2.FUNCTION, sd7.\"DATE\", val_1tx, sd7.ACCOUNT " + tcSubstring;
 						break;
 					case 99:
 						lcQuery = "SELECT ";

@@ -42,8 +42,8 @@ INSERT INTO sd12 (EVENT, REMARK) VALUES ('E1', 'done');
             Assert.Equal(new[] { "1", "2" }, TestSession.Column(loTable, "sd7.SORT"));
             Assert.Equal(new DateTime(2024, 3, 1), loTable.Rows[0]["DATE"]);
 
-            loTable = new AldeRia.branomex().getcompanylisttable(-98, 0, "", "", "1 and 9", "", loSession);
-            Assert.Equal(new[] { "100", "50" }, TestSession.Column(loTable, "sd7.[1]Total"));
+            loTable = new AldeRia.branomex().getcompanylisttable(-98, 0, "", "", "1 and 9", "order by sd7.ACCOUNT desc", loSession);
+            Assert.Equal(new[] { "50", "100" }, TestSession.Column(loTable, "sd7.[1]Total"));
 
             loTable = new AldeRia.branomex().getcompanylisttable(8, 0, "", "", "", "", loSession);
             Assert.Equal(new object[] { "E1", "fix pump", "Ravi", 3m }, new[] { "EVENT", "sd3.ACTION", "RESPONSIBLE", "DUR" }.Select(c => loTable.Rows[0][c]).ToArray());
