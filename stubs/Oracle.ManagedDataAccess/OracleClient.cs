@@ -217,6 +217,8 @@ namespace Oracle.ManagedDataAccess.Client
                         }
                     }
                     catch (SqliteException) { }
+                    for (int lnX = 0; lnX < loResult.Columns.Length; lnX++)
+                        if (toSql.CastTypes.TryGetValue(loResult.Columns[lnX], out string lcType)) loResult.Types[lnX] = OracleResult.ColumnType(loResult.Rows, lnX, lcType);
                     return loResult;
                 }
                 catch (SqliteException loError)
@@ -271,7 +273,7 @@ namespace Oracle.ManagedDataAccess.Client
             return loResult;
         }
 
-        private static Type ColumnType(List<object[]> taRows, int tnColumn, string tcDecltype)
+        internal static Type ColumnType(List<object[]> taRows, int tnColumn, string tcDecltype)
         {
             if (tcDecltype.StartsWith("DATE") || tcDecltype.StartsWith("TIMESTAMP")) return typeof(DateTime);
             List<object> laValues = taRows.Select(r => r[tnColumn]).Where(v => v != DBNull.Value).ToList();

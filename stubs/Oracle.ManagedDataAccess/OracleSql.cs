@@ -29,6 +29,7 @@ namespace Oracle.ManagedDataAccess.Client
             public List<string> Binds = new List<string>();
             public List<string> Parameters = new List<string>();
             public ISet<string> QuotedNames = new HashSet<string>();
+            public IDictionary<string, string> CastTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase); // column alias -> CAST's target type
         }
 
         private static readonly string[] maClauses = { "SELECT", "FROM", "WHERE", "GROUP", "HAVING", "ORDER", "CONNECT", "START", "UNION", "EXCEPT", "INTERSECT", "FETCH" };
@@ -129,6 +130,14 @@ namespace Oracle.ManagedDataAccess.Client
                 else if (k.Kind == Kind.Text && OracleFunctions.TryParseSessionDate(k.Text.Substring(1, k.Text.Length - 2).Replace("''", "'"), out DateTime ldDate))
                     k.Text = OracleFunctions.Encode(ldDate).ToString("R", CultureInfo.InvariantCulture);
                 else if (k.Is("SYSDATE")) k.Text = "ORA_SYSDATE()";
+                else if (k.Is("CAST") && IsAt(t, Next(t, i), "("))
+                {
+                    int lnClose = Match(t, Next(t, i)), lnAs = Next(t, i) + 1, lnAlias = Next(t, lnClose);
+                    while (lnAs < lnClose && !t[lnAs].Is("AS")) lnAs = t[lnAs].Text == "(" ? Match(t, lnAs) + 1 : lnAs + 1;
+                    if (IsAt(t, lnAlias, "AS")) lnAlias = Next(t, lnAlias);
+                    if (lnAs < lnClose && lnAlias < t.Count && (t[lnAlias].Kind == Kind.Word || t[lnAlias].Kind == Kind.Quoted))
+                        loResult.CastTypes[t[lnAlias].Text.Trim('"')] = t[Next(t, lnAs)].Text.ToUpperInvariant();
+                }
                 else if (k.Kind == Kind.Symbol && k.Text == "/") k.Text = "* 1.0 /"; // Oracle divides as numbers, never as integers
                 else if (k.Is("LISTAGG"))
                 {
@@ -144,9 +153,13 @@ namespace Oracle.ManagedDataAccess.Client
                 }
                 else if (k.Is("WITHIN") && IsAt(t, Next(t, i), "GROUP") && IsAt(t, Next(t, Next(t, i)), "("))
                 {
-                    int lnOpen = Next(t, Next(t, i));
-                    t.RemoveRange(i, Match(t, lnOpen) - i + 1);
-                    i--;
+                    // Its ORDER BY goes inside group_concat's parentheses.
+                    int lnOpen = Next(t, Next(t, i)), lnClose = Match(t, lnOpen), lnInto = Prev(t, i);
+                    List<Token> loOrder = t.GetRange(lnOpen + 1, lnClose - lnOpen - 1);
+                    t.RemoveRange(i, lnClose - i + 1);
+                    t.InsertRange(lnInto, loOrder);
+                    t.Insert(lnInto, new Token(Kind.Space, " "));
+                    i = lnInto;
                 }
                 else if (k.Is("GENERATED") && t.Skip(i).FirstOrDefault(x => x.Is("IDENTITY") || x.Text == "," || x.Text == ")") is Token loIdentity && loIdentity.Is("IDENTITY"))
                 {
@@ -230,7 +243,7 @@ namespace Oracle.ManagedDataAccess.Client
             return false;
         }
 
-        #region || with NULL as ''
+        #region || with NULL as '', and NULL when every part is
         private static void RewriteConcat(List<Token> t)
         {
             for (int i = 0; i < t.Count; i++)
@@ -243,13 +256,17 @@ namespace Oracle.ManagedDataAccess.Client
                     t.Insert(lnLeftend + 1, new Token(Kind.Symbol, ")"));
                     t.Insert(lnLeft, new Token(Kind.Symbol, "("));
                     t.Insert(lnLeft, new Token(Kind.Word, "ORA_STR"));
-                    i += 3;
+                    t.Insert(lnLeft, new Token(Kind.Symbol, "("));
+                    t.Insert(lnLeft, new Token(Kind.Word, "NULLIF")); // the whole chain: '' is NULL
+                    i += 5;
                 }
                 int lnRight = Next(t, i);
                 int lnRightend = PrimaryEnd(t, lnRight);
                 t.Insert(lnRightend + 1, new Token(Kind.Symbol, ")"));
                 t.Insert(lnRight, new Token(Kind.Symbol, "("));
                 t.Insert(lnRight, new Token(Kind.Word, "ORA_STR"));
+                if (!IsAt(t, Next(t, lnRightend + 3), "||"))
+                    t.InsertRange(lnRightend + 4, new[] { new Token(Kind.Symbol, ","), new Token(Kind.Text, "''"), new Token(Kind.Symbol, ")") });
             }
         }
 

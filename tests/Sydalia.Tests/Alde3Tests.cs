@@ -162,6 +162,7 @@ INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) V
             Velmera.branomex loSession = TestSession.Open(mcAccounts);
             Assert.Equal(new[] { "Cancel on 04-JAN-24 by C9 (10:15)", null, null }, TestSession.Column(Accounts(loSession, 27, " order by 1"), "REMARKS"));
             Assert.Equal(new[] { "Encashed", "Pending", "Pending" }, TestSession.Column(Accounts(loSession, 7, " order by 2"), "STATUS"));
+            Assert.Equal(new[] { "2", "3" }, TestSession.Column(Accounts(loSession, 12, "(Credno1||credno2||CUST_IDNO||CUST_CONT) is null order by 1"), "NUMBER"));
             DataRow loRow = Assert.Single(Accounts(loSession, 25, "").Rows.Cast<DataRow>());
             Assert.Equal("read,write", loRow["access"]);
             Assert.Equal("Admin", loRow["NAME"]);

@@ -213,6 +213,7 @@ INSERT INTO ARENDER (FIRMNUMBER, USERID) VALUES ('001', 'ADMIN');
                 Assert.Equal(new[] { "B1 doc1.pdf ANGEL Firm one Header Yes", "B2 doc2.pdf ANGEL Firm one Header No" },
                     Rows(loTable, "BRANCHCODE", "LADOCNAME", "DIGITALPROVIDER", "FIRMNAME", "REPORTHEADER", "FILEEXISTS"));
                 Assert.Equal(lcFile, loTable.Rows[0]["FILEPATH"]);
+                Assert.Equal(new DateTime(2024, 1, 5), loTable.Rows[0]["ACTIVITYDATE"]);
                 Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
             }
             finally { System.IO.File.Delete(lcFile); }
