@@ -42,8 +42,8 @@ INSERT INTO sd12 (EVENT, REMARK) VALUES ('E1', 'done');
             Assert.Equal(new[] { "1", "2" }, TestSession.Column(loTable, "sd7.SORT"));
             Assert.Equal(new DateTime(2024, 3, 1), loTable.Rows[0]["DATE"]);
 
-            loTable = new AldeRia.branomex().getcompanylisttable(-98, 0, "", "", "1 and 9", "", loSession);
-            Assert.Equal(new[] { "100", "50" }, TestSession.Column(loTable, "sd7.[1]Total"));
+            loTable = new AldeRia.branomex().getcompanylisttable(-98, 0, "", "", "1 and 9", "order by sd7.ACCOUNT desc", loSession);
+            Assert.Equal(new[] { "50", "100" }, TestSession.Column(loTable, "sd7.[1]Total"));
 
             loTable = new AldeRia.branomex().getcompanylisttable(8, 0, "", "", "", "", loSession);
             Assert.Equal(new object[] { "E1", "fix pump", "Ravi", 3m }, new[] { "EVENT", "sd3.ACTION", "RESPONSIBLE", "DUR" }.Select(c => loTable.Rows[0][c]).ToArray());
@@ -162,6 +162,7 @@ INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) V
             Velmera.branomex loSession = TestSession.Open(mcAccounts);
             Assert.Equal(new[] { "Cancel on 04-JAN-24 by C9 (10:15)", null, null }, TestSession.Column(Accounts(loSession, 27, " order by 1"), "REMARKS"));
             Assert.Equal(new[] { "Encashed", "Pending", "Pending" }, TestSession.Column(Accounts(loSession, 7, " order by 2"), "STATUS"));
+            Assert.Equal(new[] { "2", "3" }, TestSession.Column(Accounts(loSession, 12, "(Credno1||credno2||CUST_IDNO||CUST_CONT) is null order by 1"), "NUMBER"));
             DataRow loRow = Assert.Single(Accounts(loSession, 25, "").Rows.Cast<DataRow>());
             Assert.Equal("read,write", loRow["access"]);
             Assert.Equal("Admin", loRow["NAME"]);

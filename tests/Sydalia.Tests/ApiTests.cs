@@ -58,7 +58,10 @@ INSERT INTO MSAJAG.CONTRACTMASTER (FIRMNUMBER, VCHCLIENTCODE, VCHEXCHANGE, VCHBO
         [Fact]
         public void the_ledger_keeps_idle_accounts_only_when_asked_and_e_confirmation_clients_when_asked()
         {
-            const string lcIdle = "UPDATE MSAJAG.CLIENTMASTER SET ECONFIRM = 'N' WHERE CLIENTCODE = 'C1';";
+            // C1's vouchers of the window are firm 002's and a voucher of another year: C1 is idle in firm 001's year
+            const string lcIdle = "UPDATE MSAJAG.CLIENTMASTER SET ECONFIRM = 'N' WHERE CLIENTCODE = 'C1';" + @"
+INSERT INTO MSAJAG.CLIENTLEDGER (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, VOUCHERDATE, VOUCHERNO, NARRATION, DEBIT, CREDIT) VALUES ('002', '2024', 'C1', 'NSE', '05-Jun-2024', 4, 'Bill', 50, 0);
+INSERT INTO MSAJAG.CLIENTLEDGER (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, VOUCHERDATE, VOUCHERNO, NARRATION, DEBIT, CREDIT) VALUES ('001', '2023', 'C1', 'NSE', '06-Jun-2024', 5, 'Bill', 70, 0);";
             Velmera.branomex loSession = TestSession.Open(mcRows + lcIdle);
             DateTime ldStart = new DateTime(2024, 6, 1), ldEnd = new DateTime(2024, 6, 30);
             Assert.Empty(new TalroTo.SYDALIAApi().getFinancialstmt(ldStart, ldEnd, 0, "C1", 1, 0, "", loSession, new AldeRia.branomex(), 0, 0, "001").Tables["Ledger"].Rows);
@@ -84,9 +87,13 @@ INSERT INTO MSAJAG.CONTRACTMASTER (FIRMNUMBER, VCHCLIENTCODE, VCHEXCHANGE, VCHBO
         [Fact]
         public void getCapitalgainstmt_values_each_sale_against_the_average_purchase_and_its_term()
         {
-            Velmera.branomex loSession = TestSession.Open(mcRows);
+            // a purchase after the sale and another firm's purchase are not in the sale's buy rate
+            Velmera.branomex loSession = TestSession.Open(mcRows + @"
+INSERT INTO CASHFOTRANSACTION (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, BOOKTYPE, SETTNO, TRANDATE, CONTRACTNO, PRODUCT, SCRIPCODE, BUYSELL, QUANTITY, RATE, BROKERAGE) VALUES ('001', '2024', 'C1', 'NSE', 'RL', 204, '25-May-2024', 9, 'CASH', 'INFY', 'B', 20, 160, 1);
+INSERT INTO CASHFOTRANSACTION (FIRMNUMBER, FINANCIALYEAR, CLIENTCODE, EXCHANGE, BOOKTYPE, SETTNO, TRANDATE, CONTRACTNO, PRODUCT, SCRIPCODE, BUYSELL, QUANTITY, RATE, BROKERAGE) VALUES ('002', '2024', 'C1', 'NSE', 'RL', 201, '02-May-2024', 1, 'CASH', 'INFY', 'B', 100, 50, 1);");
             DataTable loTable = new TalroTo.SYDALIAApi().getCapitalgainstmt(mdStart, mdEnd, mdEnd, "", "", "C1", "001", "", loSession, new AldeRia.branomex());
             Assert.Single(loTable.Rows);
+            Assert.Equal(120m, loTable.Rows[0]["BUYRATE"]);
             Assert.Equal(150m, loTable.Rows[0]["CAPITALGAIN"]);
             Assert.Equal("LONG TERM", loTable.Rows[0]["GAINTERM"]);
         }
