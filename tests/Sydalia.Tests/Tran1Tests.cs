@@ -344,12 +344,12 @@ INSERT INTO ld_finapp_client_confemail_log (cfirmid, cclientcode, cbranchcode, c
         }
 
         [Theory]
-        [InlineData(2, 0, 0, 0, 0, "", "DOCUSIGN", "C1 C1 C2 C3")]
-        [InlineData(1, 1, 0, 0, 0, "", "", "C1 C1 C2 C3")]
-        [InlineData(1, 0, 1, 0, 0, "", "", "C1 C2 C3")]
-        [InlineData(1, 0, 0, 0, 2, "", "", "C1 C1")]
-        [InlineData(1, 0, 0, 0, 1, "", "", "C1 C2")]
-        public void Confdigitalclientfilter_modes_merge_bounced_and_confirmation_sources(int tnAngle, int tnMerge, int tnBounced, int tnFailures, int tnIgnore, string tcName, string tcProvider, string tcClients)
+        [InlineData(2, 0, 0, 0, "DOCUSIGN", "C1 C1 C2 C3")]
+        [InlineData(1, 1, 0, 0, "", "C1 C1 C2 C3")]
+        [InlineData(1, 0, 1, 0, "", "C1 C2 C3")]
+        [InlineData(1, 0, 0, 2, "", "C1 C1")]
+        [InlineData(1, 0, 0, 1, "", "C1 C2")]
+        public void Confdigitalclientfilter_modes_merge_bounced_and_confirmation_sources(int tnAngle, int tnMerge, int tnBounced, int tnIgnore, string tcProvider, string tcClients)
         {
             Velmera.branomex loSession = ConfirmationSession();
             Start.RunScript(loSession.gcConn, @"
@@ -362,7 +362,7 @@ INSERT INTO client_brok_details (cclientcode, casset_class, nstatus, cconfemaila
 INSERT INTO str_client (cclientcode, cfirmid, casset_class, crefcode) VALUES ('C3', '001', '1', 'R1');
 UPDATE str_client_rela SET ncsetno = 101 WHERE cclientcode = 'C3';
 UPDATE LD_FIN_CONTRACTPRINT_DET_FIRM SET ccontract_prefix_suffix = 'CT', CBOUNCE_REMARKS = 'Cheque bounced' WHERE cclientcode = 'C3';");
-            DataTable loTable = new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, tnAngle, 0, "", tcName, tcProvider, "", tnBounced, tnFailures, null, "", "", tnIgnore, 0, tnMerge, 1, 0, 0, "", 0);
+            DataTable loTable = new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, tnAngle, 0, "", "", tcProvider, "", tnBounced, 0, null, "", "", tnIgnore, 0, tnMerge, 1, 0, 0, "", 0);
             Assert.Equal(tcClients, string.Join(" ", TestSession.Column(loTable, "CCLIENTCODE")));
         }
 
