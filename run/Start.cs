@@ -103,7 +103,9 @@ namespace Sydalia.Run
                 bool llBlock = loStatement.ToString().TrimStart().StartsWith("BEGIN", StringComparison.OrdinalIgnoreCase);
                 if (llBlock ? lcTrimmed.Equals("END;", StringComparison.OrdinalIgnoreCase) : lcTrimmed.EndsWith(";"))
                 {
-                    using (OracleCommand loCommand = new OracleCommand(loStatement.ToString().Trim(), toConnection))
+                    string lcCommand = loStatement.ToString().Trim();
+                    if (!llBlock) lcCommand = lcCommand.Substring(0, lcCommand.Length - 1);
+                    using (OracleCommand loCommand = new OracleCommand(lcCommand, toConnection))
                         loCommand.ExecuteNonQuery();
                     loStatement.Clear();
                 }
