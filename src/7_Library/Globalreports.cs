@@ -74,6 +74,10 @@ namespace globalreports
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcSubbranchcode += ") ";
+                                }
 
                             }
                         }
@@ -129,6 +133,10 @@ namespace globalreports
                                         lcFamilycode += ") ";
                                         break;
                                     }
+                                }
+                                else
+                                {
+                                    lcFamilycode += ") ";
                                 }
                             }
                         }
