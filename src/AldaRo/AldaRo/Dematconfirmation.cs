@@ -83,6 +83,10 @@ namespace dematconfirmation
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcBranchcode = lcBranchcode + ")";
+                                }
                             }
                         }
                         else
@@ -139,6 +143,10 @@ namespace dematconfirmation
                                         lcSubhocodevalue = lcSubhocodevalue + ")";
                                         break;
                                     }
+                                }
+                                else
+                                {
+                                    lcSubhocodevalue = lcSubhocodevalue + ")";
                                 }
                             }
                         }
@@ -550,7 +558,7 @@ namespace dematconfirmation
               {
                   if (Regex.Match(excep.StackTrace, "line").Index > 0)
                   {
-                      line = Convert.ToInt32(excep.StackTrace.Substring(excep.StackTrace.IndexOf("line", 0) + 5));
+                      int.TryParse(Regex.Match(excep.StackTrace, @"line (\d+)").Groups[1].Value, out line);
                   }
               }
               loVelmera.gcErrormessage = "Error Message: " + excep.Message + System.Environment.NewLine + "Function: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " Line No.: " + line;
