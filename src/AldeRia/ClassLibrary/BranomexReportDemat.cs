@@ -110,6 +110,11 @@ namespace AldeRia
 
                             }
 
+                            if (!lcBranchcondition.EndsWith(")"))
+                            {
+                                lcBranchcondition = lcBranchcondition + ")";
+                            }
+
                             if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1 ||
                                 loVelmera.gnTeamleaderfilter == 1 || loVelmera.gnIntroducerfilter == 1 || loVelmera.gnRelationshipfilter == 1 ||
                                 loVelmera.gnCurDealerfilter == 1 || loVelmera.gnCrossdealerfilter == 1)
@@ -186,6 +191,10 @@ namespace AldeRia
 
                                 }
 
+                                if (!lcSubbranchcondition.EndsWith(")"))
+                                {
+                                    lcSubbranchcondition = lcSubbranchcondition + ")";
+                                }
                             }
                         }
                         else
@@ -410,7 +419,7 @@ order by partycode, a.branchcode,valtablename,isin";
                 {
                     if (Regex.Match(erre.StackTrace, "line ").Index > 0)
                     {
-                        lnError = Convert.ToInt32(erre.StackTrace.Substring(erre.StackTrace.IndexOf("line ", 0) + 5));
+                        int.TryParse(Regex.Match(erre.StackTrace, @"line (\d+)").Groups[1].Value, out lnError);
                     }
                 }
 
