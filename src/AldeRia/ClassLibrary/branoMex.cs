@@ -136,7 +136,7 @@ namespace AldeRia
                     lcSql = lcSql + " and a.atransdate between '" + tdFromdate.ToString("dd/MMM/yyyy") + "' ";
                     lcSql = lcSql + " and '" + tdTodate.ToString("dd/MMM/yyyy") + "' ";
                     lcSql += " left join am_invoicedata c on c.aparentid=a.aentryid and x.pono=c.apono ";
-                    lcSql = lcSql + " left join am_invoice d on d.avendor in (select avendor from (select " + multifirm + ")) ";
+                    lcSql = lcSql + " left join (select max(anumber) as anumber from am_invoice where avendor in (select avendor from (select " + multifirm + "))) d on 1=1 ";
                     lcSql = lcSql + " where x.vendor in (select avendor from (select " + multifirm + ")) ";
                     lcSql = lcSql + " and a.afinancialyear='" + (tcFinancialyear ?? string.Empty).Replace("'", "''") + "'";
                     lcSql += " GROUP BY x.aentryid, x.aaccid, numberofdays, x.afromdate, x.atodate, x.vendor, numberofdays, guessamt,x.clientcode,";
@@ -221,7 +221,7 @@ namespace AldeRia
                     lcSql = lcSql + " and a.atransdate between '" + tdFromdate.ToString("dd/MMM/yyyy") + "' ";
                     lcSql = lcSql + " and '" + tdTodate.ToString("dd/MMM/yyyy") + "' ";
                     lcSql += " left join am_invoicedata c on c.aparentid=a.aentryid and x.pono=c.apono ";
-                    lcSql = lcSql + " left join am_invoice d on d.avendor in (select avendor from (select " + multifirm + ")) ";
+                    lcSql = lcSql + " left join (select max(anumber) as anumber from am_invoice where avendor in (select avendor from (select " + multifirm + "))) d on 1=1 ";
                     lcSql = lcSql + " where x.vendor in (select avendor from (select " + multifirm + ")) ";
                     lcSql = lcSql + " and a.afinancialyear='" + (tcFinancialyear ?? string.Empty).Replace("'", "''") + "'";
                     lcSql += " GROUP BY x.aentryid, x.aaccid, numberofdays, x.afromdate, x.atodate, x.vendor, numberofdays, guessamt,x.clientcode,";
