@@ -83,6 +83,11 @@ namespace AldeRia
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcBankcode += ")) AND ";
+                                        lcBankwithoutledgers += "))";
+                                    }
                                 }
 
                                 if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1 || loVelmera.gnTeamleaderfilter == 1 || loVelmera.gnIntroducerfilter == 1 || loVelmera.gnRelationshipfilter == 1 || loVelmera.gnCurDealerfilter == 1 || loVelmera.gnCrossdealerfilter == 1)
@@ -136,6 +141,10 @@ namespace AldeRia
                                                 lcBankwithledgers += ")) AND ";
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            lcBankwithledgers += ")) AND ";
                                         }
                                     }
                                 }
