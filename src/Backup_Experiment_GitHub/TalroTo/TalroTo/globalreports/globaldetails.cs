@@ -99,6 +99,11 @@ namespace globalreports
 										}
 									}
 								}
+								if (lcWhereclause.EndsWith(","))
+								{
+									lcWhereclause = lcWhereclause.TrimEnd(',') + ")";
+									lcBrokeragefirmclause = lcBrokeragefirmclause.TrimEnd(',') + ")";
+								}
 							}
 							else
 							{
@@ -160,6 +165,10 @@ namespace globalreports
 										}
 									}
 								}
+								if (lcFinalbranchclause.EndsWith(","))
+								{
+									lcFinalbranchclause = lcFinalbranchclause.TrimEnd(',') + "))";
+								}
 							}
 						}
 						else
@@ -183,7 +192,7 @@ namespace globalreports
 				lcEntirebooktypeclause = " and trdnotionalinteg.barind <> 'B' and trdnotionalinteg.bargaindate >= :lddate1 and trdnotionalinteg.bargaindate <= :lddate2 ";
 				if (tnEntireexchange == 0)
 				{
-					lcExchangeclause = " and trdbook.exchange in ('" + tcExchangecode.Replace(",", "','") + "')";
+					lcExchangeclause = " and trdbook.exchange in ('" + tcExchangecode.Replace("'", "''").Replace(",", "','") + "')";
 				}
 				else
 				{
@@ -191,7 +200,7 @@ namespace globalreports
 				}
 				if (tnEntireexchange == 0)
 				{
-					lcNotionalexchangeclause = " and trdnotionalinteg.exchange in ('" + tcExchangecode.Replace(",", "','") + "')";
+					lcNotionalexchangeclause = " and trdnotionalinteg.exchange in ('" + tcExchangecode.Replace("'", "''").Replace(",", "','") + "')";
 				}
 				else
 				{
@@ -199,7 +208,7 @@ namespace globalreports
 				}
 				if ((tnEntireexchange == 0 && tnEntirebooktype == 0))
 				{
-					lcBooktypeclause = " and trdbook.booktype in ('" + tcBooktypecode.Replace(",", "','") + "')";
+					lcBooktypeclause = " and trdbook.booktype in ('" + tcBooktypecode.Replace("'", "''").Replace(",", "','") + "')";
 				}
 				else
 				{
@@ -207,7 +216,7 @@ namespace globalreports
 				}
 				if ((tnEntireexchange == 0 && tnEntirebooktype == 0))
 				{
-					lcNotionalbooktypeclause = " and trdnotionalinteg.booktype in ('" + tcBooktypecode.Replace(",", "','") + "')";
+					lcNotionalbooktypeclause = " and trdnotionalinteg.booktype in ('" + tcBooktypecode.Replace("'", "''").Replace(",", "','") + "')";
 				}
 				else
 				{
@@ -233,7 +242,7 @@ namespace globalreports
 				}
 				if (tnIgnorefirmnumber != 0)
 				{
-					lcFirmclause = " and trdbook.firmnumber in ('" + tcFirmfilter.Replace(",", "','") + "')";
+					lcFirmclause = " and trdbook.firmnumber in ('" + tcFirmfilter.Replace("'", "''").Replace(",", "','") + "')";
 				}
 				else
 				{
@@ -241,7 +250,7 @@ namespace globalreports
 				}
 				if (tnIgnorefirmnumber != 0)
 				{
-					lcNotionalfirmclause = " and trdnotionalinteg.firmnumber in ('" + tcFirmfilter.Replace(",", "','") + "')";
+					lcNotionalfirmclause = " and trdnotionalinteg.firmnumber in ('" + tcFirmfilter.Replace("'", "''").Replace(",", "','") + "')";
 				}
 				else
 				{
