@@ -46,12 +46,12 @@ public DataTable updatelottransaction
         {
         if (loVelmera.gaSubbranchho.Length<=75||loVelmera.gnIndividuallogin==1)
         {
-          lcUplevelselect="(Select ";
-          lcUplevelselect1="(Select ";
+          lcUplevelselect="";
+          lcUplevelselect1="";
           for(lnI=0;lnI<=loVelmera.gaSubbranchho.Length-1;lnI++)
           {
-          lcUplevelselect=lcUplevelselect+"Max("+loVelmera.gaSubbranchho[lnI]+".upallowatho"+") upallowsetho_" +",";
-          lcUplevelselect1=lcUplevelselect1+"c"+loVelmera.gaSubbranchho[lnI]+".upallowatho upallowsetho_" +",";
+          lcUplevelselect=lcUplevelselect+"Max("+loVelmera.gaSubbranchho[lnI]+".upallowatho"+") upallowsetho_" +loVelmera.gaSubbranchho[lnI]+",";
+          lcUplevelselect1=lcUplevelselect1+"c"+loVelmera.gaSubbranchho[lnI]+".upallowatho allowsetatho_" +loVelmera.gaSubbranchho[lnI]+",";
           if(lnI+1<= loVelmera.gaSubbranchho.Length-1)
           {
             if(loVelmera.gaSubbranchho[lnI+1].Trim()!=string.Empty)
@@ -79,24 +79,23 @@ public DataTable updatelottransaction
         }
         if(loVelmera.gnFamilyfilter==1||loVelmera.gnSubFamilyfilter==1||loVelmera.gnDealerfilter==1||loVelmera.gnTeamleaderfilter==1||loVelmera.gnIntroducerfilter==1||loVelmera.gnRelationshipfilter==1||loVelmera.gnCurDealerfilter==1||loVelmera.gnCrossdealerfilter==1)
         {
-          lcUplevelselect2=lcUplevelselect2+"(Select ";
           for(lnI=0;lnI<=loVelmera.gaSubbranchcode.Length-1;lnI++)
           {
             if(loVelmera.gnFamilyfilter==1)
             {
-              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowatfm upallowsetfm_" +",";
+              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowatfm upallowsetfm_" +loVelmera.gaSubbranchcode[lnI]+",";
             }
             else if(loVelmera.gnSubFamilyfilter==1)
             {
-              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowatsf upallowsetsf_" +",";
+              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowatsf upallowsetsf_" +loVelmera.gaSubbranchcode[lnI]+",";
             }
             else if(loVelmera.gnDealerfilter==1)
             {
-              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowatde upallowsetde_" +",";
+              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowatde upallowsetde_" +loVelmera.gaSubbranchcode[lnI]+",";
             }
             else if(loVelmera.gnCurDealerfilter==1)
             {
-              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowatcd upallowsetcd_" +",";
+              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowatcd upallowsetcd_" +loVelmera.gaSubbranchcode[lnI]+",";
             }
             else if(loVelmera.gnCrossdealerfilter==1)
             {
@@ -104,15 +103,15 @@ public DataTable updatelottransaction
             }
             else if(loVelmera.gnTeamleaderfilter==1)
             {
-              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowattd upallowsettd_" +",";
+              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowattd upallowsettd_" +loVelmera.gaSubbranchcode[lnI]+",";
             }
             else if(loVelmera.gnIntroducerfilter==1)
             {
-              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowatit upallowsetit_" +",";
+              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowatit upallowsetit_" +loVelmera.gaSubbranchcode[lnI]+",";
             }
             else
             {
-              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowatmg upallowsetmg_" +",";
+              lcUplevelselect2=lcUplevelselect2+loVelmera.gaSubbranchcode[lnI]+".upallowatmg upallowsetmg_" +loVelmera.gaSubbranchcode[lnI]+",";
             }
             if(lnI+1<= loVelmera.gaSubbranchcode.Length-1)
             {
@@ -212,7 +211,7 @@ public DataTable updatelottransaction
     {
       if(Regex.Match(loEx.StackTrace, @":line ").Index>0)
       {
-        lnLinenumber=Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf(":line ",0)+6));
+        lnLinenumber=Convert.ToInt32(Regex.Match(loEx.StackTrace, @":line (\d+)").Groups[1].Value);
       }
     }
     loVelmera.gcErrormessage="ERROR :"+loEx.Message+Environment.NewLine+"METHOD: "+System.Reflection.MethodBase.GetCurrentMethod().Name +"Line: "+ lnLinenumber;
