@@ -66,6 +66,10 @@ namespace AldeRia
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcBranchcondition += ")";
+                                }
                             }
                             if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1
                                 || loVelmera.gnTeamleaderfilter == 1 || loVelmera.gnIntroducerfilter == 1 || loVelmera.gnRelationshipfilter == 1
@@ -118,6 +122,10 @@ namespace AldeRia
                                             lcBranchcondition += ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcBranchcondition += ")";
                                     }
                                 }
                             }
@@ -217,7 +225,7 @@ namespace AldeRia
                     + "NVL(legacy_system,0) AS \"Has a prior system transferred in this contract (Legacy) YES/NO\", "
                     + "Legacy_system AS \"Was the legacy system prior to going live with the Northgate Lending IPA?/YES/NO\", "
                     + "X. insprem AS \"Premium amount charged to the Customer\", "
-                    + "(select   count(* ) from insurauth) AS \"Number of collateral available on the agreement at origination. Excluding any replacements.\", "
+                    + "(select   count(* ) from insurauth where insurauth.accountno = I.ACCOUNTNO) AS \"Number of collateral available on the agreement at origination. Excluding any replacements.\", "
                     + " ((D.TENORVALUE)||' '||INITCAP(D.TENOR))AS \"COOLING OFF PERIOD\", "
                     + "(case INSSTLV.INSTLCALCCODE  when 1 then 'Upfront'  else 'Added to the negotiated interest rate applied to the Principal element of the Monthly repayment Amount and continues to be charged for the full term of the Account' end)  AS \"Single Premmium Deduction\","
                     + " L9.DESCRIPTION AS POLICYID,L9.DATE_FROM AS POLICYDATE, L9.STATUS POLICYSTATUS,"
@@ -233,7 +241,7 @@ namespace AldeRia
 
                     + "(CASE WHEN PARATWO.PARAHEADER='Negotiated Closure' THEN  ACCOUNTSETTLEMENT.ENTRYDATE ELSE '' END) AS \"Negotiated Agreement Start Date\", " 
 
-                    + "(select  sum(amount) FROM FN_INLS_AMT_REPSREPH G  WHERE MSOURCE='CASH' AND G.PRINCRECEIVED>0  AND G.VALUEDATE < G.ENTRYDATE) AS \"Repayment Occurred  prior to the date of Completion\"," 
+                    + "(select  sum(amount) FROM FN_INLS_AMT_REPSREPH G  WHERE MSOURCE='CASH' AND G.ACCOUNTNO = I.ACCOUNTNO AND G.PRINCRECEIVED>0  AND G.VALUEDATE < G.ENTRYDATE) AS \"Repayment Occurred  prior to the date of Completion\"," 
                     + "Para4.PARAHEADER   AS \"Repayment at Closure\",  "
                     + "FEEAMOUNT.AMOUNT AS \" Repayment at Closure Value \", " 
                     + "Para5.PARAHEADER AS \"Call Initiated/Sent\" , "
@@ -268,7 +276,7 @@ namespace AldeRia
                     + " LEFT OUTER JOIN MGDT D ON D.BRANCHCODE = INVESTOR.INVESTOR_ID AND D.CUSTTYPE = 'BRANCH' "
                     + " LEFT OUTER JOIN  MGHAS E ON A.ACCOUNTNO = E.ACCOUNTNO AND E.MSOURCE = 'INSURANCE' AND E.AUDUSER IS NULL "
                                 + "left join  FN_INLS_DEALERGROUP On I.LENDCODE= FN_INLS_DEALERGROUP.GROUPID AND GROUPHEADER = 'Lender Ownership' AND STARTDATE<=(SELECT SYSDATE FROM DUAL)  AND(FN_INLS_DEALERGROUP.ENDDATE >= (SELECT SYSDATE FROM DUAL) OR FN_INLS_DEALERGROUP.ENDDATE IS NULL) "
-                                + "inner join FN_INLS_INVESTORPRODUCT M on M.INVESTORPRODID =FN_INLS_DEALERGROUP.INVESTORPRODID AND  STARTDATE<=(SELECT SYSDATE FROM DUAL)  AND(M.ENDDATE >= (SELECT SYSDATE FROM DUAL) OR M.ENDDATE IS NULL) "
+                                + "left join FN_INLS_INVESTORPRODUCT M on M.INVESTORPRODID =FN_INLS_DEALERGROUP.INVESTORPRODID AND  STARTDATE<=(SELECT SYSDATE FROM DUAL)  AND(M.ENDDATE >= (SELECT SYSDATE FROM DUAL) OR M.ENDDATE IS NULL) "
                                 + "left join  PARAMETERDETAIL On M.PARAMETERDETAILID2= PARAMETERDETAIL.ALPHACODE AND PARAMETERDETAIL.PARAHEADERID = 120 "
                                 + "left JOIN PARAMETERHEADER ON PARAMETERHEADER.PARAHEADERID = PARAMETERDETAIL.PARAHEADERID "
                                 + "LEFT OUTER JOIN  CUSTOMER ON CUSTOMER.CUSTOMERID = L5.CUSTOMERID "
@@ -462,7 +470,7 @@ namespace AldeRia
                     + "NVL(legacy_system,0) AS \"Has a prior system transferred in this contract (Legacy) YES/NO\", " 
                     + "Legacy_system AS \"Was the legacy system prior to going live with the Northgate Lending IPA?/YES/NO\", " 
                     + "X. insprem AS \"Premium amount charged to the Customer\", "
-                    + "(select count(* ) from insurauth) AS \"Number of collateral available on the agreement at origination. Excluding any replacements.\", "
+                    + "(select count(* ) from insurauth where insurauth.accountno = I.ACCOUNTNO) AS \"Number of collateral available on the agreement at origination. Excluding any replacements.\", "
                     + " ((D.TENORVALUE)||' '||INITCAP(D.TENOR))AS \"COOLING OFF PERIOD\", "
 
                    + "(case INSSTLV.INSTLCALCCODE  when 1 then 'Upfront'  else 'Added to the negotiated interest rate applied to the Principal element of the Monthly repayment Amount and continues to be charged for the full term of the Account' end)  AS \"Single Premmium Deduction\","
@@ -479,7 +487,7 @@ namespace AldeRia
                     + "NVL(FN_INLS_TERMLINKAGE.ANGLEID,0)*100 AS \"Negotiated Interest Rate *A \", "
 
                     + "(CASE WHEN PARATWO.PARAHEADER='Negotiated Closure' THEN  ACCOUNTSETTLEMENT.ENTRYDATE ELSE '' END) AS \"Negotiated Agreement Start Date\", "
-                    + "(select  sum(amount) FROM FN_INLS_AMT_REPSREPH G  WHERE MSOURCE='CASH' AND G.PRINCRECEIVED>0  AND G.VALUEDATE < G.ENTRYDATE) AS \"Repayment Occurred  prior to the date of Completion\", "
+                    + "(select  sum(amount) FROM FN_INLS_AMT_REPSREPH G  WHERE MSOURCE='CASH' AND G.ACCOUNTNO = I.ACCOUNTNO AND G.PRINCRECEIVED>0  AND G.VALUEDATE < G.ENTRYDATE) AS \"Repayment Occurred  prior to the date of Completion\", "
 
                     + "Para4.PARAHEADER   AS \"Repayment at Closure\",  "
                     + "FEEAMOUNT.AMOUNT AS \"Repayment at Closure Value\", " 
