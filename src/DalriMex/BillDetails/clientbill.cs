@@ -59,7 +59,7 @@ namespace Billdetails
 				{
 					if (Microsoft.VisualBasic.Conversion.Val(Regex.Match(ex.StackTrace, @"(?<=\bline\s+)\d+(?=\s*$)").Index.ToString()) > 0)
 					{
-						lnLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+						lnLine = Convert.ToInt32(Regex.Match(ex.StackTrace, @"(?<=\bline\s+)\d+(?=\s*$)").Value);
 					}
 				}
 				lobranomex.gcErrormessage = "Error occurred : " + ex.Message + Environment.NewLine + " @" + MethodBase.GetCurrentMethod().Name + " @ " + lnLine;
