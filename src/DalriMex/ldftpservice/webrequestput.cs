@@ -327,7 +327,7 @@ namespace ftpservertransfer
                         }
                     }
 
-                    ProcessSFTPTransfer(tcFilename, tcWritefilename, lcServeripaddress, lnPortnumber, lcUsername, lcPassword, lobranomex);
+                    ProcessSFTPTransfer(tcFilename, string.IsNullOrWhiteSpace(tcWritefilename) ? tcFilepath + tcFilename : tcWritefilename, lcServeripaddress, lnPortnumber, lcUsername, lcPassword, lobranomex);
 
                 }
                 else
@@ -437,7 +437,7 @@ namespace ftpservertransfer
                     return;
                 }
 
-                lcHandle = psobjSFTP.OpenFile(lcTargetFile, "writeOnly", "createTrunc");
+                lcHandle = psobjSFTP.OpenFile(tcOutputlocation.Trim() + lcTargetFile, "writeOnly", "createTrunc");
                 if (lcHandle == null)
                 {
 
