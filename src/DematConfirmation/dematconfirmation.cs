@@ -242,7 +242,7 @@ namespace dematconfirmation
                 {
                     if (Regex.Match(poException.StackTrace, Interaction.LookUpMessage(696)).Index > 0)
                     {
-                        lnlinenumber = Convert.ToInt32(poException.StackTrace.Substring(poException.StackTrace.IndexOf(Interaction.LookUpMessage(707), 0) + 6));
+                        int.TryParse(Regex.Match(poException.StackTrace.Substring(poException.StackTrace.IndexOf(Interaction.LookUpMessage(707), 0) + 6), @"^\d+").Value, out lnlinenumber);
                     }
 
                 }
