@@ -72,6 +72,10 @@ namespace globalreports
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcSubbranchholist += "  ) ";
+                                }
                             }
                         }
                         else
@@ -131,6 +135,10 @@ namespace globalreports
                                         lcSubbranchlist += "  ) ";
                                         break;
                                     }
+                                }
+                                else
+                                {
+                                    lcSubbranchlist += "  ) ";
                                 }
                             }
                         }
