@@ -61,7 +61,7 @@ namespace Billdetails
                 #region
                 if (tcClientfilter.Trim() != string.Empty)
                 {
-                    lcSqlwhere = lcSqlwhere + " and (" + tcClientfilter.Replace("^^", "/") + ")";
+                    lcSqlwhere = lcSqlwhere + " and (" + tcClientfilter.Replace("^^", "'") + ")";
                 }
                 if (!string.IsNullOrEmpty(tcStartclientcode))
                 {
@@ -320,7 +320,7 @@ namespace Billdetails
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0)
                     {
-                        ln_Err = Convert.ToInt32((ex.StackTrace.Substring(ex.StackTrace.IndexOf(@":line ", 0) + 6)));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value, out ln_Err);
                     }
                 }
                 loVelmera.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + @"ErrorCode : " + MethodBase.GetCurrentMethod().Name + @", LineNo : " + ln_Err;
