@@ -987,7 +987,7 @@ namespace tranpluspos
                                     loContractname = string.Format("{5}-{0:ddmmyyyy}-{1}-{2}-{3}-{4}-TransPlusContract.pdf", tdTransactiondate.ToString("dd/MMM/yyyy"), loClientconf.Rows[i1]["cbranchcode"], loClientconf.Rows[i1]["CBROKERCODE"], loClientconf.Rows[i1]["cclientcode"], 0, tcFilepath);
                                 else
                                     loContractname = string.Format("{6}-{0:ddmmyyyy}-{1}-{2}-{3}-{5}-{4}-TransPlusContract.pdf", tdTransactiondate.ToString("dd/MMM/yyyy"), loClientconf.Rows[i1]["cbranchcode"],
-                                        loClientconf.Rows[i1]["CBROKERCODE"], loClientconf.Rows[i1]["cclientcode"], loVelmera.gcFinancialyear.Substring(4, 2), loClientconf.Rows[i1]["NSTARTCONTRACT_NOS"].ToString().Trim().Substring(4), tcFilepath);
+                                        loClientconf.Rows[i1]["CBROKERCODE"], loClientconf.Rows[i1]["cclientcode"], loVelmera.gcFinancialyear.Substring(4, 2), loClientconf.Rows[i1]["NSTARTCONTRACT_NOS"].ToString().Trim().PadRight(4).Substring(4), tcFilepath);
                                 break;
 
                             case "CHILKATESIGN":
@@ -995,7 +995,7 @@ namespace tranpluspos
                                     loContractname = string.Format("{5}-{0:ddmmyyyy}-{1}-{2}-{3}-{4}-TransPlusContract.pdf", tdTransactiondate.ToString("dd/MMM/yyyy"), loClientconf.Rows[i1]["cbranchcode"], loClientconf.Rows[i1]["CBROKERCODE"], loClientconf.Rows[i1]["cclientcode"], 0, tcFilepath);
                                 else
                                     loContractname = string.Format("{6}-{0:ddmmyyyy}-{1}-{2}-{3}-{5}-{4}-TransPlusContract.pdf", tdTransactiondate.ToString("dd/MMM/yyyy"),
-                                        loClientconf.Rows[i1]["cbranchcode"], loClientconf.Rows[i1]["CBROKERCODE"], loClientconf.Rows[i1]["cclientcode"], loVelmera.gcFinancialyear.Substring(4, 2), loClientconf.Rows[i1]["NSTARTCONTRACT_NOS"].ToString().Trim().Substring(4), tcFilepath);
+                                        loClientconf.Rows[i1]["cbranchcode"], loClientconf.Rows[i1]["CBROKERCODE"], loClientconf.Rows[i1]["cclientcode"], loVelmera.gcFinancialyear.Substring(4, 2), loClientconf.Rows[i1]["NSTARTCONTRACT_NOS"].ToString().Trim().PadRight(4).Substring(4), tcFilepath);
                                 break;
 
                             case "INVESTRAZESIGN":
@@ -1003,7 +1003,7 @@ namespace tranpluspos
                                     loContractname = string.Format("{5}-{0:ddmmyyyy}-{1}-{2}-{3}-{4}-TransPlusContract.pdf", tdTransactiondate.ToString("dd/MMM/yyyy"), loClientconf.Rows[i1]["cbranchcode"], loClientconf.Rows[i1]["CBROKERCODE"], loClientconf.Rows[i1]["cclientcode"], 0, tcFilepath);
                                 else
                                     loContractname = string.Format("{6}-{0:ddmmyyyy}-{1}-{2}-{3}-{5}-{4}-TransPlusContract.pdf", tdTransactiondate.ToString("dd/MMM/yyyy"),
-                                        loClientconf.Rows[i1]["cbranchcode"], loClientconf.Rows[i1]["CBROKERCODE"], loClientconf.Rows[i1]["cclientcode"], loVelmera.gcFinancialyear.Substring(4, 2), loClientconf.Rows[i1]["NSTARTCONTRACT_NOS"].ToString().Trim().Substring(4), tcFilepath);
+                                        loClientconf.Rows[i1]["cbranchcode"], loClientconf.Rows[i1]["CBROKERCODE"], loClientconf.Rows[i1]["cclientcode"], loVelmera.gcFinancialyear.Substring(4, 2), loClientconf.Rows[i1]["NSTARTCONTRACT_NOS"].ToString().Trim().PadRight(4).Substring(4), tcFilepath);
                                 break;
 
                             default:
