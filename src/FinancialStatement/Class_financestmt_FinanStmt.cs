@@ -68,6 +68,11 @@ namespace financialstatement
                                         }
                                     }
                                 }
+                                if (lcSptbranchconstring.EndsWith(" or "))
+                                {
+                                    lcSptbranchconstring = lcSptbranchconstring + " 1 = 0)";
+                                    lcSptbranchconstring1 = lcSptbranchconstring1 + " 1 = 0)";
+                                }
                             }
                             else
                             {
@@ -127,6 +132,10 @@ namespace financialstatement
                                             break;
                                         }
                                     }
+                                }
+                                if (lcWhere.EndsWith(" or "))
+                                {
+                                    lcWhere = lcWhere + " 1 = 0)";
                                 }
                             }
                         }
@@ -314,7 +323,7 @@ namespace financialstatement
                             {
                                 lcSqlStatement = lcSqlStatement + " and clm.cm_active_flag <> 9 ";
                             }
-                            lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring.Replace("CM_TRD_PARTY_CODE", tnPrintacctwithouttran == 0 ? "clm.CM_TRD_PARTY_CODE" : "citrd.CM_TRD_PARTY_CODE") + tcSubstring + (tnPrintacctwithouttran == 0 ? lcWhere.Replace("citrd.", "clm.") : lcWhere);
+                            lcSqlStatement = lcSqlStatement + lcSptbranchconstring + tcMainstring.Replace("citrd.CM_TRD_PARTY_CODE", "CM_TRD_PARTY_CODE").Replace("CM_TRD_PARTY_CODE", tnPrintacctwithouttran == 0 ? "clm.CM_TRD_PARTY_CODE" : "citrd.CM_TRD_PARTY_CODE") + tcSubstring + (tnPrintacctwithouttran == 0 ? lcWhere.Replace("citrd.", "clm.") : lcWhere);
                             break;
                         }
                     case 5:
