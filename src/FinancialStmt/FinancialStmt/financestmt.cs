@@ -92,6 +92,8 @@ namespace financialstatement
                                         }
                                     }
                                 } // for loops
+                                if (loVelmera.gaSubbranchho.Length == 0) lcTemp += "1=0)";
+                                else if (!lcTemp.EndsWith(")")) lcTemp += ")";
                             }
 
                             else
@@ -195,6 +197,8 @@ namespace financialstatement
                                         }
                                     }
                                 }
+                                if (loVelmera.gaSubbranchcode.Length == 0) lcTemp2 += "1=0)";
+                                else if (!lcTemp2.EndsWith(")")) lcTemp2 += ")";
                             }
                         }
 
