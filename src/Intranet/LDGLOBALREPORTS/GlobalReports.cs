@@ -202,6 +202,7 @@ namespace globalreports
 
                 if (!string.IsNullOrEmpty(tcScripfilter))
                 {
+                    tcScripfilter = tcScripfilter.Replace("'", "''");
                     lcClient+=StringPool.Get(365864) + tcScripfilter.Replace(StringPool.Get(6772),StringPool.Get(365909)) + StringPool.Get(6818);
                     lcClientnew+=StringPool.Get(366076) + tcScripfilter.Replace(StringPool.Get(6772),StringPool.Get(366125)) + StringPool.Get(6818);
                     lcClientM+=StringPool.Get(649645) + tcScripfilter.Replace(StringPool.Get(6772),StringPool.Get(649692)) + StringPool.Get(6818);
