@@ -101,6 +101,11 @@ namespace tranpluspos
                                 saleQty = ((Convert.ToDouble(ltrantable.Rows[i]["inputsaleqty"]) * Convert.ToDouble(ltrantable.Rows[i]["saleunitvalue"]) * Convert.ToDouble(ltrantable.Rows[i]["noofpack"])) / (Convert.ToDouble(ltrantable.Rows[i]["vouchorret"]) * Convert.ToDouble(ltrantable.Rows[i]["unitvalue"]) * Convert.ToDouble(ltrantable.Rows[i]["packval"])));
                                 break;
                             }
+                        default:
+                            {
+                                saleQty = Convert.ToDouble(ltrantable.Rows[i]["saleqty"]);
+                                break;
+                            }
                     }
 
                     if (saleQty != Convert.ToDouble(ltrantable.Rows[i]["saleqty"]))
