@@ -200,7 +200,7 @@ namespace financialstatement
 					//If the Exchange is not blank then filter the records of the exchange
 					if (tnParticularexchange == 1)
 					{
-                        lcExchangefitler = " AND tc.exchange IN (" + tcExchangecode.Replace("(", "'") + ") ";
+                        lcExchangefitler = " AND tc.exchange IN (" + QuoteExchangeList(tcExchangecode) + ") ";
 					}
 
 
@@ -740,7 +740,7 @@ namespace financialstatement
 									lcCmdtxt = lcCmdtxt + " and tc.sauda_date<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' " + lcFilterrhi + "";
 								}
 								lcCmdtxt = lcCmdtxt + " and CC.BRANCH_CODE IN (" + loVelmera.gcFirmnumber + ")";
-								lcCmdtxt = lcCmdtxt + (lcFilterrecords == "" ? "" : " and CL.BRANCH_CODE  IN " + lcFilterrecords + lcFilterrecordscc);
+								lcCmdtxt = lcCmdtxt + (lcFilterrecords == "" ? "" : " and CL.trading_account_id  IN " + lcFilterrecords + lcFilterrecordscc);
 								lcCmdtxt = lcCmdtxt + " and cl.status != 'N'"; //Remove only closed accounts
 								lcCmdtxt = lcCmdtxt + " and (cl.EMAIL_ID is not null OR trim(cl.EMAIL_ID) is not null)";
 								if (tnEconfirmFlag == 1)
@@ -821,6 +821,16 @@ namespace financialstatement
 				loClientprinttable = null;
 			}
 			return loClientprinttable;
+		}
+
+		private static string QuoteExchangeList(string tcList)
+		{
+			string[] laItems = tcList.Split(',');
+			for (int lnIndex = 0; lnIndex < laItems.Length; lnIndex++)
+			{
+				laItems[lnIndex] = "'" + laItems[lnIndex].Trim(' ', '(', '\'').Replace("'", "''") + "'";
+			}
+			return string.Join(",", laItems);
 		}
 	}
 }
