@@ -49,6 +49,10 @@ namespace Velmera
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcWhere = lcWhere + ")";
+                                }
 
                                 I++;
                             }
@@ -119,6 +123,10 @@ namespace Velmera
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcWhere1 = lcWhere1 + ")";
+                                    }
                                 }
                                 else //-- Software is Lease Account
                                 {
@@ -166,6 +174,10 @@ namespace Velmera
                                             lcWhere1 = lcWhere1 + ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcWhere1 = lcWhere1 + ")";
                                     }
                                 }
 
