@@ -188,6 +188,10 @@ namespace Ldmasters
 									}
 
 								}
+								else
+								{
+									lcIncludebranch = lcIncludebranch + "NULL))";
+								}
 							}
 						}
 						else
