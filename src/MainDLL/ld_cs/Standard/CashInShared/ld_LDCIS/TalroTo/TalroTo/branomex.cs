@@ -95,6 +95,8 @@ namespace AldeRia
                         }
                     }
                 }
+                tcExchangecode = (tcExchangecode ?? "").Replace("'", "''");
+                tcBooktypecode = (tcBooktypecode ?? "").Replace("'", "''");
                 lcEntireexchange = ((tnEntireexchange == 0) ? (" " + ("and (cashdaybook.exchangecode=\'" + (tcExchangecode + ("\')" + "\r\n")))) : "");
                 lcEntirecashbooktype = (((tnEntireexchange == 0) & (tnEntirebooktype == 0)) | (Math.Abs(tnAngleselection) == 7) ? " and (cashbooktype.booktypecode=\'" + (tcBooktypecode + ("\')" + "\r\n")) : "");
                 if (Math.Abs(tnAngleselection) == 6)
