@@ -81,6 +81,7 @@ namespace tranpluspos
                                 }
 
                             }
+                            if (!lcCostcenter.EndsWith(")")) lcCostcenter = lcCostcenter + ")";
 
                             if ((loVelmera.gnFamilyfilter == 1) || (loVelmera.gnSubFamilyfilter == 1) || (loVelmera.gnDealerfilter == 1) || (loVelmera.gnTeamleaderfilter == 1) ||
                             (loVelmera.gnIntroducerfilter == 1) || (loVelmera.gnRelationshipfilter == 1) || (loVelmera.gnCurDealerfilter == 1) || (loVelmera.gnCrossdealerfilter == 1))
@@ -142,6 +143,7 @@ namespace tranpluspos
                                     }
 
                                 }
+                                if (!lcSubbranch.EndsWith(")")) lcSubbranch = lcSubbranch + ")";
                             }
                         }
                         else
