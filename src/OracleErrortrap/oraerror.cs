@@ -77,6 +77,10 @@ namespace OracleErrortrap
 					{
 						lobranomex.gcErrormessage = "System Error";
 					}
+					else
+					{
+						lobranomex.gcErrormessage = "System Error : " + tcErrormessage;
+					}
 				}
 				else
 				{
