@@ -69,6 +69,10 @@ namespace Ldmasters
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    tcFilter += ")";
+                                }
                             }
                             if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1 || loVelmera.gnTeamleaderfilter == 1 || loVelmera.gnIntroducerfilter == 1 || loVelmera.gnRelationshipfilter == 1 || loVelmera.gnCurDealerfilter == 1)
                             {
@@ -116,6 +120,10 @@ namespace Ldmasters
                                             tcFilter_dpm += ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        tcFilter_dpm += ")";
                                     }
                                 }
                             }
