@@ -173,7 +173,7 @@ namespace Velmera
 				int gnGlobalError=0;
 				if(Regex.IsMatch(e.StackTrace, "line")){
 					if(Regex.Match(e.StackTrace, "line").Index>0){
-						gnGlobalError = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf("line", 0)+5));
+						int.TryParse(Regex.Match(e.StackTrace, @"line (\d+)").Groups[1].Value, out gnGlobalError);
 					}
 				}
 				gcErrormessage = "Execute Block : " + e.Message + Environment.NewLine +
