@@ -69,6 +69,10 @@ namespace AldeRia
                                                 break;
                                             }
                                         }
+                                        else
+                                        {
+                                            branchcodestring += " )";
+                                        }
                                     }
 
                                     if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1
@@ -123,6 +127,10 @@ namespace AldeRia
                                                     branchcodestring += " )";
                                                     break;
                                                 }
+                                            }
+                                            else
+                                            {
+                                                branchcodestring += " )";
                                             }
                                         }
                                     }
