@@ -107,6 +107,10 @@ namespace AldeRia
                                     break;
                                 }
                             }
+                            else
+                            {
+                                lcBranchstringho = lcBranchstringho + " ) ";
+                            }
                         }
                         if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1
                             || loVelmera.gnTeamleaderfilter == 1 || loVelmera.gnIntroducerfilter == 1 || loVelmera.gnRelationshipfilter == 1
@@ -160,6 +164,10 @@ namespace AldeRia
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcBranchstring = lcBranchstring + " ) ";
+                                }
                             }
                         }
                        if (loVelmera.gnClientfilter == 1)
@@ -199,6 +207,10 @@ namespace AldeRia
                                         lcBranchstringho = lcBranchstringho + " ) ";
                                         break;
                                     }
+                                }
+                                else
+                                {
+                                    lcBranchstringho = lcBranchstringho + " ) ";
                                 }
                             }
                         }
@@ -365,7 +377,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + " left outer join clientm sr on sr.firmnumber = cl.firmnumber and sr.clientcode = cl.staffrelatch";
                         lcsqlstr = lcsqlstr + " left outer join ind375m iq on iq.firmnumber = cl.firmnumber and iq.occupationcode = cl.occupationcode";
                         lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.firmnumber = cl.firmnumber and eq.qualificode = cl.qualificode ";
-                        lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = '" + loVelmera.gcFirmnumber + "' and u.unitcode = cl.unitcode ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "' " + tcMainstring + lcBranchstringho;
                         break;
                     case 9:
@@ -880,7 +892,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + " left outer join qualifim eq on eq.qualificode = cl.qualificode and eq.firmnumber = '" + loVelmera.gcFirmnumber + "'";
                         lcsqlstr = lcsqlstr + " left outer join RELATIONTS ra on ra.relativecode = cl.relatchcode and ra.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
                         lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = cl.firmnumber and u.unitcode = cl.unitcode ";
-                        lcsqlstr = lcsqlstr + " left outer join ospirupd d on d.clientcode = d.client Where cl.firmnumber ='" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " left outer join ospirupd d on d.clientcode = cl.clientcode Where cl.firmnumber ='" + loVelmera.gcFirmnumber + "' ";
                         lcsqlstr = lcsqlstr + " " + tcMainstring + lcBranchstringho + " ";
                         break;
                     case 75:
