@@ -80,7 +80,7 @@ namespace AldeRia
                 {
                     if (Regex.Match(loException.StackTrace, @":line \d+").Index > 0)
                     {
-                        lnNumber = Convert.ToInt32(loException.StackTrace.Substring(loException.StackTrace.IndexOf(":line") + 6));
+                        lnNumber = Convert.ToInt32(Regex.Match(loException.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
 
