@@ -42,7 +42,7 @@ namespace AldeRia
                     {
                         if (Velmera.gnSubho == 1)
                          {
-                            lcSubstring = " and ((";
+                            lcSubstring = Velmera.gaSubbranchho.Length > 0 ? " and ((" : " and ((1=0))";
 
                            for (int currbranch = 0; currbranch <= Velmera.gaSubbranchho.Length - 1; currbranch++)
                            {
@@ -70,6 +70,10 @@ namespace AldeRia
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcSubstring += "))";
+                                }
                             }
 
                             if (Velmera.gnClientfilter == 1)
@@ -82,7 +86,7 @@ namespace AldeRia
                                     {
                                         lcSubstring = lcSubstring + "pcBranchId='" + Velmera.gaSubbranchclient[currbranch] + "'";
                                     }
-                                    else if (Math.Abs(tnAngleselection) == 5 || Math.Abs(tnAngleselection) == 6 || Math.Abs(tnAngleselection) == 7 || Math.Abs(tnAngleselection) == 47)
+                                    else if (Math.Abs(tnAngleselection) == 5 || Math.Abs(tnAngleselection) == 6 || Math.Abs(tnAngleselection) == 7 || Math.Abs(tnAngleselection) == 47 || Math.Abs(tnAngleselection) == 17)
                                     {
                                         lcSubstring = lcSubstring + "cGroupId='" + Velmera.gaSubbranchclient[currbranch] + "'";
                                     }
@@ -102,6 +106,10 @@ namespace AldeRia
                                             lcSubstring += "))";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcSubstring += "))";
                                     }
                                 }
                             }
