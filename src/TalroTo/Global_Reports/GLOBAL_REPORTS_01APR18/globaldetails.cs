@@ -475,7 +475,7 @@ namespace globalreports
 				{
 					if (Regex.Match(excep.StackTrace, "line ").Index > 0)
 					{
-						lnErrlinenumber = Convert.ToInt32(excep.StackTrace.Substring(excep.StackTrace.IndexOf("line ", 0) + 5));
+						int.TryParse(Regex.Match(excep.StackTrace.Substring(excep.StackTrace.IndexOf("line ", 0) + 5), @"^\d+").Value, out lnErrlinenumber);
 					}
 				}
 				loVelmera.gcErrormessage = "Error -> " + excep.Message + Constants.vbCrLf + " in Function " + System.Reflection.MethodBase.GetCurrentMethod().Name + " @ Line " + lnErrlinenumber;
