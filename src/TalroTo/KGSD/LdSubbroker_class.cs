@@ -76,6 +76,10 @@ namespace tranpluspos
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcSubhojoin += ") ";
+                                }
                             }
                         }
                         else
