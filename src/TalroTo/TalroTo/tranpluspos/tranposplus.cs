@@ -141,6 +141,11 @@ namespace tranpluspos
 										}
 									}
 								}
+								if (!tcBranchcode.EndsWith("))"))
+								{
+									tcBranchcode += "))";
+									tcSubbranchcode += "))";
+								}
 							}
 							else
 							{
@@ -213,6 +218,10 @@ namespace tranpluspos
 											break;
 										}
 									}
+								}
+								if (!tcSubbranchcodes.EndsWith(")"))
+								{
+									tcSubbranchcodes += ")";
 								}
 							}
 						}
@@ -684,6 +693,10 @@ namespace tranpluspos
 						else if (tnAngleselection == 9)
 						{
 							lcSql += " and cMobileno is not null " + lcWheret;
+						}
+						else
+						{
+							lcSql += lcWheret;
 						}
 						lcSql += tcCashstring + tcBranchcode + tcSubbranchcodes;
 						lcSql += " and dinterdate is not null ";
