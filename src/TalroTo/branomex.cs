@@ -118,7 +118,7 @@ namespace Velmera
                 {
                     if (((Conversion.Val(Regex.Match(e.StackTrace, @":line (\d+)$").Index)) > 0))
                     {
-                        lnLine = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(":line", 0) + 6));                        
+                        lnLine = Convert.ToInt32(Regex.Match(e.StackTrace, @":line (\d+)$").Groups[1].Value);
                     }
                 }
                 gcErrormessage = "Error at line no :" + e.Message + System.Environment.NewLine + "Method name :" + MethodBase.GetCurrentMethod().Name + ".Line No:" + lnLine;
@@ -258,7 +258,7 @@ namespace Velmera
                 {
                     if (((Regex.Match(e.StackTrace, @":line (\d+)$").Index) > 0))
                     {
-                        lnLine = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(":line", 0) + 6));
+                        lnLine = Convert.ToInt32(Regex.Match(e.StackTrace, @":line (\d+)$").Groups[1].Value);
                     }
                 }
                 gcErrormessage = "Error at line no :" + e.Message + System.Environment.NewLine + "Method name :" + MethodBase.GetCurrentMethod().Name + ".Line No:" + lnLine;
