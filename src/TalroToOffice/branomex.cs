@@ -65,6 +65,10 @@ namespace AldeRia
 		                                break;
 		                            }
 		                        }
+		                        else
+		                        {
+		                            lcSubbranchclause +=")";
+		                        }
 
 		                    }//for
 
@@ -122,6 +126,10 @@ namespace AldeRia
 
 		                                    break;
 		                                }
+		                            }
+		                            else
+		                            {
+		                                lcSubbranchclause +=")";
 		                            }
 
 		                        }//for
