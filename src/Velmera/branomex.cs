@@ -309,7 +309,7 @@ namespace Velmera {
                 lnLine = 0;
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, StringStore.Get(696))) {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, StringStore.Get(696)).Index > 0) {
-                        lnLine = System.Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringStore.Get(707), 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(StringStore.Get(707), 0) + 6), @"^\d+").Value, out lnLine);
                     }
                 }
                 gcErrormessage = StringStore.Get(720) + ex.Message + System.Environment.NewLine + StringStore.Get(767) + System.Reflection.MethodBase.GetCurrentMethod().Name + StringStore.Get(786) + lnLine;
