@@ -98,6 +98,10 @@ namespace Billdetails
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcSubbranchpermission += " )";
+                                    }
                                 }
                             }
                             else
@@ -171,6 +175,10 @@ namespace Billdetails
                                             lcFamilypermsission += " )";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcFamilypermsission += " )";
                                     }
                                 }
                             }
@@ -285,7 +293,7 @@ namespace Billdetails
                 {
                     if (Regex.Match(loEx.StackTrace, "(\\d+)$").Index > 0)
                     {
-                        lnErrnoForSQLErrorLog = Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf((":line") , 0) + 6));
+                        int.TryParse(Regex.Match(loEx.StackTrace, "(\\d+)$").Value, out lnErrnoForSQLErrorLog);
 
                     }
                 }
