@@ -75,6 +75,7 @@ namespace globalreports
                                     } //if ((loVelmera.gaSubbranchho[lnX + 1]).Trim() != string.Empty)
                                 }
                             } //for ( lnX = 0; lnX <= loVelmera.gaSubbranchho.Length - 1; lnX++)
+                            if (!lcSubBranch.EndsWith(")")) lcSubBranch = lcSubBranch + (loVelmera.gaSubbranchho.Length == 0 ? "null)" : ")");
                         }
                         else
                         {
@@ -141,6 +142,11 @@ namespace globalreports
                                     } //if ((loVelmera.gaSubbranchcode[lnX + 1]).Trim() != string.Empty)
                                 }
                             } //for (lnX = 0; lnX <= loVelmera.gaSubbranchcode.Length - 1; lnX++)
+                            if (!lcTempsubbranch.EndsWith(")"))
+                            {
+                                lcTempsubbranch = lcTempsubbranch + (loVelmera.gaSubbranchcode.Length == 0 ? "null)" : ")");
+                                if (loVelmera.gnCrossdealerfilter == 1 && loVelmera.gnFamilyfilter != 1 && loVelmera.gnSubFamilyfilter != 1 && loVelmera.gnDealerfilter != 1 && loVelmera.gnCurDealerfilter != 1) lcTempsubbranch = "and (" + lcTempsubbranch.Substring(4) + " or " + lcTempsubbranch.Substring(4).Replace("co.tranbrn_fclyco", "co.trancross_type") + ")";
+                            }
                         } //if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1|| loVelmera.gnIntroducerfilter == 1
                     }
                     else
