@@ -72,6 +72,7 @@ namespace dematconfirmation
                                     }
                                 }
                             }
+                            if (!lcSubbranchstr.EndsWith(")")) lcSubbranchstr += loVelmera.gaSubbranchho.Length == 0 ? "null)" : ")";
                         }
                         else
                         {
@@ -128,6 +129,7 @@ namespace dematconfirmation
                                 }
 
                             }
+                            if (!lcFamilystr.EndsWith(")")) lcFamilystr += ")";
                         }
                     }
                     else
