@@ -78,6 +78,10 @@ namespace dematconfirmation
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        strBranchcode = strBranchcode.TrimEnd(',') + ")";
+                                    }
                                 }
                             }
                             else
@@ -137,6 +141,10 @@ namespace dematconfirmation
                                             strResult = strResult.Substring(0, strResult.Length - 4) + ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        strResult = strResult.Substring(0, strResult.Length - 4) + ")";
                                     }
                                 }
                             }
@@ -241,7 +249,7 @@ namespace dematconfirmation
                 CmdStr += " and x.fodarf_scheme=k.foscherule_scheme_code(+)";
 
                 CmdStr += " and x.fotrdb_date>=fttab_schm_efct_from(+)";
-                CmdStr += " and x.fotrdb_date<=coalesce(fttab_schm_efct_to(+), TO_DATE('2026-03-31','YYYY-MM-DD'))";
+                CmdStr += " and x.fotrdb_date<=coalesce(fttab_schm_efct_to(+), x.fotrdb_date)";
                 CmdStr += " and x.fodarf_firm_name=l.foscherulesd_firm_no(+)";
                 CmdStr += " and k.foscherule_firm_code=l.foscherulesd_firm_no(+)";
                 CmdStr += " and k.foscherule_scheme_code=l.foscherulesd_scheme_code(+)";
