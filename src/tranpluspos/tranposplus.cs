@@ -90,6 +90,10 @@ namespace tranpluspos
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcSubfilter = lcSubfilter + " )";
+                                }
                             }
                             if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1 || loVelmera.gnTeamleaderfilter == 1 || loVelmera.gnIntroducerfilter == 1 || loVelmera.gnRelationshipfilter == 1 || loVelmera.gnCurDealerfilter == 1 || loVelmera.gnCrossdealerfilter == 1)
                             {
@@ -142,6 +146,11 @@ namespace tranpluspos
                                                 if (loVelmera.gnCrossdealerfilter == 1) lcTranbranchcode = " and (" + lcTranbranchcode.Substring(5) + " or " + lcTranbranchcode.Substring(5).Replace("a.dealer", "a.crossdealer") + ")";
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            lcTranbranchcode = lcTranbranchcode + " )";
+                                            if (loVelmera.gnCrossdealerfilter == 1) lcTranbranchcode = " and (" + lcTranbranchcode.Substring(5) + " or " + lcTranbranchcode.Substring(5).Replace("a.dealer", "a.crossdealer") + ")";
                                         }
                                     }
                                 }
