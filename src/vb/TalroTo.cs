@@ -191,7 +191,7 @@ namespace Ldmasters
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index > 0)
-                        nLinenum = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
+                        nLinenum = (int)Conversion.Val(System.Text.RegularExpressions.Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5), @"^\s*\d+").Value);
                 }
                 loVelmera.gcErrormessage = "Error :-" + ex.Message + Environment.NewLine + "Method:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "Line No" + nLinenum;
 
@@ -277,7 +277,7 @@ namespace Ldmasters
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line"))
                 {
                     if (Conversion.Val(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index) > 0)
-                        nLinenum = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
+                        nLinenum = (int)Conversion.Val(System.Text.RegularExpressions.Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5), @"^\s*\d+").Value);
                 }
                 Velmera.gcErrormessage = "Error :-" + ex.Message + Environment.NewLine + "Method:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "Line No" + nLinenum;
                 if (Velmera.gcConn.State == ConnectionState.Open)
@@ -346,7 +346,7 @@ namespace Ldmasters
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line"))
                 {
                     if (Conversion.Val(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index) > 0)
-                        nLinenum = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
+                        nLinenum = (int)Conversion.Val(System.Text.RegularExpressions.Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5), @"^\s*\d+").Value);
                 }
                 loVelmera.gcErrormessage = "Error :-" + ex.Message + Environment.NewLine + "Method:" + System.Reflection.MethodBase.GetCurrentMethod().Name + "Line No" + nLinenum;
                 if (loVelmera.gcConn.State == ConnectionState.Open)
