@@ -55,6 +55,10 @@ namespace financialstatement
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcBranchwhere = lcBranchwhere + " 1 = 2 )";
+                                }
                             }
                             if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1 || loVelmera.gnTeamleaderfilter == 1 || loVelmera.gnIntroducerfilter == 1 || loVelmera.gnRelationshipfilter == 1 || loVelmera.gnCurDealerfilter == 1 || loVelmera.gnCrossdealerfilter == 1)
                             {
@@ -105,6 +109,10 @@ namespace financialstatement
                                             lcFilterwhere = lcFilterwhere + " 1 = 2 )";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcFilterwhere = lcFilterwhere + " 1 = 2 )";
                                     }
                                 }
                             }
