@@ -221,7 +221,7 @@ namespace AldeRia
 		        {
 		            if(Microsoft.VisualBasic.Conversion.Val(System.Text.RegularExpressions.Regex.Match(loe.StackTrace,"line").Index)>0)
 		            {
-		                lnError = Convert.ToInt32(loe.StackTrace.Substring(loe.StackTrace.IndexOf("line", 0)+5));
+		                int.TryParse(System.Text.RegularExpressions.Regex.Match(loe.StackTrace, @"line (\d+)").Groups[1].Value, out lnError);
 		            }
 
 		        }

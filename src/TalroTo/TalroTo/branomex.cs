@@ -76,7 +76,7 @@ namespace Ldmasters
                 {
                     if (Regex.Match(loError.StackTrace, "line(.*)").Index > 0)
                     {
-                        lccatch = Convert.ToInt32(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line") + 5));
+                        int.TryParse(Regex.Match(loError.StackTrace, @"line (\d+)").Groups[1].Value, out lccatch);
                     }
 
                 }
@@ -148,7 +148,7 @@ namespace Ldmasters
                 {
                     if (Regex.Match(loError.StackTrace, "line(.*)").Index > 0)
                     {
-                        lccatch = Convert.ToInt32(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line") + 5));
+                        int.TryParse(Regex.Match(loError.StackTrace, @"line (\d+)").Groups[1].Value, out lccatch);
                     }
 
                 }
@@ -223,7 +223,7 @@ namespace Ldmasters
                 {
                     if (Microsoft.VisualBasic.Conversion.Val(Regex.Match(loError.StackTrace, "line(.*)").Index) > 0)
                     {
-                        lccatch = Convert.ToInt32(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line") + 5));
+                        int.TryParse(Regex.Match(loError.StackTrace, @"line (\d+)").Groups[1].Value, out lccatch);
                     }
                 }
                 loVelmera.gcErrormessage = "Error Message::" + loError.Message + Environment.NewLine
@@ -310,7 +310,7 @@ namespace Ldmasters
                 {
                     if (Regex.Match(loError.StackTrace, "line(.*)").Index > 0)
                     {
-                        lccatch = Convert.ToInt32(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line") + 5));
+                        int.TryParse(Regex.Match(loError.StackTrace, @"line (\d+)").Groups[1].Value, out lccatch);
                     }
 
                 }

@@ -785,7 +785,7 @@ namespace tranpluspos
 				{
 					if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0)
 					{
-						i = Convert.ToInt32((ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6)));
+						int.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value, out i);
 					}
 				}
 				loVelmera.gcErrormessage = "Error : " + ex.Message + "" + Environment.NewLine + "Form Name : " + MethodBase.GetCurrentMethod().Name + "  " + "LINE NO" + i + "";
