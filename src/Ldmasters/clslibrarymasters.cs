@@ -90,7 +90,7 @@ namespace Ldmasters
 
                     if (Microsoft.VisualBasic.Conversion.Val(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+$").Index) > 0)
                     {
-                        errorNo = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(".cs:line") + 8));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @".cs:line (\d+)").Groups[1].Value, out errorNo);
                     }
                 }
 
@@ -202,7 +202,7 @@ namespace Ldmasters
 
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
                     {
-                        errorNo = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(".cs:line") + 8));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @".cs:line (\d+)").Groups[1].Value, out errorNo);
                     }
                 }
 
@@ -290,7 +290,7 @@ namespace Ldmasters
 
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
                     {
-                        errorNo = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(".cs:line") + 8));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @".cs:line (\d+)").Groups[1].Value, out errorNo);
                     }
                 }
 

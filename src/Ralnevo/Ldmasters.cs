@@ -161,7 +161,7 @@ namespace Ldmasters
                 {
                     if (Regex.Match(loEx.StackTrace, @"\d+$").Index > 0)
                     {
-                        ln = Convert.ToInt32((loEx.StackTrace.Substring((loEx.StackTrace.IndexOf(":line ", 0) + 6))));
+                        int.TryParse(Regex.Match(loEx.StackTrace, @":line (\d+)").Groups[1].Value, out ln);
                     }
                 }
                 loVelmera.gcErrormessage = "Error is :" + loEx.Message + System.Environment.NewLine + "procedure name:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",line number" + ln;
@@ -229,7 +229,7 @@ namespace Ldmasters
                 {
                     if (Regex.Match(loEx.StackTrace, @"\d+$").Index > 0)
                     {
-                        ln = Convert.ToInt32((loEx.StackTrace.Substring((loEx.StackTrace.IndexOf(":line ", 0) + 6))));
+                        int.TryParse(Regex.Match(loEx.StackTrace, @":line (\d+)").Groups[1].Value, out ln);
                     }
                 }
                 loVelmera.gcErrormessage = "Error is :" + loEx.Message + System.Environment.NewLine + "procedure name:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",line number" + ln;
@@ -289,7 +289,7 @@ namespace Ldmasters
                 {
                     if (Regex.Match(loEx.StackTrace, @"\d+$").Index > 0)
                     {
-                        ln = Convert.ToInt32((loEx.StackTrace.Substring((loEx.StackTrace.IndexOf(":line ", 0) + 6))));
+                        int.TryParse(Regex.Match(loEx.StackTrace, @":line (\d+)").Groups[1].Value, out ln);
                     }
                 }
                 Velmera.gcErrormessage = "Error is :" + loEx.Message + System.Environment.NewLine + "procedure name:" + System.Reflection.MethodBase.GetCurrentMethod().Name + ",line number" + ln;

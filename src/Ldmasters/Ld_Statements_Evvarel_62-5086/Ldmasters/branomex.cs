@@ -116,7 +116,7 @@ namespace Ldmasters
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loEx.StackTrace, @":line\s(\d+)$").Index > 0)
                     {
-                        lnLineNumber = Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(loEx.StackTrace, @":line (\d+)").Groups[1].Value, out lnLineNumber);
                     }
                 }
 
@@ -236,7 +236,7 @@ namespace Ldmasters
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loEx.StackTrace, @":line\s(\d+)$").Index > 0)
                     {
-                        lnLineNumber = Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(loEx.StackTrace, @":line (\d+)").Groups[1].Value, out lnLineNumber);
                     }
                 }
 
@@ -304,7 +304,7 @@ namespace Ldmasters
                 {
                     if (Convert.ToDouble(System.Text.RegularExpressions.Regex.Match(loEx.StackTrace, @":line\s(\d+)$").Index) > 0)
                     {
-                        lnLineNumber = Convert.ToInt32(loEx.StackTrace.Substring(loEx.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(loEx.StackTrace, @":line (\d+)").Groups[1].Value, out lnLineNumber);
                     }
                 }
 
