@@ -113,7 +113,7 @@ namespace Ldmasters
                 var lnLineno = 0;
                 if (System.Text.RegularExpressions.Regex.IsMatch(aoError.StackTrace, Errormessages.c2b2)) {
                     if (System.Text.RegularExpressions.Regex.Match(aoError.StackTrace, Errormessages.c2b2).Index > 0) {
-                        lnLineno = Convert.ToInt32(aoError.StackTrace.Substring(aoError.StackTrace.IndexOf(Errormessages.c2b3, 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(aoError.StackTrace.Substring(aoError.StackTrace.IndexOf(Errormessages.c2b3, 0) + 6), @"^\d+").Value, out lnLineno);
                     }
                 }
 
@@ -180,7 +180,7 @@ namespace Ldmasters
                 var lnLineno = 0;
                 if (System.Text.RegularExpressions.Regex.IsMatch(aoError.StackTrace, Errormessages.c2b2)) {
                     if (System.Text.RegularExpressions.Regex.Match(aoError.StackTrace, Errormessages.c2b2).Index > 0) {
-                        lnLineno = Convert.ToInt32(aoError.StackTrace.Substring(aoError.StackTrace.IndexOf(Errormessages.c2b3, 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(aoError.StackTrace.Substring(aoError.StackTrace.IndexOf(Errormessages.c2b3, 0) + 6), @"^\d+").Value, out lnLineno);
                     }
                 }
 
@@ -249,7 +249,7 @@ namespace Ldmasters
                 var lnLineno = 0;
                 if (System.Text.RegularExpressions.Regex.IsMatch(aoError.StackTrace, Errormessages.c2b2)) { 
                     if (System.Text.RegularExpressions.Regex.Match(aoError.StackTrace, Errormessages.c2b2).Index > 0) {
-                        lnLineno = Convert.ToInt32(aoError.StackTrace.Substring(aoError.StackTrace.IndexOf(Errormessages.c2b3, 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(aoError.StackTrace.Substring(aoError.StackTrace.IndexOf(Errormessages.c2b3, 0) + 6), @"^\d+").Value, out lnLineno);
                     }
                 }
                 Velmera.gcErrormessage = Errormessages.c2af + aoError.Message + Environment.NewLine + Errormessages.c2c + System.Reflection.MethodBase.GetCurrentMethod().Name + Errormessages.c2c2 + lnLineno;

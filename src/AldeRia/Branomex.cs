@@ -193,8 +193,8 @@ namespace AldeRia {
 					if (Microsoft.VisualBasic.Conversion.Val(
 						Regex.Match(moError.StackTrace, @":line\s\d+").Index)
 						> 0) {
-						lnErrorlinenumber = Convert.ToInt32(moError.StackTrace.Substring
-							(moError.StackTrace.IndexOf(":line ", 0) + 6));
+						int.TryParse(Regex.Match(moError.StackTrace,
+							@":line (\d+)").Groups[1].Value, out lnErrorlinenumber);
 					}
 				}
 				loVelmera.gcErrormessage = "Arrgh, something went wrong ..." + " " +

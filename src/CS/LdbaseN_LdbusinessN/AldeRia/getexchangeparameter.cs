@@ -287,7 +287,7 @@ namespace AldeRia
                     var match = Regex.Match(ex.StackTrace, @":line \d+\s*$");
                     if (match.Index > 0)
                     {
-                        lnErrorline = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@":line ", 0) + 6));
+                        int.TryParse(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value, out lnErrorline);
                     }
                 }
 
