@@ -311,7 +311,7 @@ namespace globalreports
                 {
                     if (System.Text.RegularExpressions.Regex.Match(loErr.StackTrace, "\\d+$").Index > 0)
                     {
-                        lnErrorlineno = Convert.ToInt32(loErr.StackTrace.Substring(loErr.StackTrace.IndexOf(":line") + 6));
+                        int.TryParse(Regex.Match(loErr.StackTrace, @":line (\d+)").Groups[1].Value, out lnErrorlineno);
                     }
                 }
                 loVelmera.gcErrormessage = "E_CATCHMESSAGE:" + loErr.Message + Environment.NewLine + " INSIDE METHOD: " + System.Reflection.MethodBase.GetCurrentMethod().Name + " ON LINENO: " + lnErrorlineno + "";

@@ -246,7 +246,7 @@ namespace globalreports
                     if (Regex.Match(Ex.StackTrace, @":(\s?)line(\s?)\d+").Index > 0)
                     {
                         //locates the line where error occurred
-                        lnLineNumber = Convert.ToInt32(Ex.StackTrace.Substring(Ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(Regex.Match(Ex.StackTrace, @":line (\d+)").Groups[1].Value, out lnLineNumber);
 
                     } //if (Regex.Match(Ex.StackTrace , @":(\s?)line(\s?)\d+").Index > 0)
                 } //if (Regex.IsMatch(Ex.StackTrace , @":(\s?)line(\s?)\d+") == true)
@@ -393,7 +393,7 @@ namespace globalreports
                     if (Regex.Match(Ex.StackTrace, @":(\s?)line(\s?)\d+").Index > 0)
                     {
                         //locates the line where error occurred
-                        lnLineNumber = Convert.ToInt32(Ex.StackTrace.Substring(Ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(Regex.Match(Ex.StackTrace, @":line (\d+)").Groups[1].Value, out lnLineNumber);
 
                     } //if (Regex.Match(Ex.StackTrace , @":(\s?)line(\s?)\d+").Index > 0)
                 } //if (Regex.IsMatch(Ex.StackTrace , @":(\s?)line(\s?)\d+") == true)

@@ -99,7 +99,7 @@ namespace globalreports
                     
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace,"(line)").Index > 0)
                     {
-                        ilnenumber = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line") + 5));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @"line (\d+)").Groups[1].Value, out ilnenumber);
                     }
                     
 
