@@ -232,7 +232,7 @@ namespace tranpluspos
                 {
                     if (Regex.Match(loItem.StackTrace, ":line ").Index > 0)
                     {
-                        loWin32x = Convert.ToInt32(loItem.StackTrace.Substring(loItem.StackTrace.IndexOf(":line ", 0) + 6));
+                        int.TryParse(Regex.Match(loItem.StackTrace, @":line (\d+)").Groups[1].Value, out loWin32x);
                     }
                 }
                 loVelmera.gcErrormessage = "Error Message: " + loItem.Message + System.Environment.NewLine + "Error in function of " + MethodBase.GetCurrentMethod().Name + " && error raised at line: " + loWin32x;

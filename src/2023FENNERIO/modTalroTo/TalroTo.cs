@@ -123,7 +123,7 @@ namespace AldeRia
                 {
                     if (Regex.Match(e.StackTrace, ":line ").Index > 0)
                     {
-                        lnLoopCount = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(@":line ", 0) + 6));
+                        int.TryParse(Regex.Match(e.StackTrace, @":line (\d+)").Groups[1].Value, out lnLoopCount);
                     }
                 }
                 Velmera.gcErrormessage = "Error message:\n" +
@@ -191,7 +191,7 @@ namespace AldeRia
                 {
                     if (Regex.Match(e.StackTrace, ":line ").Index > 0)
                     {
-                        lnLoopCount = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(@":line ", 0) + 6));
+                        int.TryParse(Regex.Match(e.StackTrace, @":line (\d+)").Groups[1].Value, out lnLoopCount);
                     }
                 }
                 Velmera.gcErrormessage = "Error message:\n" +

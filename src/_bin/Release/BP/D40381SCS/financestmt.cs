@@ -97,7 +97,7 @@ namespace financialstatement
                 int lineNumber = 0;
                 if (Regex.IsMatch(e.StackTrace, @":line (\d+)$") && Conversion.Val(Regex.Match(e.StackTrace, @":line (\d+)$").Index) > 0)
                 {
-                    lineNumber = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(":line", 0) + 6));
+                    int.TryParse(Regex.Match(e.StackTrace, @":line (\d+)").Groups[1].Value, out lineNumber);
                 }
 
                 loVelmera.gcErrormessage = "Error Message : " + e.Message + Environment.NewLine + "Method Name : " + MethodBase.GetCurrentMethod().Name + "Line Number" + lineNumber;
@@ -257,7 +257,7 @@ public bool Financialstatementnonencrypt(Velmera.branomex loVelmera, int tnDatas
 		int lineNumber = 0;
 		if (Regex.IsMatch(e.StackTrace, @":line (\d+)$") && Conversion.Val(Regex.Match(e.StackTrace, @":line (\d+)$").Index) > 0)
 		{
-			lineNumber = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(":line", 0) + 6));
+			int.TryParse(Regex.Match(e.StackTrace, @":line (\d+)").Groups[1].Value, out lineNumber);
 		}
 
 		loVelmera.gcErrormessage = "Error Message : " + e.Message + Environment.NewLine + "Method Name : " + MethodBase.GetCurrentMethod().Name + "Line Number" + lineNumber;

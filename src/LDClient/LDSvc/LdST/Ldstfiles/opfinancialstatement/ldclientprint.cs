@@ -804,7 +804,7 @@ namespace financialstatement
 				{
 					if (Conversion.Val(Regex.Match(ex.StackTrace, "line").Index) > 0)
 					{
-						lnErrno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 5));
+						int.TryParse(Regex.Match(ex.StackTrace, @"line (\d+)").Groups[1].Value, out lnErrno);
 					}
 				}
 
