@@ -674,8 +674,8 @@ namespace AldeRia
                 {
                     if (Math.Round(Conversion.Val(Regex.Match(lcsasqryErr.StackTrace, @":line\s\d+").Index)) > 0)
                     {
-                        liErrorNumber = Convert.ToInt32(lcsasqryErr.StackTrace.Substring(
-        lcsasqryErr.StackTrace.IndexOf(":line") + 6));
+                        int.TryParse(Regex.Match(lcsasqryErr.StackTrace,
+        @":line (\d+)").Groups[1].Value, out liErrorNumber);
                     }
                 }
                 loVelmera.gcErrormessage = "Class - " + lcsasqryErr.Message + Environment.NewLine

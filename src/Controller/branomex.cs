@@ -82,7 +82,7 @@ namespace Ldmasters
                 {
                     if (Regex.Match(ex.StackTrace, "branomex.cs").Index > 0)
                     {
-                        lnString = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(":line ", 0) + 6)));
+                        int.TryParse(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value, out lnString);
                     }
                 }
                 Velmera.gcErrormessage = "Exception : " + ex.Message + Environment.NewLine + "Class & Method :" + (MethodBase.GetCurrentMethod().Name) + "Line no: " + lnString.ToString();
@@ -165,7 +165,7 @@ namespace Ldmasters
                 {
                     if (Conversion.Val(Regex.Match(ex.StackTrace, "branomex.cs").Index) > 0)
                     {
-                        lnString = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(":line ", 0) + 6)));
+                        int.TryParse(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value, out lnString);
                     }
                 }
                 loVelmera.gcErrormessage = "Exception : " + ex.Message + Environment.NewLine + "Class & Method :" + (MethodBase.GetCurrentMethod().Name) + "Line no: " + lnString.ToString();
@@ -371,7 +371,7 @@ namespace Ldmasters
                 {
                     if (Regex.Match(ex.StackTrace, "branomex.cs").Index > 0)
                     {
-                        lninstring = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf(":line ", 0) + 6)));
+                        int.TryParse(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value, out lninstring);
                     }
                 }
                 loVelmera.gcErrormessage = "Exception : " + ex.Message + Environment.NewLine + "Class & Method :" + (MethodBase.GetCurrentMethod().Name) + "Line no: " + lninstring.ToString();

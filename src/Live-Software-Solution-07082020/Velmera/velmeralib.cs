@@ -297,7 +297,7 @@ namespace Velmera
                 {
                     if (Microsoft.VisualBasic.Conversion.Val((System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @"\d")).Index) > 0)
                     {
-                        I = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value, out I);
                     }
                 }
 
@@ -409,7 +409,7 @@ namespace Velmera
                 {
                     if (Microsoft.VisualBasic.Conversion.Val((System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @"\d")).Index) > 0)
                     {
-                        I = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value, out I);
                     }
                 }
 

@@ -83,7 +83,7 @@ namespace Velmera
                 {
                     if (System.Text.RegularExpressions.Regex.Match(e_sql.StackTrace, "line").Index > 0)
                     {
-                        nLinePos = System.Convert.ToInt32(e_sql.StackTrace.Substring(e_sql.StackTrace.IndexOf(":line", 0) + 6));
+                        int.TryParse(System.Text.RegularExpressions.Regex.Match(e_sql.StackTrace, @":line (\d+)").Groups[1].Value, out nLinePos);
                     }
                 }
 

@@ -359,7 +359,7 @@ namespace AldeRia
                 {
                     if (Regex.Match(ex.StackTrace, "line").Index > 0)
                     {
-                        num2 = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf("line", 0) + 5)));
+                        int.TryParse(Regex.Match(ex.StackTrace, @"line (\d+)").Groups[1].Value, out num2);
                     }
                 }
                 loVelmera.gcErrormessage = "Err.Description:" + ex.Message + Environment.NewLine + "Sub/Function:" + MethodBase.GetCurrentMethod().Name + ";\r\nLine Number:" + num2;
