@@ -174,7 +174,7 @@ namespace ftpservertransfer
                 {
                     if (Conversion.Val(Regex.Match(oException.StackTrace, @":line ").Index) > 0)
                     {
-                        lcLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":line ", 0) + 6));
+                        int.TryParse(Regex.Match(oException.StackTrace, @":line (\d+)").Groups[1].Value, out lcLineNumber);
                     }
                 }
 
@@ -254,7 +254,7 @@ namespace ftpservertransfer
                 {
                     if (Conversion.Val(Regex.Match(oException.StackTrace, @":line ").Index) > 0)
                     {
-                        lcLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":line ", 0) + 6));
+                        int.TryParse(Regex.Match(oException.StackTrace, @":line (\d+)").Groups[1].Value, out lcLineNumber);
                     }
                 }
 
@@ -362,7 +362,7 @@ namespace ftpservertransfer
                 {
                     if (Conversion.Val(Regex.Match(oException.StackTrace, @":line ").Index) > 0)
                     {
-                        lcLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":line ", 0) + 6));
+                        int.TryParse(Regex.Match(oException.StackTrace, @":line (\d+)").Groups[1].Value, out lcLineNumber);
                     }
                 }
 
@@ -476,7 +476,7 @@ namespace ftpservertransfer
                 {
                     if (Conversion.Val(Regex.Match(oException.StackTrace, @":line ").Index) > 0)
                     {
-                        lcLineNumber = Convert.ToInt32(oException.StackTrace.Substring(oException.StackTrace.IndexOf(":line ", 0) + 6));
+                        int.TryParse(Regex.Match(oException.StackTrace, @":line (\d+)").Groups[1].Value, out lcLineNumber);
                     }
                 }
 

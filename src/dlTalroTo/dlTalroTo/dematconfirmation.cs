@@ -373,7 +373,7 @@ namespace dematconfirmation
                 {
                     if (Regex.Match(lo.StackTrace, @":line [0-9]*").Index > 0)
                     {
-                        lnrowcount = Convert.ToInt32(lo.StackTrace.Substring((lo.StackTrace.IndexOf(":line", 0)) + 6));
+                        int.TryParse(Regex.Match(lo.StackTrace, @":line (\d+)").Groups[1].Value, out lnrowcount);
                     }
                 }
 

@@ -378,7 +378,7 @@ namespace dematconfirmation
                 {
                     if (Regex.Match(ex.StackTrace, @":line ").Index > 0)
                     {
-                        n = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6));
+                        int.TryParse(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value, out n);
                     }
                 }
 

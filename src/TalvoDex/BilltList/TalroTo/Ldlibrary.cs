@@ -64,7 +64,7 @@ namespace AldeRia
                 {
                     if (Regex.Match(oErr.StackTrace, @"Ldlibrary.cs:line \d+").Index > 0)
                     {
-                        lnLine = Convert.ToInt32(oErr.StackTrace.Substring(oErr.StackTrace.IndexOf("Ldlibrary.cs:line", 0) + 18));
+                        int.TryParse(Regex.Match(oErr.StackTrace, @"Ldlibrary.cs:line (\d+)").Groups[1].Value, out lnLine);
                     }
                 }
                 loVelmera.gcErrormessage = "Error: " + oErr.Message.ToString() + Environment.NewLine + " at " + MethodBase.GetCurrentMethod().Name + " Line no. " + lnLine;
