@@ -427,6 +427,17 @@ INSERT INTO BPclc_dealer (PARTY_CODE, USERCODE, NSE_MCX) VALUES ('P3', 'C2', 1);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
             Assert.Contains("getBillplusfinance Procedure", TestSession.ErrorLog(loSession));
         }
+
+        [Fact]
+        public void getBillplusfinance_a_client_filter_that_is_not_type_code_pairs_fails_with_the_message()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcBills);
+            loSession.gcFirmnumber = "BP";
+            Assert.Null(new globalreports.globaldetails().getBillplusfinance(new DateTime(2024, 1, 1), new DateTime(2024, 1, 5), new DateTime(2024, 1, 1), new DateTime(2024, 1, 5), 1, "", 1, "", "", "", "P1", loSession, null, "", "", "", ""));
+            Assert.Matches(@"^Error -> Index was outside the bounds of the array\.\r?\n in Function getBillplusfinance @ Line [1-9]\d*$", loSession.gcErrormessage);
+            Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
+            Assert.Contains("getBillplusfinance Procedure", TestSession.ErrorLog(loSession));
+        }
         #endregion
     }
 }
