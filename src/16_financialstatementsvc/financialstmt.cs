@@ -50,7 +50,7 @@ namespace financialstatement
                             lcGroupSubho = " and (";
                             lcGroupSubbranch = " and (";
                             lcGroupSubbranchOr = " and (";
-                            for (i = 0; i < loVelmera.gaSubbranchho.Length - 1; i++)
+                            for (i = 0; i <= loVelmera.gaSubbranchho.Length - 1; i++)
                             {
                                 lcGroupSubho = lcGroupSubho + " subho in ('" + loVelmera.gaSubbranchho[i] + "')";
                                 lcGroupSubbranch = lcGroupSubbranch + " b.subbroker in ('" + loVelmera.gaSubbranchho[i] + "')";
@@ -70,6 +70,12 @@ namespace financialstatement
                                         lcGroupSubbranchOr = lcGroupSubbranchOr + ")";
                                         break;
                                     }
+                                }
+                                else
+                                {
+                                    lcGroupSubho = lcGroupSubho + ")";
+                                    lcGroupSubbranch = lcGroupSubbranch + ")";
+                                    lcGroupSubbranchOr = lcGroupSubbranchOr + ")";
                                 }
                             }
                             if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1 || loVelmera.gnTeamleaderfilter == 1 || loVelmera.gnIntroducerfilter == 1 || loVelmera.gnRelationshipfilter == 1 || loVelmera.gnCurDealerfilter == 1 || loVelmera.gnCrossdealerfilter == 1)
@@ -121,6 +127,10 @@ namespace financialstatement
                                             lcSubbranchorCri = lcSubbranchorCri + ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcSubbranchorCri = lcSubbranchorCri + ")";
                                     }
                                 }
                             }
