@@ -46,6 +46,10 @@ namespace Ldmasters
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcZonalprecondition += " NULL)";
+                                }
                             }
                         }
                         else if (!string.IsNullOrWhiteSpace(loVelmera.gcZonalcode))
@@ -162,6 +166,10 @@ namespace Ldmasters
                                         lcZonalprecondition += " NULL)";
                                         break;
                                     }
+                                }
+                                else
+                                {
+                                    lcZonalprecondition += " NULL)";
                                 }
                             }
                         }
