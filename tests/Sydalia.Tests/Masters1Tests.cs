@@ -207,6 +207,19 @@ INSERT INTO prodmaster VALUES ('001', 2, 'Old', 'd');
         }
 
         [Fact]
+        public void zonal_and_region_users_whose_lists_end_without_a_blank_entry_see_the_same_zones_and_regions()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcFirms);
+            Ldmasters.branomex loMasters = new Ldmasters.branomex();
+            loSession.gcBranchid = "Z01";
+            loSession.gnSubho = 1;
+            loSession.gaZonalfilter = new[] { "ZS" };
+            loSession.gaRegionfilter = new[] { "R1", "R3" };
+            Assert.Equal(new[] { "ZS" }, TestSession.Column(loMasters.getZonalmaster(1, 0, "", "", "", loSession), "ZONALCODE"));
+            Assert.Equal(new[] { "R1" }, TestSession.Column(loMasters.getRegionmaster(1, 0, "", "", "", loSession), "REGIONCODE"));
+        }
+
+        [Fact]
         public void dealer_branch_users_see_only_their_branches()
         {
             Velmera.branomex loSession = TestSession.Open(mcParties);
