@@ -144,6 +144,19 @@ INSERT INTO WORK (key, firmnumber, clientnbr, spanrecord, activity, creationdate
             Assert.Empty(loStmt.getClientlisttable(50, 1, "", "", "", "", "", loSession).Rows);
         }
 
+        [Fact]
+        public void getClientlisttable_branch_scope_needs_no_blank_entry_and_an_empty_list_keeps_no_client()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLifeclients);
+            financialstatement.financestmt loStmt = new financialstatement.financestmt();
+            loSession.gcBranchid = "Z001";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "L1", "L9" };
+            Assert.Equal(new[] { "I2" }, TestSession.Column(loStmt.getClientlisttable(86, 1, "", "", "", "", "", loSession), "idnbr"));
+            loSession.gaSubbranchho = new string[0];
+            Assert.Empty(loStmt.getClientlisttable(86, 1, "", "", "", "", "", loSession).Rows);
+        }
+
         private const string mcFlash = @"
 INSERT INTO sbsflashdata.ldstclight (firm_number, cif_no, balmarketvalue, balcash, blocked, subbroker, broker, family_id, key_dealer, dealer) VALUES ('001', 'F1', '1500.00', '20.00', 5, 'SB1', 'BR1', 'FAM1', 'D1', 'D2');
 INSERT INTO sbsflashdata.ldstclight (firm_number, cif_no, balmarketvalue, balcash, blocked, subbroker, broker, family_id, key_dealer, dealer) VALUES ('001', 'F2', '0.00', '20.00', NULL, 'SB1', 'BR1', 'FAM1', 'D1', 'D1');
