@@ -105,7 +105,7 @@ INSERT INTO client (firm_number, beneficiary_code, client_name, address, phone, 
             Velmera.branomex loSession = TestSession.Open(mcHoldings);
             Start.RunScript(loSession.gcConn, "DROP TABLE charges_slab;");
             Assert.Null(Holdings(loSession, "", 1, 0, false));
-            Assert.Matches(@"^Error Message: ORA-00942: .*\r?\nFunction: dematpluspledgeholding Line No\.: 537$", loSession.gcErrormessage);
+            Assert.Matches(@"^Error Message: ORA-00942: .*\r?\nFunction: dematpluspledgeholding Line No\.: 545$", loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
         }
 
