@@ -166,6 +166,9 @@ INSERT INTO ali_data.xml_deliver_rev_master (EH_SUB_ACCOUNT_IN, EH_NOTICE_CLIENT
             loSession.gaSubbranchho = new[] { "OB1", "" };
             Assert.Equal(new[] { "X1", "F1" }, TestSession.Column(Transfers(loSession, 1, "", 2, 0, "", "", 0), "TRAN_NUMBER"));
             loSession.gcConn.Open();
+            loSession.gaSubbranchho = new[] { "OB1" };
+            Assert.Equal(new[] { "X1", "F1" }, TestSession.Column(Transfers(loSession, 1, "", 2, 0, "", "", 0), "TRAN_NUMBER"));
+            loSession.gcConn.Open();
             loSession.gaSubbranchho = new string[80];
             Start.RunScript(loSession.gcConn, "INSERT INTO ld_users_user_providers (firm_number, login_name, ldp_broker_code) VALUES ('F01', 'ADMIN', 'OB2');");
             Assert.Equal(new[] { "X2", "F1" }, TestSession.Column(Transfers(loSession, 1, "", 2, 0, "", "", 0), "TRAN_NUMBER"));

@@ -182,6 +182,10 @@ INSERT INTO TRAN_CUSTOMERMASTER (TRANCMP_FINCD, TRANKYC_NO, TRANCLIENT_NAME1, TR
             loSession.gnCrossdealerfilter = 1;
             loSession.gaSubbranchcode = new[] { "BR00002", "" };
             Assert.Equal(new[] { "K2", "K4" }, Rows(new globalreports.globaldetails().getRealfamilydetails(4, 0, loSession, ""), "CLIENT_CODE"));
+            loSession.gcConn.Open();
+            loSession.gaSubbranchho = new[] { "BR00001", "BR00002", "BR00003" };
+            loSession.gaSubbranchcode = new[] { "BR00002" };
+            Assert.Equal(new[] { "K2", "K4" }, Rows(new globalreports.globaldetails().getRealfamilydetails(4, 0, loSession, ""), "CLIENT_CODE"));
         }
         #endregion
 
