@@ -370,5 +370,12 @@ INSERT INTO dataentry.ivmultiplekyc (firmnumber, clientcode, clientname) VALUES 
             loSession.gcConn.Open();
             Assert.Empty(Payments(loSession, 1, 0, 1, "ldm.clientcode <> 'C1'").Rows);
         }
+
+        [Fact]
+        public void Billdetaildigfilter_reads_the_quote_marker_of_a_client_filter()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcPayments);
+            Assert.Equal(new[] { "C2" }, TestSession.Column(Payments(loSession, 1, 0, 0, "ldm.clientcode = ^^C2^^"), "clientcode"));
+        }
     }
 }
