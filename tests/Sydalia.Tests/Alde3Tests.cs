@@ -98,6 +98,16 @@ INSERT INTO adm_state (AENTRYID, STATEDESC) VALUES ('ST1', 'Kerala');
         }
 
         [Fact]
+        public void getServicetaxPayable_the_vendors_other_invoices_do_not_multiply_its_service()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcServicetax + @"
+INSERT INTO am_invoice (AENTRYID, AVENDOR, ATRANSDATE, ANUMBER, ASUFFIX, AFINANCIALYEAR) VALUES ('I0', 'L1', '06-Dec-2023', 'INV1', 'A', '2023');
+");
+            DataRow loRow = Servicetax(loSession, "SCRIP CHARGES").Rows[1];
+            Assert.Equal(new object[] { "E1", 100m, "INV9" }, new[] { "AENTRYID", "VSERVICE", "REVERSALINVOICE" }.Select(c => loRow[c]));
+        }
+
+        [Fact]
         public void getServicetaxPayable_other_charges_take_the_same_rows_and_an_empty_fragment_fails_with_its_line()
         {
             Velmera.branomex loSession = TestSession.Open(mcServicetax);
@@ -209,6 +219,14 @@ INSERT INTO FNINVESTOR (ACCOUNTNO, SEQUENCENO, LENDCODE, ACCSTSID, ACCTYPID, INV
             Assert.Equal(new object[] { "AC1", "First Funder", "Live", 120m, 2m, 1m, "Upfront", "Upfront pay", "Retained", new DateTime(2024, 6, 30) },
                 new[] { "CAH_CUSTOMER REFNO", "FUNDER_DESC", "ACCOUNT_SUBSTATUS1", "Premium amount charged to the Customer", "Total No of Insurance Covered - B by CAH Collateral Code",
                     "Total No of Insurance Covered - A by Account No", "Single Premmium Deduction", "Premium Payable Method", "Vehicle Sales Status", "Closure date from the Loanbook" }.Select(c => loRow[c]).ToArray());
+        }
+
+        [Fact]
+        public void getCollateraldetails_counts_the_agreements_own_collateral_and_keeps_an_account_without_a_lender_group()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcCollateral + "DELETE FROM FN_INLS_DEALERGROUP;");
+            DataRow loRow = Assert.Single(Collateral(loSession, 1, "All").Rows.Cast<DataRow>());
+            Assert.Equal(new object[] { "AC1", 1m }, new[] { "CAH_CUSTOMER REFNO", "Number of collateral available on the agreement at origination. Excluding any replacements." }.Select(c => loRow[c]));
         }
 
         [Fact]
