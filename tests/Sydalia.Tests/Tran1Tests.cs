@@ -343,6 +343,19 @@ INSERT INTO ld_finapp_client_confemail_log (cfirmid, cclientcode, cbranchcode, c
             Assert.Equal("N", loTable.Rows[1]["CFILEEXISTS"]);
         }
 
+        [Fact]
+        public void Confdigitalclientfilter_failures_run_names_the_signed_contract_of_a_client_without_a_print_row()
+        {
+            Velmera.branomex loSession = ConfirmationSession();
+            Start.RunScript(loSession.gcConn, @"
+INSERT INTO str_client (cclientcode, cfirmid, casset_class, crefcode) VALUES ('C1', '001', '1', 'R1');
+INSERT INTO client_brok_details (cclientcode, casset_class, nstatus, cconfemailaddr1) VALUES ('C1', '1', 1, 'c1@x.in');
+DELETE FROM LD_FIN_CONTRACTPRINT_DET_FIRM WHERE cclientcode = 'C1';");
+            loSession.gcFinancialyear = "2023-2024";
+            DataTable loTable = new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, 1, 0, "", "", "SIGNZY", "", 0, 1, null, "", "", 0, 0, 0, 1, 0, 0, "", 0);
+            Assert.Equal(new[] { "C1", "C1", "C2" }, TestSession.Column(loTable, "CCLIENTCODE"));
+        }
+
         [Theory]
         [InlineData(2, 0, 0, 0, "DOCUSIGN", "C1 C1 C2 C3")]
         [InlineData(1, 1, 0, 0, "", "C1 C1 C2 C3")]
