@@ -1017,7 +1017,7 @@ namespace AldeRia
                         lcsqlstr = lcsqlstr + " From clientm cl  ";
                         lcsqlstr = lcsqlstr + " left outer join brokaddm adv on adv.branchid = cl.branchid and adv.branchcode = cl.branchcode ";
                         lcsqlstr = lcsqlstr + " left outer join ( Select Firmnumber,clientcode,clientname from clientm ) als ON ( cl.DealerCode = als.clientcode )";
-                        lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = '" + loVelmera.gcFirmnumber + "' ";
+                        lcsqlstr = lcsqlstr + " left outer join unit u on u.firmnumber = '" + loVelmera.gcFirmnumber + "' and u.unitcode = cl.unitcode ";
                         lcsqlstr = lcsqlstr + " Where CL.firmnumber = '" + loVelmera.gcFirmnumber + "'" + tcMainstring + lcBranchstringho + " ";
                         break;
                     case 89:
