@@ -213,6 +213,13 @@ INSERT INTO relationts (FIRMNUMBER, RELATIVECODE) VALUES ('001', 'R1');
             Assert.Equal(2, Clients(loSession, 0).Rows.Count);
         }
 
+        [Fact]
+        public void getClientlisttable_mode_8_lists_each_client_once_with_its_own_unit()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients);
+            Assert.Equal(new[] { "C1 INDIVIDUAL", "C2 CORPORATE" }, Clients(loSession, 8).Rows.Cast<DataRow>().Select(r => r["CLIENTCODE"] + " " + r["UNITNAME"]).OrderBy(c => c));
+        }
+
         private const string mcLedgers = @"
 INSERT INTO schbranches (FIRMNUMBER, BANKCODE, DESCRIPTION) VALUES ('001', 'BK1', 'Bank one');
 INSERT INTO schledgers (FIRMNUMBER, FINANCIALYEAR, LEDGERCODE, MAINGROUPCODE, GROUPCODE, LEDGERNAME, LEDGERAPPDATE, NIGHTSPROOF, CREDITBILLWISE, EXTRA1, CONDITIONSTART, CONDITION, CONDITIONEND) VALUES ('001', 2024, 'GL1', 'MG', 'G1', 'Ledger one', '01-Apr-2024', 'N', 'Y', 5, '<a [glcode] [title]>', '[ledcd]', '</a>');
@@ -328,13 +335,13 @@ INSERT INTO glsmasterview (FIRMNUMBER, BANKCODE, GLCODE, HEADS, LEDCODE, LEDGERN
             Assert.Equal(new[] { "C1" }, TestSession.Column(Clients(loSession, 7), "CLIENTCODE"));
             Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(Clients(loSession, 66, " and clientcode = 'C2'", " and clientcode = 'C1'"), "CLIENTCODE").OrderBy(c => c));
             Assert.Equal(new[] { "Y1" }, TestSession.Column(Clients(loSession, 84, " and cA.clientcode = 'C1'"), "BRANCHID"));
-            Assert.Equal(new[] { 2, 2, 4 }, new[] { 71, 77, 88 }.Select(n => Clients(loSession, n).Rows.Count));
+            Assert.Equal(new[] { 2, 2, 2 }, new[] { 71, 77, 88 }.Select(n => Clients(loSession, n).Rows.Count));
             DataTable loTable = Clients(loSession, 99, "'C1'");
             Assert.Equal(185, loTable.Columns.Count);
             Assert.Equal(new object[] { DBNull.Value, "last" }, loTable.Rows.Cast<DataRow>().Select(r => r[184]).OrderBy(c => c as string));
             loSession.gcBranchid = "Y5";
             loSession.gcBranchcode = "Y2";
-            Assert.Equal(new[] { 1, 2, 0, 2 }, new[] { Clients(loSession, 71), Clients(loSession, 88), Clients(loSession, 86, "'C1'"), Clients(loSession, 4) }.Select(t => t.Rows.Count));
+            Assert.Equal(new[] { 1, 1, 0, 2 }, new[] { Clients(loSession, 71), Clients(loSession, 88), Clients(loSession, 86, "'C1'"), Clients(loSession, 4) }.Select(t => t.Rows.Count));
         }
     }
 }
