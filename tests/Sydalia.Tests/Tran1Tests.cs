@@ -131,6 +131,16 @@ INSERT INTO timloyvoucherdet001 (voucherno, voucherdetno, redeemqty) VALUES (2, 
             Assert.Equal("Oracle connection failed, Please check connection parameters!", loSession.gcErrormessage);
         }
 
+        [Fact]
+        public void savelottransaction_keeps_the_quantity_of_a_sale_type_it_does_not_convert()
+        {
+            Velmera.branomex loSession = TestSession.Open("INSERT INTO timvoucherdet001 (voucherno, voucherdetno, quantity) VALUES (1, 1, 4);");
+            string lcXml = Xml("voucherno voucherdetno saletype inputsaleqty saleunitvalue vouchorret unitvalue noofpack packval saleqty gift", new object[] { 1, 1, "X", 8, 1, 2, 1, 0, 0, 4, 0 });
+            new tranpluspos.tranposplus().savelottransaction(1, loSession, lcXml);
+            File.Delete(lcXml);
+            Assert.Equal(new[] { "4" }, TestSession.Column(Query(loSession, "SELECT quantity FROM timvoucherdet001"), "QUANTITY"));
+        }
+
         private static DataTable Query(Velmera.branomex toSession, string tcSql)
         {
             if (toSession.gcConn.State != ConnectionState.Open) toSession.gcConn.Open();
@@ -277,6 +287,15 @@ INSERT INTO vcontractclient (cFirmnumber, ccustcode, cLedgeracc) VALUES ('AB.C4'
             Velmera.branomex loSession = TestSession.Open(mcClients);
             loSession.gcBranchid = "HHO";
             Assert.Equal(tcClients, string.Join(" ", TestSession.Column(Clients(loSession, tnAngle, tnBounced, tnFailures, tnMerge), "CFIRMNUMBER")));
+        }
+
+        [Fact]
+        public void getClientlisttable_mode_7_filters_the_individual_clients_by_the_client_filter()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcClients + "INSERT INTO vcontractclient (cFirmnumber, ccustcode, cLedgeracc) VALUES ('CD.C2', '001', 'N');");
+            loSession.gcBranchid = "HHO";
+            DataTable loTable = new tranpluspos.tranposplus().getClientlisttable(7, 0, "", "", "", " and istciangle > 10 ", "", loSession, "", "", "", "", "C1", 0, 0, "cemail", 0, new DateTime(2024, 1, 5));
+            Assert.Equal(new[] { "AB.C1" }, TestSession.Column(loTable, "CFIRMNUMBER"));
         }
 
         [Fact]
