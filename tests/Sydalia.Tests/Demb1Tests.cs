@@ -216,6 +216,14 @@ INSERT INTO fobank (foebnk_bnk_code, foebnk_bnk_nm) VALUES ('HDF', 'HDFC Bank');
         }
 
         [Fact]
+        public void Dematconfdigitalfilter_keeps_the_transactions_after_march_2026_of_a_scheme_without_an_end()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcDocuments.Replace("-Jan-2024", "-Jan-2027"));
+            DataTable loTable = new dematconfirmation.dematconf().Dematconfdigitalfilter(1, 1, "", "", "", "", "", loSession, "docs", "115", new DateTime(2027, 1, 1), new DateTime(2027, 1, 31), 2);
+            Assert.Equal(new[] { "K1", "K2" }, TestSession.Column(loTable, "KEYWORD2"));
+        }
+
+        [Fact]
         public void Dematconfdigitalfilter_closes_the_branch_and_family_lists_of_a_branch_login()
         {
             Velmera.branomex loSession = TestSession.Open(mcDocuments + @"
