@@ -145,6 +145,15 @@ INSERT INTO LOCKSTATUS VALUES ('001', 'NSE', 1, 'BK1', NULL, '15-Jan-2024', NULL
         }
 
         [Fact]
+        public void Oraclegenericerror_shows_an_unsorted_oracle_error_instead_of_the_previous_message()
+        {
+            Velmera.branomex loSession = TestSession.Open();
+            OracleErrortrap.oraerror.Oraclegenericerror("ORA-00942: table or view does not exist", loSession);
+            OracleErrortrap.oraerror.Oraclegenericerror("ORA-12541: TNS:no listener", loSession);
+            Assert.Equal("System Error : ORA-12541: TNS:no listener", loSession.gcErrormessage);
+        }
+
+        [Fact]
         public void Loginoperatorfilter_scopes_a_branch_login_to_its_sub_branches()
         {
             Velmera.branomex loSession = TestSession.Open();
