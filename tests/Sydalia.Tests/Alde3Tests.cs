@@ -167,6 +167,18 @@ INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) V
         }
 
         [Fact]
+        public void getAccountlisttable_mode_17_filters_a_sub_branch_logins_clients_on_the_group()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcAccounts);
+            loSession.gcBranchid = "Y0001";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "G1", "G3", "" };
+            loSession.gnClientfilter = 1;
+            loSession.gaSubbranchclient = new[] { "G3", "" };
+            Assert.Equal(new[] { "3" }, TestSession.Column(Accounts(loSession, 17, "1=1"), "NUMBER"));
+        }
+
+        [Fact]
         public void getAccountlisttable_cancel_remarks_and_access_rights_in_oracle_sql()
         {
             Velmera.branomex loSession = TestSession.Open(mcAccounts);
