@@ -236,9 +236,11 @@ INSERT INTO FNINVESTOR (ACCOUNTNO, SEQUENCENO, LENDCODE, ACCSTSID, ACCTYPID, INV
         [Fact]
         public void getCollateraldetails_counts_the_agreements_own_collateral_and_keeps_an_account_without_a_lender_group()
         {
-            Velmera.branomex loSession = TestSession.Open(mcCollateral + "DELETE FROM FN_INLS_DEALERGROUP;");
+            Velmera.branomex loSession = TestSession.Open(mcCollateral + "DELETE FROM FN_INLS_DEALERGROUP;" + @"
+INSERT INTO FN_INLS_AMT_REPSREPH (ACCOUNTNO, MSOURCE, AMOUNT, PRINCRECEIVED, VALUEDATE, ENTRYDATE) VALUES ('AC1', 'CASH', 50, 50, '01-Mar-2024', '05-Mar-2024');
+INSERT INTO FN_INLS_AMT_REPSREPH (ACCOUNTNO, MSOURCE, AMOUNT, PRINCRECEIVED, VALUEDATE, ENTRYDATE) VALUES ('AC2', 'CASH', 70, 70, '01-Mar-2024', '05-Mar-2024');");
             DataRow loRow = Assert.Single(Collateral(loSession, 1, "All").Rows.Cast<DataRow>());
-            Assert.Equal(new object[] { "AC1", 1m }, new[] { "CAH_CUSTOMER REFNO", "Number of collateral available on the agreement at origination. Excluding any replacements." }.Select(c => loRow[c]));
+            Assert.Equal(new object[] { "AC1", 1m, 50m }, new[] { "CAH_CUSTOMER REFNO", "Number of collateral available on the agreement at origination. Excluding any replacements.", "Repayment Occurred  prior to the date of Completion" }.Select(c => loRow[c]));
         }
 
         [Fact]
