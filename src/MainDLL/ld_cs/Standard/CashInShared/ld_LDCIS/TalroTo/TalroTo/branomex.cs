@@ -58,6 +58,10 @@ namespace AldeRia
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        gcSubbranch = (gcSubbranch + "'')) ");
+                                    }
                                 }
                             }
                             else
@@ -85,6 +89,10 @@ namespace AldeRia
                                             gcSubbranch = (gcSubbranch + "'')) ");
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        gcSubbranch = (gcSubbranch + "'')) ");
                                     }
                                 }
                             }
