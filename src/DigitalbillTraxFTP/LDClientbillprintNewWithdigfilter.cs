@@ -108,6 +108,10 @@ namespace Billdetails
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcSubbranchclause += "))";
+                                }
                             }
 
                             if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1 || loVelmera.gnTeamleaderfilter == 1 || loVelmera.gnIntroducerfilter == 1 || loVelmera.gnRelationshipfilter == 1 || loVelmera.gnCurDealerfilter == 1 || loVelmera.gnCrossdealerfilter == 1)
@@ -159,6 +163,10 @@ namespace Billdetails
                                             lcCurdealerclause += "))";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcCurdealerclause += "))";
                                     }
                                 }
                             }
