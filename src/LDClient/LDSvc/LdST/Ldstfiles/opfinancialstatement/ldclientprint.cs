@@ -62,7 +62,7 @@ namespace financialstatement
 									lcFilterec = " and CL.BRANCH_CODE in ('N'";
 									lcFilterrhi = " and CL.BRANCH_CODE in ('N'";
 									lnLoopcounter = 0;
-									for (; lnLoopcounter < loVelmera.gaSubbranchho.Length - 1; lnLoopcounter++)
+									for (; lnLoopcounter <= loVelmera.gaSubbranchho.Length - 1; lnLoopcounter++)
 									{
 										switch (tnAngleselection)
 										{
@@ -95,6 +95,12 @@ namespace financialstatement
 												lcFilterrhi = lcFilterrhi + ")";
 												break;
 											}
+										}
+										else
+										{
+											lcFilterrecords = lcFilterrecords + (lcFilterrecords.StartsWith("(SELECT") ? "))" : ")");
+											lcFilterec = lcFilterec + ")";
+											lcFilterrhi = lcFilterrhi + ")";
 										}
 									}
 								}
@@ -168,6 +174,10 @@ namespace financialstatement
 												lcFilterrecordscc = lcFilterrecordscc + ")";
 												break;
 											}
+										}
+										else
+										{
+											lcFilterrecordscc = lcFilterrecordscc + ")";
 										}
 									}
 								}
