@@ -119,6 +119,15 @@ namespace globalreports
 											break;
 										}
 									}
+									else
+									{
+										lcSubbranchho = lcSubbranchho + ")";
+										lcSubbranchho2 = lcSubbranchho2 + ")";
+										lcSubbranchho3 = lcSubbranchho3 + ")";
+										lcSubbranchho4 = lcSubbranchho4 + ")";
+										lcSubbranchho5 = lcSubbranchho5 + ")";
+										lcSubbranchho1 = lcSubbranchho1 + ")";
+									}
 								}
 							}
 							else
@@ -190,6 +199,10 @@ namespace globalreports
 											lcSubbranchcode = lcSubbranchcode + ")";
 											break;
 										}
+									}
+									else
+									{
+										lcSubbranchcode = lcSubbranchcode + ")";
 									}
 								}
 							}
