@@ -77,6 +77,10 @@ namespace dematconfirmation
                                                 break;
                                             }
                                         }
+                                        else
+                                        {
+                                            tcemailsendto = tcemailsendto + Interaction.LookUpMessage(1475);
+                                        }
                                     }
                                 }
                                 else
@@ -133,6 +137,10 @@ namespace dematconfirmation
 
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            tcemailsendtoSubBr = tcemailsendtoSubBr + Interaction.LookUpMessage(1475);
                                         }
                                     }
 
