@@ -48,6 +48,9 @@ namespace Ldmasters
                                         lcBranches = lcBranches + Errormessages.c38;
                                         break;
                                     }
+                                } else
+                                {
+                                    lcBranches = lcBranches + Errormessages.c38;
                                 }
                             }
 
