@@ -91,6 +91,15 @@ namespace globalreports
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcStarsqlstringA+=StringPool.Get(1475);
+                                        lcStarsqlstringB+=StringPool.Get(1475);
+                                        lcStarsqlstringC+=StringPool.Get(1475);
+                                        lcStarsqlstringD+=StringPool.Get(1475);
+                                        lcStarsqlstringF+=StringPool.Get(1475);
+                                        lcStarsqlstringG+=StringPool.Get(1475);
+                                    }
                                 }
                             }
                             else
@@ -148,6 +157,10 @@ namespace globalreports
                                             lcStarsqlstringE+=StringPool.Get(1475);
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcStarsqlstringE+=StringPool.Get(1475);
                                     }
                                 }
                             }
