@@ -72,6 +72,12 @@ namespace tranpluspos
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcBranchfilter += ")";
+                                    lcStartbranchho += ")";
+                                    lcFossubbrhconditions += ")";
+                                }
                             }
 
                             if (loVelmera.gnFamilyfilter == 1 || loVelmera.gnSubFamilyfilter == 1 || loVelmera.gnDealerfilter == 1 ||
@@ -107,6 +113,10 @@ namespace tranpluspos
                                             lcClientfilter += ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcClientfilter += ")";
                                     }
                                 }
                             }
