@@ -94,6 +94,16 @@ INSERT INTO cashdaybook (FIRMNUMBER, FIRMNAME, AREA, PINCODE, BRANCHCODE, EXCHAN
         }
 
         [Fact]
+        public void getBillsummaryInformation_closes_a_sub_branch_list_without_a_blank_slot()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcDaybook);
+            loSession.gcBranchid = "41";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new[] { "B2" };
+            Assert.Equal(new[] { "7" }, TestSession.Column(Daybook(loSession, 1, 0, 0, 1), "EXCHANGELAN"));
+        }
+
+        [Fact]
         public void getBillsummaryInformation_book_type_and_service_tax_modes_filter_their_own_table_by_exchange_and_branch()
         {
             Velmera.branomex loSession = TestSession.Open(mcDaybook + @"
