@@ -277,6 +277,12 @@ INSERT INTO ITEXTRA (Firmnumber, year_, ac_number, description, memo1, constant)
             Assert.Empty(Printinformation(2, 1, 0, s => { s.gcBranchid = "51"; s.gnSubho = 1; s.gnFamilyfilter = 1; s.gaSubbranchho = new[] { "1", "" }; s.gaSubbranchcode = new[] { "F9", "" }; }).Rows);
         }
 
+        [Fact]
+        public void getClientprintinformation_takes_and_closes_a_sub_branch_list_without_a_blank_slot()
+        {
+            Assert.Equal(new[] { "CL1" }, TestSession.Column(Printinformation(2, 1, 0, s => { s.gcBranchid = "51"; s.gnSubho = 1; s.gaSubbranchho = new[] { "7", "1" }; }), "cclientcode"));
+        }
+
         // A second client of branch 1 whose account (5) is not the branch code, with the BSE balance the angle modes ask for.
         private const string mcSecondclient = @"
 INSERT INTO owner.client (client_code, trading_account_id, ORG_CO_CODE, BRANCH_CODE, sub_broker, short_name, full_name, status) VALUES ('CL3', 5, '10', '1', 'S1', 'Mira', 'Mira Das', 'A');
