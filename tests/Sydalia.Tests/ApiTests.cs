@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    /// <summary>The SYDALIA API (J092-J099): firm list, firm details and the reports each method calls.</summary>
+    /// <summary>The SYDALIA API: firm list, firm details and the reports each method calls.</summary>
     public class ApiTests
     {
         private const string mcRows = @"

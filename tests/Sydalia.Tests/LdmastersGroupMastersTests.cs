@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    public class Masters2Tests
+    public class LdmastersGroupMastersTests
     {
         private const string mcFiles = @"
 INSERT INTO tbma_filetype VALUES ('BHAV', 'Bhav copy', 'csv', 'R');

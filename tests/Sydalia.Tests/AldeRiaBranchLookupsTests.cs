@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    public class AldeRiaLookupsbTests
+    public class AldeRiaBranchLookupsTests
     {
         [Fact]
         public void Branchsecurity_pairs_the_firms_branches_with_the_memo_servers_security()

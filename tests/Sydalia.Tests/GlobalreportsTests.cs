@@ -5,12 +5,12 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    public class Glob1Tests
+    public class GlobalreportsTests
     {
         private static string[] Rows(DataTable toTable, params string[] taColumns) =>
             toTable.Rows.Cast<DataRow>().Select(r => string.Join(" ", taColumns.Select(c => Convert.ToString(r[c])))).ToArray();
 
-        #region J057 getClientlisttable
+        #region getClientlisttable
         private const string mcUsers = @"
 INSERT INTO FIRM (FIRMKEY, FIRM, BRANCH, DENYSTATUS) VALUES ('SM1', 'Head firm', NULL, 'N');
 INSERT INTO FIRM (FIRMKEY, FIRM, BRANCH, DENYSTATUS) VALUES ('SM1', 'Branch firm', 'B1', 'N');
@@ -99,7 +99,7 @@ INSERT INTO SMSECUR (FIRMNUMBER, FNAME, JOBCODE, SECURFIRM, SUBHOCODE) VALUES (1
         }
         #endregion
 
-        #region J061 getRealfamilybalance, J062 getRealfamilydetails
+        #region getRealfamilybalance, getRealfamilydetails
         private const string mcFamily = @"
 INSERT INTO TRAN_CUSTOMERMASTER (TRANCMP_FINCD, TRANFYEAR_FYEAR, TRANKYC_NO, TRANCLIENT_NAME1, TRANBRN_FCLYCO, TRANTBL_MKTCDE, TRANTBL_EXCD, TRANTBL_CMDCD, TRANBRN_CODE, TRANPRO_CODE, TRANACT_NO, TRANSCR_NO, TRANREC_DELIND) VALUES ('001', '2024-25', 'K1', 'Ravi', 'BR00001X', 'N', 'F', 'FU', 'B1', 'FU', 'A1', 'S1', 'N');
 INSERT INTO TRAN_CUSTOMERMASTER (TRANCMP_FINCD, TRANFYEAR_FYEAR, TRANKYC_NO, TRANCLIENT_NAME1, TRANBRN_FCLYCO, TRANTBL_MKTCDE, TRANTBL_EXCD, TRANTBL_CMDCD, TRANBRN_CODE, TRANPRO_CODE, TRANACT_NO, TRANSCR_NO, TRANREC_DELIND) VALUES ('001', '2024-25', 'K1', 'Ravi', 'BR00001X', 'N', 'C', 'EQ', 'B1', 'EQ', 'A2', 'S2', 'N');
@@ -189,7 +189,7 @@ INSERT INTO TRAN_CUSTOMERMASTER (TRANCMP_FINCD, TRANKYC_NO, TRANCLIENT_NAME1, TR
         }
         #endregion
 
-        #region J059 Globaldigitalclientfilter
+        #region Globaldigitalclientfilter
         private const string mcDigital = @"
 INSERT INTO ARBRAN_VW (FIRMNUMBER, BRANCHCODE, BRANCHNAME, ECONFIRM, SUBBROKER, FAMILYCODE, DEALERCODE, SINGLELOGIN) VALUES ('001', 'B1', 'Branch one', 1, NULL, NULL, 'D1', '001ADMIN');
 INSERT INTO ARBRAN_VW (FIRMNUMBER, BRANCHCODE, BRANCHNAME, ECONFIRM, SUBBROKER, FAMILYCODE, DEALERCODE, SINGLELOGIN) VALUES ('001', 'B2', 'Branch two', 0, 'SB', 'F1', 'D2', '001OTHER');
@@ -248,7 +248,7 @@ INSERT INTO ARENDER (FIRMNUMBER, USERID) VALUES ('001', 'ADMIN');
         }
         #endregion
 
-        #region J058 Futuresnotionalplincl
+        #region Futuresnotionalplincl
         private const string mcTrades = @"
 INSERT INTO VUMASUB (BRANCHCODE, USERID, SUBBRANCHCODE) VALUES ('001', 'ADMIN', 'BR1');
 INSERT INTO TRD_CLIENT_MASTER (FIRMNUMBER, CLICODE, CLIBB, BRANCHCODE, SUBBRANCHCODE, BOOKTYPE, PRODUCT) VALUES ('001', 'C1', 'C1BB', 'BR1', 'SB1', 'FO', 'FUT');
@@ -331,7 +331,7 @@ INSERT INTO TRDREL (CLICODE, RELATION) VALUES ('C2', 'F2');
         }
         #endregion
 
-        #region J060 getBillplusfinance
+        #region getBillplusfinance
         private const string mcBills = @"
 INSERT INTO BPclient3 (PARTY_CODE, PARTY_NAME, PAN_NO, CL_CODE, SUB_BROKER, BRANCH_CD, TRADER, CUR_TRADER, HEAD_BO) VALUES ('P1', 'asha', 'AAAPA1111A', 'CL1', 'SB1', 'BR1', 'T1', 'CT1', 'HB1');
 INSERT INTO BPRMSclient3 (PARTY_CODE, PARTY_NAME, PAN_NO, CL_CODE, SUB_BROKER, BRANCH_CD, TRADER, CUR_TRADER, HEAD_BO) VALUES ('P2', 'bala', 'BBBPB2222B', 'CL2', 'SB2', 'BR2', 'T2', 'CT2', 'HB2');

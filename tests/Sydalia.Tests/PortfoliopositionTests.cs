@@ -4,8 +4,8 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    /// <summary>String table IV: the portfolio position report (J091, globalreports.globaldetails.Portfolioposition).</summary>
-    public class Str4Tests
+    /// <summary>The portfolio position report (globalreports.globaldetails.Portfolioposition).</summary>
+    public class PortfoliopositionTests
     {
         private const string mcRows = @"
 INSERT INTO set_firm (FIRMNUMBER, FINANCIALYEAR, FIRMNAME) VALUES ('001', '2024', 'Velmera Broking');

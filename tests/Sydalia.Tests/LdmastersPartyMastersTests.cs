@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    public class Masters1Tests
+    public class LdmastersPartyMastersTests
     {
         private const string mcFirms = @"
 INSERT INTO INV_SUB_FIRM (FIRMID, BRANCHCODE, BRANCHCD, COMPANYNAME, ZONALCODE, REGIONCODE, HO_BRANCH, DESCRIPTION) VALUES ('001', 'ZONAL', 'Z01', 'NORTH ZONE', 'ZN', 'R1', 'HO', 'North office');

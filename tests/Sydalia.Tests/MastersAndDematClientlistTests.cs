@@ -3,8 +3,8 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    /// <summary>String table III: the demat confirmation client list (J087) and the sub-family, analyst and courier masters (J088-J090).</summary>
-    public class Str3Tests
+    /// <summary>The demat confirmation client list and the sub-family, analyst and courier masters.</summary>
+    public class MastersAndDematClientlistTests
     {
         private const string mcRows = @"
 INSERT INTO PS_RCIFILE5 (FIRMNUMBER, FMLYCODE, FMLYNAME) VALUES ('001', 'F1', 'Shah family');

@@ -5,7 +5,7 @@ using static Sydalia.Tests.TestSession;
 
 namespace Sydalia.Tests
 {
-    public class Str1Tests
+    public class VelmeraLookupsTests
     {
         private const string mcScrips = @"
 INSERT INTO COMPANYMASTER (FIRMNUMBER, COMPANYCODE, COMPANYNAME, ISINCODE, GROUPCODE, FACEVALUE) VALUES ('001', 'INFY', 'Infosys', 'INE009A01021', 'A', 5);

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    public class Alde3Tests
+    public class AldeRiaAccountsTests
     {
         private const string mcCompanies = @"
 INSERT INTO ""001MPQ_256"" (COMPANY, NAME, FUNCTION, STATUS, DEPARTMENT, EVENT, DATE_ADDED, VAL_1TX) VALUES ('C1', 'Alpha', '001MPQ_256', 'OPEN', 'Sales', 'E1', '05-Jan-2024', 'Stems');

@@ -5,7 +5,7 @@ using static Sydalia.Tests.TestSession;
 
 namespace Sydalia.Tests
 {
-    public class Str2Tests
+    public class SettlementmasterTests
     {
         private const string mcSettlements = @"
 INSERT INTO BOOKTYPEMASTER (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, DESCRIPTION, SHORTNAME, ACTIVE) VALUES ('001', 'NSE', 'RL', 'Rolling settlement', 'Rolling', 'Y');

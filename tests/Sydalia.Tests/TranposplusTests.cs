@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    public class Tran1Tests
+    public class TranposplusTests
     {
         private const string mcContracts = @"
 INSERT INTO MONTHLYBALANCE (FIRMNUMBER, PRODUCT, RECORDTYPE, SEGMENT1, SEGMENT2, SEGMENT3, SEGMENT4, SEGMENT5, SEGMENT6, SEGMENT7) VALUES ('001', 'OPT', 'PP', 'NIFTY', '25-Jan-2024', '21000', 'C1', 'C', 'D1', 'X1');

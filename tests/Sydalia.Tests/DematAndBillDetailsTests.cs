@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    public class Demb1Tests
+    public class DematAndBillDetailsTests
     {
         private const string mcCurrencies = @"
 INSERT INTO CURRENCY (CURR_CODE_PK, CURR_EXRNCIES, CURR_LOCCURR, CURR_SSPND, CURR_STRTDATE) VALUES ('001', 'USD', 'INR', 0, '01-Jan-2024');

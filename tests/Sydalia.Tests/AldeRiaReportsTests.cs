@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    public class Alde2Tests
+    public class AldeRiaReportsTests
     {
         private const string mcHoldings = @"
 INSERT INTO Security_report_v10 (FIRMNUMBER, TRN_SEGMENT, TRN_SCRIPCD, TRN_MISID, TRN_TYPE, SETTLEMENT_ID, SETTLEMENT_PERIOD, EXCHANGE, SEGMENT, DPM_QTY, TRANUPTODATE, CREATEDBY) VALUES ('001', 'CM', 'S1', 'CLIENT000001', '1192', '2024001', 'P1', 'NSE', 'CM', 10, '10-Jan-2024', 'USER');

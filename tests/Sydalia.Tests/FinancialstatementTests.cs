@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    /// <summary>Financial statements I: financialstatement.financestmt jobs J078-J083.</summary>
-    public class Fins1Tests
+    /// <summary>The financial statement jobs of financialstatement.financestmt.</summary>
+    public class FinancialstatementTests
     {
         // The client list is firm-prefixed (<firm>partymaster): an Oracle table name starts with a letter.
         private const string mcDigitalclients = @"

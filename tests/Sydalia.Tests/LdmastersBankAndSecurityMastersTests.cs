@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Sydalia.Tests
 {
-    /// <summary>Masters II (part b): Ldmasters.branomex jobs J030-J037.</summary>
-    public class Masters2bTests
+    /// <summary>The bank, cheque book, family, instrument and ISIN masters of Ldmasters.branomex.</summary>
+    public class LdmastersBankAndSecurityMastersTests
     {
         private const string mcShortfalls = @"
 INSERT INTO counterparty VALUES ('001', 'CP1', 'Alpha Securities');
