@@ -17,26 +17,26 @@ namespace AldeRia
             }
             string cmdText = string.Empty;
             DataTable table;
-            DataTable table2;
+            DataTable booktypeTable;
             try
             {
                 table = new DataTable();
                 string exchangecodeSql = tcExchangecode == null ? null : tcExchangecode.Replace("'", "''");
                 string booktypecodeSql = tcBooktypecode == null ? null : tcBooktypecode.Replace("'", "''");
-                string str2 = string.Empty;
+                string filterSql = string.Empty;
                 if (tcExchangecode != string.Empty)
                 {
-                    str2 = MyProject.Application.app_messageDictionary.getmessgae(1795123) + exchangecodeSql + MyProject.Application.app_messageDictionary.getmessgae(684);
+                    filterSql = MyProject.Application.app_messageDictionary.getmessgae(1795123) + exchangecodeSql + MyProject.Application.app_messageDictionary.getmessgae(684);
                 }
                 if (tcBooktypecode != string.Empty)
                 {
                     if ((tnAngleselection == 7) && (tcBooktypecode == MyProject.Application.app_messageDictionary.getmessgae(1795168)))
                     {
-                        str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795173) + booktypecodeSql + MyProject.Application.app_messageDictionary.getmessgae(1795222);
+                        filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795173) + booktypecodeSql + MyProject.Application.app_messageDictionary.getmessgae(1795222);
                     }
                     else
                     {
-                        str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795281) + booktypecodeSql + MyProject.Application.app_messageDictionary.getmessgae(684);
+                        filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795281) + booktypecodeSql + MyProject.Application.app_messageDictionary.getmessgae(684);
                     }
                 }
                 if (((tcExchangecode == string.Empty) || (tcBooktypecode == string.Empty)) && (tnAngleselection == 10))
@@ -54,50 +54,49 @@ namespace AldeRia
                     {
                         if ((tcExchangecode != string.Empty) && (tcBooktypecode != string.Empty))
                         {
-                            object obj2 = str2;
-                            str2 = string.Concat(new object[] { obj2, MyProject.Application.app_messageDictionary.getmessgae(1795449), tnSettlement, MyProject.Application.app_messageDictionary.getmessgae(6724) });
+                            filterSql = string.Concat(new object[] { filterSql, MyProject.Application.app_messageDictionary.getmessgae(1795449), tnSettlement, MyProject.Application.app_messageDictionary.getmessgae(6724) });
                         }
                     }
                     else
                     {
                         if ((tcExchangecode != string.Empty) && (tcBooktypecode != string.Empty))
                         {
-                            str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795488) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
-                            str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795551) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
+                            filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795488) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
+                            filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795551) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
                         }
                         if ((tnAngleselection == 9) || (tnAngleselection == 99) || (tnAngleselection == 11) || (tnAngleselection == 88) || (tnAngleselection == 89) || (tnAngleselection == 98) || (tnAngleselection == 509) || (tnAngleselection == 61))
                         {
                             if (tnAngleselection == 11)
                             {
-                                str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1796044) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
-                                str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795551) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
-                                str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1796111);
-                                str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1796214) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(1796265);
+                                filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1796044) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
+                                filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795551) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
+                                filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1796111);
+                                filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1796214) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(1796265);
                             }
                             else if (tnAngleselection == 61)
                             {
-                                str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795488) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
-                                str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795551) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
+                                filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795488) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
+                                filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795551) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
                             }
                             else
                             {
-                                str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1796044) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
-                                str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795551) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
-                                str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1796111);
-                                str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1796214) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(1796265);
+                                filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1796044) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
+                                filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795551) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
+                                filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1796111);
+                                filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1796214) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(1796265);
                             }
                         }
                         else if (tnAngleselection == 7)
                         {
-                            str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795614);
-                            str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795488) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
-                            str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795551) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
+                            filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795614);
+                            filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795488) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
+                            filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795551) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
                         }
                         else
                         {
-                            str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795834);
-                            str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795488) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
-                            str2 = str2 + MyProject.Application.app_messageDictionary.getmessgae(1795551) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
+                            filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795834);
+                            filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795488) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
+                            filterSql = filterSql + MyProject.Application.app_messageDictionary.getmessgae(1795551) + tdTransactiondate.ToString(MyProject.Application.app_messageDictionary.getmessgae(7132)) + MyProject.Application.app_messageDictionary.getmessgae(7153);
                         }
                     }
                     if (((tcExchangecode == string.Empty) || (tcBooktypecode == string.Empty)) && (tnAngleselection != 7) && (tnAngleselection != 8) && (tnAngleselection != 9) && (tnAngleselection != 99) && (tnAngleselection != 11) && (tnAngleselection != 88) && (tnAngleselection != 89) && (tnAngleselection != 98) && (tnAngleselection != 509) && (tnAngleselection != 61))
@@ -125,7 +124,7 @@ namespace AldeRia
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797005);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797118);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797205);
-                        cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797244) + str2;
+                        cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797244) + filterSql;
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797275);
                         break;
 
@@ -173,7 +172,7 @@ namespace AldeRia
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797005);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797118);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799418);
-                        cmdText = string.Concat(new string[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1799493), loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(684), str2, MyProject.Application.app_messageDictionary.getmessgae(6724) });
+                        cmdText = string.Concat(new string[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1799493), loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(684), filterSql, MyProject.Application.app_messageDictionary.getmessgae(6724) });
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799554);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799653);
                         if (tnAngleselection != 11)
@@ -220,11 +219,10 @@ namespace AldeRia
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797005);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797118);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799418);
-                        cmdText = string.Concat(new string[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1799493), loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(684), str2, MyProject.Application.app_messageDictionary.getmessgae(6724) });
+                        cmdText = string.Concat(new string[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1799493), loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(684), filterSql, MyProject.Application.app_messageDictionary.getmessgae(6724) });
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799554);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799653);
-                        object obj3 = cmdText;
-                        cmdText = string.Concat(new object[] { obj3, MyProject.Application.app_messageDictionary.getmessgae(1801844), tnSettlement, MyProject.Application.app_messageDictionary.getmessgae(6724) });
+                        cmdText = string.Concat(new object[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1801844), tnSettlement, MyProject.Application.app_messageDictionary.getmessgae(6724) });
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(310823);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799736);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799783);
@@ -265,7 +263,7 @@ namespace AldeRia
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797005);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797118);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1800823);
-                        cmdText = string.Concat(new string[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1799493), loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(684), str2, MyProject.Application.app_messageDictionary.getmessgae(6724) });
+                        cmdText = string.Concat(new string[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1799493), loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(684), filterSql, MyProject.Application.app_messageDictionary.getmessgae(6724) });
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799554);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799653);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1800922);
@@ -312,7 +310,7 @@ namespace AldeRia
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797005);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797118);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799418);
-                        cmdText = string.Concat(new string[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1799493), loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(684), str2, MyProject.Application.app_messageDictionary.getmessgae(6724) });
+                        cmdText = string.Concat(new string[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1799493), loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(684), filterSql, MyProject.Application.app_messageDictionary.getmessgae(6724) });
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799554);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799653);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1801548);
@@ -356,7 +354,7 @@ namespace AldeRia
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797005);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797118);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1800005);
-                        cmdText = string.Concat(new string[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1799493), loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(684), str2, MyProject.Application.app_messageDictionary.getmessgae(6724) });
+                        cmdText = string.Concat(new string[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1799493), loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(684), filterSql, MyProject.Application.app_messageDictionary.getmessgae(6724) });
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1800169);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1800276);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1800367);
@@ -411,7 +409,7 @@ namespace AldeRia
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797005);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797118);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1803042);
-                        cmdText = string.Concat(new string[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1799493), loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(684), str2, MyProject.Application.app_messageDictionary.getmessgae(6724) });
+                        cmdText = string.Concat(new string[] { cmdText, MyProject.Application.app_messageDictionary.getmessgae(1799493), loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(684), filterSql, MyProject.Application.app_messageDictionary.getmessgae(6724) });
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799554);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799653);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1803180);
@@ -458,7 +456,7 @@ namespace AldeRia
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797005);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797118);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799418);
-                        cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797244) + str2 + MyProject.Application.app_messageDictionary.getmessgae(6724);
+                        cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1797244) + filterSql + MyProject.Application.app_messageDictionary.getmessgae(6724);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799554);
                         cmdText = cmdText + MyProject.Application.app_messageDictionary.getmessgae(1799653);
                         if (tnAngleselection != 11)
@@ -477,7 +475,7 @@ namespace AldeRia
                 {
                     if ((tcExchangecode != string.Empty) && (tcBooktypecode != string.Empty))
                     {
-                        table2 = this.getbooktypelookup(1, tnDatasessionid, MyProject.Application.app_messageDictionary.getmessgae(1803650), MyProject.Application.app_messageDictionary.getmessgae(1803673) + booktypecodeSql + MyProject.Application.app_messageDictionary.getmessgae(684), "", MyProject.Application.app_messageDictionary.getmessgae(813670), 1, loVelmera);
+                        booktypeTable = this.getbooktypelookup(1, tnDatasessionid, MyProject.Application.app_messageDictionary.getmessgae(1803650), MyProject.Application.app_messageDictionary.getmessgae(1803673) + booktypecodeSql + MyProject.Application.app_messageDictionary.getmessgae(684), "", MyProject.Application.app_messageDictionary.getmessgae(813670), 1, loVelmera);
                         if (!loVelmera.gcErrormessage.StartsWith(MyProject.Application.app_messageDictionary.getmessgae(1592816)))
                         {
                             if (loVelmera.gcConn.State == ConnectionState.Open)
@@ -488,11 +486,11 @@ namespace AldeRia
                         }
                         if (Math.Abs(tnAngleselection) == 6)
                         {
-                            loVelmera.gcErrormessage = MyProject.Application.app_messageDictionary.getmessgae(1536606) + tcExchangecode + MyProject.Application.app_messageDictionary.getmessgae(6724) + Convert.ToString(table2.Rows.Count > 0 ? table2.Rows[0][MyProject.Application.app_messageDictionary.getmessgae(1803746)] : tcBooktypecode).Trim() + MyProject.Application.app_messageDictionary.getmessgae(6724) + tdTransactiondate.ToString() + MyProject.Application.app_messageDictionary.getmessgae(1803765);
+                            loVelmera.gcErrormessage = MyProject.Application.app_messageDictionary.getmessgae(1536606) + tcExchangecode + MyProject.Application.app_messageDictionary.getmessgae(6724) + Convert.ToString(booktypeTable.Rows.Count > 0 ? booktypeTable.Rows[0][MyProject.Application.app_messageDictionary.getmessgae(1803746)] : tcBooktypecode).Trim() + MyProject.Application.app_messageDictionary.getmessgae(6724) + tdTransactiondate.ToString() + MyProject.Application.app_messageDictionary.getmessgae(1803765);
                         }
                         else
                         {
-                            loVelmera.gcErrormessage = string.Concat(new object[] { MyProject.Application.app_messageDictionary.getmessgae(1536606), tcExchangecode, MyProject.Application.app_messageDictionary.getmessgae(6724), Convert.ToString(table2.Rows.Count > 0 ? table2.Rows[0][MyProject.Application.app_messageDictionary.getmessgae(1803746)] : tcBooktypecode).Trim(), MyProject.Application.app_messageDictionary.getmessgae(6724), tnSettlement, MyProject.Application.app_messageDictionary.getmessgae(1803765) });
+                            loVelmera.gcErrormessage = string.Concat(new object[] { MyProject.Application.app_messageDictionary.getmessgae(1536606), tcExchangecode, MyProject.Application.app_messageDictionary.getmessgae(6724), Convert.ToString(booktypeTable.Rows.Count > 0 ? booktypeTable.Rows[0][MyProject.Application.app_messageDictionary.getmessgae(1803746)] : tcBooktypecode).Trim(), MyProject.Application.app_messageDictionary.getmessgae(6724), tnSettlement, MyProject.Application.app_messageDictionary.getmessgae(1803765) });
                         }
                         return null;
                     }
