@@ -142,7 +142,7 @@ INSERT INTO ldtable VALUES (1, 'C1', 'S9', 10, 'Other', 'Other');
 
             FoundationTests.Query(loSession, "DROP TABLE ldtable");
             Assert.Null(new AldeRia.branomex().getClientbankdetails(1, 0, "", " and a.id > 0", "", loSession));
-            string lcLine = Regex.Match(TestSession.ErrorLog(loSession), @"branomex\.cs:line (\d+)").Groups[1].Value;
+            string lcLine = Regex.Match(TestSession.ErrorLog(loSession), @"branomex\.clientbankdetails\.cs:line (\d+)").Groups[1].Value;
             Assert.StartsWith("BranoMex:ORA-00942", loSession.gcErrormessage);
             Assert.EndsWith("Method name:getClientbankdetails at line no:" + lcLine, loSession.gcErrormessage);
             Assert.Equal(ConnectionState.Closed, loSession.gcConn.State);
