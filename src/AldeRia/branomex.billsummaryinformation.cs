@@ -362,15 +362,15 @@ namespace AldeRia
             }
             catch (Exception ex)
             {
-                int num2 = 0;
+                int lnLinenumber = 0;
                 if (Regex.IsMatch(ex.StackTrace, "line"))
                 {
                     if (Regex.Match(ex.StackTrace, "line").Index > 0)
                     {
-                        int.TryParse(Regex.Match(ex.StackTrace, @"line (\d+)").Groups[1].Value, out num2);
+                        int.TryParse(Regex.Match(ex.StackTrace, @"line (\d+)").Groups[1].Value, out lnLinenumber);
                     }
                 }
-                loVelmera.gcErrormessage = "Err.Description:" + ex.Message + Environment.NewLine + "Sub/Function:" + MethodBase.GetCurrentMethod().Name + ";\r\nLine Number:" + num2;
+                loVelmera.gcErrormessage = "Err.Description:" + ex.Message + Environment.NewLine + "Sub/Function:" + MethodBase.GetCurrentMethod().Name + ";\r\nLine Number:" + lnLinenumber;
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
                 {
                     loVelmera.gcConn.Close();
