@@ -184,7 +184,7 @@ namespace AldeRia {
 						break;
 				}
 				loVelmera.moDataadapter = new OracleDataAdapter(lcQuery, loVelmera.gcConn);
-				int x = loVelmera.moDataadapter.Fill(ltResultset);
+				loVelmera.moDataadapter.Fill(ltResultset);
 				loVelmera.gcErrormessage = "Number of rows returned: " + ltResultset.Rows.Count;
 				return ltResultset;
 			} catch (Exception moError) {

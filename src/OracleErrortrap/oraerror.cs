@@ -90,8 +90,6 @@ namespace OracleErrortrap
 					}
 					else if (tcErrormessage.IndexOf("ODBC DELL Uru2592 Driver]") > 0)
 					{
-						int num = tcErrormessage.IndexOf("Write File Error (#0x");
-						string str = num > 10 ? tcErrormessage.Substring(10, num - 11) : tcErrormessage;
 						lobranomex.gcErrormessage = "System Error : " + tcErrormessage;
 					}
 					else
