@@ -16,7 +16,7 @@ namespace TalroTo
             string tcClientcode, int tnAngleselection, int tnParticularexchange, string tcExchangecode, Velmera.branomex loVelmera, 
             AldeRia.branomex loAldeRia,int tnEconfirmFlag, int tnPrintacctwithouttran, string tcFirmFilter)
         {
-            string a = null;
+            string lcSqlcommand = null;
             string lcTranFinyear = null;
             var ds = new DataSet();
             var frmdetail =new DataTable();
@@ -53,8 +53,8 @@ namespace TalroTo
                 var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand();
                 loCommand.Connection = loVelmera.gcConn;
                 loCommand.BindByName = true;
-                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
-                loCommand.CommandText = a;
+                lcSqlcommand = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
+                loCommand.CommandText = lcSqlcommand;
                 loCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
                 loVelmera.moDataadapter = new  Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
                 var rcnt = loVelmera.moDataadapter.Fill(frmdetail);
@@ -81,7 +81,7 @@ namespace TalroTo
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
                 { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
-                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "","0",a);
+                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "","0",lcSqlcommand);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
                 { loVelmera.gcConn.Close(); }
                 return null;
@@ -92,7 +92,7 @@ namespace TalroTo
         public DataTable getTransactionStmt(DateTime tdStartdate, DateTime tdEnddate, string tcExchangecode, string tcBooktype, 
             string tcClientcode, string tcFirmFilter, string tcProduct, Velmera.branomex loVelmera, AldeRia.branomex loAldeRia)
         {
-            string a = null;
+            string lcSqlcommand = null;
             string lcTranFinyear = null;
             
             var frmdetail = new DataTable();
@@ -129,8 +129,8 @@ namespace TalroTo
                 var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand();
                 loCommand.Connection = loVelmera.gcConn;
                 loCommand.BindByName = true;
-                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
-                loCommand.CommandText = a;
+                lcSqlcommand = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
+                loCommand.CommandText = lcSqlcommand;
                 loCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
                 loVelmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
                 loVelmera.moDataadapter.Fill(frmdetail);
@@ -182,7 +182,7 @@ namespace TalroTo
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
                 { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
-                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
+                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", lcSqlcommand);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
                 { loVelmera.gcConn.Close(); }
                 return null;
@@ -192,7 +192,7 @@ namespace TalroTo
         public DataTable getCapitalgainstmt(DateTime tdStartdate, DateTime tdEnddate, DateTime tdMarketdate, string tcExchangecode, string tcBooktype, string tcClientcode,
            string tcFirmFilter, string tcProduct, Velmera.branomex loVelmera, AldeRia.branomex loAldeRia)
         {
-            string a = null;
+            string lcSqlcommand = null;
             string lcTranFinyear = null;
 
             var frmdetail = new DataTable();
@@ -229,8 +229,8 @@ namespace TalroTo
                 var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand();
                 loCommand.Connection = loVelmera.gcConn;
                 loCommand.BindByName = true;
-                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
-                loCommand.CommandText = a;
+                lcSqlcommand = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
+                loCommand.CommandText = lcSqlcommand;
                 loCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
                 loVelmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
                 loVelmera.moDataadapter.Fill(frmdetail);
@@ -281,7 +281,7 @@ namespace TalroTo
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
                 { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
-                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
+                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", lcSqlcommand);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
                 { loVelmera.gcConn.Close(); }
                 return null;
@@ -291,7 +291,7 @@ namespace TalroTo
         public DataTable getGlobalDeriExp(DateTime tdStartdate, DateTime tdEnddate, DateTime tdMarketdate, string tcExchangecode, 
             string tcBooktype, string tcClientcode, string tcFirmFilter, string tcProduct, Velmera.branomex loVelmera, AldeRia.branomex loAldeRia)
         {
-            string a = null;
+            string lcSqlcommand = null;
             string lcTranFinyear = null;
 
             var frmdetail = new DataTable();
@@ -328,8 +328,8 @@ namespace TalroTo
                 var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand();
                 loCommand.Connection = loVelmera.gcConn;
                 loCommand.BindByName = true;
-                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
-                loCommand.CommandText = a;
+                lcSqlcommand = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
+                loCommand.CommandText = lcSqlcommand;
                 loCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
                 loVelmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
                 var rcnt = loVelmera.moDataadapter.Fill(frmdetail);
@@ -381,7 +381,7 @@ namespace TalroTo
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
                 { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
-                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
+                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", lcSqlcommand);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
                 { loVelmera.gcConn.Close(); }
                 return null;
@@ -391,7 +391,7 @@ namespace TalroTo
         //demat 
         public DataTable getClientDemat(DateTime tdStartdate, DateTime tdEnddate, string tcExchangecode, string tcClientcode, string tcFirmFilter, Velmera.branomex loVelmera, AldeRia.branomex loAldeRia)
         {
-            string a = null;
+            string lcSqlcommand = null;
             var foDemat = new DataTable();
             dematconfirmation.dematconf foDematconf;
             
@@ -449,7 +449,7 @@ namespace TalroTo
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
                 { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
-                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
+                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", lcSqlcommand);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
                 { loVelmera.gcConn.Close(); }
                 return null;
@@ -459,7 +459,7 @@ namespace TalroTo
         public DataTable getProfitandloss(DateTime tdStartdate, DateTime tdEnddate, DateTime tdMarketdate, string tcExchangecode, string tcBooktype, 
             string tcClientcode, string tcFirmFilter, string tcProduct, Velmera.branomex loVelmera, AldeRia.branomex loAldeRia,int reporttype)
         {
-            string a = null;
+            string lcSqlcommand = null;
             string lcTranFinyear = null;
             
             var frmdetail = new DataTable();
@@ -496,8 +496,8 @@ namespace TalroTo
                 var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand();
                 loCommand.Connection = loVelmera.gcConn;
                 loCommand.BindByName = true;
-                a = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
-                loCommand.CommandText = a;
+                lcSqlcommand = "select case when FIRMNUMBER in (" + AddFirmListParameters(loCommand, tcFirmFilter) + ") then  2 else 1 end  as sortnumber , trim(FORMNAME) formname,FORMFOOTER,FORMQUESTIONNAIRE,DPCD,RESIPHNO FROM MSAJAG.PARAMETERFILE WHERE FIRMNUMBER IN (SELECT FIRMNUMBER FROM MSAJAG.CLIENTMASTER WHERE CLIENTCODE = :clientcode) order by sortnumber desc, FIRMNUMBER ";
+                loCommand.CommandText = lcSqlcommand;
                 loCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
                 loVelmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
                 var rcnt = loVelmera.moDataadapter.Fill(frmdetail);
@@ -554,7 +554,7 @@ namespace TalroTo
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
                 { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
-                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
+                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", lcSqlcommand);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
                 { loVelmera.gcConn.Close(); }
                 return null;
@@ -565,7 +565,7 @@ namespace TalroTo
         public DataTable getBillDetails(DateTime tdStartdate, DateTime tdEnddate, string tcExchangecode, string tcBooktype, string tcClientcode,
             string tcFirmFilter, Velmera.branomex loVelmera, AldeRia.branomex loAldeRia)
         {
-            string a = null;
+            string lcSqlcommand = null;
 
             Ldmasters.branomex foParamInfo;
             var foTrantt = new DataTable();
@@ -636,7 +636,7 @@ namespace TalroTo
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
                 { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
-                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
+                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", lcSqlcommand);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
                 { loVelmera.gcConn.Close(); }
                 return null;
@@ -646,32 +646,32 @@ namespace TalroTo
         }
         public string getContractDetails(DateTime tdStartdate, DateTime tdEnddate, string tcExchangecode, string tcClientcode,string tcFirmFilter, Velmera.branomex loVelmera, AldeRia.branomex loAldeRia)
         {
-            var a = string.Empty;
+            var lcSqlcommand = string.Empty;
 
             var frmdetail = new DataTable();
 
             try
             {
-                a = a + "select ";
-                a = a + "vchclientcode as clientcode ";
-                a = a + ",vchexchange as exchange ";
-                a = a + ",vchbooktype as booktype ";
-                a = a + ",nsett_no as settno ";
-                a = a + ",cont_no as contractno ";
-                a = a + ",dcont_date as contractdate ";
-                a = a + ",nproduct_code as producttype ";
-                a = a + ",vchproductdesc as productdes ";
-                a = a + "from MSAJAG.CONTRACTMASTER where firmnumber = :firmnumber ";
-                a = a + "and vchclientcode = :clientcode ";
-                a = a + "and dcont_date >= :startdate ";
-                a = a + "and dcont_date <= :enddate ";
+                lcSqlcommand = lcSqlcommand + "select ";
+                lcSqlcommand = lcSqlcommand + "vchclientcode as clientcode ";
+                lcSqlcommand = lcSqlcommand + ",vchexchange as exchange ";
+                lcSqlcommand = lcSqlcommand + ",vchbooktype as booktype ";
+                lcSqlcommand = lcSqlcommand + ",nsett_no as settno ";
+                lcSqlcommand = lcSqlcommand + ",cont_no as contractno ";
+                lcSqlcommand = lcSqlcommand + ",dcont_date as contractdate ";
+                lcSqlcommand = lcSqlcommand + ",nproduct_code as producttype ";
+                lcSqlcommand = lcSqlcommand + ",vchproductdesc as productdes ";
+                lcSqlcommand = lcSqlcommand + "from MSAJAG.CONTRACTMASTER where firmnumber = :firmnumber ";
+                lcSqlcommand = lcSqlcommand + "and vchclientcode = :clientcode ";
+                lcSqlcommand = lcSqlcommand + "and dcont_date >= :startdate ";
+                lcSqlcommand = lcSqlcommand + "and dcont_date <= :enddate ";
                 if (!string.IsNullOrEmpty(tcExchangecode))
                 {
-                    a = a + "and vchexchange = :exchange ";
+                    lcSqlcommand = lcSqlcommand + "and vchexchange = :exchange ";
                 }
-                a = a + "order by dcont_date, cont_no ";
+                lcSqlcommand = lcSqlcommand + "order by dcont_date, cont_no ";
 
-                var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand(a, loVelmera.gcConn);
+                var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand(lcSqlcommand, loVelmera.gcConn);
                 loCommand.BindByName = true;
                 loCommand.Parameters.Add("firmnumber", (object)loVelmera.gcFirmnumber ?? DBNull.Value);
                 loCommand.Parameters.Add("clientcode", (object)tcClientcode ?? DBNull.Value);
@@ -693,7 +693,7 @@ namespace TalroTo
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
                 { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
-                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
+                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", lcSqlcommand);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
                 { loVelmera.gcConn.Close(); }
                 return null;
@@ -725,17 +725,17 @@ namespace TalroTo
         #region funnctionCalls
         public string Getfirmlist(string tcFirmFilter, Velmera.branomex loVelmera)
         {
-            var a = string.Empty;
+            var lcSqlcommand = string.Empty;
             var lcFirmFilter = string.Empty;
             var frmdetail = new DataTable();
             try
             {
 
-                a = "select parameter3,parameterfile.firmnumber,INITCAP(shortname) shortname,authorisedby from msajag.parameterfile inner join dmisajag.usersuser";
-                a += " on 1=1 WHERE PARAMETER3='Y' AND (fortype='FIRM LIST')";
-                a = a + " AND userid = :userid ";
-                a = a + "  and finanicalyear = :finyear ";
-                var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand(a, loVelmera.gcConn);
+                lcSqlcommand = "select parameter3,parameterfile.firmnumber,INITCAP(shortname) shortname,authorisedby from msajag.parameterfile inner join dmisajag.usersuser";
+                lcSqlcommand += " on 1=1 WHERE PARAMETER3='Y' AND (fortype='FIRM LIST')";
+                lcSqlcommand = lcSqlcommand + " AND userid = :userid ";
+                lcSqlcommand = lcSqlcommand + "  and finanicalyear = :finyear ";
+                var loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand(lcSqlcommand, loVelmera.gcConn);
                 loCommand.BindByName = true;
                 loCommand.Parameters.Add("userid", (object)loVelmera.gcUserid ?? DBNull.Value);
                 loCommand.Parameters.Add("finyear", (object)loVelmera.gcFinancialyear ?? DBNull.Value);
@@ -743,7 +743,7 @@ namespace TalroTo
                 var rcnt = loVelmera.moDataadapter.Fill(frmdetail);
                 if ((frmdetail.Rows.Count == 0))
                 {
-                    lcFirmFilter = "Problem in fetching firmlist " + a;
+                    lcFirmFilter = "Problem in fetching firmlist " + lcSqlcommand;
                     if ((loVelmera.gcConn.State == ConnectionState.Open))
                     {
                         loVelmera.gcConn.Close();
@@ -761,7 +761,7 @@ namespace TalroTo
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, ":line "))
                 { if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, ":line ").Index > 0) { api_Detail_Stacktrace = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf(" in ", 0) + 4)); } }
                 loVelmera.gcErrormessage = "<<error>>" + ex.Message + System.Environment.NewLine + "Method Name :" + System.Reflection.MethodBase.GetCurrentMethod().Name + "<<<detail>>>" + api_Detail_Stacktrace;
-                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", a);
+                loVelmera.WriteToErrorLog(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.StackTrace, loVelmera.gcErrormessage, "", "0", lcSqlcommand);
                 if ((loVelmera.gcConn.State == ConnectionState.Open))
                 { loVelmera.gcConn.Close(); }
                 return loVelmera.gcErrormessage;
