@@ -513,12 +513,12 @@ namespace AldeRia
             }
             catch (Exception ex)
             {
-                int num = 0;
+                int lnLinenumber = 0;
                 if (Regex.IsMatch(ex.StackTrace, MyProject.Application.app_messageDictionary.getmessgae(696)) && (Regex.Match(ex.StackTrace, MyProject.Application.app_messageDictionary.getmessgae(696)).Index > 0))
                 {
-                    int.TryParse(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(MyProject.Application.app_messageDictionary.getmessgae(707), 0) + 6), @"^\d+").Value, out num);
+                    int.TryParse(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(MyProject.Application.app_messageDictionary.getmessgae(707), 0) + 6), @"^\d+").Value, out lnLinenumber);
                 }
-                loVelmera.gcErrormessage = string.Concat(new object[] { MyProject.Application.app_messageDictionary.getmessgae(720), ex.Message, Environment.NewLine, MyProject.Application.app_messageDictionary.getmessgae(767), MethodBase.GetCurrentMethod().Name, MyProject.Application.app_messageDictionary.getmessgae(786), num });
+                loVelmera.gcErrormessage = string.Concat(new object[] { MyProject.Application.app_messageDictionary.getmessgae(720), ex.Message, Environment.NewLine, MyProject.Application.app_messageDictionary.getmessgae(767), MethodBase.GetCurrentMethod().Name, MyProject.Application.app_messageDictionary.getmessgae(786), lnLinenumber });
                 loVelmera.WriteToErrorLog(MyProject.Application.app_messageDictionary.getmessgae(1804126), ex.StackTrace, loVelmera.gcErrormessage, loVelmera.gcFirmnumber, MyProject.Application.app_messageDictionary.getmessgae(6724), cmdText);
                 if (loVelmera.gcConn.State == ConnectionState.Open)
                 {
