@@ -193,7 +193,7 @@ CREATE TABLE CISEARCH (
     CIDBNO VARCHAR2(20)
 );
 
--- MAST2 (part b): settlement shortfalls, matched transactions, scrips, DP reasons (Ldmasters TalroTo/branomex.cs); banks, cheque books, exchange book types, families (Ldmasters vb/TalroTo.cs)
+-- Settlement shortfalls, matched transactions, scrips, DP reasons; banks, cheque books, exchange book types, families (Ldmasters.branomex)
 CREATE TABLE setteleshortfall (
     FIRMCD VARCHAR2(10),
     FIRMREFNO VARCHAR2(20),
@@ -391,7 +391,7 @@ CREATE TABLE PS_RCIFILE5 (
     CLOSEDATE DATE
 );
 
--- MAST1: zonal, region, series, account address, custodian, introducer, dealer, pledgee, product and relationship masters (Ldmasters.branomex)
+-- Zonal, region, series, account address, custodian, introducer, dealer, pledgee, product and relationship masters (Ldmasters.branomex)
 CREATE TABLE INV_SUB_FIRM (
     FIRMID VARCHAR2(10),
     BRANCHCODE VARCHAR2(20),
@@ -603,7 +603,7 @@ CREATE TABLE prodmaster (
     ENTRYST VARCHAR2(1)
 );
 
--- ALDE1 (part b): branch security, branch master, client bank details, exchange masters
+-- Branch security, branch master, client bank details, exchange masters (AldeRia.branomex)
 CREATE TABLE ldmemosecurity (
     CMEMOSERVER VARCHAR2(50),
     CDATABASE VARCHAR2(50)
@@ -793,7 +793,7 @@ CREATE TABLE company (
     FNAME VARCHAR2(100)
 );
 
--- MAST2: exchange files, team leaders, position limits (Ldmasters.branomex, Controller/branomex.cs)
+-- Exchange files, team leaders, position limits (Ldmasters.branomex)
 CREATE TABLE TBMA_DATA_FILES (
     FIRM_NUMB NUMBER(5),
     DATA_FILES_CODE VARCHAR2(20),
@@ -870,7 +870,7 @@ CREATE TABLE tbma_prcl_limit (
     PCM_EXP_PG VARCHAR2(20)
 );
 
--- MAST2: account groups, CTCLIP groups, POA slip books, DP master (Ldmasters.branomex, Ralnevo/Ldmasters.cs)
+-- Account groups, CTCLIP groups, POA slip books, DP master (Ldmasters.branomex)
 CREATE TABLE kesdata.t_gl_file (
     FIRM_NO VARCHAR2(10),
     COM_CODE VARCHAR2(10),
@@ -1103,7 +1103,7 @@ CREATE TABLE kesdata.lmv_pc_only (
     REF_NO VARCHAR2(30)
 );
 
--- ALDE1: benefit master (getBenmaster, getScripchgexception), exchange parameters and their
+-- Benefit master (getBenmaster, getScripchgexception), exchange parameters and their
 -- lookups (getExchangeparameter), the pNetLiq add-on's brokerage tables (Clientscripbrokerage,
 -- getfamilysegactivate)
 
@@ -1491,7 +1491,7 @@ CREATE TABLE PNETLIQADDON.BROKERAGE_RATE_CHARGE_MASTER (
     COMMRATEVALUE NUMBER(12,6)
 );
 
--- TRAN1: lot transactions, contract-note filter, strike modification, PS03 file, F&O cash settlement file, confirmation client list, commodity delivery marking, option contract details (tranpluspos.tranposplus)
+-- Lot transactions, contract-note filter, strike modification, PS03 file, F&O cash settlement file, confirmation client list, commodity delivery marking, option contract details (tranpluspos.tranposplus)
 CREATE TABLE positionbal (
     SEGMENT1 VARCHAR2(20),
     SEGMENT2 DATE,
@@ -2285,7 +2285,7 @@ CREATE TABLE SETT_ADJ_ACTUAL_OPTION (
     FIRM_NUMBER VARCHAR2(10)
 );
 
--- ALDE2: beneficiary holding (AldeRia.branomex.beneficiaryholding)
+-- Beneficiary holding (AldeRia.branomex.beneficiaryholding)
 CREATE TABLE Security_report_v10 (
     FIRMNUMBER VARCHAR2(10),
     TRN_SEGMENT VARCHAR2(10),
@@ -2339,7 +2339,7 @@ CREATE TABLE imposed_payin_summ_v10 (
     ECONFIRM_STATUS VARCHAR2(1)
 );
 
--- ALDE2: cash day-book summaries (AldeRia.branomex.getBillsummaryInformation)
+-- Cash day-book summaries (AldeRia.branomex.getBillsummaryInformation)
 CREATE TABLE cashdaybook (
     FIRMNUMBER VARCHAR2(20),
     FIRMNAME VARCHAR2(100),
@@ -2518,7 +2518,7 @@ CREATE TABLE accountservicetax (
     BOOKTYPECODE VARCHAR2(20)
 );
 
--- ALDE2: demat transactions (AldeRia.branomex.demattransaction); the view is kept as a table of its columns, its dates as text
+-- Demat transactions (AldeRia.branomex.demattransaction); the view is kept as a table of its columns, its dates as text
 CREATE TABLE vw_dmattransactiondetails_multientitylot (
     FIRMNUMBER VARCHAR2(60),
     ISIN2 VARCHAR2(60),
@@ -2679,7 +2679,7 @@ CREATE TABLE dpdetailmaster (
     DPNAME VARCHAR2(60)
 );
 
--- ALDE2: client lists (AldeRia.branomex.getClientlisttable)
+-- Client lists (AldeRia.branomex.getClientlisttable)
 CREATE TABLE clientm (
     FIRMNUMBER VARCHAR2(60),
     CLIENTCODE VARCHAR2(60),
@@ -2853,7 +2853,7 @@ CREATE TABLE CCODEIL (
     COLUMN150 VARCHAR2(60)
 );
 
--- ALDE2: bill summary (AldeRia.branomex.Billsummary); glsmasterview is kept as a table of its columns
+-- Bill summary (AldeRia.branomex.Billsummary); glsmasterview is kept as a table of its columns
 CREATE TABLE schbranches (
     FIRMNUMBER VARCHAR2(60),
     BANKCODE VARCHAR2(60),
@@ -3079,7 +3079,7 @@ CREATE TABLE CLTCHAIN (
     CHAINPROPERTY VARCHAR2(60)
 );
 
--- FINS1: financial statements (financialstatement.financestmt): digital statement list,
+-- Financial statements (financialstatement.financestmt): digital statement list,
 -- segment activation list, life-data client list, client print information, statement
 -- decryption, client flash
 CREATE TABLE par_basic (
@@ -3330,7 +3330,7 @@ CREATE TABLE ITEXTRA (
     constant NUMBER(12,2)
 );
 
--- DEMB1: demat plus pledge holding, demat e-confirmations, demat confirmation documents,
+-- Demat plus pledge holding, demat e-confirmations, demat confirmation documents,
 -- currency master, bill dispatch list, PDC payment list (dematconfirmation.dematconf, Billdetails.clientbill)
 CREATE TABLE CURRENCY (
     CURR_CODE_PK VARCHAR2(10),
@@ -3974,7 +3974,7 @@ CREATE TABLE ldo.xlmwfmodelevent (
     modelevent VARCHAR2(20)
 );
 
--- STR1: companies listed per exchange and book type, trade-for-trade lists, book types (Velmera.branomex CompanyForExchange_Booktype)
+-- Companies listed per exchange and book type, trade-for-trade lists, book types (Velmera.branomex CompanyForExchange_Booktype)
 CREATE TABLE COMPANYMASTER (
     FIRMNUMBER VARCHAR2(10),
     COMPANYCODE VARCHAR2(20),
@@ -4017,7 +4017,7 @@ CREATE TABLE BOOKTYPEMASTER (
     ACTIVE VARCHAR2(1)
 );
 
--- STR2: the settlement calendar (AldeRia.branomex getSettlementmaster; it reads the book types above and set_firm)
+-- The settlement calendar (AldeRia.branomex getSettlementmaster; it reads the book types above and set_firm)
 CREATE TABLE SETTLEMENTMASTER (
     FIRMNUMBER VARCHAR2(10),
     EXCHANGECODE VARCHAR2(10),
@@ -4043,7 +4043,7 @@ CREATE TABLE SETTLEMENTMASTER (
     REMARKS VARCHAR2(200)
 );
 
--- ALDE3: company list (getcompanylisttable), service tax payable (getServicetaxPayable), account list
+-- Company list (getcompanylisttable), service tax payable (getServicetaxPayable), account list
 -- (getAccountlisttable); the per-firm tables are those of the start's firm 001
 CREATE TABLE "001MPQ_256" (
     COMPANY VARCHAR2(20),
@@ -4415,7 +4415,7 @@ CREATE TABLE accessright (
     MEMO VARCHAR2(200)
 );
 
--- ALDE3 (follow-up): collateral details (getCollateraldetails), the lending tables
+-- Collateral details (getCollateraldetails), the lending tables
 CREATE TABLE FNINVESTOR (
     ACCOUNTNO VARCHAR2(40),
     ACCSTSID NUMBER(12),
@@ -4896,7 +4896,7 @@ CREATE TABLE PARA5 (
     PARAHEADER VARCHAR2(200)
 );
 
--- STR3: sub-family, analyst and courier masters (Ldmasters getSubfamily, getAnalystmaster, getCouriermaster)
+-- Sub-family, analyst and courier masters (Ldmasters getSubfamily, getAnalystmaster, getCouriermaster)
 CREATE TABLE subfamilymaster (
     FIRMNUMBER VARCHAR2(10),
     SUBFAMCODE VARCHAR2(20),
@@ -4936,7 +4936,7 @@ CREATE TABLE couriermaster (
     CLOSEDATE DATE
 );
 
--- STR3: demat confirmation mail client list (dematconfirmation.dematconf getClientlisttable)
+-- Demat confirmation mail client list (dematconfirmation.dematconf getClientlisttable)
 CREATE TABLE dpclientmaster (
     FIRMNUMBER VARCHAR2(10),
     CLIENTCODE VARCHAR2(20),
@@ -4995,7 +4995,7 @@ CREATE TABLE dpuserbranch (
     BRANCHCODE VARCHAR2(10)
 );
 
--- Portfolio position report (group STR4: globalreports.globaldetails.Portfolioposition):
+-- Portfolio position report (globalreports.globaldetails.Portfolioposition):
 -- holdings (annexure, DP, collateral), transactions (trades, portfolio entries, deliveries,
 -- corporate actions), market rates (current and history) and the user's client rights.
 CREATE TABLE pf_annexure (
@@ -5103,7 +5103,7 @@ CREATE TABLE pf_userclient (
     BLOCKFLAG VARCHAR2(1)
 );
 
--- GLOB1: user list, futures notional P&L, digital client filter, bill-plus-finance, real family details and balance (globalreports.globaldetails)
+-- User list, futures notional P&L, digital client filter, bill-plus-finance, real family details and balance (globalreports.globaldetails)
 CREATE TABLE SECURITY (
     FIRMNUMBER NUMBER(5),
     USERID VARCHAR2(20),

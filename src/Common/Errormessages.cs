@@ -1,6 +1,6 @@
 namespace Ldmasters
 {
-    /// <summary>The texts of src/branomex.2.cs: the SQL fragments of the sub-family, analyst and courier masters and their messages.</summary>
+    /// <summary>The texts of src/Ldmasters/branomex.subfamily.cs: the SQL fragments of the sub-family, analyst and courier masters and their messages.</summary>
     public static class Errormessages
     {
         // Branch scope: branch logins start with "S"; "S0000" is the head office.
@@ -77,7 +77,7 @@ namespace Ldmasters
         public const string c2d1 = "Ldmasters.getCouriermaster";
     }
 
-    /// <summary>The session-check messages of src/branomex.2.cs.</summary>
+    /// <summary>The session-check messages of src/Ldmasters/branomex.subfamily.cs.</summary>
     public static class Errormessagedes
     {
         public const string c1db = "ADO.NET connection failed. restart the!....";

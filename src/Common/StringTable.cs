@@ -63,20 +63,20 @@ namespace Velmera
 
     public partial class branomex
     {
-        /// <summary>The string table under the name src/EVMENIX/.../tranposplus.cs uses.</summary>
+        /// <summary>The string table under the name src/tranpluspos/tranposplus.confdigitalclientfilter.cs uses.</summary>
         public string gfGetErrorMessage(int tnId) => StringTable.Get(tnId);
     }
 }
 
 namespace globalreports
 {
-    /// <summary>The string table under the name src/Intranet/LDGLOBALREPORTS/GlobalReports.cs uses.</summary>
+    /// <summary>The string table under the name src/globalreports/globaldetails.portfolioposition.cs uses.</summary>
     public static class StringPool { public static string Get(int tnId) => Velmera.StringTable.Get(tnId); }
 }
 
 namespace MyProject
 {
-    /// <summary>The string table under the name src/AldeRia/ALDERIA/branomex.cs uses.</summary>
+    /// <summary>The string table under the name src/AldeRia/branomex.settlementmaster.cs uses.</summary>
     public static class Application
     {
         public static class app_messageDictionary { public static string getmessgae(int tnId) => Velmera.StringTable.Get(tnId); }
@@ -85,6 +85,6 @@ namespace MyProject
 
 namespace Compatibility.VisualBasic.Interaction
 {
-    /// <summary>The string table under the name src/DematConfirmation/dematconfirmation.cs uses.</summary>
+    /// <summary>The string table under the name src/dematconfirmation/dematconf.clientlisttable.cs uses.</summary>
     public static class Interaction { public static string LookUpMessage(int tnId) => Velmera.StringTable.Get(tnId); }
 }
