@@ -6,6 +6,8 @@ namespace Velmera {
             string lcStockfield, lcBookfilter, lcSubquery, lcBooksubquery;
             int lnLine;
             System.Data.DataTable loResult;
+            // The exchange and book type codes go to Oracle as binds: the text around each drops its quotes.
+            string Bindplaceholder(int tnTextbefore, string tcBindname, int tnTextafter) => StringStore.Get(tnTextbefore).TrimEnd('\'') + tcBindname + StringStore.Get(tnTextafter).Substring(1);
             try {
                 if (gcConn.State != System.Data.ConnectionState.Open) {
                     gcErrormessage = StringStore.Get(1);
@@ -68,8 +70,8 @@ namespace Velmera {
                         lcSql += StringStore.Get(1549944);
                         lcSql += StringStore.Get(1550015);
                         lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(684);
-                        lcSql = lcSql + StringStore.Get(1550165) + tcExchangecode + StringStore.Get(160331);
-                        lcSql = lcSql + StringStore.Get(1550228) + tcBooktypecode + StringStore.Get(160331);
+                        lcSql = lcSql + Bindplaceholder(1550165, ":pExchangecode", 160331);
+                        lcSql = lcSql + Bindplaceholder(1550228, ":pBooktypecode", 160331);
                         lcSql += StringStore.Get(1550293);
                         lcSql = lcSql + StringStore.Get(1550404) + tcMainstring;
                     }
@@ -86,8 +88,8 @@ namespace Velmera {
                     lcSql += StringStore.Get(1551203);
                     lcSql += StringStore.Get(1550015);
                     lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(684);
-                    lcSql = lcSql + StringStore.Get(1550165) + tcExchangecode + StringStore.Get(684);
-                    lcSql = lcSql + StringStore.Get(1551278) + tcBooktypecode + StringStore.Get(684);
+                    lcSql = lcSql + Bindplaceholder(1550165, ":pExchangecode", 684);
+                    lcSql = lcSql + Bindplaceholder(1551278, ":pBooktypecode", 684);
                     lcSql += StringStore.Get(1551343);
                     lcSql = lcSql + StringStore.Get(1550404) + tcMainstring;
                     break;
@@ -101,8 +103,8 @@ namespace Velmera {
                     lcSql = StringStore.Get(1551454);
                     lcSql += StringStore.Get(1551531);
                     lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(160331);
-                    lcSql = lcSql + StringStore.Get(1551582) + tcExchangecode + StringStore.Get(684);
-                    lcSql = lcSql + StringStore.Get(1551645) + tcBooktypecode + StringStore.Get(684) + tcMainstring;
+                    lcSql = lcSql + Bindplaceholder(1551582, ":pExchangecode", 684);
+                    lcSql = lcSql + Bindplaceholder(1551645, ":pBooktypecode", 684) + tcMainstring;
                     break;
                 case 8:
                     lcSql = StringStore.Get(1550499);
@@ -112,8 +114,8 @@ namespace Velmera {
                     lcSql += StringStore.Get(1551791);
                     lcSql += StringStore.Get(1550015);
                     lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(684);
-                    lcSql = lcSql + StringStore.Get(1550165) + tcExchangecode + StringStore.Get(684);
-                    lcSql = lcSql + StringStore.Get(1551278) + tcBooktypecode + StringStore.Get(684);
+                    lcSql = lcSql + Bindplaceholder(1550165, ":pExchangecode", 684);
+                    lcSql = lcSql + Bindplaceholder(1551278, ":pBooktypecode", 684);
                     lcSql += StringStore.Get(1551343);
                     lcSql = lcSql + StringStore.Get(1551852) + tcMainstring;
                     break;
@@ -124,8 +126,8 @@ namespace Velmera {
                     lcSql += StringStore.Get(1552014);
                     lcSql += StringStore.Get(1551531);
                     lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(160331);
-                    lcSql = lcSql + StringStore.Get(1551582) + tcExchangecode + StringStore.Get(160331);
-                    lcSql = lcSql + StringStore.Get(1550228) + tcBooktypecode + StringStore.Get(684) + tcMainstring;
+                    lcSql = lcSql + Bindplaceholder(1551582, ":pExchangecode", 160331);
+                    lcSql = lcSql + Bindplaceholder(1550228, ":pBooktypecode", 684) + tcMainstring;
                     break;
                 case 10:
                     if (!glOleclass) {
@@ -156,8 +158,8 @@ namespace Velmera {
                     lcSql += StringStore.Get(1549944);
                     lcSql += StringStore.Get(1550015);
                     lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(684);
-                    lcSql = lcSql + StringStore.Get(1550165) + tcExchangecode + StringStore.Get(160331);
-                    lcSql = lcSql + StringStore.Get(1550228) + tcBooktypecode + StringStore.Get(160331);
+                    lcSql = lcSql + Bindplaceholder(1550165, ":pExchangecode", 160331);
+                    lcSql = lcSql + Bindplaceholder(1550228, ":pBooktypecode", 160331);
                     lcSql += StringStore.Get(1550293);
                     lcSql = lcSql + StringStore.Get(1550404) + tcMainstring;
                     break;
@@ -169,7 +171,7 @@ namespace Velmera {
                     lcSql += StringStore.Get(1552822);
                     lcSql += StringStore.Get(1550015);
                     lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(684);
-                    lcSql = lcSql + StringStore.Get(1550165) + tcExchangecode + StringStore.Get(684);
+                    lcSql = lcSql + Bindplaceholder(1550165, ":pExchangecode", 684);
                     lcSql += StringStore.Get(1552899);
                     lcSql = lcSql + StringStore.Get(1553002) + tcMainstring;
                     break;
@@ -204,8 +206,8 @@ namespace Velmera {
                     lcSql += StringStore.Get(1553436);
                     lcSql += StringStore.Get(1550015);
                     lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(684);
-                    lcSql = lcSql + StringStore.Get(1550165) + tcExchangecode + StringStore.Get(160331);
-                    lcSql = lcSql + StringStore.Get(1553535) + tcBooktypecode + StringStore.Get(684);
+                    lcSql = lcSql + Bindplaceholder(1550165, ":pExchangecode", 160331);
+                    lcSql = lcSql + Bindplaceholder(1553535, ":pBooktypecode", 684);
                     lcSql += StringStore.Get(1553002);
                     lcSql = lcSql + StringStore.Get(1553592) + gcFirmnumber + StringStore.Get(684) + tcMainstring;
                     break;
@@ -241,8 +243,8 @@ namespace Velmera {
                     lcSql += StringStore.Get(1554647);
                     lcSql += StringStore.Get(1550015);
                     lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(684);
-                    lcSql = lcSql + StringStore.Get(1550165) + tcExchangecode + StringStore.Get(684);
-                    lcSql = lcSql + StringStore.Get(1551278) + tcBooktypecode + StringStore.Get(684);
+                    lcSql = lcSql + Bindplaceholder(1550165, ":pExchangecode", 684);
+                    lcSql = lcSql + Bindplaceholder(1551278, ":pBooktypecode", 684);
                     lcSql = lcSql + StringStore.Get(1554748) + gcFirmnumber + StringStore.Get(160331);
                     lcSql = lcSql + StringStore.Get(1551852) + tcMainstring;
                     break;
@@ -251,7 +253,7 @@ namespace Velmera {
                     lcSql += StringStore.Get(1554815);
                     lcSql += StringStore.Get(1551531);
                     lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(160331);
-                    lcSql = lcSql + StringStore.Get(1551582) + tcExchangecode + StringStore.Get(684) + tcMainstring;
+                    lcSql = lcSql + Bindplaceholder(1551582, ":pExchangecode", 684) + tcMainstring;
                     lcSql += StringStore.Get(309914);
                     lcSql += StringStore.Get(1554896);
                     break;
@@ -260,8 +262,8 @@ namespace Velmera {
                     lcSql += StringStore.Get(1554815);
                     lcSql += StringStore.Get(1551531);
                     lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(160331);
-                    lcSql = lcSql + StringStore.Get(1551582) + tcExchangecode + StringStore.Get(160331);
-                    lcSql = lcSql + StringStore.Get(1550228) + tcBooktypecode + StringStore.Get(684);
+                    lcSql = lcSql + Bindplaceholder(1551582, ":pExchangecode", 160331);
+                    lcSql = lcSql + Bindplaceholder(1550228, ":pBooktypecode", 684);
                     lcSql = lcSql + StringStore.Get(6724) + tcMainstring;
                     lcSql += StringStore.Get(309914);
                     lcSql += StringStore.Get(1554896);
@@ -271,8 +273,8 @@ namespace Velmera {
                     lcSql += StringStore.Get(1555020);
                     lcSql += StringStore.Get(1551531);
                     lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(160331);
-                    lcSql = lcSql + StringStore.Get(1551582) + tcExchangecode + StringStore.Get(160331);
-                    lcSql = lcSql + StringStore.Get(1550228) + tcBooktypecode + StringStore.Get(684);
+                    lcSql = lcSql + Bindplaceholder(1551582, ":pExchangecode", 160331);
+                    lcSql = lcSql + Bindplaceholder(1550228, ":pBooktypecode", 684);
                     lcSql = lcSql + StringStore.Get(6724) + tcMainstring;
                     lcSql += StringStore.Get(309914);
                     lcSql += StringStore.Get(1555109);
@@ -283,7 +285,7 @@ namespace Velmera {
                     lcSql += StringStore.Get(1555235);
                     lcSql += StringStore.Get(1551531);
                     lcSql = lcSql + StringStore.Get(1550098) + gcFirmnumber + StringStore.Get(160331);
-                    lcSql = lcSql + StringStore.Get(1551582) + tcExchangecode + StringStore.Get(684) + tcMainstring;
+                    lcSql = lcSql + Bindplaceholder(1551582, ":pExchangecode", 684) + tcMainstring;
                     lcSql += StringStore.Get(309914);
                     lcSql += StringStore.Get(1554896);
                     break;
@@ -302,6 +304,9 @@ namespace Velmera {
                     break;
                 }
                 moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSql, gcConn);
+                moDataadapter.SelectCommand.BindByName = true;
+                if (lcSql.Contains(":pExchangecode")) moDataadapter.SelectCommand.Parameters.Add("pExchangecode", tcExchangecode);
+                if (lcSql.Contains(":pBooktypecode")) moDataadapter.SelectCommand.Parameters.Add("pBooktypecode", tcBooktypecode);
                 moDataadapter.Fill(loTable);
                 gcErrormessage = StringStore.Get(689) + loTable.Rows.Count.ToString();
                 loResult = loTable;

@@ -35,6 +35,8 @@ INSERT INTO BOOKTYPEMASTER (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, DESCRIPTION)
             Assert.Equal(new[] { "INFY-BE", "TCS-BE" }, Column(Companies(loSession, "NSE", "TT", 1, 1, " AND E.SERIES = 'BE'"), "STOCKCODE"));
             Assert.False(Companies(loSession, "NSE", "RL", 1, 1).Columns.Contains("T2T"));
             Assert.Equal(new[] { "INFY", "TCS" }, Column(Companies(loSession, "", "", 0, 1), "COMPANYCODE"));
+            Sydalia.Run.Start.RunScript(loSession.gcConn, "INSERT INTO EXCHSCRIP (FIRMNUMBER, EXCHANGECODE, BOOKTYPECODE, COMPANYCODE, STOCKCODE, ACTIVE) VALUES ('001', 'NSE', 'O''T', 'INFY', 'INFY', 'Y');");
+            Assert.Equal(new[] { "INFY" }, Column(Companies(loSession, "NSE", "O'T", 0, 1), "COMPANYCODE"));
         }
 
         [Fact]
