@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Data.SqlClient;
 using System.Data;
@@ -37,6 +38,7 @@ namespace tranpluspos
 
                 DataTable loClientconf = new DataTable();
                 string lcClientfilter = string.Empty;
+                List<OracleParameter> laFilterparams = new List<OracleParameter>();
                 string lcBranchfilter = string.Empty;
                 string lcStartbranchho = string.Empty;
                 string lcFossubbrhconditions = string.Empty;
@@ -136,7 +138,7 @@ namespace tranpluspos
                 if (tnPrintonlybounced == 1)
                 {
                     if (!string.IsNullOrEmpty(tcClientfilter))
-                        lcClientfilter = " and a.cclientcode in (" + tcClientfilter.Replace("\t", "','") + ")";
+                        lcClientfilter = " and a.cclientcode in (" + BuildInList(tcClientfilter.Replace("\t", "','"), "pClient", laFilterparams) + ")";
 
                     lcSql1 += " select a.cclientcode,f.creltype,a.crefcode cbranchcode,f.cempcode cdealerid,h.CBROKERCODE,";
                     lcSql1 += "cast(be.NSTARTCONTRACT_NOS as nvarchar2(100)) NSTARTCONTRACT_NOS,";
@@ -298,7 +300,7 @@ namespace tranpluspos
                 else if (tnPrintonlyFailures == 1)
                 {
                     if (!string.IsNullOrEmpty(tcClientfilter))
-                        lcClientfilter = " and a.cclientcode in (" + tcClientfilter.Replace("\t", "','") + ")";
+                        lcClientfilter = " and a.cclientcode in (" + BuildInList(tcClientfilter.Replace("\t", "','"), "pClient", laFilterparams) + ")";
 
                     lcSql1 += " select a.cclientcode,f.creltype,a.crefcode cbranchcode , f.cempcode cdealerid, h.CBROKERCODE,";
                     lcSql1 += "cast(be.NSTARTCONTRACT_NOS as nvarchar2(100)) NSTARTCONTRACT_NOS,";
@@ -465,8 +467,8 @@ namespace tranpluspos
                 {
                     if (!string.IsNullOrEmpty(tcClientfilter))
                     {
-                        lcClientfilter = " and a.cclientcode in (" + tcClientfilter.Replace("\t", "','") + ")";
-                        lcFossubbrhconditions += " and p.cclientcode in (" + tcClientfilter.Replace("\t", "','") + ")";
+                        lcClientfilter = " and a.cclientcode in (" + BuildInList(tcClientfilter.Replace("\t", "','"), "pClient", laFilterparams) + ")";
+                        lcFossubbrhconditions += " and p.cclientcode in (" + BuildInList(tcClientfilter.Replace("\t", "','"), "pClient", laFilterparams) + ")";
                     }
                     string lcJoinpendingsetting = tnAngleselection == 2 ? " left join str_pendingsettlement_clildsettement sp on f.cfirmid = sp.cfirmid and f.cclientcode = sp.cparentclientcode " : "";
                     if (tnMergecontract == 1)
@@ -916,6 +918,12 @@ namespace tranpluspos
                 }
 
                 loVelmera.moDataadapter = new OracleDataAdapter(lcSql1, loVelmera.gcConn);
+                loVelmera.moDataadapter.SelectCommand.BindByName = true;
+                foreach (OracleParameter loFilterparam in laFilterparams)
+                {
+                    if (lcSql1.Contains(":" + loFilterparam.ParameterName))
+                        loVelmera.moDataadapter.SelectCommand.Parameters.Add(loFilterparam);
+                }
                 loVelmera.moDataadapter.Fill(loClientconf);
 
                 if (loClientconf.Rows.Count == 0)

@@ -416,6 +416,9 @@ UPDATE LD_FIN_CONTRACTPRINT_DET_FIRM SET ccontract_prefix_suffix = 'CT', CBOUNCE
             loSession.gcBranchid = "HO";
             Start.RunScript(loSession.gcConn, "INSERT INTO str_client (cclientcode, cfirmid, casset_class, crefcode) VALUES ('C1', '001', '1', 'R1');");
             Assert.Equal(new[] { "C1", "C2" }, TestSession.Column(new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, 1, 0, "'C2'", "", "", "", 0, 0, null, "", "", 0, 0, 1, 1, 0, 0, "", 0), "CCLIENTCODE"));
+            loSession.gcConn.Open();
+            Assert.Null(new tranpluspos.tranposplus().Confdigitalclientfilter(new DateTime(2024, 1, 5), loSession, 1, 0, "'D'SOUZA'", "", "", "", 0, 0, null, "", "", 0, 0, 1, 1, 0, 0, "", 0));
+            Assert.Equal("No Records found.", loSession.gcErrormessage);
         }
 
         private const string mcStrikes = @"
