@@ -143,6 +143,7 @@ namespace AldeRia
                         }
 
                         string sidestring = "";
+                        System.Collections.Generic.List<OracleParameter> laExchangeparams = new System.Collections.Generic.List<OracleParameter>();
 
                         if (tnEntireexchange == 1)
                         {
@@ -150,7 +151,7 @@ namespace AldeRia
                         }
                         else
                         {
-                            sidestring = @" and Trn.Exchange in (" + tcExchangecode.Replace("|", @"','") + @") ";
+                            sidestring = @" and Trn.Exchange in (" + tranpluspos.tranposplus.BuildInList(tcExchangecode.Replace("|", @"','"), "pExchange", laExchangeparams) + @") ";
                         }
 
                         // differentiate query based on angle.
@@ -213,6 +214,8 @@ namespace AldeRia
                         }
 
     loVelmera.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(sqlstr, loVelmera.gcConn);
+                loVelmera.moDataadapter.SelectCommand.BindByName = true;
+                loVelmera.moDataadapter.SelectCommand.Parameters.AddRange(laExchangeparams.ToArray());
                 loVelmera.moDataadapter.Fill(dtbl);
 
                     if (dtbl.Rows.Count == 0)

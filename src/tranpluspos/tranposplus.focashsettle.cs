@@ -480,7 +480,7 @@ namespace tranpluspos
             }
         }
 
-        private static string BuildInList(string tcList, string tcPrefix, List<OracleParameter> toParams)
+        internal static string BuildInList(string tcList, string tcPrefix, List<OracleParameter> toParams)
         {
             List<string> laNames = new List<string>();
             foreach (string lcItem in Regex.Split(tcList, ",(?=(?:[^']*'[^']*')*[^']*$)"))

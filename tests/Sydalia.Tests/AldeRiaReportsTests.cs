@@ -50,6 +50,8 @@ INSERT INTO imposed_payin_summ_v10 (FIRMNUMBER, CLIENT_CODE, EXCHANGE, SEGMENT, 
             loSession.gcConn.Open();
             loSession.gcBranchid = "HO";
             Assert.Equal(new[] { "3" }, TestSession.Column(Holding(loSession, "'BSE'", 1), "DPMQINCQTY"));
+            loSession.gcConn.Open();
+            Assert.Equal(new[] { "3" }, TestSession.Column(Holding(loSession, "'N'SE'", 1), "DPMQINCQTY"));
         }
 
         private const string mcDaybook = @"
