@@ -124,6 +124,8 @@ INSERT INTO LOCKSTATUS VALUES ('001', 'NSE', 1, 'BK1', NULL, '15-Jan-2024', NULL
             foreach ((string lcError, string lcCategory) in new[] {
                 ("Error: ORA-12560: TNS:protocol adapter error", "Failure To Connect to Data Source (ORA11)"),
                 ("ORA-00942: table or view does not exist", "Invalid SQL Statement (ORA21)"),
+                ("ORA-00904: \"CODE\": invalid identifier", "Invalid SQL Statement (ORA21)"),
+                ("ORA-00001: unique constraint (LD.PK_CLIENT) violated", "System Error : ORA-00001: unique constraint (LD.PK_CLIENT) violated"),
                 ("ORA-00054: resource busy", "Oracle Tablespace Issue (ORA31)"),
                 ("ORA-00059: maximum number of DB_FILES exceeded", "Oracle Datafile Issue (ORA41)"),
                 ("ORA-06512: at line 1", "Interal Code Issue (ORA51)"),
