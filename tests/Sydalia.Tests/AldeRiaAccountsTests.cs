@@ -226,8 +226,13 @@ INSERT INTO FNINVESTOR (ACCOUNTNO, SEQUENCENO, LENDCODE, ACCSTSID, ACCTYPID, INV
         [Fact]
         public void getCollateraldetails_lists_the_funded_accounts_with_their_collateral_insurance()
         {
-            Velmera.branomex loSession = TestSession.Open(mcCollateral);
+            Velmera.branomex loSession = TestSession.Open(mcCollateral + @"
+INSERT INTO FN_INLS_TERMLINKAGE (LENDCODE, TYPE, PATH, ANGLEID) VALUES ('LN1', 'CAH', 'Negotiated rate', 5);
+INSERT INTO FN_INLS_TERMLINKAGE (LENDCODE, TYPE, PATH, ANGLEID) VALUES ('LN2', 'CAH', 'Negotiated rate', 9);");
+            Assert.Equal(new[] { "500" }, TestSession.Column(Collateral(loSession, 2, "All"), "Negotiated Interest Rate *A "));
+            loSession.gcConn.Open();
             DataRow loRow = Assert.Single(Collateral(loSession, 1, "All").Rows.Cast<DataRow>());
+            Assert.Equal(500m, loRow["Negotiated Interest Rate *A "]);
             Assert.Equal(new object[] { "AC1", "First Funder", "Live", 120m, 2m, 1m, "Upfront", "Upfront pay", "Retained", new DateTime(2024, 6, 30) },
                 new[] { "CAH_CUSTOMER REFNO", "FUNDER_DESC", "ACCOUNT_SUBSTATUS1", "Premium amount charged to the Customer", "Total No of Insurance Covered - B by CAH Collateral Code",
                     "Total No of Insurance Covered - A by Account No", "Single Premmium Deduction", "Premium Payable Method", "Vehicle Sales Status", "Closure date from the Loanbook" }.Select(c => loRow[c]).ToArray());
