@@ -120,7 +120,7 @@ namespace AldeRia
                             {
                                 lcSubstring = " and pcBranchId='" + Velmera.gcBranchcode + "'";
                             }
-                            else if (Math.Abs(tnAngleselection) == 5 || Math.Abs(tnAngleselection) == 6 || Math.Abs(tnAngleselection) == 7 || Math.Abs(tnAngleselection) == 47)
+                            else if (Math.Abs(tnAngleselection) == 5 || Math.Abs(tnAngleselection) == 6 || Math.Abs(tnAngleselection) == 7 || Math.Abs(tnAngleselection) == 47 || Math.Abs(tnAngleselection) == 17)
                             {
                                 lcSubstring = " and cGroupId= '" + Velmera.gcBranchcode + "'";
                             }

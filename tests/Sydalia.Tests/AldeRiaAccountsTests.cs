@@ -167,7 +167,7 @@ INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) V
         }
 
         [Fact]
-        public void getAccountlisttable_mode_17_filters_a_sub_branch_logins_clients_on_the_group()
+        public void getAccountlisttable_mode_17_filters_a_branch_logins_clients_on_the_group()
         {
             Velmera.branomex loSession = TestSession.Open(mcAccounts);
             loSession.gcBranchid = "Y0001";
@@ -176,6 +176,10 @@ INSERT INTO accessright (NUM1, NUM2, NUM3, NUM4, NUM5, NUM6, NUM7, NUM8, MEMO) V
             loSession.gnClientfilter = 1;
             loSession.gaSubbranchclient = new[] { "G3", "" };
             Assert.Equal(new[] { "3" }, TestSession.Column(Accounts(loSession, 17, "1=1"), "NUMBER"));
+            loSession.gcConn.Open();
+            loSession.gnSubho = 0;
+            loSession.gcBranchcode = "G2";
+            Assert.Equal(new[] { "2" }, TestSession.Column(Accounts(loSession, 17, "1=1"), "NUMBER"));
         }
 
         [Fact]
