@@ -225,11 +225,11 @@ namespace globalreports
                         lcSqlcommand += "A.branchcode, A.verification,A.Firm,A.Street,A.Street2,A.Cityzip,A.Telephone,Fax,Firmcontact, A.Subsmcode, A.Subdealercode, A.Introducer ";
                         lcSqlcommand += " FROM SECURITY A , FIRM B WHERE B.Firm = A.Securfirm";
 
-                        if (tnAngleselection == 38)
+                        if (Math.Abs(tnAngleselection) == 38)
                         {
                             lcSqlcommand += " and A.Securitycode <= 'ZZZZX'";
                         }
-                        else if (tnAngleselection == 42)
+                        else if (Math.Abs(tnAngleselection) == 42)
                         {
                             lcSqlcommand += " and A.Securitycode <= 'PROCESSORZ'";
                         }
@@ -248,22 +248,22 @@ namespace globalreports
                         lcSqlcommand += " from SECURITY A Left Outer JOIN firmbranch B ";
                         lcSqlcommand = lcSqlcommand + "on a.firmnumber =B.brngroup WHERE " + lcFirmFilterNew + " ";
 
-                        if (tnAngleselection == 18)
+                        if (Math.Abs(tnAngleselection) == 18)
                         {
                             lcSqlcommand += " and B.denystatus!='Y'";
                             lcSqlcommand += " and a.securityCode=B.branchkey";
                         }
-                        else if (tnAngleselection == 22)
+                        else if (Math.Abs(tnAngleselection) == 22)
                         {
                             lcSqlcommand += " and B.denystatus!='Y'";
                             lcSqlcommand += " and a.securityCode=B.subcode";
                         }
-                        else if (tnAngleselection == 28)
+                        else if (Math.Abs(tnAngleselection) == 28)
                         {
                             lcSqlcommand += " and B.denystatus!='Y'";
                             lcSqlcommand += " and a.securityCode=B.introducercode";
                         }
-                        else if (tnAngleselection == 20)
+                        else if (Math.Abs(tnAngleselection) == 20)
                         {
                             lcSqlcommand += " and B.denystatus!='Y'";
                         }
@@ -284,11 +284,11 @@ namespace globalreports
                         lcSqlcommand += " select distinct subCode key FROM firmfamily";
                         lcSqlcommand += ") B ";
                         lcSqlcommand += "WHERE A.SECURITYCODE=B.KEY ";
-                        if (tnAngleselection == 19)
+                        if (Math.Abs(tnAngleselection) == 19)
                         {
                             lcSqlcommand += " and A.SECURITYCODE in (select distinct introducercode FROM firmintroducer) ";
                         }
-                        else if (tnAngleselection == 23)
+                        else if (Math.Abs(tnAngleselection) == 23)
                         {
                             lcSqlcommand += " and A.SECURITYCODE in (select distinct LEADERCODE FROM FIRMTEAMLEADER) ";
                         }

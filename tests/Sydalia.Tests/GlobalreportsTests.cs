@@ -73,6 +73,7 @@ INSERT INTO SMSECUR (FIRMNUMBER, FNAME, JOBCODE, SECURFIRM, BOSSNAME) VALUES (1,
             Assert.Equal(new[] { "ZZZZZ" }, Rows(Users(loSession, 28), "SECURITYCODE"));
             Assert.Equal(new[] { "AAA" }, Rows(Users(loSession, 19), "SECURITYCODE"));
             Assert.Equal(new[] { "BBB" }, Rows(Users(loSession, 23), "SECURITYCODE"));
+            Assert.Equal(new[] { "AAA", "BBB", "BBB" }, new[] { -19, -22, -23 }.Select(n => Rows(Users(loSession, n), "SECURITYCODE").Single()));
             Assert.Equal(new[] { "0 Esha J1 Head firm boss" }, Rows(Users(loSession, 5018), "FIRMNUMBER", "FIRSTNAME", "SECURITYCODE", "FIRM", "FIRMCONTACT"));
         }
 
