@@ -287,7 +287,7 @@ namespace financialstatement
 								{
 									lcCmdtxt = lcCmdtxt + " AND cl.status != 'I' ";
 								}
-								lcCmdtxt = lcCmdtxt + " AND tc.TRADING_ACCOUNT_ID in (" + loVelmera.gcFirmnumber + " )";
+								lcCmdtxt = lcCmdtxt + " AND tc.BRANCH_CODE in (" + loVelmera.gcFirmnumber + " )";
 								lcCmdtxt = lcCmdtxt + " " + tcClientFilter;
 								lcCmdtxt = lcCmdtxt + " " + tcMainstring;
 
@@ -378,7 +378,7 @@ namespace financialstatement
 								{
 									lcCmdtxt = lcCmdtxt + " AND cl.status != 'I' ";
 								}
-                                lcCmdtxt = lcCmdtxt + " AND tc.TRADING_ACCOUNT_ID in (" + loVelmera.gcFirmnumber + " )";
+                                lcCmdtxt = lcCmdtxt + " AND tc.BRANCH_CODE in (" + loVelmera.gcFirmnumber + " )";
 								lcCmdtxt = lcCmdtxt + " " + tcClientFilter;
 								lcCmdtxt = lcCmdtxt + " " + tcMainstring;
 
@@ -441,7 +441,7 @@ namespace financialstatement
 								{
 									lcCmdtxt = lcCmdtxt + " AND cl.status != 'I' ";
 								}
-								lcCmdtxt = lcCmdtxt + " AND tc.TRADING_ACCOUNT_ID in (" + loVelmera.gcFirmnumber + " )";
+								lcCmdtxt = lcCmdtxt + " AND tc.BRANCH_CODE in (" + loVelmera.gcFirmnumber + " )";
 								lcCmdtxt = lcCmdtxt + " " + tcClientFilter;
 								lcCmdtxt = lcCmdtxt + " " + tcMainstring;
 
@@ -765,7 +765,7 @@ namespace financialstatement
 								{
 									lcCmdtxt = lcCmdtxt + " AND cl.status != 'I' ";
 								}
-								lcCmdtxt = lcCmdtxt + " AND tc.TRADING_ACCOUNT_ID in (" + loVelmera.gcFirmnumber + " )";
+								lcCmdtxt = lcCmdtxt + " AND tc.BRANCH_CODE in (" + loVelmera.gcFirmnumber + " )";
 								lcCmdtxt = lcCmdtxt + " " + tcClientFilter;
 								lcCmdtxt = lcCmdtxt + " " + tcMainstring;
 

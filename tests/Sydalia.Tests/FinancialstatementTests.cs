@@ -192,7 +192,7 @@ INSERT INTO sbsflashdata.ldstclight (firm_number, cif_no, balmarketvalue, balcas
             Assert.Equal(new[] { "F3" }, TestSession.Column(new financialstatement.financestmt().getClientsubInformation(6, 1, "", "", "", loSession), "cif_no"));
         }
 
-        // Branch codes and account ids are read against the firm number (CL.BRANCH_CODE in(001)): numbers in Oracle.
+        // Branch codes are read against the firm number (CL.BRANCH_CODE in(001)): numbers in Oracle.
         private const string mcPrintclients = @"
 INSERT INTO owner.client (client_code, trading_account_id, ORG_CO_CODE, BRANCH_CODE, sub_broker, short_name, full_name, P_ADDR1, P_ADDR2, p_email, EMAIL_ID, E_CONFIRM_EMAIL_YN, status, sec_pwd, dp_id) VALUES ('CL1', 1, '10', '1', 'S1', 'Ravi', 'Ravi Kumar', '1 Road', ' Pune', 'r@x', 'r@x', 'Y', 'A', 'pw1', 'IN302759');
 INSERT INTO owner.client (client_code, trading_account_id, ORG_CO_CODE, BRANCH_CODE, sub_broker, short_name, full_name, status, sec_pwd) VALUES ('CL2', 1, '10', '1', 'S1', 'Asha', 'Asha Rao', 'N', 'pw2');
@@ -220,7 +220,7 @@ INSERT INTO TRANSACTION_CLSBAL (trading_account_id, BRANCH_CODE, org_co_code, ex
             Assert.Equal("MEM", loTable.Rows[0]["ccptcode"]);
             Assert.Equal(1m, loTable.Rows[0]["NSDCLIENT"]);
             Velmera.branomex loSession = TestSession.Open(mcPrintclients + mcSecondclient);
-            Assert.Equal(new[] { "CL1" }, TestSession.Column(new financialstatement.financestmt().getClientprintinformation(loSession, "and cl.client_code in ('CL1', 'CL3')", 1, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), 0, 1, "", 1, "(NSE(", 0, 0, 0), "cclientcode"));
+            Assert.Equal(new[] { "CL1", "CL3" }, TestSession.Column(new financialstatement.financestmt().getClientprintinformation(loSession, "and cl.client_code in ('CL1', 'CL3')", 1, new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), 0, 1, "", 1, "(NSE(", 0, 0, 0), "cclientcode"));
         }
 
         [Fact]
