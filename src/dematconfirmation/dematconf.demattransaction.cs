@@ -265,7 +265,7 @@ namespace dematconfirmation
                     }
                     else if (tnEconfirmFlag == 2)
                     {
-                        sqlstr += " and lower(trim(ADV.EAD_CONFIRMATION_FLAG)) = " + "'" + "destat" + "'";
+                        sqlstr += " and lower(trim(ADV.EAD_CONFIRMATION_FLAG)) = " + "'" + "d" + "'";
                     }
                 }
 

@@ -144,6 +144,9 @@ INSERT INTO ali_data.xml_deliver_rev_master (EH_SUB_ACCOUNT_IN, EH_NOTICE_CLIENT
             Assert.Equal(new[] { "BOTH", "EXCHANGE", "DEPOSITORY" }, TestSession.Column(loTable, "EAD_CONFIRMATION_FLAG_DESC"));
             Assert.Equal(new[] { "National Stock Exchange", "Kerala", "110", "250" }, new[] { "COMPANY_NAME", "RES_STATE", "REALISEDPROFITHQ", "AMOUNT" }.Select(c => Convert.ToString(loTable.Rows[0][c])));
             Assert.Equal("Row count: 3", loSession.gcErrormessage);
+            loSession.gcConn.Open();
+            Start.RunScript(loSession.gcConn, "UPDATE ali_data.EXCHANGE_ASP_DATA SET CONFIRMATION_FLAG = 'D' WHERE ASP_BO_TRANSFER_ID = 'X2';");
+            Assert.Equal(new[] { "X2", "F1" }, TestSession.Column(Transfers(loSession, 1, "", 2, 0, "", "", 2), "TRAN_NUMBER"));
         }
 
         [Fact]
