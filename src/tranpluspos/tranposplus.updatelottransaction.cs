@@ -70,12 +70,12 @@ public DataTable updatelottransaction
         }
         else
         {
-          lcUplevelselect="(Select Max(case when Baselevelhodetail.allowupsetatho="+"'F' THEN Hodetail.allowupsetatho ELSE Hodetail.allowupsetatho END) upallowsetho_00,";
-          lcUplevelselect=lcUplevelselect+" Where Hodetail.firmnumber='"+lcFirmnumber+"' and Hodetail.userid='"+lcUserid+"'";
-          lcUplevelselect=lcUplevelselect+" upallowatho_00,";
-          lcUplevelselect1="(Select Baselevelhodetail.allowsetatho upallowsetho_00,";
-          lcUplevelselect1=lcUplevelselect1+" Where Hodetail.firmnumber='"+lcFirmnumber+"' and Hodetail.userid='"+lcUserid+"'";
-          lcUplevelselect1=lcUplevelselect1+" upallowatho_00,";
+          lcUplevelselect="(Select Max(case when Baselevelhodetail.allowupsetatho="+"'F' THEN Hodetail.allowupsetatho ELSE Hodetail.allowupsetatho END) From Hodetail Inner Join Baselevelhodetail On Baselevelhodetail.ItemCode=Hodetail.ItemCode";
+          lcUplevelselect=lcUplevelselect+" Where Hodetail.firmnumber='"+lcFirmnumber+"' and Hodetail.userid='"+lcUserid+"' and Hodetail.ItemCode=Gametran.itemcode)";
+          lcUplevelselect=lcUplevelselect+" upallowsetho_00,";
+          lcUplevelselect1="(Select Max(Baselevelhodetail.allowsetatho) From Hodetail Inner Join Baselevelhodetail On Baselevelhodetail.ItemCode=Hodetail.ItemCode";
+          lcUplevelselect1=lcUplevelselect1+" Where Hodetail.firmnumber='"+lcFirmnumber+"' and Hodetail.userid='"+lcUserid+"' and Hodetail.ItemCode=Gametran.itemcode)";
+          lcUplevelselect1=lcUplevelselect1+" allowsetatho_00,";
         }
         if(loVelmera.gnFamilyfilter==1||loVelmera.gnSubFamilyfilter==1||loVelmera.gnDealerfilter==1||loVelmera.gnTeamleaderfilter==1||loVelmera.gnIntroducerfilter==1||loVelmera.gnRelationshipfilter==1||loVelmera.gnCurDealerfilter==1||loVelmera.gnCrossdealerfilter==1)
         {

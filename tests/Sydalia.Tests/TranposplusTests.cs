@@ -89,6 +89,20 @@ INSERT INTO Hodetailgocode (itemcode, allowupsetatho, allowupsetatho01) VALUES (
         }
 
         [Fact]
+        public void updatelottransaction_sub_ho_login_of_many_branches_takes_the_users_own_allowances()
+        {
+            Velmera.branomex loSession = TestSession.Open(mcLots + @"
+UPDATE Baselevelhodetail SET allowupsetatho = 'F', allowsetatho = 4 WHERE ItemCode = 'I2';
+INSERT INTO Hodetail (firmnumber, userid, ItemCode, allowupsetatho) VALUES ('001', 'ADMIN', 'I2', 6);");
+            loSession.gcBranchid = "0101";
+            loSession.gnSubho = 1;
+            loSession.gaSubbranchho = new string[76];
+            DataTable loTable = new tranpluspos.tranposplus().updatelottransaction(1, loSession);
+            Assert.Equal(new[] { "6" }, TestSession.Column(loTable, "UPALLOWSETHO_00"));
+            Assert.Equal(new[] { "4" }, TestSession.Column(loTable, "ALLOWSETATHO_00"));
+        }
+
+        [Fact]
         public void updatelottransaction_error_names_the_method_and_its_line()
         {
             Velmera.branomex loSession = TestSession.Open(mcLots + "UPDATE Masterhead SET unit = NULL;");
