@@ -468,7 +468,7 @@ namespace tranpluspos
                     if (!string.IsNullOrEmpty(tcClientfilter))
                     {
                         lcClientfilter = " and a.cclientcode in (" + BuildInList(tcClientfilter.Replace("\t", "','"), "pClient", laFilterparams) + ")";
-                        lcFossubbrhconditions += " and p.cclientcode in (" + BuildInList(tcClientfilter.Replace("\t", "','"), "pClient", laFilterparams) + ")";
+                        lcFossubbrhconditions += lcClientfilter.Replace("a.c", "p.c");
                     }
                     string lcJoinpendingsetting = tnAngleselection == 2 ? " left join str_pendingsettlement_clildsettement sp on f.cfirmid = sp.cfirmid and f.cclientcode = sp.cparentclientcode " : "";
                     if (tnMergecontract == 1)
